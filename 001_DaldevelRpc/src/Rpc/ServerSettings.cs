@@ -1,0 +1,7 @@
+namespace Daldevel.Rpc.Rpc {
+
+    public abstract class ServerSettings {
+
+        internal abstract ConnectionListener CreateListener();
+    }
+}

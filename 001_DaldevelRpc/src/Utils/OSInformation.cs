@@ -1,0 +1,9 @@
+using System;
+
+namespace Daldevel.Rpc.Utils
+{
+	internal static class OSInformation
+	{
+		public static bool Is64BitOperatingSystem => Environment.Is64BitOperatingSystem;
+	}
+}

@@ -1,0 +1,13 @@
+using Daldevel.Protocols;
+
+namespace Client.Interfaces
+{
+    /// <summary>
+    /// Exposes the SSH terminal behind a view so callers can reach it directly.
+    /// </summary>
+    public interface IDaldevelTerminalView
+    {
+        SshTerminal Terminal { get; }
+
+    }
+}

@@ -1,0 +1,101 @@
+using System;
+using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Managers;
+using Client.Helpers;
+using Client.Menus;
+using Client.Views.Controls;
+using Gtk;
+using Action = System.Action;
+using Connection = Daldevel.RemoteDesktopManager.Business.Connection;
+
+namespace Client.Views.Navigation
+{
+	/// <summary>
+	/// Navigation panel for the user's private connections.
+	/// </summary>
+	public class NavigationPersonalConnectionTreeView : Box
+	{
+		public ConnectionTreeView ConnectionTree { get; }
+
+		public NavigationPersonalConnectionTreeView()
+			: this(BuilderHelper.CreateBuilder("/opt/daldevel/daldevel/Linux/RemoteDesktopManager/Core/Client/Views/Navigation/NavigationPersonalConnectionTreeView.cs"))
+		{
+		}
+
+		private NavigationPersonalConnectionTreeView(Builder builder)
+			: base(builder.GetRawOwnedObject("MainView"))
+		{
+			builder.Autoconnect(this);
+			BuilderHelper.Translate(this);
+			ConnectionTree = new ConnectionTreeView(builder.GetRawOwnedObject("connectionTree"))
+			{
+				ViewMode = ConnectionViewMode.Personal
+			};
+			ConnectionTreeView connectionTree = ConnectionTree;
+			connectionTree.OnDoubleClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree.OnDoubleClick, (Action<IConnectionSource>)OnDoubleClick);
+			ConnectionTreeView connectionTree2 = ConnectionTree;
+			connectionTree2.OnRightClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree2.OnRightClick, (Action<IConnectionSource>)OnRightClick);
+			ConnectionTreeView connectionTree3 = ConnectionTree;
+			connectionTree3.OnSelectionChange = (Action<IConnectionSource>)Delegate.Combine(connectionTree3.OnSelectionChange, (Action<IConnectionSource>)OnSelectionChange);
+			// Drag and drop is enabled when any one of these four settings allows it.
+			if (!OptionManager.Options.DisableDragAndDrop || SecurityManager.CustomSecurity.AllowDragAndDrop || !ConnectionManager.DataSourceSettings.DisableDragAndDrop || !PolicyManager.Policy.DisableDragAndDrop)
+			{
+				ConnectionTree.EnableDragDrop();
+			}
+		}
+
+		/// <summary>
+		/// The private connections are refreshed first, so the tree loads the current list.
+		/// </summary>
+		public void LoadPersonalConnections()
+		{
+			PrivateConnectionManager.Refresh(null);
+			ConnectionTree.LoadConnectionList(PrivateConnectionManager.Connections, forceReload: true);
+		}
+
+		private void OnDoubleClick(IConnectionSource source)
+		{
+			Connection currentConnection = source.CurrentConnection;
+			// Entries that are already open are not opened a second time.
+			if (currentConnection != null && !OpenedConnectionManager.IsOpened(currentConnection, false))
+			{
+				ActionManager.OpenConnection(currentConnection);
+			}
+		}
+
+		private void OnRightClick(IConnectionSource source)
+		{
+			new SessionMenu(source).Popup();
+		}
+
+		private void OnSelectionChange(IConnectionSource source)
+		{
+			// The embedded view is notified before any focus decision is made.
+			EmbeddedViewManager.ConnectionDidChange(source);
+			Connection currentConnection = source.CurrentConnection;
+			if (EmbeddedViewManager.IsConnectionFocused(currentConnection))
+			{
+				return;
+			}
+			if (!ConnectionManager.CanFocusConnection(currentConnection))
+			{
+				// When the entry cannot take focus, the dashboard is shown, but only for an actual
+				// entry.
+				if (currentConnection != null && OptionManager.Options.AutoFocusDashboard)
+				{
+					EmbeddedViewManager.FocusDashboard();
+				}
+			}
+			else if (OptionManager.Options.AutoFocusTabOnItemSelect)
+			{
+				// Focusing is queued with a value of 100 instead of running inside the selection
+				// handler.
+				ThreadManager.Push((Action)delegate
+				{
+					ConnectionManager.FocusConnection(currentConnection);
+				}, 100);
+			}
+		}
+	}
+}

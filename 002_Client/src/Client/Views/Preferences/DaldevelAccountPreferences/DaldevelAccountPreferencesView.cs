@@ -1,0 +1,51 @@
+using System;
+using Client.Helpers;
+using Daldevel.RemoteDesktopManager.Kernel;
+using Daldevel.RemoteDesktopManager.Managers;
+using UI = Gtk.Builder.ObjectAttribute;
+
+namespace Client.Views.Preferences.DaldevelAccountPreferences
+{
+    public partial class DaldevelAccountPreferencesView : BasePreferencesView, Client.Interfaces.ISettingPage
+    {
+        [UI] private readonly Gtk.Label lblDODBChanges = null;
+        [UI] private readonly Gtk.SpinButton sbConnectionTimeout = null;
+        [UI] private readonly Gtk.Entry txtRDMO = null;
+        [UI] private readonly Gtk.CheckButton chkRedirectStoreToStaging = null;
+        [UI] private readonly Gtk.CheckButton chkRedirectCrmToStaging = null;
+        [UI] private readonly Gtk.SizeGroup sgDev = null;
+
+        public DaldevelAccountPreferencesView() : this(BuilderHelper.CreateBuilder())
+        {
+        }
+
+        /// <summary>
+        /// These are compared against the current widgets in OnChanged. The connection timeout is
+        /// not part of that comparison.
+        /// </summary>
+        private string initialRDMO;
+        private bool initialRedirectStoreToStaging;
+        private bool initialRedirectCrmToStaging;
+
+        /// <summary>
+        /// This always writes all four values, even unchanged ones, and always returns true.
+        /// </summary>
+        public bool Save()
+        {
+            OptionManager.Options.DaldevelAccountConnectionTimeout = sbConnectionTimeout.ValueAsInt;
+            OptionManager.Options.RDMOUrl = txtRDMO.Text;
+            OptionManager.Options.RedirectStoreToStaging = chkRedirectStoreToStaging.Active;
+            OptionManager.Options.RedirectCrmToStaging = chkRedirectCrmToStaging.Active;
+            return true;
+        }
+
+        void OnChanged(object sender, EventArgs args)
+        {
+            // The notice is shown when the URL or either staging redirect differs from its initial
+            // value. Changing only the timeout never shows it.
+            lblDODBChanges.Visible = initialRDMO != txtRDMO.Text ||
+                                initialRedirectStoreToStaging != chkRedirectStoreToStaging.Active ||
+                                initialRedirectCrmToStaging != chkRedirectCrmToStaging.Active; 
+        }
+    }
+}

@@ -1,0 +1,2081 @@
+using Core;
+using Daldevel.Cloud.ApiWrapper;
+using Daldevel.Drawing;
+using Daldevel.Hub.Clients;
+using Daldevel.Hub.Interoperability.Extensions;
+using Daldevel.Hub.Lucid.Clients;
+using Daldevel.Images;
+using Daldevel.Images.Extensions;
+using Daldevel.LicenseProvider;
+using Daldevel.Protocols;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.Aws;
+using Daldevel.RemoteDesktopManager.Business.DataSources;
+using Daldevel.RemoteDesktopManager.Business.DaldevelPassword;
+using Daldevel.RemoteDesktopManager.Business.Entities;
+using Daldevel.RemoteDesktopManager.Business.Extensions;
+using Daldevel.RemoteDesktopManager.Business.Helpers.ScreenConnect;
+using Daldevel.RemoteDesktopManager.Business.Importers;
+using Daldevel.RemoteDesktopManager.Business.Models.DPS;
+using Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer;
+using Daldevel.RemoteDesktopManager.Business.PasswordManagers.Thycotic;
+using Daldevel.RemoteDesktopManager.Business.SecretServer;
+using Daldevel.RemoteDesktopManager.Common;
+using Daldevel.RemoteDesktopManager.Forms;
+using Daldevel.RemoteDesktopManager.Kernel;
+using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Properties;
+using Daldevel.Rpc;
+using Daldevel.Server.ApiWrapper;
+using Daldevel.Server.ApiWrapper.Models.Pam.Dto;
+using Daldevel.Server.Pam.Dto;
+using Daldevel.Utils;
+using KeeperSecurity.Authentication;
+using KeeperSecurity.Vault;
+using Microsoft.Azure.KeyVault;
+using Microsoft.Azure.KeyVault.Models;
+using OnePasswordManagement;
+using PassMan.Client.ServiceModels;
+using PasswordManagerAccess.Bitwarden.Ui;
+using PasswordManagerAccess.Dashlane;
+using PasswordManagerAccess.LastPass;
+using PasswordManagerAccess.OnePassword;
+using PasswordManagerAccess.TrueKey;
+using PasswordManagerAccess.ZohoVault;
+using Persistence.ApiWrapper;
+using RDPIPCProxies;
+using RemoteDesktopManager.AddOn;
+using Sessions;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Design;
+using System.Data;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+using DialogResult = System.Windows.Forms.DialogResult;
+using Image = Daldevel.Drawing.Image;
+using IUIService = Daldevel.RemoteDesktopManager.Managers.IUIService;
+using Key = Gdk.Key;
+using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
+using MessageBoxIcon = System.Windows.Forms.MessageBoxIcon;
+using UIResources = Daldevel.RemoteDesktopManager.Properties.UIResources;
+using Uri = System.Uri;
+
+namespace Daldevel.RemoteDesktopManager.Services
+{
+#pragma warning disable 618
+    /// <summary>
+    /// Adapter that implements IUIService on the GTK client. Most members forward to UIManager,
+    /// ActionManager or another manager; the rest build a Client.Windows dialog, run it modally,
+    /// copy the values they need into a small result object, and destroy the window before or as
+    /// they return.
+    /// </summary>
+    public class UIService : IUIService, IService
+    {
+        /// <summary>
+        /// Result of SelectCredentialType. When Canceled is true, CredentialType and
+        /// ConnectionSubType keep their default values.
+        /// </summary>
+        private class CredentialTypeResult : ICredentialTypeResult
+        {
+            public bool Canceled { get; set; }
+
+            public Daldevel.RemoteDesktopManager.CredentialResolverConnectionType CredentialType { get; set; }
+
+            public string ConnectionSubType { get; set; }
+        }
+
+        public bool AllPhasesInitialized => UIManager.AllPhasesInitialized;
+
+        /// <summary>
+        /// Reads the live modifier state from the default GDK keymap, so the value reflects the
+        /// Control key at the moment of the call, not the state when an event was queued.
+        /// </summary>
+        public bool ControlPressed => (Gdk.Keymap.Default.ModifierState & (uint)Gdk.ModifierType.ControlMask) != 0;
+
+        /// <summary>
+        /// This client exposes no tree view through this service, so the getter always returns
+        /// null. Callers must handle null.
+        /// </summary>
+        public Client.ITreeList CurrentTreeView
+        {
+            get { return null; }
+        }
+
+        public Daldevel.RemoteDesktopManager.Forms.IMainForm FrmMain
+        {
+            get
+            {
+                return UIManager.FrmMain;
+            }
+        }
+
+        /// <summary>
+        /// Always false in this implementation, whatever state UIManager is in.
+        /// </summary>
+        public bool Initialized
+        {
+            get { return false; }
+        }
+
+        public bool IsShowGroupDetails { get { return UIManager.IsShowGroupDetails; } }
+
+        public bool MainFormCreated { get; set; }
+
+        public bool MainFormReady { get; set; }
+
+        public bool MessageShown { get; set; }
+
+        public bool DisablePromptGoOffline
+        {
+            get { return UIManager.DisablePromptGoOffline; }
+            set { UIManager.DisablePromptGoOffline = value; }
+        }
+
+        public Theme Theme
+        {
+            get { return UIManager.Theme; }
+        }
+
+        public ViewMode ViewMode
+        {
+            get { return UIManager.ViewMode; }
+            set { UIManager.ViewMode = value; }
+        }
+
+        public DialogResult AddEntryAsChild(Business.Connection connection)
+        {
+            return UIManager.ShowAddEntryAsChild(connection);
+        }
+
+        public void CheckForUpdate()
+        {
+            ActionManager.CheckForUpdate();
+        }
+
+        public bool ConfigureDuo(TwoFactorInfo info, bool canConfigureLater, BaseConnectionDataSource dataSource, TwoFactorUsageMode twoFactorUsageMode, ISecurityManager manager, string userName)
+        {
+            return UIManager.ConfigureDuo(info, canConfigureLater, dataSource, twoFactorUsageMode, manager, userName);
+        }
+
+        public bool ConfigureDuoPreconfigured(TwoFactorInfo info, BaseConnectionDataSource dataSource, TwoFactorUsageMode twoFactorUsageMode, ISecurityManager manager)
+        {
+            return UIManager.ConfigureDuoPreconfigured(info, dataSource, twoFactorUsageMode, manager);
+        }
+
+        public bool ConfigureGoogleAuthenticator(TwoFactorInfo info, bool canConfigureLater)
+        {
+            return UIManager.ConfigureGoogleAuthenticator(info, canConfigureLater);
+        }
+
+        public bool ConfigureGoogleAuthenticatorPreconfigured(TwoFactorInfo userTwoFactorInfo, string accountName = null)
+        {
+            return UIManager.ConfigureGoogleAuthenticatorPreconfigured(userTwoFactorInfo, accountName);
+        }
+
+        public bool ConfigureYubikey(TwoFactorInfo info, bool canConfigureLater)
+        {
+            return UIManager.ConfigureYubikey(info, canConfigureLater);
+        }
+
+        public bool ConfigureYubikeyPreconfigured(TwoFactorInfo userTwoFactorInfo)
+        {
+            return UIManager.ConfigureYubikeyPreconfigured(userTwoFactorInfo);
+        }
+
+        public void DisableSetControlStates()
+        {
+            UIManager.DisableSetControlStates();
+        }
+
+        public void DoPromptRefreshAllVaults()
+        {
+            ActionManager.DoPromptRefreshAllVaults();
+        }
+
+        public void EditContactCredentials(CredentialInfo credentialInfo, bool isViewMode)
+        {
+            // The dialog is destroyed in finally, so the GTK window is released even when Run
+            // throws. The same Run and Destroy pattern appears throughout this class.
+            var window = new Client.Windows.ContactCredentialsWindow(credentialInfo, isViewMode);
+            try
+            {
+                window.Run();
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        /// <summary>
+        /// The argument is ignored and true is always passed on, so a call with false still enables
+        /// control-state updates.
+        /// </summary>
+        public void EnableSetControlStates(bool shouldSetControlStates = true)
+        {
+            UIManager.EnableSetControlStates(true);
+        }
+
+        /// <summary>
+        /// Only the excluded ports reach UIManager. The window argument is accepted for interface
+        /// compatibility and is not used.
+        /// </summary>
+        public int GeneratePort(int[] excludedPorts = null, Core.IWindow window = null)
+        {
+            return UIManager.GeneratePort(excludedPorts);
+        }
+
+        public string GetAccessDeniedMessage(CanSaveResult result, bool includeMissingGroups = true)
+        {
+            return UIManager.GetAccessDeniedMessage(result, includeMissingGroups);
+        }
+
+        public string GetDropboxAccessToken(string appKey)
+        {
+            return UIManager.ShowDropboxAuthenticator(appKey);
+        }
+
+        public void HideWaitProgress()
+        {
+            UIManager.HideWaitProgress();
+        }
+
+        public void Invoke(System.Action action)
+        {
+            Managers.ThreadManager.Invoke(action);
+        }
+
+        public void LockUI()
+        {
+            UIManager.FrmMain.Lock();
+        }
+
+        public bool PromptBeforeConnectionMessage(ConnectionEvents connectionEvents)
+        {
+            return UIManager.ShowBeforeConnectionPromptMessage(connectionEvents);
+        }
+
+        public AccessRequestEntity PromptTemporaryAccessRequestDialog(Guid connectionID, AccessRequestAction action)
+        {
+            var window = new Client.Windows.TemporaryAccess.TemporaryAccessRequestWindow(connectionID, action);
+            try
+            {
+                // Only an Ok response yields the request. Closing the window or any other response
+                // returns null.
+                return window.Run() == (int)Gtk.ResponseType.Ok ? window.Request : null;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public AccessRequestEntity PromptTemporaryAccessResponseDialog(AccessRequestEntity request, AccessRequestStatus action)
+        {
+            var window = new Client.Windows.TemporaryAccess.TemporaryAccessResponseWindow(request, action);
+            try
+            {
+                return window.Run() == (int)Gtk.ResponseType.Ok ? window.Request : null;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public void RefreshDataSources()
+        {
+            UIManager.FrmMain.RefreshDataSources();
+        }
+
+        public void RefreshView()
+        {
+            UIManager.RefreshView(true);
+        }
+
+        /// <summary>
+        /// Intentionally empty. There is nothing to reset on this client.
+        /// </summary>
+        public void ResetLabels()
+        {
+
+        }
+
+        public bool RestoreApplication(Forms.IMainForm mainForm, bool forceMaximize)
+        {
+            return UIManager.RestoreApplication(mainForm, forceMaximize);
+        }
+
+        public Business.Connection SelectCredential()
+        {
+            Business.Connection connection = null;
+
+            Client.Windows.Select.SelectCredentialWindow dlg = new Client.Windows.Select.SelectCredentialWindow(EngineCurrencyManager.CurrentUIEngine.CredentialsAndCredentialDataEntries, string.Empty, true, true, true);
+            try
+            {
+                // This dialog answers with Accept rather than Ok. Any other response, including
+                // closing the window, returns null before the finally block destroys the dialog.
+                if (dlg.Run() == (int)Gtk.ResponseType.Accept)
+                {
+                    connection = dlg.SelectedConnection;
+                }
+                else
+                {
+                    return null;
+                }
+            }
+            finally
+            {
+                dlg.Destroy();
+            }
+
+            return connection;
+        }
+
+        public ICredentialTypeResult SelectCredentialType()
+        {
+            var dlg = new Client.Windows.AddConnectionWindow() { AddConnectionType = AddConnectionType.Credential };
+            try
+            {
+                // Any response other than Accept, including closing the window, is treated as a
+                // cancel.
+                if (dlg.Run() != (int)Gtk.ResponseType.Accept)
+                {
+                    return new CredentialTypeResult()
+                    {
+                        Canceled = true
+                    };
+                }
+
+                // The credential type and subtype are read from SelectedConnection before Destroy
+                // runs in finally, while the dialog's state is still available.
+                return new CredentialTypeResult()
+                {
+                    Canceled = false,
+                    CredentialType = dlg.SelectedConnection.Credentials.CredentialType,
+                    ConnectionSubType = dlg.SelectedConnection.Credentials.ConnectionSubType
+                };
+            }
+            finally
+            {
+                dlg.Destroy();
+            }
+        }
+
+        public PasswordManagerAccess.Dashlane.Account SelectDashlaneEntry(PasswordManagerAccess.Dashlane.Vault vault)
+        {
+            var window = new Client.Windows.Select.SelectDashlaneEntryWindow(vault);
+            try
+            {
+                return window.Run() == (int)Gtk.ResponseType.Ok ? window.SelectedAccount : null;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public MfaMethod SelectBitwardenMfaMethod(MfaMethod[] availableMethods)
+        {
+            var window = new Client.Windows.BitwardenChooseTwoFactorMethodWindow(availableMethods);
+            try
+            {
+                // On cancel this returns default(MfaMethod), the enum's zero value. Callers cannot
+                // tell a cancel apart from a real choice that has that value.
+                return window.Run() == (int)Gtk.ResponseType.Ok ? window.CurrentMethod : default(MfaMethod);
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public DialogResult ShowCancellableWaitProgress(string message, Action action, Action cancelAction)
+        {
+            return UIManager.ShowCancellableWaitProgress(message, action, cancelAction);
+        }
+
+        public IGoogleDriveAuthenticationResult ShowGoogleDriveAuthentication()
+        {
+            var window = new Client.Windows.WaitingForGoogleDriveWindow();
+            try
+            {
+                // The response code is ignored. Success and the token come only from the window's
+                // own result tuple, so a closed window reports whatever that tuple holds.
+                window.Run();
+                return new GoogleDriveAuthenticationResult()
+                {
+                    RefreshToken = window.GoogleDriveAuthenticationResult.Item1,
+                    Success = window.GoogleDriveAuthenticationResult.Item2
+                };
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public bool ShowOnePasswordMyAccountSettings()
+        {
+            return UIManager.ShowOnePasswordMyAccountSettings();
+        }
+
+        public bool ShowKeeperMyAccountSettings()
+        {
+            var window = new Client.Windows.MyAccountSettings.KeeperMyAccountSettingsWindow();
+            try
+            {
+                return window.Run() == (int)Gtk.ResponseType.Ok;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public string SelectHost(Core.IWindow window = null)
+        {
+            return UIManager.SelectHost(window);
+        }
+
+        /// <summary>
+        /// This client offers no URL picker and always returns an empty string, whatever URLs are
+        /// passed in.
+        /// </summary>
+        public string SelectDaldevelHubBusinessUrl(string[] urls)
+        {
+            return String.Empty;
+        }
+
+        public void SelectImportSessionList(Business.Connection[] connections, CsvPasswordImporter importer = null)
+        {
+            SessionMenuManager.SelectImportSessionList(connections, importer);
+        }
+
+        public ISelectPasswordSafeEntryResult SelectPasswordSafeEntry(CredentialsConnection credentialsConnection)
+        {
+            // Not wrapped in try/finally, so the window is destroyed only on the two paths below.
+            // An exception from Run would leave it undestroyed.
+            var psWindow = new Client.Windows.Select.SelectPasswordSafeEntryWindow(credentialsConnection.PasswordSafeDatabase);
+            if (psWindow.Run() != (int)Gtk.ResponseType.Ok)
+            {
+                psWindow.Destroy();
+                return new SelectPasswordSafeEntryResult()
+                {
+                    Canceled = true,
+                    CredentialDynamicParameter = new Business.CredentialDynamicParameterBrowseResult(false)
+                };
+            }
+
+            // The reader, UUID and name are copied out before Destroy so they stay usable after
+            // the window is gone. The password and user name are read through the reader only
+            // after the window is destroyed.
+            var passwordSafeReader = psWindow.PasswordSafeReader;
+            var passwordSafeUuid = psWindow.PasswordSafeUuid;
+            var passwordSafeName = psWindow.PasswordSafeName;
+
+            psWindow.Destroy();
+
+            return new SelectPasswordSafeEntryResult()
+            {
+                Canceled = false,
+                Password = passwordSafeReader.GetPassword(passwordSafeUuid),
+                Username = passwordSafeReader.GetUserName(passwordSafeUuid),
+                CredentialDynamicParameter = new CredentialDynamicParameterBrowseResult(true, passwordSafeUuid, passwordSafeName)
+            };
+        }
+
+        public bool ShowAzureKeyVaultMyAccountSettings()
+        {
+            var window = new Client.Windows.MyAccountSettings.AzureKeyVaultMyAccountSettingsWindow();
+            try
+            {
+                return window.Run() == (int)Gtk.ResponseType.Ok;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public bool ShowBitwardenMyAccountSettings()
+        {
+            return UIManager.ShowBitwardenMyAccountSettings();
+        }
+
+        public (bool Canceled, BackupCleanUpOptions Result) ShowSelectBackupCleanUpOption()
+        {
+            // The dialog is used as a button chooser. Its Yes button is labelled Reset and its No
+            // button is labelled Delete, so the mapping below follows those labels, not the
+            // response names.
+            using (var window = new Client.Windows.YesNoCancelMessageDialog(ImageResources.RibbonRDMOBackupExecuteLarge, UIResources.lblBackupHistoryEncryption, LocalizationManager.GetEnumText(BackupCleanUpOptions.Reset), LocalizationManager.GetEnumText(BackupCleanUpOptions.Delete), UIResources.butCancel))
+            {
+                var result = (Gtk.ResponseType)window.Run();
+                // Destroy is called explicitly before the using block disposes the window, so the
+                // window is closed before the result is interpreted.
+                window.Destroy();
+
+                if (result == Gtk.ResponseType.No)
+                {
+                    return (false, BackupCleanUpOptions.Delete);
+                }
+                else if (result == Gtk.ResponseType.Yes)
+                {
+                    return (false, BackupCleanUpOptions.Reset);
+                }
+
+                // Cancel or closing the window returns Canceled true. The Reset value paired with
+                // it is only a placeholder and must not be acted on.
+                return (true, BackupCleanUpOptions.Reset);
+            }
+        }
+
+        public ISelectBitwardenPasswordEntryResult ShowSelectBitwardenEntry()
+        {
+            var window = new Client.Windows.Select.SelectBitwardenEntryWindow();
+            try
+            {
+                return window.Run() == (int)Gtk.ResponseType.Ok ? new SelectedBitWardenEntry() { SelectedAccount = window.SelectedAccount, Canceled = false } : new SelectedBitWardenEntry() { SelectedAccount = null, Canceled = true };
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public bool ShowKasperskyMyAccountSettings()
+        {
+            return UIManager.ShowKasperskyMyAccountSettings();
+        }
+
+        public DialogResult ShowCompareView(string html)
+        {
+            var window = new Client.Windows.CompareWindow(html);
+            try
+            {
+                return window.Run() == (int)Gtk.ResponseType.Ok ? DialogResult.OK : DialogResult.Cancel;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public bool ShowConfirmationMessage(string message, bool defaultYesButton = false, MessageBoxIcon messageBoxIcon = MessageBoxIcon.Question)
+        {
+            return UIManager.ShowConfirmationMessage(message, defaultYesButton, messageBoxIcon);
+        }
+
+        public bool ShowConnectionAlreadyOpenedConfirmation(Business.Connection connection, string userName, string databaseUsername, string connectionUser, string computerName, string openedSince, string comment, string session)
+        {
+            return UIManager.ShowConnectionAlreadyOpenedConfirmation(connection, userName, databaseUsername, connectionUser, computerName, openedSince, comment, session);
+        }
+
+        public IConnectionEditorResult ShowConnectionEditor(IConnectionEditorParameters connectionEditorParameters)
+        {
+            // Only the concrete ConnectionEditorParameters type can be edited. Any other
+            // implementation, or null, reports Edited false without showing anything.
+            if (!(connectionEditorParameters is ConnectionEditorParameters parameters))
+            {
+                return new ConnectionEditorResult() { Edited = false };
+            }
+
+            var result = ActionManager.ShowConnectionEditor(parameters);
+
+            // Any result from the editor other than OK counts as not edited.
+            return new ConnectionEditorResult()
+            {
+                Edited = result == DialogResult.OK
+            };
+        }
+
+        public (string Comment, string TicketNumber) ShowConnectionLogCloseConnectionCommentView(string connectionName, DateTime startDate, string logTicketNumber, bool commentIsRequired, bool ticketNumberIsRequired)
+        {
+            return UIManager.ShowConnectionLogCloseConnectionCommentView(connectionName, startDate, logTicketNumber, commentIsRequired, ticketNumberIsRequired);
+        }
+
+        public void ShowConnectionLogClosePrompt(ConnectionLogEntity connectionLog)
+        {
+            UIManager.ShowConnectionLogClosePrompt(connectionLog);
+        }
+
+        public void ShowConnectionLogEntryView(ConnectionLogEntity connectionLogRow)
+        {
+            var window = new Client.Windows.ConnectionLogEntryWindow(connectionLogRow);
+            try
+            {
+                window.Run();
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public ILogOpenConnectionComment ShowConnectionLogOpenConnectionCommentView(string connectionName, bool commentIsRequired, bool ticketNumberIsRequired, bool isOpenCredentialComment = false)
+        {
+            return UIManager.ShowConnectionLogOpenConnectionCommentView(connectionName, commentIsRequired, ticketNumberIsRequired, isOpenCredentialComment);
+        }
+
+        public void ShowConnectionLogOpenPrompt(ConnectionLogEntity connectionLog)
+        {
+            UIManager.ShowConnectionLogOpenPrompt(connectionLog);
+        }
+
+        public bool ShowCyberArkAimMyAccountSettings()
+        {
+            var window = new Client.Windows.MyAccountSettings.CyberArkAimMyAccountSettingsWindow();
+            try
+            {
+                return window.Run() == (int)Gtk.ResponseType.Ok;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public bool ShowCyberArkMyAccountSettings()
+        {
+            var window = new Client.Windows.MyAccountSettings.CyberArkMyAccountSettingsWindow();
+            try
+            {
+                return window.Run() == (int)Gtk.ResponseType.Ok;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public IDashlaneLoginResult ShowDashlaneTwoFactorLogin(DashlanePasscodeType passcodeType)
+        {
+            var window = new Client.Windows.Login.DashlaneValidationCodeWindow(passcodeType);
+            try
+            {
+                var result = (Gtk.ResponseType)window.Run();
+
+                // Ok returns the token and the remember flag. Reject means the user asked to
+                // retry, and every other response counts as a cancel.
+                if (result == Gtk.ResponseType.Ok)
+                {
+                    return new DashlaneLoginResult()
+                    {
+                        Result = window.Token,
+                        Remember = window.RememberMe
+                    };
+                }
+                else if (result == Gtk.ResponseType.Reject)
+                {
+                    return new DashlaneLoginResult()
+                    {
+                        Retry = true
+                    };
+                }
+
+                return new DashlaneLoginResult()
+                {
+                    Canceled = true
+                };
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public bool ShowDashlaneMyAccountSettings()
+        {
+            var window = new Client.Windows.MyAccountSettings.DashlaneMyAccountSettingsWindow();
+            try
+            {
+                return window.Run() == (int)Gtk.ResponseType.Ok;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public void ShowDiagnoseMCDFOfflineCache(BaseConnectionDataSource dataSource)
+        {
+            // No try/finally here, so the window is destroyed only if Run returns normally.
+            var window = new Client.Windows.DiagnoseMCDFOfflineCacheWindow() { DataSource = dataSource };
+            window.Run();
+            window.Destroy();
+        }
+
+        public void ShowDiagnoseSQLiteOfflineCache(BaseConnectionDataSource dataSource, bool cache)
+        {
+            var window = new Client.Windows.DiagnoseSQLiteOfflineCacheWindow() { DataSource = dataSource, Cache = cache };
+            window.Run();
+            window.Destroy();
+        }
+
+        public DialogResult ShowWaitingForDropBox()
+        {
+            var window = new Client.Windows.WaitingForDropboxWindow();
+            try
+            {
+                return window.Run() == (int)Gtk.ResponseType.Ok ? DialogResult.OK : DialogResult.Cancel;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public DialogResult ShowWaitingForLucid()
+        {
+            var window = new Client.Windows.WaitingForLucidWindow();
+            try
+            {
+                return window.Run() == (int)Gtk.ResponseType.Ok ? DialogResult.OK : DialogResult.Cancel;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public bool ShowDPSMyAccountSettings()
+        {
+            var window = new Client.Windows.MyAccountSettings.DPSMyAccountSettingsWindow();
+            try
+            {
+                return window.Run() == (int)Gtk.ResponseType.Ok;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public DuplicateAction ShowDuplicateActionMessage(string message, bool addAllOptions)
+        {
+            // The order of this list fixes both the button order and the index mapping.
+            // ShowActionsMessage returns the index of the clicked button, and that index is looked
+            // up in this same list.
+            var options = new List<Tuple<string, DuplicateAction>>();
+            options.Add(new Tuple<string, DuplicateAction>(UIResources.butCancel, DuplicateAction.Cancel));
+            options.Add(new Tuple<string, DuplicateAction>(UIResources.butIgnore, DuplicateAction.Ignore));
+            options.Add(new Tuple<string, DuplicateAction>(UIResources.butAdd, DuplicateAction.Add));
+
+            // With addAllOptions the buttons are: Cancel 0, Ignore 1, Add 2, AddAll 3, Overwrite
+            // 4, OverwriteAll 5. Without it they are: Cancel 0, Ignore 1, Add 2, Overwrite 3. The
+            // index of Overwrite moves, so positions must never be hard-coded.
+            if (addAllOptions)
+            {
+                options.Add(new Tuple<string, DuplicateAction>(UIResources.butAddAll, DuplicateAction.AddAll));
+            }
+
+            options.Add(new Tuple<string, DuplicateAction>(UIResources.butOverwrite, DuplicateAction.Overwrite));
+
+            if (addAllOptions)
+            {
+                options.Add(new Tuple<string, DuplicateAction>(UIResources.butOverwriteAll, DuplicateAction.OverwriteAll));
+            }
+
+            int index = UIManager.ShowActionsMessage(ImageResources.RibbonInformationLarge, message, options.Select(option => option.Item1).ToArray());
+
+            // If ShowActionsMessage returns an index outside the list, this indexer throws.
+            return options[index].Item2;
+        }
+
+        public IConnectionLogResult ShowEditConnectionLogNote(ConnectionLogEntity connectionLog)
+        {
+            // A null log counts as a cancel, so no dialog is shown.
+            if (connectionLog == null)
+            {
+                return new ConnectionLogResult()
+                {
+                    Canceled = true
+                };
+            }
+
+            var dialog = new Client.Windows.ConnectionLogNoteWindow(false);
+            // The dialog starts with the existing comment, so Ok returns the edited text and not
+            // only what was typed.
+            dialog.Message = connectionLog.Comment;
+
+            try
+            {
+                if (dialog.Run() == (int)Gtk.ResponseType.Ok)
+                {
+                    return new ConnectionLogResult()
+                    {
+                        Canceled = false,
+                        Message = dialog.Message
+                    };
+                }
+
+                return new ConnectionLogResult()
+                {
+                    Canceled = true
+                };
+            }
+            finally
+            {
+                dialog.Destroy();
+            }
+        }
+
+        public IConnectionLogResult ShowEditConnectionLogOpenConnectionComment(ConnectionLogEntity connectionLog)
+        {
+            return UIManager.ShowEditConnectionLogOpenConnectionComment(connectionLog);
+        }
+
+        public bool ShowErrorDetailMessage(Exception exception)
+        {
+            return UIManager.ShowErrorDetailMessage(exception);
+        }
+
+        /// <summary>
+        /// The direct flag is ignored by every ShowErrorMessage overload in this class.
+        /// </summary>
+        public bool ShowErrorMessage(string message, string informativeText, bool direct = false)
+        {
+            return UIManager.ShowErrorMessage(message, informativeText);
+        }
+
+        public bool ShowErrorMessage(string message, bool direct = false)
+        {
+            return UIManager.ShowErrorMessage(message);
+        }
+
+        public bool ShowErrorMessage(string message, Core.IWindow inWindow, bool direct = false)
+        {
+            // There is no informative text here, so null is passed to select the overload that
+            // takes a parent window.
+            return UIManager.ShowErrorMessage(message, null, inWindow);
+        }
+
+        public bool ShowErrorMessage(string message, string informativeText, Core.IWindow inWindow, bool direct = false)
+        {
+            return UIManager.ShowErrorMessage(message, informativeText, inWindow);
+        }
+
+        public bool ShowExpiredSubscriptionMessage()
+        {
+            return UIManager.ShowExpiredSubscriptionMessage();
+        }
+
+        public bool ShowFeatureNotSupported()
+        {
+            return UIManager.ShowFeatureNotSupported();
+        }
+
+        public bool ShowFeatureNotSupported(string message)
+        {
+            return UIManager.ShowFeatureNotSupported(message);
+        }
+
+        /// <summary>
+        /// downloadPreviousVersion is ignored, and this overload behaves like the message-only
+        /// overload.
+        /// </summary>
+        public bool ShowFeatureNotSupported(string message, bool downloadPreviousVersion)
+        {
+            return UIManager.ShowFeatureNotSupported(message);
+        }
+
+        public FileExistsResult ShowFileExists(string filename, params FileExistsResult[] exclude)
+        {
+            return UIManager.ShowFileExists(filename, exclude);
+        }
+
+        public bool ShowFreeRegistration()
+        {
+            return UIManager.ShowFreeRegistration();
+        }
+
+        public ISharePasswordResult ShowGoogleAuthenticatorLogin(string account)
+        {
+            return UIManager.ShowGoogleAuthenticatorLogin(account);
+        }
+
+        public IHubOfflinePasswordResult ShowHubOfflinePassword(EncryptionContext lucidEncryptionContext)
+        {
+            return UIManager.ShowHubOfflinePassword(lucidEncryptionContext);
+        }
+
+        public IPasscodeResult ShowPasswordManagementTwoFactorLogin(PasswordManagerAccessTwoFactorMode? mode, bool rememberMeVisible = true)
+        {
+            var window = new Client.Windows.PasswordManagementTwoFactorLoginWindow(mode, rememberMeVisible);
+            try
+            {
+                // Only an explicit Cancel aborts. Any other response, including closing the
+                // window, is read as a submission, and the current code and remember flag are
+                // returned.
+                if (window.Run() == (int)Gtk.ResponseType.Cancel)
+                {
+                    return new PasscodeResult()
+                    {
+                        Canceled = true
+                    };
+                }
+
+                return new PasscodeResult()
+                {
+                    Canceled = false,
+                    Result = window.ValidationCode,
+                    Remember = window.RememberDevice
+                };
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public string ShowLoginPassword(string title = null, Core.Graphics.IImage icon = null, string passwordLabel = null)
+        {
+            return UIManager.ShowLoginPassword(title, icon, passwordLabel);
+        }
+
+        public ILogOpenConnectionComment ShowLogOpenConnectionComment(string connectionName, bool isRequired, bool isRequiredTicket, bool isOpenCredentialComment = false)
+        {
+            return UIManager.ShowLogOpenConnectionComment(connectionName, isRequired, isRequiredTicket, isOpenCredentialComment);
+        }
+
+        public void ShowMessage(string message)
+        {
+            UIManager.ShowMessage(message);
+        }
+
+        public IMySQLLoginResult ShowMySQLLogin(string userName, bool userNameEditable, string database, bool isOfflinePrompt = false)
+        {
+            return UIManager.ShowMySQLLogin(userName, userNameEditable, database, isOfflinePrompt);
+        }
+
+        public DialogResult ShowOKCancelWarningMessage(string message)
+        {
+            return UIManager.ShowOkCancelWarningMessage(message);
+        }
+
+        public ISharePasswordResult ShowOnePasswordLogin(string database)
+        {
+            return UIManager.ShowOnePasswordLogin(database);
+        }
+
+        public void ShowOpenPanel(string[] extensions, bool mutipleSelection, Action<string[]> action, bool asynchronous = true, bool resolveAliases = true)
+        {
+            // Only the extensions, the multiple-selection flag and the callback are forwarded.
+            // asynchronous and resolveAliases are ignored.
+            UIManager.ShowOpenPanel(extensions, mutipleSelection, action);
+        }
+
+        public string ShowPassPortalOrganizationPassphrase()
+        {
+            var Window = new Client.Windows.PassPortalOrganizationPassphraseWindow();
+            // On cancel this returns an empty string, not null, so callers cannot tell a cancel
+            // from an empty passphrase.
+            if (Window.Run() != (int)Gtk.ResponseType.Ok)
+            {
+                Window.Destroy();
+                return string.Empty;
+            }
+
+            var passphrase = Window.Passphrase;
+
+            Window.Destroy();
+
+            return passphrase;
+        }
+
+        public bool ShowPleasantPasswordServerMyAccountSettings(CredentialsConnection connection)
+        {
+            var window = new Client.Windows.MyAccountSettings.PleasantPasswordServerMyAccountSettingsWindow(connection);
+            // The response is stored before Destroy because the window must not be used after it
+            // is destroyed.
+            int result = window.Run();
+            window.Destroy();
+            return result == (int)Gtk.ResponseType.Ok;
+        }
+
+        public PMProToken ShowPMProAccountEditor(PMProToken[] tokens, PMProToken currentToken, bool isNew, bool tokenOnly = false)
+        {
+            Client.Windows.PMPro.PMProAccountEditorWindow window = new Client.Windows.PMPro.PMProAccountEditorWindow(tokens, currentToken, isNew, tokenOnly);
+            try
+            {
+                return window.Run() == (int)Gtk.ResponseType.Ok ? window.PMProToken : null;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public EmailInfo ShowRDMOSendDBSchemaMessageView(EmailInfo emailInfo, string body = null, Core.IWindow window = null)
+        {
+            return UIManager.ShowRDMOSendDBSchemaMessageView(emailInfo, body, window);
+        }
+
+        public ISupportMessageResult ShowRDMOSendSupportMessageView(EmailInfo emailInfo, bool includeInfo, Core.IWindow window = null)
+        {
+            var rdmoSendSupportMessageView = new Client.Windows.RDMO.RDMOSendSupportMessageWindow();
+            try
+            {
+                // IncludeInfo is set before LoadInControls so the controls are filled in with that
+                // option already in place.
+                rdmoSendSupportMessageView.IncludeInfo = includeInfo;
+                rdmoSendSupportMessageView.LoadInControls(emailInfo);
+
+                if (rdmoSendSupportMessageView.Run() != (int)Gtk.ResponseType.Ok)
+                {
+                    return new SupportMessageResult()
+                    {
+                        Canceled = true
+                    };
+                }
+
+                // SaveFromControls and the flags are read inside the try block, before finally
+                // destroys the view.
+                return new SupportMessageResult()
+                {
+                    Canceled = false,
+                    EmailInfo = rdmoSendSupportMessageView.SaveFromControls(),
+                    SendDataSourceInfo = rdmoSendSupportMessageView.SendDataSourceInfo,
+                    SendDiagnostic = rdmoSendSupportMessageView.SendDiagnostic
+                };
+            }
+            finally
+            {
+                rdmoSendSupportMessageView.Destroy();
+            }
+        }
+
+        private class SupportMessageResult : ISupportMessageResult
+        {
+            public bool Canceled { get; set; }
+
+            public EmailInfo EmailInfo { get; set; }
+
+            public bool SendDataSourceInfo { get; set; }
+
+            public bool SendDiagnostic { get; set; }
+        }
+
+        public IRDMSLoginResult ShowRDMSLogin(string userName, string password, bool canChangeUserName = true, bool offlinePromptMode = false, bool showGoOffline = false, bool unlockMode = false)
+        {
+            return UIManager.ShowRDMSLogin(userName, password, canChangeUserName, offlinePromptMode, showGoOffline, unlockMode);
+        }
+
+        public IRDMS2FLoginResult ShowRDMSTwoFactorLogin(TwoFactorInfo twoFactorInfo, bool showGoOffline, bool isTwoFactor, bool firstAttempt)
+        {
+            // ShowGoOffline is always forced to false, so the showGoOffline argument has no
+            // effect. The window is not wrapped in try/finally, and none of the paths below
+            // destroys it.
+            var window = new Client.Windows.RDMS.RDMS2FAWindow(twoFactorInfo, firstAttempt) { ShowGoOffline = false, IsTwoFactor = isTwoFactor };
+
+            var result = (Gtk.ResponseType)window.Run();
+            if (result == Gtk.ResponseType.Ok)
+            {
+                return new RDMS2FLoginResult()
+                {
+                    Canceled = false,
+                    GoOffline = window.GoOffline,
+                    IsTwoFactor = window.IsTwoFactor,
+                    ValidationCode = window.ValidationCode
+                };
+            }
+            else if (result == Gtk.ResponseType.Reject)
+            {
+                // Reject is a cancel that still reports the window's GoOffline and IsTwoFactor
+                // values. Every other response is a plain cancel with GoOffline false.
+                return new RDMS2FLoginResult()
+                {
+                    Canceled = true,
+                    GoOffline = window.GoOffline,
+                    IsTwoFactor = window.IsTwoFactor
+                };
+            }
+
+            return new RDMS2FLoginResult()
+            {
+                Canceled = true,
+                GoOffline = false
+            };
+        }
+
+        public bool ShowRegistrationOption(out bool hasChanges)
+        {
+            return UIManager.ShowRegistrationOption(out hasChanges);
+        }
+
+        public void ShowSavePanel(string[] extensions, string defaultFileName, bool allowOtherExtensions, bool canCreateDirectories, Action<string> fileSelected, bool asynchronous = true)
+        {
+            // Only the extensions, the default file name and the callback are forwarded. The other
+            // options are ignored on this client.
+            UIManager.ShowSavePanel(extensions, defaultFileName, fileSelected);
+        }
+
+        public SecretServerCredential ShowSecretServerPasswordView(string organization, string domain, string username, bool useRadius)
+        {
+            Client.Windows.SecretServerPasswordWindow window = new Client.Windows.SecretServerPasswordWindow(organization, domain, username, useRadius);
+            SecretServerCredential credential = window.Run() == (int)Gtk.ResponseType.Ok ? window.Credential : null;
+            window.Destroy();
+            return credential;
+        }
+
+        public Business.Connection ShowSelectCredentialsFromList(Business.Connection[] credentials, string groupName, bool promptFromPrivateVault, bool isPrivateVaultSearch)
+        {
+            return UIManager.ShowSelectCredentialsFromList(credentials, groupName, promptFromPrivateVault, isPrivateVaultSearch);
+        }
+
+        public CyberArkAccountV10 ShowSelectCyberArkAccount(CyberArkSafe[] safes, string url, string virtualAppName, string token)
+        {
+            Client.Windows.Select.SelectCyberArkAccountWindow window = new Client.Windows.Select.SelectCyberArkAccountWindow(safes, url, virtualAppName, token);
+            try
+            {
+                return window.Run() == (int)Gtk.ResponseType.Ok ? window.SelectedAccount : null;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public Business.Connection ShowSelectEntry(Business.Connection[] connections, bool disableLoadSubConnectionInTreeView = false)
+        {
+            // disableLoadSubConnectionInTreeView is not forwarded to UIManager.
+            return UIManager.ShowSelectEntry(connections);
+        }
+
+        /// <summary>
+        /// Same as the overload below with no parent window. That overload ignores the window
+        /// argument anyway.
+        /// </summary>
+        public void ShowSelectExportMode(bool isXml, string fileName, Action<IExportModeResult> processResult)
+        {
+            ShowSelectExportMode(isXml, fileName, processResult, null);
+        }
+
+        public void ShowSelectExportMode(bool isXml, string fileName, Action<IExportModeResult> processResult, Core.IWindow window)
+        {
+            // The result is always delivered through processResult, including on cancel, and never
+            // through a return value. Callers must do their work inside the callback.
+            var exportModeForm = new Client.Windows.SelectExportModeWindow();
+            try
+            {
+                if (exportModeForm.Run() != (int)Gtk.ResponseType.Ok)
+                {
+                    processResult(new ExportModeResult() { Canceled = true });
+                    return;
+                }
+
+                // The first extension in this array is the fallback added to a file name that
+                // matches none of the extensions, so its order matters.
+                string[] validExtensions = isXml ? FilterConsts.XML_CONNECTION_FILTER : ApplicationManager.Descriptor.DefaultFilter;
+
+                // The file dialog is parented to the modal window that is current at this point,
+                // which keeps it above the export mode window that is still open.
+                var dlg = new Gtk.FileChooserDialog(string.Empty, UIManager.GetCurrentModalWindow(), Gtk.FileChooserAction.Save, UIResources.lblCancel, Gtk.ResponseType.Cancel, UIResources.lblSave, Gtk.ResponseType.Accept);
+                dlg.Filter = new Gtk.FileFilter();
+                dlg.CurrentName = fileName;
+                // Always starts in the user's profile folder, whatever folder fileName might point
+                // to.
+                dlg.SetCurrentFolder(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
+
+                Array.ForEach(validExtensions, ext =>
+                {
+                    dlg.Filter.AddPattern("*." + ext);
+                });
+
+                // On cancel the file dialog is destroyed here, and finally destroys the export
+                // window.
+                if (dlg.Run() != (int)Gtk.ResponseType.Accept)
+                {
+                    processResult(new ExportModeResult() { Canceled = true });
+                    dlg.Destroy();
+                    return;
+                }
+
+                var validFile = false;
+                foreach (var ext in validExtensions)
+                {
+                    // This is a plain suffix check with no dot, so a name ending in the extension
+                    // letters after some other character is also accepted. For example,
+                    // "backupxml" would pass for "xml".
+                    if (dlg.Filename.EndsWith(ext, StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        validFile = true;
+                        break;
+                    }
+                }
+
+                // For example, "export.txt" with a first extension of "rdm" becomes "export.rdm",
+                // and "export" becomes "export.rdm". Path.ChangeExtension adds the dot.
+                var filenameWithRightExtension = validFile ? dlg.Filename : Path.ChangeExtension(dlg.Filename, validExtensions[0]);
+
+                // The dialog is destroyed before the callback runs, so a slow callback does not
+                // keep the file chooser on screen.
+                dlg.Destroy();
+
+                processResult(new ExportModeResult()
+                {
+                    Canceled = false,
+                    FileName = filenameWithRightExtension,
+                    IncludeCredentials = exportModeForm.IncludeCredentials,
+                    MasterKey = exportModeForm.MasterKey
+                });
+            }
+            finally
+            {
+                exportModeForm.Destroy();
+            }
+        }
+
+        private class ExportModeResult : IExportModeResult
+        {
+            public bool Canceled { get; set; }
+
+            public string FileName { get; set; }
+
+            public bool IncludeCredentials { get; set; }
+
+            public string MasterKey { get; set; }
+        }
+
+        public string ShowSelectFromAlternateHostList(string[] alternateHosts)
+        {
+            return UIManager.ShowSelectFromAlternateHostList(alternateHosts);
+        }
+
+        public ISelectAzureKeyVaultResult ShowSelectAzureKeyVaultEntry(string url, string clientID, string clientSecret)
+        {
+            var window = new Client.Windows.Select.SelectAzureKeyVaultEntryWindow(url, clientID, clientSecret);
+            try
+            {
+                if (window.Run() != (int)Gtk.ResponseType.Ok)
+                {
+                    return new SelectedAzureKeyVaultEntry()
+                    {
+                        Canceled = true
+                    };
+                }
+
+                return new SelectedAzureKeyVaultEntry()
+                {
+                    Canceled = false,
+                    SelectedItem = window.SelectedItem,
+                    Client = window.Client
+                };
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        private class SelectedAzureKeyVaultEntry : ISelectAzureKeyVaultResult
+        {
+            public bool Canceled { get; set; }
+
+            public SecretItem SelectedItem { get; set; }
+
+            public KeyVaultClient Client { get; set; }
+        }
+
+        public ISelectLastPassResult ShowSelectLastPassEntry(IEnumerable<PasswordManagerAccess.LastPass.Account> accountList, string accountName)
+        {
+            var window = new Client.Windows.Select.SelectLastPassEntryWindow(accountList, accountName);
+            // This window has no try/finally. Each return path destroys it explicitly.
+            if (window.Run() != (int)Gtk.ResponseType.Ok)
+            {
+                window.Destroy();
+                return new SelectLastPassResult()
+                {
+                    Canceled = true
+                };
+            }
+
+            // The selected account is copied before Destroy. If the dialog returns Ok with no
+            // selection, reading Name below throws.
+            var account = window.SelectedAccount;
+
+            window.Destroy();
+
+            return new SelectLastPassResult()
+            {
+                Canceled = false,
+                Name = account.Name,
+                UuId = account.Id
+            };
+        }
+
+        public ISelectLastPassResult ShowSelectLastPassEntry(CredentialsConnection credentialsConnection)
+        {
+            var window = new Client.Windows.Select.SelectLastPassEntryWindow(credentialsConnection);
+            if (window.Run() != (int)Gtk.ResponseType.Ok)
+            {
+                window.Destroy();
+                return new SelectLastPassResult()
+                {
+                    Canceled = true
+                };
+            }
+
+            var account = window.SelectedAccount;
+
+            window.Destroy();
+
+            return new SelectLastPassResult()
+            {
+                Canceled = false,
+                Name = account.Name,
+                UuId = account.Id
+            };
+        }
+
+        public ISelectOnePasswordWebEntryResult ShowSelectOnePasswordWebEntry(VaultInfo[] vaults, PasswordManagerAccess.OnePassword.Session session)
+        {
+            var passWordWindow = new Client.Windows.Select.SelectOnePasswordWebEntryWindow(vaults, session);
+            try
+            {
+                // This cancel path calls Destroy, and finally calls it again, so the window is
+                // destroyed twice on cancel.
+                if (passWordWindow.Run() != (int)Gtk.ResponseType.Ok)
+                {
+                    passWordWindow.Destroy();
+                    return new SelectOnePasswordWebEntryResult()
+                    {
+                        Canceled = true
+                    };
+                }
+
+                return new SelectOnePasswordWebEntryResult()
+                {
+                    Canceled = false,
+                    Account = passWordWindow.SelectedAccount,
+                    VaultID = passWordWindow.SelectedVaultID
+                };
+            }
+            finally
+            {
+                passWordWindow.Destroy();
+            }
+        }
+
+        private class SelectOnePasswordWebEntryResult : ISelectOnePasswordWebEntryResult
+        {
+            public PasswordManagerAccess.OnePassword.Account Account { get; set; }
+
+            public string VaultID { get; set; }
+
+            public bool Canceled { get; set; }
+        }
+
+        public ISelectPassPortalEntryResult ShowSelectPassPortalEntry(string url, string username, string password, string passphrase, PassPortalRequestUserResult requestUserResult)
+        {
+            var passWordWindow = new Client.Windows.Select.SelectPassPortalPasswordEntryWindow(url, username, password, passphrase, requestUserResult);
+            if (passWordWindow.Run() != (int)Gtk.ResponseType.Ok)
+            {
+                passWordWindow.Destroy();
+                return new SelectPassPortalEntryResult()
+                {
+                    Canceled = true
+                };
+            }
+
+            // The selected password is copied before Destroy, and its fields are then read from
+            // the copy.
+            var selectedPassword = passWordWindow.SelectedPassword;
+
+            passWordWindow.Destroy();
+
+            return new SelectPassPortalEntryResult()
+            {
+                Canceled = false,
+                ID = selectedPassword.Id,
+                Username = selectedPassword.Username,
+                Description = selectedPassword.Description,
+                ClientID = selectedPassword.ClientId,
+                ClientName = selectedPassword.ClientName,
+                CredentialName = selectedPassword.CredentialName
+            };
+        }
+
+        private class SelectPassPortalEntryResult : ISelectPassPortalEntryResult
+        {
+            public bool Canceled { get; set; }
+
+            public string ClientID { get; set; }
+
+            public string ClientName { get; set; }
+
+            public string CredentialName { get; set; }
+
+            public string Description { get; set; }
+
+            public string ID { get; set; }
+
+            public string Username { get; set; }
+        }
+
+        public ISelectPasswordListEntryResult ShowSelectPasswordListEntry(IEnumerable<PasswordListItem> passwords, Business.Connection owner)
+        {
+            return UIManager.ShowSelectPasswordListEntry(passwords, owner);
+        }
+
+        public ISelectPleasantPasswordServerEntry ShowSelectPleasantPasswordServerEntry(CredentialsConnection connection)
+        {
+            var window = new Client.Windows.Select.SelectPleasantPasswordServerEntryWindow(connection);
+            if (window.Run() != (int)Gtk.ResponseType.Ok)
+            {
+                window.Destroy();
+                return new SelectPleasantPasswordServerEntry()
+                {
+                    Canceled = true
+                };
+            }
+
+            var credential = window.SelectedPleasantPasswordServerEntry;
+
+            window.Destroy();
+
+            return new SelectPleasantPasswordServerEntry()
+            {
+                Canceled = false,
+                ID = credential.Id.ToString(),
+                Name = credential.Name
+            };
+        }
+
+        private class SelectPleasantPasswordServerEntry : ISelectPleasantPasswordServerEntry
+        {
+            public bool Canceled { get; set; }
+
+            public string ID { get; set; }
+
+            public string Name { get; set; }
+        }
+
+        public ISelectPMProEntry ShowSelectPMProEntry(CredentialsConnection connection)
+        {
+            var window = new Client.Windows.Select.SelectPMProEntryWindow(connection);
+            try
+            {
+                if (window.Run() != (int)Gtk.ResponseType.Ok)
+                {
+                    return new SelectPMProEntry()
+                    {
+                        Canceled = true
+                    };
+                }
+
+                return new SelectPMProEntry()
+                {
+                    Canceled = false,
+                    ResourceName = window.ResourceName,
+                    ResourceID = window.ResourceID,
+                    AccountName = window.AccountName,
+                    AccountID = window.AccountID
+                };
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        private class SelectPMProEntry : ISelectPMProEntry
+        {
+            public string AccountID { get; set; }
+
+            public string AccountName { get; set; }
+
+            public bool Canceled { get; set; }
+
+            public string ResourceID { get; set; }
+
+            public string ResourceName { get; set; }
+        }
+
+        public ReportDescriptor ShowSelectReport()
+        {
+            return UIManager.ShowSelectReport();
+        }
+
+        public ISelectRepositoryResult ShowSelectRepository(IEnumerable<RepositoryEntity> repositories)
+        {
+            return UIManager.ShowSelectRepository(repositories);
+        }
+
+        public int ShowSelectScreenDisplay(Core.DataTable dataTable)
+        {
+            return UIManager.ShowSelectScreenDisplay(dataTable);
+        }
+
+        public SecretServerEntry ShowSelectSecretServerEntry(CredentialsConnection credential, SecretServerReader reader)
+        {
+            // A reader is created from the credential only when the caller passed none.
+            reader = reader ?? new SecretServerReader(credential);
+
+            // If the reader's proxy is not connected, this returns null before any window is
+            // created, the same value a cancel returns.
+            if (!reader.Proxy.IsConnected)
+            {
+                return null;
+            }
+
+            Client.Windows.Select.SelectSecretServerEntryWindow window = new Client.Windows.Select.SelectSecretServerEntryWindow(credential, reader);
+            if (window.Run() != (int)Gtk.ResponseType.Ok)
+            {
+                window.Destroy();
+                return null;
+            }
+
+            var secretEntry = window.SelectedSecretServerEntry;
+            window.Destroy();
+            return secretEntry;
+        }
+
+        public ISelectTemplateResult ShowSelectTemplate(Business.Connection[] templates, bool addBlankTemplateButton = false, bool multiSelect = false, bool isOpenWithParameters = false)
+        {
+            // Templates is assigned in the initializer, before HideLocalTemplates or Run, so the
+            // window has its list when it is shown.
+            var window = new Client.Windows.Select.SelectTemplateWindow(false, isOpenWithParameters) { Templates = templates };
+
+            if (!TemplateManager.IsLocalTemplateSupported)
+            {
+                window.HideLocalTemplates();
+            }
+
+            try
+            {
+                var result = window.Run();
+
+                // Cancel maps to DialogResult.Cancel and Ok carries the chosen template ID. Any
+                // other response, such as a blank-template button or closing the window, maps to
+                // Yes with no template ID.
+                if ((Gtk.ResponseType)result == Gtk.ResponseType.Cancel)
+                {
+                    return new SelectTemplateResult()
+                    {
+                        Result = System.Windows.Forms.DialogResult.Cancel
+                    };
+                }
+                else if ((Gtk.ResponseType)result == Gtk.ResponseType.Ok)
+                {
+                    return new SelectTemplateResult()
+                    {
+                        Result = System.Windows.Forms.DialogResult.OK,
+                        TemplateId = window.TemplateID,
+                        UseCredentialsFromTemplate = window.UseCredentialsFromTemplate
+                    };
+                }
+
+                return new SelectTemplateResult()
+                {
+                    Result = System.Windows.Forms.DialogResult.Yes,
+                    UseCredentialsFromTemplate = window.UseCredentialsFromTemplate
+                };
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        private class SelectTemplateResult : ISelectTemplateResult
+        {
+            public DialogResult Result { get; set; }
+
+            public string TemplateId { get; set; }
+
+            public Guid[] TemplateIds { get; set; }
+
+            public bool UseCredentialsFromTemplate { get; set; }
+        }
+
+        public ISelectTrueKeyEntryResult ShowSelectTrueKeyEntry(CredentialsConnection credentialsConnection)
+        {
+            var window = new Client.Windows.Select.SelectTrueKeyEntryWindow(credentialsConnection);
+            // Ok with no selected account is treated as a cancel, so a successful result always
+            // has an account.
+            if (window.Run() != (int)Gtk.ResponseType.Ok || window.SelectedAccount == null)
+            {
+                window.Destroy();
+                return new SelectTrueKeyEntryResult()
+                {
+                    Canceled = true
+                };
+            }
+
+            var account = window.SelectedAccount;
+
+            window.Destroy();
+
+            return new SelectTrueKeyEntryResult()
+            {
+                Canceled = false,
+                SelectedAccount = account
+            };
+        }
+
+        public ISelectedZohoVaultEntry ShowSelectZohoVaulEntry(string userName, string password, string passphrase)
+        {
+            var window = new Client.Windows.Select.SelectZohoVaultEntryWindow(userName, password, passphrase);
+            if (window.Run() != (int)Gtk.ResponseType.Ok)
+            {
+                window.Destroy();
+                return new SelectedZohoVaultEntry()
+                {
+                    Canceled = true
+                };
+            }
+
+            var account = window.SelectedAccount;
+
+            window.Destroy();
+
+            return new SelectedZohoVaultEntry()
+            {
+                Canceled = false,
+                Account = account
+            };
+        }
+
+        public ISelectDaldevelHubEntry ShowSelectDaldevelHubEntry(string server, string username, Daldevel.Hub.Clients.Vault vault)
+        {
+            var window = new Client.Windows.Select.SelectDaldevelHubEntryWindow(server, username, vault);
+            try
+            {
+                if (window.Run() != (int)Gtk.ResponseType.Ok)
+                {
+                    return new SelectedDaldevelHubEntry()
+                    {
+                        Canceled = true
+                    };
+                }
+
+                return new SelectedDaldevelHubEntry()
+                {
+                    Canceled = false,
+                    SelectedEntry = window.SelectedEntry
+                };
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public ISharePasswordResult ShowSharePasswordPrompt()
+        {
+            return UIManager.ShowSharePasswordPrompt();
+        }
+
+        public void ShowSilentErrorMessage(string message)
+        {
+            // Silent errors are only written to the console. No dialog is ever shown.
+            Console.WriteLine("ERROR SILENT: " + message);
+        }
+
+        public ISQLServerLoginResult ShowSQLServerLogin(string userName, bool userNameEditable, string database, string domain, bool integratedSecurity, bool isOfflinePrompt = false, bool isUnlockMode = false, bool rememberCredentialsVisible = true)
+        {
+            return UIManager.ShowSQLServerLogin(userName, userNameEditable, database, domain, integratedSecurity, isOfflinePrompt, isUnlockMode, rememberCredentialsVisible);
+        }
+
+        public bool ShowSyncOfflineChanges(List<OfflineChange> changes, bool showGoOffline)
+        {
+            var window = new Client.Windows.SyncOfflineChangesWindow(changes) { ShowGoOffline = showGoOffline };
+            try
+            {
+                return window.Run() == (int)Gtk.ResponseType.Ok;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public ISystemMessageResult ShowSystemMessage(string message)
+        {
+            // The flag returned by UIManager is passed straight into DontShowMessageAgain, despite
+            // the local variable's name.
+            bool showMessageAgain = UIManager.ShowSystemMessage(message);
+
+            return new SystemMessageResult()
+            {
+                DontShowMessageAgain = showMessageAgain
+            };
+        }
+
+        private class SystemMessageResult : ISystemMessageResult
+        {
+            public bool DontShowMessageAgain { get; set; }
+        }
+
+        public ITeamPassCredentialSelectionResult ShowTeamPassCredentialsSelection(string host, string apikey, string username, bool usePersonal)
+        {
+            // When usePersonal is true, the API key comes from the user's settings and the apikey
+            // argument is ignored.
+            var credWindow = new Client.Windows.Select.SelectTeamPassEntryWindow(host, usePersonal ? DataSourceService.UserSettings.TeamPassApiKey : apikey, username);
+            if (credWindow.Run() != (int)Gtk.ResponseType.Ok)
+            {
+                credWindow.Destroy();
+                return new TeamPassCredentialSelectionResult()
+                {
+                    Cancel = true
+                };
+            }
+
+            var item = credWindow.SelectedTeamPassItem;
+
+            credWindow.Destroy();
+
+            return new TeamPassCredentialSelectionResult()
+            {
+                Cancel = false,
+                AccountName = item.Label,
+                AccountID = item.ID,
+                Login = item.Login,
+                Password = item.Password
+            };
+        }
+
+        private class TeamPassCredentialSelectionResult : ITeamPassCredentialSelectionResult
+        {
+            public string AccountID { get; set; }
+
+            public string AccountName { get; set; }
+
+            public bool Cancel { get; set; }
+
+            public string Login { get; set; }
+
+            public string Password { get; set; }
+        }
+
+        public DialogResult ShowUnableToConnectToDataSource(BaseConnectionDataSource connectionDataSource, string message, bool offlineModeAvailable = true)
+        {
+            var dialog = new Client.Windows.ConnectionErrorDialog(connectionDataSource, message, offlineModeAvailable);
+            var result = (Gtk.ResponseType)dialog.Run();
+            // Only Yes counts as going ahead. Every other response, including closing the dialog,
+            // maps to Cancel.
+            dialog.Destroy();
+
+            if (result != Gtk.ResponseType.Yes)
+            {
+                return DialogResult.Cancel;
+            }
+
+            return DialogResult.Yes;
+        }
+
+        public DialogResult ShowUnableToConnectToDataSource(BaseConnectionDataSource connectionDataSource, Exception ex, string message, bool offlineModeAvailable = true, bool largeMode = false)
+        {
+            // An empty or null message is replaced by the data source's own text for the
+            // exception.
+            var dialog = new Client.Windows.ConnectionErrorDialog(connectionDataSource, string.IsNullOrEmpty(message) ? connectionDataSource.GetConnectionErrorMessage(ex) : message, offlineModeAvailable, ex);
+            var result = (Gtk.ResponseType)dialog.Run();
+            dialog.Destroy();
+
+            if (result != Gtk.ResponseType.Yes)
+            {
+                return DialogResult.Cancel;
+            }
+
+            return DialogResult.Yes;
+        }
+
+        public void ShowUpdateAvailable(Version version, string versionHistoryUrl, bool isBeta)
+        {
+            UIManager.ShowUpdateAvailable(version, versionHistoryUrl, isBeta);
+        }
+
+        public void ShowValidationMessage(string message)
+        {
+            UIManager.ShowValidationMessage(message);
+        }
+
+        public string ShowVaultLogin(string vaultName, Core.Graphics.IImage vaultImage)
+        {
+            return UIManager.ShowVaultLogin(vaultName, vaultImage);
+        }
+
+        public void ShowWaitingForPortKnock()
+        {
+            var window = new Client.Windows.WaitingForPortKnockWindow();
+            try
+            {
+                // Any response other than Ok ends the port-knock sequence, so closing the window
+                // stops the knocking.
+                if (window.Run() != (int)Gtk.ResponseType.Ok)
+                {
+                    PortKnockManager.EndSequence();
+                }
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public void ShowWaitProgress(string message)
+        {
+            UIManager.ShowWaitProgress(message);
+        }
+
+        /// <summary>
+        /// Intentionally empty. This overload shows nothing and does not call HideWaitProgress.
+        /// </summary>
+        public void ShowWaitProgress(string message, int delay)
+        {
+        }
+
+        private class FakeProgressWindow : IWaitProgressWindow
+        {
+            public void SetProgress(int progress)
+            {
+
+            }
+        }
+
+        public void ShowWaitProgress(string message, Action action, Core.IWindow window = null)
+        {
+            // The action runs right away on the calling thread, with no progress UI. The message
+            // and window are ignored.
+            action();
+        }
+
+        public void ShowWaitProgress(string message, int maxProgress, Action<IWaitProgressWindow> action, Core.IWindow window = null)
+        {
+            action(new FakeProgressWindow());
+        }
+
+        public void ShowWarningMessage(string message, bool forceModal = false)
+        {
+            UIManager.ShowWarningMessage(message);
+        }
+
+        public IXmlMasterKeyResult ShowXmlMasteyKeyLogin()
+        {
+            return UIManager.ShowXmlDataSourceMasterKey();
+        }
+
+        public DialogResult ShowYesNoCancelMessage(Core.Graphics.IImage largeImage, string message, string yesText, string noText)
+        {
+            return UIManager.ShowYesNoCancelMessage(largeImage.ToPixbuf(), message, yesText, noText, UIResources.butCancel);
+        }
+
+        public DialogResult ShowYesNoCancelMessage(Core.Graphics.IImage largeImage, string message, string yesText, string noText, string cancelText)
+        {
+            return UIManager.ShowYesNoCancelMessage(largeImage.ToPixbuf(), message, yesText, noText, cancelText);
+        }
+
+        public DialogResult ShowYesNoCancelMessage(Core.Graphics.IImage largeImage, string message, string yesText, string noText, string cancelText, string informativeText)
+        {
+            return UIManager.ShowYesNoCancelMessage(largeImage.ToPixbuf(), message, yesText, noText, cancelText, informativeText);
+        }
+
+        public DialogResult ShowYesNoCancelMessage(Core.Graphics.IImage largeImage, string message, string yesText, string noText, string cancelText, string informativeText, Core.IWindow window)
+        {
+            // The parent window argument is not forwarded, so the dialog is shown with UIManager's
+            // default parenting.
+            return UIManager.ShowYesNoCancelMessage(largeImage.ToPixbuf(), message, yesText, noText, cancelText, informativeText);
+        }
+
+        public DialogResult ShowYesNoQuestionMessage(string message)
+        {
+            return UIManager.ShowYesNoQuestionMessage(message);
+        }
+
+        public DialogResult ShowYesNoWarningMessage(string message)
+        {
+            return UIManager.ShowYesNoWarningMessage(message);
+        }
+
+        public ISharePasswordResult ShowYubikeyLogin()
+        {
+            return UIManager.ShowYubikeyLogin();
+        }
+
+        public IZohoLoginResult ShowZohoLogin()
+        {
+            var window = new Client.Windows.ZohoLoginWindow();
+            // The password is read before Destroy, and each path destroys the window once.
+            if (window.Run() != (int)Gtk.ResponseType.Ok)
+            {
+                window.Destroy();
+                return new ZohoLoginResult()
+                {
+                    Cancel = true
+                };
+            }
+
+            string password = window.Password;
+
+            window.Destroy();
+
+            return new ZohoLoginResult()
+            {
+                Cancel = false,
+                Password = password
+            };
+        }
+
+        public void Sleep(int sleepTime)
+        {
+            Managers.UIManager.Sleep(sleepTime);
+        }
+
+        public void TryClose(Guid connectionID)
+        {
+            // Only the first embedded view whose connection ID matches is closed. The loop returns
+            // right away, so the collection is not iterated after it may have changed.
+            foreach (var embeddedView in EmbeddedViewManager.Children)
+            {
+                if (embeddedView.Connection.ID == connectionID)
+                {
+                    EmbeddedViewManager.Close(embeddedView);
+                    return;
+                }
+            }
+        }
+
+       public void TryFocus(Business.Connection connection)
+       {
+            // Only a view that has a connection and is connected gets focus. A null connection
+            // argument throws when its ID is read.
+            EmbeddedViewManager.FocusEmbeddedView((containerView) => containerView.EmbeddedView.Connection != null && containerView.EmbeddedView.Connection.ID == connection.ID && containerView.IsConnected);
+       }
+
+        public bool UnlockUI()
+        {
+            return UIManager.FrmMain.Unlock();
+        }
+
+        public static void ShowLogFile(string text, string fileName, bool scrollToEnd, bool canClear)
+        {
+            UIManager.ShowLogFile(text, fileName, scrollToEnd, canClear);
+        }
+
+        private class PasscodeResult : IPasscodeResult
+        {
+            public bool Canceled { get; set; }
+
+            public string Result { get; set; }
+
+            public bool Remember { get; set; }
+        }
+
+        private class AuthAnvilEntryResult : IAuthAnvilEntryResult
+        {
+            public CredentialDynamicParameterBrowseResult CredentialDynamicParameter { get; set; }
+
+            public bool IsConnected { get; set; }
+        }
+
+        private class ConnectionLogResult : IConnectionLogResult
+        {
+            public bool Canceled { get; set; }
+
+            public string Message { get; set; }
+
+            public string TicketNumber { get; set; }
+        }
+
+        private class DashlaneLoginResult : IDashlaneLoginResult
+        {
+            public bool Canceled { get; set; }
+
+            public string Result { get; set; }
+
+            public bool Remember { get; set; }
+
+            public bool Retry { get; set; }
+        }
+
+        private class SelectLastPassResult : ISelectLastPassResult
+        {
+            public bool Canceled { get; set; }
+
+            public string Name { get; set; }
+
+            public string UuId { get; set; }
+        }
+
+        private class ZohoLoginResult : IZohoLoginResult
+        {
+            public bool Cancel { get; set; }
+
+            public string Password { get; set; }
+        }
+
+        private class SelectedBitWardenEntry : ISelectBitwardenPasswordEntryResult
+        {
+            public PasswordManagerAccess.Bitwarden.Account SelectedAccount { get; set; }
+
+            public bool Canceled { get; set; }
+        }
+
+        private class SelectedKasperskyEntry : ISelectKasperskyPasswordManagerEntryResult
+        {
+            public PasswordManagerAccess.Kaspersky.Account SelectedAccount { get; set; }
+
+            public PasswordManagerAccess.Kaspersky.Credentials SelectedCredentials { get; set; }
+
+            public bool Canceled { get; set; }
+        }
+
+        private class SelectedZohoVaultEntry : ISelectedZohoVaultEntry
+        {
+            public PasswordManagerAccess.ZohoVault.Account Account { get; set; }
+
+            public bool Canceled { get; set; }
+        }
+
+        private class SelectTrueKeyEntryResult : ISelectTrueKeyEntryResult
+        {
+            public bool Canceled { get; set; }
+
+            public PasswordManagerAccess.TrueKey.Account SelectedAccount { get; set; }
+        }
+
+        private class SelectPasswordSafeEntryResult : ISelectPasswordSafeEntryResult
+        {
+            public bool Canceled { get; set; }
+
+            public CredentialDynamicParameterBrowseResult CredentialDynamicParameter { get; set; }
+
+            public string Password { get; set; }
+
+            public string Username { get; set; }
+        }
+
+        private class SelectedDaldevelHubEntry : ISelectDaldevelHubEntry
+        {
+            public bool Canceled { get; set; }
+
+            public Business.Connection SelectedEntry { get; set; }
+        }
+
+        private class GoogleDriveAuthenticationResult : IGoogleDriveAuthenticationResult
+        {
+            public string RefreshToken { get; set; }
+
+            public bool Success { get; set; }
+        }
+
+        private class RDMS2FLoginResult : IRDMS2FLoginResult
+        {
+            public bool Canceled { get; set; }
+
+            public bool GoOffline { get; set; }
+
+            public bool IsTwoFactor { get; set; }
+
+            public string ValidationCode { get; set; }
+        }
+    }
+#pragma warning restore 618
+}

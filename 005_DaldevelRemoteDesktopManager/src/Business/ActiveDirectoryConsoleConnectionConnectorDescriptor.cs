@@ -1,0 +1,13 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Adds no behaviour; all opening rules come from ConnectionConnectorDescriptor.
+    /// </summary>
+    public class ActiveDirectoryConsoleConnectionConnectorDescriptor : ConnectionConnectorDescriptor
+    {
+        public ActiveDirectoryConsoleConnectionConnectorDescriptor()
+        {
+        }           
+    }
+
+}

@@ -1,0 +1,12 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Adds no behaviour; all opening rules come from ConnectionConnectorDescriptor.
+    /// </summary>
+    public class AzureConnectionConnectorDescriptor : ConnectionConnectorDescriptor
+    {
+        public AzureConnectionConnectorDescriptor()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+	public class BatchActionConvertPuttyRebexToDaldevelTerminalParameter : BatchActionParameter
+    {
+		public BatchActionDaldevelTerminalConnectionType ConnectionType { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+	public class BatchActionConvertDaldevelTerminalToPuttyParameter : BatchActionParameter
+	{
+		public BatchActionPuttyRebexConnectionType ConnectionType { get; set; }
+	}
+}

@@ -1,0 +1,24 @@
+using Daldevel.RemoteDesktopManager.Kernel;
+using Daldevel.RemoteDesktopManager.Kernel.ConnectionIcons;
+using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Managers.OptionManager;
+using Daldevel.RemoteDesktopManager.Properties;
+using Daldevel.VirtualUI;
+using RemoteDesktopManager.AddOn;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Embedded only, with no connection overrides.
+    /// </summary>
+    public class ChromeRemoteDesktopConnectionTypeDescriptor : ConnectionTypeDescriptor
+    {
+        public ChromeRemoteDesktopConnectionTypeDescriptor() :
+            base(BusinessResources.ConnectionType_ChromeRemoteDesktop, ConnectionType.ChromeRemoteDesktop, SvgNames.ChromeRemoteDesktop)
+        {
+            SupportExternal = false;
+            SupportEmbedded = true;
+            SupportConnectionOverrides = false;
+        }
+    }
+}

@@ -1,0 +1,22 @@
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.Connectors;
+using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Properties;
+using Daldevel.RemoteDesktopManager.Services;
+using Daldevel.RemoteDesktopManager;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Contact entry type for family; adds nothing beyond the base descriptor except its name, type
+    /// value and icon.
+    /// </summary>
+    public class ContactTypeFamillyDescriptor: ContactTypeDescriptor
+    {
+        public ContactTypeFamillyDescriptor()
+            : base(BusinessResources.ContactConnectionType_Familly, ContactConnectionType.Familly, SvgNames.Family)
+        {
+
+        }
+    }
+}

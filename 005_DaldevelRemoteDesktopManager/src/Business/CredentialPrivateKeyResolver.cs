@@ -1,0 +1,69 @@
+using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Properties;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public class CredentialPrivateKeyResolver : CredentialResolver
+    {
+        public CredentialPrivateKeyResolver(CredentialsConnection credentialsConnection) : base(credentialsConnection, CredentialResolveMode.Auto)
+        {
+        }
+
+        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination)
+        {
+            // Cancel mode stops before the private key is applied to the owner.
+            if (this.CredentialResolveMode == CredentialResolveMode.Cancel)
+            {
+                return false;
+            }
+
+            CredentialsConnection credentialConnection = credConnection.Credentials;
+            // Override user name and password are used as they stand, even when empty.
+            this.UserName = credentialConnection.PrivateKeyOverrideUsername;
+            this.Password = credentialConnection.PrivateKeyOverridePassword;
+            // The key is applied only when the connection type supports private keys and is one of
+            // the listed types; for any other type Execute still returns true with only the
+            // override credentials.
+            ConnectionTypeDescriptor connectionDescriptor = Kernel.ConnectionTypeService.Find(owner);
+
+            if (connectionDescriptor != null)
+            {
+                if (connectionDescriptor.SupportPrivateKey)
+                {
+                    switch (owner.ConnectionType)
+                    {
+                        case ConnectionType.SSHShell:
+                        case ConnectionType.Mosh:
+                        case ConnectionType.Telnet:
+                            owner.Terminal.SetPrivateKey(credentialConnection.ToPrivateKey());
+                            break;
+
+                        case ConnectionType.FTP:
+                        case ConnectionType.FTPS:
+                            owner.Ftp.SetPrivateKey(credentialConnection.ToPrivateKey());
+                            break;
+
+                        case ConnectionType.PuTTY:
+                            owner.Putty.SetPrivateKey(credentialConnection.ToPrivateKey());
+                            break;
+
+                        case ConnectionType.SCP:
+                            owner.Scp.SetPrivateKey(credentialConnection.ToPrivateKey());
+                            break;
+
+                        case ConnectionType.WebDav:
+                            owner.WebDav.SetPrivateKey(credentialConnection.ToPrivateKey());
+                            break;
+                    }
+                }
+            }
+
+            return true;
+        }
+
+        public override bool HasPromptForCredentials(Connection connection)
+        {
+            return false;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Daldevel.RemoteDesktopManager.Business.DataSources
+{
+    public class DynamicSubDataSource : SubDataSource
+    {
+        public virtual bool IsSupported { get { return false; } }
+    }
+}

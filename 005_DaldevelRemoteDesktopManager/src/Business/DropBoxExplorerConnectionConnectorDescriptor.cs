@@ -1,0 +1,20 @@
+using Daldevel.RemoteDesktopManager.Business.Connectors;
+using Daldevel.RemoteDesktopManager.Business.Controls.FileExplorer;
+using Daldevel.RemoteDesktopManager.Data;
+using Daldevel.RemoteDesktopManager.Kernel;
+using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Models;
+using Daldevel.RemoteDesktopManager.Interfaces;
+using Daldevel.RemoteDesktopManager.Properties;
+using Daldevel.Protocols.Sftp;
+using Daldevel.RemoteDesktopManager.AddOn;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+	/// <summary>
+	/// Uses the base connector behaviour unchanged.
+	/// </summary>
+	public class DropBoxExplorerConnectionConnectorDescriptor : ConnectionConnectorDescriptor
+	{
+	}
+}

@@ -1,0 +1,39 @@
+using Daldevel.RemoteDesktopManager.Data;
+using Daldevel.RemoteDesktopManager.Interfaces;
+using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Models;
+using Daldevel.RemoteDesktopManager.Business.Connectors;
+using Daldevel.RemoteDesktopManager.Business.ConnectionTypes;
+using Daldevel.RemoteDesktopManager.Business.Controls.FTP;
+using Daldevel.RemoteDesktopManager.Kernel;
+using Daldevel.RemoteDesktopManager.Properties;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+	public class FtpConnectionConnectorDescriptor : ConnectionConnectorDescriptor
+	{
+		/// <summary>
+		/// Only sub mode 0 yields a connector here; modes 1 and 2 and any other value return null,
+		/// and mode 1 has no separate result in external mode.
+		/// </summary>
+		protected override Connectors.BaseConnector CreateConnector(Core.IConnectorFactory connectorFactory, Connection connection, OpenConnectionMode openConnectionMode)
+		{
+			if (connection.SubMode == 0)
+			{
+				return connectorFactory.ConnectorForConnectionTypeDescriptor(Descriptor);
+			}
+			if (connection.SubMode == 1)
+			{
+				if (openConnectionMode != OpenConnectionMode.External)
+				{
+					return null;
+				}
+			}
+			if (connection.SubMode == 2)
+			{
+				return null;
+			}
+			return null;
+		}
+	}
+}

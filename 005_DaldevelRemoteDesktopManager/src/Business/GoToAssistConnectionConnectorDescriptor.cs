@@ -1,0 +1,17 @@
+using Daldevel.RemoteDesktopManager.Business.Connectors;
+using Daldevel.RemoteDesktopManager.Data;
+using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Models;
+using Daldevel.RemoteDesktopManager.Kernel;
+using Daldevel.RemoteDesktopManager.Interfaces;
+using Daldevel.RemoteDesktopManager.Properties;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+	/// <summary>
+	/// Uses the base connector behaviour, with no overrides of its own.
+	/// </summary>
+	public class GoToAssistConnectionConnectorDescriptor : ConnectionConnectorDescriptor
+	{
+	}
+}

@@ -1,0 +1,18 @@
+using Daldevel.RemoteDesktopManager.Data;
+using Daldevel.RemoteDesktopManager.Business.Connectors;
+using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Models;
+using Daldevel.RemoteDesktopManager.Properties;
+using Daldevel.RemoteDesktopManager.Business.Controls.FTP;
+using Daldevel.RemoteDesktopManager.Interfaces;
+
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+	/// <summary>
+	/// Uses the base connector behaviour, with no overrides of its own.
+	/// </summary>
+	public class NativeFtpConnectionConnectorDescriptor : ConnectionConnectorDescriptor
+	{
+	}
+}

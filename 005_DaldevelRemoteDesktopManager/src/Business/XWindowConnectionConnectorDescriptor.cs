@@ -1,0 +1,13 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Adds no members; all behaviour comes from the base descriptor.
+    /// </summary>
+    public class XWindowConnectionConnectorDescriptor : ConnectionConnectorDescriptor
+    {
+        public XWindowConnectionConnectorDescriptor() : base()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace Client
+{
+    public class RenameListItemEventArgs : EventArgs
+    {
+        /// <summary>
+        /// The cancel flag is fixed when the event is raised, because the property has no setter
+        /// and handlers cannot change it.
+        /// </summary>
+        public RenameListItemEventArgs(IListItem listItem, bool cancel)
+        {
+            ListItem = listItem;
+            Cancel = cancel;
+        }
+
+        public bool Cancel { get; }
+        public IListItem ListItem { get; }
+    }
+}

@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Sockets;
+using System.Security.Principal;
+using Daldevel.RemoteDesktopManager;
+
+namespace Client
+{
+    public class UIRegistryKeyValue
+    {
+        public object Data { get; set; }
+        /// <summary>
+        /// Renders Data as display text according to Type. A null Data always gives an empty
+        /// string, and any type not listed below also gives an empty string.
+        /// </summary>
+        public string GetDataString
+        {
+            get
+            {
+                if (this.Data == null)
+                {
+                    return string.Empty;
+                }
+
+                switch (this.Type)
+                {
+                    case RemoteRegistryKeyValueType.REG_SZ:
+                        // An empty string value with no name is shown as "(value not set)"; an
+                        // empty value that has a name is shown as empty text.
+                        if (string.IsNullOrEmpty(this.Data.ToString()) && string.IsNullOrEmpty(this.Name))
+                        {
+                            return "(value not set)";
+                        }
+                        return this.Data.ToString();
+                    case RemoteRegistryKeyValueType.REG_EXPAND_SZ:
+                        return this.Data.ToString();
+                    case RemoteRegistryKeyValueType.REG_BINARY:
+                        {
+                            // Data that is not a byte array is treated the same as an empty one.
+                            byte[] tmpArray = this.Data as byte[];
+                            if (tmpArray == null || tmpArray.Length == 0)
+                            {
+                                return "(zero-length binary value)";
+                            }
+                            else
+                            {
+                                var tmpVals = new List<string>();
+                                foreach (var tmpByte in tmpArray)
+                                {
+                                    // Each byte is written as two upper-case hex digits, for
+                                    // example 10 becomes "0A" and 255 becomes "FF", and the digits
+                                    // are joined with single spaces.
+                                    string bins = Convert.ToString(tmpByte, 2);
+                                    int ints = Convert.ToInt32(bins, 2);
+                                    string value = ints.ToString("X2");
+                                    tmpVals.Add(value);
+                                }
+
+                                return String.Join(" ", tmpVals.ToArray());
+                            }
+                        }
+                    case RemoteRegistryKeyValueType.REG_DWORD:
+                        {
+                            // Convert.ToUInt32 throws on a negative or out-of-range value, so Data
+                            // must fit an unsigned 32-bit number. For example 255 is shown as
+                            // "0x000000FF (255)".
+                            uint UintValue = Convert.ToUInt32(this.Data);
+                            return "0x" + UintValue.ToString("X8") + " (" + this.Data?.ToString() + ")";
+                        }
+                    case RemoteRegistryKeyValueType.REG_MULTI_SZ:
+                        // Data that is not a string array shows as empty; otherwise the entries
+                        // are joined with single spaces, so entries that contain spaces cannot be
+                        // told apart.
+                        string[] tmp = this.Data as string[];
+                        if (tmp == null || tmp.Length == 0)
+                        {
+                            return string.Empty;
+                        }
+                        else
+                        {
+                            return String.Join(" ", tmp);
+                        }
+                    case RemoteRegistryKeyValueType.REG_QWORD:
+                        {
+                            // "X8" pads only to eight digits, so larger values print with more
+                            // digits. For example 4294967296 is shown as "0x100000000
+                            // (4294967296)".
+                            ulong LongValue = Convert.ToUInt64(this.Data);
+                            return "0x" + LongValue.ToString("X8") + " (" + this.Data?.ToString() + ")";
+                        }
+                }
+
+                return string.Empty;
+            }
+        }
+        public string Name { get; set; }
+        public RemoteRegistryKeyValueType Type { get; set; }
+    }
+}

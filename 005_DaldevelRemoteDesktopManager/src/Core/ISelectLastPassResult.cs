@@ -1,0 +1,14 @@
+namespace Core
+{
+    /// <summary>
+    /// Result of the prompt for picking a LastPass entry.
+    /// </summary>
+    public interface ISelectLastPassResult
+    {
+        bool Canceled { get; }
+
+        string Name { get; }
+
+        string UuId { get; }
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Utils;
+
+namespace Daldevel.RemoteDesktopManager.Managers
+{
+    public class SearchVersionDescriptor : SearchTextDescriptor
+    {
+        public SearchVersionDescriptor()
+        {
+            this.SearchItemType = SearchItemType.Version;
+        }
+
+        /// <summary>
+        /// The search matches against the version recorded in the connection's meta information.
+        /// </summary>
+        protected override String GetText(Connection connection)
+        {
+            return connection.MetaInformation.Version;
+        }
+    }
+}

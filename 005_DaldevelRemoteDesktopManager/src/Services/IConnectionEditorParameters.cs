@@ -1,0 +1,7 @@
+using Daldevel.RemoteDesktopManager.Business;
+
+namespace Daldevel.RemoteDesktopManager.Services {
+    public interface IConnectionEditorParameters {
+        Connection Connection { get; }
+    }
+}

@@ -1,0 +1,19 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    using Daldevel.RemoteDesktopManager;
+    using Daldevel.RemoteDesktopManager.Business;
+
+    /// <summary>
+    /// Sync type descriptors, looked up by type and subtype.
+    /// </summary>
+    public interface ISyncTypeService : IService
+    {
+        SyncTypeDescriptor[] Descriptors { get; }
+
+        Connection[] SyncConnections { get; }
+
+        SyncTypeDescriptor Find(SyncConnectionType connectionType, string connectionSubType);
+
+        string GetTypeID(SyncConnectionType connectionType, string connectionSubType);
+    }
+}

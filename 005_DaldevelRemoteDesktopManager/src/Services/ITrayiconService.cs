@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    /// <summary>
+    /// Shows or hides the tray icon.
+    /// </summary>
+    public interface ITrayiconService : IService
+    {
+        bool Visible { get; set; }
+    }
+}

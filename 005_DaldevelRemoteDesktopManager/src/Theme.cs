@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// Only Light and Dark; LinuxUITheme has extra system-based modes.
+    /// </summary>
+    public enum Theme
+    {
+        Light,
+        Dark
+    }
+}

@@ -1,0 +1,14 @@
+namespace Daldevel.NativeSessions
+{
+    /// <summary>
+    /// Passed as the preferred encoding, cast to uint.
+    /// </summary>
+    public enum Encoding
+    {
+        Raw = 0,
+        Hextile = 5,
+        ZLib = 6,
+        Tight = 7,
+        Zrle = 16
+    }
+}
