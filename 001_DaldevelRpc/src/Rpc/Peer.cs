@@ -42,11 +42,11 @@ namespace Daldevel.Rpc.Rpc {
             ResultMessage resultMessage = null;
 
             if (!callees.HasInterface(message.InterfaceID)) {
-                resultMessage = new ResultMessage(message.CallID, message.InterfaceID, message.ProcedureID, Error.UnknownInterface);
+                resultMessage = new ResultMessage(message.CallID, message.InterfaceID, message.ProcedureID, Error.InterfaceID);
             }
             
             if (!callees.HasProcedure(message.InterfaceID, message.ProcedureID)) {
-                resultMessage = new ResultMessage(message.CallID, message.InterfaceID, message.ProcedureID, Error.UnknownProcedure);
+                resultMessage = new ResultMessage(message.CallID, message.InterfaceID, message.ProcedureID, Error.ProcedureID);
             }
 
             if (callees.TryGetProcedure(message.InterfaceID, message.ProcedureID, out TargetedInterface targetedInterface, out Procedure procedure)) {
@@ -67,7 +67,7 @@ namespace Daldevel.Rpc.Rpc {
             }
 
             if (resultMessage == null) {
-                resultMessage = new ResultMessage(message.CallID, message.InterfaceID, message.ProcedureID, Error.FatalError);
+                resultMessage = new ResultMessage(message.CallID, message.InterfaceID, message.ProcedureID, Error.Internal);
             }
 
             connection.Send(resultMessage);
