@@ -11,6 +11,21 @@ namespace Daldevel.RemoteDesktopManager.Services
     /// </summary>
     public class OptionService : IOptionService
     {
+        public bool AllowTabArrangement
+        {
+            get
+            {
+                return OptionManager.Options.AllowTabArrangement;
+            }
+        }
+
+        public bool AllowTabUndocking
+        {
+            get
+            {
+                return OptionManager.Options.AllowTabUndocking;
+            }
+        }
         public bool CheckForUpdateIncludeBeta
         {
             get
@@ -128,6 +143,13 @@ namespace Daldevel.RemoteDesktopManager.Services
             }
         }
 
+        public bool DisableAppleScript
+        {
+            get
+            {
+                return OptionManager.Options.DisableAppleScript;
+            }
+        }
         public bool DisableExecuteTypingMacroBalloon
         {
             get
@@ -136,6 +158,13 @@ namespace Daldevel.RemoteDesktopManager.Services
             }
         }
 
+        public bool DisableFooterMac
+        {
+            get
+            {
+                return OptionManager.Options.DisableFooterMac;
+            }
+        }
         public bool DisableMultiThreadLoading
         {
             get
@@ -148,6 +177,13 @@ namespace Daldevel.RemoteDesktopManager.Services
             }
         }
 
+        public bool DisableRibbonMac
+        {
+            get
+            {
+                return OptionManager.Options.DisableRibbonMac;
+            }
+        }
         public FreeRDPCodecLevel FreeRDPCodecLevel
         {
             get
@@ -359,6 +395,13 @@ namespace Daldevel.RemoteDesktopManager.Services
             }
         }
 
+        public string RDPApplicationPathOverride
+        {
+            get
+            {
+                return OptionManager.Options.RDPApplicationPathOverride;
+            }
+        }
         public ScreenConnectVersion ScreenConnectVersion
         {
             get
@@ -386,6 +429,21 @@ namespace Daldevel.RemoteDesktopManager.Services
         /// <summary>
         /// This fixed string is the identifier this service reports for itself.
         /// </summary>
+        public int ServicesSearchTimeout
+        {
+            get
+            {
+                return OptionManager.Options.ServicesSearchTimeout;
+            }
+        }
+
+        public bool ShowTabsOnUndockedWindows
+        {
+            get
+            {
+                return OptionManager.Options.ShowTabsOnUndockedWindows;
+            }
+        }
         public string ServiceName
         {
             get

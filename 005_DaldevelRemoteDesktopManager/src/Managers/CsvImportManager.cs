@@ -130,7 +130,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     }
                     else
                     {
-                        connection = string.IsNullOrWhiteSpace(connectionTypeValue) ? ConnectionManager.CreateConnectionInstance(ConnectionType.Default, false) : ConnectionManager.CreateConnectionByTypeName(connectionTypeValue, connectionSubTypeValue);
+                        connection = string.IsNullOrWhiteSpace(connectionTypeValue) ? ConnectionManager.CreateConnectionInstance(ConnectionType.RDPConfigured, false) : ConnectionManager.CreateConnectionByTypeName(connectionTypeValue, connectionSubTypeValue);
                     }
 
                     if (!string.IsNullOrEmpty(connectionSubTypeValue))

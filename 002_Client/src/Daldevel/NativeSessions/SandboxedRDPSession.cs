@@ -1,3 +1,4 @@
+using Daldevel.RemoteDesktopManager.Services;
 using Gdk;
 using System;
 
@@ -393,7 +394,7 @@ namespace Daldevel.NativeSessions
                 return;
 
             // Every unexpected loss is reported with the same cancelled code, whatever the cause.
-            ErrorCodeReceived?.Invoke((int) ClientErrorCode.ERRCONNECT_CONNECT_CANCELLED);
+            ErrorCodeReceived?.Invoke((int) RDPHelper.ConnectError.ERRCONNECT_CONNECT_CANCELLED);
         }
 
         /// <summary>

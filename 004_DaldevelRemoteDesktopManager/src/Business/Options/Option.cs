@@ -495,6 +495,12 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         public bool AllowSwitchDisplayOpenInDashboard { get; set; }
 
         [DefaultValue(false)]
+        public bool AllowTabArrangement { get; set; }
+
+        [DefaultValue(false)]
+        public bool AllowTabUndocking { get; set; }
+
+        [DefaultValue(false)]
         public bool AllowTreeViewcolumnSorting { get; set; }
 
         [DefaultValue(false)]
@@ -1022,6 +1028,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         [DefaultValue(false)]
         public bool DisableAnalytics { get; set; }
 
+        [DefaultValue(false)]
+        public bool DisableAppleScript { get; set; }
+
         public Boolean NoInternetConnection { get => this.DisableAnalytics; } 
 
         [DefaultValue(false)]
@@ -1047,6 +1056,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
 
         [DefaultValue(false)]
         public bool DisableExecuteTypingMacroBalloon { get; set; }
+
+        [DefaultValue(false)]
+        public bool DisableFooterMac { get; set; }
 
         [DefaultValue(false)]
         public bool DisableHDPIScaling { get; set; }
@@ -1095,6 +1107,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
 
         [DefaultValue(false)]
         public bool DisableResilientDatabaseConnectionHandling { get; set; }
+
+        [DefaultValue(false)]
+        public bool DisableRibbonMac { get; set; }
 
         [DefaultValue(false)]
         public bool DisableRibbonQuickToolBar { get; set; }
@@ -2399,6 +2414,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         [DefaultValue(ApplicationIntegrationMode.Auto)]
         public ApplicationIntegrationMode RDPApplicationIntegrationMode { get; set; }
 
+        [DefaultValue("")]
+        public string RDPApplicationPathOverride { get; set; }
+
         [DefaultValue(0)]
         public int RDPCustomHeight { get; set; }
 
@@ -2644,6 +2662,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         [DefaultValue(true)]
         public bool ServerRemoteManagementWebBrowserEmbedded { get; set; }
 
+        [DefaultValue(0)]
+        public int ServicesSearchTimeout { get; set; }
+
         [DefaultValue(false)]
         public bool SessionPanelRightAligned { get; set; }
 
@@ -2775,6 +2796,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
 
         [DefaultValue(true)]
         public bool ShowTabTitleInApplicationBar { get; set; }
+
+        [DefaultValue(false)]
+        public bool ShowTabsOnUndockedWindows { get; set; }
 
         [DefaultValue(true)]
         public bool ShowTopSectionPane { get; set; }

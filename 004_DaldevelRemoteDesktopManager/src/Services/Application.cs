@@ -1,0 +1,60 @@
+using System;
+using Daldevel.RemoteDesktopManager.Managers;
+
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    /// <summary>
+    /// The running application: its services' start and stop, the active client, and the tick
+    /// that the managers count time by (one a second, on the main loop).
+    /// </summary>
+    public static class Application
+    {
+        private const uint TickInterval = 1000;
+
+        private static uint tickSource;
+
+        public static BaseClient ActiveClient { get; private set; }
+
+        public static event Action<BaseClient> ClientStarted;
+
+        public static event Action Tick;
+
+        /// <summary>
+        /// Registers the business services; call once, before the client is pushed.
+        /// </summary>
+        public static void Initialise()
+        {
+            ServiceInitializer.Initialize();
+            ServiceMediator.DefaultInitialise();
+            Tick += TickManager.Tick;
+        }
+
+        public static void PushClient(BaseClient client)
+        {
+            ActiveClient = client;
+            ClientStarted?.Invoke(client);
+        }
+
+        public static void Run()
+        {
+            ServiceMediator.Run();
+            tickSource = GLib.Timeout.Add(TickInterval, () =>
+            {
+                Tick?.Invoke();
+                return true;
+            });
+        }
+
+        public static void Shutdown()
+        {
+            if (tickSource != 0)
+            {
+                GLib.Source.Remove(tickSource);
+                tickSource = 0;
+            }
+
+            ServiceMediator.Shutdown();
+            Gtk.Application.Quit();
+        }
+    }
+}

@@ -1,0 +1,25 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// What an RDP session does when the server cannot be authenticated.
+    /// </summary>
+    public enum AuthentificationLevel
+    {
+        NoAuthentification,
+        SSLRequired,
+        ServerAuthentificationRequired,
+        AuthentifyServerCertificate,
+        DoNotConnect,
+        None,
+        AbortConnectionIfFails,
+        WarningIfFails,
+        Warn,
+        Require,
+        NotUsed,
+        ConnectIfAuthUserFails,
+        ConnectionWillNotConnectDieOnFail,
+        ConnectAndDontWarnMe,
+        AskUser,
+        AlwaysConnect
+    }
+}

@@ -1,0 +1,79 @@
+using System.Collections.Generic;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using Daldevel.Rpc.Attributes;
+using Daldevel.Rpc.Proxy;
+using Daldevel.Rpc.Rpc;
+using Xunit;
+
+namespace Tests
+{
+    [Rpc("ICalculator")]
+    public interface ICalculator
+    {
+        int Add(int a, int b);
+        string Join(string[] parts, string separator);
+    }
+
+    public class Calculator : ICalculator
+    {
+        public int Add(int a, int b) => a + b;
+        public string Join(string[] parts, string separator) => string.Join(separator, parts);
+    }
+
+    public class CalculatorProxy : ICalculator
+    {
+        private readonly IProxyCallbackHandler handler;
+
+        public CalculatorProxy(IProxyCallbackHandler handler) => this.handler = handler;
+
+        public int Add(int a, int b) =>
+            (int)handler.HandleProxyCallback("ICalculator", "Add", new object[] { a, b }, MethodBase.GetCurrentMethod());
+
+        public string Join(string[] parts, string separator) =>
+            (string)handler.HandleProxyCallback("ICalculator", "Join", new object[] { parts, separator }, MethodBase.GetCurrentMethod());
+    }
+
+    public class RpcTests
+    {
+        [Fact]
+        public void ClientCallsProcedureServedByServerCallee()
+        {
+            var server = new Server(new TcpServerSettings(IPAddress.Loopback, 0));
+            server.RegisterCallee(new Calculator());
+            var client = new Client(new TcpClientSettings("127.0.0.1", server.Port));
+            try
+            {
+                var proxy = client.InstanciateProxy<CalculatorProxy>();
+
+                Assert.Equal(5, proxy.Add(2, 3));
+                Assert.Equal("a-b-c", proxy.Join(new[] { "a", "b", "c" }, "-"));
+            }
+            finally
+            {
+                client.Close();
+            }
+        }
+
+        [Fact]
+        public void CallWithoutCalleeReportsRemoteError()
+        {
+            var server = new Server(new TcpServerSettings(IPAddress.Loopback, 0));
+            var client = new Client(new TcpClientSettings("127.0.0.1", server.Port));
+            var errors = new List<string>();
+            client.OnError += (peer, message) => errors.Add(message);
+            try
+            {
+                var proxy = client.InstanciateProxy<CalculatorProxy>();
+
+                Assert.Equal(0, proxy.Add(2, 3));
+                Assert.Contains(errors, e => e.Contains("ICalculator.Add") && e.Contains("from remote peer"));
+            }
+            finally
+            {
+                client.Close();
+            }
+        }
+    }
+}
