@@ -7,7 +7,6 @@ namespace Daldevel.RemoteDesktopManager
     public enum ConnectionType
     {
         None = 0,
-        ARD = 1,
         Action = 2,
         ActiveDirectoryConsole = 3,
         AddOn = 4,
@@ -219,6 +218,7 @@ namespace Daldevel.RemoteDesktopManager
         XenServer = 210,
 
         // Other names for the same types.
+        ARD = AppleRemoteDesktop,
         Addon = AddOn,
         Box = BoxNet,
         ConnectionRoot = Root,

@@ -2,7 +2,7 @@ namespace Daldevel.RemoteDesktopManager
 {
     using Business;
     using Daldevel.RemoteDesktopManager.Business;
-    using Daldevel.RemoteDesktopManager.Extensions;
+    using static Daldevel.RemoteDesktopManager.Extensions;
 
     /// <summary>
     /// Descriptor for the main application. Names, paths and the license type switch on the free

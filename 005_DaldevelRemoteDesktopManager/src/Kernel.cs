@@ -1,8 +1,9 @@
+global using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
 using Daldevel.RemoteDesktopManager.Services;
 using Core;
 using Core.Graphics;
 
-namespace Daldevel.RemoteDesktopManager
+namespace Daldevel.RemoteDesktopManager.Kernel
 {
     /// <summary>
     /// Each property asks the service container on every read and keeps no reference, so the result

@@ -10,7 +10,7 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
 using System.IO;
-using Daldevel.RemoteDesktopManager.Managers.OptionManager;
+using static Daldevel.RemoteDesktopManager.Managers.OptionManager;
 using Daldevel.Utils;
 using System.Diagnostics;
 

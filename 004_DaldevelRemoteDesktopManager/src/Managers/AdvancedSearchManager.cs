@@ -6,6 +6,7 @@ using System.Windows.Forms;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Holds the available search criteria and manages saved advanced searches stored in the
     /// options.

@@ -203,6 +203,14 @@ public static class ConnectionTypeManager
     }
 
     /// <summary>
+    /// All registered descriptors of the type, whatever their subtype, in registration order.
+    /// </summary>
+    public static ConnectionTypeDescriptor[] GetDescriptors(ConnectionType connectionType)
+    {
+        return descriptorsLookup[connectionType].ToArray();
+    }
+
+    /// <summary>
     /// Returns the first registered descriptor whose IsOfType accepts the pair, so registration
     /// order in Load decides ties. An ILookup returns an empty sequence for a missing key, so an
     /// unknown type yields null, not an exception.

@@ -769,7 +769,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 var text = FileUtils.ReadAllText(filename);
                 // Only plain XML content is accepted. Any other content is reported as an
                 // encrypted file and nothing is opened.
-                if (SerializationUtils.IsXml(text) == false)
+                if (SerializationManager.IsXml(text) == false)
                 {
                     UIService.ShowErrorMessage(MsgResources.UnableToOpenEncryptedFile);
                     return -1;

@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+	using Daldevel.RemoteDesktopManager.Kernel;
 	/// <summary>
 	/// Daldevel Terminal Manager
 	/// </summary>

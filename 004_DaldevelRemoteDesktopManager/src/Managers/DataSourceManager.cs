@@ -15,7 +15,6 @@ using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.RPC;
 using Daldevel.RemoteDesktopManager.TestsEx;
-using Daldevel.Resources;
 using Daldevel.Utils;
 using Microsoft.WindowsAzure.Storage;
 using PasswordManagerAccess;

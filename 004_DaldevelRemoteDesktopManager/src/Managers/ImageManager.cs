@@ -18,6 +18,7 @@ using Daldevel.Drawing;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+	using Daldevel.RemoteDesktopManager.Kernel;
 	public static partial class ImageManager
 	{
 		#region Static Fields

@@ -9,6 +9,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+	using Daldevel.RemoteDesktopManager.Kernel;
 	/// <summary>
 	/// Runs the ordered upgrade actions over stored connections. Nothing changes unless the user is
 	/// an administrator.

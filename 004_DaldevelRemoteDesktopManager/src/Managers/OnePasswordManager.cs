@@ -12,6 +12,7 @@ using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+	using Daldevel.RemoteDesktopManager.Kernel;
 	public static class OnePasswordManager
 	{
 		public enum OnePasswordStatus

@@ -10,6 +10,7 @@ using Daldevel.Utils;
 using PasswordManagerAccess.Common;
 using PasswordManagerAccess.LastPass;
 using PasswordManagerAccess.LastPass.Ui;
+using OtpResult = PasswordManagerAccess.LastPass.Ui.OtpResult;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
@@ -767,7 +768,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
 		public static bool ValidateIntegratedSecurity(string username, string password)
 		{
-			return Daldevel.RemoteDesktopManager.Kernel.AuthenticationService.AuthenticateUser(username, password);
+			return Daldevel.RemoteDesktopManager.Kernel.Kernel.AuthenticationService.AuthenticateUser(username, password);
 		}
 
 		public static void ExtractLockInfo(out string password)

@@ -4,6 +4,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+	using Daldevel.RemoteDesktopManager.Kernel;
 	public static class TrackingManager
 	{
 		public static readonly string CampaignDefault = "default";

@@ -15,7 +15,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             public Passcode ProvideGoogleAuthPasscode()
             {
-                string passcode = Daldevel.RemoteDesktopManager.Kernel.UIService.ShowZohoVaultTwoFactorAuthentification();
+                string passcode = Daldevel.RemoteDesktopManager.Kernel.Kernel.UIService.ShowZohoVaultTwoFactorAuthentification();
 
                 Passcode pscode = new Passcode(passcode, false);
 
@@ -80,7 +80,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		    catch (Exception ex)
 		    {
                 LogManager.LogDebug(ex);
-			    Daldevel.RemoteDesktopManager.Kernel.UIService.ShowErrorMessage(ex.Message, false);
+			    Daldevel.RemoteDesktopManager.Kernel.Kernel.UIService.ShowErrorMessage(ex.Message, false);
 		    }
 
 		    return false;

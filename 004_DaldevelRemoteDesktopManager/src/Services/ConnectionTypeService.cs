@@ -53,6 +53,11 @@ namespace Daldevel.RemoteDesktopManager.Services
             return RemoteDesktopManager.Managers.ConnectionTypeManager.GetDescriptor(connection);
         }
 
+        public RemoteDesktopManager.Business.IConnectionTypeDescriptor[] GetDescriptors(ConnectionType type)
+        {
+            return RemoteDesktopManager.Managers.ConnectionTypeManager.GetDescriptors(type);
+        }
+
         /// <summary>
         /// Passes resolving as false, so the base contract's host lookup never resolves here,
         /// unlike the domain, user name and password getters, which default to resolving.
@@ -141,6 +146,19 @@ namespace Daldevel.RemoteDesktopManager.Services
         public bool IsSupported(RemoteDesktopManager.Business.Connection connection)
         {
             return RemoteDesktopManager.Managers.ConnectionTypeManager.IsSupported(connection);
+        }
+
+        public bool IsOfType(RemoteDesktopManager.Business.Connection connection, RemoteDesktopManager.Business.IConnectionTypeDescriptor type)
+        {
+            return type.IsOfType(connection.ConnectionType, connection.ConnectionSubType);
+        }
+
+        /// <summary>
+        /// Tests the descriptor against the given type with the connection's subtype.
+        /// </summary>
+        public bool IsOfType(ConnectionType connectionType, RemoteDesktopManager.Business.Connection connection, RemoteDesktopManager.Business.IConnectionTypeDescriptor type)
+        {
+            return type.IsOfType(connectionType, connection.ConnectionSubType);
         }
 
         public override void SetHost(RemoteDesktopManager.Business.Connection connection, string host)

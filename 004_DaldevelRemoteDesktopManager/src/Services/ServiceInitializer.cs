@@ -62,7 +62,6 @@ namespace Daldevel.RemoteDesktopManager.Services
             ServiceContainer.Register(typeof(IProfileService), new ProfileService());
             ServiceContainer.Register(typeof(IQuickConnectService), new QuickConnectService());
             ServiceContainer.Register(typeof(IAddOnService), new AddOnService());
-            ServiceContainer.Register(typeof(IAddOnService), new AddOnService());
             ServiceContainer.Register(typeof(IAdvancedSearchService), new AdvancedSearchService());
             ServiceContainer.Register(typeof(IPMProService), new PMProService());
             ServiceContainer.Register(typeof(ITwoFactorService), new TwoFactorService());

@@ -18,6 +18,11 @@ namespace Daldevel.RemoteDesktopManager.Services
         public bool IsDevelopmentComputer => SystemManager.IsDevelopmentComputer;
 
         /// <summary>
+        /// This client is built for Linux: the operating system is supported when it is a Unix.
+        /// </summary>
+        public bool IsSupportedOS => Environment.OSVersion.Platform == PlatformID.Unix;
+
+        /// <summary>
         /// Runs lsb_release -a on each read and blocks until it exits, so it fails where that tool
         /// is absent. Tabs are dropped and newlines become commas, e.g. "Distributor ID:\tUbuntu\n"
         /// becomes "Distributor ID:Ubuntu,", then the kernel version is appended.

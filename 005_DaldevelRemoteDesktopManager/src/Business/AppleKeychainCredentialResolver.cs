@@ -5,6 +5,7 @@ using Daldevel.RemoteDesktopManager.Services;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     public class AppleKeychainCredentialResolver : CredentialResolver
     {
         public AppleKeychainCredentialResolver(CredentialsConnection credentialsConnection)

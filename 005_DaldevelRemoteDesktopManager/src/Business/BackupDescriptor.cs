@@ -66,8 +66,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 		{
 			get
 			{
-				return Daldevel.RemoteDesktopManager.Kernel.ConnectionService.DataSource != null &&
-					Daldevel.RemoteDesktopManager.Kernel.ConnectionService.DataSource.SupportBackup;
+				return Daldevel.RemoteDesktopManager.Kernel.Kernel.ConnectionService.DataSource != null &&
+					Daldevel.RemoteDesktopManager.Kernel.Kernel.ConnectionService.DataSource.SupportBackup;
 			}
 		}
 

@@ -4,13 +4,13 @@ using RemoteDesktopManager.AddOn;
 using Microsoft.Win32;
 using System.Data.Common;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Business.Connectors;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Describes how one connection type is exported to HTML and which connector opens it.
     /// Subclasses extend the export through ExportToHtmlCustom and the connector choice through

@@ -2,6 +2,7 @@ using Daldevel.RemoteDesktopManager.Business.Connectors;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     public class ConnectionDocumentConnectorDescriptor : ConnectionConnectorDescriptor
     {
         protected override BaseConnector CreateConnector(Core.IConnectorFactory connectorFactory, Connection connection, OpenConnectionMode openConnectionMode)

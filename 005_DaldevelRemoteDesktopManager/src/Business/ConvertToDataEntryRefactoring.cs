@@ -1,5 +1,6 @@
 namespace Daldevel.RemoteDesktopManager.Business
 {
+	using Daldevel.RemoteDesktopManager.Kernel;
 	using System;
 	using System.Collections.Generic;
 

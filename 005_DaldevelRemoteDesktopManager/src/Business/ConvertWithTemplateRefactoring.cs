@@ -1,5 +1,6 @@
 namespace Daldevel.RemoteDesktopManager.Business
 {
+	using Daldevel.RemoteDesktopManager.Kernel;
 	using System;
 	using System.Collections.Generic;
 
@@ -68,7 +69,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 		private static Connection[] ConvertWithTemplate(Connection[] connections)
 		{
-			var uiRes = Daldevel.RemoteDesktopManager.Kernel.UIService.ShowRefactoringConvertWithTemplate();
+			var uiRes = Daldevel.RemoteDesktopManager.Kernel.Kernel.UIService.ShowRefactoringConvertWithTemplate();
 			if (uiRes.Canceled)
 			{
 				return null;

@@ -6,7 +6,6 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors;
 using Daldevel.RemoteDesktopManager.Data;
 using Daldevel.RemoteDesktopManager.Interfaces;
-using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Models;
 using Daldevel.RemoteDesktopManager.Properties;
@@ -15,6 +14,7 @@ using RemoteDesktopManager.AddOn;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+	using Daldevel.RemoteDesktopManager.Kernel;
 	/// <summary>
 	/// Credential Connector Descriptor also have credentials as a subitem
 	/// </summary>
@@ -33,7 +33,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 			StringBuilder viewSysInfo = new StringBuilder();
 
-			Daldevel.RemoteDesktopManager.Kernel.HtmlExportService.WriteItemContentStart(Business.CredentialConnectorDescriptor.HtmlStyleName, viewSysInfo);
+			Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteItemContentStart(Business.CredentialConnectorDescriptor.HtmlStyleName, viewSysInfo);
 
 			Kernel.HtmlExportService.WriteRow("Host", UIResources.lblHost, ConnectionTypeService.GetHost(connection), viewSysInfo);
 
@@ -46,16 +46,16 @@ namespace Daldevel.RemoteDesktopManager.Business
 					CredentialInfo credential = GetCredentialInfo(connection, parameters.Mode);
 					if (credential != null)
 					{
-						Daldevel.RemoteDesktopManager.Kernel.HtmlExportService.WriteRow("UserName", UIResources.lblUserName, credential.UserName, viewSysInfo);
-						Daldevel.RemoteDesktopManager.Kernel.HtmlExportService.WriteRow("Domain", UIResources.lblDomain, credential.Domain, viewSysInfo);
+						Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteRow("UserName", UIResources.lblUserName, credential.UserName, viewSysInfo);
+						Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteRow("Domain", UIResources.lblDomain, credential.Domain, viewSysInfo);
 						// The password and its mnemonic are written only when the export asks for
 						// passwords and the resolved password is not empty.
 						if (parameters.IncludeConnectionPassword && !String.IsNullOrEmpty(credential.Password))
 						{
 							bool copyAllowed = !Managers.SecurityManager.RevealPasswordDisabled && Managers.SecurityManager.AllowRevealPassword(connection, false);
-							Daldevel.RemoteDesktopManager.Kernel.HtmlExportService.WriteRowPassword("Password", UIResources.lblPassword, credential.Password, parameters, viewSysInfo, copyAllowed);
+							Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteRowPassword("Password", UIResources.lblPassword, credential.Password, parameters, viewSysInfo, copyAllowed);
 
-							Daldevel.RemoteDesktopManager.Kernel.HtmlExportService.WriteRow("MnemonicPassword", UIResources.lblMnemonicPassword, connection.Credentials.MnemonicPassword, viewSysInfo);
+							Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteRow("MnemonicPassword", UIResources.lblMnemonicPassword, connection.Credentials.MnemonicPassword, viewSysInfo);
 						}
 					}
 				}
@@ -94,24 +94,24 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 					foreach (PasswordListItem pwd in items)
 					{
-						Daldevel.RemoteDesktopManager.Kernel.HtmlExportService.WriteItemContentStart(Business.CredentialConnectorDescriptor.HtmlStyleName, viewSysInfo);
+						Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteItemContentStart(Business.CredentialConnectorDescriptor.HtmlStyleName, viewSysInfo);
 
-						Daldevel.RemoteDesktopManager.Kernel.HtmlExportService.WriteRow("UserName", UIResources.lblUserName, pwd.User, viewSysInfo);
-						Daldevel.RemoteDesktopManager.Kernel.HtmlExportService.WriteRow("Domain", UIResources.lblDomain, pwd.Domain, viewSysInfo);
+						Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteRow("UserName", UIResources.lblUserName, pwd.User, viewSysInfo);
+						Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteRow("Domain", UIResources.lblDomain, pwd.Domain, viewSysInfo);
 
 						// Reveal permission is checked per item, using the same rule for every
 						// item in the list.
 						bool copyAllowed = !Managers.SecurityManager.RevealPasswordDisabled && Managers.SecurityManager.AllowRevealPassword(connection, false);
-						Daldevel.RemoteDesktopManager.Kernel.HtmlExportService.WriteRowPassword("Password", UIResources.lblPassword, pwd.Password, parameters, viewSysInfo, copyAllowed);
-						Daldevel.RemoteDesktopManager.Kernel.HtmlExportService.WriteRowDescription("Description", UIResources.lblDescription, pwd.Description, viewSysInfo);
+						Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteRowPassword("Password", UIResources.lblPassword, pwd.Password, parameters, viewSysInfo, copyAllowed);
+						Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteRowDescription("Description", UIResources.lblDescription, pwd.Description, viewSysInfo);
 
 						// The expiration date is shown only for items flagged to expire.
 						if (pwd.Expire)
 						{
-							Daldevel.RemoteDesktopManager.Kernel.HtmlExportService.WriteRowDate("Expiration", UIResources.lblExpiration, pwd.ExpirationDateTime, viewSysInfo, false);
+							Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteRowDate("Expiration", UIResources.lblExpiration, pwd.ExpirationDateTime, viewSysInfo, false);
 						}
 						
-						Daldevel.RemoteDesktopManager.Kernel.HtmlExportService.WriteItemContentEnd(viewSysInfo);
+						Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteItemContentEnd(viewSysInfo);
 					}
 				}
 			}
@@ -134,7 +134,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 			// Closes the wrapper opened at the start; in the password list case each item already
 			// closed its own block.
-			Daldevel.RemoteDesktopManager.Kernel.HtmlExportService.WriteItemContentEnd(viewSysInfo);
+			Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteItemContentEnd(viewSysInfo);
 
 			return viewSysInfo.ToString();
 		}

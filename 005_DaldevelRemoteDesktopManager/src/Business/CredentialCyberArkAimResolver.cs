@@ -4,6 +4,7 @@ using System;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     public class CredentialCyberArkAimResolver : CredentialResolver
     {
         public CredentialCyberArkAimResolver(CredentialsConnection credentialsConnection)

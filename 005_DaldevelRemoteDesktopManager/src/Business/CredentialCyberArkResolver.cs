@@ -5,6 +5,7 @@ using System;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     public class CredentialCyberArkResolver : CredentialResolver
     {
         public CredentialCyberArkResolver(CredentialsConnection credentialsConnection)

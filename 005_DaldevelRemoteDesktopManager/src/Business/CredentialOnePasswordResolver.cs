@@ -16,6 +16,7 @@ using Core.Presentation;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Resolves credentials from a local vault file or, in web mode, from an online account
     /// session. Every failure path returns false instead of throwing.

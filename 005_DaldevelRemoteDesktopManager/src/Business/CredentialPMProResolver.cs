@@ -2,6 +2,7 @@ using Daldevel.RemoteDesktopManager.Business.SecretServer;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+	using Daldevel.RemoteDesktopManager.Kernel;
 	public class CredentialPMProResolver : CredentialResolver
 	{
 		public CredentialPMProResolver(CredentialsConnection credentialsConnection) : base(credentialsConnection, CredentialResolveMode.Auto)

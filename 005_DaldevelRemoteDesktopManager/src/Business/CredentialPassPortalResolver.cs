@@ -10,6 +10,7 @@ using Daldevel.RemoteDesktopManager.Views;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Resolves credentials from a remote password portal. User cancels and failed login steps
     /// throw UserCancelConnectionException, so the whole connection is aborted rather than just

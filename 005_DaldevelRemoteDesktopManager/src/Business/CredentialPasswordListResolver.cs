@@ -11,6 +11,7 @@ using Core;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Picks one item from the entry's in-place password list. Non-administrators see only items
     /// with no roles, or with a role they hold.

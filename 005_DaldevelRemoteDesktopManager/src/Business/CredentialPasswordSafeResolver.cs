@@ -10,6 +10,7 @@ using System.Windows.Forms;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Reads credentials from a local password database file, either by a stored UUID or through a
     /// selection dialog.

@@ -10,6 +10,7 @@ using Core.Presentation;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Resolves credentials from a password server through list and password ids, prompting for
     /// whichever is still unset.

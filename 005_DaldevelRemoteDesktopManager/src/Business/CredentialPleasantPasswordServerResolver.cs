@@ -3,6 +3,7 @@ using PassMan.Client.ServiceModels;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     public class CredentialPleasantPasswordServerResolver : CredentialResolver
     {
         public CredentialPleasantPasswordServerResolver(CredentialsConnection credentialsConnection) : base(credentialsConnection, CredentialResolveMode.Auto)

@@ -8,6 +8,7 @@ using System.Security;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+	using Daldevel.RemoteDesktopManager.Kernel;
 	/// <summary>
 	/// Base resolver that reads credentials stored directly on the entry; subclasses override
 	/// Execute for external sources and return false on failure or cancel.

@@ -4,6 +4,7 @@ using Daldevel.RemoteDesktopManager.Services;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+	using Daldevel.RemoteDesktopManager.Kernel;
 	public class CredentialSecretServerResolver : CredentialResolver
 	{
 		public CredentialSecretServerResolver(CredentialsConnection credentialsConnection) : base(credentialsConnection, CredentialResolveMode.Auto)

@@ -3,6 +3,7 @@ using System;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     using Daldevel.RemoteDesktopManager.Business.ZohoVault;
     using Daldevel.RemoteDesktopManager.Services;
     using Daldevel.RemoteDesktopManager.Managers;

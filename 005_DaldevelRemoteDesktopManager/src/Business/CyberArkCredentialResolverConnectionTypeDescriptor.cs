@@ -4,6 +4,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     public class CyberArkCredentialResolverConnectionTypeDescriptor : CredentialResolverConnectionTypeDescriptor
     {
         public CyberArkCredentialResolverConnectionTypeDescriptor() : base(BusinessResources.CredentialResolverConnectionType_CyberArk, CredentialResolverConnectionType.CyberArk, SvgNames.CyberArk)

@@ -7,6 +7,7 @@ using Ui = PasswordManagerAccess.Dashlane.Ui;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     public class DashlaneCredentialResolverConnectionTypeDescriptor : CredentialResolverConnectionTypeDescriptor
     {
         public DashlaneCredentialResolverConnectionTypeDescriptor() : base(BusinessResources.CredentialResolverConnectionType_Dashlane, CredentialResolverConnectionType.Dashlane, SvgNames.Dashlane)

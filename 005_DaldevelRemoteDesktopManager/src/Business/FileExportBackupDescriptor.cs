@@ -1,5 +1,6 @@
 namespace Daldevel.RemoteDesktopManager.Business
 {
+	using Daldevel.RemoteDesktopManager.Kernel;
 	using System;
 	using System.IO;
 
@@ -24,15 +25,15 @@ namespace Daldevel.RemoteDesktopManager.Business
 		{
 			get
 			{
-				if (string.IsNullOrEmpty(Daldevel.RemoteDesktopManager.Kernel.ConnectionService.DataSource.BackupFileName) ||
-					string.IsNullOrEmpty(Daldevel.RemoteDesktopManager.Kernel.ConnectionService.DataSource.BackupDirectory))
+				if (string.IsNullOrEmpty(Daldevel.RemoteDesktopManager.Kernel.Kernel.ConnectionService.DataSource.BackupFileName) ||
+					string.IsNullOrEmpty(Daldevel.RemoteDesktopManager.Kernel.Kernel.ConnectionService.DataSource.BackupDirectory))
 				{
 					return string.Empty;
 				}
 
 				return FileUtils.Combine(
-					ReplaceVariables(Daldevel.RemoteDesktopManager.Kernel.ConnectionService.DataSource.BackupDirectory),
-					ReplaceVariables(GetFileName(Daldevel.RemoteDesktopManager.Kernel.ConnectionService.DataSource.BackupFileName)));
+					ReplaceVariables(Daldevel.RemoteDesktopManager.Kernel.Kernel.ConnectionService.DataSource.BackupDirectory),
+					ReplaceVariables(GetFileName(Daldevel.RemoteDesktopManager.Kernel.Kernel.ConnectionService.DataSource.BackupFileName)));
 			}
 		}
 
@@ -40,15 +41,15 @@ namespace Daldevel.RemoteDesktopManager.Business
 		{
 			get
 			{
-				if (string.IsNullOrEmpty(Daldevel.RemoteDesktopManager.Kernel.ConnectionService.DataSource.BackupFileName) ||
-					string.IsNullOrEmpty(Daldevel.RemoteDesktopManager.Kernel.ConnectionService.DataSource.BackupDirectory))
+				if (string.IsNullOrEmpty(Daldevel.RemoteDesktopManager.Kernel.Kernel.ConnectionService.DataSource.BackupFileName) ||
+					string.IsNullOrEmpty(Daldevel.RemoteDesktopManager.Kernel.Kernel.ConnectionService.DataSource.BackupDirectory))
 				{
 					return string.Empty;
 				}
 
 				return Daldevel.Utils.FileUtils.Combine(
-					Daldevel.RemoteDesktopManager.Kernel.ConnectionService.DataSource.BackupDirectory,
-					GetFileName(Daldevel.RemoteDesktopManager.Kernel.ConnectionService.DataSource.BackupFileName));
+					Daldevel.RemoteDesktopManager.Kernel.Kernel.ConnectionService.DataSource.BackupDirectory,
+					GetFileName(Daldevel.RemoteDesktopManager.Kernel.Kernel.ConnectionService.DataSource.BackupFileName));
 			}
 		}
 
@@ -56,8 +57,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 		{
 			get
 			{
-				var backupFileName = ReplaceVariables(Daldevel.RemoteDesktopManager.Kernel.ConnectionService.DataSource.BackupFileName);
-				var backupDirectory = ReplaceVariables(Daldevel.RemoteDesktopManager.Kernel.ConnectionService.DataSource.BackupDirectory);
+				var backupFileName = ReplaceVariables(Daldevel.RemoteDesktopManager.Kernel.Kernel.ConnectionService.DataSource.BackupFileName);
+				var backupDirectory = ReplaceVariables(Daldevel.RemoteDesktopManager.Kernel.Kernel.ConnectionService.DataSource.BackupDirectory);
 
 				if (string.IsNullOrEmpty(backupFileName) || 
 					string.IsNullOrEmpty(backupDirectory))

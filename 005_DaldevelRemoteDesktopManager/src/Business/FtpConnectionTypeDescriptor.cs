@@ -3,6 +3,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Describes FTP, SFTP and SCP entries, which run either in an external client application or
     /// in the built-in client.

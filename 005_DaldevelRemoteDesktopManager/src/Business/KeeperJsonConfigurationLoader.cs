@@ -1,6 +1,6 @@
 using Daldevel.Cryptography;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Managers.OptionManager;
+using static Daldevel.RemoteDesktopManager.Managers.OptionManager;
 using KeeperSecurity.Configuration;
 using System;
 

@@ -6,6 +6,7 @@ using PasswordManagerAccess.LastPass;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     public class LastPassCredentialResolverConnectionTypeDescriptor : WebFormFillerCredentialResolverConnectionTypeDescriptor
     {
         public LastPassCredentialResolverConnectionTypeDescriptor() : base(BusinessResources.CredentialResolverConnectionType_LastPass, CredentialResolverConnectionType.LastPass, SvgNames.LastPass)

@@ -6,6 +6,7 @@ using RemoteDesktopManager.AddOn;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Describes the native FTP entry type. It supports a private key that can be linked to another
     /// entry, to the private vault or to a personal key, and that key is merged in before

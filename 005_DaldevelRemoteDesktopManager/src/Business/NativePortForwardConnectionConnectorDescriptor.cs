@@ -6,12 +6,12 @@ using Daldevel.RemoteDesktopManager.Data;
 using Daldevel.RemoteDesktopManager.Interfaces;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Models;
-using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+	using Daldevel.RemoteDesktopManager.Kernel;
 	public class NativePortForwardConnectionConnectorDescriptor : ConnectionConnectorDescriptor
 	{
 		/// <summary>
@@ -27,21 +27,21 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 			StringBuilder viewSysInfo = new StringBuilder();
 
-			Daldevel.RemoteDesktopManager.Kernel.HtmlExportService.WriteItemContentStart(Business.NativePortForwardConnectionConnectorDescriptor.HtmlStyleName, viewSysInfo);
-			Daldevel.RemoteDesktopManager.Kernel.HtmlExportService.WriteRow("Host", UIResources.lblHost, Kernel.ConnectionTypeService.GetHost(connection), viewSysInfo);
-			Daldevel.RemoteDesktopManager.Kernel.HtmlExportService.WriteItemContentEnd(viewSysInfo);
+			Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteItemContentStart(Business.NativePortForwardConnectionConnectorDescriptor.HtmlStyleName, viewSysInfo);
+			Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteRow("Host", UIResources.lblHost, Kernel.ConnectionTypeService.GetHost(connection), viewSysInfo);
+			Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteItemContentEnd(viewSysInfo);
 
-			Daldevel.RemoteDesktopManager.Kernel.HtmlExportService.WriteItemContentStart(Business.NativePortForwardConnectionConnectorDescriptor.HtmlStyleName, viewSysInfo);
+			Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteItemContentStart(Business.NativePortForwardConnectionConnectorDescriptor.HtmlStyleName, viewSysInfo);
 			// Each cell is HTML encoded; source reads host and port joined by a colon, for example
 			// "localhost:8080".
-			viewSysInfo.Append(Daldevel.RemoteDesktopManager.Kernel.HtmlExportService.GetRowTable(new string[] { UIResources.gbMode, UIResources.gbSource, UIResources.gbDestination },
+			viewSysInfo.Append(Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.GetRowTable(new string[] { UIResources.gbMode, UIResources.gbSource, UIResources.gbDestination },
 				connection.Terminal.PortForwards.Select(portforward => new string[] {
 									HtmlUtils.HtmlEncode(LocalizationService.GetEnumText<PortForwardMode>(portforward.Mode)),
 									HtmlUtils.HtmlEncode(string.Format("{0}:{1}", portforward.Source ,portforward.SourcePort)),
 									HtmlUtils.HtmlEncode(portforward.Mode == PortForwardMode.SOCKS5 ? string.Empty : string.Format("{0}:{1}", portforward.Destination ,portforward.DestinationPort))
 				}).ToArray(),
 				false));
-			Daldevel.RemoteDesktopManager.Kernel.HtmlExportService.WriteItemContentEnd(viewSysInfo);
+			Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteItemContentEnd(viewSysInfo);
 
 			return viewSysInfo.ToString();
 		}

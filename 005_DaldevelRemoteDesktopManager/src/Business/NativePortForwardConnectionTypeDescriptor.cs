@@ -3,6 +3,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Describes the port forward connection type: host, port, credentials and private key all live
     /// on the connection's Terminal settings.

@@ -4,6 +4,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Describes the SCP connection type: values are stored on the connection's Scp settings, it is
     /// embedded only, and session recording and overrides are supported.

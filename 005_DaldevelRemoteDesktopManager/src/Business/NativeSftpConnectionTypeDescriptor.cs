@@ -4,6 +4,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Describes the SFTP connection type: values are stored on the connection's Ftp settings, with
     /// the same rules as SCP.

@@ -4,6 +4,7 @@ using RemoteDesktopManager.AddOn;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Describes the native TFTP entry type. It reuses the entry's Ftp settings for the host,
     /// credentials and private key.

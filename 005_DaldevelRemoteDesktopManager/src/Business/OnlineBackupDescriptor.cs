@@ -1,5 +1,6 @@
 namespace Daldevel.RemoteDesktopManager.Business
 {
+	using Daldevel.RemoteDesktopManager.Kernel;
 	using Daldevel.RemoteDesktopManager.Business.DataSources;
 	using Daldevel.RemoteDesktopManager.Business.Entities;
 	using Daldevel.RemoteDesktopManager.Kernel;
@@ -33,7 +34,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 		{
 			get
 			{
-				return !string.IsNullOrEmpty(Daldevel.RemoteDesktopManager.Kernel.ConnectionService.DataSource.OnlineBackupDataSourceName);
+				return !string.IsNullOrEmpty(Daldevel.RemoteDesktopManager.Kernel.Kernel.ConnectionService.DataSource.OnlineBackupDataSourceName);
 			}
 		}
 
@@ -49,8 +50,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 		{
 			get
 			{
-				return Daldevel.RemoteDesktopManager.Kernel.ConnectionService.DataSource != null &&
-					Daldevel.RemoteDesktopManager.Kernel.ConnectionService.DataSource.SupportBackup;
+				return Daldevel.RemoteDesktopManager.Kernel.Kernel.ConnectionService.DataSource != null &&
+					Daldevel.RemoteDesktopManager.Kernel.Kernel.ConnectionService.DataSource.SupportBackup;
 			}
 		}
 		public override bool Backup(BaseConnectionDataSource dataSource, string connections, int entryCount, int itemCount, bool manualBackup)

@@ -80,7 +80,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             if (!string.IsNullOrEmpty(webConnection.OTPPrivateVaultSearchString))
             {
-                var foundConnection = Daldevel.RemoteDesktopManager.Kernel.WebBrowserService.FindOTPPrivateVaultSearch(webConnection);
+                var foundConnection = Daldevel.RemoteDesktopManager.Kernel.Kernel.WebBrowserService.FindOTPPrivateVaultSearch(webConnection);
                 if (foundConnection == null)
                 {
                     return GetDefaultOtpResult();

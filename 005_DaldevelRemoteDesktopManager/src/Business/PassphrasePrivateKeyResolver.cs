@@ -2,6 +2,7 @@ using Daldevel.RemoteDesktopManager.Tools;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     using System.Collections.Generic;
 
     /// <summary>

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     public class PasswordListResolverConnectionTypeDescriptor : CredentialResolverConnectionTypeDescriptor
     {
         public PasswordListResolverConnectionTypeDescriptor() : base(

@@ -2,6 +2,7 @@ using Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     using System.Collections.Generic;
 
     /// <summary>

@@ -20,7 +20,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             // comes from the session.
             bool hostDefinedInTemplate = (sessionToolConnection.Tools.KeepTemplateHost == false);
 
-            var template = Daldevel.RemoteDesktopManager.Kernel.TemplateService.FindTemplate(sessionToolConnection.Tools.TemplateID);
+            var template = Daldevel.RemoteDesktopManager.Kernel.Kernel.TemplateService.FindTemplate(sessionToolConnection.Tools.TemplateID);
             if (template == null)
                 return null;
 
@@ -28,14 +28,14 @@ namespace Daldevel.RemoteDesktopManager.Business
             // stored template.
             sessionToolConnection = template.Clone(false, false);
 
-            Daldevel.RemoteDesktopManager.Kernel.TemplateService.ApplySpecificSettingsToTemplate(sessionToolConnection, session, hostDefinedInTemplate, true, true, true, true, true, false, true);
+            Daldevel.RemoteDesktopManager.Kernel.Kernel.TemplateService.ApplySpecificSettingsToTemplate(sessionToolConnection, session, hostDefinedInTemplate, true, true, true, true, true, false, true);
 
             // Credentials are prepared on the source session before anything is opened; if that
             // fails, no connection is opened.
             if (!SessionToolManager.PrepareCredentials(session))
                 return null;
 
-            Daldevel.RemoteDesktopManager.Kernel.ActionService.OpenConnection(sessionToolConnection);
+            Daldevel.RemoteDesktopManager.Kernel.Kernel.ActionService.OpenConnection(sessionToolConnection);
 
             // This runner always returns null, even after opening the connection.
             return null;

@@ -5,6 +5,7 @@ using PasswordManagerAccess.ZohoVault;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     public class ZohoVaultCredentialResolverConnectionTypeDescriptor : WebFormFillerCredentialResolverConnectionTypeDescriptor
     {
         public ZohoVaultCredentialResolverConnectionTypeDescriptor()

@@ -2,7 +2,10 @@ using System;
 
 namespace Client
 {
-    public class RenameListItemEventArgs : EventArgs
+    /// <summary>
+    /// Holds the old label and the new text for a renamed list item.
+    /// </summary>
+    public partial class RenameListItemEventArgs : EventArgs
     {
         /// <summary>
         /// The cancel flag is fixed when the event is raised, because the property has no setter
@@ -16,5 +19,9 @@ namespace Client
 
         public bool Cancel { get; }
         public IListItem ListItem { get; }
+
+        public string Label { get; set; }
+
+        public string NewText { get; set; }
     }
 }

@@ -2,7 +2,10 @@ using System;
 
 namespace Client
 {
-    public class RenameNodeEventArgs : EventArgs
+    /// <summary>
+    /// Represents the method that allow nodes to manually rename the selected node.
+    /// </summary>
+    public partial class RenameNodeEventArgs : EventArgs
     {
         /// <summary>
         /// The cancel flag is fixed when the event is raised, because the property has no setter
@@ -16,5 +19,15 @@ namespace Client
 
         public bool Cancel { get; }
         public ITreeListNode EditedNode { get; }
+
+        /// <summary>
+        /// The text requested to change. If it was a node's item, the node of the parentNode.
+        /// </summary>
+        public string Label { get; set; }
+
+        /// <summary>
+        /// The new text to save on the node.
+        /// </summary>
+        public string NewText { get; set; }
     }
 }

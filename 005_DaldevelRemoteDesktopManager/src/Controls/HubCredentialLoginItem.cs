@@ -4,6 +4,7 @@ using System;
 
 namespace Daldevel.RemoteDesktopManager.Controls
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     public class HubCredentialLoginItem
     {
         public Guid ConnectionID { get; set; }

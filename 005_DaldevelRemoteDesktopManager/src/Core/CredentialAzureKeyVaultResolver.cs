@@ -6,7 +6,7 @@ namespace Core
     using Daldevel.RemoteDesktopManager.Properties;
     using System;
     using System.Threading.Tasks;
-    using static Daldevel.RemoteDesktopManager.Kernel;
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
 
     /// <summary>
     /// Resolves a password from an Azure key vault, either by a stored secret name or by a secret

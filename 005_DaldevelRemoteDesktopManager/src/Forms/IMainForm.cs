@@ -1,6 +1,6 @@
 using Daldevel.RemoteDesktopManager.Business;
 using System;
-using Daldevel.RemoteDesktopManager.Client;
+using Client;
 
 namespace Daldevel.RemoteDesktopManager.Forms
 {

@@ -1,5 +1,5 @@
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Client;
+using Client;
 
 namespace Daldevel.RemoteDesktopManager.Forms
 {

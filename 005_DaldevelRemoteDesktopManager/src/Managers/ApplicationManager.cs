@@ -1,8 +1,8 @@
-using Daldevel.RemoteDesktopManager.Kernel;
 using System;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Static pass-through to Kernel.ApplicationService, so managers reach application lifecycle
     /// without referencing the kernel service directly.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
-using Daldevel.RemoteDesktopManager.Business.DataSources.SecuritySubDataSource;
+using static Daldevel.RemoteDesktopManager.Business.DataSources.SecuritySubDataSource;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Business.Models;
 

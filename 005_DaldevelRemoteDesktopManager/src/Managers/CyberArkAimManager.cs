@@ -8,6 +8,7 @@ using Daldevel.RemoteDesktopManager.Business;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     public static class CyberArkAimManager
     {
         /// <summary>

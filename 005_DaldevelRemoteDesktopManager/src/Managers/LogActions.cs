@@ -2,6 +2,7 @@ using System;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Static handlers for connection log entries: viewing, editing prompts and comments, and
     /// flagging entries as closed.

@@ -7,6 +7,7 @@ using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Names of embedded resources and helpers to read them or write them out to disk.
     /// </summary>

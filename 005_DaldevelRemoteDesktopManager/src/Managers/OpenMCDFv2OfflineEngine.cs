@@ -874,7 +874,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             try
             {
-                this.meta = SerializationUtils.LoadObjectFromBytes<Meta>(streamMeta.GetData());
+                this.meta = SerializationManager.LoadObjectFromBytes<Meta>(streamMeta.GetData());
                 this.meta.SetOfflineEngine(this);
             }
             catch (Exception e)
@@ -956,7 +956,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 // directly on meta.Version is overwritten. UpdateOffline and DoSetVersion rely on
                 // this through SetVersion and this.Version.
                 this.meta.Version = this.Version;
-                var metaBytes = SerializationUtils.SaveObjectToBytes(this.meta);
+                var metaBytes = SerializationManager.SaveObjectToBytes(this.meta);
 
                 streamMeta.SetData(metaBytes);
 

@@ -568,7 +568,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 try
                 {
                     if (dataSource.Engine == EngineCurrencyManager.CurrentUIEngine)
-                        LogManager.LogDebug(ProfileManager.CLEAR, DebugLevel.Profiler);
+                        LogManager.LogDebug(ProfileService.CLEAR, DebugLevel.Profiler);
 
                     using (DebugStopwatchManager.Create("PrivateConnectionManager.Refresh", true, ProfilerLevel.Light))
                     {

@@ -5,6 +5,7 @@ using Daldevel.RemoteDesktopManager.Business.ProxyServer;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Decides whether remote commands for a connection go through its data source or run locally,
     /// and dispatches them.

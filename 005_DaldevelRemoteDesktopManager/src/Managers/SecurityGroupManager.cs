@@ -30,7 +30,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// A null row leaves the entity as it is. Null dates also keep their previous values, not a
         /// default. new Guid throws FormatException if the ID text is not a GUID.
         /// </summary>
-        private static void FromDataRow(this GroupInfoEntity entity, DataRow row)
+        internal static void FromDataRow(this GroupInfoEntity entity, DataRow row)
         {
             if (row == null) return;
 

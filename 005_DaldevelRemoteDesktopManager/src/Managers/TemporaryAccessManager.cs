@@ -8,6 +8,7 @@ using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Static manager for temporary access requests. It holds one shared request cache and one
     /// shared refresh timer for the whole process.

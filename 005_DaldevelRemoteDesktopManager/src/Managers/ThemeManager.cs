@@ -2,6 +2,7 @@ using Daldevel.Drawing;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Theme values are read from Kernel.UIService on every access, so a theme change shows on the
     /// next read with nothing cached.

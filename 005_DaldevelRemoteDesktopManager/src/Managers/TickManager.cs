@@ -2,11 +2,11 @@ using System;
 
 using System.Linq;
 using System.Collections.Generic;
-using Daldevel.RemoteDesktopManager.Kernel;
 
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
    
     public static class TickManager
     {

@@ -11,7 +11,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static void HideWaitProgress()
         {
             // Hiding is delegated entirely to the UI service.
-            Daldevel.RemoteDesktopManager.Kernel.UIService.HideWaitProgress();
+            Daldevel.RemoteDesktopManager.Kernel.Kernel.UIService.HideWaitProgress();
         }
 
         /// <summary>
@@ -25,11 +25,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
             // ones included, is handed to the UI service unchanged.
             if (delay == 0)
             {
-                Daldevel.RemoteDesktopManager.Kernel.UIService.ShowWaitProgress(text);
+                Daldevel.RemoteDesktopManager.Kernel.Kernel.UIService.ShowWaitProgress(text);
             }
             else
             {
-                Daldevel.RemoteDesktopManager.Kernel.UIService.ShowWaitProgress(text, delay);
+                Daldevel.RemoteDesktopManager.Kernel.Kernel.UIService.ShowWaitProgress(text, delay);
             }
         }
     }

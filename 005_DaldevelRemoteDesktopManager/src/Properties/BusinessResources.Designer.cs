@@ -56,7 +56,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Add on type application tool.
+        ///   Looks up a localized string similar to Application tool.
         /// </summary>
         public static string AddOnType_ApplicationTool {
             get {
@@ -65,7 +65,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Add on type data entry.
+        ///   Looks up a localized string similar to Data entry.
         /// </summary>
         public static string AddOnType_DataEntry {
             get {
@@ -74,7 +74,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Add on type data source.
+        ///   Looks up a localized string similar to Data source.
         /// </summary>
         public static string AddOnType_DataSource {
             get {
@@ -83,7 +83,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Add on type import.
+        ///   Looks up a localized string similar to Import.
         /// </summary>
         public static string AddOnType_Import {
             get {
@@ -92,7 +92,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Add on type session.
+        ///   Looks up a localized string similar to Session.
         /// </summary>
         public static string AddOnType_Session {
             get {
@@ -101,7 +101,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Add on type session tool.
+        ///   Looks up a localized string similar to Session tool.
         /// </summary>
         public static string AddOnType_SessionTool {
             get {
@@ -110,7 +110,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Add on type VPN.
+        ///   Looks up a localized string similar to VPN.
         /// </summary>
         public static string AddOnType_VPN {
             get {
@@ -119,7 +119,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Application edition enterprise.
+        ///   Looks up a localized string similar to Enterprise.
         /// </summary>
         public static string ApplicationEdition_Enterprise {
             get {
@@ -128,7 +128,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Backup connection type file.
+        ///   Looks up a localized string similar to File.
         /// </summary>
         public static string BackupConnectionType_File {
             get {
@@ -137,7 +137,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Backup connection type html.
+        ///   Looks up a localized string similar to Html.
         /// </summary>
         public static string BackupConnectionType_Html {
             get {
@@ -146,7 +146,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Backup connection type none.
+        ///   Looks up a localized string similar to None.
         /// </summary>
         public static string BackupConnectionType_None {
             get {
@@ -155,7 +155,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Backup connection type online.
+        ///   Looks up a localized string similar to Online.
         /// </summary>
         public static string BackupConnectionType_Online {
             get {
@@ -191,7 +191,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection default message open session.
+        ///   Looks up a localized string similar to Open session.
         /// </summary>
         public static string ConnectionDefaultMessage_OpenSession {
             get {
@@ -200,7 +200,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection default message open session quick connect.
+        ///   Looks up a localized string similar to Open session quick connect.
         /// </summary>
         public static string ConnectionDefaultMessage_OpenSessionQuickConnect {
             get {
@@ -209,7 +209,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message activity log cleared.
+        ///   Looks up a localized string similar to Activity log cleared.
         /// </summary>
         public static string ConnectionLogMessage_ActivityLogCleared {
             get {
@@ -218,7 +218,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message add connection.
+        ///   Looks up a localized string similar to Add connection.
         /// </summary>
         public static string ConnectionLogMessage_AddConnection {
             get {
@@ -227,7 +227,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message checkin.
+        ///   Looks up a localized string similar to Checkin.
         /// </summary>
         public static string ConnectionLogMessage_Checkin {
             get {
@@ -236,7 +236,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message checkout.
+        ///   Looks up a localized string similar to Checkout.
         /// </summary>
         public static string ConnectionLogMessage_Checkout {
             get {
@@ -245,7 +245,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message close VPN.
+        ///   Looks up a localized string similar to Close VPN.
         /// </summary>
         public static string ConnectionLogMessage_CloseVPN {
             get {
@@ -254,7 +254,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message connection copied.
+        ///   Looks up a localized string similar to Connection copied.
         /// </summary>
         public static string ConnectionLogMessage_ConnectionCopied {
             get {
@@ -263,7 +263,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message connection history version reset.
+        ///   Looks up a localized string similar to Connection history version reset.
         /// </summary>
         public static string ConnectionLogMessage_ConnectionHistoryVersionReset {
             get {
@@ -272,7 +272,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message connection string viewed.
+        ///   Looks up a localized string similar to Connection string viewed.
         /// </summary>
         public static string ConnectionLogMessage_ConnectionStringViewed {
             get {
@@ -281,7 +281,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message connection viewed.
+        ///   Looks up a localized string similar to Connection viewed.
         /// </summary>
         public static string ConnectionLogMessage_ConnectionViewed {
             get {
@@ -290,7 +290,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message delete connection.
+        ///   Looks up a localized string similar to Delete connection.
         /// </summary>
         public static string ConnectionLogMessage_DeleteConnection {
             get {
@@ -299,7 +299,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message deleted entry cleared.
+        ///   Looks up a localized string similar to Deleted entry cleared.
         /// </summary>
         public static string ConnectionLogMessage_DeletedEntryCleared {
             get {
@@ -308,7 +308,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message document updated.
+        ///   Looks up a localized string similar to Document updated.
         /// </summary>
         public static string ConnectionLogMessage_DocumentUpdated {
             get {
@@ -317,7 +317,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message edit connection.
+        ///   Looks up a localized string similar to Edit connection.
         /// </summary>
         public static string ConnectionLogMessage_EditConnection {
             get {
@@ -326,7 +326,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message entry history cleared.
+        ///   Looks up a localized string similar to Entry history cleared.
         /// </summary>
         public static string ConnectionLogMessage_EntryHistoryCleared {
             get {
@@ -335,7 +335,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message exported all connections.
+        ///   Looks up a localized string similar to Exported all connections.
         /// </summary>
         public static string ConnectionLogMessage_ExportedAllConnections {
             get {
@@ -344,7 +344,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message exported connection.
+        ///   Looks up a localized string similar to Exported connection.
         /// </summary>
         public static string ConnectionLogMessage_ExportedConnection {
             get {
@@ -353,7 +353,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message exported documents.
+        ///   Looks up a localized string similar to Exported documents.
         /// </summary>
         public static string ConnectionLogMessage_ExportedDocuments {
             get {
@@ -362,7 +362,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message info.
+        ///   Looks up a localized string similar to Info.
         /// </summary>
         public static string ConnectionLogMessage_Info {
             get {
@@ -371,7 +371,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message license added.
+        ///   Looks up a localized string similar to License added.
         /// </summary>
         public static string ConnectionLogMessage_LicenseAdded {
             get {
@@ -380,7 +380,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message license deleted.
+        ///   Looks up a localized string similar to License deleted.
         /// </summary>
         public static string ConnectionLogMessage_LicenseDeleted {
             get {
@@ -389,7 +389,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message license edited.
+        ///   Looks up a localized string similar to License edited.
         /// </summary>
         public static string ConnectionLogMessage_LicenseEdited {
             get {
@@ -398,7 +398,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message macro script tool.
+        ///   Looks up a localized string similar to Macro script tool.
         /// </summary>
         public static string ConnectionLogMessage_MacroScriptTool {
             get {
@@ -407,7 +407,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message open VPN.
+        ///   Looks up a localized string similar to Open VPN.
         /// </summary>
         public static string ConnectionLogMessage_OpenVPN {
             get {
@@ -416,7 +416,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message password changed.
+        ///   Looks up a localized string similar to Password changed.
         /// </summary>
         public static string ConnectionLogMessage_PasswordChanged {
             get {
@@ -425,7 +425,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message password history cleared.
+        ///   Looks up a localized string similar to Password history cleared.
         /// </summary>
         public static string ConnectionLogMessage_PasswordHistoryCleared {
             get {
@@ -434,7 +434,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message password viewed.
+        ///   Looks up a localized string similar to Password viewed.
         /// </summary>
         public static string ConnectionLogMessage_PasswordViewed {
             get {
@@ -443,7 +443,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message permission changed.
+        ///   Looks up a localized string similar to Permission changed.
         /// </summary>
         public static string ConnectionLogMessage_PermissionChanged {
             get {
@@ -452,7 +452,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message recording interrupted.
+        ///   Looks up a localized string similar to Recording interrupted.
         /// </summary>
         public static string ConnectionLogMessage_RecordingInterrupted {
             get {
@@ -461,7 +461,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message repository added.
+        ///   Looks up a localized string similar to Repository added.
         /// </summary>
         public static string ConnectionLogMessage_RepositoryAdded {
             get {
@@ -470,7 +470,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message repository deleted.
+        ///   Looks up a localized string similar to Repository deleted.
         /// </summary>
         public static string ConnectionLogMessage_RepositoryDeleted {
             get {
@@ -479,7 +479,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message repository edited.
+        ///   Looks up a localized string similar to Repository edited.
         /// </summary>
         public static string ConnectionLogMessage_RepositoryEdited {
             get {
@@ -488,7 +488,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message role added.
+        ///   Looks up a localized string similar to Role added.
         /// </summary>
         public static string ConnectionLogMessage_RoleAdded {
             get {
@@ -497,7 +497,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message role deleted.
+        ///   Looks up a localized string similar to Role deleted.
         /// </summary>
         public static string ConnectionLogMessage_RoleDeleted {
             get {
@@ -506,7 +506,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message role edited.
+        ///   Looks up a localized string similar to Role edited.
         /// </summary>
         public static string ConnectionLogMessage_RoleEdited {
             get {
@@ -515,7 +515,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message security group added.
+        ///   Looks up a localized string similar to Security group added.
         /// </summary>
         public static string ConnectionLogMessage_SecurityGroupAdded {
             get {
@@ -524,7 +524,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message security group deleted.
+        ///   Looks up a localized string similar to Security group deleted.
         /// </summary>
         public static string ConnectionLogMessage_SecurityGroupDeleted {
             get {
@@ -533,7 +533,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message security group edited.
+        ///   Looks up a localized string similar to Security group edited.
         /// </summary>
         public static string ConnectionLogMessage_SecurityGroupEdited {
             get {
@@ -542,7 +542,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message shortcut added.
+        ///   Looks up a localized string similar to Shortcut added.
         /// </summary>
         public static string ConnectionLogMessage_ShortcutAdded {
             get {
@@ -551,7 +551,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message shortcut deleted.
+        ///   Looks up a localized string similar to Shortcut deleted.
         /// </summary>
         public static string ConnectionLogMessage_ShortcutDeleted {
             get {
@@ -560,7 +560,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message temporary access request approved.
+        ///   Looks up a localized string similar to Temporary access request approved.
         /// </summary>
         public static string ConnectionLogMessage_TemporaryAccessRequestApproved {
             get {
@@ -569,7 +569,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message temporary access request cancelled.
+        ///   Looks up a localized string similar to Temporary access request cancelled.
         /// </summary>
         public static string ConnectionLogMessage_TemporaryAccessRequestCancelled {
             get {
@@ -578,7 +578,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message temporary access request denied.
+        ///   Looks up a localized string similar to Temporary access request denied.
         /// </summary>
         public static string ConnectionLogMessage_TemporaryAccessRequestDenied {
             get {
@@ -587,7 +587,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message temporary access request sent.
+        ///   Looks up a localized string similar to Temporary access request sent.
         /// </summary>
         public static string ConnectionLogMessage_TemporaryAccessRequestSent {
             get {
@@ -596,7 +596,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message terminal script executed.
+        ///   Looks up a localized string similar to Terminal script executed.
         /// </summary>
         public static string ConnectionLogMessage_TerminalScriptExecuted {
             get {
@@ -605,7 +605,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message typing macro executed.
+        ///   Looks up a localized string similar to Typing macro executed.
         /// </summary>
         public static string ConnectionLogMessage_TypingMacroExecuted {
             get {
@@ -614,7 +614,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message user added.
+        ///   Looks up a localized string similar to User added.
         /// </summary>
         public static string ConnectionLogMessage_UserAdded {
             get {
@@ -623,7 +623,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message user deleted.
+        ///   Looks up a localized string similar to User deleted.
         /// </summary>
         public static string ConnectionLogMessage_UserDeleted {
             get {
@@ -632,7 +632,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message user edited.
+        ///   Looks up a localized string similar to User edited.
         /// </summary>
         public static string ConnectionLogMessage_UserEdited {
             get {
@@ -641,7 +641,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message user reset password.
+        ///   Looks up a localized string similar to User reset password.
         /// </summary>
         public static string ConnectionLogMessage_UserResetPassword {
             get {
@@ -650,7 +650,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection log message vault master password changed.
+        ///   Looks up a localized string similar to Vault master password changed.
         /// </summary>
         public static string ConnectionLogMessage_VaultMasterPasswordChanged {
             get {
@@ -659,7 +659,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type AD console.
+        ///   Looks up a localized string similar to AD console.
         /// </summary>
         public static string ConnectionType_ADConsole {
             get {
@@ -668,7 +668,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type apple remote desktop.
+        ///   Looks up a localized string similar to Apple remote desktop.
         /// </summary>
         public static string ConnectionType_AppleRemoteDesktop {
             get {
@@ -677,7 +677,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type azure.
+        ///   Looks up a localized string similar to Azure.
         /// </summary>
         public static string ConnectionType_Azure {
             get {
@@ -686,7 +686,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type azure blob storage.
+        ///   Looks up a localized string similar to Azure blob storage.
         /// </summary>
         public static string ConnectionType_AzureBlobStorage {
             get {
@@ -695,7 +695,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type azure table storage.
+        ///   Looks up a localized string similar to Azure table storage.
         /// </summary>
         public static string ConnectionType_AzureTableStorage {
             get {
@@ -704,7 +704,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type beyond trust password safe.
+        ///   Looks up a localized string similar to BeyondTrust password safe.
         /// </summary>
         public static string ConnectionType_BeyondTrustPasswordSafe {
             get {
@@ -713,7 +713,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type beyond trust password safe console.
+        ///   Looks up a localized string similar to BeyondTrust password safe console.
         /// </summary>
         public static string ConnectionType_BeyondTrustPasswordSafeConsole {
             get {
@@ -722,7 +722,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type box net.
+        ///   Looks up a localized string similar to Box net.
         /// </summary>
         public static string ConnectionType_BoxNet {
             get {
@@ -731,7 +731,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type chrome remote desktop.
+        ///   Looks up a localized string similar to Chrome remote desktop.
         /// </summary>
         public static string ConnectionType_ChromeRemoteDesktop {
             get {
@@ -740,7 +740,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type citrix web.
+        ///   Looks up a localized string similar to Citrix web.
         /// </summary>
         public static string ConnectionType_CitrixWeb {
             get {
@@ -749,7 +749,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type command line.
+        ///   Looks up a localized string similar to Command line.
         /// </summary>
         public static string ConnectionType_CommandLine {
             get {
@@ -758,7 +758,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type contact.
+        ///   Looks up a localized string similar to Contact.
         /// </summary>
         public static string ConnectionType_Contact {
             get {
@@ -767,7 +767,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type control up.
+        ///   Looks up a localized string similar to Control up.
         /// </summary>
         public static string ConnectionType_ControlUp {
             get {
@@ -776,7 +776,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type credential.
+        ///   Looks up a localized string similar to Credential.
         /// </summary>
         public static string ConnectionType_Credential {
             get {
@@ -785,7 +785,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type cyber ark jump.
+        ///   Looks up a localized string similar to CyberArk jump.
         /// </summary>
         public static string ConnectionType_CyberArkJump {
             get {
@@ -794,7 +794,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type cyber ark PSM.
+        ///   Looks up a localized string similar to CyberArk PSM.
         /// </summary>
         public static string ConnectionType_CyberArkPSM {
             get {
@@ -803,7 +803,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type dameware.
+        ///   Looks up a localized string similar to Dameware.
         /// </summary>
         public static string ConnectionType_Dameware {
             get {
@@ -812,7 +812,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type database.
+        ///   Looks up a localized string similar to Database.
         /// </summary>
         public static string ConnectionType_Database {
             get {
@@ -821,7 +821,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type data entry.
+        ///   Looks up a localized string similar to Data entry.
         /// </summary>
         public static string ConnectionType_DataEntry {
             get {
@@ -830,7 +830,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type data report.
+        ///   Looks up a localized string similar to Data report.
         /// </summary>
         public static string ConnectionType_DataReport {
             get {
@@ -839,7 +839,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type data source.
+        ///   Looks up a localized string similar to Data source.
         /// </summary>
         public static string ConnectionType_DataSource {
             get {
@@ -848,7 +848,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type desk roll.
+        ///   Looks up a localized string similar to Desk roll.
         /// </summary>
         public static string ConnectionType_DeskRoll {
             get {
@@ -857,7 +857,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type document.
+        ///   Looks up a localized string similar to Document.
         /// </summary>
         public static string ConnectionType_Document {
             get {
@@ -866,7 +866,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type drop box.
+        ///   Looks up a localized string similar to DropBox.
         /// </summary>
         public static string ConnectionType_DropBox {
             get {
@@ -875,7 +875,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type file explorer.
+        ///   Looks up a localized string similar to File explorer.
         /// </summary>
         public static string ConnectionType_FileExplorer {
             get {
@@ -884,7 +884,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type ftp.
+        ///   Looks up a localized string similar to Ftp.
         /// </summary>
         public static string ConnectionType_Ftp {
             get {
@@ -893,7 +893,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type ftp native.
+        ///   Looks up a localized string similar to Ftp native.
         /// </summary>
         public static string ConnectionType_FtpNative {
             get {
@@ -902,7 +902,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type gateway.
+        ///   Looks up a localized string similar to Gateway.
         /// </summary>
         public static string ConnectionType_Gateway {
             get {
@@ -911,7 +911,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type google cloud.
+        ///   Looks up a localized string similar to Google cloud.
         /// </summary>
         public static string ConnectionType_GoogleCloud {
             get {
@@ -920,7 +920,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type google drive.
+        ///   Looks up a localized string similar to GoogleDrive.
         /// </summary>
         public static string ConnectionType_GoogleDrive {
             get {
@@ -929,7 +929,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type go to assist.
+        ///   Looks up a localized string similar to Go to assist.
         /// </summary>
         public static string ConnectionType_GoToAssist {
             get {
@@ -938,7 +938,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type group.
+        ///   Looks up a localized string similar to Group.
         /// </summary>
         public static string ConnectionType_Group {
             get {
@@ -947,7 +947,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type host.
+        ///   Looks up a localized string similar to Host.
         /// </summary>
         public static string ConnectionType_Host {
             get {
@@ -956,7 +956,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type hp rgs.
+        ///   Looks up a localized string similar to Hp rgs.
         /// </summary>
         public static string ConnectionType_HpRgs {
             get {
@@ -965,7 +965,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type hyper v.
+        ///   Looks up a localized string similar to HyperV.
         /// </summary>
         public static string ConnectionType_HyperV {
             get {
@@ -974,7 +974,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type ICA.
+        ///   Looks up a localized string similar to ICA.
         /// </summary>
         public static string ConnectionType_ICA {
             get {
@@ -983,7 +983,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type I drac.
+        ///   Looks up a localized string similar to I drac.
         /// </summary>
         public static string ConnectionType_IDrac {
             get {
@@ -992,7 +992,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type ilo.
+        ///   Looks up a localized string similar to Ilo.
         /// </summary>
         public static string ConnectionType_Ilo {
             get {
@@ -1001,7 +1001,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type intel AMT.
+        ///   Looks up a localized string similar to Intel AMT.
         /// </summary>
         public static string ConnectionType_IntelAMT {
             get {
@@ -1010,7 +1010,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type inventory report.
+        ///   Looks up a localized string similar to Inventory report.
         /// </summary>
         public static string ConnectionType_InventoryReport {
             get {
@@ -1019,7 +1019,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type iterm.
+        ///   Looks up a localized string similar to Iterm.
         /// </summary>
         public static string ConnectionType_Iterm {
             get {
@@ -1028,7 +1028,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type jump desktop.
+        ///   Looks up a localized string similar to Jump desktop.
         /// </summary>
         public static string ConnectionType_JumpDesktop {
             get {
@@ -1037,7 +1037,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type log me in.
+        ///   Looks up a localized string similar to LogMeIn.
         /// </summary>
         public static string ConnectionType_LogMeIn {
             get {
@@ -1046,7 +1046,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type PC anywhere.
+        ///   Looks up a localized string similar to PC anywhere.
         /// </summary>
         public static string ConnectionType_PCAnywhere {
             get {
@@ -1055,7 +1055,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type play list.
+        ///   Looks up a localized string similar to Play list.
         /// </summary>
         public static string ConnectionType_PlayList {
             get {
@@ -1064,7 +1064,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type port forward.
+        ///   Looks up a localized string similar to Port forward.
         /// </summary>
         public static string ConnectionType_PortForward {
             get {
@@ -1073,7 +1073,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type power shell.
+        ///   Looks up a localized string similar to PowerShell.
         /// </summary>
         public static string ConnectionType_PowerShell {
             get {
@@ -1082,7 +1082,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type power shell remote console.
+        ///   Looks up a localized string similar to PowerShell remote console.
         /// </summary>
         public static string ConnectionType_PowerShellRemoteConsole {
             get {
@@ -1091,7 +1091,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type putty.
+        ///   Looks up a localized string similar to Putty.
         /// </summary>
         public static string ConnectionType_Putty {
             get {
@@ -1100,7 +1100,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type radmin.
+        ///   Looks up a localized string similar to Radmin.
         /// </summary>
         public static string ConnectionType_Radmin {
             get {
@@ -1109,7 +1109,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type RD commander.
+        ///   Looks up a localized string similar to RD commander.
         /// </summary>
         public static string ConnectionType_RDCommander {
             get {
@@ -1118,7 +1118,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type RDP configured.
+        ///   Looks up a localized string similar to RDP configured.
         /// </summary>
         public static string ConnectionType_RDPConfigured {
             get {
@@ -1127,7 +1127,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type remote assistance.
+        ///   Looks up a localized string similar to Remote assistance.
         /// </summary>
         public static string ConnectionType_RemoteAssistance {
             get {
@@ -1136,7 +1136,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type repository.
+        ///   Looks up a localized string similar to Repository.
         /// </summary>
         public static string ConnectionType_Repository {
             get {
@@ -1145,7 +1145,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type root.
+        ///   Looks up a localized string similar to Root.
         /// </summary>
         public static string ConnectionType_Root {
             get {
@@ -1154,7 +1154,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type s 3.
+        ///   Looks up a localized string similar to S 3.
         /// </summary>
         public static string ConnectionType_S3 {
             get {
@@ -1163,7 +1163,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type scp.
+        ///   Looks up a localized string similar to Scp.
         /// </summary>
         public static string ConnectionType_Scp {
             get {
@@ -1172,7 +1172,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type screen connect.
+        ///   Looks up a localized string similar to ScreenConnect.
         /// </summary>
         public static string ConnectionType_ScreenConnect {
             get {
@@ -1181,7 +1181,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type serial.
+        ///   Looks up a localized string similar to Serial.
         /// </summary>
         public static string ConnectionType_Serial {
             get {
@@ -1190,7 +1190,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type session.
+        ///   Looks up a localized string similar to Session.
         /// </summary>
         public static string ConnectionType_Session {
             get {
@@ -1199,7 +1199,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type session tool.
+        ///   Looks up a localized string similar to Session tool.
         /// </summary>
         public static string ConnectionType_SessionTool {
             get {
@@ -1208,7 +1208,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type sftp.
+        ///   Looks up a localized string similar to Sftp.
         /// </summary>
         public static string ConnectionType_Sftp {
             get {
@@ -1217,7 +1217,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type sky drive.
+        ///   Looks up a localized string similar to Sky drive.
         /// </summary>
         public static string ConnectionType_SkyDrive {
             get {
@@ -1226,7 +1226,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type smart folder.
+        ///   Looks up a localized string similar to Smart folder.
         /// </summary>
         public static string ConnectionType_SmartFolder {
             get {
@@ -1235,7 +1235,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type SNMP report.
+        ///   Looks up a localized string similar to SNMP report.
         /// </summary>
         public static string ConnectionType_SNMPReport {
             get {
@@ -1244,7 +1244,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type spiceworks.
+        ///   Looks up a localized string similar to Spiceworks.
         /// </summary>
         public static string ConnectionType_Spiceworks {
             get {
@@ -1253,7 +1253,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type splunk.
+        ///   Looks up a localized string similar to Splunk.
         /// </summary>
         public static string ConnectionType_Splunk {
             get {
@@ -1262,7 +1262,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type SSH shell.
+        ///   Looks up a localized string similar to SSH shell.
         /// </summary>
         public static string ConnectionType_SSHShell {
             get {
@@ -1271,7 +1271,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type SSH tunnel.
+        ///   Looks up a localized string similar to SSH tunnel.
         /// </summary>
         public static string ConnectionType_SSHTunnel {
             get {
@@ -1280,7 +1280,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type sync.
+        ///   Looks up a localized string similar to Sync.
         /// </summary>
         public static string ConnectionType_Sync {
             get {
@@ -1289,7 +1289,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type team viewer.
+        ///   Looks up a localized string similar to TeamViewer.
         /// </summary>
         public static string ConnectionType_TeamViewer {
             get {
@@ -1298,7 +1298,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type team viewer console.
+        ///   Looks up a localized string similar to TeamViewer console.
         /// </summary>
         public static string ConnectionType_TeamViewerConsole {
             get {
@@ -1307,7 +1307,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type telnet.
+        ///   Looks up a localized string similar to Telnet.
         /// </summary>
         public static string ConnectionType_Telnet {
             get {
@@ -1316,7 +1316,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type terminal console.
+        ///   Looks up a localized string similar to Terminal console.
         /// </summary>
         public static string ConnectionType_TerminalConsole {
             get {
@@ -1325,7 +1325,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type t ftp.
+        ///   Looks up a localized string similar to T ftp.
         /// </summary>
         public static string ConnectionType_TFtp {
             get {
@@ -1334,7 +1334,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type typing macros.
+        ///   Looks up a localized string similar to Typing macros.
         /// </summary>
         public static string ConnectionType_TypingMacros {
             get {
@@ -1343,7 +1343,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type virtual box.
+        ///   Looks up a localized string similar to Virtual box.
         /// </summary>
         public static string ConnectionType_VirtualBox {
             get {
@@ -1352,7 +1352,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type virtual PC.
+        ///   Looks up a localized string similar to Virtual PC.
         /// </summary>
         public static string ConnectionType_VirtualPC {
             get {
@@ -1361,7 +1361,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type VMRC.
+        ///   Looks up a localized string similar to VMRC.
         /// </summary>
         public static string ConnectionType_VMRC {
             get {
@@ -1370,7 +1370,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type VM ware.
+        ///   Looks up a localized string similar to VMWare.
         /// </summary>
         public static string ConnectionType_VMWare {
             get {
@@ -1379,7 +1379,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type VM ware console.
+        ///   Looks up a localized string similar to VMWare console.
         /// </summary>
         public static string ConnectionType_VMWareConsole {
             get {
@@ -1388,7 +1388,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type VNC.
+        ///   Looks up a localized string similar to VNC.
         /// </summary>
         public static string ConnectionType_VNC {
             get {
@@ -1397,7 +1397,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type VPN.
+        ///   Looks up a localized string similar to VPN.
         /// </summary>
         public static string ConnectionType_VPN {
             get {
@@ -1406,7 +1406,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type wayk.
+        ///   Looks up a localized string similar to Wayk.
         /// </summary>
         public static string ConnectionType_Wayk {
             get {
@@ -1415,7 +1415,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type wayk den.
+        ///   Looks up a localized string similar to Wayk den.
         /// </summary>
         public static string ConnectionType_WaykDen {
             get {
@@ -1424,7 +1424,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type web browser.
+        ///   Looks up a localized string similar to Web browser.
         /// </summary>
         public static string ConnectionType_WebBrowser {
             get {
@@ -1433,7 +1433,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type web dav.
+        ///   Looks up a localized string similar to Web dav.
         /// </summary>
         public static string ConnectionType_WebDav {
             get {
@@ -1442,7 +1442,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type windows virtual PC.
+        ///   Looks up a localized string similar to Windows virtual PC.
         /// </summary>
         public static string ConnectionType_WindowsVirtualPC {
             get {
@@ -1451,7 +1451,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type xen server.
+        ///   Looks up a localized string similar to XenServer.
         /// </summary>
         public static string ConnectionType_XenServer {
             get {
@@ -1460,7 +1460,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection type x window.
+        ///   Looks up a localized string similar to X Window.
         /// </summary>
         public static string ConnectionType_XWindow {
             get {
@@ -1469,7 +1469,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Contact connection type company.
+        ///   Looks up a localized string similar to Company.
         /// </summary>
         public static string ContactConnectionType_Company {
             get {
@@ -1478,7 +1478,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Contact connection type customer.
+        ///   Looks up a localized string similar to Customer.
         /// </summary>
         public static string ContactConnectionType_Customer {
             get {
@@ -1487,7 +1487,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Contact connection type default.
+        ///   Looks up a localized string similar to Default.
         /// </summary>
         public static string ContactConnectionType_Default {
             get {
@@ -1496,7 +1496,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Contact connection type employee.
+        ///   Looks up a localized string similar to Employee.
         /// </summary>
         public static string ContactConnectionType_Employee {
             get {
@@ -1505,7 +1505,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Contact connection type familly.
+        ///   Looks up a localized string similar to Familly.
         /// </summary>
         public static string ContactConnectionType_Familly {
             get {
@@ -1514,7 +1514,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Contact connection type supplier.
+        ///   Looks up a localized string similar to Supplier.
         /// </summary>
         public static string ContactConnectionType_Supplier {
             get {
@@ -1523,7 +1523,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Contact connection type support.
+        ///   Looks up a localized string similar to Support.
         /// </summary>
         public static string ContactConnectionType_Support {
             get {
@@ -2000,7 +2000,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Country costa rica.
+        ///   Looks up a localized string similar to Rica.
         /// </summary>
         public static string CountryCosta_Rica {
             get {
@@ -3746,7 +3746,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Create my default private key my default private key.
+        ///   Looks up a localized string similar to My default private key.
         /// </summary>
         public static string CreateMyDefaultPrivateKey_MyDefaultPrivateKey {
             get {
@@ -3755,7 +3755,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type api key.
+        ///   Looks up a localized string similar to Api key.
         /// </summary>
         public static string CredentialResolverConnectionType_ApiKey {
             get {
@@ -3764,7 +3764,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type apple keychain.
+        ///   Looks up a localized string similar to Apple keychain.
         /// </summary>
         public static string CredentialResolverConnectionType_AppleKeychain {
             get {
@@ -3773,7 +3773,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type auth anvil password server.
+        ///   Looks up a localized string similar to Auth anvil password server.
         /// </summary>
         public static string CredentialResolverConnectionType_AuthAnvilPasswordServer {
             get {
@@ -3782,7 +3782,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type azure key vault.
+        ///   Looks up a localized string similar to Azure key vault.
         /// </summary>
         public static string CredentialResolverConnectionType_AzureKeyVault {
             get {
@@ -3791,7 +3791,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type bitwarden.
+        ///   Looks up a localized string similar to Bitwarden.
         /// </summary>
         public static string CredentialResolverConnectionType_Bitwarden {
             get {
@@ -3800,7 +3800,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type connection string.
+        ///   Looks up a localized string similar to Connection string.
         /// </summary>
         public static string CredentialResolverConnectionType_ConnectionString {
             get {
@@ -3809,7 +3809,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type cyber ark.
+        ///   Looks up a localized string similar to CyberArk.
         /// </summary>
         public static string CredentialResolverConnectionType_CyberArk {
             get {
@@ -3818,7 +3818,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type cyber ark aim.
+        ///   Looks up a localized string similar to CyberArk aim.
         /// </summary>
         public static string CredentialResolverConnectionType_CyberArkAim {
             get {
@@ -3827,7 +3827,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type dashlane.
+        ///   Looks up a localized string similar to Dashlane.
         /// </summary>
         public static string CredentialResolverConnectionType_Dashlane {
             get {
@@ -3836,7 +3836,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type default.
+        ///   Looks up a localized string similar to Default.
         /// </summary>
         public static string CredentialResolverConnectionType_Default {
             get {
@@ -3845,7 +3845,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type DPS.
+        ///   Looks up a localized string similar to DPS.
         /// </summary>
         public static string CredentialResolverConnectionType_DPS {
             get {
@@ -3854,7 +3854,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type firefox password manager.
+        ///   Looks up a localized string similar to Firefox password manager.
         /// </summary>
         public static string CredentialResolverConnectionType_FirefoxPasswordManager {
             get {
@@ -3863,7 +3863,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type google chrome passwords.
+        ///   Looks up a localized string similar to Google chrome passwords.
         /// </summary>
         public static string CredentialResolverConnectionType_GoogleChromePasswords {
             get {
@@ -3872,7 +3872,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type hub.
+        ///   Looks up a localized string similar to Hub.
         /// </summary>
         public static string CredentialResolverConnectionType_Hub {
             get {
@@ -3881,7 +3881,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type kaspersky password manager.
+        ///   Looks up a localized string similar to Kaspersky password manager.
         /// </summary>
         public static string CredentialResolverConnectionType_KasperskyPasswordManager {
             get {
@@ -3890,7 +3890,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type kee pass.
+        ///   Looks up a localized string similar to KeePass.
         /// </summary>
         public static string CredentialResolverConnectionType_KeePass {
             get {
@@ -3899,7 +3899,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type keeper enterprise.
+        ///   Looks up a localized string similar to Keeper enterprise.
         /// </summary>
         public static string CredentialResolverConnectionType_KeeperEnterprise {
             get {
@@ -3908,7 +3908,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type last pass.
+        ///   Looks up a localized string similar to LastPass.
         /// </summary>
         public static string CredentialResolverConnectionType_LastPass {
             get {
@@ -3917,7 +3917,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type one password.
+        ///   Looks up a localized string similar to OnePassword.
         /// </summary>
         public static string CredentialResolverConnectionType_OnePassword {
             get {
@@ -3926,7 +3926,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type OTP.
+        ///   Looks up a localized string similar to OTP.
         /// </summary>
         public static string CredentialResolverConnectionType_OTP {
             get {
@@ -3935,7 +3935,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type pass portal.
+        ///   Looks up a localized string similar to Pass portal.
         /// </summary>
         public static string CredentialResolverConnectionType_PassPortal {
             get {
@@ -3944,7 +3944,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type password list.
+        ///   Looks up a localized string similar to Password list.
         /// </summary>
         public static string CredentialResolverConnectionType_PasswordList {
             get {
@@ -3953,7 +3953,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type password safe.
+        ///   Looks up a localized string similar to Password safe.
         /// </summary>
         public static string CredentialResolverConnectionType_PasswordSafe {
             get {
@@ -3962,7 +3962,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type passwordstate.
+        ///   Looks up a localized string similar to Passwordstate.
         /// </summary>
         public static string CredentialResolverConnectionType_Passwordstate {
             get {
@@ -3971,7 +3971,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type password vault manager.
+        ///   Looks up a localized string similar to Password vault manager.
         /// </summary>
         public static string CredentialResolverConnectionType_PasswordVaultManager {
             get {
@@ -3980,7 +3980,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type pleasant password server.
+        ///   Looks up a localized string similar to Pleasant password server.
         /// </summary>
         public static string CredentialResolverConnectionType_PleasantPasswordServer {
             get {
@@ -3989,7 +3989,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type PM pro.
+        ///   Looks up a localized string similar to PM pro.
         /// </summary>
         public static string CredentialResolverConnectionType_PMPro {
             get {
@@ -3998,7 +3998,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type private key.
+        ///   Looks up a localized string similar to Private key.
         /// </summary>
         public static string CredentialResolverConnectionType_PrivateKey {
             get {
@@ -4007,7 +4007,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type RSA secur ID.
+        ///   Looks up a localized string similar to RSA secur ID.
         /// </summary>
         public static string CredentialResolverConnectionType_RSASecurID {
             get {
@@ -4016,7 +4016,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type secret server.
+        ///   Looks up a localized string similar to Secret server.
         /// </summary>
         public static string CredentialResolverConnectionType_SecretServer {
             get {
@@ -4025,7 +4025,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type team pass.
+        ///   Looks up a localized string similar to Team pass.
         /// </summary>
         public static string CredentialResolverConnectionType_TeamPass {
             get {
@@ -4034,7 +4034,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type true key.
+        ///   Looks up a localized string similar to True key.
         /// </summary>
         public static string CredentialResolverConnectionType_TrueKey {
             get {
@@ -4043,7 +4043,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type windows vault.
+        ///   Looks up a localized string similar to Windows vault.
         /// </summary>
         public static string CredentialResolverConnectionType_WindowsVault {
             get {
@@ -4052,7 +4052,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential resolver connection type zoho password.
+        ///   Looks up a localized string similar to Zoho password.
         /// </summary>
         public static string CredentialResolverConnectionType_ZohoPassword {
             get {
@@ -4061,7 +4061,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential source mode my default.
+        ///   Looks up a localized string similar to My default.
         /// </summary>
         public static string CredentialSourceMode_MyDefault {
             get {
@@ -4070,7 +4070,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data entry connection type alarm.
+        ///   Looks up a localized string similar to Alarm.
         /// </summary>
         public static string DataEntryConnectionType_Alarm {
             get {
@@ -4079,7 +4079,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data entry connection type application send key.
+        ///   Looks up a localized string similar to Application send key.
         /// </summary>
         public static string DataEntryConnectionType_ApplicationSendKey {
             get {
@@ -4088,7 +4088,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data entry connection type bank info.
+        ///   Looks up a localized string similar to Bank info.
         /// </summary>
         public static string DataEntryConnectionType_BankInfo {
             get {
@@ -4097,7 +4097,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data entry connection type credential.
+        ///   Looks up a localized string similar to Credential.
         /// </summary>
         public static string DataEntryConnectionType_Credential {
             get {
@@ -4106,7 +4106,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data entry connection type credit card.
+        ///   Looks up a localized string similar to Credit card.
         /// </summary>
         public static string DataEntryConnectionType_CreditCard {
             get {
@@ -4115,7 +4115,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data entry connection type cryptocurrency.
+        ///   Looks up a localized string similar to Cryptocurrency.
         /// </summary>
         public static string DataEntryConnectionType_Cryptocurrency {
             get {
@@ -4124,7 +4124,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data entry connection type custom.
+        ///   Looks up a localized string similar to Custom.
         /// </summary>
         public static string DataEntryConnectionType_Custom {
             get {
@@ -4133,7 +4133,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data entry connection type door entry code.
+        ///   Looks up a localized string similar to Door entry code.
         /// </summary>
         public static string DataEntryConnectionType_DoorEntryCode {
             get {
@@ -4142,7 +4142,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data entry connection type driver license.
+        ///   Looks up a localized string similar to Driver license.
         /// </summary>
         public static string DataEntryConnectionType_DriverLicense {
             get {
@@ -4151,7 +4151,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data entry connection type email account.
+        ///   Looks up a localized string similar to Email account.
         /// </summary>
         public static string DataEntryConnectionType_EmailAccount {
             get {
@@ -4160,7 +4160,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data entry connection type membership.
+        ///   Looks up a localized string similar to Membership.
         /// </summary>
         public static string DataEntryConnectionType_Membership {
             get {
@@ -4169,7 +4169,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data entry connection type passport.
+        ///   Looks up a localized string similar to Passport.
         /// </summary>
         public static string DataEntryConnectionType_Passport {
             get {
@@ -4178,7 +4178,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data entry connection type safety deposit.
+        ///   Looks up a localized string similar to Safety deposit.
         /// </summary>
         public static string DataEntryConnectionType_SafetyDeposit {
             get {
@@ -4187,7 +4187,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data entry connection type secure note.
+        ///   Looks up a localized string similar to Secure note.
         /// </summary>
         public static string DataEntryConnectionType_SecureNote {
             get {
@@ -4196,7 +4196,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data entry connection type serial.
+        ///   Looks up a localized string similar to Serial.
         /// </summary>
         public static string DataEntryConnectionType_Serial {
             get {
@@ -4205,7 +4205,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data entry connection type social security number.
+        ///   Looks up a localized string similar to Social security number.
         /// </summary>
         public static string DataEntryConnectionType_SocialSecurityNumber {
             get {
@@ -4214,7 +4214,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data entry connection type web.
+        ///   Looks up a localized string similar to Web.
         /// </summary>
         public static string DataEntryConnectionType_Web {
             get {
@@ -4223,7 +4223,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data entry connection type wifi.
+        ///   Looks up a localized string similar to Wifi.
         /// </summary>
         public static string DataEntryConnectionType_Wifi {
             get {
@@ -4232,7 +4232,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data source type DOD.
+        ///   Looks up a localized string similar to DOD.
         /// </summary>
         public static string DataSourceType_DOD {
             get {
@@ -4241,7 +4241,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data source type DODB.
+        ///   Looks up a localized string similar to DODB.
         /// </summary>
         public static string DataSourceType_DODB {
             get {
@@ -4250,7 +4250,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data source type dropbox.
+        ///   Looks up a localized string similar to Dropbox.
         /// </summary>
         public static string DataSourceType_Dropbox {
             get {
@@ -4259,7 +4259,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data source type FTP.
+        ///   Looks up a localized string similar to FTP.
         /// </summary>
         public static string DataSourceType_FTP {
             get {
@@ -4268,7 +4268,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data source type hub.
+        ///   Looks up a localized string similar to Hub.
         /// </summary>
         public static string DataSourceType_Hub {
             get {
@@ -4277,7 +4277,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data source type hub personal.
+        ///   Looks up a localized string similar to Hub personal.
         /// </summary>
         public static string DataSourceType_HubPersonal {
             get {
@@ -4286,7 +4286,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data source type maria DB.
+        ///   Looks up a localized string similar to MariaDB.
         /// </summary>
         public static string DataSourceType_MariaDB {
             get {
@@ -4295,7 +4295,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data source type my SQL.
+        ///   Looks up a localized string similar to MySQL.
         /// </summary>
         public static string DataSourceType_MySQL {
             get {
@@ -4304,7 +4304,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data source type RDMS.
+        ///   Looks up a localized string similar to RDMS.
         /// </summary>
         public static string DataSourceType_RDMS {
             get {
@@ -4313,7 +4313,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data source type s 3.
+        ///   Looks up a localized string similar to S 3.
         /// </summary>
         public static string DataSourceType_S3 {
             get {
@@ -4322,7 +4322,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data source type SFTP.
+        ///   Looks up a localized string similar to SFTP.
         /// </summary>
         public static string DataSourceType_SFTP {
             get {
@@ -4331,7 +4331,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data source type SQL azure.
+        ///   Looks up a localized string similar to SQL azure.
         /// </summary>
         public static string DataSourceType_SQLAzure {
             get {
@@ -4340,7 +4340,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data source type SQ lite.
+        ///   Looks up a localized string similar to SQLite.
         /// </summary>
         public static string DataSourceType_SQLite {
             get {
@@ -4349,7 +4349,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data source type SQL server.
+        ///   Looks up a localized string similar to SQL server.
         /// </summary>
         public static string DataSourceType_SQLServer {
             get {
@@ -4358,7 +4358,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data source type wayk.
+        ///   Looks up a localized string similar to Wayk.
         /// </summary>
         public static string DataSourceType_Wayk {
             get {
@@ -4367,7 +4367,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data source type web.
+        ///   Looks up a localized string similar to Web.
         /// </summary>
         public static string DataSourceType_Web {
             get {
@@ -4376,7 +4376,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data source type web DAV.
+        ///   Looks up a localized string similar to WebDAV.
         /// </summary>
         public static string DataSourceType_WebDAV {
             get {
@@ -4385,7 +4385,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Data source type XML.
+        ///   Looks up a localized string similar to XML.
         /// </summary>
         public static string DataSourceType_XML {
             get {
@@ -4394,7 +4394,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Default boolean default.
+        ///   Looks up a localized string similar to Default.
         /// </summary>
         public static string DefaultBoolean_Default {
             get {
@@ -4403,7 +4403,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document connection type certificate.
+        ///   Looks up a localized string similar to Certificate.
         /// </summary>
         public static string DocumentConnectionType_Certificate {
             get {
@@ -4412,7 +4412,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document connection type data source configuration.
+        ///   Looks up a localized string similar to Data source configuration.
         /// </summary>
         public static string DocumentConnectionType_DataSourceConfiguration {
             get {
@@ -4421,7 +4421,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document connection type default.
+        ///   Looks up a localized string similar to Default.
         /// </summary>
         public static string DocumentConnectionType_Default {
             get {
@@ -4430,7 +4430,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document connection type email.
+        ///   Looks up a localized string similar to Email.
         /// </summary>
         public static string DocumentConnectionType_Email {
             get {
@@ -4439,7 +4439,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document connection type html.
+        ///   Looks up a localized string similar to Html.
         /// </summary>
         public static string DocumentConnectionType_Html {
             get {
@@ -4448,7 +4448,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document connection type html editor.
+        ///   Looks up a localized string similar to Html editor.
         /// </summary>
         public static string DocumentConnectionType_HtmlEditor {
             get {
@@ -4457,7 +4457,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document connection type image.
+        ///   Looks up a localized string similar to Image.
         /// </summary>
         public static string DocumentConnectionType_Image {
             get {
@@ -4466,7 +4466,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document connection type one note.
+        ///   Looks up a localized string similar to One note.
         /// </summary>
         public static string DocumentConnectionType_OneNote {
             get {
@@ -4475,7 +4475,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document connection type PDF.
+        ///   Looks up a localized string similar to PDF.
         /// </summary>
         public static string DocumentConnectionType_PDF {
             get {
@@ -4484,7 +4484,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document connection type phone book.
+        ///   Looks up a localized string similar to Phone book.
         /// </summary>
         public static string DocumentConnectionType_PhoneBook {
             get {
@@ -4493,7 +4493,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document connection type rich text.
+        ///   Looks up a localized string similar to Rich text.
         /// </summary>
         public static string DocumentConnectionType_RichText {
             get {
@@ -4502,7 +4502,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document connection type spreadsheet.
+        ///   Looks up a localized string similar to Spreadsheet.
         /// </summary>
         public static string DocumentConnectionType_Spreadsheet {
             get {
@@ -4511,7 +4511,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document connection type text.
+        ///   Looks up a localized string similar to Text.
         /// </summary>
         public static string DocumentConnectionType_Text {
             get {
@@ -4520,7 +4520,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document connection type text editor.
+        ///   Looks up a localized string similar to Text editor.
         /// </summary>
         public static string DocumentConnectionType_TextEditor {
             get {
@@ -4529,7 +4529,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document connection type text plain.
+        ///   Looks up a localized string similar to Text plain.
         /// </summary>
         public static string DocumentConnectionType_TextPlain {
             get {
@@ -4538,7 +4538,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document connection type video.
+        ///   Looks up a localized string similar to Video.
         /// </summary>
         public static string DocumentConnectionType_Video {
             get {
@@ -4547,7 +4547,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Document connection type visio.
+        ///   Looks up a localized string similar to Visio.
         /// </summary>
         public static string DocumentConnectionType_Visio {
             get {
@@ -4556,7 +4556,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Group connection type company.
+        ///   Looks up a localized string similar to Company.
         /// </summary>
         public static string GroupConnectionType_Company {
             get {
@@ -4565,7 +4565,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Group connection type customer.
+        ///   Looks up a localized string similar to Customer.
         /// </summary>
         public static string GroupConnectionType_Customer {
             get {
@@ -4574,7 +4574,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Group connection type database.
+        ///   Looks up a localized string similar to Database.
         /// </summary>
         public static string GroupConnectionType_Database {
             get {
@@ -4583,7 +4583,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Group connection type device.
+        ///   Looks up a localized string similar to Device.
         /// </summary>
         public static string GroupConnectionType_Device {
             get {
@@ -4592,7 +4592,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Group connection type domain.
+        ///   Looks up a localized string similar to Domain.
         /// </summary>
         public static string GroupConnectionType_Domain {
             get {
@@ -4601,7 +4601,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Group connection type folder.
+        ///   Looks up a localized string similar to Folder.
         /// </summary>
         public static string GroupConnectionType_Folder {
             get {
@@ -4610,7 +4610,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Group connection type identity.
+        ///   Looks up a localized string similar to Identity.
         /// </summary>
         public static string GroupConnectionType_Identity {
             get {
@@ -4619,7 +4619,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Group connection type printer.
+        ///   Looks up a localized string similar to Printer.
         /// </summary>
         public static string GroupConnectionType_Printer {
             get {
@@ -4628,7 +4628,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Group connection type server.
+        ///   Looks up a localized string similar to Server.
         /// </summary>
         public static string GroupConnectionType_Server {
             get {
@@ -4637,7 +4637,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Group connection type site.
+        ///   Looks up a localized string similar to Site.
         /// </summary>
         public static string GroupConnectionType_Site {
             get {
@@ -4646,7 +4646,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Group connection type software.
+        ///   Looks up a localized string similar to Software.
         /// </summary>
         public static string GroupConnectionType_Software {
             get {
@@ -4655,7 +4655,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Group connection type workstation.
+        ///   Looks up a localized string similar to Workstation.
         /// </summary>
         public static string GroupConnectionType_Workstation {
             get {
@@ -4682,7 +4682,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Last pass two factor authentication type duo.
+        ///   Looks up a localized string similar to Duo.
         /// </summary>
         public static string LastPassTwoFactorAuthenticationType_Duo {
             get {
@@ -4691,7 +4691,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Last pass two factor authentication type last pass authenticator.
+        ///   Looks up a localized string similar to LastPass authenticator.
         /// </summary>
         public static string LastPassTwoFactorAuthenticationType_LastPassAuthenticator {
             get {
@@ -4700,7 +4700,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message connecting.
+        ///   Looks up a localized string similar to Connecting.
         /// </summary>
         public static string LogMessage_Connecting {
             get {
@@ -4709,7 +4709,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message copied domain to clipboard.
+        ///   Looks up a localized string similar to Copied domain to clipboard.
         /// </summary>
         public static string LogMessage_CopiedDomainToClipboard {
             get {
@@ -4718,7 +4718,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message copied password to clipboard.
+        ///   Looks up a localized string similar to Copied password to clipboard.
         /// </summary>
         public static string LogMessage_CopiedPasswordToClipboard {
             get {
@@ -4727,7 +4727,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message copied serial to clipboard.
+        ///   Looks up a localized string similar to Copied serial to clipboard.
         /// </summary>
         public static string LogMessage_CopiedSerialToClipboard {
             get {
@@ -4736,7 +4736,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message copied username to clipboard.
+        ///   Looks up a localized string similar to Copied username to clipboard.
         /// </summary>
         public static string LogMessage_CopiedUsernameToClipboard {
             get {
@@ -4745,7 +4745,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message copied {0} to clipboard.
+        ///   Looks up a localized string similar to Copied {0} to clipboard.
         /// </summary>
         public static string LogMessage_CopiedXToClipboard {
             get {
@@ -4754,7 +4754,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message credentials sent to plugin.
+        ///   Looks up a localized string similar to Credentials sent to plugin.
         /// </summary>
         public static string LogMessage_CredentialsSentToPlugin {
             get {
@@ -4763,7 +4763,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message disconnected.
+        ///   Looks up a localized string similar to Disconnected.
         /// </summary>
         public static string LogMessage_Disconnected {
             get {
@@ -4772,7 +4772,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message domain was read in power shell.
+        ///   Looks up a localized string similar to Domain was read in PowerShell.
         /// </summary>
         public static string LogMessage_DomainWasReadInPowerShell {
             get {
@@ -4781,7 +4781,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message email created for {0}.
+        ///   Looks up a localized string similar to Email created for {0}.
         /// </summary>
         public static string LogMessage_EmailCreatedForX {
             get {
@@ -4790,7 +4790,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message inherits credential from {0}.
+        ///   Looks up a localized string similar to Inherits credential from {0}.
         /// </summary>
         public static string LogMessage_InheritsCredentialFromX {
             get {
@@ -4799,7 +4799,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message is private connection.
+        ///   Looks up a localized string similar to Is private connection.
         /// </summary>
         public static string LogMessage_IsPrivateConnection {
             get {
@@ -4808,7 +4808,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message macro script tool x executed.
+        ///   Looks up a localized string similar to Macro script tool {0} executed.
         /// </summary>
         public static string LogMessage_MacroScriptToolXExecuted {
             get {
@@ -4817,7 +4817,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message macro script tool x executed via RDM agent.
+        ///   Looks up a localized string similar to Macro script tool {0} executed via RDM agent.
         /// </summary>
         public static string LogMessage_MacroScriptToolXExecutedViaRDMAgent {
             get {
@@ -4826,7 +4826,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message password was read in power shell.
+        ///   Looks up a localized string similar to Password was read in PowerShell.
         /// </summary>
         public static string LogMessage_PasswordWasReadInPowerShell {
             get {
@@ -4835,7 +4835,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message pwned password check timed out.
+        ///   Looks up a localized string similar to Pwned password check timed out.
         /// </summary>
         public static string LogMessage_PwnedPasswordCheckTimedOut {
             get {
@@ -4844,7 +4844,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message report opened {0}.
+        ///   Looks up a localized string similar to Report opened {0}.
         /// </summary>
         public static string LogMessage_ReportOpenedX {
             get {
@@ -4853,7 +4853,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message supplied username password to web login.
+        ///   Looks up a localized string similar to Supplied username password to web login.
         /// </summary>
         public static string LogMessage_SuppliedUsernamePasswordToWebLogin {
             get {
@@ -4862,7 +4862,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message sync added connection {0}.
+        ///   Looks up a localized string similar to Sync added connection {0}.
         /// </summary>
         public static string LogMessage_SyncAddedConnectionX {
             get {
@@ -4871,7 +4871,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message sync deleted connection {0}.
+        ///   Looks up a localized string similar to Sync deleted connection {0}.
         /// </summary>
         public static string LogMessage_SyncDeletedConnectionX {
             get {
@@ -4880,7 +4880,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message sync expired connection {0}.
+        ///   Looks up a localized string similar to Sync expired connection {0}.
         /// </summary>
         public static string LogMessage_SyncExpiredConnectionX {
             get {
@@ -4889,7 +4889,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message sync moved connection {0} to {1}.
+        ///   Looks up a localized string similar to Sync moved connection {0} to {1}.
         /// </summary>
         public static string LogMessage_SyncMovedConnectionXToY {
             get {
@@ -4898,7 +4898,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message sync updated connection {0}.
+        ///   Looks up a localized string similar to Sync updated connection {0}.
         /// </summary>
         public static string LogMessage_SyncUpdatedConnectionX {
             get {
@@ -4907,7 +4907,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message used by connection {0} destination {1}.
+        ///   Looks up a localized string similar to Used by connection {0} destination {1}.
         /// </summary>
         public static string LogMessage_UsedByConnectionXDestinationY {
             get {
@@ -4916,7 +4916,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message used username password for login.
+        ///   Looks up a localized string similar to Used username password for login.
         /// </summary>
         public static string LogMessage_UsedUsernamePasswordForLogin {
             get {
@@ -4925,7 +4925,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message used username password in web login.
+        ///   Looks up a localized string similar to Used username password in web login.
         /// </summary>
         public static string LogMessage_UsedUsernamePasswordInWebLogin {
             get {
@@ -4934,7 +4934,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Log message username was read in power shell.
+        ///   Looks up a localized string similar to Username was read in PowerShell.
         /// </summary>
         public static string LogMessage_UsernameWasReadInPowerShell {
             get {
@@ -4952,7 +4952,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Offline mode disabled.
+        ///   Looks up a localized string similar to Disabled.
         /// </summary>
         public static string OfflineMode_Disabled {
             get {
@@ -4961,7 +4961,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Password complexity template usage custom.
+        ///   Looks up a localized string similar to Custom.
         /// </summary>
         public static string PasswordComplexityTemplateUsage_Custom {
             get {
@@ -4970,7 +4970,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Password complexity template usage default.
+        ///   Looks up a localized string similar to Default.
         /// </summary>
         public static string PasswordComplexityTemplateUsage_Default {
             get {
@@ -4979,7 +4979,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Password complexity template usage inherited.
+        ///   Looks up a localized string similar to Inherited.
         /// </summary>
         public static string PasswordComplexityTemplateUsage_Inherited {
             get {
@@ -4988,7 +4988,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Password complexity template usage none.
+        ///   Looks up a localized string similar to None.
         /// </summary>
         public static string PasswordComplexityTemplateUsage_None {
             get {
@@ -4997,7 +4997,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Password quality estimator forbidden.
+        ///   Looks up a localized string similar to Forbidden.
         /// </summary>
         public static string PasswordQualityEstimator_Forbidden {
             get {
@@ -5006,7 +5006,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Password quality estimator good.
+        ///   Looks up a localized string similar to Good.
         /// </summary>
         public static string PasswordQualityEstimator_Good {
             get {
@@ -5015,7 +5015,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Password quality estimator popular password.
+        ///   Looks up a localized string similar to Popular password.
         /// </summary>
         public static string PasswordQualityEstimator_PopularPassword {
             get {
@@ -5024,7 +5024,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Password quality estimator strong.
+        ///   Looks up a localized string similar to Strong.
         /// </summary>
         public static string PasswordQualityEstimator_Strong {
             get {
@@ -5033,7 +5033,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Password quality estimator very strong.
+        ///   Looks up a localized string similar to Very strong.
         /// </summary>
         public static string PasswordQualityEstimator_VeryStrong {
             get {
@@ -5042,7 +5042,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Password quality estimator very weak.
+        ///   Looks up a localized string similar to Very weak.
         /// </summary>
         public static string PasswordQualityEstimator_VeryWeak {
             get {
@@ -5051,7 +5051,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Password quality estimator weak.
+        ///   Looks up a localized string similar to Weak.
         /// </summary>
         public static string PasswordQualityEstimator_Weak {
             get {
@@ -5060,7 +5060,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Real VNC installation path label.
+        ///   Looks up a localized string similar to RealVNC installation path label.
         /// </summary>
         public static string RealVNCInstallationPathLabel {
             get {
@@ -5069,7 +5069,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Real VNC plus installation path label.
+        ///   Looks up a localized string similar to RealVNC plus installation path label.
         /// </summary>
         public static string RealVNCPlusInstallationPathLabel {
             get {
@@ -5078,7 +5078,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Report category entry.
+        ///   Looks up a localized string similar to Entry.
         /// </summary>
         public static string ReportCategory_Entry {
             get {
@@ -5087,7 +5087,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Report type connection.
+        ///   Looks up a localized string similar to Connection.
         /// </summary>
         public static string ReportType_Connection {
             get {
@@ -5096,7 +5096,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Report type connection expired entry.
+        ///   Looks up a localized string similar to Connection expired entry.
         /// </summary>
         public static string ReportType_ConnectionExpiredEntry {
             get {
@@ -5105,7 +5105,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Report type connection expired passport.
+        ///   Looks up a localized string similar to Connection expired passport.
         /// </summary>
         public static string ReportType_ConnectionExpiredPassport {
             get {
@@ -5114,7 +5114,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Report type connection expired warranty.
+        ///   Looks up a localized string similar to Connection expired warranty.
         /// </summary>
         public static string ReportType_ConnectionExpiredWarranty {
             get {
@@ -5123,7 +5123,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Report type connection status.
+        ///   Looks up a localized string similar to Connection status.
         /// </summary>
         public static string ReportType_ConnectionStatus {
             get {
@@ -5132,7 +5132,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Report type credential entry usage.
+        ///   Looks up a localized string similar to Credential entry usage.
         /// </summary>
         public static string ReportType_CredentialEntryUsage {
             get {
@@ -5141,7 +5141,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Report type duplicate entry.
+        ///   Looks up a localized string similar to Duplicate entry.
         /// </summary>
         public static string ReportType_DuplicateEntry {
             get {
@@ -5150,7 +5150,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Report type html export connection.
+        ///   Looks up a localized string similar to Html export connection.
         /// </summary>
         public static string ReportType_HtmlExportConnection {
             get {
@@ -5159,7 +5159,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Report type password analyzer.
+        ///   Looks up a localized string similar to Password analyzer.
         /// </summary>
         public static string ReportType_PasswordAnalyzer {
             get {
@@ -5168,7 +5168,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Report type shared connection log.
+        ///   Looks up a localized string similar to Shared connection log.
         /// </summary>
         public static string ReportType_SharedConnectionLog {
             get {
@@ -5177,7 +5177,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Report type VPN entry usage.
+        ///   Looks up a localized string similar to VPN entry usage.
         /// </summary>
         public static string ReportType_VPNEntryUsage {
             get {
@@ -5186,7 +5186,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Security role override allowed.
+        ///   Looks up a localized string similar to Allowed.
         /// </summary>
         public static string SecurityRoleOverride_Allowed {
             get {
@@ -5195,7 +5195,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Security role override data source.
+        ///   Looks up a localized string similar to Data source.
         /// </summary>
         public static string SecurityRoleOverride_DataSource {
             get {
@@ -5204,7 +5204,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Security role override default.
+        ///   Looks up a localized string similar to Default.
         /// </summary>
         public static string SecurityRoleOverride_Default {
             get {
@@ -5213,7 +5213,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Security role override disallowed.
+        ///   Looks up a localized string similar to Disallowed.
         /// </summary>
         public static string SecurityRoleOverride_Disallowed {
             get {
@@ -5222,7 +5222,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Security role override inherited.
+        ///   Looks up a localized string similar to Inherited.
         /// </summary>
         public static string SecurityRoleOverride_Inherited {
             get {
@@ -5231,7 +5231,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Session tool connection type apple script.
+        ///   Looks up a localized string similar to Apple script.
         /// </summary>
         public static string SessionToolConnectionType_AppleScript {
             get {
@@ -5240,7 +5240,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Session tool connection type auto hot key.
+        ///   Looks up a localized string similar to Auto hot key.
         /// </summary>
         public static string SessionToolConnectionType_AutoHotKey {
             get {
@@ -5249,7 +5249,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Session tool connection type auto IT.
+        ///   Looks up a localized string similar to Auto IT.
         /// </summary>
         public static string SessionToolConnectionType_AutoIT {
             get {
@@ -5258,7 +5258,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Session tool connection type command line.
+        ///   Looks up a localized string similar to Command line.
         /// </summary>
         public static string SessionToolConnectionType_CommandLine {
             get {
@@ -5267,7 +5267,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Session tool connection type database query.
+        ///   Looks up a localized string similar to Database query.
         /// </summary>
         public static string SessionToolConnectionType_DatabaseQuery {
             get {
@@ -5276,7 +5276,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Session tool connection type jitbit.
+        ///   Looks up a localized string similar to Jitbit.
         /// </summary>
         public static string SessionToolConnectionType_Jitbit {
             get {
@@ -5285,7 +5285,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Session tool connection type macro.
+        ///   Looks up a localized string similar to Macro.
         /// </summary>
         public static string SessionToolConnectionType_Macro {
             get {
@@ -5294,7 +5294,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Session tool connection type power shell.
+        ///   Looks up a localized string similar to PowerShell.
         /// </summary>
         public static string SessionToolConnectionType_PowerShell {
             get {
@@ -5303,7 +5303,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Session tool connection type power shell local.
+        ///   Looks up a localized string similar to PowerShell local.
         /// </summary>
         public static string SessionToolConnectionType_PowerShellLocal {
             get {
@@ -5312,7 +5312,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Session tool connection type PS exec.
+        ///   Looks up a localized string similar to PS exec.
         /// </summary>
         public static string SessionToolConnectionType_PSExec {
             get {
@@ -5321,7 +5321,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Session tool connection type SSH command line.
+        ///   Looks up a localized string similar to SSH command line.
         /// </summary>
         public static string SessionToolConnectionType_SSHCommandLine {
             get {
@@ -5330,7 +5330,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Session tool connection type template.
+        ///   Looks up a localized string similar to Template.
         /// </summary>
         public static string SessionToolConnectionType_Template {
             get {
@@ -5339,7 +5339,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Session tool connection type VB script.
+        ///   Looks up a localized string similar to VB script.
         /// </summary>
         public static string SessionToolConnectionType_VBScript {
             get {
@@ -5348,7 +5348,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Session tool connection type WASP power shell.
+        ///   Looks up a localized string similar to WASP PowerShell.
         /// </summary>
         public static string SessionToolConnectionType_WASPPowerShell {
             get {
@@ -5357,7 +5357,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Session tool connection type WMI.
+        ///   Looks up a localized string similar to WMI.
         /// </summary>
         public static string SessionToolConnectionType_WMI {
             get {
@@ -5375,7 +5375,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Sonic wall VPN installation path label.
+        ///   Looks up a localized string similar to SonicWall VPN installation path label.
         /// </summary>
         public static string SonicWallVPNInstallationPathLabel {
             get {
@@ -5384,7 +5384,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Sync connection type EC 2.
+        ///   Looks up a localized string similar to EC 2.
         /// </summary>
         public static string SyncConnectionType_EC2 {
             get {
@@ -5393,7 +5393,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Template default.
+        ///   Looks up a localized string similar to Default.
         /// </summary>
         public static string Template_Default {
             get {
@@ -5402,7 +5402,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Template password complexity.
+        ///   Looks up a localized string similar to Password complexity.
         /// </summary>
         public static string Template_PasswordComplexity {
             get {
@@ -5411,7 +5411,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Tight VNC installation path label.
+        ///   Looks up a localized string similar to TightVNC installation path label.
         /// </summary>
         public static string TightVNCInstallationPathLabel {
             get {
@@ -5465,7 +5465,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Two factor authentication type azure MFA.
+        ///   Looks up a localized string similar to Azure MFA.
         /// </summary>
         public static string TwoFactorAuthenticationType_AzureMFA {
             get {
@@ -5474,7 +5474,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Two factor authentication type duo.
+        ///   Looks up a localized string similar to Duo.
         /// </summary>
         public static string TwoFactorAuthenticationType_Duo {
             get {
@@ -5483,7 +5483,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Two factor authentication type email.
+        ///   Looks up a localized string similar to Email.
         /// </summary>
         public static string TwoFactorAuthenticationType_Email {
             get {
@@ -5492,7 +5492,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Two factor authentication type google authenticator.
+        ///   Looks up a localized string similar to Google authenticator.
         /// </summary>
         public static string TwoFactorAuthenticationType_GoogleAuthenticator {
             get {
@@ -5501,7 +5501,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Two factor authentication type none.
+        ///   Looks up a localized string similar to None.
         /// </summary>
         public static string TwoFactorAuthenticationType_None {
             get {
@@ -5510,7 +5510,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Two factor authentication type radius.
+        ///   Looks up a localized string similar to Radius.
         /// </summary>
         public static string TwoFactorAuthenticationType_Radius {
             get {
@@ -5519,7 +5519,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Two factor authentication type sms.
+        ///   Looks up a localized string similar to Sms.
         /// </summary>
         public static string TwoFactorAuthenticationType_Sms {
             get {
@@ -5528,7 +5528,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Two factor authentication type vasco soap.
+        ///   Looks up a localized string similar to Vasco soap.
         /// </summary>
         public static string TwoFactorAuthenticationType_VascoSoap {
             get {
@@ -5537,7 +5537,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Two factor authentication type yubikey.
+        ///   Looks up a localized string similar to Yubikey.
         /// </summary>
         public static string TwoFactorAuthenticationType_Yubikey {
             get {
@@ -5546,7 +5546,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ultra VNC installation path label.
+        ///   Looks up a localized string similar to UltraVNC installation path label.
         /// </summary>
         public static string UltraVNCInstallationPathLabel {
             get {
@@ -5555,7 +5555,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VPN application apple.
+        ///   Looks up a localized string similar to Apple.
         /// </summary>
         public static string VPNApplication_Apple {
             get {
@@ -5564,7 +5564,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VPN application cisco.
+        ///   Looks up a localized string similar to Cisco.
         /// </summary>
         public static string VPNApplication_Cisco {
             get {
@@ -5573,7 +5573,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VPN application custom.
+        ///   Looks up a localized string similar to Custom.
         /// </summary>
         public static string VPNApplication_Custom {
             get {
@@ -5582,7 +5582,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VPN application daldevel gateway.
+        ///   Looks up a localized string similar to Daldevel gateway.
         /// </summary>
         public static string VPNApplication_DaldevelGateway {
             get {
@@ -5591,7 +5591,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VPN application existing proxy tunnel.
+        ///   Looks up a localized string similar to Existing proxy tunnel.
         /// </summary>
         public static string VPNApplication_ExistingProxyTunnel {
             get {
@@ -5600,7 +5600,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VPN application existing session.
+        ///   Looks up a localized string similar to Existing session.
         /// </summary>
         public static string VPNApplication_ExistingSession {
             get {
@@ -5609,7 +5609,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VPN application gateway.
+        ///   Looks up a localized string similar to Gateway.
         /// </summary>
         public static string VPNApplication_Gateway {
             get {
@@ -5618,7 +5618,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VPN application jump host.
+        ///   Looks up a localized string similar to Jump host.
         /// </summary>
         public static string VPNApplication_JumpHost {
             get {
@@ -5627,7 +5627,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VPN application microsoft.
+        ///   Looks up a localized string similar to Microsoft.
         /// </summary>
         public static string VPNApplication_Microsoft {
             get {
@@ -5636,7 +5636,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VPN application proxy tunnel.
+        ///   Looks up a localized string similar to Proxy tunnel.
         /// </summary>
         public static string VPNApplication_ProxyTunnel {
             get {
@@ -5645,7 +5645,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VPN application sonic wall.
+        ///   Looks up a localized string similar to SonicWall.
         /// </summary>
         public static string VPNApplication_SonicWall {
             get {
@@ -5654,7 +5654,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VPN application SSH.
+        ///   Looks up a localized string similar to SSH.
         /// </summary>
         public static string VPNApplication_SSH {
             get {
@@ -5663,7 +5663,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VPN application SSH native.
+        ///   Looks up a localized string similar to SSH native.
         /// </summary>
         public static string VPNApplication_SSHNative {
             get {
@@ -5672,7 +5672,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VPN application VPN link.
+        ///   Looks up a localized string similar to VPN link.
         /// </summary>
         public static string VPNApplication_VPNLink {
             get {
@@ -5681,7 +5681,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VPN application wayk bastion.
+        ///   Looks up a localized string similar to Wayk bastion.
         /// </summary>
         public static string VPNApplication_WaykBastion {
             get {

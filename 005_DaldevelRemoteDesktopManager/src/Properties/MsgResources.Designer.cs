@@ -245,7 +245,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to An unexpected error occured during the schema upgrade contact x support.
+        ///   Looks up a localized string similar to An unexpected error occurred during the schema upgrade, contact support.
         /// </summary>
         public static string AnUnexpectedErrorOccuredDuringTheSchemaUpgradeContactXSupport {
             get {
@@ -425,7 +425,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to A sql server login exists for this user do want todelete sql login {0}.
+        ///   Looks up a localized string similar to A SqlServer login exists for this user do want todelete sql login {0}.
         /// </summary>
         public static string ASqlServerLoginExistsForThisUserDoWantTodeleteSqlLoginX {
             get {
@@ -461,7 +461,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Azure active directory authentication with sql server failed.
+        ///   Looks up a localized string similar to Azure active directory authentication with SqlServer failed.
         /// </summary>
         public static string AzureActiveDirectoryAuthenticationWithSqlServerFailed {
             get {
@@ -641,7 +641,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Closing sonic wall VPN connection.
+        ///   Looks up a localized string similar to Closing SonicWall VPN connection.
         /// </summary>
         public static string ClosingSonicWallVPNConnection {
             get {
@@ -1082,7 +1082,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Credential redirection not supported on this platform info.
+        ///   Looks up a localized string similar to Info.
         /// </summary>
         public static string CredentialRedirectionNotSupportedOnThisPlatform_detailedInfo {
             get {
@@ -1100,7 +1100,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cyber ark aim the certificate is required.
+        ///   Looks up a localized string similar to CyberArk aim the certificate is required.
         /// </summary>
         public static string CyberArkAimTheCertificateIsRequired {
             get {
@@ -1109,7 +1109,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cyber ark aim unable to get the credential please check your settings.
+        ///   Looks up a localized string similar to CyberArk aim unable to get the credential please check your settings.
         /// </summary>
         public static string CyberArkAimUnableToGetTheCredentialPleaseCheckYourSettings {
             get {
@@ -1118,7 +1118,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cyber ark no accounts could be found.
+        ///   Looks up a localized string similar to CyberArk no accounts could be found.
         /// </summary>
         public static string CyberArkNoAccountsCouldBeFound {
             get {
@@ -1127,7 +1127,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cyber ark no safe could be found.
+        ///   Looks up a localized string similar to CyberArk no safe could be found.
         /// </summary>
         public static string CyberArkNoSafeCouldBeFound {
             get {
@@ -1136,7 +1136,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cyber ark unable to connect multiple cyber ark credentials were found please contact your administrator.
+        ///   Looks up a localized string similar to CyberArk unable to connect multiple CyberArk credentials were found please contact your administrator.
         /// </summary>
         public static string CyberArkUnableToConnectMultipleCyberArkCredentialsWereFoundPleaseContactYourAdministrator {
             get {
@@ -1145,7 +1145,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cyber ark unable to connect to server.
+        ///   Looks up a localized string similar to CyberArk unable to connect to server.
         /// </summary>
         public static string CyberArkUnableToConnectToServer {
             get {
@@ -1361,7 +1361,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Do you really want to delete the session x.
+        ///   Looks up a localized string similar to Do you really want to delete the session {0}.
         /// </summary>
         public static string DoYouReallyWantToDeleteTheSessionX {
             get {
@@ -1658,7 +1658,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to External profile file x no longer exists.
+        ///   Looks up a localized string similar to External profile file {0} no longer exists.
         /// </summary>
         public static string ExternalProfileFileXNoLongerExists {
             get {
@@ -2315,7 +2315,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to My SQL connection data source description format.
+        ///   Looks up a localized string similar to MySQL connection data source description format {0} {1} {2}.
         /// </summary>
         public static string MySQLConnectionDataSourceDescriptionFormat {
             get {
@@ -2324,7 +2324,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to My SQL unable to save the user in the database {0}.
+        ///   Looks up a localized string similar to MySQL unable to save the user in the database {0}.
         /// </summary>
         public static string MySQLUnableToSaveTheUserInTheDatabase {
             get {
@@ -2414,7 +2414,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to No machines found.
+        ///   Looks up a localized string similar to NoMachine s found.
         /// </summary>
         public static string NoMachinesFound {
             get {
@@ -2585,7 +2585,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to One password unable to open vault please make sure your settings are valid.
+        ///   Looks up a localized string similar to OnePassword unable to open vault please make sure your settings are valid.
         /// </summary>
         public static string OnePasswordUnableToOpenVaultPleaseMakeSureYourSettingsAreValid {
             get {
@@ -2621,7 +2621,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Opening sonic wall VPN connection.
+        ///   Looks up a localized string similar to Opening SonicWall VPN connection.
         /// </summary>
         public static string OpeningSonicWallVPNConnection {
             get {
@@ -2675,7 +2675,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Password box warning message cant edit hidden password.
+        ///   Looks up a localized string similar to Cant edit hidden password.
         /// </summary>
         public static string PasswordBoxWarningMessage_CantEditHiddenPassword {
             get {
@@ -2828,7 +2828,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Please install power shell.
+        ///   Looks up a localized string similar to Please install PowerShell.
         /// </summary>
         public static string PleaseInstallPowerShell {
             get {
@@ -2837,7 +2837,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Please install v mware v sphere power CLI.
+        ///   Looks up a localized string similar to Please install VMware v sphere power CLI.
         /// </summary>
         public static string PleaseInstallVMwareVSpherePowerCLI {
             get {
@@ -3008,7 +3008,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Required last pass account name.
+        ///   Looks up a localized string similar to Required LastPass account name.
         /// </summary>
         public static string RequiredLastPassAccountName {
             get {
@@ -3017,7 +3017,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Required last pass entry name.
+        ///   Looks up a localized string similar to Required LastPass entry name.
         /// </summary>
         public static string RequiredLastPassEntryName {
             get {
@@ -3179,7 +3179,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Security management sql server only.
+        ///   Looks up a localized string similar to Security management SqlServer only.
         /// </summary>
         public static string SecurityManagementSqlServerOnly {
             get {
@@ -3287,7 +3287,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to SQ lite connection data source description format {0} {1}.
+        ///   Looks up a localized string similar to SQLite connection data source description format {0} {1}.
         /// </summary>
         public static string SQLiteConnectionDataSourceDescriptionFormat {
             get {
@@ -3557,7 +3557,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The cyber ark integration requires at least a site license.
+        ///   Looks up a localized string similar to The CyberArk integration requires at least a site license.
         /// </summary>
         public static string TheCyberArkIntegrationRequiresAtLeastASiteLicense {
             get {
@@ -3944,7 +3944,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The one password vault doesnt exist.
+        ///   Looks up a localized string similar to The OnePassword vault doesnt exist.
         /// </summary>
         public static string TheOnePasswordVaultDoesntExist {
             get {
@@ -4835,7 +4835,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to connect sonic wall VPN.
+        ///   Looks up a localized string similar to Unable to connect SonicWall VPN.
         /// </summary>
         public static string UnableToConnectSonicWallVPN {
             get {
@@ -4844,7 +4844,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to connect sonic wall VPN missing profile parameter.
+        ///   Looks up a localized string similar to Unable to connect SonicWall VPN missing profile parameter.
         /// </summary>
         public static string UnableToConnectSonicWallVPNMissingProfileParameter {
             get {
@@ -4871,7 +4871,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to connect to host x via wayk bastion.
+        ///   Looks up a localized string similar to Unable to connect to host {0} via wayk bastion.
         /// </summary>
         public static string UnableToConnectToHostXViaWaykBastion {
             get {
@@ -4880,7 +4880,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to connect to last pass please make sure your information is valid.
+        ///   Looks up a localized string similar to Unable to connect to LastPass please make sure your information is valid.
         /// </summary>
         public static string UnableToConnectToLastPassPleaseMakeSureYourInformationIsValid {
             get {
@@ -4889,7 +4889,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to connect to passwordstate server please verify settings and try again.
+        ///   Looks up a localized string similar to Unable to connect to Passwordstate server please verify settings and try again.
         /// </summary>
         public static string UnableToConnectToPasswordstateServerPleaseVerifySettingsAndTryAgain {
             get {
@@ -5033,7 +5033,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to decrypt one password entry has the password changed.
+        ///   Looks up a localized string similar to Unable to decrypt OnePassword entry has the password changed.
         /// </summary>
         public static string UnableToDecryptOnePasswordEntryHasThePasswordChanged {
             get {
@@ -5078,7 +5078,8 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to deserialize the dropbox content cr lf x.
+        ///   Looks up a localized string similar to Unable to deserialize the Dropbox content:
+        ///.
         /// </summary>
         public static string UnableToDeserializeTheDropboxContentCrLfX {
             get {
@@ -5105,7 +5106,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to disconnect sonic wall VPN.
+        ///   Looks up a localized string similar to Unable to disconnect SonicWall VPN.
         /// </summary>
         public static string UnableToDisconnectSonicWallVPN {
             get {
@@ -5168,7 +5169,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to execute the VNC application x.
+        ///   Looks up a localized string similar to Unable to execute the VNC application {0}.
         /// </summary>
         public static string UnableToExecuteTheVNCApplicationX {
             get {
@@ -5231,7 +5232,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to find no machine executable.
+        ///   Looks up a localized string similar to Unable to find NoMachine executable.
         /// </summary>
         public static string UnableToFindNoMachineExecutable {
             get {
@@ -5429,7 +5430,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to find the x application make sure it s installed.
+        ///   Looks up a localized string similar to Unable to find the {0} application make sure it s installed.
         /// </summary>
         public static string UnableToFindTheXApplicationMakeSureItSInstalled {
             get {
@@ -5474,7 +5475,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to load last pass entry has it been deleted.
+        ///   Looks up a localized string similar to Unable to load LastPass entry has it been deleted.
         /// </summary>
         public static string UnableToLoadLastPassEntryHasItBeenDeleted {
             get {
@@ -5483,7 +5484,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to load one password entry has it been deleted.
+        ///   Looks up a localized string similar to Unable to load OnePassword entry has it been deleted.
         /// </summary>
         public static string UnableToLoadOnePasswordEntryHasItBeenDeleted {
             get {
@@ -5537,7 +5538,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to load the SQ lite data source the saved master key is invalid.
+        ///   Looks up a localized string similar to Unable to load the SQLite data source the saved master key is invalid.
         /// </summary>
         public static string UnableToLoadTheSQLiteDataSourceTheSavedMasterKeyIsInvalid {
             get {
@@ -5609,7 +5610,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to open one password data folder.
+        ///   Looks up a localized string similar to Unable to open OnePassword data folder.
         /// </summary>
         public static string UnableToOpenOnePasswordDataFolder {
             get {
@@ -6140,7 +6141,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to validate your yubikey.
+        ///   Looks up a localized string similar to Unable to validate your Yubikey.
         /// </summary>
         public static string UnableToValidateYourYubikey {
             get {
@@ -6212,7 +6213,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Using SQ lite over a network drive is not recommended.
+        ///   Looks up a localized string similar to Using SQLite over a network drive is not recommended.
         /// </summary>
         public static string UsingSQLiteOverANetworkDriveIsNotRecommended {
             get {
@@ -6311,7 +6312,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to V mware player not supported mac.
+        ///   Looks up a localized string similar to VMware player not supported mac.
         /// </summary>
         public static string VMwarePlayerNotSupportedMac {
             get {
@@ -6320,7 +6321,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to V mware remote console version not supported anymore please change settings.
+        ///   Looks up a localized string similar to VMware remote console version not supported anymore please change settings.
         /// </summary>
         public static string VMwareRemoteConsoleVersionNotSupportedAnymorePleaseChangeSettings {
             get {
@@ -6752,7 +6753,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Your dropbox account email is required.
+        ///   Looks up a localized string similar to Your Dropbox account email is required.
         /// </summary>
         public static string YourDropboxAccountEmailIsRequired {
             get {

@@ -101,7 +101,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Last pass two factor authentication type duo.
+        ///   Looks up a localized string similar to Duo.
         /// </summary>
         public static string LastPassTwoFactorAuthenticationType_Duo {
             get {
@@ -110,7 +110,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Last pass two factor authentication type google authenticator.
+        ///   Looks up a localized string similar to Google authenticator.
         /// </summary>
         public static string LastPassTwoFactorAuthenticationType_GoogleAuthenticator {
             get {
@@ -119,7 +119,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Last pass two factor authentication type none.
+        ///   Looks up a localized string similar to None.
         /// </summary>
         public static string LastPassTwoFactorAuthenticationType_None {
             get {
@@ -128,7 +128,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Last pass two factor authentication type yubikey.
+        ///   Looks up a localized string similar to Yubikey.
         /// </summary>
         public static string LastPassTwoFactorAuthenticationType_Yubikey {
             get {
@@ -146,7 +146,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ssh shell general tab password label.
+        ///   Looks up a localized string similar to General tab password label.
         /// </summary>
         public static string SshShell_GeneralTabPasswordLabel {
             get {
@@ -155,7 +155,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ssh shell general tab username label.
+        ///   Looks up a localized string similar to General tab username label.
         /// </summary>
         public static string SshShell_GeneralTabUsernameLabel {
             get {

@@ -587,7 +587,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Cyber ark invalid license.
+        ///   Looks up a localized string similar to CyberArk invalid license.
         /// </summary>
         public static string FrmCyberArkInvalidLicense_WizardTitle {
             get {
@@ -596,7 +596,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Diagnose offline cache SQ lite.
+        ///   Looks up a localized string similar to Diagnose offline cache SQLite.
         /// </summary>
         public static string FrmDiagnoseOfflineCache_WizardTitle_SQLite {
             get {
@@ -605,7 +605,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Diagnose SQ lite offline cache.
+        ///   Looks up a localized string similar to Diagnose SQLite offline cache.
         /// </summary>
         public static string FrmDiagnoseSQLiteOfflineCache_WizardTitle {
             get {
@@ -641,7 +641,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to My SQL login.
+        ///   Looks up a localized string similar to MySQL login.
         /// </summary>
         public static string FrmMySQLLogin_WizardTitle {
             get {
@@ -668,7 +668,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to One password password.
+        ///   Looks up a localized string similar to OnePassword password.
         /// </summary>
         public static string FrmOnePasswordPassword_WizardTitle {
             get {
@@ -749,7 +749,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to VM ware login.
+        ///   Looks up a localized string similar to VMWare login.
         /// </summary>
         public static string FrmVMWareLogin_WizardTitle {
             get {
@@ -5546,7 +5546,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Yubi key.
+        ///   Looks up a localized string similar to YubiKey.
         /// </summary>
         public static string lblYubiKey {
             get {

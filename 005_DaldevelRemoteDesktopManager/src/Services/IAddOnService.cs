@@ -2,7 +2,7 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Business.Extenders;
 using Daldevel.RemoteDesktopManager.Business.Managers;
-using Daldevel.RemoteDesktopManager.Client;
+using Client;
 using Daldevel.RemoteDesktopManager.Extenders;
 using Daldevel.RemoteDesktopManager.Forms;
 

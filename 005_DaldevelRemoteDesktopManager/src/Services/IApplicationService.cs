@@ -1,6 +1,6 @@
 using System;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Client;
+using Client;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {

@@ -1,6 +1,6 @@
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
-using Daldevel.RemoteDesktopManager.Client;
+using Client;
 using Microsoft.Rest;
 
 namespace Daldevel.RemoteDesktopManager.Services

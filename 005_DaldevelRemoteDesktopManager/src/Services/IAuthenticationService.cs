@@ -1,4 +1,4 @@
-using Daldevel.RemoteDesktopManager.Client;
+using Client;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {

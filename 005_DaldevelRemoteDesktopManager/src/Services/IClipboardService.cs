@@ -1,5 +1,5 @@
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Client;
+using Client;
 using Daldevel.RemoteDesktopManager.Forms;
 
 namespace Daldevel.RemoteDesktopManager.Services

@@ -1,5 +1,5 @@
 using Daldevel.IdentityModel;
-using Daldevel.RemoteDesktopManager.Client;
+using Client;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.RDMOProxy;
 

@@ -14,6 +14,7 @@ using Client.Views.Controls;
 using Client.Helpers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Config;
+using Daldevel.RemoteDesktopManager.Kernel;
 using Core.Graphics;
 
 namespace Client.Windows

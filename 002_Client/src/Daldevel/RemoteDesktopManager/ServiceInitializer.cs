@@ -39,6 +39,7 @@ namespace Daldevel.RemoteDesktopManager
             ServiceContainer.Register(typeof(IScreenHelperService), new ScreenHelperService());
             ServiceContainer.Register(typeof(ILucidService), new Client.LucidService());
             ServiceContainer.Register(typeof(Core.Graphics.IBitmapWrapperFactory), new Graphics.BitmapWrapperFactory());
+            ServiceContainer.Register(typeof(Core.Graphics.IImageFactory), new Graphics.ImageFactory());
             ServiceContainer.Register(typeof(Core.IConnectorFactory), new Client.ConnectorFactory());
 
             ServiceContainer.Register(typeof(Core.IVPNOpenerFactory), new Client.VPNOpenerFactory());

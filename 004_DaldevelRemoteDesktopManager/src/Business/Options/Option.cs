@@ -1895,7 +1895,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
 
                 if (LocalLicenseTokenValueChanged)
                 {
-                    LocalLicenseTokenCache = SerializationUtils.LoadObjectFromString<SerialToken>(UnsafeEncryptionManager.Deobfuscate(this.SafeLocalLicenseToken, Key()), true);
+                    LocalLicenseTokenCache = SerializationManager.LoadObjectFromString<SerialToken>(UnsafeEncryptionManager.Deobfuscate(this.SafeLocalLicenseToken, Key()), true);
                     LocalLicenseTokenValueChanged = false;
                 }
 
@@ -1910,7 +1910,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
                     return;
                 }
 
-                this.SafeLocalLicenseToken = UnsafeEncryptionManager.Obfuscate(SerializationUtils.SaveObjectToString(value), Key());
+                this.SafeLocalLicenseToken = UnsafeEncryptionManager.Obfuscate(SerializationManager.SaveObjectToString(value), Key());
             }
         }
 
@@ -2682,7 +2682,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
 
                 foreach (var ost in value)
                 {
-                    if (String.IsNullOrEmpty(ost.ID) || (ost.Visible ? SessionToolManager.GetDefaultVisibility(ost.ID) : SessionToolVisibility.Hidden) == SessionToolVisibility.Default)
+                    if (String.IsNullOrEmpty(ost.ID) || (ost.Visible ? SessionToolManager.GetDefaultVisibility(ost.ID) : MacroScriptToolVisibility.Hidden) == MacroScriptToolVisibility.Default)
                     {
                         continue;
                     }
@@ -3050,7 +3050,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
 
         [DefaultValue("")]
         public string Token {
-            get => UnsafeEncryptionManager.Obfuscate(SerializationUtils.SaveObjectToString(new SerialToken { Serial = RegistrationManager.Serial, DataSourceID = RegistrationManager.LicenseDatasourceID }), Key());
+            get => UnsafeEncryptionManager.Obfuscate(SerializationManager.SaveObjectToString(new SerialToken { Serial = RegistrationManager.Serial, DataSourceID = RegistrationManager.LicenseDatasourceID }), Key());
             set {
                 if (String.IsNullOrEmpty(value))
                 {
@@ -3058,7 +3058,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
                 }
 
                 value = UnsafeEncryptionManager.Deobfuscate(value, Key());
-                var license = SerializationUtils.LoadObjectFromString<SerialToken>(value, true);
+                var license = SerializationManager.LoadObjectFromString<SerialToken>(value, true);
                 RegistrationManager.Serial = license.Serial;
 
                 RegistrationManager.LicenseDatasourceID = license.DataSourceID;

@@ -6,6 +6,7 @@ using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Services.Managers
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Keeps the recent-host list and opens quick-connect sessions.
     /// </summary>

@@ -1,9 +1,9 @@
 using Daldevel.RemoteDesktopManager.Business.Entities;
-using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager;
 
 namespace Daldevel.RemoteDesktopManager.Business.AzureAD
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Thin internal entry point that forwards cloud directory sign-in setup and sign-out to the
     /// kernel service, so callers in this layer do not reference the kernel type directly.

@@ -2504,7 +2504,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 return false;
             }
             // An instance that serialises to an empty element holds no data and is skipped.
-            return !SerializationUtils.SaveObjectToString(TwoFactorInfo).Contains("<TwoFactorInfo />");
+            return !SerializationManager.SaveObjectToString(TwoFactorInfo).Contains("<TwoFactorInfo />");
         }
 
         public bool ShouldSerializeUserSettings()

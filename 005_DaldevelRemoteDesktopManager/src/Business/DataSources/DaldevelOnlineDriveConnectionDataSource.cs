@@ -8,6 +8,7 @@ using Daldevel.RemoteDesktopManager.Business.Entities;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     [Serializable]
     [XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
     public class DaldevelOnlineDriveConnectionDataSource : BaseXmlConnectionDataSource, IDaldevelOnlineDriveConnectionDataSource, RDMOProxy.ICloudDataSource

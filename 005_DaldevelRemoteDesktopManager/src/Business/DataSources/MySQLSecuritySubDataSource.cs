@@ -465,16 +465,16 @@ where ID > @HistoryID and UserInfoID = @UserID;";
                 var result = SaveDataRowResult.None;
                 // When both flags are set, the result of the serial save replaces the repository
                 // result.
-                if ((saveElement & SaveUserElement.Repository) == SaveUserElement.Repository)
+                if ((saveElement & SaveUserElement.Repositories) == SaveUserElement.Repositories)
                 {
                     result = SaveUserRepository(user);
-                    saveElement -= SaveUserElement.Repository;
+                    saveElement -= SaveUserElement.Repositories;
                 }
 
-                if ((saveElement & SaveUserElement.LicenseSerial) == SaveUserElement.LicenseSerial)
+                if ((saveElement & SaveUserElement.Serials) == SaveUserElement.Serials)
                 {
                     result = SaveUserSerials(user);
-                    saveElement -= SaveUserElement.LicenseSerial;
+                    saveElement -= SaveUserElement.Serials;
                 }
 
                 // if the requested element was Repository we MUST NOT go down.

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.Utils;
+using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
@@ -36,9 +37,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                     {
                         var responseStr = ReadResponse(stream);
 
-                        if (SerializationUtils.IsXml(responseStr))
+                        if (SerializationManager.IsXml(responseStr))
                         {
-                            return SerializationUtils.LoadObjectFromString<WebServerInfo>(responseStr, false);
+                            return SerializationManager.LoadObjectFromString<WebServerInfo>(responseStr, false);
                         }
                     }
                 }

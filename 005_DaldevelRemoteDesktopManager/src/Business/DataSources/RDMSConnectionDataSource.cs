@@ -23,6 +23,7 @@ using System.Xml.Serialization;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Remote Desktop Manager Server
     /// </summary>
@@ -2378,7 +2379,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
             if (twoFactorInfo != null)
             {
-                loginParam.Twofactor = SerializationUtils.SaveObjectToString(twoFactorInfo);
+                loginParam.Twofactor = SerializationManager.SaveObjectToString(twoFactorInfo);
             }
 
             userName = VariableManager.ExpandVariables(userName);

@@ -1,7 +1,7 @@
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Managers.AttachmentManager;
+using static Daldevel.RemoteDesktopManager.Managers.AttachmentManager;
 using Daldevel.RemoteDesktopManager.ServiceClients.RDMService.V1;
 using Daldevel.Utils;
 using System;

@@ -31,6 +31,7 @@ using Core.Graphics;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     [Serializable]
     [System.Xml.Serialization.XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
     public class SQLServerConnectionDataSource : DatabaseConnectionDataSource
@@ -1430,7 +1431,7 @@ WHERE lh.[TokenInfo] IS NOT NULL;",
 
                     var userName = record.GetString(userNameOrdinal);
                     var creationDate = record.GetDateTime(creationDateOrdinal);
-                    var tokenInfo = SerializationUtils.LoadObjectFromString<RDMOTokenInfoEntity>(record.GetString(tokenInfoOrdinal));
+                    var tokenInfo = SerializationManager.LoadObjectFromString<RDMOTokenInfoEntity>(record.GetString(tokenInfoOrdinal));
 
                     if (tokenInfo == null)
                     {
@@ -1447,7 +1448,7 @@ WHERE lh.[TokenInfo] IS NOT NULL;",
 
 #pragma warning restore 612
 
-                    var updatedTokenInfo = SerializationUtils.SaveObjectToString(tokenInfo);
+                    var updatedTokenInfo = SerializationManager.SaveObjectToString(tokenInfo);
 
                     #region Generate SQL Parameters and Statements
 

@@ -1143,7 +1143,7 @@ WHERE us.Name = ? AND us.AuthenticationType = ?";
 
         public override SaveDataRowResult SaveUser(UserEntity user, bool editMode, string password, SaveUserInfoCustomData saveUserInfoCustomData, Guid[] userGroupInfos, SaveUserElement saveElement)
         {
-            if (saveElement != SaveUserElement.Everything)
+            if (saveElement != SaveUserElement.All)
             {
                 var returnValue = SaveDataRowResult.NoChanges;
                 if ((saveElement & SaveUserElement.Repositories) == SaveUserElement.Repositories)
@@ -1151,10 +1151,10 @@ WHERE us.Name = ? AND us.AuthenticationType = ?";
                     returnValue = this.SaveUserRepository(user);
                     saveElement -= SaveUserElement.Repositories;
                 }
-                if ((saveElement & SaveUserElement.SerialNumbers) == SaveUserElement.SerialNumbers)
+                if ((saveElement & SaveUserElement.Serials) == SaveUserElement.Serials)
                 {
                     returnValue = this.SaveUserSerials(user);
-                    saveElement -= SaveUserElement.SerialNumbers;
+                    saveElement -= SaveUserElement.Serials;
                 }
                 if (saveElement == SaveUserElement.None) // Other nomenber should be added above
                 {

@@ -9,6 +9,7 @@ using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Business.Helpers
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     public class MarkdownHelper
     {
         private static readonly string daldevel_markdown_styles_css;

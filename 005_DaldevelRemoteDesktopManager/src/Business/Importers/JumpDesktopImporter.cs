@@ -1,7 +1,6 @@
 using Core.Graphics;
 using Daldevel.RemoteDesktopManager.Business.Importers;
 using Daldevel.RemoteDesktopManager.ImageList;
-using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
 using Newtonsoft.Json;
@@ -15,6 +14,7 @@ using System.Windows.Forms;
 
 namespace Daldevel.RemoteDesktopManager.Business.Importers
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Reads an export archive whose entries are JSON objects and turns computers into RDP or VNC
     /// connections, with gateway and SSH tunnel entries created once and shared.

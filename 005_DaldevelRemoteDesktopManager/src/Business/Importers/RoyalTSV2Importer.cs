@@ -10,6 +10,7 @@ using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Business.Importers
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     public static class RoyalTSV2Importer
     {
         /// <summary>

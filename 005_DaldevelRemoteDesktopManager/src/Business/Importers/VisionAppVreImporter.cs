@@ -8,6 +8,7 @@ using System.Text;
 
 namespace Daldevel.RemoteDesktopManager.Business.Importers
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     public static class VisionAppVreImporter
     {
 

@@ -1,5 +1,4 @@
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Resources;
 using System;
 using System.IO;
 using System.Net;
@@ -13,6 +12,7 @@ using ErrorEventArgs = WebSocketSharp.ErrorEventArgs;
 
 namespace Daldevel.RemoteDesktopManager.Business.VMware
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Forwards one local TCP client to a VM console websocket. The listener binds loopback port 0,
     /// so the OS chooses a free port, which is read from Port after Start.

@@ -3,6 +3,7 @@ using System;
 
 namespace Daldevel.RemoteDesktopManager.Business.WaykDen
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Persists one refresh token per context Guid in the option extension. Every change is saved
     /// immediately.

@@ -15,6 +15,7 @@ using System.Windows.Forms;
 
 namespace Daldevel.RemoteDesktopManager.Business.WebAuthentication
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Client for the vendor account's identity provider. Each call rediscovers endpoints and
     /// builds its own HttpClient, so every request pays one discovery round trip.

@@ -1,6 +1,6 @@
 namespace Core.Graphics
 {
-    using static Daldevel.RemoteDesktopManager.Kernel;
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
 
     /// <summary>
     /// Creates bitmaps through the kernel's factory, which is captured once when the type is first

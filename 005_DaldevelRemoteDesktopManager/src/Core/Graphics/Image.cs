@@ -1,6 +1,6 @@
 namespace Core.Graphics
 {
-    using static Daldevel.RemoteDesktopManager.Kernel;
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
 
     /// <summary>
     /// Creates an image that holds only a name. Loading the image is left to its consumers.

@@ -9,7 +9,6 @@ using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Protocol.QuickConnect;
-using Daldevel.Resources;
 using Daldevel.Utils;
 using Gtk;
 using Connection = Daldevel.RemoteDesktopManager.Business.Connection;

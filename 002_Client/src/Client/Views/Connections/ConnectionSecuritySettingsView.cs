@@ -9,7 +9,6 @@ using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.Resources;
 using Gtk;
 using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 

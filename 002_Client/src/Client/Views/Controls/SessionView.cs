@@ -4,7 +4,6 @@ using Daldevel.NativeSessions;
 using Daldevel.RemoteDesktopManager.Renderers;
 using Gdk;
 using Gtk;
-using static Daldevel.RemoteDesktopManager.Kernel.UIService;
 
 public class SessionView : Frame
 {

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using Client.Helpers;
 using Client.Interfaces;
+using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Forms;
 using Daldevel.RemoteDesktopManager.Services;

@@ -300,7 +300,7 @@ namespace Client.Views.DataSources
                 IncludeEnvironment = true
             };
 
-            var key1 = Daldevel.RemoteDesktopManager.Kernel.UIService.SelectVariable(key);
+            var key1 = Daldevel.RemoteDesktopManager.Kernel.Kernel.UIService.SelectVariable(key);
 
             // An empty or whitespace result leaves the current master key unchanged.
             if (!string.IsNullOrWhiteSpace(key1))

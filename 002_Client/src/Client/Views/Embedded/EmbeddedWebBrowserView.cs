@@ -16,8 +16,6 @@ using Gtk;
 using Key = Gdk.Key;
 using Orientation = Gtk.Orientation;
 using Window = Gtk.Window;
-using WebBrowserService = Daldevel.RemoteDesktopManager.Kernel.WebBrowserService;
-using UIService = Daldevel.RemoteDesktopManager.Kernel.UIService;
 
 namespace Client.Views.Embedded
 {

@@ -6,7 +6,7 @@ using Gtk;
 using Builder = Gtk.Builder;
 using UIResources = Daldevel.RemoteDesktopManager.Properties.UIResources;
 using Action = System.Action;
-using Daldevel.RemoteDesktopManager.Managers.OptionManager;
+using static Daldevel.RemoteDesktopManager.Managers.OptionManager;
 
 namespace Client.Windows.Select
 {

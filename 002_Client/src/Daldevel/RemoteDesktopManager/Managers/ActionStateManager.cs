@@ -1084,7 +1084,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				{
 					personalConnectionState = new ActionState
 					{
-						Visible = (source, states) => Daldevel.RemoteDesktopManager.Kernel.DataSourceService.DataSource != null && Daldevel.RemoteDesktopManager.Kernel.PrivateConnectionService.IsSupported(),
+						Visible = (source, states) => Daldevel.RemoteDesktopManager.Kernel.Kernel.DataSourceService.DataSource != null && Daldevel.RemoteDesktopManager.Kernel.Kernel.PrivateConnectionService.IsSupported(),
 						Command = (source) =>
 						{
 							UIManager.ViewMode = ViewMode.PrivateConnections;

@@ -5,6 +5,7 @@ using Daldevel.RemoteDesktopManager.Services;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     public static class ConnectionEditorManager
     {
         public static BaseConnectionSettingsWindow GetEditor(ConnectionEditorParameters parameters)

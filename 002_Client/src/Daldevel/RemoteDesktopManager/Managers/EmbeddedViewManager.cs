@@ -23,6 +23,7 @@ using Core.Graphics;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Static registry of open session tabs: the main notebook, notebooks inside undocked windows,
     /// and the singleton dashboard, log and thumbnail tabs.

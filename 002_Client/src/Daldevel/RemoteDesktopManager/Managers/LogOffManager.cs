@@ -8,6 +8,7 @@ using Core.Environments;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     public class LogOffManager
     {
         public static void LogOff(Connection[] connections)

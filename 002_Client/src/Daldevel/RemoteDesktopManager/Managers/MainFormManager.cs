@@ -5,7 +5,6 @@ using Daldevel.RemoteDesktopManager.Common;
 using Daldevel.RemoteDesktopManager.Controls;
 using Daldevel.RemoteDesktopManager.Forms;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.Resources;
 using Daldevel.Utils;
 using Daldevel.Win.Forms.Native;
 

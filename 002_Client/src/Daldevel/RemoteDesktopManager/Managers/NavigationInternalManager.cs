@@ -10,6 +10,7 @@ using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
     /// Handles in-app links with the "rdm" scheme; the host part names the action and the query
     /// carries its parameters.

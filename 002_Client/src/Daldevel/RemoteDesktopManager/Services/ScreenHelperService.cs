@@ -9,6 +9,7 @@ using Rectangle = Gdk.Rectangle;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
     public class ScreenHelperService : IScreenHelperService, IService
     {
         public string ServiceName

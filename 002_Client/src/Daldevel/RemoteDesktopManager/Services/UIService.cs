@@ -65,6 +65,7 @@ using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
 using MessageBoxIcon = System.Windows.Forms.MessageBoxIcon;
 using UIResources = Daldevel.RemoteDesktopManager.Properties.UIResources;
 using Uri = System.Uri;
+using Action = System.Action;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {

@@ -21,7 +21,7 @@ namespace Daldevel.Hub.Core
 {
     public static class HubClientUtils
     {
-        public static HubBusinessDataSourceService HubBusinessDataSourceService { get; set; }
+        public static HubBusinessDataSourceService HubBusinessDataSourceService { get; set; } = new HubBusinessDataSourceService();
 
         /// <summary>
         /// Resets the connection's repository and clears its role override and permissions, then

@@ -5,6 +5,7 @@ using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
+using Daldevel.RemoteDesktopManager.Kernel;
 using Gtk;
 using Builder = Gtk.Builder;
 using UI = Gtk.Builder.ObjectAttribute;

@@ -78,8 +78,8 @@ namespace Daldevel.Hub.Core.Authentication
             {
                 // The account's private key is unwrapped with the local key pair, then used to
                 // unwrap the hub key.
-                byte[] userPrivateKey = Managed.DecryptAsymmetric(Utils.DecodeFromBase64Url(lucidAuthInformation.EncryptedUserPrivateKey), lucidAuthInformation.KeyPair.PrivateKey);
-                byte[] encryptedHubKey = Utils.DecodeFromBase64(authenticationResult.EncryptedHubKey);
+                byte[] userPrivateKey = Managed.DecryptAsymmetric(Cryptography.Utils.DecodeFromBase64Url(lucidAuthInformation.EncryptedUserPrivateKey), lucidAuthInformation.KeyPair.PrivateKey);
+                byte[] encryptedHubKey = Cryptography.Utils.DecodeFromBase64(authenticationResult.EncryptedHubKey);
 
                 hubKey = Managed.DecryptAsymmetric(encryptedHubKey, userPrivateKey);
             } 

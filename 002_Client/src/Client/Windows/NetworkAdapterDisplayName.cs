@@ -1,0 +1,8 @@
+namespace Client.Windows
+{
+    public enum NetworkAdapterDisplayName
+    {
+        Name,
+        Description
+    }
+}

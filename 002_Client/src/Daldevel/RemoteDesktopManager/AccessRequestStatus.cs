@@ -1,0 +1,12 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    public enum AccessRequestStatus
+    {
+        Pending,
+        Approved,
+        Denied,
+        Undefined,
+        Expired,
+        Cancelled
+    }
+}

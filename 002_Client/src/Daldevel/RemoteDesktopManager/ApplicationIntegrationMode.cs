@@ -1,0 +1,16 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    public enum ApplicationIntegrationMode
+    {
+        Enable,
+        Disable,
+        NotDefined,
+        Enabled,
+        Disabled,
+        Auto,
+        Sandbox,
+        None,
+        Framed,
+        Default
+    }
+}

@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum ARDSessionSelectRequestType
+    {
+        AskOtherPersonLogin,
+        ShareScreen,
+        NewVirtualSession,
+        Consoles,
+        Remote
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum AddEntryMode
+    {
+        PromptWhenNecessary,
+        Default,
+        AddButton,
+        DisableAll
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum ConnectionViewMode
+    {
+        Favorite,
+        PrivateVault,
+        Credentials,
+        Personal
+    }
+}

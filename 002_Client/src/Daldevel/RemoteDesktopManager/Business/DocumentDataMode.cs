@@ -1,0 +1,15 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum DocumentDataMode
+    {
+        LinkOnly,
+        EmbeddedDataInAttachment,
+        EmbeddedData,
+        CustomData,
+        Legacy,
+        EmbeddedDataInConnection,
+        Local,
+        DataSource,
+        FromFile
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum FtpSecurityType
+    {
+        None,
+        Explicit,
+        Implicit,
+        Default
+    }
+}

@@ -1,0 +1,31 @@
+using Core.Graphics;
+using Daldevel.Drawing;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// What the type lists, the add-entry window and the image caches read from any entry type
+    /// descriptor (session, data entry, credential, VPN, sync, ...).
+    /// </summary>
+    public interface IConnectionTypeDescriptor
+    {
+        string[] ConnectionSubTypeValues { get; }
+        IImage DefaultLargeImage { get; }
+        IImage DefaultSmallImage { get; }
+        bool IsAddOn { get; }
+        bool IsDeprecated { get; }
+        bool IsExcludedFromFree { get; }
+        bool IsGeneral { get; }
+        bool IsMisc { get; }
+        bool IsSupported { get; }
+        string[] Keywords { get; }
+        string Name { get; }
+        string TypeID { get; }
+        Image GetLargeImage(string connectionSubType);
+        Image GetSmallImage(string connectionSubType);
+        /// <summary>
+        /// connectionType is the boxed type enum of the entry (ConnectionType, DataEntryConnectionType, ...).
+        /// </summary>
+        bool IsOfType(object connectionType, string connectionSubType);
+    }
+}

@@ -1,0 +1,31 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum ItemTypeEnum
+    {
+        Contact,
+        Sync,
+        Credential,
+        Document,
+        VPN,
+        Template,
+        Connection,
+        Macro,
+        Group,
+        Import,
+        Information,
+        SessionTool,
+        Session,
+        General,
+        Misc,
+        Unknown,
+        Folder,
+        DataEntry,
+        Url,
+        Credentials,
+        External,
+        GoogleDrive,
+        Terminal,
+        MacroScript,
+        Tool
+    }
+}

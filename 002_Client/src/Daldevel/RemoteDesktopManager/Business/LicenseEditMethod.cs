@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum LicenseEditMethod
+    {
+        Manual,
+        New,
+        Serial,
+        Assign,
+        Users
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum LicenseWarningType
+    {
+        Expired,
+        ExpiredSoon,
+        DaldevelLicenseExpired,
+        DaldevelLicenseExpiredSoon
+    }
+}

@@ -1,0 +1,13 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum PasswordComplexityTemplateUsage
+    {
+        PasswordConfigurationTemplates,
+        AdvancedCustomConstraints,
+        None,
+        SystemMinimumComplexity,
+        Default,
+        Inherited,
+        Legacy
+    }
+}

@@ -1,0 +1,14 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum PasswordGeneratorMode
+    {
+        Default,
+        Pattern,
+        PasswordGenerator,
+        Pronounceable,
+        Readable,
+        ServerPasswordChange,
+        Advanced,
+        Custom
+    }
+}

@@ -1,0 +1,15 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum PasswordManagerAccessTwoFactorMode
+    {
+        Duo,
+        GoogleAuthenticator,
+        MicrosoftAuthenticator,
+        Email,
+        LastPass,
+        YubiKey,
+        Yubikey,
+        GoogleAuth,
+        DuoSecurity
+    }
+}

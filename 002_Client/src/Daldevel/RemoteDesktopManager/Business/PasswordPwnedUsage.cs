@@ -1,0 +1,15 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum PasswordPwnedUsage
+    {
+        NotOverrided,
+        None,
+        InheritFromParentOnly,
+        Prevent,
+        LocalStore,
+        BlockFormSubmission,
+        Warning,
+        AskToUser,
+        Enabled
+    }
+}

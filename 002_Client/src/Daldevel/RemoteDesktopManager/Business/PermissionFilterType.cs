@@ -1,0 +1,12 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum PermissionFilterType
+    {
+        All,
+        Roles,
+        Users,
+        Permission,
+        Role,
+        User
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum SSHKeyType
+    {
+        RSA,
+        ECDSA,
+        DSA,
+        ED25519
+    }
+}

@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum SessionRecordingDirectoryMode
+    {
+        CustomPath,
+        RecordingDataPath,
+        UseTopLevelConnection,
+        Inherit,
+        UseDefault
+    }
+}

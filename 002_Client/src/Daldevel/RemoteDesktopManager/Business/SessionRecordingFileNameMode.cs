@@ -1,0 +1,16 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum SessionRecordingFileNameMode
+    {
+        ConnectionNameWithDate,
+        Inherit,
+        ConnectionLogID,
+        ConnectionName,
+        CustomPromptNameOnStart,
+        Custom,
+        UseTopLevelConnection,
+        Default,
+        CustomFileName,
+        AlwaysPromptName
+    }
+}

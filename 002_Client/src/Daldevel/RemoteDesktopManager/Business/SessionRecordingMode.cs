@@ -1,0 +1,18 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum SessionRecordingMode
+    {
+        Disabled,
+        StaticAndAskUser,
+        UserDecideStart,
+        Enabled,
+        StartPrompt,
+        ConfirmOverwritePrompt,
+        Inherit,
+        Required,
+        RequiredAndLog,
+        None,
+        UseTopLevelConnection,
+        Disable
+    }
+}

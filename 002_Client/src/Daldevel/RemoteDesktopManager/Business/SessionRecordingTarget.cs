@@ -1,0 +1,13 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum SessionRecordingTarget
+    {
+        Automatic,
+        Outside,
+        UseTopLevelConnection,
+        RemoteDesktopManager,
+        RecordingServer,
+        Inherit,
+        None
+    }
+}

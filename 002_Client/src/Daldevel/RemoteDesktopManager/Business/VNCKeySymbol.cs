@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum VNCKeySymbol
+    {
+        None,
+        Alt,
+        Ctrl,
+        Shift,
+        Windows
+    }
+}

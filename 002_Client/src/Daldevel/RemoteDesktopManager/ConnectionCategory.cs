@@ -1,0 +1,41 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    public enum ConnectionCategory
+    {
+        Misc,
+        VM,
+        Document,
+        FileTransfer,
+        Remote,
+        Browser,
+        SessionTool,
+        General,
+        RemoteConnections,
+        Virtualization,
+        FileBrowser,
+        Other,
+        System,
+        Standard,
+        RemoteConnection,
+        OnlineStorage,
+        File,
+        Information,
+        Tunnel,
+        Connection,
+        None,
+        Net,
+        Imported,
+        Tool,
+        Undefined,
+        Location,
+        Command,
+        VirtualizationServer,
+        ControlPanel,
+        Remoting,
+        Cloud,
+        Launch,
+        SSH,
+        Desktop,
+        Group
+    }
+}

@@ -1,0 +1,19 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    public enum ConnectionEditMode
+    {
+        FullEdit,
+        UseTemplateEditor,
+        View,
+        Full,
+        Basic,
+        Normal,
+        NewConnection,
+        Edit,
+        Clone,
+        Create,
+        NEW,
+        AuthenticationCredentialEntry,
+        None
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The edition of the application.
+    /// </summary>
+    public enum ApplicationEdition
+    {
+        Enterprise
+    }
+}

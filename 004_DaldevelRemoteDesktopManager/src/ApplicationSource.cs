@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// Where the application runs from.
+    /// </summary>
+    public enum ApplicationSource
+    {
+        GUI
+    }
+}

@@ -1,0 +1,16 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The application, edition or agent running.
+    /// </summary>
+    public enum ApplicationType
+    {
+        Agent,
+        EvaluationRdmWindows,
+        EvaluationWaykDen,
+        FreeRdmWindows,
+        FreeWaykDen,
+        Main,
+        RemoteDesktopManager
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// What closing all sessions does.
+    /// </summary>
+    public enum CloseAllConnectionAction
+    {
+        CloseAVWelcomePage
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// How entry details show.
+    /// </summary>
+    public enum ConnectionDetailMode
+    {
+        Default
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// Where the filter box shows.
+    /// </summary>
+    public enum FilterLocation
+    {
+        Default
+    }
+}

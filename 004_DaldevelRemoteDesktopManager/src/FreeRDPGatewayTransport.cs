@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The FreeRDP gateway transport.
+    /// </summary>
+    public enum FreeRDPGatewayTransport
+    {
+        AutoDetect,
+        NotDefined
+    }
+}

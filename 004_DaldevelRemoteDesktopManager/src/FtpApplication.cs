@@ -1,0 +1,13 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The FTP client application.
+    /// </summary>
+    public enum FtpApplication
+    {
+        None,
+        FileZilla,
+        LinkerPuttyCLI,
+        WinSCP
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// How a GoToAssist session opens.
+    /// </summary>
+    public enum GoToAssistOpenSessionModes
+    {
+        UnAttendedSession
+    }
+}

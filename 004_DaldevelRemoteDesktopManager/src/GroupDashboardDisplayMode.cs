@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// Whether the folder dashboard shows.
+    /// </summary>
+    public enum GroupDashboardDisplayMode
+    {
+        Enabled
+    }
+}

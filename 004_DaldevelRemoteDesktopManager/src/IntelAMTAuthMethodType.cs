@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// Intel AMT authentication method.
+    /// </summary>
+    public enum IntelAMTAuthMethodType
+    {
+        Digest
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// Intel AMT KVM redirection.
+    /// </summary>
+    public enum IntelAMTKVMRedirectionType
+    {
+        Basic
+    }
+}

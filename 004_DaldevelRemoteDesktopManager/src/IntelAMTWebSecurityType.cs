@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// Intel AMT web security.
+    /// </summary>
+    public enum IntelAMTWebSecurityType
+    {
+        None,
+        TLS
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// How the KeePass entry list prompt shows.
+    /// </summary>
+    public enum KeePassListPromptBehavior
+    {
+        Topmost
+    }
+}

@@ -1,0 +1,16 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// Where local logs are recorded.
+    /// </summary>
+    public enum LocalLogRecordType
+    {
+        Both,
+        Database,
+        File,
+        Info,
+        LogsFile,
+        LogsWindows,
+        Nothing
+    }
+}

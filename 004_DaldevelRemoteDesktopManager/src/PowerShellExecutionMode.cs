@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The PowerShell execution policy.
+    /// </summary>
+    public enum PowerShellExecutionMode
+    {
+        RemoteSigned
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// How PowerShell runs.
+    /// </summary>
+    public enum PowerShellMode
+    {
+        Normal
+    }
+}

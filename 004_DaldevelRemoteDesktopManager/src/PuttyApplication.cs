@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The PuTTY application.
+    /// </summary>
+    public enum PuttyApplication
+    {
+        LinkerKiTTY
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// Result of deleting online.
+    /// </summary>
+    public enum RDMODeleteResult
+    {
+        Error
+    }
+}

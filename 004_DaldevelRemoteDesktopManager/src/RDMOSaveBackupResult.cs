@@ -1,0 +1,12 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// Result of saving a backup online.
+    /// </summary>
+    public enum RDMOSaveBackupResult
+    {
+        Error,
+        NoResult,
+        Success
+    }
+}

@@ -1,0 +1,14 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// How an RDP session is logged off.
+    /// </summary>
+    public enum RDPLogOffMethod
+    {
+        Default,
+        Agent,
+        AgentFallbackToMacro,
+        KeyboardMacro,
+        PreferMacro
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The RDP client version.
+    /// </summary>
+    public enum RDPVersion
+    {
+        LastVersion
+    }
+}

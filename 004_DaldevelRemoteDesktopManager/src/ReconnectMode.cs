@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// When a session reconnects.
+    /// </summary>
+    public enum ReconnectMode
+    {
+        Never
+    }
+}

@@ -1,0 +1,9 @@
+namespace RemoteDesktopManager.AddOn
+{
+    /// <summary>
+    /// An add-on that imports entries.
+    /// </summary>
+    public interface ISessionImportAddOn : IAddOn
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace RemoteDesktopManager.AddOn
+{
+    /// <summary>
+    /// The category a session add-on is listed under.
+    /// </summary>
+    public enum SessionAddOnConnectionCategory
+    {
+        Document,
+        Remote,
+        Server,
+        Utility
+    }
+}

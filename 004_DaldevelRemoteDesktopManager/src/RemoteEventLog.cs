@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The remote event log.
+    /// </summary>
+    public enum RemoteEventLog
+    {
+        Application
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The remote event type.
+    /// </summary>
+    public enum RemoteEventType
+    {
+        Default
+    }
+}

@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// Where the vault (repository) is chosen.
+    /// </summary>
+    public enum RepositoryLocation
+    {
+        Remote,
+        UseRepository
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The ribbon tab selected.
+    /// </summary>
+    public enum RibbonTabType
+    {
+        Home
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The SSH engine.
+    /// </summary>
+    public enum SSHEngine
+    {
+        ChilknoxCLI
+    }
+}

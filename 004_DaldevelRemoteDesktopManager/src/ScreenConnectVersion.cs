@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The ScreenConnect version.
+    /// </summary>
+    public enum ScreenConnectVersion
+    {
+        Version4
+    }
+}

@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The Secret Server version.
+    /// </summary>
+    public enum SecretServerVersion
+    {
+        Cloud,
+        SS10
+    }
+}

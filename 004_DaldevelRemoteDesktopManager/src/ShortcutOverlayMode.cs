@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// How shortcuts are marked on images.
+    /// </summary>
+    public enum ShortcutOverlayMode
+    {
+        None
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// Whether the program starts online.
+    /// </summary>
+    public enum StartupOnlineState
+    {
+        Default
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The TeamViewer Manager database.
+    /// </summary>
+    public enum TeamViewerManagerDatabaseType
+    {
+        MsSQL
+    }
+}

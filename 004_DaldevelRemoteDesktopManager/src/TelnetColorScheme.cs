@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The terminal colour scheme.
+    /// </summary>
+    public enum TelnetColorScheme
+    {
+        Default
+    }
+}

@@ -1,0 +1,12 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// A boolean that can also take the default.
+    /// </summary>
+    public enum TriStateBoolean
+    {
+        Default,
+        FALSE,
+        True
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The video file format.
+    /// </summary>
+    public enum VideoRecorderFormat
+    {
+        AVI
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The video frame size.
+    /// </summary>
+    public enum VideoRecorderFrameSize
+    {
+        ScreenSize
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// What the video recorder records.
+    /// </summary>
+    public enum VideoRecorderSource
+    {
+        Both
+    }
+}

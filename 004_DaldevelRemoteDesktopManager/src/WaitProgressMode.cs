@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// How waiting is shown.
+    /// </summary>
+    public enum WaitProgressMode
+    {
+        Classic
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The Wayk log level.
+    /// </summary>
+    public enum WaykLogLevel
+    {
+        Info
+    }
+}

@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The after connection macro mode values: MacroScript, MacroScriptFile.
+    /// </summary>
+    public enum AfterConnectionMacroMode
+    {
+        MacroScript,
+        MacroScriptFile
+    }
+}

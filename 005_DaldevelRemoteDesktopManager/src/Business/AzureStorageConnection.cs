@@ -1,0 +1,29 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Settings of azure storage entries, kept on the entry.
+    /// </summary>
+    public class AzureStorageConnection
+    {
+        public string AccountName { get; set; }
+
+        public string AccountSharedKey { get; set; }
+
+        public string Container { get; set; }
+
+        public string ForceNodeRefresh { get; set; }
+
+        public string LocalPath { get; set; }
+
+        public string ShowFilesInTreeView { get; set; }
+
+        public string ShowLocalFiles { get; set; }
+
+        public string UseDevelopmentStorage { get; set; }
+
+        public string UseSSL { get; set; }
+    }
+}

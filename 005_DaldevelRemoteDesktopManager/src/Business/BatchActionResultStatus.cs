@@ -1,0 +1,15 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The batch action result status values: Error, Failed, None, OK, ....
+    /// </summary>
+    public enum BatchActionResultStatus
+    {
+        Error,
+        Failed,
+        None,
+        OK,
+        Skip,
+        Success
+    }
+}

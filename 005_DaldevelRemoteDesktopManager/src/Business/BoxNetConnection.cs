@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Settings of box net entries, kept on the entry.
+    /// </summary>
+    public class BoxNetConnection
+    {
+        public bool Anonymous { get; set; }
+
+        public string Password { get; set; }
+
+        public bool UseMyAccountSettings { get; set; }
+
+        public string UserName { get; set; }
+    }
+}

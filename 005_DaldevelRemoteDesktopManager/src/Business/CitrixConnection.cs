@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Settings of citrix entries, kept on the entry.
+    /// </summary>
+    public class CitrixConnection
+    {
+        public CitrixType CitrixType { get; set; }
+
+        public CitrixColorDepth DesiredColor { get; set; }
+
+        public string EnableCompression { get; set; }
+
+        public CitrixEncryptionStrength EncryptionStrength { get; set; }
+
+        public string FileName { get; set; }
+
+        public string Host { get; set; }
+
+        public string Password { get; set; }
+
+        public int Port { get; set; }
+
+        public CitrixScreenSize ScreenSize { get; set; }
+
+        public string Url { get; set; }
+
+        public string UserName { get; set; }
+    }
+}

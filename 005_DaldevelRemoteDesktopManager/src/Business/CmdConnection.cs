@@ -1,0 +1,29 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Settings of cmd entries, kept on the entry.
+    /// </summary>
+    public class CmdConnection
+    {
+        public string Domain { get; set; }
+
+        public CommandLineExecutionMode ExecutionMode { get; set; }
+
+        public string Host { get; set; }
+
+        public string Password { get; set; }
+
+        public int Port { get; set; }
+
+        public bool RunAsAdministrator { get; set; }
+
+        public bool UseDefaultWorkingDirectory { get; set; }
+
+        public bool UseShellExecute { get; set; }
+
+        public string UserName { get; set; }
+    }
+}

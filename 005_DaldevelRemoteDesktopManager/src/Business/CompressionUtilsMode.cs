@@ -1,0 +1,13 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The compression utils mode values: Compatibility, Compress, Default, Ionic.
+    /// </summary>
+    public enum CompressionUtilsMode
+    {
+        Compatibility,
+        Compress,
+        Default,
+        Ionic
+    }
+}

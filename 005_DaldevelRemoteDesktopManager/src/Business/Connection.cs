@@ -1,0 +1,784 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Core.Graphics;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// An entry of a data source: a session, a group, a credential, a document or a data entry, with its settings.
+    /// </summary>
+    public class Connection : IDisposable
+    {
+        private string groupMain;
+
+        public ActiveDirectoryConsoleConnection ActiveDirectoryConsole { get; set; } = new ActiveDirectoryConsoleConnection();
+
+        public AddOnConnection AddOn { get; set; } = new AddOnConnection();
+
+        public bool AllowClipboard { get; set; }
+
+        public bool AllowPasswordVariable { get; set; }
+
+        public bool AlternalteHostVPNBefore { get; set; }
+
+        public IEnumerable<string> AlternateHostList { get; set; }
+
+        public string AlternateHostMode { get; set; }
+
+        public string AlternateHosts { get; set; }
+
+        public string AlternateShell { get; set; }
+
+        public ApplicationIntegrationMode ApplicationIntegrationMode { get; set; }
+
+        public AuthentificationLevel AuthentificationLevel { get; set; }
+
+        public bool AutoReconnection { get; set; }
+
+        public AzureStorageConnection AzureStorage { get; set; } = new AzureStorageConnection();
+
+        public BeyondTrustPasswordSafeConsoleConnection BeyondTrustPasswordSafeConsole { get; set; } = new BeyondTrustPasswordSafeConsoleConnection();
+
+        public BoxNetConnection BoxNet { get; set; } = new BoxNetConnection();
+
+        public List<Connection> Children { get; set; } = new List<Connection>();
+
+        public CitrixConnection Citrix { get; set; } = new CitrixConnection();
+
+        public string ClearTextPassword { get; set; }
+
+        public CmdConnection Cmd { get; set; } = new CmdConnection();
+
+        public string CommandLine { get; set; }
+
+        public string CommandLineWorkingDirectory { get; set; }
+
+        public static ConnectionConstructorType ConnectionConstructorType { get; set; }
+
+        public string ConnectionSubType { get; set; }
+
+        public ConnectionType ConnectionType { get; set; }
+
+        public string ConnectionTypeName { get; set; }
+
+        public bool Console { get; set; }
+
+        public string ContactReference { get; set; }
+
+        public string CreatedBy { get; set; }
+
+        public DateTime? CreationDateTime { get; set; }
+
+        public string CreationSource { get; set; }
+
+        public string CredentialConnectionGroup { get; set; }
+
+        public string CredentialConnectionID { get; set; }
+
+        public string CredentialConnectionSavedPath { get; set; }
+
+        public string CredentialDynamicDescription { get; set; }
+
+        public string CredentialDynamicValue { get; set; }
+
+        public CredentialInheritedMode CredentialInheritedMode { get; set; }
+
+        public string CredentialPrivateVaultSearchString { get; set; }
+
+        public CredentialsConnection Credentials { get; set; } = new CredentialsConnection();
+
+        public string CustomPort { get; set; }
+
+        public CyberArkPSMConnection CyberArkPSM { get; set; } = new CyberArkPSMConnection();
+
+        public DamewareConnection Dameware { get; set; } = new DamewareConnection();
+
+        public string Data { get; set; }
+
+        public DataEntryConnection DataEntry { get; set; } = new DataEntryConnection();
+
+        public string DataFileName { get; set; }
+
+        public DataReportConnection DataReport { get; set; } = new DataReportConnection();
+
+        public Guid DataSourceID { get; set; }
+
+        public string Description { get; set; }
+
+        public DescriptionMode DescriptionMode { get; set; }
+
+        public string DescriptionRtf { get; set; }
+
+        public string DescriptionUrl { get; set; }
+
+        public string DescriptionUrlFormatted { get; set; }
+
+        public DeskRollConnection DeskRoll { get; set; } = new DeskRollConnection();
+
+        public bool DesktopComposition { get; set; }
+
+        public bool DisableBitmapCache { get; set; }
+
+        public bool DisableCursorSetting { get; set; }
+
+        public bool DisableFullWindowDrag { get; set; }
+
+        public bool DisableMenuAnims { get; set; }
+
+        public bool DisableThemes { get; set; }
+
+        public bool DisableUserSpecificSettings { get; set; }
+
+        public bool DisableWallpaper { get; set; }
+
+        public bool DisplayConnectionBar { get; set; }
+
+        public ConnectionDisplayMode DisplayMode { get; set; }
+
+        public DisplayMonitor DisplayMonitor { get; set; }
+
+        public DocumentConnection Document { get; set; } = new DocumentConnection();
+
+        public DropBoxConnection DropBox { get; set; } = new DropBoxConnection();
+
+        public byte[] EmbeddedData { get; set; }
+
+        public EmbeddedDataInfo EmbeddedDataInfo { get; set; }
+
+        public bool Encrypt { get; set; }
+
+        public ConnectionEvents Events { get; set; } = new ConnectionEvents();
+
+        public bool ExcludeFromNotifications { get; set; }
+
+        public IImage FavoriteImage { get; set; }
+
+        public FavoriteStatus FavoriteStatus { get; set; }
+
+        public FileExplorerConnection FileExplorer { get; set; } = new FileExplorerConnection();
+
+        public bool FontSmoothing { get; set; }
+
+        public static bool ForceResolveSensitives { get; set; }
+
+        public FtpConnection Ftp { get; set; } = new FtpConnection();
+
+        public bool GoOfflineOnConnect { get; set; }
+
+        public GoogleCloudConnection GoogleCloud { get; set; } = new GoogleCloudConnection();
+
+        public GoogleDriveConnection GoogleDrive { get; set; } = new GoogleDriveConnection();
+
+        public GotoAssistConnection GotoAssist { get; set; } = new GotoAssistConnection();
+
+        public string Group { get; set; }
+
+        public GroupConnection GroupDetails { get; set; } = new GroupConnection();
+
+        /// <summary>
+        /// The first of the groups the entry is filed in; taken from Group until set.
+        /// </summary>
+        public string GroupMain
+        {
+            get
+            {
+                if (groupMain == null)
+                {
+                    groupMain = Connection.SplitGroup(Group).FirstOrDefault() ?? string.Empty;
+                }
+
+                return groupMain;
+            }
+            set { groupMain = value; }
+        }
+
+        public string GroupMainWithParent { get; set; }
+
+        public string GroupNameFormatted { get; set; }
+
+        public string[] Groups => Connection.SplitGroup(Group);
+
+        public bool HasContact { get; set; }
+
+        public bool HasImage { get; set; }
+
+        public string Host { get; set; }
+
+        public string HostConnectionID { get; set; }
+
+        public string HostConnectionSavedPath { get; set; }
+
+        public HostConnection HostDetails { get; set; } = new HostConnection();
+
+        public string HostDomain { get; set; }
+
+        public string HostExpanded { get; set; }
+
+        public string HostExtended { get; set; }
+
+        public string HostFull { get; set; }
+
+        public bool HostHasPromptForCredentials { get; set; }
+
+        public string HostPassword { get; set; }
+
+        public int HostPort { get; set; }
+
+        public HostSourceMode HostSourceMode { get; set; }
+
+        public string HostUrl { get; set; }
+
+        public string HostUserName { get; set; }
+
+        public string HostWithPort { get; set; }
+
+        public HubConnection Hub { get; set; } = new HubConnection();
+
+        public HyperVConnection HyperV { get; set; } = new HyperVConnection();
+
+        public Guid ID { get; set; } = Guid.NewGuid();
+
+        public IDracConnection IDrac { get; set; } = new IDracConnection();
+
+        public ILOConnection ILO { get; set; } = new ILOConnection();
+
+        public ITermConnection ITerm { get; set; } = new ITermConnection();
+
+        public byte[] Image { get; set; }
+
+        public string ImageMD5 { get; set; }
+
+        public string ImageName { get; set; }
+
+        public string ImportSource { get; set; }
+
+        public bool IncludeInFavorite { get; set; }
+
+        public IntelConnection Intel { get; set; } = new IntelConnection();
+
+        public IntelligentCacheAction IntelligentCacheAction { get; set; }
+
+        public InventoryReportConnection InventoryReport { get; set; } = new InventoryReportConnection();
+
+        public bool IsChild => Parent != null;
+
+        public bool IsDynamic { get; set; }
+
+        public bool IsExpired { get; set; }
+
+        public bool IsExpiredPassport { get; set; }
+
+        public bool IsExpiredSoftwareRenewal { get; set; }
+
+        public bool IsExpiredWarranty { get; set; }
+
+        public bool IsExternalRepository { get; set; }
+
+        public bool IsJump { get; set; }
+
+        public bool IsLinux { get; set; }
+
+        public static bool IsLoading { get; set; }
+
+        public bool IsMac { get; set; }
+
+        public bool IsPrepared { get; set; }
+
+        public bool IsPrivate { get; set; }
+
+        public bool IsQuickConnect { get; set; }
+
+        public bool IsSecureGroup { get; set; }
+
+        public bool IsShortcut { get; set; }
+
+        public bool IsShortcutRoot { get; set; }
+
+        public bool IsTemplate => SharedTemplate || LocalTemplate;
+
+        public bool IsWindowsOrUnknown { get; set; }
+
+        public ConnectionJump Jump { get; set; } = new ConnectionJump();
+
+        public JumpCommandConnection JumpCommand { get; set; } = new JumpCommandConnection();
+
+        public KeyboardHook KeyboardHook { get; set; }
+
+        public IImage LargeImage { get; set; }
+
+        public bool LocalTemplate { get; set; }
+
+        public LogMeInConnection LogMeIn { get; set; } = new LogMeInConnection();
+
+        public ConnectionMetaInformation MetaInformation { get; set; } = new ConnectionMetaInformation();
+
+        public string Name { get; set; }
+
+        public string NameExpanded { get; set; }
+
+        public string NameFormatted { get; set; }
+
+        public string NameFull => string.IsNullOrEmpty(GroupMain) ? Name : GroupMain + "\\" + Name;
+
+        public OfflineAction OfflineAction { get; set; }
+
+        public string OfflineOriginalData { get; set; }
+
+        public bool OpenEmbedded { get; set; }
+
+        public string PamCredentialID { get; set; }
+
+        public string PamCredentialName { get; set; }
+
+        public Connection Parent { get; set; }
+
+        public string ParentGroupName { get; set; }
+
+        public string PasswordAgoLabel { get; set; }
+
+        public bool PermissionChanged { get; set; }
+
+        public string PersonalConnectionID { get; set; }
+
+        public DefaultBoolean PinEmbeddedMode { get; set; }
+
+        public PowerShellConnection PowerShell { get; set; } = new PowerShellConnection();
+
+        public string PrivateKeyConnectionID { get; set; }
+
+        public bool PromptCredentials { get; set; }
+
+        public ProxyTunnelConnection ProxyTunnel { get; set; } = new ProxyTunnelConnection();
+
+        public PuttyConnection Putty { get; set; } = new PuttyConnection();
+
+        public string QuickConnectValue { get; set; }
+
+        public RDPConnection RDP { get; set; } = new RDPConnection();
+
+        public string RDPFileName { get; set; }
+
+        public RadminConnection Radmin { get; set; } = new RadminConnection();
+
+        public int RdpScreenHeight { get; set; }
+
+        public int RdpScreenWidth { get; set; }
+
+        public ReconnectMode ReconnectMode { get; set; }
+
+        public RecordingConnection Recording { get; set; } = new RecordingConnection();
+
+        public string RemoteAppName { get; set; }
+
+        public RemoteAssistanceConnection RemoteAssistance { get; set; } = new RemoteAssistanceConnection();
+
+        public RemoteCommandConnection RemoteCommand { get; set; } = new RemoteCommandConnection();
+
+        public string RepositoryID { get; set; }
+
+        public RootConnection Root { get; set; } = new RootConnection();
+
+        public RunAsConnection RunAsConnection { get; set; } = new RunAsConnection();
+
+        public S3Connection S3 { get; set; } = new S3Connection();
+
+        public ScpConnection Scp { get; set; } = new ScpConnection();
+
+        public ScreenColor ScreenColor { get; set; }
+
+        public ScreenConnectConnection ScreenConnect { get; set; } = new ScreenConnectConnection();
+
+        public ScreenSize ScreenSize { get; set; }
+
+        public ScriptConnection Script { get; set; } = new ScriptConnection();
+
+        public ConnectionSecurity Security { get; set; } = new ConnectionSecurity();
+
+        public Guid SecurityGroup { get; set; }
+
+        public bool SecurityGroupInherited { get; set; }
+
+        public SerializationMode SerializationMode { get; set; }
+
+        public bool SharedTemplate { get; set; }
+
+        public string ShellWorkingDirectory { get; set; }
+
+        public SecurityRoleOverride ShowDocumentationTab { get; set; }
+
+        public SkyDriveConnection SkyDrive { get; set; } = new SkyDriveConnection();
+
+        public IImage SmallImage { get; set; }
+
+        public int SortPriority { get; set; }
+
+        public SoundHook SoundHook { get; set; }
+
+        public bool Span { get; set; }
+
+        public SpiceworksConnection Spiceworks { get; set; } = new SpiceworksConnection();
+
+        public SplunkConnection Splunk { get; set; } = new SplunkConnection();
+
+        public ConnectionStats Stats { get; set; } = new ConnectionStats();
+
+        public string Status { get; set; }
+
+        public string StatusLockedBy { get; set; }
+
+        public string StatusMessage { get; set; }
+
+        public int SubMode { get; set; }
+
+        public string SvgName { get; set; }
+
+        public SyncConnection Sync { get; set; } = new SyncConnection();
+
+        public string TabTitle { get; set; }
+
+        public string Tag { get; set; }
+
+        public TeamViewerConnection TeamViewer { get; set; } = new TeamViewerConnection();
+
+        public TeamViewerConsoleConnection TeamViewerConsole { get; set; } = new TeamViewerConsoleConnection();
+
+        public ConnectionTemplate Template { get; set; } = new ConnectionTemplate();
+
+        public string TemplateGroup { get; set; }
+
+        public string TemplateGroupData { get; set; }
+
+        public string TemplateName { get; set; }
+
+        public string TemplateSecurityGroup { get; set; }
+
+        public string TemplateSourceID { get; set; }
+
+        public TerminalConnection Terminal { get; set; } = new TerminalConnection();
+
+        public TerminalConsoleConnection TerminalConsole { get; set; } = new TerminalConsoleConnection();
+
+        public TerminalConnection TerminalMac { get; set; }
+
+        public ToolConnection Tools { get; set; } = new ToolConnection();
+
+        public ConnectionType Type { get; set; }
+
+        public bool Undocked { get; set; }
+
+        public DateTime? UpdateDateTime { get; set; }
+
+        public string UpdateDateTimeString { get; set; }
+
+        public string UpdatedBy { get; set; }
+
+        public string Url { get; set; }
+
+        public string UseHostRepository { get; set; }
+
+        public ConnectionUserNameFormat UserNameFormat { get; set; }
+
+        public Guid UserVaultMigrationID { get; set; }
+
+        public bool UsesClipboard { get; set; }
+
+        public bool UsesDevices { get; set; }
+
+        public bool UsesHardDrives { get; set; }
+
+        public bool UsesPrinters { get; set; }
+
+        public bool UsesSerialPorts { get; set; }
+
+        public bool UsesSmartDevices { get; set; }
+
+        public VMRCConnection VMRC { get; set; } = new VMRCConnection();
+
+        public VMWareConnection VMWare { get; set; } = new VMWareConnection();
+
+        public VNCConnection VNC { get; set; } = new VNCConnection();
+
+        public VPNConnection VPN { get; set; } = new VPNConnection();
+
+        public string VPNName { get; set; }
+
+        public VirtualBoxConnection VirtualBox { get; set; } = new VirtualBoxConnection();
+
+        public VirtualPCConnection VirtualPC { get; set; } = new VirtualPCConnection();
+
+        public DefaultBoolean Visibility { get; set; }
+
+        public string WakeOnLANBroadcastIPAddress { get; set; }
+
+        public int WakeOnLANPort { get; set; }
+
+        public WaykConnection Wayk { get; set; } = new WaykConnection();
+
+        public WaykDenConnection WaykDen { get; set; } = new WaykDenConnection();
+
+        public WebConnection Web { get; set; } = new WebConnection();
+
+        public WebBrowserApplication WebBrowserApplication { get; set; }
+
+        public string WebBrowserUrl { get; set; }
+
+        public string WebBrowserUrlMain { get; set; }
+
+        public WebDavConnection WebDav { get; set; } = new WebDavConnection();
+
+        public WindowsVirtualPCConnection WindowsVirtualPC { get; set; } = new WindowsVirtualPCConnection();
+
+        public XWindowConnection XWindow { get; set; } = new XWindowConnection();
+
+        public XenServerConnection XenServer { get; set; } = new XenServerConnection();
+
+        /// <summary>
+        /// Splits a group value into its groups: several groups are separated by ';'.
+        /// </summary>
+        public static string[] SplitGroup(string group)
+        {
+            if (string.IsNullOrEmpty(group))
+            {
+                return new string[0];
+            }
+
+            return group.Split(';').Select(g => g.Trim()).Where(g => g.Length > 0).ToArray();
+        }
+
+        /// <summary>
+        /// A root entry: the one entry of kind ConnectionRoot that holds the settings of a repository.
+        /// </summary>
+        public static Connection CreateRoot()
+        {
+            return new Connection
+            {
+                ConnectionType = ConnectionType.ConnectionRoot,
+                Name = ConnectionType.ConnectionRoot.ToString()
+            };
+        }
+
+        /// <summary>
+        /// Gives the entry and all its sub entries new IDs.
+        /// </summary>
+        public static void ResetID(Connection connection)
+        {
+            if (connection == null)
+            {
+                return;
+            }
+
+            connection.ID = Guid.NewGuid();
+            foreach (var child in connection.Children)
+            {
+                Connection.ResetID(child);
+            }
+        }
+
+        public void AddChild(Connection child)
+        {
+            child.Parent = this;
+            Children.Add(child);
+        }
+
+        public void RemoveChild(Connection child)
+        {
+            if (Children.Remove(child))
+            {
+                child.Parent = null;
+            }
+        }
+
+        public bool IsType(ConnectionType connectionType)
+        {
+            return ConnectionType == connectionType;
+        }
+
+        public bool IsRemoteApp(string remoteAppName)
+        {
+            return string.Equals(RemoteAppName ?? string.Empty, remoteAppName ?? string.Empty, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Sets the group the entry is filed in, and its main group from it.
+        /// </summary>
+        public void ResetGroupMain(string group)
+        {
+            groupMain = Connection.SplitGroup(group).FirstOrDefault() ?? string.Empty;
+        }
+
+        /// <summary>
+        /// Renames a group (and the groups below it) in the groups of the entry. True when one changed.
+        /// </summary>
+        public bool ReplaceGroup(string oldValue, string newValue)
+        {
+            var changed = false;
+            var groups = Connection.SplitGroup(Group).Select(g =>
+            {
+                if (string.Equals(g, oldValue, StringComparison.OrdinalIgnoreCase))
+                {
+                    changed = true;
+                    return newValue;
+                }
+
+                if (g.StartsWith(oldValue + "\\", StringComparison.OrdinalIgnoreCase))
+                {
+                    changed = true;
+                    return newValue + g.Substring(oldValue.Length);
+                }
+
+                return g;
+            }).ToArray();
+
+            if (changed)
+            {
+                Group = string.Join(";", groups);
+                ResetGroupMain(Group);
+            }
+
+            return changed;
+        }
+
+        public void ResetNameFormatted()
+        {
+            NameFormatted = null;
+        }
+
+        public void ResetVPN()
+        {
+            VPN = new VPNConnection();
+        }
+
+        public void ClearFavoriteStatus()
+        {
+            FavoriteStatus = FavoriteStatus.None;
+            IncludeInFavorite = false;
+        }
+
+        /// <summary>
+        /// Drops the credentials of the entry: the linked credential entry and the ones it keeps itself.
+        /// </summary>
+        public void ClearCredential()
+        {
+            CredentialConnectionID = null;
+            CredentialConnectionGroup = null;
+            CredentialConnectionSavedPath = null;
+            CredentialDynamicValue = null;
+            Credentials = new CredentialsConnection();
+        }
+
+        public int CompareTo(Connection other)
+        {
+            return string.Compare(NameFull, other?.NameFull, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public Connection Clone()
+        {
+            return Clone(true, true);
+        }
+
+        public Connection Clone(bool deep)
+        {
+            return Clone(deep, true);
+        }
+
+        /// <summary>
+        /// A copy of the entry with the same ID. Deep copies its settings objects too (else they are
+        /// shared); saveLinkedItems keeps its sub entries (copied when deep).
+        /// </summary>
+        public Connection Clone(bool deep, bool saveLinkedItems)
+        {
+            var clone = (Connection)MemberwiseClone();
+            if (deep)
+            {
+                Connection.CopySettings(this, clone);
+            }
+
+            clone.Children = new List<Connection>();
+            if (saveLinkedItems)
+            {
+                foreach (var child in Children)
+                {
+                    clone.AddChild(deep ? child.Clone(true, true) : child);
+                }
+            }
+
+            return clone;
+        }
+
+        /// <summary>
+        /// A new entry made from this one (a template's instance): a deep copy with a new ID.
+        /// </summary>
+        public Connection Copy()
+        {
+            var copy = Clone(true, true);
+            Connection.ResetID(copy);
+            return copy;
+        }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+
+        public void Dispose()
+        {
+            foreach (var child in Children)
+            {
+                child.Dispose();
+            }
+
+            Children.Clear();
+            Parent = null;
+        }
+
+        private static void CopySettings(object source, object target)
+        {
+            foreach (var property in source.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
+            {
+                if (!property.CanRead || !property.CanWrite || property.GetIndexParameters().Length > 0 || property.PropertyType == typeof(Connection))
+                {
+                    continue;
+                }
+
+                var value = property.GetValue(source, null);
+                if (value == null)
+                {
+                    continue;
+                }
+
+                if (Connection.IsSettings(property.PropertyType))
+                {
+                    property.SetValue(target, Connection.CloneSettings(value), null);
+                }
+                else if (value is System.Collections.IList list && property.PropertyType.IsGenericType && Connection.IsSettings(property.PropertyType.GetGenericArguments()[0]))
+                {
+                    var copy = (System.Collections.IList)Activator.CreateInstance(property.PropertyType);
+                    foreach (var item in list)
+                    {
+                        copy.Add(item == null ? null : Connection.CloneSettings(item));
+                    }
+
+                    property.SetValue(target, copy, null);
+                }
+                else if (value is byte[] bytes)
+                {
+                    property.SetValue(target, bytes.Clone(), null);
+                }
+            }
+        }
+
+        private static object CloneSettings(object value)
+        {
+            var clone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(value, null);
+            Connection.CopySettings(value, clone);
+            return clone;
+        }
+
+        private static bool IsSettings(Type type)
+        {
+            return type.IsClass && type != typeof(Connection) && type.Assembly == typeof(Connection).Assembly && type.GetConstructor(Type.EmptyTypes) != null;
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Settings of connection events entries, kept on the entry.
+    /// </summary>
+    public class ConnectionEvents
+    {
+        public AfterConnectionMacroMode AfterConnectionMode { get; set; }
+
+        public string AfterConnectionTypingMacro { get; set; }
+
+        public string AfterConnectionTypingMacroCommandDelayValue { get; set; }
+
+        public string AfterConnectionTypingMacroDelayValue { get; set; }
+
+        public bool AfterConnectionTypingMacroEnabled { get; set; }
+
+        public string AfterConnectionTypingMacroID { get; set; }
+
+        public string AfterConnectionTypingMacroInitialDelay { get; set; }
+
+        public string AfterConnectionTypingMacroPassword { get; set; }
+
+        public int AfterDisconnectionPortKnockInterval { get; set; }
+
+        public InternetProtocol AfterDisconnectionPortKnockProtocol { get; set; }
+
+        public int AfterDisconnectionPortKnockVerboseLevel { get; set; }
+
+        public PortKnock[] AfterDisconnectionPortKnocks { get; set; }
+
+        public string BeforeConnectionPassCode { get; set; }
+
+        public int BeforeConnectionPortKnockInterval { get; set; }
+
+        public InternetProtocol BeforeConnectionPortKnockProtocol { get; set; }
+
+        public int BeforeConnectionPortKnockVerboseLevel { get; set; }
+
+        public PortKnock[] BeforeConnectionPortKnocks { get; set; }
+
+        public string BeforeConnectionPowerOnMode { get; set; }
+
+        public string BeforeConnectionPromptMessage { get; set; }
+
+        public bool BeforeConnectionPromptMessageLate { get; set; }
+
+        public string BeforeConnectionWOLPortScanTimeout { get; set; }
+
+        public string BeforeConnectionWOLRetryCount { get; set; }
+
+        public bool CloseCommentIsRequired { get; set; }
+
+        public bool CloseCommentPrompt { get; set; }
+
+        public bool CredentialViewedCommentIsRequired { get; set; }
+
+        public bool CredentialViewedPrompt { get; set; }
+
+        public bool OpenCommentIsRequired { get; set; }
+
+        public bool OpenCommentPrompt { get; set; }
+
+        public bool OpenCommentPromptOnBrowserExtensionLink { get; set; }
+
+        public bool TicketNumberIsRequiredOnClose { get; set; }
+
+        public bool TicketNumberIsRequiredOnCredentialViewed { get; set; }
+
+        public bool TicketNumberIsRequiredOnOpen { get; set; }
+
+        public bool WarnIfAlreadyOpened { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The connection state type values: CheckedOut, CheckOut, Locked, LockEdit, ....
+    /// </summary>
+    public enum ConnectionStateType
+    {
+        CheckedOut,
+        CheckOut,
+        Locked,
+        LockEdit,
+        MarkAsClosed,
+        Running
+    }
+}

@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The connection user name format values: Default, FieldValue.
+    /// </summary>
+    public enum ConnectionUserNameFormat
+    {
+        Default,
+        FieldValue
+    }
+}

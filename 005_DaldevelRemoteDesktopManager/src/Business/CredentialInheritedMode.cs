@@ -1,0 +1,16 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The credential inherited mode values: Default, FromParentOrDsSettings, Inherit, None, ....
+    /// </summary>
+    public enum CredentialInheritedMode
+    {
+        Default,
+        FromParentOrDsSettings,
+        Inherit,
+        None,
+        Parent,
+        ParentOnly,
+        Undefined
+    }
+}

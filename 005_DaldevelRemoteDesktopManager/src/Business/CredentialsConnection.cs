@@ -1,0 +1,413 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Settings of credentials entries, kept on the entry.
+    /// </summary>
+    public class CredentialsConnection
+    {
+        public string APIID { get; set; }
+
+        public string APIKey { get; set; }
+
+        public bool AzureKeyVaultAlwaysPromptWithList { get; set; }
+
+        public string AzureKeyVaultClientID { get; set; }
+
+        public string AzureKeyVaultClientSecret { get; set; }
+
+        public string AzureKeyVaultSecretName { get; set; }
+
+        public string AzureKeyVaultURL { get; set; }
+
+        public bool AzureKeyVaultUseMyAccountSettings { get; set; }
+
+        public string AzureKeyVaultUsername { get; set; }
+
+        public string BitwardenAccountId { get; set; }
+
+        public bool BitwardenAlwaysPromptForPassword { get; set; }
+
+        public bool BitwardenAlwaysPromptWithList { get; set; }
+
+        public string BitwardenCustomUrl { get; set; }
+
+        public string BitwardenEmail { get; set; }
+
+        public string BitwardenPassword { get; set; }
+
+        public bool BitwardenUseMyAccountSettings { get; set; }
+
+        public string Cid { get; set; }
+
+        public string ConnectionSubType { get; set; }
+
+        public string CredentialManagerEntry { get; set; }
+
+        public string CredentialType { get; set; }
+
+        public string Credentials { get; set; }
+
+        public string CyberArkAccountID { get; set; }
+
+        public string CyberArkAimApplicationId { get; set; }
+
+        public string CyberArkAimCertificateMode { get; set; }
+
+        public string CyberArkAimCertificateThumbprint { get; set; }
+
+        public string CyberArkAimFolder { get; set; }
+
+        public string CyberArkAimObject { get; set; }
+
+        public string CyberArkAimPromptForReason { get; set; }
+
+        public string CyberArkAimSafeName { get; set; }
+
+        public string CyberArkAimUrl { get; set; }
+
+        public bool CyberArkAimUseMyAccountSettings { get; set; }
+
+        public bool CyberArkAlwaysPromptWithList { get; set; }
+
+        public CyberArkApiVersion CyberArkApiVersion { get; set; }
+
+        public CyberArkAuthenticationMode CyberArkAuthenticationMode { get; set; }
+
+        public string CyberArkDomainCustomField { get; set; }
+
+        public CyberArkDomainField CyberArkDomainField { get; set; }
+
+        public CyberArkDomainSearchMethod CyberArkDomainSearchMethod { get; set; }
+
+        public string CyberArkKeywords { get; set; }
+
+        public string CyberArkPassword { get; set; }
+
+        public string CyberArkSafeName { get; set; }
+
+        public string CyberArkUrl { get; set; }
+
+        public bool CyberArkUseMyAccountSettings { get; set; }
+
+        public string CyberArkUsername { get; set; }
+
+        public string CyberArkVirtualDirectoryName { get; set; }
+
+        public bool DPSAlwaysPromptWithList { get; set; }
+
+        public string DPSCredentialId { get; set; }
+
+        public string DPSPassword { get; set; }
+
+        public string DPSRepositoryID { get; set; }
+
+        public string DPSServer { get; set; }
+
+        public bool DPSUseAzureADAuthentication { get; set; }
+
+        public bool DPSUseMyAccountSettings { get; set; }
+
+        public bool DPSUseWindowsAuthentication { get; set; }
+
+        public string DPSUsername { get; set; }
+
+        public bool DaldevelHubAlwaysPromptWithList { get; set; }
+
+        public string DaldevelHubEntryID { get; set; }
+
+        public string DaldevelHubServer { get; set; }
+
+        public bool DaldevelHubUseMyAccountSettings { get; set; }
+
+        public string DaldevelHubUsername { get; set; }
+
+        public CredentialsDaldevelHubVaultIDSettings DaldevelHubVaultID { get; set; } = new CredentialsDaldevelHubVaultIDSettings();
+
+        public string DashlaneAccountID { get; set; }
+
+        public bool DashlaneAlwaysPromptWithList { get; set; }
+
+        public string DashlanePassword { get; set; }
+
+        public string DashlaneUKI { get; set; }
+
+        public bool DashlaneUseMyAccountSettings { get; set; }
+
+        public string DashlaneUsername { get; set; }
+
+        public string Domain { get; set; }
+
+        public CredentialHostResolvingSource HostCredentialSource { get; set; }
+
+        public CredentialHostResolvingSource HostSource { get; set; }
+
+        public string KasperskyAccountID { get; set; }
+
+        public bool KasperskyAlwaysPromptForMasterPassword { get; set; }
+
+        public bool KasperskyAlwaysPromptForPassword { get; set; }
+
+        public bool KasperskyAlwaysPromptWithList { get; set; }
+
+        public string KasperskyCredentialID { get; set; }
+
+        public string KasperskyEmail { get; set; }
+
+        public string KasperskyMasterPassword { get; set; }
+
+        public string KasperskyPassword { get; set; }
+
+        public bool KasperskyUseMyAccountSettings { get; set; }
+
+        public string KeeperAccountId { get; set; }
+
+        public bool KeeperAlwaysPromptForPassword { get; set; }
+
+        public bool KeeperAlwaysPromptWithList { get; set; }
+
+        public string KeeperPassword { get; set; }
+
+        public bool KeeperUseMyAccountSettings { get; set; }
+
+        public string KeeperUsername { get; set; }
+
+        public string LastPassAccountName { get; set; }
+
+        public bool LastPassAlwaysPromptForPassword { get; set; }
+
+        public LastPassModeType LastPassMode { get; set; }
+
+        public string LastPassName { get; set; }
+
+        public string LastPassPassword { get; set; }
+
+        public string MetaInformation { get; set; }
+
+        public string OTPCodeSize { get; set; }
+
+        public string OTPHashAlgorithm { get; set; }
+
+        public string OTPKey { get; set; }
+
+        public string OTPTimeStep { get; set; }
+
+        public string OnePasswordAccountId { get; set; }
+
+        public bool OnePasswordAlwaysPromptForPassword { get; set; }
+
+        public string OnePasswordDatabase { get; set; }
+
+        public string OnePasswordDatabasePassword { get; set; }
+
+        public OnePasswordModeType OnePasswordMode { get; set; }
+
+        public string OnePasswordName { get; set; }
+
+        public string OnePasswordSecretKey { get; set; }
+
+        public bool OnePasswordUseMyAccountSettings { get; set; }
+
+        public string OnePasswordUsername { get; set; }
+
+        public string OnePasswordUuid { get; set; }
+
+        public string OnePasswordVaultID { get; set; }
+
+        public string OnePasswordWebDomainField { get; set; }
+
+        public string OnePasswordWebEndpoint { get; set; }
+
+        public OnePasswordWebHostMode OnePasswordWebHostMode { get; set; }
+
+        public string OnePasswordWebUrl { get; set; }
+
+        public string PMProAccountID { get; set; }
+
+        public string PMProAccountName { get; set; }
+
+        public string PMProAuthToken { get; set; }
+
+        public string PMProDomainOverride { get; set; }
+
+        public int PMProPort { get; set; }
+
+        public string PMProResourceID { get; set; }
+
+        public string PMProResourceName { get; set; }
+
+        public string PMProUseMyAccountSettings { get; set; }
+
+        public string PMProWebUrl { get; set; }
+
+        public string PassPortalPassword { get; set; }
+
+        public string PassPortalPasswordClientID { get; set; }
+
+        public string PassPortalPasswordClientName { get; set; }
+
+        public string PassPortalPasswordCredentialName { get; set; }
+
+        public string PassPortalPasswordDescription { get; set; }
+
+        public string PassPortalPasswordID { get; set; }
+
+        public string PassPortalPasswordUserName { get; set; }
+
+        public bool PassPortalPromptForOrganizationPassphrase { get; set; }
+
+        public bool PassPortalPromptWithPasswordList { get; set; }
+
+        public bool PassPortalUseMyAccountSettings { get; set; }
+
+        public string PassPortalUsername { get; set; }
+
+        public string Password { get; set; }
+
+        public CredentialsPasswordListSettings PasswordList { get; set; } = new CredentialsPasswordListSettings();
+
+        public string PasswordListItemId { get; set; }
+
+        public string PasswordSafeDatabase { get; set; }
+
+        public string PasswordSafeUuid { get; set; }
+
+        public bool PasswordStateSendAPIKeyThroughHeader { get; set; }
+
+        public bool PasswordStateUseDefaultCredentials { get; set; }
+
+        public string PasswordstateAPIKey { get; set; }
+
+        public PasswordStateApiMode PasswordstateAPIMode { get; set; }
+
+        public string PasswordstateDomain { get; set; }
+
+        public string PasswordstatePassword { get; set; }
+
+        public int PasswordstatePasswordID { get; set; }
+
+        public int PasswordstatePasswordListID { get; set; }
+
+        public string PasswordstatePasswordListName { get; set; }
+
+        public string PasswordstatePasswordName { get; set; }
+
+        public int PasswordstatePort { get; set; }
+
+        public bool PasswordstateUseMyAccountSettings { get; set; }
+
+        public string PasswordstateUsername { get; set; }
+
+        public string PasswordstateWebUrl { get; set; }
+
+        public string PleasantPasswordServerCredentialID { get; set; }
+
+        public string PleasantPasswordServerPassword { get; set; }
+
+        public decimal PleasantPasswordServerPort { get; set; }
+
+        public string PleasantPasswordServerUserName { get; set; }
+
+        public string PleasantPasswordServerWebUrl { get; set; }
+
+        public string PrivateKeyOverridePassword { get; set; }
+
+        public string PrivateKeyOverrideUsername { get; set; }
+
+        public bool PromptForCredential { get; set; }
+
+        public bool PromptForPassword { get; set; }
+
+        public string RSASecurIDPin { get; set; }
+
+        public bool RSASecurIDUseMyAccountSettings { get; set; }
+
+        public string RSASecurIDUsername { get; set; }
+
+        public SecretServerCredentialMode SecretServerCredentialMode { get; set; }
+
+        public string SecretServerDomain { get; set; }
+
+        public string SecretServerDomainField { get; set; }
+
+        public string SecretServerFilter { get; set; }
+
+        public string SecretServerOrganization { get; set; }
+
+        public string SecretServerPasswordField { get; set; }
+
+        public string SecretServerPrivateKeyModeDomain { get; set; }
+
+        public string SecretServerPrivateKeyModePassword { get; set; }
+
+        public string SecretServerPrivateKeyModeUsername { get; set; }
+
+        public string SecretServerSecretId { get; set; }
+
+        public bool SecretServerTrimMachineDomainAfterFirstDot { get; set; }
+
+        public bool SecretServerUseRadiusPassword { get; set; }
+
+        public string SecretServerUsername { get; set; }
+
+        public string SecretServerUsernameField { get; set; }
+
+        public string SecretServerWebUrl { get; set; }
+
+        public long StickyPasswordAccountId { get; set; }
+
+        public string StickyPasswordAccountName { get; set; }
+
+        public bool StickyPasswordAlwaysPromptForPassword { get; set; }
+
+        public bool StickyPasswordAlwaysPromptWithList { get; set; }
+
+        public string StickyPasswordCredentialUsername { get; set; }
+
+        public string StickyPasswordPassword { get; set; }
+
+        public string StickyPasswordUsername { get; set; }
+
+        public string TeamPassAccountID { get; set; }
+
+        public bool TeamPassAlwaysPromptWithList { get; set; }
+
+        public string TeamPassApiKey { get; set; }
+
+        public string TeamPassHost { get; set; }
+
+        public bool TeamPassUsePersonalCredential { get; set; }
+
+        public string TeamPassUsername { get; set; }
+
+        public string TrueKeyAccountID { get; set; }
+
+        public bool TrueKeyAlwaysPromptWithList { get; set; }
+
+        public string TrueKeyEmail { get; set; }
+
+        public string TrueKeyPassword { get; set; }
+
+        public bool UseMyAccountSettings { get; set; }
+
+        public bool UseMyAccountSettingsForHost { get; set; }
+
+        public string UserName { get; set; }
+
+        public string ZohoVaultAccountID { get; set; }
+
+        public string ZohoVaultAccountName { get; set; }
+
+        public bool ZohoVaultAlwaysPromptForPassword { get; set; }
+
+        public bool ZohoVaultAlwaysPromptWithList { get; set; }
+
+        public string ZohoVaultPassphrase { get; set; }
+
+        public string ZohoVaultPassword { get; set; }
+
+        public string ZohoVaultUsername { get; set; }
+    }
+}

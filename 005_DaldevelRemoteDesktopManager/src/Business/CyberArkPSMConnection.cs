@@ -1,0 +1,21 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Settings of cyber arkpsm entries, kept on the entry.
+    /// </summary>
+    public class CyberArkPSMConnection
+    {
+        public string CyberArkServer { get; set; }
+
+        public string Domain { get; set; }
+
+        public string Host { get; set; }
+
+        public string Password { get; set; }
+
+        public string Username { get; set; }
+    }
+}

@@ -1,0 +1,20 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The data source category values: Individual, Secure, Online, File, ....
+    /// </summary>
+    public enum DataSourceCategory
+    {
+        Individual,
+        Secure,
+        Online,
+        File,
+        Access,
+        Database,
+        Standard,
+        Advanced,
+        WaykDen,
+        Document,
+        Repository
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Settings of data source license license settings entries, kept on the entry.
+    /// </summary>
+    public class DataSourceLicenseInfo
+    {
+        public string ExpirationDate { get; set; }
+
+        public bool IsFree { get; set; }
+
+        public string ProductName { get; set; }
+    }
+}

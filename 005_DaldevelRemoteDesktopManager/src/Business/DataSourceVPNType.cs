@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The data source vpntype values: None.
+    /// </summary>
+    public enum DataSourceVPNType
+    {
+        None
+    }
+}

@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Settings of document entries, kept on the entry.
+    /// </summary>
+    public class DocumentConnection
+    {
+        public bool AllowExport { get; set; }
+
+        public bool AllowPreview { get; set; }
+
+        public string ConnectionSubType { get; set; }
+
+        public byte[] Data { get; set; }
+
+        public DocumentDataMode DocumentDataMode { get; set; }
+
+        public DocumentConnectionType DocumentType { get; set; }
+
+        public string EmbeddedDataID { get; set; }
+
+        public string Filename { get; set; }
+
+        public PDFViewerType PDFViewer { get; set; }
+
+        public string Password { get; set; }
+
+        public string Program { get; set; }
+
+        public bool RunAsAdministrator { get; set; }
+
+        public double Size { get; set; }
+
+        public bool UseDefaultWorkingDirectory { get; set; }
+
+        public bool UseShellExecute { get; set; }
+
+        public bool UseWebDefaultCredentials { get; set; }
+
+        public string WorkingDirectory { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The document type category values: NotePad, Text, TextFormat.
+    /// </summary>
+    public enum DocumentTypeCategory
+    {
+        NotePad,
+        Text,
+        TextFormat
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The duplicate entry report comparison type values: Host.
+    /// </summary>
+    public enum DuplicateEntryReportComparisonType
+    {
+        Host
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business.Entities
+{
+    /// <summary>
+    /// An application setting stored in a data source.
+    /// </summary>
+    public class AppSettingEntity
+    {
+        public string CreatedByLoggedUserName { get; set; }
+
+        public string CreatedByUserName { get; set; }
+
+        public string CreationDate { get; set; }
+
+        public string Encrypt { get; set; }
+
+        public string ModifiedDate { get; set; }
+
+        public string ModifiedLoggedUserName { get; set; }
+
+        public string ModifiedUserName { get; set; }
+
+        public string Name { get; set; }
+
+        public string Value { get; set; }
+    }
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business.Entities
+{
+    /// <summary>
+    /// A backup job of a data source: where it writes and when it runs.
+    /// </summary>
+    public class BackupJobEntity
+    {
+        public bool CopyOnly { get; set; }
+
+        public string CreationDate { get; set; }
+
+        public string CreationLoggedUserName { get; set; }
+
+        public string CreationUsername { get; set; }
+
+        public bool FailureNotification { get; set; }
+
+        public int HistoryLength { get; set; }
+
+        public Guid ID { get; set; }
+
+        public DateTime Interval { get; set; }
+
+        public bool IsEnabled { get; set; }
+
+        public bool IsEnabledDatabase { get; set; }
+
+        public string ModifiedDate { get; set; }
+
+        public string ModifiedLoggedUserName { get; set; }
+
+        public string ModifiedUsername { get; set; }
+
+        public string Path { get; set; }
+
+        public string PathDatabase { get; set; }
+
+        public int SQLBackupTimeout { get; set; }
+
+        public string StartDateTime { get; set; }
+
+        public string SuccessNotification { get; set; }
+
+        public string TruncateLog { get; set; }
+    }
+}

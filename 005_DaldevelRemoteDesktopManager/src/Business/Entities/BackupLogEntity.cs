@@ -1,0 +1,29 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business.Entities
+{
+    /// <summary>
+    /// A line of the log of a backup job.
+    /// </summary>
+    public class BackupLogEntity
+    {
+        public string Archived { get; set; }
+
+        public string BackupJobID { get; set; }
+
+        public string DatabaseFileName { get; set; }
+
+        public string EndDate { get; set; }
+
+        public string FileName { get; set; }
+
+        public string ID { get; set; }
+
+        public string Notes { get; set; }
+
+        public string StartDate { get; set; }
+
+        public string Success { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business.Entities
+{
+    /// <summary>
+    /// What a data source call answers: whether it went well and the error when not.
+    /// </summary>
+    public class BaseResultEntity
+    {
+        public string ErrorMessage { get; set; }
+
+        public bool Exists { get; set; }
+
+        public SaveResult Result { get; set; }
+    }
+}

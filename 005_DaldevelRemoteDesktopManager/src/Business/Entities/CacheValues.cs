@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business.Entities
+{
+    /// <summary>
+    /// Values cached for a data source.
+    /// </summary>
+    public class CacheValues
+    {
+        public string ConnectionCacheID { get; set; }
+
+        public string IntelligentCacheID { get; set; }
+
+        public byte[] Version { get; set; }
+    }
+}

@@ -1,0 +1,41 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business.Entities
+{
+    /// <summary>
+    /// A saved former version of an entry.
+    /// </summary>
+    public class ConnectionHistoryEntity
+    {
+        public Guid ConnectionID { get; set; }
+
+        public string ConnectionSubType { get; set; }
+
+        public int ConnectionType { get; set; }
+
+        public DateTime? CreationDate { get; set; }
+
+        public string Data { get; set; }
+
+        public string Description { get; set; }
+
+        public string GroupName { get; set; }
+
+        public string HistoryType { get; set; }
+
+        public int ID { get; set; }
+
+        public DateTime ModifiedDate { get; set; }
+
+        public string ModifiedLoggedUserName { get; set; }
+
+        public string ModifiedUsername { get; set; }
+
+        public string Name { get; set; }
+
+        public int? RepositoryID { get; set; }
+
+        public string Uuid { get; set; }
+    }
+}

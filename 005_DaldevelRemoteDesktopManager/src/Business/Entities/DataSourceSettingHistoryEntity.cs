@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business.Entities
+{
+    /// <summary>
+    /// A saved former version of the data source settings.
+    /// </summary>
+    public class DataSourceSettingHistoryEntity
+    {
+        public string Data { get; set; }
+
+        public string EventProcessed { get; set; }
+
+        public string ID { get; set; }
+
+        public string ModifiedDate { get; set; }
+
+        public string ModifiedLoggedUserName { get; set; }
+
+        public string ModifiedUserName { get; set; }
+    }
+}

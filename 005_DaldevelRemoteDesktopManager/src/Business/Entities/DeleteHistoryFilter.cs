@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business.Entities
+{
+    /// <summary>
+    /// Which history entries to delete.
+    /// </summary>
+    public class DeleteHistoryFilter
+    {
+        public int? ConnectionID { get; set; }
+
+        public int? HistoryID { get; set; }
+
+        public int? HistoryUuid { get; set; }
+
+        public DeleteHistoryMode Mode { get; set; }
+
+        public DateTime? ModifiedDate { get; set; }
+
+        public string Scope { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The favorite status values: None.
+    /// </summary>
+    public enum FavoriteStatus
+    {
+        None
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Settings of file explorer entries, kept on the entry.
+    /// </summary>
+    public class FileExplorerConnection
+    {
+        public string CloseSessionIfCannotNavigate { get; set; }
+
+        public string Domain { get; set; }
+
+        public string Folder { get; set; }
+
+        public string HideNavigationPane { get; set; }
+
+        public string Host { get; set; }
+
+        public string Password { get; set; }
+
+        public string RunAsAdmin { get; set; }
+
+        public string ShowHiddenFiles { get; set; }
+
+        public string UseRemote { get; set; }
+
+        public string UserName { get; set; }
+
+        public string ViewStyle { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum GenericCsvImportMode
+    {
+        Template,
+        Standard,
+        Password,
+        Entry
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Settings of group entries, kept on the entry.
+    /// </summary>
+    public class GroupConnection
+    {
+        public bool AllowAddEntryInGroup { get; set; }
+
+        public string ConnectionString { get; set; }
+
+        public string ConnectionSubType { get; set; }
+
+        public ConnectionStringDataProviderType DataProviderType { get; set; }
+
+        public ConnectionStringDataSourceType DataSourceType { get; set; }
+
+        public GroupEntryAction DefaultAction { get; set; }
+
+        public string Domain { get; set; }
+
+        public GroupConnectionType GroupType { get; set; }
+
+        public string Host { get; set; }
+
+        public string IP { get; set; }
+
+        public bool IsCredendialOnly { get; set; }
+
+        public bool IsVirtual { get; set; }
+
+        public string Password { get; set; }
+
+        public string UserName { get; set; }
+    }
+}

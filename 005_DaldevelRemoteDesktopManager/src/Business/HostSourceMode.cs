@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum HostSourceMode
+    {
+        Direct,
+        Empty,
+        CurrentSession,
+        Session,
+        Inherited
+    }
+}

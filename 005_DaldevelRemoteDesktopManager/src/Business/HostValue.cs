@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum HostValue
+    {
+        Address,
+        Host,
+        IP,
+        Public
+    }
+}

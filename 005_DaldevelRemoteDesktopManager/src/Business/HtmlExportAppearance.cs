@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum HtmlExportAppearance
+    {
+        Black,
+        Dark,
+        White,
+        Cross,
+        Adwaita
+    }
+}

@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum HtmlExportMode
+    {
+        AdHoc,
+        Legacy,
+        Docks,
+        Enterprise,
+        Overview
+    }
+}

@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Settings of i term entries, kept on the entry.
+    /// </summary>
+    public class ITermConnection
+    {
+        public string CloseWindowOnDisconnect { get; set; }
+
+        public string CustomCommand { get; set; }
+
+        public string FontAntiAliased { get; set; }
+
+        public string FontName { get; set; }
+
+        public string FontSize { get; set; }
+
+        public string LogDirectory { get; set; }
+
+        public string LogSessions { get; set; }
+
+        public string NonAsciiFontName { get; set; }
+
+        public string NonAsciiFontSize { get; set; }
+
+        public ITermOptionKeyType OptionLeft { get; set; }
+
+        public ITermOptionKeyType OptionRight { get; set; }
+
+        public string Password { get; set; }
+
+        public string[] PortForwardings { get; set; }
+
+        public string PortName { get; set; }
+
+        public string PrivateKeyFileName { get; set; }
+
+        public string PrivateKeyPassPhrase { get; set; }
+
+        public string PrivateKeyType { get; set; }
+
+        public ITermProtocolType ProtocolType { get; set; }
+
+        public string SafePassword { get; set; }
+
+        public string SshX11Forwarding { get; set; }
+
+        public string TerminalName { get; set; }
+
+        public bool UnlimitedScrollback { get; set; }
+
+        public string UserName { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The iterm option key type values: Meta.
+    /// </summary>
+    public enum ITermOptionKeyType
+    {
+        Meta
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The iterm protocol type values: SSH1.
+    /// </summary>
+    public enum ITermProtocolType
+    {
+        SSH1
+    }
+}

@@ -1,0 +1,17 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum IntelligentCacheAction
+    {
+        None,
+        AlwaysAskToCache,
+        Noop,
+        Remove,
+        SharedCredentialsTemplate,
+        Cache,
+        ResetSession,
+        Create,
+        DeleteLocalOnly,
+        ReplaceVisibleConnection,
+        Delete
+    }
+}

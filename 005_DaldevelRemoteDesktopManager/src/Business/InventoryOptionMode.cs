@@ -1,0 +1,9 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum InventoryOptionMode
+    {
+        Simple,
+        Advance,
+        Custom
+    }
+}

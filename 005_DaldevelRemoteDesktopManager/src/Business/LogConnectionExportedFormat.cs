@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum LogConnectionExportedFormat
+    {
+        Csv,
+        Html,
+        Xml,
+        Rdm
+    }
+}

@@ -1,0 +1,13 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum LogConnectionInfoType
+    {
+        ConnectionInformation,
+        Closed,
+        Opened,
+        VpnClosed,
+        VpnOpened,
+        MacroScriptToolExecution,
+        CredentialsSentToPlugin
+    }
+}

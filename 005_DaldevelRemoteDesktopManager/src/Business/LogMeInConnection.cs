@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Settings of log me in entries, kept on the entry.
+    /// </summary>
+    public class LogMeInConnection
+    {
+        public string RssImportName { get; set; }
+
+        public string Url { get; set; }
+    }
+}

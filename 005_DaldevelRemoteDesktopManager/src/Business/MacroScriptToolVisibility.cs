@@ -1,0 +1,16 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum MacroScriptToolVisibility
+    {
+        None,
+        Selectable,
+        Right,
+        Hidden,
+        Visible,
+        All,
+        Windows,
+        Mac,
+        Linux,
+        Mac_Linux
+    }
+}

@@ -1,0 +1,8 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum OTPCodeSize
+    {
+        Six_digit,
+        Eight_digit
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum OTPCredentialSourceMode
+    {
+        This,
+        RDM,
+        PrivateVault,
+        PrivateVaultSearchString
+    }
+}

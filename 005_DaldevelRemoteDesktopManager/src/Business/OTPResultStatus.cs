@@ -1,0 +1,9 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum OTPResultStatus
+    {
+        Success,
+        InvalidKey,
+        Error
+    }
+}

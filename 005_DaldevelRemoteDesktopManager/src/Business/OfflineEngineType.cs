@@ -1,0 +1,14 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum OfflineEngineType
+    {
+        None,
+        AlwaysCrypto,
+        Db4O,
+        FileSystem,
+        RemoteDesktopManagerLocalCache,
+        OpenMcdf,
+        Sqlite,
+        Binary
+    }
+}

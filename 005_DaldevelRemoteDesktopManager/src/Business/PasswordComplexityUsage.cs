@@ -1,0 +1,14 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum PasswordComplexityUsage
+    {
+        None,
+        Default,
+        InheritFromParentOnly,
+        UseSpecificComplexity,
+        UseGlobalDataSourceSettings,
+        PasswordValidation,
+        PasswordValidationAndTemplateUsage,
+        NoUsage
+    }
+}

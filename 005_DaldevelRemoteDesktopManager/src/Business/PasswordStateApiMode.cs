@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum PasswordStateApiMode
+    {
+        ApiKey,
+        WinLogon,
+        API,
+        WinAPI
+    }
+}

@@ -1,0 +1,12 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum PrivateAttachmentType
+    {
+        None,
+        Undefined,
+        Default,
+        Document,
+        Html,
+        History
+    }
+}

@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum PrivateSearchStringResultType
+    {
+        Invalid,
+        Valid,
+        Similar,
+        Exact,
+        StartWith
+    }
+}

@@ -1,0 +1,12 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum ProxySettingType
+    {
+        None,
+        Default,
+        System,
+        Custom,
+        Automatic,
+        InternetExplorerOptions
+    }
+}

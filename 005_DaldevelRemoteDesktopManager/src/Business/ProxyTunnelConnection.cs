@@ -1,0 +1,25 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Settings of proxy tunnel entries, kept on the entry.
+    /// </summary>
+    public class ProxyTunnelConnection
+    {
+        public string Host { get; set; }
+
+        public int LocalPort { get; set; }
+
+        public string Password { get; set; }
+
+        public string ProxyHost { get; set; }
+
+        public int ProxyPort { get; set; }
+
+        public ProxyTunnelType ProxyType { get; set; }
+
+        public string Username { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The radmin mode values: Connect.
+    /// </summary>
+    public enum RadminMode
+    {
+        Connect
+    }
+}

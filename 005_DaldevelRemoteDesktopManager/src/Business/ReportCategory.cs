@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum ReportCategory
+    {
+        Data,
+        Security,
+        ConnectionHealtStatus,
+        Export
+    }
+}

@@ -1,0 +1,15 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum ReportType
+    {
+        MacroConnection,
+        PasswordAnalyzer,
+        ConnectionStatus,
+        DuplicateEntry,
+        ConnectionExpiredPassport,
+        HtmlExportConnection,
+        ConnectionExpiredEntry,
+        ConnectionExpiredWarranty,
+        CredentialEntryUsage
+    }
+}

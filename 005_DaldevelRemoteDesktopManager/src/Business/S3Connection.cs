@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Settings of s3 entries, kept on the entry.
+    /// </summary>
+    public class S3Connection
+    {
+        public string AccessKeyId { get; set; }
+    }
+}

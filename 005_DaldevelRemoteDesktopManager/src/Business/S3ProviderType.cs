@@ -1,0 +1,12 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum S3ProviderType
+    {
+        Default,
+        Aws,
+        Custom,
+        Greenqloud,
+        HostEurope,
+        GreenQloud
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum SaveMode
+    {
+        Insert,
+        Delete,
+        Add,
+        Edit
+    }
+}

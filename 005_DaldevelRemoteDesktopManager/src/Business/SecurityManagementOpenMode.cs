@@ -1,0 +1,13 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum SecurityManagementOpenMode
+    {
+        Licenses,
+        Repositories,
+        Users,
+        Roles,
+        Repository,
+        User,
+        Group
+    }
+}

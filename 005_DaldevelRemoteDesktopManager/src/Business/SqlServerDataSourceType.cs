@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum SqlServerDataSourceType
+    {
+        SqlServer,
+        AzureSql,
+        Azure,
+        AzureSqlDatabase,
+        Normal
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Settings of team viewer entries, kept on the entry.
+    /// </summary>
+    public class TeamViewerConnection
+    {
+        public TeamViewerConnectionType ConnectionType { get; set; }
+
+        public string ID { get; set; }
+
+        public string Password { get; set; }
+
+        public bool PromptForPassword { get; set; }
+
+        public int WaitTime { get; set; }
+    }
+}

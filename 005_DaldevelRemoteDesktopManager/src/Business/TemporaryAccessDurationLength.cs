@@ -1,0 +1,13 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum TemporaryAccessDurationLength
+    {
+        Undetermined,
+        ThirtyMinutes,
+        OneHour,
+        ThreeHours,
+        OneDay,
+        ThreeDays,
+        SevenDays
+    }
+}

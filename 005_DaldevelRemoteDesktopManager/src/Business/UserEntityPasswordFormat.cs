@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum UserEntityPasswordFormat
+    {
+        SHA256,
+        Clear,
+        PBKDF2,
+        Argon2
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum UserHasAccessMode
+    {
+        Rdm,
+        Web,
+        WebLogin,
+        Launcher
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum UserLicenceTypeMode
+    {
+        None,
+        Remote,
+        MultiUserOnly,
+        Undefined
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum UserType
+    {
+        Basic,
+        Administrator,
+        Vault,
+        Role
+    }
+}

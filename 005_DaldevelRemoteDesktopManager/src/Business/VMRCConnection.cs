@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Settings of vmrc entries, kept on the entry.
+    /// </summary>
+    public class VMRCConnection
+    {
+        public string AuthPassthrough { get; set; }
+
+        public string Domain { get; set; }
+
+        public string Fullsreen { get; set; }
+
+        public string Hostname { get; set; }
+
+        public string Password { get; set; }
+
+        public string PromptForVMName { get; set; }
+
+        public string UseVMPlayer { get; set; }
+
+        public string UserName { get; set; }
+
+        public string VMName { get; set; }
+
+        public string VMPathAndFile { get; set; }
+
+        public string VMWareConsole { get; set; }
+
+        public string VMid { get; set; }
+    }
+}

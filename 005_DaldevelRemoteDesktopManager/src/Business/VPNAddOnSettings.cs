@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Settings of vpn add on settings entries, kept on the entry.
+    /// </summary>
+    public class VPNAddOnSettings
+    {
+        public AddOn2 Properties { get; set; }
+    }
+}

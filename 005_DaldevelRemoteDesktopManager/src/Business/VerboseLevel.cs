@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The verbose level values: None.
+    /// </summary>
+    public enum VerboseLevel
+    {
+        None
+    }
+}

@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// Settings of web entries, kept on the entry.
+    /// </summary>
+    public class WebConnection
+    {
+        public string AuthenticationMode { get; set; }
+
+        public int AutoFillDelay { get; set; }
+
+        public bool AutoFillLogin { get; set; }
+
+        public bool AutoSubmit { get; set; }
+
+        public bool AutomaticRefresh { get; set; }
+
+        public int AutomaticRefreshTime { get; set; }
+
+        public WebCustomAutoFillHtmlItem[] CustomAutoFillHtmlItems { get; set; }
+
+        public int DelayedRefreshTime { get; set; }
+
+        public string Domain { get; set; }
+
+        public string DomainControlId { get; set; }
+
+        public bool EnableAutoFillDelay { get; set; }
+
+        public bool EnableWebBrowserExtension { get; set; }
+
+        public EquivalentUrlItem[] EquivalentUrlItems { get; set; }
+
+        public bool ForceHttps { get; set; }
+
+        public string FormId { get; set; }
+
+        public string MobileDomainControlId { get; set; }
+
+        public string MobileFormId { get; set; }
+
+        public string MobileOTPControlId { get; set; }
+
+        public string MobilePasswordControlId { get; set; }
+
+        public string MobileSubmitControlId { get; set; }
+
+        public string MobileUserNameControlId { get; set; }
+
+        public string OTPAccount { get; set; }
+
+        public string OTPApplication { get; set; }
+
+        public OTPCodeSize OTPCodeSize { get; set; }
+
+        public string OTPControlId { get; set; }
+
+        public string OTPCredentialId { get; set; }
+
+        public OTPHashAlgorithm OTPHashAlgorithm { get; set; }
+
+        public string OTPKey { get; set; }
+
+        public string OTPPrivateVaultSearchString { get; set; }
+
+        public int OTPTimeStep { get; set; }
+
+        public string Password { get; set; }
+
+        public string PasswordControlId { get; set; }
+
+        public bool ShowFavicon { get; set; }
+
+        public bool ShowToolbar { get; set; }
+
+        public bool ShowUrl { get; set; }
+
+        public string SubmitControlId { get; set; }
+
+        public WebTabPageMode TabPageMode { get; set; }
+
+        public bool UrlEncodeBasicAuthentication { get; set; }
+
+        public string UserName { get; set; }
+
+        public string UserNameControlId { get; set; }
+    }
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// A user name, password and domain as a credential resolves them.
+    /// </summary>
+    public class CredentialInfo
+    {
+        public string AssociatedEmail { get; set; }
+
+        public bool CanUseInsecure { get; set; }
+
+        public bool CanUsePassword { get; set; }
+
+        public bool CanViewPassword { get; set; }
+
+        public string Description { get; set; }
+
+        public string Domain { get; set; }
+
+        public bool IsEmpty { get; set; }
+
+        public string Password { get; set; }
+
+        public string PrivateKeyConnectionID { get; set; }
+
+        public string PrivateKeyData { get; set; }
+
+        public string PrivateKeyFileName { get; set; }
+
+        public string PrivateKeyOverrideDomain { get; set; }
+
+        public string PrivateKeyOverridePassword { get; set; }
+
+        public string PrivateKeyOverrideUsername { get; set; }
+
+        public string PrivateKeyPassPhrase { get; set; }
+
+        public string PrivateKeyPromptForPassPhrase { get; set; }
+
+        public int PrivateKeyType { get; set; }
+
+        public string UPN { get; set; }
+
+        public string UserName { get; set; }
+    }
+}

@@ -1,0 +1,39 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The credential repository destination values: AuthenticationVariable, Connection, ConnectionPrivateKey, ConnectionString, ....
+    /// </summary>
+    public enum CredentialRepositoryDestination
+    {
+        AuthenticationVariable,
+        Connection,
+        ConnectionPrivateKey,
+        ConnectionString,
+        Current,
+        CurrentDataSource,
+        DataEntry,
+        DataEntrySendKeyPattern,
+        Default,
+        GatewayOrInsight,
+        GlobalConfiguration,
+        Host,
+        IndependentSendKeyApplication,
+        Inherit,
+        Local,
+        No,
+        None,
+        Putty,
+        PuttyProxy,
+        RDPGateway,
+        Resolver,
+        Self,
+        SendKeys,
+        StandardCredential,
+        Temporary,
+        TerminalProxy,
+        Tool,
+        Tools,
+        Vpn,
+        VPN
+    }
+}

@@ -1,0 +1,37 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    public enum GroupConnectionType
+    {
+        Group,
+        Picklist,
+        VirtualGroup,
+        MetaGroup,
+        Universal,
+        SecretServer,
+        AzureLogAnalytics,
+        AzureDevOps,
+        TfsHierarchyGroup,
+        PowerShell,
+        HashiCorpVaultFolder,
+        BitwardenVaultFolder,
+        JumpServer,
+        Sql,
+        Site,
+        Generic,
+        Company,
+        Software,
+        Folder,
+        Identity,
+        Customer,
+        Printer,
+        Device,
+        Database,
+        SharedMachine,
+        ComputerGroup,
+        SharedComputer,
+        Domain,
+        Server,
+        Workstation,
+        ActiveDirectoryConsole
+    }
+}

@@ -1,0 +1,12 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    public enum LocalLogType
+    {
+        Error,
+        SilentError,
+        Information,
+        Normal,
+        Info,
+        Silent
+    }
+}

@@ -1,0 +1,12 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    public enum OfflineSecurity
+    {
+        Default,
+        NTFSPermission,
+        Enhanced,
+        Machine,
+        UserPassword,
+        Password
+    }
+}

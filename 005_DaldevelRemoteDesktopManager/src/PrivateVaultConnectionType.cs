@@ -1,0 +1,31 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    public enum PrivateVaultConnectionType
+    {
+        None,
+        Default,
+        Favorites,
+        Team,
+        File,
+        OnlineStorage,
+        NewConnectionDataSource,
+        Cloud,
+        Embedded,
+        URL,
+        LoginInfo,
+        LocalOverrideRemote,
+        Xml,
+        DaldevelOnlineDrive,
+        BackupJobServer,
+        InMemory,
+        Database,
+        SecurityProvider_Soft,
+        SecurityProvider_Hard,
+        SQLServer,
+        ConnectionSpecific,
+        SharedFile,
+        Device,
+        Custom,
+        OnDataSource
+    }
+}

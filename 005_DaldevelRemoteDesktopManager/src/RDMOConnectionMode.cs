@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    public enum RDMOConnectionMode
+    {
+        None,
+        Default,
+        Demo,
+        Account,
+        ApplicationPassword
+    }
+}

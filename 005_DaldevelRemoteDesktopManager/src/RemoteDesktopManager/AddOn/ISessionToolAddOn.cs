@@ -1,0 +1,9 @@
+namespace RemoteDesktopManager.AddOn
+{
+    /// <summary>
+    /// An add-on that provides a session tool.
+    /// </summary>
+    public interface ISessionToolAddOn : IAddOn
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    public enum SearchItemText
+    {
+        Contains,
+        Equal,
+        StartsWith,
+        EndsWith
+    }
+}

@@ -1,0 +1,14 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    public enum SearchItemType
+    {
+        ConnectionType,
+        CreationDate,
+        GroupName,
+        ModificationDate,
+        Name,
+        Description,
+        Version,
+        SearchTerm
+    }
+}

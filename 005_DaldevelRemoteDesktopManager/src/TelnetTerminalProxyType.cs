@@ -1,0 +1,20 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The telnet terminal proxy type values: Command, Default, Disabled, HTTP, ....
+    /// </summary>
+    public enum TelnetTerminalProxyType
+    {
+        Command,
+        Default,
+        Disabled,
+        HTTP,
+        Http,
+        None,
+        Socks4,
+        Socks5,
+        SshPortForwardingProxy,
+        Telnet,
+        UseGlobal
+    }
+}

@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    public enum TerminalKeypadMode
+    {
+        Auto,
+        Enable,
+        Disable,
+        Alphabetic
+    }
+}

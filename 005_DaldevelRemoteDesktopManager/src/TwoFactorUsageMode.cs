@@ -1,0 +1,10 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    public enum TwoFactorUsageMode
+    {
+        PrivateVaultForCurrentUser,
+        Database,
+        Server,
+        Login
+    }
+}

@@ -1,0 +1,13 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The x11 authentication protocol values: Default, MagicKey, MitMagicCookie1, Xdm.
+    /// </summary>
+    public enum X11AuthenticationProtocol
+    {
+        Default,
+        MagicKey,
+        MitMagicCookie1,
+        Xdm
+    }
+}
