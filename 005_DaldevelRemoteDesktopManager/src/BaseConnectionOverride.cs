@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business;
 
 namespace Daldevel.RemoteDesktopManager
 {
@@ -37,5 +38,24 @@ namespace Daldevel.RemoteDesktopManager
         public string PersonalCredentialConnectionID { get; set; }
 
         public string UserName { get; set; }
+
+        /// <summary>
+        /// Drops the credentials kept in the override, so that the entry's own ones are used.
+        /// </summary>
+        public void ClearConnectionCredentials()
+        {
+            CredentialConnectionID = null;
+            CredentialConnectionGroup = null;
+            CredentialDynamicValue = null;
+            CredentialDynamicDescription = null;
+            PersonalCredentialConnectionID = null;
+            PamCredentialId = null;
+            PamCredentialName = null;
+            Credentials = null;
+            CredentialsConnection = null;
+            UserName = null;
+            Domain = null;
+            Password = null;
+        }
     }
 }

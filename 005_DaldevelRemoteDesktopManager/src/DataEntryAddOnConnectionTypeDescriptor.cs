@@ -1,9 +1,7 @@
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Presentation.ControlExtended;
 using Daldevel.Drawing;
 using Daldevel.Drawing.Xml;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Helpers;
 using Daldevel.RemoteDesktopManager.Tools;
 using RemoteDesktopManager.AddOn;
 using Daldevel.RemoteDesktopManager.Properties;

@@ -16,6 +16,7 @@ namespace Daldevel.RemoteDesktopManager
         PasswordOnly,
         Domain,
         Standard,
-        Advanced
+        Advanced,
+        RemoteDesktopManagerOnline
     }
 }

@@ -6,6 +6,8 @@ namespace Daldevel.RemoteDesktopManager
     public enum TerminalCopyMode
     {
         Default,
-        PlainText
+        PlainText,
+        RightClick,
+        UnformattedText
     }
 }

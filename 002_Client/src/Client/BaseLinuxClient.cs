@@ -10,6 +10,7 @@ using Daldevel.RemoteDesktopManager.Kernel;
 
 namespace Client
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     public abstract class BaseLinuxClient : BaseClient
     {
         private const int AutoRefreshAzureTokenTicks = 300;

@@ -5,10 +5,6 @@ using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.ValidationUtils;
-using Daldevel.RemoteDesktopManager.Business.Migration.Validation;
-using Encryption = Daldevel.RemoteDesktopManager.Managers.OptionManager.Encryption;
-using Daldevel.Analytics.Business;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

@@ -1,5 +1,4 @@
 using Core.Graphics;
-using Core.Library;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors;
 using Daldevel.RemoteDesktopManager.Kernel;

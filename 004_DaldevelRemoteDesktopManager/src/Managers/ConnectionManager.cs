@@ -9,32 +9,12 @@ using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Business.Security;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.RecentlyManager;
-using Daldevel.RemoteDesktopManager.Security;
 using Daldevel.RemoteDesktopManager.Services;
-using Daldevel.RemoteDesktopManager.Session;
-using Daldevel.RemoteDesktopManager.Session.Implementations;
 using Daldevel.RemoteDesktopManager.Utils;
 using Daldevel.Utils;
 using System.Windows.Forms;
-using Daldevel.Models;
-using Daldevel.RemoteDesktopManager.EmbeddedView;
-using Daldevel.RemoteDesktopManager.Helpers.External;
-using Daldevel.RemoteDesktopManager.Helpers.OpenLink;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Managers.Legacy;
-using Daldevel.RemoteDesktopManager.Managers.Usage;
-using Daldevel.RemoteDesktopManager.Reports;
-using Daldevel.RemoteDesktopManager.Reports.ConnectionReports;
-using Daldevel.RemoteDesktopManager.Tasks.TaskComponents.ExternalTasks.WakeOnLan;
-using Daldevel.RemoteDesktopManager.UserControls.CredentialsDetails;
-using Daldevel.RemoteDesktopManager.UserControls.NotificationMessage;
-using Daldevel.RemoteDesktopManager.UserControls.Starter;
-using Daldevel.RemoteDesktopManager.UtilsAndHelpers;
 using Daldevel.RemoteDesktopManager.View;
-using Daldevel.RemoteDesktopManager.View.SponsorBanner;
-using Daldevel.RemoteDesktopManager.Wizard.PrivateVaultToSharedDataSourceMigration;
-using GTK_RDM;
 using EventArgs = System.EventArgs;
 using System.Diagnostics;
 using System.Text;
@@ -42,29 +22,14 @@ using System.Windows;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 using Daldevel.Analytics;
 using RemoteDesktopManager.AddOn;
-using Daldevel.RemoteDesktopManager.Business.Sync;
 using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
 using Daldevel.RemoteDesktopManager.Business.Connectors;
-using Daldevel.RemoteDesktopManager.Business.Jump;
-using LogManager = Daldevel.RemoteDesktopManager.LogManager;
+using LogManager = Daldevel.RemoteDesktopManager.Managers.LogManager;
 using SecurityManager = Daldevel.RemoteDesktopManager.Managers.SecurityManager;
-using ConnectionEngine = Daldevel.RemoteDesktopManager.Business.ConnectionEngine;
+using ConnectionEngine = Daldevel.RemoteDesktopManager.Managers.ConnectionEngine;
 using OpenConnectionParameter = Daldevel.RemoteDesktopManager.Business.OpenConnectionParameter;
-using Daldevel.RemoteDesktopManager.Business.Attachments;
-using Daldevel.RemoteDesktopManager.Business.Docker;
-using Daldevel.RemoteDesktopManager.Business.KeePassManagement;
-using Daldevel.RemoteDesktopManager.Business.ManagedTunnels;
-using Daldevel.RemoteDesktopManager.Business.ProSyncManagement;
-using Daldevel.RemoteDesktopManager.Business.Upgrade;
-using Daldevel.RemoteDesktopManager.Cipher;
-using Daldevel.RemoteDesktopManager.Connectors.SSH;
 using Daldevel.RemoteDesktopManager.Forms;
-using Daldevel.RemoteDesktopManager.Forms.DockForms;
-using Daldevel.RemoteDesktopManager.Reporting;
-using Daldevel.RemoteDesktopManager.Utils.Encryption.AES.GCM;
-using Daldevel.RemoteDesktopManager.XmlDeclaration;
-using MSTSCLib;
 using System.Collections;
 using System.Diagnostics.CodeAnalysis;
 using System.Net;
@@ -74,6 +39,7 @@ using System.Xml.Linq;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     static public partial class ConnectionManager
     {
         static private Daldevel.RemoteDesktopManager.Business.DataSources.BaseConnectionDataSource currentDataSource = null;
@@ -1265,7 +1231,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			}
 
 			DoSaveConnection(connection, null, dataSource);
-            DoSaveConnectionPrivateAttachment(connection, connection.EmbeddedDataInfo, dataSource: dataSource, forceAdjustRelativePath: true);
+            DoSaveConnectionPrivateAttachment(connection, connection.EmbeddedDataInfo, dataSource: dataSource, isNew: true);
         }
 
         /// <summary>
@@ -2711,7 +2677,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			});
 		}
 
-		public static Business.Connectors.Results.ConnectionResult OpenConnection(Business.Connection connection, OpenConnectionMode mode)
+		public static Business.Connectors.Results.ConnectionResult OpenConnection(Business.Connection connection, OpenConnectionMode mode = OpenConnectionMode.Default)
 		{
 			return OpenConnection(connection, new Business.OpenConnectionParameter(mode));
 		}
@@ -3071,6 +3037,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			}
 
 			return result.ToArray();
+		}
+
+		/// <summary>
+		/// A copy with its credentials and VPN resolved (not its alternate host).
+		/// </summary>
+		public static Business.Connection Prepare(Business.Connection connection)
+		{
+			return Prepare(connection, true, false, true);
 		}
 
 		public static Business.Connection Prepare(Business.Connection connection, bool applyCredentials, bool applyAlternate, bool applyVPN, bool copy = true, bool applyOverrideCredentials = true, bool isOverrideCredentials = false, CredentialResolveMode credentialResolveMode = CredentialResolveMode.Default)
@@ -3595,7 +3569,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 // The check against this application's own process Id avoids treating the host
                 // application as the external session. Any failure while inspecting the process is
                 // logged and reported as None.
-                if (connectionResult.Process != null && !connectionResult.Process.HasExited() && connectionResult.Process.Id != SystemManager.Process.Id)
+                if (connectionResult.Process != null && !connectionResult.Process.HasExited && connectionResult.Process.Id != SystemManager.Process.Id)
                 {
                     return ConnectionTypeManager.SupportLogCloseExternal(connection.ConnectionType, connection.ConnectionSubType);
                 }
@@ -4562,6 +4536,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
+        /// <summary>
+        /// The extractors' form: resolves the credentials, without the already-opened check.
+        /// </summary>
+        private static Connection ExtractData(Connection connection)
+        {
+            return ExtractData(connection, false, true);
+        }
+
         private static Connection ExtractData(Connection connection, bool checkAlreadyOpened, bool applyCredentials)
         {
             if (connection == null)
@@ -4934,7 +4916,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
-        private static void MergeWithList(ConnectionEngine engine, Connection connection, bool mergeToOffline, bool cleanup = false, IReadOnlyDictionary<Guid, List<Connection>> connectionDictionary = null)
+        private static void MergeWithList(ConnectionEngine engine, Connection connection, bool mergeToOffline = false, bool cleanup = false, IReadOnlyDictionary<Guid, List<Connection>> connectionDictionary = null)
         {
             if (connection == null)
                 return;
@@ -5007,8 +4989,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             // Without an original there is nothing to compare, so this reports no password change.
             if (connection == null || original == null) return false;
 
-            var originalPassword = StringUtils.NullToEmpty(ExtractPassword(original));
-            var password = StringUtils.NullToEmpty(ExtractPassword(connection));
+            var originalPassword = StringUtils.NullToEmpty(ExtractPassword(original, false));
+            var password = StringUtils.NullToEmpty(ExtractPassword(connection, false));
 
             return originalPassword != password;
         }

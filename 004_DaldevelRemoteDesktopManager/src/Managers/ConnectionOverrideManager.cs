@@ -202,7 +202,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
-        public static void ApplyOverride(Connection connection, OverrideMode mode, bool applyCredentials)
+        public static void ApplyOverride(Connection connection, OverrideMode mode, bool applyCredentials = true)
         {
             // Connections that turn off user-specific settings never receive an override, whatever
             // the mode.

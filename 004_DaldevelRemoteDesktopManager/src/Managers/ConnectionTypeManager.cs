@@ -457,7 +457,7 @@ public static class ConnectionTypeManager
             // empty.
             if (resolving)
             {
-                resolver = CredentialTypeManager.ResolveCredentials(connection, null, CredentialRepositoryDestination.None, CredentialResolveMode.Unattended);
+                resolver = CredentialTypeManager.ResolveCredentials(connection, null, CredentialRepositoryDestination.None, CredentialResolveMode.Unattended, true);
             }
             else if (connection.Credentials.CredentialType == CredentialResolverConnectionType.Prompt)
             {
@@ -532,7 +532,7 @@ public static class ConnectionTypeManager
             if (resolving)
             {
                 resolver = CredentialTypeManager.ResolveCredentials(connection, null,
-                    CredentialRepositoryDestination.None, CredentialResolveMode.Unattended);
+                    CredentialRepositoryDestination.None, CredentialResolveMode.Unattended, true);
             }
 
             // Both checks can run in sequence. With resolving on, this block is skipped, so the
@@ -725,7 +725,7 @@ public static class ConnectionTypeManager
             if (resolving)
             {
                 resolver = CredentialTypeManager.ResolveCredentials(connection, null,
-                    CredentialRepositoryDestination.None, CredentialResolveMode.Unattended);
+                    CredentialRepositoryDestination.None, CredentialResolveMode.Unattended, true);
             }
 
             // Unlike GetHostDomain and GetHostUserName, a Prompt credential with PromptForPassword
@@ -800,7 +800,7 @@ public static class ConnectionTypeManager
             if (resolving)
             {
                 resolver = CredentialTypeManager.ResolveCredentials(connection, null,
-                    CredentialRepositoryDestination.None, CredentialResolveMode.Unattended);
+                    CredentialRepositoryDestination.None, CredentialResolveMode.Unattended, true);
             }
 
             // With resolving off, a Prompt credential that asks for the password returns the

@@ -16,6 +16,7 @@ using Daldevel.RemoteDesktopManager.Services.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     public static class ConsoleManager
     {
         #region Enums
@@ -315,9 +316,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 if (connection.SetPassword(ConsoleManager.newPassword))
                 {
-                    // disconnectFirst is false, so an open session stays connected while its saved
+                    // Saving does not disconnect: an open session stays connected while its saved
                     // password is updated.
-                    ConnectionManager.SaveConnection(ConsoleManager.CurrentDataSource, connection, disconnectFirst: false);
+                    ConnectionManager.SaveConnection(ConsoleManager.CurrentDataSource, connection);
                     ConsoleManager.WriteLine(string.Format(MsgResources.ConsoleManagerPasswordChangedForX, connection.Name));
                 }
                 else

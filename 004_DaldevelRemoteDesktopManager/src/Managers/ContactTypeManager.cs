@@ -8,6 +8,7 @@ using RemoteDesktopManager.AddOn;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     public static class ContactTypeManager
     {
         private static readonly List<ContactTypeDescriptor> descriptors = new List<ContactTypeDescriptor>();

@@ -6,7 +6,6 @@ using System.IO;
 
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Services;
-using Daldevel.Forms;
 using Daldevel.Drawing;
 using Daldevel.Utils;
 

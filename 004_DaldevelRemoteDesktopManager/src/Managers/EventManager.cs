@@ -252,10 +252,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				case ConnectionEventType.Undefined:
 					return true;
 				case ConnectionEventType.ShellCommand:
-					BusinessHelper.RunCommandLine(info.CommandLine, info.UseDefaultWorkingDirectory, wait: info.WaitForExit, timeout: info.Timeout, asAdmin: info.RunAsAdmin, is64Bits: info.RunIn64Bits, isShell: true, pause:info.Pause, waitBeforeStart:info.WaitBeforeStart);
+					BusinessHelper.RunCommandLine(info.CommandLine, info.UseDefaultWorkingDirectory, workingDirectory: null, waitForExit: info.WaitForExit, timeout: info.Timeout, runAsAdmin: info.RunAsAdmin, runIn64Bits: info.RunIn64Bits, useShellExecute: true, pause: info.Pause, waitBeforeStart: info.WaitBeforeStart);
 					return true;
 				case ConnectionEventType.ScriptFile:
-					BusinessHelper.RunCommandLine(info.ScriptFileName, info.UseDefaultWorkingDirectory, wait: info.WaitForExit, timeout: info.Timeout, asAdmin: info.RunAsAdmin, is64Bits: info.RunIn64Bits, isShell: true, pause: info.Pause, waitBeforeStart: info.WaitBeforeStart);
+					BusinessHelper.RunCommandLine(info.ScriptFileName, info.UseDefaultWorkingDirectory, workingDirectory: null, waitForExit: info.WaitForExit, timeout: info.Timeout, runAsAdmin: info.RunAsAdmin, runIn64Bits: info.RunIn64Bits, useShellExecute: true, pause: info.Pause, waitBeforeStart: info.WaitBeforeStart);
 					return true;
 				case ConnectionEventType.PromptMessage:
 					if (!string.IsNullOrEmpty(info.PromptMessage))

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.Svg;
 using Daldevel.Utils;
 using System.Text;
 using System.Linq;
@@ -11,6 +10,7 @@ using System.Resources;
 using System.Runtime.CompilerServices;
 using Core.Graphics;
 using Daldevel.Drawing;
+using Image = Daldevel.Drawing.Image;
 using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 

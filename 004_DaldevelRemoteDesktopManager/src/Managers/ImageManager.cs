@@ -5,7 +5,6 @@ using System.Text;
 using System.IO;
 using System.Web;
 using System.Net;
-using Core.Logging;
 using Daldevel.RemoteDesktopManager.Services;
 using Core.Graphics;
 using Daldevel.RemoteDesktopManager.Kernel.Events;
@@ -285,7 +284,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			throw new PlatformNotSupportedException();
 		}
 
-		public static IImage GetDefaultLargeImage(DataEntryConnection dataEntryConnection)
+		public static IImage GetDefaultLargeImage(Business.DataEntryConnection dataEntryConnection)
 		{
 			if (dataEntryConnection == null || dataEntryConnection.ConnectionTypes.Count == 0)
 				return GetDefaultLargeImage(DataEntryConnectionType.AccountDataEntry, string.Empty);
@@ -381,7 +380,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			return descriptor.GetSmallImage(connectionSubType);
 		}
 
-		public static IImage GetDefaultSmallImage(DataEntryConnection dataEntryConnection)
+		public static IImage GetDefaultSmallImage(Business.DataEntryConnection dataEntryConnection)
 		{
 			if (dataEntryConnection == null || dataEntryConnection.ConnectionTypes.Count == 0)
 				return GetDefaultSmallImage(DataEntryConnectionType.AccountDataEntry, string.Empty);
@@ -508,6 +507,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			}
 
 			return null;
+		}
+
+		/// <summary>
+		/// The image file (SVG or raster) at the width asked for; null when the file is missing.
+		/// </summary>
+		private static IImage DoGetImage(string fileName, int defaultWidth)
+		{
+			return File.Exists(fileName) ? GetImageFromImageBytes(File.ReadAllBytes(fileName), defaultWidth) : null;
 		}
 
 		public static IImage GetImageByConnectionID(string connectionID)
@@ -719,7 +726,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		/// A data entry with zero or several types is shown with the account image; only a single
 		/// type selects its own image.
 		/// </summary>
-		public static int GetImageIndex(DataEntryConnection dataEntryConnection, bool selected)
+		public static int GetImageIndex(Business.DataEntryConnection dataEntryConnection, bool selected)
 		{
 			string key;
 			if (dataEntryConnection == null || dataEntryConnection.ConnectionTypes.Count == 0)
@@ -1568,6 +1575,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			}
 		}
 
+		/// <summary>
+		/// The desktop's icon for files of this extension (16 or 32 pixels), from the icon theme.
+		/// </summary>
+		private static IImage GetIconFromExtension(string extension, bool small, bool useFileAttributes)
+		{
+			string contentType = GLib.ContentType.Guess("file" + extension, null, out bool _);
+			string iconName = GLib.ContentType.TypeGetGenericIconName(contentType);
+			var pixbuf = Gtk.IconTheme.Default.LoadIcon(iconName, small ? 16 : 32, 0);
+			return (Daldevel.Drawing.Image)pixbuf;
+		}
 		#endregion
 
 		#region Nested type: SvgConverterService

@@ -23,6 +23,7 @@ using RemoteDesktopManager.AddOn;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     public static class ImportExportManager
 	{
 		private static readonly List<ISessionImportAddOn> sessionImportAddOns = new List<ISessionImportAddOn>();

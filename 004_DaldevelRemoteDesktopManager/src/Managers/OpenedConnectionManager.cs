@@ -15,6 +15,7 @@ using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     public static class OpenedConnectionManager
     {
         private static readonly List<ConnectionWatcher> connectionWatchers = new List<ConnectionWatcher>();

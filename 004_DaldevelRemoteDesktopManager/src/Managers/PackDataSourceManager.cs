@@ -1,4 +1,3 @@
-using Daldevel.RemoteDesktopManager.Forms.Data_Source;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
 

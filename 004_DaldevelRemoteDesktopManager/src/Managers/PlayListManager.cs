@@ -11,6 +11,7 @@ using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Play lists are stored one XML file per list in the current play-list directory, named after
     /// the list.

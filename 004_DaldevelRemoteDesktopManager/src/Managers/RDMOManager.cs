@@ -177,7 +177,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             
             text = text
                 + (string.IsNullOrEmpty(SystemManager.RunningArchitectureBit) ? string.Empty : "Running architecture: " + SystemManager.RunningArchitectureBit + Environment.NewLine)
-                + "Culture: " + Application.CurrentCulture.Name + Environment.NewLine
+                + "Culture: " + System.Windows.Forms.Application.CurrentCulture.Name + Environment.NewLine
                 + "OS: " + SystemService.OSInfo;
 
             if (!string.IsNullOrEmpty(message))
@@ -622,7 +622,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                 info = info
                     + (string.IsNullOrEmpty(SystemManager.RunningArchitectureBit) ? string.Empty : "Running architecture: " + SystemManager.RunningArchitectureBit + Environment.NewLine)
-                    + "Culture: " + Application.CurrentCulture.Name + Environment.NewLine
+                    + "Culture: " + System.Windows.Forms.Application.CurrentCulture.Name + Environment.NewLine
                     + "OS: " + SystemService.OSInfo;
 
                 if (!string.IsNullOrEmpty(generatedMessage))

@@ -1,6 +1,5 @@
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Entities;
-using Daldevel.RemoteDesktopManager.Business.Entities.Interface;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.Utils;
 using System.Collections.Generic;

@@ -15,6 +15,7 @@ using Core;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     public static class TemplateManager
     {
         public static AddEntryMode AddEntryMode

@@ -9,7 +9,6 @@ using Daldevel.RemoteDesktopManager.Business.VPNOpeners;
 using Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors;
 using Daldevel.RemoteDesktopManager.Kernel;
 using RemoteDesktopManager.AddOn;
-using Daldevel.RemoteDesktopManager.Business.VPNCheckers;
 using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers

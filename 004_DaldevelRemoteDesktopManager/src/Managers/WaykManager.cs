@@ -4,7 +4,6 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Wayk.Native;
-using Daldevel.Wayk.Native.Linux;
 using Daldevel.Wayk.Net;
 using Daldevel.Wayk.Net.Linux;
 

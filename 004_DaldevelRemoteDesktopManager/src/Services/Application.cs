@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Services
@@ -35,9 +36,24 @@ namespace Daldevel.RemoteDesktopManager.Services
             ClientStarted?.Invoke(client);
         }
 
+        /// <summary>
+        /// Starts the services, then the two phases of the start with the command line's arguments:
+        /// a command line that phase one runs to an exit code ends the process with it.
+        /// </summary>
         public static void Run()
         {
             ServiceMediator.Run();
+
+            var applicationService = Daldevel.RemoteDesktopManager.Kernel.Kernel.ApplicationService;
+            var args = Environment.GetCommandLineArgs().Skip(1).ToArray();
+            var exitCode = applicationService.InitializePhaseOne(args);
+            if (exitCode.HasValue)
+            {
+                Environment.Exit(exitCode.Value);
+            }
+
+            applicationService.InitializePhaseTwo(args);
+
             tickSource = GLib.Timeout.Add(TickInterval, () =>
             {
                 Tick?.Invoke();

@@ -18,7 +18,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         /// The managers hand out arrays of the concrete descriptor type, so the cast keeps the
         /// same array.
         /// </summary>
-        D[] IBaseConnectionTypeService<T, D>.Descriptors => (D[])Descriptors;
+        D[] IBaseConnectionTypeService<T, D>.Descriptors => (D[])(object)Descriptors;
 
         public abstract string ServiceName { get; }
 

@@ -18,7 +18,7 @@ namespace Daldevel.RemoteDesktopManager.Services
             RemoteDesktopManager.Managers.ConnectionTypeManager.AfterConnect(connection);
         }
 
-        public Business.BaseConnectionOverride CreateConnectionOverride(ConnectionType connectionType, string connectionSubType)
+        public BaseConnectionOverride CreateConnectionOverride(ConnectionType connectionType, string connectionSubType)
         {
             return RemoteDesktopManager.Managers.ConnectionTypeManager.CreateConnectionOverride(connectionType, connectionSubType);
         }
@@ -33,7 +33,7 @@ namespace Daldevel.RemoteDesktopManager.Services
             return RemoteDesktopManager.Managers.ConnectionTypeManager.Find(connectionType, connectionSubType);
         }
 
-        public RemoteDesktopManager.ConnectionRootType GetConnectionRootType(RemoteDesktopManager.Business.Connection connection)
+        public RemoteDesktopManager.Business.ConnectionRootType GetConnectionRootType(RemoteDesktopManager.Business.Connection connection)
         {
             return RemoteDesktopManager.Managers.ConnectionTypeManager.GetConnectionRootType(connection);
         }

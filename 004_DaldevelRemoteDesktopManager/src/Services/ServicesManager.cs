@@ -1,4 +1,3 @@
-using Daldevel.RemoteDesktopManager.WebLogin;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {

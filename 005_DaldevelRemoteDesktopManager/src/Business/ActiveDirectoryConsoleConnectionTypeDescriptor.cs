@@ -2,7 +2,6 @@ using Daldevel.RemoteDesktopManager.Properties;
 using System.Windows.Forms;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Business.Settings;
-using Daldevel.RemoteDesktopManager.Managers.Messaging;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

@@ -3,7 +3,6 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using System.Windows.Forms;
 using Daldevel.RemoteDesktopManager.Business.Settings;
-using Daldevel.RemoteDesktopManager.Managers.Messaging;
 using Daldevel.RemoteDesktopManager.Secure;
 
 namespace Daldevel.RemoteDesktopManager.Business

@@ -1,6 +1,5 @@
 using Daldevel.RemoteDesktopManager.Business.Settings;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Managers.Messaging;
 using Daldevel.RemoteDesktopManager.Properties;
 using RemoteDesktopManager.AddOn;
 

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -10,6 +12,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     {
         public string AccountName { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Normal)]
         public string AccountSharedKey { get; set; }
 
         public string Container { get; set; }

@@ -1,7 +1,6 @@
 using System;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Kernel;
-using Daldevel.RemoteDesktopManager.Plugins;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 
 namespace Daldevel.RemoteDesktopManager.Business;

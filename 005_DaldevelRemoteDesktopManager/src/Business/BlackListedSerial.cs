@@ -1,4 +1,3 @@
-using Daldevel.Crypto;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

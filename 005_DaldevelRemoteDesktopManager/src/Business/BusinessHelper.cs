@@ -1,6 +1,5 @@
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Entities;
-using Daldevel.RemoteDesktopManager.Helpers;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
@@ -25,8 +24,6 @@ using System.Xml.Linq;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
-    using Daldevel.Utils.Extensions;
-
     public static class BusinessHelper
     {
         #region ProductRegistryKey

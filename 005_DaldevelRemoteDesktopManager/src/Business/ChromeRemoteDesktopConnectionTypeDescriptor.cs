@@ -3,7 +3,6 @@ using Daldevel.RemoteDesktopManager.Kernel.ConnectionIcons;
 using Daldevel.RemoteDesktopManager.Managers;
 using static Daldevel.RemoteDesktopManager.Managers.OptionManager;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.VirtualUI;
 using RemoteDesktopManager.AddOn;
 
 namespace Daldevel.RemoteDesktopManager.Business

@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 using System.Linq;
 using System.Reflection;
 using Core.Graphics;
+using Daldevel.Cryptography;
+using Daldevel.RemoteDesktopManager.Business.Entities;
+using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -11,7 +16,24 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class Connection : IDisposable
     {
+        /// <summary>
+        /// The credential IDs that stand for a way of resolving credentials rather than for an entry.
+        /// </summary>
+        private static readonly string[] StaticCredentialIDs =
+        {
+            "0C0C8D0A-CE6D-40E7-84D0-343D488E2DBA", // Credential entry
+            "9F3C3BCF-068A-4927-B996-CA52154CAE3B", // My personal credential
+            "245A4245-48E7-4DF5-9C4C-11861D8E1F81", // Personal credential
+            "B87B29D9-9239-4D7B-86D8-9B53DCD3BA9F", // None
+            "1310CF82-6FAB-4B7A-9EEA-3E2E451CA2CF", // Inherited
+            "E2CC9029-CA3A-4308-BA54-16D5029BC8ED", // Parent
+            "88E4BE76-4C5B-4694-AA9C-D53B7E0FE0DC", // Private vault
+            "56EDBCA3-E76A-457B-8F6A-6B78F3D084CE"  // PAM
+        };
+
         private string groupMain;
+
+        private bool overrideApplied;
 
         public ActiveDirectoryConsoleConnection ActiveDirectoryConsole { get; set; } = new ActiveDirectoryConsoleConnection();
 
@@ -47,6 +69,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public CitrixConnection Citrix { get; set; } = new CitrixConnection();
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string ClearTextPassword { get; set; }
 
         public CmdConnection Cmd { get; set; } = new CmdConnection();
@@ -204,7 +227,11 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool HasImage { get; set; }
 
-        public string Host { get; set; }
+        public string Host
+        {
+            get { return ConnectionTypeManager.GetHost(this); }
+            set { ConnectionTypeManager.SetHost(this, value); }
+        }
 
         public string HostConnectionID { get; set; }
 
@@ -212,27 +239,51 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public HostConnection HostDetails { get; set; } = new HostConnection();
 
-        public string HostDomain { get; set; }
+        public string HostDomain
+        {
+            get { return ConnectionTypeManager.GetHostDomain(this); }
+            set { ConnectionTypeManager.SetHostDomain(this, value); }
+        }
 
         public string HostExpanded { get; set; }
 
-        public string HostExtended { get; set; }
+        public string HostExtended => ConnectionTypeManager.GetHostExtended(this);
 
-        public string HostFull { get; set; }
+        public string HostFull
+        {
+            get { return ConnectionTypeManager.GetHostFull(this); }
+            set { ConnectionTypeManager.SetHostFull(this, value); }
+        }
 
-        public bool HostHasPromptForCredentials { get; set; }
+        public bool HostHasPromptForCredentials => ConnectionTypeManager.GetHostHasPromptForCredentials(this);
 
-        public string HostPassword { get; set; }
+        public string HostPassword
+        {
+            get { return ConnectionTypeManager.GetHostPassword(this); }
+            set { ConnectionTypeManager.SetHostPassword(this, value); }
+        }
 
-        public int HostPort { get; set; }
+        public int HostPort
+        {
+            get { return ConnectionTypeManager.GetHostPort(this); }
+            set { ConnectionTypeManager.SetHostPort(this, value); }
+        }
 
         public HostSourceMode HostSourceMode { get; set; }
 
-        public string HostUrl { get; set; }
+        public string HostUrl => ConnectionTypeManager.GetHostUrl(this);
 
-        public string HostUserName { get; set; }
+        public string HostUserName
+        {
+            get { return ConnectionTypeManager.GetHostUserName(this); }
+            set { ConnectionTypeManager.SetHostUserName(this, value); }
+        }
 
-        public string HostWithPort { get; set; }
+        public string HostWithPort
+        {
+            get { return ConnectionTypeManager.GetHostWithPort(this); }
+            set { ConnectionTypeManager.SetHostWithPort(this, value); }
+        }
 
         public HubConnection Hub { get; set; } = new HubConnection();
 
@@ -717,6 +768,322 @@ namespace Daldevel.RemoteDesktopManager.Business
             return copy;
         }
 
+        public IsOnlineParameter ToIsOnlineParameter()
+        {
+            return HostPort > 0 ? new IsOnlineParameter(Host, HostPort) : new IsOnlineParameter(Host);
+        }
+
+        public ConnectionMetaDataEntity ToMetaDataEntity()
+        {
+            return new ConnectionMetaDataEntity
+            {
+                ConnectionType = ConnectionType,
+                Group = Group,
+                Name = Name
+            };
+        }
+
+        public ConnectionMetaDataEntity ToMetaData()
+        {
+            return ToMetaDataEntity();
+        }
+
+        public string GetMetaDataString()
+        {
+            return SerializationManager.SaveObjectToString(ToMetaData());
+        }
+
+        public void SetHost(string host)
+        {
+            ConnectionTypeManager.SetHost(this, host);
+        }
+
+        public void SetUserName(string userName)
+        {
+            ConnectionTypeManager.SetHostUserName(this, userName);
+        }
+
+        /// <summary>
+        /// Sets the password of the entry; true when its kind keeps one and it was set.
+        /// </summary>
+        public bool SetPassword(string password)
+        {
+            return ConnectionTypeManager.SetHostPassword(this, password);
+        }
+
+        public static bool IsStaticCredentialID(string credentialConnectionID)
+        {
+            return !string.IsNullOrEmpty(credentialConnectionID) && StaticCredentialIDs.Contains(credentialConnectionID, StringComparer.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Prepares an entry just read from its data source: links its sub entries to it.
+        /// </summary>
+        public void Initialize()
+        {
+            foreach (var child in Children)
+            {
+                child.Parent = this;
+                child.Initialize();
+            }
+        }
+
+        public bool IsTypeMatch(Connection connection)
+        {
+            return connection != null && ConnectionType == connection.ConnectionType && string.Equals(ConnectionSubType ?? string.Empty, connection.ConnectionSubType ?? string.Empty, StringComparison.OrdinalIgnoreCase);
+        }
+
+        public bool IsOfServerRole(ServerFeatureRole role)
+        {
+            switch (role)
+            {
+                case ServerFeatureRole.TerminalServices:
+                    return MetaInformation.IsTerminalServer;
+                case ServerFeatureRole.HyperV:
+                    return MetaInformation.IsHyperVServer;
+                case ServerFeatureRole.XenServer:
+                    return MetaInformation.IsXenServer;
+                case ServerFeatureRole.VMwareServer:
+                    return MetaInformation.IsVMwareServer;
+                default:
+                    return MetaInformation.ServerFeatureRoles != null && MetaInformation.ServerFeatureRoles.Contains(role.ToString());
+            }
+        }
+
+        public bool ShouldSerializeOfflineAction()
+        {
+            return OfflineAction != default(OfflineAction);
+        }
+
+        public IWebConnection AsWebConnection()
+        {
+            return new WebConnectionInfo(this);
+        }
+
+        public void ClearPasswordHistory()
+        {
+            MetaInformation.PasswordHistory = new PasswordHistory[0];
+        }
+
+        /// <summary>
+        /// Applies a user's or the local settings kept for this entry, once until ResetOverrideMode.
+        /// The credentials are taken only when asked and when the override replaces them.
+        /// </summary>
+        public void ApplyOverride(BaseConnectionOverride connectionOverride, bool applyCredentials)
+        {
+            if (connectionOverride == null || overrideApplied)
+            {
+                return;
+            }
+
+            overrideApplied = true;
+            if (!applyCredentials || !connectionOverride.OverrideCredential)
+            {
+                return;
+            }
+
+            CredentialConnectionID = connectionOverride.CredentialConnectionID;
+            CredentialConnectionGroup = connectionOverride.CredentialConnectionGroup;
+            CredentialDynamicValue = connectionOverride.CredentialDynamicValue;
+            CredentialDynamicDescription = connectionOverride.CredentialDynamicDescription;
+            PamCredentialID = connectionOverride.PamCredentialId;
+            PamCredentialName = connectionOverride.PamCredentialName;
+            if (!string.IsNullOrEmpty(connectionOverride.PersonalCredentialConnectionID))
+            {
+                PersonalConnectionID = connectionOverride.PersonalCredentialConnectionID;
+            }
+
+            if (connectionOverride.Credentials != null)
+            {
+                Credentials = connectionOverride.Credentials;
+            }
+
+            if (!string.IsNullOrEmpty(connectionOverride.UserName))
+            {
+                HostUserName = connectionOverride.UserName;
+            }
+
+            if (!string.IsNullOrEmpty(connectionOverride.Domain))
+            {
+                HostDomain = connectionOverride.Domain;
+            }
+
+            if (!string.IsNullOrEmpty(connectionOverride.Password))
+            {
+                HostPassword = connectionOverride.Password;
+            }
+        }
+
+        public void ResetOverrideMode()
+        {
+            overrideApplied = false;
+        }
+
+        public static SensitiveProperty LoadSensitivePropertyFromValue(string value)
+        {
+            if (!string.IsNullOrEmpty(value) && value.TrimStart().StartsWith("{", StringComparison.Ordinal))
+            {
+                try
+                {
+                    var sensitiveProperty = JsonManager.LoadObjectFromString<SensitiveProperty>(value);
+                    if (sensitiveProperty?.Data != null)
+                    {
+                        return sensitiveProperty;
+                    }
+                }
+                catch (Exception)
+                {
+                    // Not the JSON of a sensitive property: the value is a plain one.
+                }
+            }
+
+            return new SensitiveProperty { Data = value, Type = SensitivePropertyType.Normal };
+        }
+
+        public bool IsAnyPasswordEncrypted()
+        {
+            return IsAnyEncrypted(SensitivePropertyType.Password);
+        }
+
+        public bool IsAnySensitiveEncrypted()
+        {
+            return IsAnyEncrypted(SensitivePropertyType.Normal);
+        }
+
+        /// <summary>
+        /// Encrypts the passwords of the entry with its password key; each field then keeps the JSON
+        /// of a sensitive property that names this entry as the one whose key encrypted it.
+        /// </summary>
+        public void EncryptPasswords(byte[] key)
+        {
+            EncryptSensitiveProperties(SensitivePropertyType.Password, key);
+        }
+
+        public void EncryptSensitives(byte[] key)
+        {
+            EncryptSensitiveProperties(SensitivePropertyType.Normal, key);
+        }
+
+        /// <summary>
+        /// Decrypts the passwords this entry's key encrypted; those of other entries (foreign) stay.
+        /// </summary>
+        public void DecryptPasswords(byte[] key)
+        {
+            DecryptSensitiveProperties(SensitivePropertyType.Password, key);
+        }
+
+        public void DecryptSensitives(byte[] key)
+        {
+            DecryptSensitiveProperties(SensitivePropertyType.Normal, key);
+        }
+
+        /// <summary>
+        /// Gives back the plain value of the passwords kept as sensitive properties but not encrypted.
+        /// </summary>
+        public void PreparePasswords()
+        {
+            Prepare(SensitivePropertyType.Password);
+        }
+
+        public void PrepareSensitives()
+        {
+            Prepare(SensitivePropertyType.Normal);
+        }
+
+        /// <summary>
+        /// The secret fields of that kind encrypted with the key of another entry.
+        /// </summary>
+        public IEnumerable<KeyValuePair<SensitivePropertyDefinition, SensitiveProperty>> GetForeignSensitivePropertyDefinitions(SensitivePropertyType type)
+        {
+            foreach (var definition in GetSensitivePropertyDefinitions(type))
+            {
+                var sensitiveProperty = LoadSensitivePropertyFromValue(definition.GetValue());
+                if (sensitiveProperty.IsEncrypted() && !IsOwnSensitiveProperty(sensitiveProperty))
+                {
+                    yield return new KeyValuePair<SensitivePropertyDefinition, SensitiveProperty>(definition, sensitiveProperty);
+                }
+            }
+        }
+
+        public string DecryptForeignSensitiveOrPassword(SensitiveProperty sensitiveProperty, byte[] key)
+        {
+            return Managed.DecryptWithKeyAsUtf8String(sensitiveProperty.Data, key);
+        }
+
+        public void SetSensitivePropertyValueFromString(KeyValuePair<SensitivePropertyDefinition, SensitiveProperty> sensitive, string value)
+        {
+            sensitive.Key.SetValue(value);
+        }
+
+        private void EncryptSensitiveProperties(SensitivePropertyType type, byte[] key)
+        {
+            foreach (var definition in GetSensitivePropertyDefinitions(type))
+            {
+                var value = definition.GetValue();
+                if (string.IsNullOrEmpty(value) || LoadSensitivePropertyFromValue(value).IsEncrypted())
+                {
+                    continue;
+                }
+
+                var sensitiveProperty = new SensitiveProperty
+                {
+                    Data = Managed.EncryptWithKeyAsBase64String(LoadSensitivePropertyFromValue(value).Data, key),
+                    SourceConnectionId = ID.ToString(),
+                    SourceRepositoryId = RepositoryID,
+                    Type = type
+                };
+                definition.SetValue(JsonManager.SaveObjectToString(sensitiveProperty));
+            }
+        }
+
+        private void DecryptSensitiveProperties(SensitivePropertyType type, byte[] key)
+        {
+            if (key == null)
+            {
+                return;
+            }
+
+            foreach (var definition in GetSensitivePropertyDefinitions(type))
+            {
+                var sensitiveProperty = LoadSensitivePropertyFromValue(definition.GetValue());
+                if (sensitiveProperty.IsEncrypted() && IsOwnSensitiveProperty(sensitiveProperty))
+                {
+                    definition.SetValue(Managed.DecryptWithKeyAsUtf8String(sensitiveProperty.Data, key) ?? sensitiveProperty.Data);
+                }
+            }
+        }
+
+        private void Prepare(SensitivePropertyType type)
+        {
+            foreach (var definition in GetSensitivePropertyDefinitions(type))
+            {
+                var value = definition.GetValue();
+                var sensitiveProperty = LoadSensitivePropertyFromValue(value);
+                if (!sensitiveProperty.IsEncrypted() && sensitiveProperty.Data != value)
+                {
+                    definition.SetValue(sensitiveProperty.Data);
+                }
+            }
+        }
+
+        private bool IsAnyEncrypted(SensitivePropertyType type)
+        {
+            return GetSensitivePropertyDefinitions(type).Any(d => LoadSensitivePropertyFromValue(d.GetValue()).IsEncrypted());
+        }
+
+        private bool IsOwnSensitiveProperty(SensitiveProperty sensitiveProperty)
+        {
+            return string.IsNullOrEmpty(sensitiveProperty.SourceConnectionId) || string.Equals(sensitiveProperty.SourceConnectionId, ID.ToString(), StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// The fields marked secret of that kind, on the entry and on its settings objects.
+        /// </summary>
+        private IEnumerable<SensitivePropertyDefinition> GetSensitivePropertyDefinitions(SensitivePropertyType type)
+        {
+            return SensitivePropertyDefinition.Find(this, type);
+        }
+
         public override string ToString()
         {
             return Name;
@@ -780,5 +1147,26 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
             return type.IsClass && type != typeof(Connection) && type.Assembly == typeof(Connection).Assembly && type.GetConstructor(Type.EmptyTypes) != null;
         }
+
+        public bool AlternateHostAllowCustomHost { get; set; }
+
+        public bool DomainHostOverride { get; set; }
+
+        public string DomainOverrideType { get; set; }
+
+        public bool ExludeFromOpenedSession { get; set; }
+
+        public string GroupTab { get; set; }
+
+        public bool HasMetaInformation { get; set; }
+
+        public string NameLabel { get; set; }
+
+        public string OfflineEmbeddedDataInfo { get; set; }
+
+        [SensitiveProperty(SensitivePropertyType.Password)]
+        public string OldPassword { get; set; }
+
+        public PingConnectionMode PingConnectionMode { get; set; }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -8,6 +10,17 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class ConnectionEvents
     {
+        /// <summary>
+        /// The command run once the session is open (none when null).
+        /// </summary>
+        public ConnectionEventInfo AfterConnectEvent { get; set; }
+
+        public ConnectionEventInfo AfterDisconnectEvent { get; set; }
+
+        public ConnectionEventInfo BeforeConnectEvent { get; set; }
+
+        public ConnectionEventInfo BeforeDisconnectEvent { get; set; }
+
         public AfterConnectionMacroMode AfterConnectionMode { get; set; }
 
         public string AfterConnectionTypingMacro { get; set; }
@@ -22,6 +35,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string AfterConnectionTypingMacroInitialDelay { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string AfterConnectionTypingMacroPassword { get; set; }
 
         public int AfterDisconnectionPortKnockInterval { get; set; }
@@ -32,6 +46,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public PortKnock[] AfterDisconnectionPortKnocks { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string BeforeConnectionPassCode { get; set; }
 
         public int BeforeConnectionPortKnockInterval { get; set; }
@@ -73,5 +88,25 @@ namespace Daldevel.RemoteDesktopManager.Business
         public bool TicketNumberIsRequiredOnOpen { get; set; }
 
         public bool WarnIfAlreadyOpened { get; set; }
+
+        public ConnectionEventInfo GetAfterConnectEvent()
+        {
+            return AfterConnectEvent;
+        }
+
+        public ConnectionEventInfo GetAfterDisconnectEvent()
+        {
+            return AfterDisconnectEvent;
+        }
+
+        public ConnectionEventInfo GetBeforeConnectEvent()
+        {
+            return BeforeConnectEvent;
+        }
+
+        public ConnectionEventInfo GetBeforeDisconnectEvent()
+        {
+            return BeforeDisconnectEvent;
+        }
     }
 }

@@ -9,6 +9,7 @@ using System;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Lists entries whose passport expiration date has passed or is coming up. Both flags are
     /// always true here, so GetData takes the combined branch.

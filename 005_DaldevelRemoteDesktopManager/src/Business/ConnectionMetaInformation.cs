@@ -1,5 +1,9 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
+using System.Linq;
+using RemoteDesktopManager.AddOn;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -32,7 +36,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string Company { get; set; }
 
-        public MetaInformationConnectionSubTypeSettings ConnectionSubType { get; set; } = new MetaInformationConnectionSubTypeSettings();
+        public string ConnectionSubType { get; set; }
 
         public string ContactDomain { get; set; }
 
@@ -40,6 +44,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public ContactMode ContactMode { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string ContactPassword { get; set; }
 
         public ContactConnectionType ContactType { get; set; }
@@ -80,7 +85,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string CustomField5Value { get; set; }
 
-        public string CustomFieldEntities { get; set; }
+        public CustomFieldEntity[] CustomFieldEntities { get; set; }
 
         public string[] CustomServerFeatureRoles { get; set; }
 
@@ -146,7 +151,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public RecoveryCodeItem[] OTPRecoveryCodes { get; set; }
 
-        public string PasswordHistory { get; set; }
+        public PasswordHistory[] PasswordHistory { get; set; } = new PasswordHistory[0];
 
         public string Phone { get; set; }
 
@@ -160,7 +165,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string SerialNumber { get; set; }
 
-        public MetaInformationServerFeatureRolesSettings ServerFeatureRoles { get; set; } = new MetaInformationServerFeatureRolesSettings();
+        public string[] ServerFeatureRoles { get; set; }
 
         public string ServerHomePageUrl { get; set; }
 
@@ -205,5 +210,80 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string WorkPhone { get; set; }
 
         public string ZipCode { get; set; }
+
+        public bool IsJumpHost { get; set; }
+
+        public bool JumpForceNewSession { get; set; }
+
+        public string NameLabel { get; set; }
+
+        public ConnectionMetaInformation Clone()
+        {
+            return (ConnectionMetaInformation)MemberwiseClone();
+        }
+
+        public List<PasswordHistory> ClonePasswordHistoryList()
+        {
+            return PasswordHistory.Select(h => new PasswordHistory
+            {
+                IsRevealed = h.IsRevealed,
+                ItemID = h.ItemID,
+                LoggedModifiedBy = h.LoggedModifiedBy,
+                ModifiedBy = h.ModifiedBy,
+                ModifiedDateTimeString = h.ModifiedDateTimeString,
+                Password = h.Password
+            }).ToList();
+        }
+
+        /// <summary>
+        /// Keeps a password in the history, newest first. A password equal to the newest one is not
+        /// kept twice, except the previous password of an entry (previous), which is always kept.
+        /// </summary>
+        public void SavePasswordHistory(string password, bool previous = false)
+        {
+            if (string.IsNullOrEmpty(password))
+            {
+                return;
+            }
+
+            if (!previous && PasswordHistory.Length > 0 && PasswordHistory[0].Password == password)
+            {
+                return;
+            }
+
+            var entry = new PasswordHistory
+            {
+                ItemID = Guid.NewGuid().ToString(),
+                ModifiedBy = Environment.UserName,
+                ModifiedDateTime = DateTime.Now,
+                Password = password
+            };
+            PasswordHistory = new[] { entry }.Concat(PasswordHistory).ToArray();
+        }
+
+        /// <summary>
+        /// The account kept for the contact.
+        /// </summary>
+        public CredentialInfo ToContactCredentialInfo()
+        {
+            return new CredentialInfo
+            {
+                Domain = ContactDomain,
+                Password = ContactPassword,
+                UserName = ContactUsername
+            };
+        }
+
+        public void FromContactCredentialInfo(CredentialInfo credentialInfo)
+        {
+            if (credentialInfo == null)
+            {
+                return;
+            }
+
+            ContactDomain = credentialInfo.Domain;
+            ContactPassword = credentialInfo.Password;
+            ContactUsername = credentialInfo.UserName;
+        }
     }
 }

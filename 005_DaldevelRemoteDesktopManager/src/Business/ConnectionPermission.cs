@@ -10,8 +10,8 @@ namespace Daldevel.RemoteDesktopManager.Business
     {
         public SecurityRoleOverride Override { get; set; }
 
-        public string Right { get; set; }
+        public SecurityRoleRight Right { get; set; }
 
-        public string Roles { get; set; }
+        public string[] Roles { get; set; }
     }
 }

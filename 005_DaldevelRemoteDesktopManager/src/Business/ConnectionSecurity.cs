@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Text;
+using System.Linq;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -36,7 +38,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public ConnectionPermission[] Permissions { get; set; }
 
-        public int RoleOverride { get; set; }
+        public SecurityRoleOverride RoleOverride { get; set; }
 
         public int SelectedDayOfWeek { get; set; }
 
@@ -57,5 +59,52 @@ namespace Daldevel.RemoteDesktopManager.Business
         public SecurityRoleOverride ViewOverride { get; set; }
 
         public string[] ViewRoles { get; set; }
+
+        public PermissionSecurityRoleInfo GetPermissions(SecurityRoleRight right)
+        {
+            var permission = Permissions?.FirstOrDefault(p => p.Right == right);
+            return new PermissionSecurityRoleInfo(right)
+            {
+                Override = permission?.Override ?? default(SecurityRoleOverride),
+                Roles = permission?.Roles ?? new string[0]
+            };
+        }
+
+        /// <summary>
+        /// Keeps the permission of one right, in place of the one kept for it before.
+        /// </summary>
+        public void SetPermissions(PermissionSecurityRoleInfo info)
+        {
+            var permissions = (Permissions ?? new ConnectionPermission[0]).Where(p => p.Right != info.Right).ToList();
+            permissions.Add(new ConnectionPermission { Right = info.Right, Override = info.Override, Roles = info.Roles });
+            Permissions = permissions.ToArray();
+        }
+
+        /// <summary>
+        /// All the permissions of the entry as one text, to tell whether they changed.
+        /// </summary>
+        public string GetPermissionStamp()
+        {
+            var stamp = new StringBuilder();
+            stamp.Append(ViewOverride).Append(':').Append(string.Join(",", ViewRoles ?? new string[0])).Append(';').Append(RoleOverride);
+            foreach (var permission in (Permissions ?? new ConnectionPermission[0]).OrderBy(p => p.Right))
+            {
+                stamp.Append(';').Append(permission.Right).Append(':').Append(permission.Override).Append(':').Append(string.Join(",", permission.Roles ?? new string[0]));
+            }
+
+            return stamp.ToString();
+        }
+
+        public TimeBasedUsageSettings ToTimeBasedUsageSettings()
+        {
+            return new TimeBasedUsageSettings
+            {
+                SelectedDayOfWeek = SelectedDayOfWeek,
+                TimeBasedUsageDays = TimeBasedUsageDays,
+                TimeBasedUsageEndTime = TimeBasedUsageEndTime,
+                TimeBasedUsageHours = TimeBasedUsageHours,
+                TimeBasedUsageStartTime = TimeBasedUsageStartTime
+            };
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -8,6 +9,11 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class ConnectionTemplate
     {
+        /// <summary>
+        /// Who may use the template, right by right.
+        /// </summary>
+        public ConnectionPermission[] Permissions { get; set; }
+
         public string Description { get; set; }
 
         public string Folder { get; set; }
@@ -19,5 +25,17 @@ namespace Daldevel.RemoteDesktopManager.Business
         public bool UseInHostEntry { get; set; }
 
         public bool UseInSessionTool { get; set; }
+
+        public bool UseInAdd { get; set; }
+
+        public PermissionSecurityRoleInfo GetPermissions(SecurityRoleRight right)
+        {
+            var permission = Permissions?.FirstOrDefault(p => p.Right == right);
+            return new PermissionSecurityRoleInfo(right)
+            {
+                Override = permission?.Override ?? default(SecurityRoleOverride),
+                Roles = permission?.Roles ?? new string[0]
+            };
+        }
     }
 }

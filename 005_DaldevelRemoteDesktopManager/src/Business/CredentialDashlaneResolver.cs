@@ -7,7 +7,6 @@ namespace Daldevel.RemoteDesktopManager.Business
     using Daldevel.RemoteDesktopManager.Properties;
     using Daldevel.RemoteDesktopManager.Kernel;
     using PasswordManagerAccess.Dashlane;
-    using Images;
     using Daldevel.RemoteDesktopManager.Utils;
 
     /// <summary>

@@ -8,6 +8,7 @@ using static Daldevel.Utils.ExtensionUtils;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Resolves user name, domain and password from a vault on a hub server. Unlike the Bitwarden
     /// resolver, every failure or cancel throws UserCancelConnectionException.

@@ -3,7 +3,6 @@ using Daldevel.RemoteDesktopManager.Business.Models.DPS;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Kernel;
-using Daldevel.RemoteDesktopManager.Business.DataSources.PAM;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

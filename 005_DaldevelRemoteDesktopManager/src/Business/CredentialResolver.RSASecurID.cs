@@ -5,6 +5,7 @@ using Daldevel.RemoteDesktopManager.Services;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Builds a one-time password login: the stored PIN followed by a code the user types.
     /// </summary>

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -10,12 +12,14 @@ namespace Daldevel.RemoteDesktopManager.Business
     {
         public string APIID { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Normal)]
         public string APIKey { get; set; }
 
         public bool AzureKeyVaultAlwaysPromptWithList { get; set; }
 
         public string AzureKeyVaultClientID { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Normal)]
         public string AzureKeyVaultClientSecret { get; set; }
 
         public string AzureKeyVaultSecretName { get; set; }
@@ -36,6 +40,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string BitwardenEmail { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string BitwardenPassword { get; set; }
 
         public bool BitwardenUseMyAccountSettings { get; set; }
@@ -84,6 +89,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string CyberArkKeywords { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string CyberArkPassword { get; set; }
 
         public string CyberArkSafeName { get; set; }
@@ -100,6 +106,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string DPSCredentialId { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string DPSPassword { get; set; }
 
         public string DPSRepositoryID { get; set; }
@@ -124,12 +131,13 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string DaldevelHubUsername { get; set; }
 
-        public CredentialsDaldevelHubVaultIDSettings DaldevelHubVaultID { get; set; } = new CredentialsDaldevelHubVaultIDSettings();
+        public string DaldevelHubVaultID { get; set; }
 
         public string DashlaneAccountID { get; set; }
 
         public bool DashlaneAlwaysPromptWithList { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string DashlanePassword { get; set; }
 
         public string DashlaneUKI { get; set; }
@@ -156,8 +164,10 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string KasperskyEmail { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string KasperskyMasterPassword { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string KasperskyPassword { get; set; }
 
         public bool KasperskyUseMyAccountSettings { get; set; }
@@ -168,6 +178,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool KeeperAlwaysPromptWithList { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string KeeperPassword { get; set; }
 
         public bool KeeperUseMyAccountSettings { get; set; }
@@ -182,6 +193,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string LastPassName { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string LastPassPassword { get; set; }
 
         public string MetaInformation { get; set; }
@@ -190,6 +202,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string OTPHashAlgorithm { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Normal)]
         public string OTPKey { get; set; }
 
         public string OTPTimeStep { get; set; }
@@ -200,12 +213,14 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string OnePasswordDatabase { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string OnePasswordDatabasePassword { get; set; }
 
         public OnePasswordModeType OnePasswordMode { get; set; }
 
         public string OnePasswordName { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Normal)]
         public string OnePasswordSecretKey { get; set; }
 
         public bool OnePasswordUseMyAccountSettings { get; set; }
@@ -228,6 +243,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string PMProAccountName { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Normal)]
         public string PMProAuthToken { get; set; }
 
         public string PMProDomainOverride { get; set; }
@@ -242,6 +258,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string PMProWebUrl { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string PassPortalPassword { get; set; }
 
         public string PassPortalPasswordClientID { get; set; }
@@ -264,9 +281,10 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string PassPortalUsername { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string Password { get; set; }
 
-        public CredentialsPasswordListSettings PasswordList { get; set; } = new CredentialsPasswordListSettings();
+        public PasswordListItem[] PasswordList { get; set; }
 
         public string PasswordListItemId { get; set; }
 
@@ -278,12 +296,14 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool PasswordStateUseDefaultCredentials { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Normal)]
         public string PasswordstateAPIKey { get; set; }
 
         public PasswordStateApiMode PasswordstateAPIMode { get; set; }
 
         public string PasswordstateDomain { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string PasswordstatePassword { get; set; }
 
         public int PasswordstatePasswordID { get; set; }
@@ -304,6 +324,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string PleasantPasswordServerCredentialID { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string PleasantPasswordServerPassword { get; set; }
 
         public decimal PleasantPasswordServerPort { get; set; }
@@ -312,6 +333,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string PleasantPasswordServerWebUrl { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string PrivateKeyOverridePassword { get; set; }
 
         public string PrivateKeyOverrideUsername { get; set; }
@@ -320,6 +342,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool PromptForPassword { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string RSASecurIDPin { get; set; }
 
         public bool RSASecurIDUseMyAccountSettings { get; set; }
@@ -366,6 +389,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string StickyPasswordCredentialUsername { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string StickyPasswordPassword { get; set; }
 
         public string StickyPasswordUsername { get; set; }
@@ -374,6 +398,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool TeamPassAlwaysPromptWithList { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Normal)]
         public string TeamPassApiKey { get; set; }
 
         public string TeamPassHost { get; set; }
@@ -388,6 +413,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string TrueKeyEmail { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string TrueKeyPassword { get; set; }
 
         public bool UseMyAccountSettings { get; set; }
@@ -406,8 +432,178 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string ZohoVaultPassphrase { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string ZohoVaultPassword { get; set; }
 
         public string ZohoVaultUsername { get; set; }
+
+        public string APIUrl { get; set; }
+
+        public string BitwardenAccountName { get; set; }
+
+        public BitwardenHostMode BitwardenHostMode { get; set; }
+
+        public bool CanUseInsecure { get; set; }
+
+        public string ClearTextConnectionString { get; set; }
+
+        public string ConnectionString { get; set; }
+
+        public string CyberArkAAMConnectionID { get; set; }
+
+        public bool CyberArkAppendRSASecurIDCodeToPassword { get; set; }
+
+        public bool CyberArkAskForReason { get; set; }
+
+        public bool CyberArkAskForTicket { get; set; }
+
+        public string CyberArkRSASecurIDConnectionID { get; set; }
+
+        public string CyberArkTicketingSystem { get; set; }
+
+        public bool DPSAlwaysAskPassword { get; set; }
+
+        public string DPSCredentialName { get; set; }
+
+        public string DPSRepositoryName { get; set; }
+
+        public string DaldevelHubEntryName { get; set; }
+
+        public string DaldevelHubVaultName { get; set; }
+
+        public string DashlaneAccountName { get; set; }
+
+        public ConnectionStringDataProviderType DataProviderType { get; set; }
+
+        public ConnectionStringDataSourceType DataSourceType { get; set; }
+
+        public string DefaultAction { get; set; }
+
+        public bool IsEmptyEmbeddedCredentials { get; set; }
+
+        public string KasperskyAccountName { get; set; }
+
+        public bool KeePassAlwaysAskPassword { get; set; }
+
+        public string KeePassMethod { get; set; }
+
+        [SensitiveProperty(SensitivePropertyType.Password)]
+        public string KeePassPassword { get; set; }
+
+        public bool KeePassUseMyAccountSettings { get; set; }
+
+        public string KeepassDatabase { get; set; }
+
+        public string KeepassKeyfile { get; set; }
+
+        public string KeeperAccountName { get; set; }
+
+        public bool LastPassAlwaysPromptWithList { get; set; }
+
+        [SensitiveProperty(SensitivePropertyType.Password)]
+        public string MnemonicPassword { get; set; }
+
+        public string OTPQRCodeAccountName { get; set; }
+
+        public string OTPQRCodeApplicationName { get; set; }
+
+        public string OnePasswordAccountName { get; set; }
+
+        public string PassPortalEndPoint { get; set; }
+
+        public PassPortalHostMode PassPortalHostMode { get; set; }
+
+        public string PassPortalOrganizationPassphrase { get; set; }
+
+        public PasswordListSortPriority PasswordListSortPriority { get; set; }
+
+        public string PasswordSafeGroup { get; set; }
+
+        public string PasswordSafeTitle { get; set; }
+
+        public string PasswordstatePasswordListCustomImage { get; set; }
+
+        public string PleasantPasswordServerCredentialName { get; set; }
+
+        [SensitiveProperty(SensitivePropertyType.Normal)]
+        public string PrivateKeyData { get; set; }
+
+        public string PrivateKeyFileName { get; set; }
+
+        [SensitiveProperty(SensitivePropertyType.Password)]
+        public string PrivateKeyPassPhrase { get; set; }
+
+        public bool PrivateKeyPromptForPassPhrase { get; set; }
+
+        public PrivateKeyType PrivateKeyType { get; set; }
+
+        public string SecretServerName { get; set; }
+
+        public string SecretServerTemplate { get; set; }
+
+        public string TeamPassAccount { get; set; }
+
+        public string TrueKeyAccountTitle { get; set; }
+
+        public WebBrowserApplication WebBrowserApplication { get; set; }
+
+        public int WebFillerPort { get; set; }
+
+        public DataPrivateKey ToPrivateKey()
+        {
+            return new DataPrivateKey
+            {
+                PrivateKeyData = PrivateKeyData,
+                PrivateKeyFileName = PrivateKeyFileName,
+                PrivateKeyOverridePassword = PrivateKeyOverridePassword,
+                PrivateKeyOverrideUsername = PrivateKeyOverrideUsername,
+                PrivateKeyPassPhrase = PrivateKeyPassPhrase,
+                PrivateKeyPromptForPassPhrase = PrivateKeyPromptForPassPhrase,
+                PrivateKeyType = PrivateKeyType
+            };
+        }
+
+        public void SetPrivateKey(DataPrivateKey dataPrivateKey)
+        {
+            if (dataPrivateKey == null)
+            {
+                return;
+            }
+
+            PrivateKeyData = dataPrivateKey.PrivateKeyData;
+            PrivateKeyFileName = dataPrivateKey.PrivateKeyFileName;
+            PrivateKeyOverridePassword = dataPrivateKey.PrivateKeyOverridePassword;
+            PrivateKeyOverrideUsername = dataPrivateKey.PrivateKeyOverrideUsername;
+            PrivateKeyPassPhrase = dataPrivateKey.PrivateKeyPassPhrase;
+            PrivateKeyPromptForPassPhrase = dataPrivateKey.PrivateKeyPromptForPassPhrase;
+            PrivateKeyType = dataPrivateKey.PrivateKeyType;
+        }
+
+        public CredentialsConnection Clone()
+        {
+            return (CredentialsConnection)MemberwiseClone();
+        }
+
+        public DataConnectionString ToConnectionString()
+        {
+            return new DataConnectionString
+            {
+                ConnectionString = ConnectionString,
+                DataProviderType = DataProviderType,
+                DataSourceType = DataSourceType
+            };
+        }
+
+        public void SetConnectionString(DataConnectionString connectionString)
+        {
+            if (connectionString == null)
+            {
+                return;
+            }
+
+            ConnectionString = connectionString.ConnectionString;
+            DataProviderType = connectionString.DataProviderType;
+            DataSourceType = connectionString.DataSourceType;
+        }
     }
 }

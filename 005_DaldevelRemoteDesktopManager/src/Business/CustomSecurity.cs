@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -30,13 +31,13 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string[] CustomRoles { get; set; }
 
-        public IEnumerable<string> DenyAdd { get; set; }
+        public string[] DenyAdd { get; set; }
 
         public bool DenyAddInRoot { get; set; }
 
-        public IEnumerable<string> DenyDelete { get; set; }
+        public string[] DenyDelete { get; set; }
 
-        public IEnumerable<string> DenyEdit { get; set; }
+        public string[] DenyEdit { get; set; }
 
         public bool DisableSqlUserManagement { get; set; }
 
@@ -47,5 +48,40 @@ namespace Daldevel.RemoteDesktopManager.Business
         public DataSourceUserSettings UserSettings { get; set; }
 
         public string UserSettingsValue { get; set; }
+
+        public int SelectedDayOfWeek { get; set; }
+
+        public TimeBasedConnectionUsageDays TimeBasedUsageDays { get; set; }
+
+        public string TimeBasedUsageEndTime { get; set; }
+
+        public TimeBasedConnectionUsageHours TimeBasedUsageHours { get; set; }
+
+        public string TimeBasedUsageStartTime { get; set; }
+
+        public TlsOption TlsOption { get; set; }
+
+        /// <summary>
+        /// Grants everything: no denials, and every action allowed.
+        /// </summary>
+        public void SetAsAdministrator()
+        {
+            AllowDragAndDrop = true;
+            CanExport = true;
+            CanImport = true;
+            CanMove = true;
+            CanViewDetails = true;
+            CanViewGlobalLogs = true;
+            CanViewInformations = true;
+            DenyAdd = new string[0];
+            DenyAddInRoot = false;
+            DenyDelete = new string[0];
+            DenyEdit = new string[0];
+        }
+
+        public string ToXml()
+        {
+            return SerializationManager.SaveObjectToString(this);
+        }
     }
 }

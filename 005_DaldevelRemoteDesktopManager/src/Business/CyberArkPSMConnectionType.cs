@@ -1,10 +1,7 @@
 using Daldevel.RemoteDesktopManager.Data;
-using Daldevel.RemoteDesktopManager.Interfaces;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Models;
 using Daldevel.RemoteDesktopManager.Business.Connectors;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Business.Connectors.External;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

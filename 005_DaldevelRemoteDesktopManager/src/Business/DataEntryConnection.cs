@@ -1,5 +1,10 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
+using System.Linq;
+using System.Xml.Serialization;
+using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -10,6 +15,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     {
         public DataEntryAlarmValue[] Alarms { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string ApplicationSendKeyPassword { get; set; }
 
         public string ApplicationSendKeyPath { get; set; }
@@ -32,6 +38,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string BankPhone { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string BankPin { get; set; }
 
         public string BankRoutingNumber { get; set; }
@@ -44,9 +51,17 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string ClearTextSecureNote { get; set; }
 
-        public List<DataEntryConnectionTypeInfo> ConnectionTypeInfos { get; set; }
+        /// <summary>
+        /// The kinds of the data entry as they are stored; the same list as ConnectionTypes.
+        /// </summary>
+        public DataEntryConnectionTypeInfo[] ConnectionTypeInfos
+        {
+            get { return ConnectionTypes.ToArray(); }
+            set { ConnectionTypes = value == null ? new List<DataEntryConnectionTypeInfo>() : value.ToList(); }
+        }
 
-        public List<DataEntryConnectionTypeInfo> ConnectionTypes { get; set; }
+        [XmlIgnore]
+        public List<DataEntryConnectionTypeInfo> ConnectionTypes { get; set; } = new List<DataEntryConnectionTypeInfo>();
 
         public string CredentialConnectionGroup { get; set; }
 
@@ -72,8 +87,10 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string CreditCardOwner { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string CreditCardPassword { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string CreditCardPin { get; set; }
 
         public string CreditCardSecureCode { get; set; }
@@ -108,6 +125,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string EmailIMAPHostName { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string EmailIMAPPassword { get; set; }
 
         public int EmailIMAPPort { get; set; }
@@ -120,6 +138,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string EmailPOP3HostName { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string EmailPOP3Password { get; set; }
 
         public int EmailPOP3Port { get; set; }
@@ -134,6 +153,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string EmailSMTPHostName { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string EmailSMTPPassword { get; set; }
 
         public int EmailSMTPPort { get; set; }
@@ -172,6 +192,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string PassportNumber { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string Password { get; set; }
 
         public bool PasswordForAdministrator { get; set; }
@@ -190,6 +211,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string SafeDepositInstitution { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string SafeDepositPasscode { get; set; }
 
         public bool SecureNoteIsProtected { get; set; }
@@ -240,6 +262,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string SubmitHtmlElementName { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string UnsafeCreditCardPin { get; set; }
 
         public string Url { get; set; }
@@ -256,7 +279,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string WalletSocialSecurityNumber { get; set; }
 
-        public string WalletType { get; set; }
+        public DataEntryWalletType WalletType { get; set; }
 
         public WebBrowserApplication WebBrowserApplication { get; set; }
 
@@ -280,12 +303,14 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string WebOTPHtmlElementName { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Normal)]
         public string WebOTPKey { get; set; }
 
         public string WebOTPPrivateVaultSearchString { get; set; }
 
         public int WebOTPTimeStep { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string WebPassword { get; set; }
 
         public bool WebPasswordForAdministrator { get; set; }
@@ -302,10 +327,12 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string WifiAirPortId { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string WifiAttachedStoragePassword { get; set; }
 
         public string WifiBaseStationName { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string WifiBaseStationPassword { get; set; }
 
         public string WifiNetworkName { get; set; }
@@ -314,8 +341,86 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string WifiSupportPhoneNumber { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string WifiWirelessNetworkPassword { get; set; }
 
         public WifiSecurity WifiWirelessSecurity { get; set; }
+
+        public BrowserExtensionLinkerCompareType BrowserExtensionLinkerCompareTypeAccount { get; set; }
+
+        public string CredentialDynamicDescription { get; set; }
+
+        public string CustomJavaScript { get; set; }
+
+        public string RegularExpression { get; set; }
+
+        public static string GetEquivalentUrlDescription(EquivalentUrlItem[] equivalentUrlItems)
+        {
+            return equivalentUrlItems == null ? string.Empty : string.Join(Environment.NewLine, equivalentUrlItems.Where(i => !string.IsNullOrEmpty(i.Url)).Select(i => i.Url));
+        }
+
+        /// <summary>
+        /// The kind of the data entry: its one kind, Generic when it has several, None when none.
+        /// </summary>
+        public DataEntryConnectionType CommonConnectionType()
+        {
+            switch (ConnectionTypes.Count)
+            {
+                case 0:
+                    return DataEntryConnectionType.None;
+                case 1:
+                    return ConnectionTypes[0].DataEntryConnectionType;
+                default:
+                    return DataEntryConnectionType.Generic;
+            }
+        }
+
+        public string CommonConnectionSubType()
+        {
+            return ConnectionTypes.Count == 1 ? ConnectionTypes[0].SubConnectionType ?? string.Empty : string.Empty;
+        }
+
+        public DataEntryConnectionTypeInfo Find(DataEntryConnectionType connectionType, string subConnectionType = null)
+        {
+            return ConnectionTypes.FirstOrDefault(t => t.DataEntryConnectionType == connectionType
+                && (subConnectionType == null || string.Equals(t.SubConnectionType ?? string.Empty, subConnectionType, StringComparison.OrdinalIgnoreCase)));
+        }
+
+        public bool HasType(DataEntryConnectionType connectionType)
+        {
+            return ConnectionTypes.Any(t => t.DataEntryConnectionType == connectionType);
+        }
+
+        /// <summary>
+        /// The alarm codes; an entry of the older format keeps them as XML in the data of its alarm kind.
+        /// </summary>
+        public DataEntryAlarmValue[] GetDataEntryAlarmValues()
+        {
+            return GetValues(Alarms, DataEntryConnectionType.Alarms);
+        }
+
+        public DataEntryDoorCodeValue[] GetDataEntryDoorCodeValues()
+        {
+            return DoorCodes ?? new DataEntryDoorCodeValue[0];
+        }
+
+        /// <summary>
+        /// The custom values; an entry of the older format keeps them as XML in the data of its other kind.
+        /// </summary>
+        public DataEntryOtherValue[] GetDataEntryOtherValues()
+        {
+            return GetValues(Others, DataEntryConnectionType.Other);
+        }
+
+        private T[] GetValues<T>(T[] values, DataEntryConnectionType connectionType)
+        {
+            var legacy = Find(connectionType)?.SafeData;
+            if (!string.IsNullOrEmpty(legacy))
+            {
+                return SerializationManager.LoadObjectFromString<T[]>(legacy, true) ?? new T[0];
+            }
+
+            return values ?? new T[0];
+        }
     }
 }

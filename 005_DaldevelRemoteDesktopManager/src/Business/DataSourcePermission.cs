@@ -12,7 +12,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public SecurityRoleDataSourceRight Right { get; set; }
 
-        public string Roles { get; set; }
+        public string[] Roles { get; set; }
 
         public string RolesOnly { get; set; }
 

@@ -1,39 +1,27 @@
 using System;
-using System.Collections.Generic;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>
-    /// How much of a data source is used: entries, users, attachments.
+    /// What a data source is used for and allows (flags): reading, writing, personal use, favorites
+    /// only, ...
     /// </summary>
-    public class DataSourceUsage
+    [Flags]
+    public enum DataSourceUsage
     {
-        public DataSourceUsage Connection { get; set; }
-
-        public DataSourceUsage Connections { get; set; }
-
-        public DataSourceUsage Database { get; set; }
-
-        public DataSourceUsage Databases { get; set; }
-
-        public DataSourceUsage Enterprise { get; set; }
-
-        public DataSourceUsage File { get; set; }
-
-        public DataSource Full { get; set; }
-
-        public DataSourceUsage Normal { get; set; }
-
-        public DataSourceUsage OnlyFavorites { get; set; }
-
-        public DataSourceUsage Personal { get; set; }
-
-        public DataSourceUsage ReadWrite { get; set; }
-
-        public string Readable { get; set; }
-
-        public DataSourceUsage Repository { get; set; }
-
-        public DataSourceUsage Writable { get; set; }
+        Readable = 1,
+        Writable = 2,
+        ReadWrite = Readable | Writable,
+        Personal = 4,
+        OnlyFavorites = 8,
+        Enterprise = 16,
+        File = 32,
+        Normal = 64,
+        Database = 128,
+        Connection = 256,
+        Connections = 512,
+        Repository = 1024,
+        Databases = 2048,
+        Full = 4096
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -8,6 +10,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class DeskRollConnection
     {
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string Password { get; set; }
 
         public string UserName { get; set; }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -26,6 +28,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public PDFViewerType PDFViewer { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string Password { get; set; }
 
         public string Program { get; set; }
@@ -41,5 +44,10 @@ namespace Daldevel.RemoteDesktopManager.Business
         public bool UseWebDefaultCredentials { get; set; }
 
         public string WorkingDirectory { get; set; }
+
+        public DocumentConnection Clone()
+        {
+            return (DocumentConnection)MemberwiseClone();
+        }
     }
 }

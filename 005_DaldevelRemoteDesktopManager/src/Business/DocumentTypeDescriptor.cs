@@ -11,6 +11,7 @@ using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Base for document entry types. Defaults are viewable, external and all files; subclasses
     /// override these in their own constructors, which run after this one.

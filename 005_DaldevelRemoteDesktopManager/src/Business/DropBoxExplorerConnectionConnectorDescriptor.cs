@@ -3,8 +3,6 @@ using Daldevel.RemoteDesktopManager.Business.Controls.FileExplorer;
 using Daldevel.RemoteDesktopManager.Data;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Models;
-using Daldevel.RemoteDesktopManager.Interfaces;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Protocols.Sftp;
 using Daldevel.RemoteDesktopManager.AddOn;

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -30,6 +32,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string FtpSshHost { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string FtpSshPassword { get; set; }
 
         public int FtpSshPort { get; set; }
@@ -56,14 +59,17 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool PassiveMode { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string Password { get; set; }
 
         public int Port { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Normal)]
         public string PrivateKeyData { get; set; }
 
         public string PrivateKeyFileName { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string PrivateKeyPassPhrase { get; set; }
 
         public bool PrivateKeyPromptForPassPhrase { get; set; }
@@ -74,6 +80,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string ProxyDomain { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string ProxyPassword { get; set; }
 
         public int ProxyPort { get; set; }
@@ -115,5 +122,36 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string UserName { get; set; }
 
         public int VerboseLevel { get; set; }
+
+        public DataPrivateKey ToPrivateKey()
+        {
+            return new DataPrivateKey
+            {
+                PrivateKeyData = PrivateKeyData,
+                PrivateKeyFileName = PrivateKeyFileName,
+                PrivateKeyPassPhrase = PrivateKeyPassPhrase,
+                PrivateKeyPromptForPassPhrase = PrivateKeyPromptForPassPhrase,
+                PrivateKeyType = PrivateKeyType
+            };
+        }
+
+        public void SetPrivateKey(DataPrivateKey dataPrivateKey)
+        {
+            if (dataPrivateKey == null)
+            {
+                return;
+            }
+
+            PrivateKeyData = dataPrivateKey.PrivateKeyData;
+            PrivateKeyFileName = dataPrivateKey.PrivateKeyFileName;
+            PrivateKeyPassPhrase = dataPrivateKey.PrivateKeyPassPhrase;
+            PrivateKeyPromptForPassPhrase = dataPrivateKey.PrivateKeyPromptForPassPhrase;
+            PrivateKeyType = dataPrivateKey.PrivateKeyType;
+        }
+
+        public FtpConnection Clone()
+        {
+            return (FtpConnection)MemberwiseClone();
+        }
     }
 }

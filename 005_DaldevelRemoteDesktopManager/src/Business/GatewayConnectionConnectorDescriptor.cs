@@ -1,7 +1,5 @@
 using Daldevel.RemoteDesktopManager.Data;
-using Daldevel.RemoteDesktopManager.Interfaces;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Models;
 using Daldevel.RemoteDesktopManager.Utils;
 using Daldevel.RemoteDesktopManager.Business.Connectors;
 using Daldevel.RemoteDesktopManager.Business.ConnectionTypes;

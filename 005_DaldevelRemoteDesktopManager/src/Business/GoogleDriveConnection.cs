@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -18,6 +20,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string LocalPath { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Normal)]
         public string RefreshToken { get; set; }
 
         public bool SharedWithMe { get; set; }

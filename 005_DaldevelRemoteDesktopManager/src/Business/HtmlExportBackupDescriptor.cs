@@ -3,8 +3,6 @@ namespace Daldevel.RemoteDesktopManager.Business
 	using Daldevel.RemoteDesktopManager.Business.DataSources;
 	using Daldevel.RemoteDesktopManager.Kernel;
 	using Daldevel.RemoteDesktopManager.Properties;
-	using Daldevel.RemoteDesktopManager.Business.Import;
-	using Daldevel.RemoteDesktopManager.Business.Import.Methods;
 	using Daldevel.Utils;
 
 	/// <summary>

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -30,6 +32,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public ITermOptionKeyType OptionRight { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string Password { get; set; }
 
         public string[] PortForwardings { get; set; }
@@ -38,12 +41,14 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string PrivateKeyFileName { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string PrivateKeyPassPhrase { get; set; }
 
         public string PrivateKeyType { get; set; }
 
         public ITermProtocolType ProtocolType { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string SafePassword { get; set; }
 
         public string SshX11Forwarding { get; set; }

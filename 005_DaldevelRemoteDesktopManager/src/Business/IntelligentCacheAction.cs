@@ -1,5 +1,9 @@
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    /// <summary>
+    /// What the cache does with an entry received from the data source; Delete is the offline
+    /// engine's name for Remove.
+    /// </summary>
     public enum IntelligentCacheAction
     {
         None,
@@ -12,6 +16,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         Create,
         DeleteLocalOnly,
         ReplaceVisibleConnection,
-        Delete
+
+        Delete = Remove
     }
 }

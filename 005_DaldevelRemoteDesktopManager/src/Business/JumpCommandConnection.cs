@@ -15,5 +15,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public DateTime? LocalDateTimeUtc { get; set; }
 
         public Connection ParentConnection { get; set; }
+
+        public string DataSourceID { get; set; }
     }
 }

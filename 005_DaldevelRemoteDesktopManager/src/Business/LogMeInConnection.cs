@@ -11,5 +11,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string RssImportName { get; set; }
 
         public string Url { get; set; }
+
+        public string WebBrowserApplication { get; set; }
     }
 }

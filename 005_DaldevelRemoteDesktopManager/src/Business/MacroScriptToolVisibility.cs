@@ -3,6 +3,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     public enum MacroScriptToolVisibility
     {
         None,
+        Default,
         Selectable,
         Right,
         Hidden,

@@ -2,7 +2,6 @@ using System.Timers;
 using RemoteDesktopManager.AddOn;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Kernel;
-using Daldevel.RemoteDesktopManager.Kernel.ExternalEditors;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.ServicesInterfaces;
 using Timer = System.Timers.Timer;

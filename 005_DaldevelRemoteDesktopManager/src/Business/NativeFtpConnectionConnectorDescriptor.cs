@@ -1,10 +1,8 @@
 using Daldevel.RemoteDesktopManager.Data;
 using Daldevel.RemoteDesktopManager.Business.Connectors;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Models;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Business.Controls.FTP;
-using Daldevel.RemoteDesktopManager.Interfaces;
 
 
 namespace Daldevel.RemoteDesktopManager.Business

@@ -5,6 +5,7 @@ using Daldevel.RemoteDesktopManager.Services;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+	using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
 	/// <summary>
 	/// An opened connection shown inside the main window, so closing and focusing go through its
 	/// embedded container.

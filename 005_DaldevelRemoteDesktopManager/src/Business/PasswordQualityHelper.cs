@@ -5,8 +5,7 @@ using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
-using 
-Daldevel.RemoteDesktopManager.Extensions;
+using static Daldevel.RemoteDesktopManager.Extensions;
 using System.IO;
 using System.Linq;
 
@@ -20,12 +19,12 @@ namespace Daldevel.RemoteDesktopManager.Business
 	{
 		public static int EstimatePasswordWithGoogleMethod(string password)
 		{
-			return PasswordStrengthCalculator.GetPasswordStrengthScoreBasedOnGoogle(password, GetForbiddenPasswordOptions());
+			return Business.Passwords.PasswordStrengthCalculator.GetPasswordStrengthScoreBasedOnGoogle(password, GetForbiddenPasswordOptions());
 		}
 
 		public static int EstimatePasswordWithZxcvbnMethod(string password)
 		{
-			return PasswordStrengthCalculator.GetPasswordStrengthScoreBasedOnZxcvbn(password, GetForbiddenPasswordOptions());
+			return Business.Passwords.PasswordStrengthCalculator.GetPasswordStrengthScoreBasedOnZxcvbn(password, GetForbiddenPasswordOptions());
 		}
 
 		/// <summary>
@@ -107,7 +106,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 		public static bool IsForbiddenPassword(string password)
 		{
-			return PasswordStrengthCalculator.IsForbiddenPassword(password, GetForbiddenPasswordOptions());
+			return Business.Passwords.PasswordStrengthCalculator.IsForbiddenPassword(password, GetForbiddenPasswordOptions());
 		}
 
 		/// <summary>

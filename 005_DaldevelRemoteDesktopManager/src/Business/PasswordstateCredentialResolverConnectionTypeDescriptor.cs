@@ -2,9 +2,7 @@ using Daldevel.RemoteDesktopManager.Business.SecretServer;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
-using PasswordManagerAccess.Cache;
 using PasswordManagerAccess;
-using PasswordManagerAccess.Passwordstate;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -20,6 +22,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool NoExit { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string Password { get; set; }
 
         public int Port { get; set; }
@@ -27,5 +30,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public bool RunAsAdministrator { get; set; }
 
         public string UserName { get; set; }
+
+        public string JetUrl { get; set; }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -50,6 +52,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public FreeRDPGatewayTransport FreeRDPGatewayTransport { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Normal)]
         public string GatewayAccessToken { get; set; }
 
         public string GatewayCredentialConnectionGroup { get; set; }
@@ -66,6 +69,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string GatewayHostname { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string GatewayPassword { get; set; }
 
         public string GatewayPersonalConnectionID { get; set; }
@@ -94,6 +98,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool NetworkLevelAuthentication { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string Password { get; set; }
 
         public bool PingForGateway { get; set; }
@@ -149,5 +154,9 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string Winposstr { get; set; }
 
         public string WorkspaceId { get; set; }
+
+        public bool IsAzureADHost { get; set; }
+
+        public string PreconnectionBlob { get; set; }
     }
 }

@@ -9,5 +9,10 @@ namespace Daldevel.RemoteDesktopManager.Business
     public class RemoteCommandConnection
     {
         public RemoteCommandMode Mode { get; set; }
+
+        public RemoteCommandConnection Clone()
+        {
+            return (RemoteCommandConnection)MemberwiseClone();
+        }
     }
 }

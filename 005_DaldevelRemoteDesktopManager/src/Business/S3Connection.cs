@@ -9,5 +9,13 @@ namespace Daldevel.RemoteDesktopManager.Business
     public class S3Connection
     {
         public string AccessKeyId { get; set; }
+
+        public AmazonRegionEndpoint AmazonRegionEndpoint { get; set; }
+
+        public S3ProviderType S3Provider { get; set; }
+
+        public string SecretAccessKeyID { get; set; }
+
+        public string ServiceURL { get; set; }
     }
 }

@@ -1,6 +1,4 @@
 using Daldevel.RemoteDesktopManager.Data;
-using Daldevel.RemoteDesktopManager.Data.Embedded;
-using Daldevel.RemoteDesktopManager.FormCustom;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;

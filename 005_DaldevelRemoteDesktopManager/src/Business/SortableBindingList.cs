@@ -57,6 +57,34 @@ namespace Daldevel.RemoteDesktopManager.Business
             sortProperty = null;
         }
 
+        public void AddRange(IEnumerable<T> items)
+        {
+            foreach (var item in items)
+            {
+                Add(item);
+            }
+        }
+
+        public void ForEach(Action<T> action)
+        {
+            foreach (var item in Items)
+            {
+                action(item);
+            }
+        }
+
+        public void Sort(Comparison<T> comparison)
+        {
+            var items = Items as List<T>;
+            if (items == null)
+            {
+                return;
+            }
+
+            items.Sort(comparison);
+            OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, -1));
+        }
+
         private static int Compare(object x, object y)
         {
             if (x == null)

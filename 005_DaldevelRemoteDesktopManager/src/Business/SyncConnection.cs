@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -24,6 +26,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool IsSilent { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string Password { get; set; }
 
         public string Region { get; set; }
@@ -33,5 +36,25 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string TemplateID { get; set; }
 
         public string UserName { get; set; }
+
+        public string CustomImportHost { get; set; }
+
+        public string CustomImportName { get; set; }
+
+        public string CustomImportTags { get; set; }
+
+        public string CustomImportUsername { get; set; }
+
+        public string DestinationGroup { get; set; }
+
+        public string DuplicateCheck { get; set; }
+
+        public AwsFieldImportSettings ImportHost { get; set; }
+
+        public AwsFieldImportSettings ImportName { get; set; }
+
+        public AwsFieldImportSettings ImportTags { get; set; }
+
+        public AwsFieldImportSettings ImportUsername { get; set; }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -102,14 +104,17 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string OverrideTerminalName { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string Password { get; set; }
 
         public PortForward[] PortForwards { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Normal)]
         public string PrivateKeyData { get; set; }
 
         public string PrivateKeyFileName { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string PrivateKeyPassPhrase { get; set; }
 
         public bool PrivateKeyPromptForPassPhrase { get; set; }
@@ -128,6 +133,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public ProxyMode ProxyMode { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string ProxyPassword { get; set; }
 
         public bool ProxyPromptForPassword { get; set; }
@@ -152,16 +158,19 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string SSHGatewayHost { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string SSHGatewayPassword { get; set; }
 
         public int SSHGatewayPort { get; set; }
 
         public string SSHGatewayPrivateKeyConnectionID { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Normal)]
         public string SSHGatewayPrivateKeyData { get; set; }
 
         public string SSHGatewayPrivateKeyFileName { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string SSHGatewayPrivateKeyPassPhrase { get; set; }
 
         public bool SSHGatewayPrivateKeyPromptForPassPhrase { get; set; }
@@ -170,6 +179,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string SSHGatewayUsername { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string SafePassword { get; set; }
 
         public string SilentMode { get; set; }
@@ -191,5 +201,138 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string X11DisplayLocation { get; set; }
 
         public X11AuthenticationProtocol X11Protocol { get; set; }
+
+        public IEnumerable<string> AfterConnectMacrosMore { get; set; }
+
+        public TerminalAutoWrap AutoWrap { get; set; }
+
+        public TerminalBackspaceKeyMode BackspaceKeyMode { get; set; }
+
+        public TerminalCursorKeyMode CursorKeyMode { get; set; }
+
+        public DefaultBoolean DisableKeypadMode { get; set; }
+
+        public TerminalEncoding Encoding { get; set; }
+
+        public string ForceNonDestructiveBackspace { get; set; }
+
+        public TerminalFunctionKeysMode FunctionKeysMode { get; set; }
+
+        public string GssApiAuthentication { get; set; }
+
+        public string GssApiCredentialDelegation { get; set; }
+
+        public TerminalHomeEndKeyMode HomeEndKeyMode { get; set; }
+
+        public string ImplicitCRinLF { get; set; }
+
+        public string ImplicitLFinCR { get; set; }
+
+        public TerminalKeypadMode KeypadMode { get; set; }
+
+        public TerminalLocalEcho LocalEcho { get; set; }
+
+        public string LogPathType { get; set; }
+
+        public string PasteDelay { get; set; }
+
+        public string PingCharacter { get; set; }
+
+        public int PrivateKeyPassPhraseDelay { get; set; }
+
+        public string ProxyCredentialConnectionID { get; set; }
+
+        public string RemoteCommand { get; set; }
+
+        public string ShowLogs { get; set; }
+
+        public DataPrivateKey ToPrivateKey()
+        {
+            return new DataPrivateKey
+            {
+                PrivateKeyData = PrivateKeyData,
+                PrivateKeyFileName = PrivateKeyFileName,
+                PrivateKeyPassPhrase = PrivateKeyPassPhrase,
+                PrivateKeyPromptForPassPhrase = PrivateKeyPromptForPassPhrase,
+                PrivateKeyType = PrivateKeyType
+            };
+        }
+
+        public void SetPrivateKey(DataPrivateKey dataPrivateKey)
+        {
+            if (dataPrivateKey == null)
+            {
+                return;
+            }
+
+            PrivateKeyData = dataPrivateKey.PrivateKeyData;
+            PrivateKeyFileName = dataPrivateKey.PrivateKeyFileName;
+            PrivateKeyPassPhrase = dataPrivateKey.PrivateKeyPassPhrase;
+            PrivateKeyPromptForPassPhrase = dataPrivateKey.PrivateKeyPromptForPassPhrase;
+            PrivateKeyType = dataPrivateKey.PrivateKeyType;
+        }
+
+        public DataPrivateKey ToSSHGatewayPrivateKey()
+        {
+            return new DataPrivateKey
+            {
+                PrivateKeyConnectionID = SSHGatewayPrivateKeyConnectionID,
+                PrivateKeyData = SSHGatewayPrivateKeyData,
+                PrivateKeyFileName = SSHGatewayPrivateKeyFileName,
+                PrivateKeyPassPhrase = SSHGatewayPrivateKeyPassPhrase,
+                PrivateKeyPromptForPassPhrase = SSHGatewayPrivateKeyPromptForPassPhrase,
+                PrivateKeyType = SSHGatewayPrivateKeyType
+            };
+        }
+
+        public void SetSSHGatewayPrivateKey(DataPrivateKey dataPrivateKey)
+        {
+            if (dataPrivateKey == null)
+            {
+                return;
+            }
+
+            SSHGatewayPrivateKeyConnectionID = dataPrivateKey.PrivateKeyConnectionID;
+            SSHGatewayPrivateKeyData = dataPrivateKey.PrivateKeyData;
+            SSHGatewayPrivateKeyFileName = dataPrivateKey.PrivateKeyFileName;
+            SSHGatewayPrivateKeyPassPhrase = dataPrivateKey.PrivateKeyPassPhrase;
+            SSHGatewayPrivateKeyPromptForPassPhrase = dataPrivateKey.PrivateKeyPromptForPassPhrase;
+            SSHGatewayPrivateKeyType = dataPrivateKey.PrivateKeyType;
+        }
+
+        public TerminalConnection Clone()
+        {
+            return (TerminalConnection)MemberwiseClone();
+        }
+
+        /// <summary>
+        /// The entry's own colours, for the custom colour mode.
+        /// </summary>
+        public TerminalColorList GetColorList()
+        {
+            return new TerminalColorList
+            {
+                ColorDefaultForeground = ColorDefaultForeground,
+                ColorDefaultBackground = ColorDefaultBackground,
+                ColorCursorText = ColorCursorText,
+                ColorCursorColor = ColorCursorColor,
+                ColorANSIBlack = ColorANSIBlack,
+                ColorANSIBlackBold = ColorANSIBlackBold,
+                ColorANSIRed = ColorANSIRed,
+                ColorANSIRedBold = ColorANSIRedBold,
+                ColorANSIGreen = ColorANSIGreen,
+                ColorANSIGreenBold = ColorANSIGreenBold,
+                ColorANSIYellow = ColorANSIYellow,
+                ColorANSIYellowBold = ColorANSIYellowBold,
+                ColorANSIBlue = ColorANSIBlue,
+                ColorANSIBlueBold = ColorANSIBlueBold,
+                ColorANSIMagenta = ColorANSIMagenta,
+                ColorANSIMagentaBold = ColorANSIMagentaBold,
+                ColorANSICyan = ColorANSICyan,
+                ColorANSICyanBold = ColorANSICyanBold,
+                ColorANSIWhite = ColorANSIWhite,
+                ColorANSIWhiteBold = ColorANSIWhiteBold
+            };
+        }
     }
 }

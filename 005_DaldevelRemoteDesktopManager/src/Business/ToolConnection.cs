@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -28,18 +30,20 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string IntelAMTCredentialConnectionID { get; set; }
 
-        public ToolIntelAMTCredentialSourceSettings IntelAMTCredentialSource { get; set; } = new ToolIntelAMTCredentialSourceSettings();
+        public ToolCredentialSource IntelAMTCredentialSource { get; set; }
 
         public string IntelAMTKVMCredentialConnectionID { get; set; }
 
-        public ToolIntelAMTKVMCredentialSourceSettings IntelAMTKVMCredentialSource { get; set; } = new ToolIntelAMTKVMCredentialSourceSettings();
+        public ToolCredentialSource IntelAMTKVMCredentialSource { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string IntelAMTKVMPassword { get; set; }
 
         public bool IntelAMTKVMPromptForPassword { get; set; }
 
         public string IntelAMTKVMUserName { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string IntelAMTPassword { get; set; }
 
         public bool IntelAMTPromptForCredentials { get; set; }
@@ -50,12 +54,14 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool OpenVPNBeforeExecutingTool { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string Password { get; set; }
 
         public string PersonalConnectionID { get; set; }
 
         public string PreparedDomain { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string PreparedPassword { get; set; }
 
         public string PreparedUserName { get; set; }
@@ -69,5 +75,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string UserName { get; set; }
 
         public string Visibility { get; set; }
+
+        public bool IntelAMTIsSupported { get; set; }
     }
 }

@@ -16,11 +16,17 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// <summary>
         /// True when a kind of two-factor authentication is chosen.
         /// </summary>
+        public DuoCapability DuoSelectedCapability { get; set; }
+
+        public string DuoSelectedDeviceID { get; set; }
+
         public bool IsAvailable => AuthenticationType != TwoFactorAuthenticationType.None;
 
         public bool IsConfigured { get; set; }
 
         public bool IsPreConfigured { get; set; }
+
+        public bool IsTwilio { get; set; }
 
         public string Key { get; set; }
 

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -34,12 +36,14 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string MsDomain { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string MsPassword { get; set; }
 
         public string MsUser { get; set; }
 
         public string Options { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string Password { get; set; }
 
         public int Port { get; set; }
@@ -71,5 +75,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public bool ViewOnly { get; set; }
 
         public VNCKeySymbol WindowskeySymbol { get; set; }
+
+        public string VNCEmbeddedType { get; set; }
     }
 }

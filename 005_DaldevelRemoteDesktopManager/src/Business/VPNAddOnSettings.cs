@@ -8,6 +8,6 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class VPNAddOnSettings
     {
-        public AddOn2 Properties { get; set; }
+        public string Properties { get; set; }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -20,6 +22,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string ApplicationSubType { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string CiscoPassword { get; set; }
 
         public string CiscoUserName { get; set; }
@@ -62,6 +65,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool OverrideVisibility { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string Password { get; set; }
 
         public string PersonalConnectionID { get; set; }
@@ -80,6 +84,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool RunRoutesInBatch { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string SonicPassword { get; set; }
 
         public string SonicUserName { get; set; }
@@ -113,5 +118,16 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string WaitVPNCustomMessage { get; set; }
 
         public string WaykBastionID { get; set; }
+
+        public string AutoClose { get; set; }
+
+        public string DetectNetworkAdapterName { get; set; }
+
+        public DefaultBoolean ForceLocalhostWithDynamicPort { get; set; }
+
+        public VPNConnection Clone()
+        {
+            return (VPNConnection)MemberwiseClone();
+        }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -8,6 +10,8 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class WaykConnection
     {
+        public string Domain { get; set; }
+
         public int AuthTimeout { get; set; }
 
         public bool Connected { get; set; }
@@ -22,6 +26,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string Host { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string Password { get; set; }
 
         public int Port { get; set; }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -8,7 +10,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class WebConnection
     {
-        public string AuthenticationMode { get; set; }
+        public WebBrowserAuthenticationMode AuthenticationMode { get; set; }
 
         public int AutoFillDelay { get; set; }
 
@@ -62,12 +64,14 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public OTPHashAlgorithm OTPHashAlgorithm { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Normal)]
         public string OTPKey { get; set; }
 
         public string OTPPrivateVaultSearchString { get; set; }
 
         public int OTPTimeStep { get; set; }
 
+        [SensitiveProperty(SensitivePropertyType.Password)]
         public string Password { get; set; }
 
         public string PasswordControlId { get; set; }
@@ -87,5 +91,11 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string UserName { get; set; }
 
         public string UserNameControlId { get; set; }
+
+        public BrowserExtensionLinkerCompareType BrowserExtensionLinkerCompareType { get; set; }
+
+        public string CustomJavaScript { get; set; }
+
+        public string RegularExpression { get; set; }
     }
 }

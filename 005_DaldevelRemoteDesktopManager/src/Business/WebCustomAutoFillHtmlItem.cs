@@ -23,5 +23,13 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string SecureValue { get; set; }
 
         public string Value { get; set; }
+
+        /// <summary>
+        /// The value filled in: the secure one for a secure field.
+        /// </summary>
+        public string GetResolvedValue()
+        {
+            return Secure ? SecureValue : Value;
+        }
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Security;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
-using Daldevel.RemoteDesktopManager.Business.Exceptions;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.Utils;
 

@@ -810,7 +810,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         public static bool PrepareCredentials(
-            Connection connection, String credentialConnectionID, CredentialRepositoryDestination destination,
+            Connection connection, String credentialConnectionID, CredentialRepositoryDestination destination = CredentialRepositoryDestination.Default,
             string privateVaultSearchString = null, CredentialResolveMode credentialResolveMode = CredentialResolveMode.FullResolve,
             Connection inheritingConnection = null)
         {

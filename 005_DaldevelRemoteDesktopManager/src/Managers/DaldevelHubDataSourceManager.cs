@@ -18,6 +18,7 @@ using System.Net.Http;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Static bridge between the connection manager and a hosted password vault service. Every
     /// member works per data source ID, using the HTTP client and company key registered for that

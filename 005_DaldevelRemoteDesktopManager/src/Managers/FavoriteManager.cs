@@ -5,7 +5,6 @@ using System.Linq;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Kernel;
-using Daldevel.RemoteDesktopManager.Plugins;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {

@@ -1,6 +1,7 @@
 namespace Daldevel.RemoteDesktopManager.Managers
 {
     using System.Collections.Generic;
+    using Color = Daldevel.Drawing.Color;
     using Image = Daldevel.Drawing.Image;
 
     /// <summary>
@@ -321,6 +322,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         public static string GetSvgRaw(string svgName, string color)
+        {
+            return BlankSvg(SmallSize);
+        }
+
+        public static string GetSvgRaw(string svgName, Color color)
         {
             return BlankSvg(SmallSize);
         }

@@ -2,7 +2,6 @@
 
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Result;
 using System;
 using System.Collections.Generic;
 using System.Net;

@@ -19,6 +19,7 @@ using System.Threading;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// All flags and prompt tasks are static, so every login in the process shares them.
     /// </summary>

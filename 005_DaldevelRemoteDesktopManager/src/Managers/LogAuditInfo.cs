@@ -1,7 +1,6 @@
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors;
 using Daldevel.RemoteDesktopManager.Kernel;
-using Daldevel.RemoteDesktopManager.Kernel.Orchestrator;
 using Daldevel.RemoteDesktopManager.Properties;
 using System;
 using System.Xml.Serialization;

@@ -6,10 +6,8 @@ using System.Text;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Attributes;
-using Daldevel.RemoteDesktopManager.Business.Logs;
-using Daldevel.RemoteDesktopManager.Extensions;
+using static Daldevel.RemoteDesktopManager.Extensions;
 using Daldevel.RemoteDesktopManager.Kernel;
-using Daldevel.RemoteDesktopManager.Localization;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.RemoteDesktopManager.Forms;
@@ -20,6 +18,7 @@ using RemoteDesktopManager.AddOn;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+  using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
   public static class SessionToolManager
   {
     public const string NativeSessionToolComputerManagement = "COMPUTER_MANAGEMENT";

@@ -479,6 +479,15 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Retry.
+        /// </summary>
+        public static string butRetry {
+            get {
+                return ResourceManager.GetString("butRetry", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Safety deposit passcode.
         /// </summary>
         public static string butSafetyDepositPasscode {

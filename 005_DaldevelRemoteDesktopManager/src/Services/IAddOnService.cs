@@ -1,9 +1,6 @@
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
-using Daldevel.RemoteDesktopManager.Business.Extenders;
-using Daldevel.RemoteDesktopManager.Business.Managers;
 using Client;
-using Daldevel.RemoteDesktopManager.Extenders;
 using Daldevel.RemoteDesktopManager.Forms;
 
 namespace Daldevel.RemoteDesktopManager.Services

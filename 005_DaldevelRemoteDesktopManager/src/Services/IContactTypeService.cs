@@ -2,7 +2,7 @@ using Daldevel.RemoteDesktopManager.Business;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {
-    public interface IContactTypeService : IService
+    public interface IContactTypeService : IBaseConnectionTypeService<ContactConnectionType, ContactTypeDescriptor>
     {
         ContactTypeDescriptor[] Descriptors { get; }
         /// <summary>

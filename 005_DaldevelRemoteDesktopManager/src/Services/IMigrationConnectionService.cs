@@ -1,6 +1,7 @@
 namespace Daldevel.RemoteDesktopManager.Services
 {
     using Daldevel.RemoteDesktopManager.Business;
+    using Daldevel.RemoteDesktopManager.Managers;
 
     /// <summary>
     /// Lists the actions available for migrating connections.

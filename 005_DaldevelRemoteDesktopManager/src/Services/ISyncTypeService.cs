@@ -6,7 +6,7 @@ namespace Daldevel.RemoteDesktopManager.Services
     /// <summary>
     /// Sync type descriptors, looked up by type and subtype.
     /// </summary>
-    public interface ISyncTypeService : IService
+    public interface ISyncTypeService : IBaseConnectionTypeService<SyncConnectionType, SyncTypeDescriptor>
     {
         SyncTypeDescriptor[] Descriptors { get; }
 

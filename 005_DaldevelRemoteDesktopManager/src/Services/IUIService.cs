@@ -216,7 +216,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         bool ShowAzureKeyVaultMyAccountSettings();
         void ShowBatchActionResults(BatchActionResults batchActionResults);
         bool ShowBitwardenMyAccountSettings();
-        (bool success, BackupCleanUpOptions option) ShowSelectBackupCleanUpOption();
+        (bool Canceled, BackupCleanUpOptions Result) ShowSelectBackupCleanUpOption();
         ISelectBitwardenPasswordEntryResult ShowSelectBitwardenEntry();
         bool ShowKasperskyMyAccountSettings();
         ISelectKasperskyPasswordManagerEntryResult ShowSelectKasperskyPasswordManagerEntry();

@@ -9,6 +9,15 @@ namespace Client.Helpers
     public static class BuilderHelper
     {
         /// <summary>
+        /// The layouts keep .NET values in list store columns of type GtkSharpValue, which Gtk# only
+        /// registers on first use; it must be known before a layout is read.
+        /// </summary>
+        static BuilderHelper()
+        {
+            _ = (GLib.GType)typeof(object);
+        }
+
+        /// <summary>
         /// The caller's file path is filled in by the compiler, so the builder loads the layout
         /// resource named after the calling source file.
         /// </summary>

@@ -5,19 +5,16 @@ using System.IO;
 using System.Linq;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Code;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.UI;
 using Daldevel.RemoteDesktopManager.UI.Css;
 using Client.Helpers;
-using Client.Resources;
 using Client.Windows;
 using Client.Windows.Select;
 using Gtk;
 using Client.Views.Controls;
-using Daldevel.RemoteDesktopManager.Configs;
 using Daldevel.Utils;
 
 namespace Client.Views

@@ -13,7 +13,6 @@ using Gtk;
 using Client.Views.Controls;
 using Client.Helpers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Config;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Core.Graphics;
 

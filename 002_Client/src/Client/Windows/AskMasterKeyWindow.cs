@@ -1,6 +1,5 @@
 using System;
 using Client.Helpers;
-using Client.LinuxDialogs;
 using Gtk;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;

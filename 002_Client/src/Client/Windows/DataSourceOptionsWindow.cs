@@ -14,6 +14,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 
 namespace Client.Windows
 {
+	using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
 	/// <summary>
 	/// Edits clones of the data sources in a list. Changes are handed out through DataSources once
 	/// the dialog is accepted.

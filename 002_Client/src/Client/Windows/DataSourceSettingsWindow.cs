@@ -4,7 +4,6 @@ using Client.Helpers;
 using Client.Interfaces;
 using Client.Views.DataSourceSettings.ApplicationDataSourceSettings;
 using Client.Views.DataSourceSettings.GeneralDataSourceSettings;
-using Client.WindowTitleAttributes;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;

@@ -1,5 +1,4 @@
 using Client.Helpers;
-using Core.Windows.ViewModels;
 using RemoteDesktopManager.AddOn;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
@@ -18,6 +17,7 @@ using System.Linq;
 
 namespace Client.Windows
 {	
+	using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
 	/// <summary>
 	/// Dialog window for select Import items.
 	/// </summary>

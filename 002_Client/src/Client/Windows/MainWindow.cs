@@ -21,7 +21,6 @@ using GLib;
 using Gtk;
 using Timer = System.Timers.Timer;
 using Task = System.Threading.Tasks.Task;
-using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 
 namespace Client.Windows
 {

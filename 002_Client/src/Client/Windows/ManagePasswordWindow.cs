@@ -1,7 +1,6 @@
 using Gdk;
 using Gtk;
 using Client.Helpers;
-using Client.WindowTitleAttributes;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Business;

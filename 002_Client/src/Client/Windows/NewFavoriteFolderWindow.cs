@@ -1,4 +1,3 @@
-using Core.Windows.ViewModels;
 using System;
 using Client.Helpers;
 using Daldevel.RemoteDesktopManager;

@@ -1,7 +1,6 @@
 using System;
 using System.Resources;
 using Client.Helpers;
-using Core.Windows.ViewModels;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.AddOn;
 using Daldevel.RemoteDesktopManager.Business;

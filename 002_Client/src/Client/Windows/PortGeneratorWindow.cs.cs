@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Client.Helpers;
-using Client.Managers;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.Utils;
 using Daldevel.RemoteDesktopManager.Managers;

@@ -7,7 +7,6 @@ using Daldevel.RemoteDesktopManager.Properties;
 using Client.Views.Preferences.BrowserExtensionsPreferences;
 using Client.Views.Preferences.DaldevelAccountPreferences;
 using Client.Views.Preferences.GeneralPreferences;
-using Client.Views.Preferences.PortablePreferences;
 using Client.Views.Preferences.AdvancedPreferences;
 using Client.Views.Preferences.SecurityPreferences;
 using Client.Views.Preferences.SessionTypePreferences;

@@ -1,6 +1,5 @@
 using System;
 using Client.Helpers;
-using Client.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Gtk;

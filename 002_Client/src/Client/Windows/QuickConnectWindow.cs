@@ -9,7 +9,6 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.RemoteDesktopManager.Services.Managers;
-using Daldevel.RemoteDesktopManager.Services.Managers.PasswordManagers;
 using Daldevel.Utils;
 using Gdk;
 using Gtk;
@@ -19,6 +18,7 @@ using Image = Daldevel.Drawing.Image;
 // ReSharper disable once CheckNamespace
 namespace Client.Windows
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     using Extensions = ExtensionUtils;
 
     /// <summary>

@@ -1,5 +1,4 @@
 using Client.Helpers;
-using Client.Managers;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.Utils;

@@ -17,6 +17,7 @@ using System.Linq;
 
 namespace Client.Windows
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Modal dialog that picks one of three ways to register: a trial key, an enterprise serial
     /// with name and e-mail, or a licence held by a data source. OnOk closes it only once the

@@ -2,7 +2,6 @@ using System;
 using Client.Helpers;
 using Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer;
 using Daldevel.RemoteDesktopManager.Services;
-using Daldevel.RemoteDesktopManager.Services.Managers.PasswordManagers;
 using Daldevel.Utils;
 using Gtk;
 using Builder = Gtk.Builder;

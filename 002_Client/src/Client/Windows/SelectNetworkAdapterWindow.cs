@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Net.NetworkInformation;
 using Client.Helpers;
-using Core.Windows.ViewModels;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Properties;
 using Gtk;

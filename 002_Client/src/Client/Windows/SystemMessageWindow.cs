@@ -1,6 +1,5 @@
 using Gtk;
 using Client.Helpers;
-using Client.WindowTitleAttributes;
 using Builder = Gtk.Builder;
 
 namespace Client.Windows

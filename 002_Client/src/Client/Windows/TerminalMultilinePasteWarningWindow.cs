@@ -1,6 +1,5 @@
 using System;
 using Client.Helpers;
-using Core.Windows.ViewModels;
 using Daldevel.RemoteDesktopManager.Properties;
 using Gtk;
 

@@ -2,7 +2,6 @@ using System;
 using Gtk;
 using Client.Controls;
 using Client.Helpers;
-using Client.WindowTitleAttributes;
 using Daldevel.RemoteDesktopManager.Managers;
 using Builder = Gtk.Builder;
 

@@ -1,7 +1,6 @@
 using System.Threading;
 using System;
 using Client.Helpers;
-using Core.Windows.ViewModels;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Gtk;

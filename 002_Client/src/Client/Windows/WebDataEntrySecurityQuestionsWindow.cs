@@ -1,7 +1,6 @@
 using Gtk;
 using Client.Helpers;
 using Client.Views.Controls;
-using Client.WindowTitleAttributes;
 using Daldevel.RemoteDesktopManager.Business;
 using Builder = Gtk.Builder;
 

@@ -1,7 +1,6 @@
 using Gtk;
 using Client.Controls;
 using Client.Helpers;
-using Client.WindowTitleAttributes;
 using Action = System.Action;
 using Builder = Gtk.Builder;
 

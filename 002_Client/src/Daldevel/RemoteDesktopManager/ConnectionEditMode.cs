@@ -14,6 +14,7 @@ namespace Daldevel.RemoteDesktopManager
         Create,
         NEW,
         AuthenticationCredentialEntry,
-        None
+        None,
+        Wizard
     }
 }

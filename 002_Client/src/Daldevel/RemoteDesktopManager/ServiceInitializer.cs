@@ -1,20 +1,5 @@
-using Daldevel.MF.Business.Commands._Client;
-using Daldevel.MF.Business.Commands.Client;
-using Daldevel.RemoteDesktopManager.Business.OpenConnectionEvent;
-using Daldevel.RemoteDesktopManager.Commands._Common.Data;
-using Daldevel.RemoteDesktopManager.Commands._Common.Tabs;
-using Daldevel.RemoteDesktopManager.Commands._Common.ToolBox;
-using Daldevel.RemoteDesktopManager.Commands._Common.User;
-using Daldevel.RemoteDesktopManager.Commands._Common.Vault;
-using Daldevel.RemoteDesktopManager.Commands.Data;
-using Daldevel.RemoteDesktopManager.Commands.Data.BreachReport;
-using Daldevel.RemoteDesktopManager.Commands.Data.SecurityScore;
-using Daldevel.RemoteDesktopManager.Commands.RdpFiles;
-using Daldevel.RemoteDesktopManager.Commands.Repository;
-using Daldevel.RemoteDesktopManager.Default;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services;
-using Core.License.Services;
 
 namespace Daldevel.RemoteDesktopManager
 {
@@ -61,6 +46,7 @@ namespace Daldevel.RemoteDesktopManager
             BusinessManager.DataSourceService = new BusinessDataSourceService();
             BusinessManager.EncryptionService = securityService;
             BusinessManager.FormatService = new BusinessFormatService();
+            BusinessManager.HelperService = new BusinessHelperService();
             BusinessManager.ImageService = new BusinessImageService();
             BusinessManager.LocalizationService = new BusinessLocalizationService();
             BusinessManager.LogService = new BusinessLogService();

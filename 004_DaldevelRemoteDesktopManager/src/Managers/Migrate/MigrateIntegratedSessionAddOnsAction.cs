@@ -1,4 +1,7 @@
 using Daldevel.RemoteDesktopManager.Business;
+using RemoteDesktopManager.AddOn.AzureStorageExplorerAddOn;
+using RemoteDesktopManager.AddOn.VmrcAddon;
+using RemoteDesktopManager.AddOn.WindowsExplorerAddOn;
 
 namespace Daldevel.RemoteDesktopManager.Managers.Migrate
 {

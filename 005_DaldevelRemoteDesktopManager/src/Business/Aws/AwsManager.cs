@@ -29,6 +29,7 @@ using System.Xml.Serialization;
 
 namespace Daldevel.RemoteDesktopManager.Business.Aws
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     public static class AwsManager
     {
         #region Nested Classes, Structs, Enums

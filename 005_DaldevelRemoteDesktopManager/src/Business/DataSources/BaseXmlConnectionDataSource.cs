@@ -9,10 +9,10 @@ using System;
 using System.Collections.Generic;
 using System.Security;
 using System.Xml.Serialization;
-using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     public abstract class BaseXmlConnectionDataSource : BaseConnectionDataSource
     {
         /// <summary>

@@ -21,6 +21,7 @@ using IImage = Core.Graphics.IImage;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Keeps the saved connection list as one XML file on an FTP server, read and rewritten whole
     /// on each save or delete.

@@ -3,7 +3,6 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.Utils;
 using System;
 using System.Linq;
-using static Daldevel.RemoteDesktopManager.ExceptionManager;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {

@@ -3,7 +3,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using static Daldevel.RemoteDesktopManager.Business.HubWebAuthentication;
+using static Daldevel.RemoteDesktopManager.Business.DataSources.HubWebAuthentication;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {

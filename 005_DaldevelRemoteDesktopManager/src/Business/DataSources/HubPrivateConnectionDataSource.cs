@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Daldevel.Hub.Clients;
-using Daldevel.RemoteDesktopManager.Business.DataSources.HubDataSource;
 using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources

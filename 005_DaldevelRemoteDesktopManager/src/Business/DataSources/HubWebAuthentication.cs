@@ -19,6 +19,14 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             this.dataSource = dataSource;
         }
 
+        /// <summary>
+        /// The client platform announced to the vault service with each request.
+        /// </summary>
+        public enum Platform
+        {
+            Linux
+        }
+
         public string BearerToken { get; set; }
 
         public string RefreshToken

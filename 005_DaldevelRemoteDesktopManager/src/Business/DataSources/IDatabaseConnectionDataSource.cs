@@ -1,6 +1,5 @@
 using Daldevel.RemoteDesktopManager.Business.DataSources.Cache.Manager;
 using Daldevel.RemoteDesktopManager.Business.Entities;
-using Daldevel.RemoteDesktopManager.Business.Managers.Database;
 using Daldevel.RemoteDesktopManager.Business.Models.DPS;
 
 

@@ -1,4 +1,3 @@
-using Daldevel.RemoteDesktopManager.Business.MySQL.User;
 using Daldevel.RemoteDesktopManager.Managers;
 using System;
 using System.Collections.Generic;
@@ -12,7 +11,6 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Helpers;
 
 // ReSharper disable once CheckNamespace
 namespace Daldevel.RemoteDesktopManager.Business.DataSources

@@ -5,7 +5,6 @@ using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Utils;
 using Daldevel.RemoteDesktopManager.Data;
 using Daldevel.RemoteDesktopManager.Connections;
-using Daldevel.RemoteDesktopManager.Utils.HL7;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.Utils;
 using Daldevel.RemoteDesktopManager.Properties;

@@ -10,6 +10,7 @@ using Daldevel.RemoteDesktopManager.Services;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Security sub data source for the online vault; most members defer to the parent
     /// RDMOConnectionDataSource and its web client, and the DataSource property yields null when

@@ -1,6 +1,5 @@
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Entities;
-using Daldevel.RemoteDesktopManager.ObjectModel.ConnectionTypes;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,6 +12,7 @@ using Daldevel.Server.ApiWrapper.Models;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Security layer for a central-server data source: most operations forward to
     /// DataSource.Client, and capability flags are fixed or read from ServerInfo.

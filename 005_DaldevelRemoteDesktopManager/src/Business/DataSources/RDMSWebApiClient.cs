@@ -26,7 +26,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 	using Daldevel.Server.Models;
 	using Daldevel.Server.Pam.Dto;
 	using Daldevel.Utils;
-	using KeeperSdk;
 	using Microsoft.IdentityModel.Clients.ActiveDirectory;
 	using PasswordManagerAccess;
 

@@ -20,7 +20,6 @@ using Daldevel.Analytics.EventInfos.DataSource;
 using Daldevel.Cryptography;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Business.Settings;
-using Daldevel.RemoteDesktopManager.Business.IntelligentCaching;
 using Daldevel.RemoteDesktopManager.Business.DataSources.SQLServer;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;

@@ -8,7 +8,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     using System.Security;
     using System.Text;
     using Daldevel.RemoteDesktopManager.Business.Entities;
-    using Daldevel.RemoteDesktopManager.Business.Info;
     using Daldevel.RemoteDesktopManager.Kernel;
     using Daldevel.RemoteDesktopManager.Managers;
     using Daldevel.RemoteDesktopManager.Properties;
@@ -1737,7 +1736,7 @@ ALTER ROLE [loginmanager] {(isAdministrator ? "ADD" : "DROP")} MEMBER [{EscapeFo
             if (this.DefaultUserEntityPasswordFormat == UserEntityPasswordFormat.Clear)
             {
                 passwordSalt = UnsafeEncryptionUtils.GenerateSalt();
-                password = UnsafeEncryptionUtils.HashPassword(password, passwordSalt, DefaultHashPasswordType);
+                password = UnsafeEncryptionManager.HashPassword(password, passwordSalt, DefaultHashPasswordType);
                 return;
             }
             else if (this.DefaultUserEntityPasswordFormat == UserEntityPasswordFormat.SHA256)

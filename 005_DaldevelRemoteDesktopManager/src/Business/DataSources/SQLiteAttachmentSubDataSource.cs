@@ -6,7 +6,6 @@ using Newtonsoft.Json.Linq;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using System.Data.Common;
-using Daldevel.RemoteDesktopManager.PersistedData;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.RemoteDesktopManager.Tools;

@@ -19,6 +19,7 @@ using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     [Serializable]
     [XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
     public sealed class SQLiteConnectionDataSource : DatabaseConnectionDataSource

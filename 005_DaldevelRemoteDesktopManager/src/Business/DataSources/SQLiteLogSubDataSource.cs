@@ -11,10 +11,7 @@ using System.Xml.Serialization;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.Utils;
-using Daldevel.RemoteDesktopManager.ExternalTools;
 using Daldevel.RemoteDesktopManager.Utils;
-using Daldevel.Sample.Extension;
-using Daldevel.RemoteDesktopManager.Localization;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {

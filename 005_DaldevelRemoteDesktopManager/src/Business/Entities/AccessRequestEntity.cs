@@ -1,5 +1,7 @@
 using System;
+using System.Linq;
 using System.Collections.Generic;
+using Daldevel.RemoteDesktopManager.Business;
 
 namespace Daldevel.RemoteDesktopManager.Business.Entities
 {
@@ -55,5 +57,33 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
         public string RequestedUserName { get; set; }
 
         public AccessRequestStatus Status { get; set; }
+
+        /// <summary>
+        /// Approved and not yet expired: the access it grants is in force.
+        /// </summary>
+        public bool IsActive()
+        {
+            return Status == AccessRequestStatus.Approved && (!AuthorizationExpirationDate.HasValue || AuthorizationExpirationDate.Value > DateTime.UtcNow);
+        }
+
+        public bool IsPending()
+        {
+            return Status == AccessRequestStatus.Pending;
+        }
+
+        /// <summary>
+        /// Whether the text (any case) is in the entry name, the users or the messages of the request;
+        /// an empty text matches every request.
+        /// </summary>
+        public bool SearchPropertyValue(string text)
+        {
+            if (string.IsNullOrEmpty(text))
+            {
+                return true;
+            }
+
+            return new[] { ConnectionName, RequestedUserName, RequestedLoggedUserName, AuthorizedUserName, AuthorizedLoggedUserName, RequestMessage, AuthorizationMessage }
+                .Any(value => value != null && value.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
+        }
     }
 }

@@ -5,10 +5,14 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
     /// </summary>
     public class RoleEntity : UserEntity
     {
-        /// <summary>
-        /// The user groups (as GUID strings) the role belongs to.
-        /// </summary>
-        public string[] Groups { get; set; } = new string[0];
+        public RoleEntity()
+        {
+        }
+
+        public RoleEntity(UserAccountEntity userAccount, UserSecurityEntity userSecurity, UserProfileEntity userProfile)
+            : base(userAccount, userSecurity, userProfile)
+        {
+        }
 
         /// <summary>
         /// A new role with its security, account and profile parts in place.

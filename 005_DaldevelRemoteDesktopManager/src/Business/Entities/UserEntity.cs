@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml.Serialization;
+using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Business.Entities
 {
@@ -68,6 +70,15 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
             {
                 return new XmlSerializer(GetType()).Deserialize(reader);
             }
+        }
+
+        /// <summary>
+        /// Reads the user groups of the user from the data source into Groups.
+        /// </summary>
+        public string[] GetGroups()
+        {
+            Groups = SecurityManager.GetUserGroupInfos(ID).Select(g => g.ToString()).ToArray();
+            return Groups;
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using Core.Graphics;
 using Daldevel.RemoteDesktopManager.Business.Importers;
-using Daldevel.RemoteDesktopManager.ImageList;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
 using Newtonsoft.Json;

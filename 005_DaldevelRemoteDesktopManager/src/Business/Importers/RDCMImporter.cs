@@ -7,7 +7,6 @@ using Daldevel.RemoteDesktopManager.Kernel;
 using System.IO;
 using System.Security.Cryptography;
 using Daldevel.Utils;
-using Daldevel.RemoteDesktopManager.Business.Importers.RemoteDesktopConnectionManagerVersion27;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 

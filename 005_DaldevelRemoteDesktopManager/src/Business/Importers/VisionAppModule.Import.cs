@@ -9,7 +9,6 @@ using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Kernel.Types;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Profiles;
 using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Business.Importers

@@ -1,7 +1,7 @@
 #region
 
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Managers.WakeOnLANManager;
+using static Daldevel.RemoteDesktopManager.Managers.WakeOnLANManager;
 
 #endregion
 

@@ -10,6 +10,7 @@ namespace Client.Views.Connections
 	using Daldevel.RemoteDesktopManager.Managers;
 	using Daldevel.RemoteDesktopManager.Properties;
 	using Gtk;
+	using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 	using Daldevel.RemoteDesktopManager;
 	using Daldevel.Utils;
 	using Daldevel.RemoteDesktopManager.Kernel;

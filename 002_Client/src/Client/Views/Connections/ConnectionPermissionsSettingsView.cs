@@ -8,7 +8,6 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Protocol.QuickConnect;
 using Daldevel.Utils;
 using Gtk;
 using Connection = Daldevel.RemoteDesktopManager.Business.Connection;

@@ -10,7 +10,6 @@ using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Gtk;
-using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 
 namespace Client.Views.Connections
 {
@@ -207,7 +206,7 @@ namespace Client.Views.Connections
             }
             // The whole ID list is replaced by the current rows as key strings. An empty list
             // stores an empty array.
-            connection.Security.TemporaryAccessAuthorizerIDs = CurrentAuthorizers?.Select(u => u.Key.ToString ()).ToArray();
+            connection.Security.TemporaryAccessAuthorizerIDs = CurrentAuthorizers?.Select(u => u.ID.ToString ()).ToArray();
 
             if (cbDays.GetActiveIter(out var dayIter))
             {
@@ -307,7 +306,7 @@ namespace Client.Views.Connections
                 {
                     // SingleOrDefault returns null when no user matches and throws when more than
                     // one user has the same key.
-                    var user = UserManager.GetAllUsers().SingleOrDefault(u => string.Equals(u.Key.ToString (), id));
+                    var user = UserManager.GetAllUsers().SingleOrDefault(u => string.Equals(u.ID.ToString (), id));
                     if (user != null)
                     {
                         AddAuthorizer(user, false);
@@ -407,7 +406,7 @@ namespace Client.Views.Connections
             var userManagement = SecurityManager.DefaultManager;
             // The snapshot is never null, so users is always a list; it is empty when no
             // authorizers are set.
-            var users = CurrentAuthorizers?.Select(u => u.Key).ToList();
+            var users = CurrentAuthorizers?.Select(u => u.ID).ToList();
             var browser = new Windows.SecurityRoleBrowserWindow(userManagement, users);
 
             try

@@ -16,6 +16,7 @@ using IGraphicType = Core.Graphics.IImage;
 
 namespace Client.Views.Connections
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     public class ConnectionSubConnectionsSettingsView : Client.Views.Connections.BaseConnectionSettingsView
     {
         /// <summary>

@@ -9,8 +9,6 @@ using Daldevel.RemoteDesktopManager.Managers;
 
 using Client.Helpers;
 using Client.Windows.Select;
-using Client.Utility;
-
 namespace Client.Views.Connections
 {
     /// <summary>

@@ -12,14 +12,6 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
 
-using Core.Windows.Forms.Dialog;
-
-using DevUtils.RDPFile;
-
-using Utils;
-using Utils.Forms;
-
-using Client.Utility;
 using Client.Windows;
 using Client.Interfaces;
 

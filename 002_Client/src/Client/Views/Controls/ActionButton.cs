@@ -2,17 +2,13 @@ using System;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Data;
-using Daldevel.RemoteDesktopManager.Extensions;
+using static Daldevel.RemoteDesktopManager.Extensions;
 using Daldevel.RemoteDesktopManager.Forms;
-using Daldevel.RemoteDesktopManager.Helpers;
 using Daldevel.RemoteDesktopManager.Managers;
 using Gsa = Gtk.Action;
 using Gtk;
 using Window = Gtk.Window;
-using Client.Presenters;
 using Daldevel.RemoteDesktopManager.Providers;
-using FileManager = Client.Helpers.FileManager;
-using Client.Views.Controls.ConnectionTree;
 using Client.Views.Controls.Dashboard;
 
 namespace Client.Views.Controls

@@ -4,7 +4,6 @@ using Daldevel.Drawing;
 using Daldevel.Images;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Business.Templates.ConnectionTemplates;
 using Daldevel.RemoteDesktopManager.Properties;
 using Gdk;
 using Gtk;

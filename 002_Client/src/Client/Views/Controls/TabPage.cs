@@ -46,6 +46,14 @@ public class TabPage : Box, IFormConnectionContainer, IForm, IEmbeddedConnection
     public bool IsMinimised { get => throw new NotSupportedException(); }
 
     public IEnumerable<IForm> MdiChildren { get; }
+
+    /// <summary>
+    /// A tab holds one view and no children, so there is nothing to bring forward.
+    /// </summary>
+    public void ActivateMdiChild(IForm form)
+    {
+    }
+
     public DateTime StartTime { get; }
 
     public string Title

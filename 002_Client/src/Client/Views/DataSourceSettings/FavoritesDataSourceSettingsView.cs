@@ -3,7 +3,6 @@ using Client.Interfaces;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Shared.Resources;
 using Gtk;
 using static Client.Helpers.BuilderHelper;
 using UI = Gtk.Builder.ObjectAttribute;

@@ -15,6 +15,7 @@ using Daldevel.Utils;
 
 namespace Client.Views.DataSources
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Settings view for an online drive data source, with a backup tab inserted at runtime; edits
     /// reach the data source only when Save is called.

@@ -18,6 +18,7 @@ using Client.Helpers;
 
 namespace Client.Views.DataSources
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Settings panel for a shared connection file in Dropbox: account validation or local sync
     /// folder, file location, offline cache and master key options.

@@ -2,21 +2,19 @@ using System;
 using Client.Helpers;
 using Client.Windows.Select;
 using Daldevel.Cloud.ApiWrapper.Models;
-using Daldevel.IdentityModel.Constants;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Permissions;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.RDMOProxy;
 using Daldevel.RemoteDesktopManager.Services;
 using Gtk;
-using AuthenticationType = Daldevel.TeamPassManagement.ApiWrapper.Models.AuthenticationType;
 
 namespace Client.Views.DataSources
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Settings panel for a shared team vault connection: loads the data source into the form,
     /// validates name, user and host, and writes them back on save.

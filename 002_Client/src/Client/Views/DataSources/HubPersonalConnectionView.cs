@@ -8,10 +8,10 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using Gtk;
-using AuthenticationType = Daldevel.TeamPassManagement.ApiWrapper.Models.AuthenticationType;
 
 namespace Client.Views.DataSources
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Settings panel for a personal cloud vault connection: name, user, and a server field that is
     /// only editable on a development computer.

@@ -4,7 +4,6 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Windows.Forms;
-using Client.Resources;
 using Client.Windows;
 using Client.Windows.Select;
 using Client.Windows.TwoFactorAuthentication;
@@ -21,6 +20,7 @@ using Gtk;
 
 namespace Client.Views.DataSources
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     public class MySQLConnectionView : BaseDataSourceView
     {
         /// <summary>

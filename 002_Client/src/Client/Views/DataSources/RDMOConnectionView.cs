@@ -15,6 +15,7 @@ using EnumHelper = Client.Helpers.EnumHelper;
 
 namespace Client.Views.DataSources
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     public class RDMOConnectionView : BaseDataSourceView
     {
         private static readonly ColumnBinding[] selectListBinding = new[]

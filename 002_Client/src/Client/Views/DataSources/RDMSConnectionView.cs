@@ -14,6 +14,7 @@ using Client.Helpers;
 
 namespace Client.Views.DataSources
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     public class RDMSConnectionView : BaseDataSourceView
     {
         /// <summary>

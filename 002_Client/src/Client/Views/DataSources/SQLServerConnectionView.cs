@@ -5,15 +5,12 @@ using System.Security;
 using Client.Helpers;
 using Client.Windows;
 using Client.Windows.TwoFactorAuthentication;
-using Core.Models.Session;
 using Daldevel.Utils;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.AddOn;
 using Daldevel.RemoteDesktopManager.AddOn.Controls;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
-using Daldevel.RemoteDesktopManager.Business.TwoFactorAuthentication;
-using Daldevel.RemoteDesktopManager.Business.TwoFactorAuthentication.LastPass;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
@@ -24,6 +21,7 @@ using Dialog = Gtk.Dialog;
 
 namespace Client.Views.DataSources
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     public partial class SQLServerConnectionView : BaseDataSourceView
     {
         private static readonly string[] systemDatabases = { "master", "tempdb", "msdb", "model" };

@@ -14,6 +14,7 @@ namespace Client.Views.DataSources
     using Client.Windows;
     using Client.Windows.TwoFactorAuthentication;
     using Gtk;
+    using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
     using Environment = System.Environment;
 
     public class SQLiteConnectionView : BaseDataSourceView

@@ -15,8 +15,6 @@ using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 using Client.Interfaces;
 using Client.Menus;
 using Client.Enums;
-using Client.Views.Sessions;
-
 namespace Client.Views.Embedded
 {
     /// <summary>

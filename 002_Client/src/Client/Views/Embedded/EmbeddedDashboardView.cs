@@ -13,7 +13,6 @@ using Daldevel.RemoteDesktopManager.Utils;
 using Client.Translation;
 using Client.Helpers;
 using Client.Menus;
-using Client.Common;
 using Client.Enums;
 using Client.Views.Dashboard;
 

@@ -7,11 +7,8 @@ using System.Linq;
 using System.Security.Cryptography;
 using Client.Views.Controls;
 using Client.Windows;
-using Core.Helpers;
-using Daldevel.Crypto;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
-using Daldevel.RemoteDesktopManager.Controls.TreeView;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
@@ -22,6 +19,7 @@ using Gtk;
 
 namespace Client.Views.Embedded
 {
+	using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
 	public class EmbeddedFileExplorerGenericView : BaseEmbeddedView
 	{
 		protected internal class ItemData

@@ -7,7 +7,6 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Gtk;
 using Daldevel.RemoteDesktopManager.Business;
 using System.Text;
-using Daldevel.RemoteDesktopManager.Linux.Kernel;
 
 namespace Client.Views.Embedded
 {

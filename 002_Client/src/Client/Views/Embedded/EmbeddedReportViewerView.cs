@@ -7,7 +7,6 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.Utils;
 using System.IO;
 using Client.Controls;
-using Daldevel.RemoteDesktopManager.Linux.Kernel;
 
 namespace Client.Views.Embedded
 {

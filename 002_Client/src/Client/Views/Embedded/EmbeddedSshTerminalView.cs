@@ -19,6 +19,7 @@ using MsgResources = Daldevel.RemoteDesktopManager.Properties.MsgResources;
 
 namespace Client.Views.Embedded
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     public class EmbeddedSshTerminalView : BaseEmbeddedView, IDaldevelTerminalView
     {
         private bool AlwaysAcceptFingerprint { get; set; }

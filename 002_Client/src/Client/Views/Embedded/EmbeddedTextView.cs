@@ -3,7 +3,6 @@ using System.Text;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
-using Daldevel.RemoteDesktopManager.Linux.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Gtk;
 using Daldevel.Utils;

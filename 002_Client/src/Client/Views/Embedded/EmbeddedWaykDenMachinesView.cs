@@ -10,7 +10,6 @@ using Core.Graphics;
 
 using Daldevel.WaykDen;
 using Daldevel.RemoteDesktopManager;
-using Daldevel.RemoteDesktopManager.Businesses;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services;
@@ -30,6 +29,7 @@ using MsgResources = Daldevel.RemoteDesktopManager.Properties.MsgResources;
 
 namespace Client.Views.Embedded
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     
     [Translatable(true)]
     public class EmbeddedWaykDenMachinesView : BaseEmbeddedView

@@ -1,7 +1,6 @@
 using System;
 using System.Timers;
 using Client.Controls;
-using Client.Controls.Forms;
 using Client.Enums;
 using Client.Interfaces;
 using Client.Views.Controls;
@@ -10,7 +9,6 @@ using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Shared.Resources;
 using Gdk;
 using Gtk;
 using Key = Gdk.Key;

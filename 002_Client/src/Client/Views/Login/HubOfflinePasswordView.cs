@@ -1,5 +1,4 @@
 using System;
-using Client.Services;
 using Client.Views.Controls;
 using Client.Windows;
 using Daldevel.Cryptography;
@@ -8,8 +7,6 @@ using Daldevel.Hub.Lucid.Clients;
 using Gdk;
 using GLib;
 using Gtk;
-using static Client.Native.GtkImports;
-
 namespace Client.Views.Login
 {
 	/// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Client.Helpers;
-using Client.Services;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Entities;
@@ -14,6 +13,7 @@ using Gtk;
 
 namespace Client.Views.Management
 {
+	using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
 	/// <summary>
 	/// Grid listing the users of one license with an "assigned" toggle per row; changes stay in the
 	/// row entities until ModifiedUsers is read.

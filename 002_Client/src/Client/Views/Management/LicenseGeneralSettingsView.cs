@@ -4,7 +4,6 @@ using Core.Graphics;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
-using Daldevel.RemoteDesktopManager.FileTransfer;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services;
@@ -15,6 +14,7 @@ using MsgResources = Daldevel.RemoteDesktopManager.Properties.MsgResources;
 
 namespace Client.Views.Management
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Serial tab of the license dialog. It checks the typed serial live, shows product, expiry and
     /// status, and copies a valid new serial into the edited license.

@@ -28,8 +28,6 @@ using MsgResources = Daldevel.RemoteDesktopManager.Properties.MsgResources;
 using VersionMode = Daldevel.RemoteDesktopManager.API;
 using PWMGR = Daldevel.RemoteDesktopManager.Services;
 using System.Data;
-using Client.Views.Settings;
-
 namespace Client.Views.Management
 {
     /// <summary>

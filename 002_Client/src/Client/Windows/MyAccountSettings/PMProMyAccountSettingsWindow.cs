@@ -3,7 +3,6 @@ using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Presentation;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using Gdk;
@@ -13,6 +12,7 @@ using System.Collections.Generic;
 
 namespace Client.Windows.MyAccountSettings
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     public class PMProMyAccountSettingsWindow : BaseModalDialog
     {
         #region Properties

@@ -25,7 +25,7 @@ namespace Client.Windows.MyAccountSettings
         [Builder.Object] private readonly ListStore storeCredential;
         [Builder.Object] private readonly SizeGroup sgCustom;
         [Builder.Object] private readonly SizeGroup sgLinked;
-        private readonly Controls.PasswordEntry txtPassword;
+        private readonly PasswordEntry txtPassword;
 
         /// <summary>
         /// Null when nothing is selected. Setting a value clears the selection first, then selects

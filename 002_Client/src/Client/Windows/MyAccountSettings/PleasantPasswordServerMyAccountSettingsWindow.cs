@@ -10,6 +10,7 @@ using System;
 
 namespace Client.Windows.MyAccountSettings
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// A null connection means the user's own settings are edited directly; otherwise the
     /// connection's flags decide which groups edit the profile and which only show the connection's

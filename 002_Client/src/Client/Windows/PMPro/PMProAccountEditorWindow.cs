@@ -6,7 +6,6 @@ using Daldevel.RemoteDesktopManager.Properties;
 using Gtk;
 using Client.Helpers;
 using Client.Views.Controls;
-using Client.Events;
 using System.IO;
 
 namespace Client.Windows.PMPro

@@ -3,7 +3,6 @@ using Gdk;
 using Gtk;
 using Client.Helpers;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Managers.Cloud;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
 

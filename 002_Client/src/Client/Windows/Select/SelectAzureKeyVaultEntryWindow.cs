@@ -13,6 +13,7 @@ using Microsoft.Azure.KeyVault.Models;
 
 namespace Client.Windows.Select
 {
+	using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
 	/// <summary>
 	/// Lists key vault secrets page by page, or the whole vault when the entire-vault search option
 	/// is checked.

@@ -17,6 +17,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 
 namespace Client.Windows.Select
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Pick-list of stored logins grouped into folders under one root named after the account.
     /// </summary>

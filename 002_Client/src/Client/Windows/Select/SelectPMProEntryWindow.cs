@@ -11,6 +11,7 @@ using Daldevel.Utils;
 
 namespace Client.Windows.Select
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Lists resources from the vault as top-level rows with their accounts as children; only child
     /// rows carry a credential object, so only they can be confirmed.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Client.Helpers;
-using Client.Source.Widgets;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
@@ -13,6 +12,7 @@ using UIResources = Daldevel.RemoteDesktopManager.Properties.UIResources;
 
 namespace Client.Windows.Select
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Modal dialog that browses a hosted password portal by client and folder and lists the
     /// passwords of the selected node; SelectedPassword holds the confirmed entry.

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Client.Helpers;
-using Client.Source.Widgets;
 using Daldevel.RemoteDesktopManager.Business;
 using Gtk;
 using UIResources = Daldevel.RemoteDesktopManager.Properties.UIResources;

@@ -11,6 +11,7 @@ using Gtk;
 
 namespace Client.Windows.Select
 {
+	using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
 	// ReSharper disable once UnusedMember.Global
 	// ReSharper disable once RedundantExtendsListEntry
 	public class SelectPasswordstatePasswordListEntryWindow : BaseModalDialog

@@ -14,6 +14,7 @@ using UIResources = Daldevel.RemoteDesktopManager.Properties.UIResources;
 
 namespace Client.Windows.Select
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Modal picker over the accounts of a password vault; the caller reads SelectedAccount after
     /// the dialog responds.

@@ -10,6 +10,7 @@ using Daldevel.RemoteDesktopManager;
 
 namespace Client.Windows.Select
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Lists the supported descriptors of one connection type and preselects the current one.
     /// </summary>

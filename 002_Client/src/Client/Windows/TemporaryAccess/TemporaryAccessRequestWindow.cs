@@ -105,7 +105,7 @@ namespace Client.Windows.TemporaryAccess
                         var authorizer = RoleManager.GetRole(authorizerID, true) != null
                             ? RoleManager.GetRole(authorizerID, true)
                             : UserManager.GetAllUsers(false)
-                                .SingleOrDefault(u => string.Equals(u.Key.ToString(), authorizerID));
+                                .SingleOrDefault(u => string.Equals(u.ID.ToString(), authorizerID));
 
                         if (authorizer != null)
                         {
@@ -194,7 +194,7 @@ namespace Client.Windows.TemporaryAccess
                         // ID here.
                         this.Request.RequestedToID =
                             (this.cbRequestRecipient.Model.GetValue(recipientIter,
-                                REQUEST_RECIPIENT_VALUE) as UserEntity)?.Key.ToString() ?? String.Empty;
+                                REQUEST_RECIPIENT_VALUE) as UserEntity)?.ID.ToString() ?? String.Empty;
                     }
 
                     break;

@@ -1,5 +1,6 @@
 using Core.Graphics;
 using Daldevel.Drawing;
+using Image = Daldevel.Drawing.Image;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

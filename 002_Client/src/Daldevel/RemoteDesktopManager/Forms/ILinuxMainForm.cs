@@ -1,7 +1,6 @@
 using Daldevel.RemoteDesktopManager.Forms;
 using Gdk;
 using Gtk;
-using Daldevel.RemoteDesktopManager.Presenters;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.UI;

@@ -1,20 +1,11 @@
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.BusinessObjectMapper;
 using Daldevel.RemoteDesktopManager.Forms;
-using Daldevel.RemoteDesktopManager.Helpers;
 using Daldevel.RemoteDesktopManager.Kernel;
-using Daldevel.RemoteDesktopManager.Managers.Resolver;
 using Daldevel.RemoteDesktopManager.Services;
-using Client.Managers.Toolbars.DataSource;
 using Client.Views;
 using Client.Views.Controls;
-using Daldevel.RemoteDesktopManager.CredentialService;
 using Client.Windows;
 using Client.Windows.MyAccountSettings;
-using Daldevel.RemoteDesktopManager.CustomViewer;
-using Daldevel.RemoteDesktopManager.Controls.Registration;
-using Daldevel.RemoteDesktopManager.Kernel.GtkSharp.TeamPass;
-using Daldevel.RemoteDesktopManager.Kernel.Utils;
 using Daldevel.Utils;
 using System;
 using System.Collections.Concurrent;
@@ -23,6 +14,7 @@ using Daldevel.RemoteDesktopManager.Business.DataSources;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Each property builds its ActionState on first access and then returns that same instance.
     /// The Visible and Enabled delegates are evaluated on every call, so they always read the

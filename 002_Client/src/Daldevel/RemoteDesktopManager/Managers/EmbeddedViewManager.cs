@@ -1,22 +1,17 @@
-using Core.Environments;
-using Core.Resx;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 using Daldevel.RemoteDesktopManager.Forms;
-using Daldevel.RemoteDesktopManager.Logging;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using Services;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Daldevel.Ribbon.Resources;
 using Client.Interfaces;
 using Client.Views.Controls;
 using Client.Views.Embedded;
 using Client.Windows.ConnectionSettings;
-using Daldevel.Ribbon;
 using Gtk;
 using IConnectionSource = Daldevel.RemoteDesktopManager.IConnectionSource;
 using Core.Graphics;
@@ -238,7 +233,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             var text = Properties.UIResources.gbThumbnailsOverview;
 
             // Inserted at index 1 to sit right after the first tab instead of at the end.
-            TabContainer.InsertPage(ThumbnailOverview, new TabHeader(text, Ribbon.ImageResources.RibbonThumbnailsSmall, false), 1);
+            TabContainer.InsertPage(ThumbnailOverview, new TabHeader(text, ImageResources.RibbonThumbnailsSmall, false), 1);
 
             TabContainer?.ShowAll();
         }
@@ -256,7 +251,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             Dashboard = new EmbeddedDashboardView();
             var text = Properties.UIResources.gbDashboard;
 
-            TabContainer?.AppendPage(Dashboard, new TabHeader(text, Ribbon.ImageResources.RibbonDashboardSmall, false));
+            TabContainer?.AppendPage(Dashboard, new TabHeader(text, ImageResources.RibbonDashboardSmall, false));
 
             TabContainer?.ShowAll();
         }
@@ -269,7 +264,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 LogFileView = new EmbeddedLogFileView();
                 var text = Properties.UIResources.butApplicationLogs;
 
-                var tabHeader = new TabHeader(text, Ribbon.ImageResources.RibbonViewApplicationLogSmall, true)
+                var tabHeader = new TabHeader(text, ImageResources.RibbonViewApplicationLogSmall, true)
                 {
                     OnClose = CloseEmbeddedLogsView
                 };

@@ -3,8 +3,6 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 using Daldevel.RemoteDesktopManager.Properties;
 using System.Windows.Forms;
-using Daldevel.RemoteDesktopManager.Logging;
-using Core.Environments;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {

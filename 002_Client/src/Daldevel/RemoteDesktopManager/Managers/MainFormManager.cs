@@ -1,12 +1,9 @@
 using System.Windows.Forms;
-using Daldevel.RemoteDesktopManager.ApplicationSetting;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Common;
 using Daldevel.RemoteDesktopManager.Controls;
 using Daldevel.RemoteDesktopManager.Forms;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
-using Daldevel.Win.Forms.Native;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {

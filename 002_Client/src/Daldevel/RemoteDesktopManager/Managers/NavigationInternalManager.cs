@@ -1,10 +1,7 @@
 using System;
-using Daldevel.RemoteDesktopManager.ApplicationSetting;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Entities;
-using Daldevel.RemoteDesktopManager.DataSource;
 using Daldevel.RemoteDesktopManager.Forms;
-using Daldevel.RemoteDesktopManager.PasswordManagers.PasswordManager;
 using Daldevel.RemoteDesktopManager.Tools.LogCatcher;
 using Daldevel.Utils;
 

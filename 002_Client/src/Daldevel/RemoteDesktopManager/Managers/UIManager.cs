@@ -1,3 +1,6 @@
+// The client's UIManager, not Gtk's deprecated Gtk.UIManager, in every file that imports both
+// Gtk and Daldevel.RemoteDesktopManager.Managers.
+global using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 using Client.Views.Controls;
 using Client.Views.Login;
 using Client.Windows;
@@ -6,7 +9,6 @@ using Client.Windows.PasswordGenerator;
 using Client.Windows.RDMO;
 using Client.Windows.Reports;
 using Client.Windows.Select;
-using Client.Windows.Two_Factor_Authentication;
 using Client.Windows.TwoFactorAuthentication;
 using Core;
 using Core.Graphics;
@@ -20,7 +22,6 @@ using Daldevel.RemoteDesktopManager.Forms;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
-using Daldevel.RemoteDesktopManager.Services.Reports;
 using Daldevel.Utils;
 using RemoteDesktopManager.Client.Managers;
 using Gtk;
@@ -39,6 +40,7 @@ using Thread = System.Threading.Thread;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     public static class UIManager
     {
         /// <summary>
@@ -1314,6 +1316,19 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static bool ShowBitwardenMyAccountSettings()
         {
             var window = new BitWardenMyAccountSettingsWindow();
+            try
+            {
+                return window.Run() == (int)ResponseType.Ok;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public static bool ShowKasperskyMyAccountSettings()
+        {
+            var window = new KasperskyMyAccountSettingsWindow();
             try
             {
                 return window.Run() == (int)ResponseType.Ok;

@@ -3,50 +3,47 @@ using Client;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
-using Daldevel.RemoteDesktopManager.Business.Entities.Builders;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.Server.ApiWrapper;
 using Daldevel.Utils;
-using Daldevel.Wayk;
-using Daldevel.Wayk.Common;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {
     /// <summary>
-    /// Passes every entry action through to Managers.ActionManager or the other managers; this
+    /// Passes every entry action through to ActionManager or the other managers; this
     /// class holds no state of its own.
     /// </summary>
     public class ActionService : IActionService, IService
     {
         public Connection BrowseCredentials(Connection[] connections = null)
         {
-            return Managers.ActionManager.BrowseCredentials(connections);
+            return ActionManager.BrowseCredentials(connections);
         }
 
         public bool CanCopyDomain(Connection currentConnection)
         {
-            return Managers.ActionManager.CanCopyDomain(currentConnection);
+            return ActionManager.CanCopyDomain(currentConnection);
         }
 
         public bool CanCopyHostName(Connection currentConnection)
         {
-            return Managers.ActionManager.CanCopyHostName(currentConnection);
+            return ActionManager.CanCopyHostName(currentConnection);
         }
 
         public bool CanCopyPassword(Connection currentConnection)
         {
-            return Managers.ActionManager.CanCopyPassword(currentConnection);
+            return ActionManager.CanCopyPassword(currentConnection);
         }
 
         public bool CanCopySerial(Connection currentConnection)
         {
-            return Managers.ActionManager.CanCopySerial(currentConnection);
+            return ActionManager.CanCopySerial(currentConnection);
         }
 
         public bool CanCopyUserName(Connection currentConnection)
         {
-            return Managers.ActionManager.CanCopyUserName(currentConnection);
+            return ActionManager.CanCopyUserName(currentConnection);
         }
 
         /// <summary>
@@ -60,22 +57,22 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public bool CanViewPassword(Connection currentConnection)
         {
-            return Managers.ActionManager.CanViewPassword(currentConnection);
+            return ActionManager.CanViewPassword(currentConnection);
         }
 
         public bool ChangeMasterKey()
         {
-            return Managers.ActionManager.ChangeMasterKey();
+            return ActionManager.ChangeMasterKey();
         }
 
         public void CheckInAutomaticallyOnClose(Connection connection)
         {
-            Managers.ActionManager.CheckInAutomaticallyOnClose(connection);
+            ActionManager.CheckInAutomaticallyOnClose(connection);
         }
 
         public void CheckOut(Connection connection)
         {
-            Managers.ActionManager.CheckOut(connection);
+            ActionManager.CheckOut(connection);
         }
 
         /// <summary>
@@ -83,12 +80,12 @@ namespace Daldevel.RemoteDesktopManager.Services
         /// </summary>
         public void ClearOfflineCache(BaseConnectionDataSource baseConnectionDataSource)
         {
-            Managers.ActionManager.ClearOfflineCache(baseConnectionDataSource, null);
+            ActionManager.ClearOfflineCache(baseConnectionDataSource, null);
         }
 
         public void CreateRDMOAccount()
         {
-            Managers.ActionManager.CreateRDMOAccount();
+            ActionManager.CreateRDMOAccount();
         }
 
         /// <summary>
@@ -96,7 +93,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         /// </summary>
         public void DiagnoseOfflineCache(BaseConnectionDataSource baseConnectionDataSource)
         {
-            Managers.OfflineManager.DiagnoseOfflineCache(baseConnectionDataSource);
+            OfflineManager.DiagnoseOfflineCache(baseConnectionDataSource);
         }
 
         /// <summary>
@@ -105,7 +102,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         /// </summary>
         public System.Windows.Forms.DialogResult ShowConnectionEditor(Connection connection, bool isNew = false, bool showSidebar = true, ConnectionEditMode connectionEditmode = ConnectionEditMode.Basic)
         {
-            return Managers.ActionManager.ShowConnectionEditor(new ConnectionEditorParameters
+            return ActionManager.ShowConnectionEditor(new ConnectionEditorParameters
             {
                 Connection = connection,
                 IsNew = isNew,
@@ -116,7 +113,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public bool EditConnection(Connection connection, object editParameter = null, ConnectionDataSourceDestination destination = ConnectionDataSourceDestination.Default)
         {
-            return Managers.ActionManager.EditConnection(connection, editParameter, destination);
+            return ActionManager.EditConnection(connection, editParameter, destination);
         }
 
         /// <summary>
@@ -124,12 +121,12 @@ namespace Daldevel.RemoteDesktopManager.Services
         /// </summary>
         public void EditMyPersonalCredentials()
         {
-            Managers.TemplateManager.EditMyPersonalCredentials();
+            TemplateManager.EditMyPersonalCredentials();
         }
 
         public void EditMyPersonalPrivateKey()
         {
-            Managers.ActionManager.EditMyPersonalPrivateKey();
+            ActionManager.EditMyPersonalPrivateKey();
         }
 
         /// <summary>
@@ -141,12 +138,12 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public void ManageLicenses(bool licensesOnly = false, string licenseID = null)
         {
-            Managers.ActionManager.ManageLicenses(licensesOnly, licenseID);
+            ActionManager.ManageLicenses(licensesOnly, licenseID);
         }
 
         public ConnectionResult OpenConnection(Connection currentConnection, OpenConnectionMode openConnectionMode)
         {
-            return Managers.ActionManager.OpenConnection(currentConnection, openConnectionMode);
+            return ActionManager.OpenConnection(currentConnection, openConnectionMode);
         }
 
         /// <summary>
@@ -155,22 +152,22 @@ namespace Daldevel.RemoteDesktopManager.Services
         /// </summary>
         public ConnectionResult OpenConnections(Connection[] currentConnections, OpenConnectionMode openConnectionMode, IConnectionSource source)
         {
-            return Managers.ActionManager.OpenConnections(currentConnections, openConnectionMode, source, false);
+            return ActionManager.OpenConnections(currentConnections, openConnectionMode, source, false);
         }
 
         public void RefreshAzureToken()
         {
-            Managers.ActionManager.RefreshAzureToken();
+            ActionManager.RefreshAzureToken();
         }
 
         public void RefreshConnections(bool resetCache = false, bool resetUserInfo = false, bool goonline = true, bool changingRepository = false, ConnectionEngine engine = null, RefreshConnectionsMode mode = RefreshConnectionsMode.Normal)
         {
-            Managers.ActionManager.RefreshConnections(resetCache, resetUserInfo, goonline, changingRepository, engine, mode);
+            ActionManager.RefreshConnections(resetCache, resetUserInfo, goonline, changingRepository, engine, mode);
         }
 
         public void RefreshDashboard()
         {
-            Managers.ActionManager.RefreshDashboard();
+            ActionManager.RefreshDashboard();
         }
 
         /// <summary>
@@ -179,27 +176,27 @@ namespace Daldevel.RemoteDesktopManager.Services
         /// </summary>
         public void RenameGroup(ITreeList treeList, string oldValue, string newValue, Guid ignoreID)
         {
-            Managers.ActionManager.RenameGroup(oldValue, newValue, ignoreID);
+            ActionManager.RenameGroup(oldValue, newValue, ignoreID);
         }
 
         public string ResolvePassword(string value)
         {
-            return Managers.ActionManager.ResolvePassword(value);
+            return ActionManager.ResolvePassword(value);
         }
 
         public void ResolvePasswords(Connection connectionToResolve)
         {
-            Managers.ActionManager.ResolvePasswords(connectionToResolve);
+            ActionManager.ResolvePasswords(connectionToResolve);
         }
 
         public string ResolveSensitiveOrPassword(string value)
         {
-            return Managers.ActionManager.ResolveSensitiveOrPassword(value);
+            return ActionManager.ResolveSensitiveOrPassword(value);
         }
 
         public void ResolveSensitivesAndPasswords(Connection connectionToResolve)
         {
-            Managers.ActionManager.ResolveSensitivesAndPasswords(connectionToResolve);
+            ActionManager.ResolveSensitivesAndPasswords(connectionToResolve);
         }
 
         /// <summary>
@@ -207,22 +204,119 @@ namespace Daldevel.RemoteDesktopManager.Services
         /// </summary>
         public void ResolveSensitivesAndPasswords(Connection[] connections)
         {
-            Managers.ActionManager.ResolveSensitivesAndPasswords(connections);
+            ActionManager.ResolveSensitivesAndPasswords(connections);
         }
 
         public string ResolveSensitiveOrPassword(Connection connectionToResolve, string value)
         {
-            return Managers.ActionManager.ResolveSensitiveOrPassword(connectionToResolve, value);
+            return ActionManager.ResolveSensitiveOrPassword(connectionToResolve, value);
         }
 
         public void ShowLogFile(string text, string fileName, bool scrollToEnd, bool canClear)
         {
-            Managers.ActionManager.ShowLogFile(text, fileName, scrollToEnd, canClear);
+            ActionManager.ShowLogFile(text, fileName, scrollToEnd, canClear);
         }
 
         public void ViewPassword(Connection currentConnection)
         {
-            Managers.ActionManager.ViewPassword(currentConnection);
+            ActionManager.ViewPassword(currentConnection);
+        }
+
+        public string ServiceName => nameof(ActionService);
+
+        public bool AddConnection(Connection connection, bool refresh, bool prompt)
+        {
+            return ActionManager.AddConnection(connection, refresh, prompt);
+        }
+
+        public bool AddSubConnection(Connection parent, Connection connection, bool refresh)
+        {
+            return ActionManager.AddSubConnection(parent, connection, refresh);
+        }
+
+        public void BrowseHelpTypingMacro()
+        {
+            ActionManager.BrowseHelpTypingMacro();
+        }
+
+        public void CheckIn(Connection connection, bool isAutomaticCheckIn)
+        {
+            ActionManager.CheckIn(connection, isAutomaticCheckIn);
+        }
+
+        public void DeleteOnlineDriveFile(BaseConnectionDataSource baseConnectionDataSource)
+        {
+            ActionManager.DeleteOnlineDriveFile(baseConnectionDataSource);
+        }
+
+        public void DoDataEntryOpen(Connection currentConnection, bool useSpecifiedOpenMode = false, OpenConnectionMode openMode = OpenConnectionMode.None)
+        {
+            ActionManager.DoDataEntryOpen(currentConnection, useSpecifiedOpenMode, openMode);
+        }
+
+        public void ExecuteMacroScript(Connection currentConnection, Connection sessionTool, ExecuteMacroScriptMode mode)
+        {
+            ActionManager.ExecuteMacroScript(currentConnection, sessionTool, mode);
+        }
+
+        public void ExecuteTypingMacro(Connection currentConnection, ExecuteMacroScriptMode mode, Connection connection = null)
+        {
+            ActionManager.ExecuteTypingMacro(currentConnection, mode, connection);
+        }
+
+        public void ForgotRDMOPassword()
+        {
+            ActionManager.ForgotRDMOPassword();
+        }
+
+        public Connection ParentConnections(Connection parent, Connection[] connections, bool useParentCredentials, bool useInheritedVPN)
+        {
+            return ActionManager.ParentConnections(parent, connections, useParentCredentials, useInheritedVPN);
+        }
+
+        public void Reconnect(Connection connection)
+        {
+            ActionManager.Reconnect(connection);
+        }
+
+        public bool RegisterVersion()
+        {
+            return ActionManager.RegisterVersion();
+        }
+
+        public bool SelectConnection(string connectionId)
+        {
+            return ActionManager.SelectConnection(connectionId);
+        }
+
+        public void SelectDataSource(Guid dataSourceId)
+        {
+            ActionManager.SelectDataSource(dataSourceId);
+        }
+
+        public Business.Entities.RepositoryEntity SelectRepository(Business.Entities.RepositoryEntity current)
+        {
+            return ActionManager.SelectRepository(current);
+        }
+
+        public void ShowTrpPlayer(string fileName = null)
+        {
+            ActionManager.ShowTrpPlayer(fileName);
+        }
+
+        public void SwitchConnectionRepository(Connection currentConnection)
+        {
+            ActionManager.SwitchConnectionRepository(currentConnection);
+        }
+
+        public Connection[] UnParentSubConnections(Connection[] connections)
+        {
+            return ActionManager.UnParentSubConnections(connections);
+        }
+
+        public bool ViewBackupSubscription()
+        {
+            return ActionManager.ViewBackupSubscription();
         }
     }
 }

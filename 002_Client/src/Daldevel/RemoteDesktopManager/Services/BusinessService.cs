@@ -7,7 +7,6 @@ using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
-using Daldevel.RemoteDesktopManager.Services.Intune;
 using DaldevelBusiness = Daldevel.RemoteDesktopManager.Business;
 using Image = Daldevel.Drawing.Image;
 using System;

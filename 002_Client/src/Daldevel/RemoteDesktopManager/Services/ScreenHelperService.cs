@@ -137,7 +137,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
             // Moves the main window, not the window passed in, to the top-left corner of the
             // target monitor.
-            Managers.UIManager.FrmMain.GetMainWindow().Move((int)ds.Bounds.X, (int)ds.Bounds.Y);
+            UIManager.FrmMain.GetMainWindow().Move((int)ds.Bounds.X, (int)ds.Bounds.Y);
         }
 
         /// <summary>

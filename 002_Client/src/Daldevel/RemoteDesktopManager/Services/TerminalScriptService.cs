@@ -20,7 +20,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         /// </summary>
         public SshTerminal GetOpenedEmbeddedTerminal(Connection connection)
         {
-            return Managers.TerminalScriptManager.GetOpenedEmbeddedTerminal(connection);
+            return TerminalScriptManager.GetOpenedEmbeddedTerminal(connection);
         }
     }
 }

@@ -6,21 +6,16 @@ using Daldevel.Hub.Interoperability.Extensions;
 using Daldevel.Hub.Lucid.Clients;
 using Daldevel.Images;
 using Daldevel.Images.Extensions;
-using Daldevel.LicenseProvider;
 using Daldevel.Protocols;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Aws;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
-using Daldevel.RemoteDesktopManager.Business.DaldevelPassword;
 using Daldevel.RemoteDesktopManager.Business.Entities;
-using Daldevel.RemoteDesktopManager.Business.Extensions;
 using Daldevel.RemoteDesktopManager.Business.Helpers.ScreenConnect;
 using Daldevel.RemoteDesktopManager.Business.Importers;
 using Daldevel.RemoteDesktopManager.Business.Models.DPS;
 using Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer;
-using Daldevel.RemoteDesktopManager.Business.PasswordManagers.Thycotic;
 using Daldevel.RemoteDesktopManager.Business.SecretServer;
-using Daldevel.RemoteDesktopManager.Common;
 using Daldevel.RemoteDesktopManager.Forms;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
@@ -42,10 +37,7 @@ using PasswordManagerAccess.LastPass;
 using PasswordManagerAccess.OnePassword;
 using PasswordManagerAccess.TrueKey;
 using PasswordManagerAccess.ZohoVault;
-using Persistence.ApiWrapper;
-using RDPIPCProxies;
 using RemoteDesktopManager.AddOn;
-using Sessions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
@@ -59,7 +51,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using DialogResult = System.Windows.Forms.DialogResult;
 using Image = Daldevel.Drawing.Image;
-using IUIService = Daldevel.RemoteDesktopManager.Managers.IUIService;
+using IUIService = Daldevel.RemoteDesktopManager.Services.IUIService;
 using Key = Gdk.Key;
 using MessageBoxButtons = System.Windows.Forms.MessageBoxButtons;
 using MessageBoxIcon = System.Windows.Forms.MessageBoxIcon;
@@ -69,6 +61,8 @@ using Action = System.Action;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
+
 #pragma warning disable 618
     /// <summary>
     /// Adapter that implements IUIService on the GTK client. Most members forward to UIManager,
@@ -249,7 +243,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public void Invoke(System.Action action)
         {
-            Managers.ThreadManager.Invoke(action);
+            ThreadManager.Invoke(action);
         }
 
         public void LockUI()
@@ -515,7 +509,7 @@ namespace Daldevel.RemoteDesktopManager.Services
             // The dialog is used as a button chooser. Its Yes button is labelled Reset and its No
             // button is labelled Delete, so the mapping below follows those labels, not the
             // response names.
-            using (var window = new Client.Windows.YesNoCancelMessageDialog(ImageResources.RibbonRDMOBackupExecuteLarge, UIResources.lblBackupHistoryEncryption, LocalizationManager.GetEnumText(BackupCleanUpOptions.Reset), LocalizationManager.GetEnumText(BackupCleanUpOptions.Delete), UIResources.butCancel))
+            using (var window = new Client.Windows.YesNoCancelMessageDialog(ImageResources.RibbonRDMOBackupExecuteLarge, UIResources.lblBackupHistoryEncryption, LocalizationManager.GetEnumText(BackupCleanUpOptions.Reset), LocalizationManager.GetEnumText(BackupCleanUpOptions.Delete), UIResources.butCancel, null))
             {
                 var result = (Gtk.ResponseType)window.Run();
                 // Destroy is called explicitly before the using block disposes the window, so the
@@ -596,7 +590,7 @@ namespace Daldevel.RemoteDesktopManager.Services
             };
         }
 
-        public (string Comment, string TicketNumber) ShowConnectionLogCloseConnectionCommentView(string connectionName, DateTime startDate, string logTicketNumber, bool commentIsRequired, bool ticketNumberIsRequired)
+        public (string logComment, string logTicket) ShowConnectionLogCloseConnectionCommentView(string connectionName, DateTime startDate, string logTicketNumber, bool commentIsRequired, bool ticketNumberIsRequired)
         {
             return UIManager.ShowConnectionLogCloseConnectionCommentView(connectionName, startDate, logTicketNumber, commentIsRequired, ticketNumberIsRequired);
         }
@@ -1719,7 +1713,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         {
             // When usePersonal is true, the API key comes from the user's settings and the apikey
             // argument is ignored.
-            var credWindow = new Client.Windows.Select.SelectTeamPassEntryWindow(host, usePersonal ? DataSourceService.UserSettings.TeamPassApiKey : apikey, username);
+            var credWindow = new Client.Windows.Select.SelectTeamPassEntryWindow(host, usePersonal ? Kernel.DataSourceService.UserSettings.TeamPassApiKey : apikey, username);
             if (credWindow.Run() != (int)Gtk.ResponseType.Ok)
             {
                 credWindow.Destroy();
@@ -1865,24 +1859,24 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public DialogResult ShowYesNoCancelMessage(Core.Graphics.IImage largeImage, string message, string yesText, string noText)
         {
-            return UIManager.ShowYesNoCancelMessage(largeImage.ToPixbuf(), message, yesText, noText, UIResources.butCancel);
+            return UIManager.ShowYesNoCancelMessage((Image)largeImage.ToPixbuf(), message, yesText, noText, UIResources.butCancel);
         }
 
         public DialogResult ShowYesNoCancelMessage(Core.Graphics.IImage largeImage, string message, string yesText, string noText, string cancelText)
         {
-            return UIManager.ShowYesNoCancelMessage(largeImage.ToPixbuf(), message, yesText, noText, cancelText);
+            return UIManager.ShowYesNoCancelMessage((Image)largeImage.ToPixbuf(), message, yesText, noText, cancelText);
         }
 
         public DialogResult ShowYesNoCancelMessage(Core.Graphics.IImage largeImage, string message, string yesText, string noText, string cancelText, string informativeText)
         {
-            return UIManager.ShowYesNoCancelMessage(largeImage.ToPixbuf(), message, yesText, noText, cancelText, informativeText);
+            return UIManager.ShowYesNoCancelMessage((Image)largeImage.ToPixbuf(), message, yesText, noText, cancelText, informativeText);
         }
 
         public DialogResult ShowYesNoCancelMessage(Core.Graphics.IImage largeImage, string message, string yesText, string noText, string cancelText, string informativeText, Core.IWindow window)
         {
             // The parent window argument is not forwarded, so the dialog is shown with UIManager's
             // default parenting.
-            return UIManager.ShowYesNoCancelMessage(largeImage.ToPixbuf(), message, yesText, noText, cancelText, informativeText);
+            return UIManager.ShowYesNoCancelMessage((Image)largeImage.ToPixbuf(), message, yesText, noText, cancelText, informativeText);
         }
 
         public DialogResult ShowYesNoQuestionMessage(string message)
@@ -1926,7 +1920,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public void Sleep(int sleepTime)
         {
-            Managers.UIManager.Sleep(sleepTime);
+            UIManager.Sleep(sleepTime);
         }
 
         public void TryClose(Guid connectionID)
@@ -2077,6 +2071,1144 @@ namespace Daldevel.RemoteDesktopManager.Services
 
             public string ValidationCode { get; set; }
         }
+
+        #region Main window, messages and prompts
+
+        public string ServiceName => nameof(UIService);
+
+        public Business.Connection[] CurrentConnections => UIManager.FrmMain?.CurrentConnections ?? new Business.Connection[0];
+
+        public bool HasMainForm => UIManager.FrmMain != null;
+
+        public bool IsMinimized => UIManager.FrmMain != null && UIManager.FrmMain.IsMinimised;
+
+        /// <summary>
+        /// A modal session handle belongs to the macOS client; GTK runs its dialogs without one.
+        /// </summary>
+        public IntPtr ModalSession => IntPtr.Zero;
+
+        /// <summary>
+        /// Bringing another application to the front by name is a macOS feature.
+        /// </summary>
+        public void ActivateApp(string application)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void ApplyFilter()
+        {
+            UIManager.FrmMain.ApplyFilter();
+        }
+
+        public void BeginUpdate()
+        {
+            UIManager.BeginUpdate();
+        }
+
+        public void EndUpdate(bool checkOnline = false)
+        {
+            UIManager.EndUpdate(checkOnline);
+        }
+
+        public void ExitApplication()
+        {
+            ApplicationManager.Exit();
+        }
+
+        /// <summary>
+        /// AppleScript batch actions exist only in the macOS client.
+        /// </summary>
+        public string GetBatchActionCustomAppleScript()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void LoadAllConnectionView(bool saveStates)
+        {
+            UIManager.FrmMain.LoadAllConnectionView(saveStates);
+        }
+
+        public void RefreshAllConnectionView(bool saveState, bool checkOnline)
+        {
+            UIManager.FrmMain.RefreshAllConnectionView(saveState, checkOnline);
+        }
+
+        public void RefreshSelectedDataSource()
+        {
+            UIManager.FrmMain.RefreshSelectedDataSource();
+        }
+
+        public void RefreshView(bool checkOnline)
+        {
+            UIManager.RefreshView(checkOnline);
+        }
+
+        public void ShowAccessDenied(CanSaveResult result)
+        {
+            UIManager.ShowAccessDenied(result);
+        }
+
+        /// <summary>
+        /// The asterisk icon of the other clients is the information icon here.
+        /// </summary>
+        public void ShowAsteriskMessage(string message, Core.IWindow inWindow = null)
+        {
+            UIManager.ShowMessage(message);
+        }
+
+        public bool ShowConfirmationMessage(string message, Core.IWindow inWindow, bool defaultYesButton = false)
+        {
+            return UIManager.ShowConfirmationMessage(message, defaultYesButton, MessageBoxIcon.Question);
+        }
+
+        public bool ShowConfirmationMessage(string message, string informativeText, Core.IWindow inWindow, bool defaultYesButton = false)
+        {
+            var messageToShow = string.IsNullOrEmpty(informativeText) ? message : message + "\n\n" + informativeText;
+            return UIManager.ShowConfirmationMessage(messageToShow, defaultYesButton, MessageBoxIcon.Question);
+        }
+
+        /// <summary>
+        /// Yes, Yes to all and No are buttons 0, 1 and 2; Yes to all answers Retry, closing the
+        /// dialog answers Cancel.
+        /// </summary>
+        public DialogResult ShowConfirmationMessageWithButtonYesAll(string message)
+        {
+            switch (UIManager.ShowActionsMessage(null, message, UIResources.butYes, UIResources.butYesToAll, UIResources.butNo))
+            {
+                case 0:
+                    return DialogResult.Yes;
+                case 1:
+                    return DialogResult.Retry;
+                case 2:
+                    return DialogResult.No;
+            }
+            return DialogResult.Cancel;
+        }
+
+        public void ShowMessage(string message, Core.IWindow window)
+        {
+            UIManager.ShowMessage(message);
+        }
+
+        public void ShowMessage(string message, string informativeText)
+        {
+            UIManager.ShowMessage(string.IsNullOrEmpty(informativeText) ? message : message + "\n\n" + informativeText);
+        }
+
+        /// <summary>
+        /// The action runs after the dialog is closed with its button; Ok or closing runs nothing.
+        /// </summary>
+        public void ShowMessageWithAction(string message, string informationText, string actionButtonText, EventHandler action)
+        {
+            var messageToShow = string.IsNullOrEmpty(informationText) ? message : message + "\n\n" + informationText;
+            if (UIManager.ShowActionsMessage(null, messageToShow, actionButtonText, UIResources.butOk) == 0)
+            {
+                action?.Invoke(this, EventArgs.Empty);
+            }
+        }
+
+        public bool ShowOKCancelConfirmationMessage(string message)
+        {
+            return UIManager.ShowActionsMessage(null, message, UIResources.butOk, UIResources.butCancel) == 0;
+        }
+
+        /// <summary>
+        /// The default button answers Yes and the alternate one No; closing the dialog answers Cancel.
+        /// </summary>
+        public DialogResult ShowQuestionMessage(string message, string defaultButtonText, string alternateButtonText)
+        {
+            switch (UIManager.ShowActionsMessage(null, message, defaultButtonText, alternateButtonText))
+            {
+                case 0:
+                    return DialogResult.Yes;
+                case 1:
+                    return DialogResult.No;
+            }
+            return DialogResult.Cancel;
+        }
+
+        public void ShowRDMOExpiredSubscriptionMessage(string message)
+        {
+            UIManager.ShowErrorMessage(message);
+        }
+
+        public void ShowRDMOMessage(string message)
+        {
+            UIManager.ShowMessage(message);
+        }
+
+        public bool ShowRetryMessage(string message)
+        {
+            return ShowRetryMessage(message, true);
+        }
+
+        /// <summary>
+        /// True when Retry is chosen. The default button is the first one, so defaultRetryButton
+        /// puts Retry first.
+        /// </summary>
+        public bool ShowRetryMessage(string message, bool defaultRetryButton)
+        {
+            if (defaultRetryButton)
+            {
+                return UIManager.ShowActionsMessage(null, message, UIResources.butRetry, UIResources.butCancel) == 0;
+            }
+            return UIManager.ShowActionsMessage(null, message, UIResources.butCancel, UIResources.butRetry) == 1;
+        }
+
+        public DialogResult ShowSchemaError(Exception ex)
+        {
+            UIManager.ShowErrorMessage(ex.Message);
+            return DialogResult.OK;
+        }
+
+        /// <summary>
+        /// The message closes by itself after the given seconds. True when the user closed it
+        /// first.
+        /// </summary>
+        public bool ShowTimedMessage(string message, int seconds)
+        {
+            var closedByUser = true;
+            using (var dialog = new Gtk.MessageDialog(UIManager.GetCurrentModalWindow(), Gtk.DialogFlags.Modal, Gtk.MessageType.Info, Gtk.ButtonsType.Ok, false, "{0}", message))
+            {
+                GLib.Timeout.Add((uint)Math.Max(seconds, 0) * 1000, () =>
+                {
+                    closedByUser = false;
+                    dialog.Respond(Gtk.ResponseType.None);
+                    return false;
+                });
+                dialog.Run();
+                dialog.Destroy();
+            }
+            return closedByUser;
+        }
+
+        public void ShowWarningMessage(string message, string additionalInformation)
+        {
+            UIManager.ShowWarningMessage(string.IsNullOrEmpty(additionalInformation) ? message : message + "\n\n" + additionalInformation);
+        }
+
+        public void ShowWarningMessage(string message, Core.IWindow window)
+        {
+            UIManager.ShowWarningMessage(message);
+        }
+
+        public DialogResult ShowYesNoCancelErrorMessage(string message)
+        {
+            return UIManager.ShowYesNoCancelMessage(null, message, UIResources.butYes, UIResources.butNo, UIResources.butCancel);
+        }
+
+        public DialogResult ShowYesNoCancelWarningMessage(string message)
+        {
+            return UIManager.ShowYesNoCancelMessage(ImageResources.StatusWarningLarge, message, UIResources.butYes, UIResources.butNo, UIResources.butCancel);
+        }
+
+        public string ShowLoginUsername(string title = null, Core.Graphics.IImage icon = null)
+        {
+            return ShowTextField(title, icon, null, null, false);
+        }
+
+        public IUserLoginResult ShowLoginUsernamePassword(string username = null, string password = null, string title = null, Core.Graphics.IImage icon = null, bool hideClearButton = true)
+        {
+            using (var window = new Client.Views.Login.LoginUsernamePasswordView(title, icon))
+            {
+                var canceled = window.Run() != (int)Gtk.ResponseType.Ok;
+                var result = new UserLoginResult { Cancel = canceled, UserName = canceled ? null : window.Username, Password = canceled ? null : window.Password };
+                window.Destroy();
+                return result;
+            }
+        }
+
+        public string ShowPasswordGenerator(bool withSelectButton)
+        {
+            return UIManager.ShowPasswordGenerator(withSelectButton);
+        }
+
+        /// <summary>
+        /// security is the password complexity the generated password must meet, when there is one.
+        /// </summary>
+        public string ShowPasswordGenerator(bool withSelectButton, object security)
+        {
+            return UIManager.ShowPasswordGenerator(withSelectButton, security as PasswordComplexity);
+        }
+
+        /// <summary>
+        /// Same prompt as the file browser's private key password.
+        /// </summary>
+        public System.Threading.Tasks.Task<string> ShowPrivateKeyPassword()
+        {
+            return System.Threading.Tasks.Task.FromResult(ShowPasswordPrompt(UIResources.gbPassword));
+        }
+
+        public System.Threading.Tasks.Task<string> ShowProxyPassword()
+        {
+            return System.Threading.Tasks.Task.FromResult(ShowPasswordPrompt(UIResources.lblProxyPassword));
+        }
+
+        public string ShowRecordingFileNamePrompt(string customFileName)
+        {
+            return ShowTextField(null, null, null, customFileName, false);
+        }
+
+        public IS3LoginResult ShowS3Login(string email, string password)
+        {
+            var login = ShowLoginUsernamePassword(email, password);
+            return new S3LoginResult { Canceled = login.Cancel, Email = login.UserName, Password = login.Password };
+        }
+
+        public ISSHLoginResult ShowSshLogin(string userName)
+        {
+            var login = ShowUserLogin(userName, null, null);
+            return new SSHLoginResult { Cancel = login.Cancel, UserName = login.UserName, Password = login.Password };
+        }
+
+        public IStickyPasswordLoginResult ShowStickyPasswordLogin()
+        {
+            var password = ShowPasswordPrompt(UIResources.gbPassword);
+            return new StickyPasswordLoginResult { Canceled = password == null, Password = password };
+        }
+
+        public string ShowTextFieldDialog(string title, string defaultValue = null, string label = null, Core.IWindow window = null)
+        {
+            return ShowTextField(title, null, label, defaultValue, false);
+        }
+
+        /// <summary>
+        /// Asks again until the predicate accepts the text; null when canceled.
+        /// </summary>
+        public string ShowTextFieldSheetAlert(string title, string message, Func<string, bool> predicate, string initialText, bool secure = false)
+        {
+            var text = initialText;
+            do
+            {
+                text = ShowTextField(title, null, message, text, secure);
+            }
+            while (text != null && predicate != null && !predicate(text));
+            return text;
+        }
+
+        public IUserLoginResult ShowUserLogin(string password)
+        {
+            return ShowUserLogin(null, null, password);
+        }
+
+        public IUserLoginResult ShowUserLogin(string userName, string domain, string password)
+        {
+            var window = new Client.Views.Login.UserLoginView(null) { Username = userName, Domain = domain };
+            try
+            {
+                if (window.Run() != (int)Gtk.ResponseType.Ok)
+                {
+                    return new UserLoginResult { Cancel = true };
+                }
+                return new UserLoginResult { UserName = window.Username, Domain = window.Domain, Password = window.Password };
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public IUserLoginResult ShowVNCLogin(string host, bool allowSetUser, string user = null, bool isARD = false)
+        {
+            if (!allowSetUser)
+            {
+                var password = ShowPasswordPrompt(host);
+                return new UserLoginResult { Cancel = password == null, UserName = user, Password = password };
+            }
+            return ShowUserLogin(user, null, null);
+        }
+
+        public EmailInfo ShowRDMOSendErrorMessageView(EmailInfo emailInfo, Core.IWindow window = null)
+        {
+            var view = new Client.Windows.ViewLogsFileWindow(emailInfo, null, window);
+            try
+            {
+                return view.Run() == (int)Gtk.ResponseType.Ok ? view.EmailInfo : null;
+            }
+            finally
+            {
+                view.Destroy();
+            }
+        }
+
+        public IChangeVaultPasswordResult ShowChangeVaultMasterPassword()
+        {
+            var window = new Client.Windows.ChangeMasterKeyWindow();
+            try
+            {
+                if (window.Run() != (int)Gtk.ResponseType.Ok)
+                {
+                    return new ChangeVaultPasswordResult { Canceled = true };
+                }
+                // The window only closes with Ok once both entries match.
+                return new ChangeVaultPasswordResult { Password = window.MasterKey, ConfirmPassword = window.MasterKey };
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public ISQLiteLoginResult ShowSQLiteChangePassword(bool hideNoPassword = false)
+        {
+            var window = new Client.Windows.ManagePasswordWindow();
+            try
+            {
+                var canceled = window.Run() != (int)Gtk.ResponseType.Ok;
+                return new SQLiteLoginResult { Cancel = canceled, Password = canceled ? null : window.Password };
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public ISQLiteLoginResult ShowSQLiteLogin()
+        {
+            var password = ShowPasswordPrompt(UIResources.gbPassword);
+            return new SQLiteLoginResult { Cancel = password == null, Password = password };
+        }
+
+        public int ShowSelectPasswordstatePasswordEntry(CredentialsConnection credentialsConnection, bool showClear = false)
+        {
+            var window = new Client.Windows.Select.SelectPasswordstatePasswordEntryWindow(credentialsConnection);
+            try
+            {
+                return window.Run();
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public int ShowSelectPasswordstatePasswordListEntry(CredentialsConnection credentialsConnection, bool showClear = false)
+        {
+            var window = new Client.Windows.Select.SelectPasswordstatePasswordListEntryWindow(credentialsConnection);
+            try
+            {
+                return window.Run();
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public ISelectKeeperEntry ShowSelectKeeperEntry(KeeperSecurity.Vault.VaultOnline vault, KeeperRecord[] records, string userName, string password)
+        {
+            var window = new Client.Windows.Select.SelectKeeperCredentialsWindow(vault, records, userName, password);
+            try
+            {
+                return window.Run() == (int)Gtk.ResponseType.Ok ? new SelectedKeeperEntry { SelectedEntry = window.KeeperRecordCredentials } : new SelectedKeeperEntry { Canceled = true };
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public ISelectBitwardenPasswordEntryResult ShowSelectBitwardenEntry(string userName, string password, string customUrl)
+        {
+            return ShowSelectBitwardenEntry();
+        }
+
+        private string ShowPasswordPrompt(string title)
+        {
+            using (var window = new Client.Views.Login.LoginPasswordView(title, ImageResources.RibbonCredentialsLarge))
+            {
+                var response = window.Run();
+                var password = window.Password;
+                window.Destroy();
+                return response == (int)Gtk.ResponseType.Ok ? password : null;
+            }
+        }
+
+        /// <summary>
+        /// One line of text in the rename window; null when canceled.
+        /// </summary>
+        private string ShowTextField(string title, Core.Graphics.IImage icon, string label, string initialText, bool secure)
+        {
+            var window = new Client.Windows.NewNameWindow();
+            try
+            {
+                if (title != null)
+                {
+                    window.HeaderTitle = title;
+                }
+                if (icon != null)
+                {
+                    window.HeaderImage = icon.ToPixbuf();
+                }
+                if (label != null)
+                {
+                    window.Label = label;
+                }
+                if (initialText != null)
+                {
+                    window.OldName = initialText;
+                }
+                window.HideText = secure;
+                return window.Run() == (int)Gtk.ResponseType.Ok ? window.NewName : null;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        private class UserLoginResult : IUserLoginResult
+        {
+            public bool Cancel { get; set; }
+
+            public string Domain { get; set; }
+
+            public string Password { get; set; }
+
+            public string UserName { get; set; }
+        }
+
+        private class S3LoginResult : IS3LoginResult
+        {
+            public bool Canceled { get; set; }
+
+            public string Email { get; set; }
+
+            public string Password { get; set; }
+        }
+
+        private class SSHLoginResult : ISSHLoginResult
+        {
+            public bool Cancel { get; set; }
+
+            public string Password { get; set; }
+
+            public string UserName { get; set; }
+        }
+
+        private class StickyPasswordLoginResult : IStickyPasswordLoginResult
+        {
+            public bool Canceled { get; set; }
+
+            public string Password { get; set; }
+        }
+
+        private class ChangeVaultPasswordResult : IChangeVaultPasswordResult
+        {
+            public bool Canceled { get; set; }
+
+            public string ConfirmPassword { get; set; }
+
+            public string Password { get; set; }
+        }
+
+        private class SQLiteLoginResult : ISQLiteLoginResult
+        {
+            public bool Cancel { get; set; }
+
+            public string Password { get; set; }
+        }
+
+        private class SelectedKeeperEntry : ISelectKeeperEntry
+        {
+            public bool Canceled { get; set; }
+
+            public KeeperRecord SelectedEntry { get; set; }
+        }
+
+        public IConnectionLogResult ShowEditConnectionLogCloseConnectionCommentView(ConnectionLogEntity connectionLog)
+        {
+            // As for the note, a missing log counts as a cancel.
+            if (connectionLog == null)
+            {
+                return new ConnectionLogResult { Canceled = true };
+            }
+
+            var window = new Client.Windows.ConnectionLogCloseConnectionCommentWindow(connectionLog.StartDateTime, connectionLog.EndDateTime, false)
+            {
+                Name = connectionLog.ConnectionName,
+                TicketNumber = connectionLog.TicketNumber,
+                Comment = connectionLog.ClosePrompt
+            };
+            try
+            {
+                if (window.Run() != (int)Gtk.ResponseType.Ok)
+                {
+                    return new ConnectionLogResult { Canceled = true };
+                }
+                return new ConnectionLogResult { Message = window.Comment, TicketNumber = window.TicketNumber };
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public bool ShowHubCredentialsMyAccountSettings()
+        {
+            var window = new Client.Windows.MyAccountSettings.HubMyAccountSettingsWindow();
+            try
+            {
+                return window.Run() == (int)Gtk.ResponseType.Ok;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        }
+
+        public ISharePasswordResult ShowLastPassLogin(string accountName)
+        {
+            var password = ShowPasswordPrompt(accountName);
+            return new PassphraseResult { Canceled = password == null, Passphrase = password };
+        }
+
+        public IOfflinePasswordResult ShowOfflinePassword(string password, bool isForceClearVisible)
+        {
+            var entered = ShowPasswordPrompt(UIResources.gbPassword);
+            return new OfflinePasswordResult { Canceled = entered == null, Password = entered };
+        }
+
+        public IPasscodeResult ShowPasswordManagerAccessOOB2FA(string title)
+        {
+            return ShowPasswordManagementTwoFactorLogin(null);
+        }
+
+        /// <summary>
+        /// UIManager's prompt answers an empty string when canceled.
+        /// </summary>
+        public ISharePasswordResult ShowPrivateKeyPassphrase()
+        {
+            var passphrase = UIManager.ShowPrivateKeyPassphrase();
+            return new PassphraseResult { Canceled = string.IsNullOrEmpty(passphrase), Passphrase = passphrase };
+        }
+
+        public IRDMOLoginResult ShowRDMOLogin(string email, string password, RDMOLoginMode mode, bool hideAutomaticSignIn = false)
+        {
+            var login = ShowLoginUsernamePassword(email, password);
+            return new RDMOLoginResult { Canceled = login.Cancel, Email = login.UserName, Password = login.Password };
+        }
+
+        public IRSASecurIDOTPResult ShowRSASecurIDPrompt()
+        {
+            var passcode = ShowPasswordManagementTwoFactorLogin(null, false);
+            return new RSASecurIDOTPResult { Canceled = passcode.Canceled, OTP = passcode.Result };
+        }
+
+        public string ShowRoyalTSPasswordDialog()
+        {
+            return ShowPasswordPrompt(UIResources.gbPassword);
+        }
+
+        public string ShowZohoVaultTwoFactorAuthentification()
+        {
+            var passcode = ShowPasswordManagementTwoFactorLogin(null, false);
+            return passcode.Canceled ? null : passcode.Result;
+        }
+
+        private class PassphraseResult : ISharePasswordResult
+        {
+            public bool Canceled { get; set; }
+
+            public string Key { get; set; }
+
+            public string Passphrase { get; set; }
+
+            public bool TrustThisDevice { get; set; }
+        }
+
+        private class OfflinePasswordResult : IOfflinePasswordResult
+        {
+            public bool Canceled { get; set; }
+
+            public bool Cleared { get; set; }
+
+            public string Password { get; set; }
+        }
+
+        private class RDMOLoginResult : IRDMOLoginResult
+        {
+            public bool AutomaticSignIn { get; set; }
+
+            public bool Canceled { get; set; }
+
+            public string Email { get; set; }
+
+            public string Password { get; set; }
+        }
+
+        private class RSASecurIDOTPResult : IRSASecurIDOTPResult
+        {
+            public bool Canceled { get; set; }
+
+            public string OTP { get; set; }
+        }
+
+        #endregion
+
+        #region Dialogs the GTK client does not have
+
+        // No window of the client serves these prompts yet; each says so by throwing.
+
+        public bool ConfigureAzureMFA(TwoFactorInfo userTwoFactorInfo, bool canConfigureLater)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ConfigureAzureMFAPreconfigured(TwoFactorInfo info)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ConfigureEmailAuthenticator(TwoFactorInfo info, ISecurityManager manager, bool canConfigureLater)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ConfigureEmailAuthenticatorPreconfigured(TwoFactorInfo userTwoFactorInfo, string accountName, ISecurityManager manager, Guid userId)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ConfigureSms(TwoFactorInfo info, ISecurityManager manager, bool canConfigureLater, Guid userID)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ConfigureSmsPreconfigured(TwoFactorInfo userTwoFactorInfo, bool isTwilioActivated)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void ExecuteEntry(Connection currentConnection, OpenConnectionMode openConnectionMode)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void ExecuteMacroScript(Connection currentConnection, Connection sessionTool, ExecuteMacroScriptMode mode)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void ExportToUserFiles(Connection[] connections, string fileName, SecureString masterKey)
+        {
+            throw new NotSupportedException();
+        }
+
+        public Client.ITreeListNode FindTreeNodeGroup(Client.ITreeListNode treeNode, string groupName)
+        {
+            throw new NotSupportedException();
+        }
+
+        public string GetSecretServerCommentary()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void Initialize()
+        {
+            throw new NotSupportedException();
+        }
+
+        public IBaseMenuManager MainMenuEditMenuManager => throw new NotSupportedException();
+
+        public IPromptCyberArkAIMResult PromptCyberArkAIMReason()
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool PromptForCertificate(X509Certificate certificate, string host)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IPamCheckOutApprovalResult PromptPamCheckoutApproval(Daldevel.Server.Pam.Dto.PamCheckout pamCheckout, bool isCheckIn)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void RefreshNavigationToolbar()
+        {
+            throw new NotSupportedException();
+        }
+
+        public BaseConnectionDataSource SelectDataSource()
+        {
+            throw new NotSupportedException();
+        }
+
+        public EntrySummary SelectDpsEntry(IRDMSConnectionDataSource datasource, Guid repositoryId)
+        {
+            throw new NotSupportedException();
+        }
+
+        public DuoDevice SelectDuoDevice(DuoDevice[] duoDevices)
+        {
+            throw new NotSupportedException();
+        }
+
+        public string SelectGoToAssistComputer(string companyId, string acessToken)
+        {
+            throw new NotSupportedException();
+        }
+
+        public ISelectPamEntry SelectPamEntry(Daldevel.Server.ApiWrapper.Models.Pam.Dto.BrokeringTreeItem pamCredentials)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IRebexTargetTypeResult SelectRebexTargetType()
+        {
+            throw new NotSupportedException();
+        }
+
+        public ISelectRoboFormPasswordEntryResult SelectRoboFormPassword()
+        {
+            throw new NotSupportedException();
+        }
+
+        public ISelectRoboFormPasswordEntryResult SelectRoboFormTwoFactorPassword()
+        {
+            throw new NotSupportedException();
+        }
+
+        public ITerminalTargetTypeResult SelectTerminalTargetType()
+        {
+            throw new NotSupportedException();
+        }
+
+        public string SelectVariable(SelectVariableParameter parameter)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void SetToolbarItemsVisibility()
+        {
+            throw new NotSupportedException();
+        }
+
+        public DialogResult ShowAttachment(AttachmentItem attachment, bool isNew, string filename = "")
+        {
+            throw new NotSupportedException();
+        }
+
+        public IAwsCreateConnectionOptionsResult ShowAwsCreateConnectionOptions(List<KeyValuePair<AwsHostType, string>> availableHostTypes)
+        {
+            throw new NotSupportedException();
+        }
+
+        public DialogResult ShowAwsQuickConnect(AwsInstance awsInstance, Connection connection)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void ShowBatchActionResults(BatchActionResults batchActionResults)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ShowChangePassword(SecuritySubDataSource securitySubDataSource, UserEntity user = null, bool isCustomUser = false, bool canCancel = true)
+        {
+            throw new NotSupportedException();
+        }
+
+        public BaseConnectionOverride ShowConnectionOverrideView(Connection currentConnection, BaseConnectionOverride connectionOverride, ConnectionOverrideMode connectionOverrideMode, bool supportPamCredentials)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IStatusMessageResult ShowConnectionStatusMessage(Connection connection, string message)
+        {
+            throw new NotSupportedException();
+        }
+
+        public BaseConnectionOverride ShowCredentialOverrideView(Connection currentConnection, BaseConnectionOverride connectionOverride, ConnectionOverrideMode connectionOverrideMode)
+        {
+            throw new NotSupportedException();
+        }
+
+        public BaseConnectionOverride ShowDataEntryOverrideView(Connection currentConnection, BaseConnectionOverride connectionOverride, ConnectionOverrideMode connectionOverrideMode)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ShowDownloadFreeEditionMessage()
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ShowDownloadProgress(string sourceUrl, string destinationPath)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IDuoAuthenticationResult ShowDuoAuthenticationLogin(DuoDevice device, TwoFactorUsageMode usageMode, string accountName, Func<DuoCapability, string, string, CancellationToken?, RDMSLoginInfo> getDuoAuthenticationChoice = null)
+        {
+            throw new NotSupportedException();
+        }
+
+        public ConnectionPlayList ShowEditPlayList(ConnectionPlayList playList)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void ShowEmbeddedTerminalSessions(Connection connection, string host, string domain, string username, string password)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void ShowFreeUpgradePeriodOver()
+        {
+            throw new NotSupportedException();
+        }
+
+        public string ShowGoToAssistLogin(string username, string password, bool autoLogin, string redirectUrl, string authenticationUrl)
+        {
+            throw new NotSupportedException();
+        }
+
+        public BaseConnectionOverride ShowGroupOverrideView(Connection currentConnection, BaseConnectionOverride connectionOverride, ConnectionOverrideMode connectionOverrideMode)
+        {
+            throw new NotSupportedException();
+        }
+
+        public DialogResult ShowKeePassMyAccountSettings()
+        {
+            throw new NotSupportedException();
+        }
+
+        public string ShowKeeperSSOLogin(string actionInfoSsoLoginUrl)
+        {
+            throw new NotSupportedException();
+        }
+
+        public ConnectionPlayList ShowLastOpenPlayList(Connection[] connections)
+        {
+            throw new NotSupportedException();
+        }
+
+        public PasswordManagerAccess.OnePassword.Ui.Passcode ShowOnePasswordTwoFactorLogin()
+        {
+            var passcode = ShowPasswordManagementTwoFactorLogin(null);
+            return passcode.Canceled ? null : new PasswordManagerAccess.OnePassword.Ui.Passcode(passcode.Result, passcode.Remember);
+        }
+
+        public bool ShowPackDataSource()
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ShowPassPortalMyAccountSettings()
+        {
+            throw new NotSupportedException();
+        }
+
+        public string ShowPassPortalTwoFactorLogin(string twoFactorType)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void ShowPasswordHistory(Connection connection)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IDuo2FAResult ShowPasswordManagerAccessDuo2FA(PasswordManagerAccess.Common.DuoDevice[] devices, bool showUsePasscode, bool showRememberMe, bool showPhone = true)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ShowRDMSChangePassword(Guid changePasswordID, SecuritySubDataSource securitySubDataSource, bool isCustomUser, CustomUserPasswordPolicy customUserPasswordPolicy)
+        {
+            throw new NotSupportedException();
+        }
+
+        public bool ShowRSASecurIDMyAccountSettings()
+        {
+            throw new NotSupportedException();
+        }
+
+        public IRefactoringConvertToResult ShowRefactoringConvertToCredential(string connectionName)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IRefactoringConvertToResult ShowRefactoringConvertToDataEntry(string connectionName)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IRefactoringConvertToResult ShowRefactoringConvertToWebEntry(string connectionName)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IConvertWithTemplateResult ShowRefactoringConvertWithTemplate()
+        {
+            throw new NotSupportedException();
+        }
+
+        public IConvertWithTypeResult ShowRefactoringConvertWithType()
+        {
+            throw new NotSupportedException();
+        }
+
+        public IExtractCredentialResult ShowRefactoringExtractCredentialEntry(Connection connection)
+        {
+            throw new NotSupportedException();
+        }
+
+        public Connection[] ShowRefactoringMatchingEntryList(Connection[] matchingConnections)
+        {
+            throw new NotSupportedException();
+        }
+
+        public string ShowRefactoringNewVPNEntry(Connection connection)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IRefactoringSelectParentResult ShowRefactoringSelectConnectionForParent(Connection[] availableParents)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void ShowRequiredInstall(string message, string url, Core.Graphics.IImage image)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IResetPasswordResult ShowResetPassword()
+        {
+            throw new NotSupportedException();
+        }
+
+        public int ShowSSHServerAuthenticationDialog(int code, string fingerprint)
+        {
+            throw new NotSupportedException();
+        }
+
+        public Connection ShowSelectCredentialsFromListReturnConnection(string group, bool showCredentialsFromPrivateVault = false, bool isPrivateVaultSearch = false)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void ShowSelectFromObjectList(string title, IEnumerable<object> list, Action<object> result)
+        {
+            throw new NotSupportedException();
+        }
+
+        public ISelectKasperskyPasswordManagerEntryResult ShowSelectKasperskyPasswordManagerEntry()
+        {
+            throw new NotSupportedException();
+        }
+
+        public ISelectKeePassEntry ShowSelectKeePassEntry(KeePassSettings settings)
+        {
+            throw new NotSupportedException();
+        }
+
+        public ISelectOnePasswordEntryResult ShowSelectOnePasswordEntry(CredentialsConnection credentialsConnection)
+        {
+            throw new NotSupportedException();
+        }
+
+        public ISelectOnePasswordEntryResult ShowSelectOnePasswordEntry(string database, Keychain keyChain)
+        {
+            throw new NotSupportedException();
+        }
+
+        public PMProToken ShowSelectPMProAccount()
+        {
+            throw new NotSupportedException();
+        }
+
+        public ISelectRoboFormPasswordEntryResult ShowSelectRobotoRepository(string roboFormEmail, string password, string roboFormUsernameKey)
+        {
+            throw new NotSupportedException();
+        }
+
+        public ScreenConnectConnection ShowSelectScreenConnectSession(Business.Helpers.ScreenConnect.ScreenConnectServer screenConnectServer, IEnumerable<Business.Helpers.ScreenConnect.ScreenConnectSession> sessions)
+        {
+            throw new NotSupportedException();
+        }
+
+        public Core.ISelectStickyPasswordEntryResult ShowSelectStickyPasswordEntry(string username, string password, IEnumerable<PasswordManagerAccess.StickyPassword.Account> accountList, string accountName)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void ShowTrueKeyUI(CredentialsConnection credentialsConnection, Action<IOpenTrueKeyResult> done)
+        {
+            throw new NotSupportedException();
+        }
+
+        public DialogResult ShowUpgradeNotAvailable(IDatabaseConnectionDataSource dataSource, IWindow parentWindow, Dictionary<string, int> values, bool showUpgrade, bool useSchema = true)
+        {
+            throw new NotSupportedException();
+        }
+
+        public DialogResult ShowVPNAutocloseConfirmation(Connection connection)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IWaitingForAgent ShowWaitingForAgent(int delay)
+        {
+            throw new NotSupportedException();
+        }
+
+        public (DialogResult, string) ShowWaitingForKeeperCodeOrPush(bool isPush, bool invalidCode = false, bool isDataKeyChannelInfo = false, bool isDeviceApprovalChannelInfo = false, bool isTwoFactorAppCodeInfo = false)
+        {
+            throw new NotSupportedException();
+        }
+
+        public (DialogResult, IDataKeyChannelInfo) ShowWaitingForKeeperDataKeyChannelInfo(IDataKeyChannelInfo[] channels)
+        {
+            throw new NotSupportedException();
+        }
+
+        public (DialogResult, IDeviceApprovalChannelInfo) ShowWaitingForKeeperDeviceApprovalChannelInfo(IDeviceApprovalChannelInfo[] channels)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IKeeperTwoFactorResult ShowWaitingForKeeperTwoFactor(bool invalidCode, KeeperSecurity.Authentication.ITwoFactorChannelInfo[] channels)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IOneDriveAuthenticationResult ShowWaitingForOneDrive()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void ShowWaitingForVPN(int waitTime, string customMessage = null)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IUserChallengeResult ShowWaykChallenge(string friendlyName, string friendlyText)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IUserChallengeQuestionResult ShowWaykChallengeQuestion(string question)
+        {
+            throw new NotSupportedException();
+        }
+
+        public WebCustomAutoFillHtmlItem[] ShowWebCustomAutoFillPrompt(WebCustomAutoFillHtmlItem[] items)
+        {
+            throw new NotSupportedException();
+        }
+
+        public void UpdateNavigationTabLocation()
+        {
+            throw new NotSupportedException();
+        }
+
+        #endregion
     }
 #pragma warning restore 618
 }

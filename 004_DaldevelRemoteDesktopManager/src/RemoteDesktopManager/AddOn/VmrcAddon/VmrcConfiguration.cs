@@ -12,7 +12,11 @@ namespace RemoteDesktopManager.AddOn.VmrcAddon
     [Serializable]
     public class VmrcConfiguration
     {
+        public bool AuthPassthrough { get; set; }
+
         public string Domain { get; set; }
+
+        public bool Fullsreen { get; set; }
 
         public string Hostname { get; set; }
 
@@ -22,9 +26,13 @@ namespace RemoteDesktopManager.AddOn.VmrcAddon
 
         public string UserName { get; set; }
 
+        public bool UseVMPlayer { get; set; }
+
         public string VMid { get; set; }
 
         public string VMName { get; set; }
+
+        public string VMPathAndFile { get; set; }
 
         public VMWareConsoleType VMWareConsole { get; set; }
 

@@ -10,17 +10,27 @@ namespace RemoteDesktopManager.AddOn.WindowsExplorerAddOn
     [Serializable]
     public class WindowsExplorerConfiguration
     {
+        public bool CloseSessionIfCannotNavigate { get; set; }
+
         public string Domain { get; set; }
 
         public string Folder { get; set; }
+
+        public bool HideNavigationPane { get; set; }
 
         public string Host { get; set; }
 
         public string Password { get; set; }
 
+        public bool RunAsAdmin { get; set; }
+
+        public bool ShowHiddenFiles { get; set; }
+
         public string UserName { get; set; }
 
         public bool UseRemote { get; set; }
+
+        public string ViewStyle { get; set; }
 
         /// <summary>
         /// Empty or unreadable properties give the default settings.

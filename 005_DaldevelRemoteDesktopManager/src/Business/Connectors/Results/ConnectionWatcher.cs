@@ -7,7 +7,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors.Results
         /// <summary>
         /// StartDate is taken from the local clock here and cannot be changed later.
         /// </summary>
-        public ConnectionWatcher(ConnectionResult connectionResult, VpnResult vpnResult, String logTicketNumber)
+        public ConnectionWatcher(ConnectionResult connectionResult, VpnResult vpnResult = null, String logTicketNumber = null)
         {
             ConnectionResult = connectionResult;
             VpnResult = vpnResult;

@@ -1,5 +1,4 @@
 using Daldevel.RemoteDesktopManager.Business.DataSources;
-using Daldevel.RemoteDesktopManager.RDMOProxy.Models;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources.MySQL
 {

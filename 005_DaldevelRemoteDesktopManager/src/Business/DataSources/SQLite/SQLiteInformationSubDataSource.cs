@@ -1,7 +1,6 @@
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.RDMOProxy.Models;
 using Daldevel.Utils;
 using System;
 using System.Text;

@@ -1,7 +1,8 @@
 #region
 
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Managers.WakeOnLANManager;
+using Daldevel.RemoteDesktopManager.Managers;
+using static Daldevel.RemoteDesktopManager.Managers.WakeOnLANManager;
 
 #endregion
 

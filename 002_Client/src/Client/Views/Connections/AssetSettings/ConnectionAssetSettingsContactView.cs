@@ -2,7 +2,6 @@ using System;
 using Gtk;
 using Client.Helpers;
 using Client.Interfaces;
-using Client.Languages;
 using Client.Views.Connections.ContactSettings;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;

@@ -5,7 +5,6 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Client.Helpers;
 using Client.Interfaces;
-using Client.Languages;
 using Gtk;
 using Daldevel.RemoteDesktopManager;
 

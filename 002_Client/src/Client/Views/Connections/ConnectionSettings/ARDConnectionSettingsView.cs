@@ -11,7 +11,6 @@ using Client.Views.Controls;
 using Client.Helpers;
 
 using Gtk;
-using Client.Windows.Generator;
 using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Client.Views.Connections.ConnectionSettings

@@ -8,7 +8,6 @@ using Daldevel.RemoteDesktopManager.Business;
 using Client.Windows;
 using Daldevel.RemoteDesktopManager;
 using Client.Windows.ConnectionSettings;
-using Client.Windows.Credential;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services;
 using Client.Interfaces;
@@ -20,6 +19,7 @@ using Daldevel.RemoteDesktopManager.Kernel;
 
 namespace Client.Views.Connections.ConnectionSettings
 {
+	using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
 	public partial class ConnectionGeneralSettingsView : BaseConnectionSettingsView, IOptionChangeAware
 	{
 		#region Variables

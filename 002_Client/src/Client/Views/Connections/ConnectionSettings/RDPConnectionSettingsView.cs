@@ -5,12 +5,9 @@ using Gtk;
 using System.Collections.Generic;
 using Client.Helpers;
 using Client.Interfaces;
-using Client.Rendering;
 using Client.Views.Controls;
-using Client.Views.Popovers;
 using Client.Windows.Select;
 using Daldevel.RemoteDesktopManager;
-using Daldevel.RemoteDesktopManager.AddOn.RemoteHosting;
 
 
 using Daldevel.RemoteDesktopManager.Business;
@@ -22,10 +19,8 @@ using Daldevel.RemoteDesktopManager.Kernel;
 using System.IO;
 using System.Text;
 using Client.Windows;
-using Client.Windows.Generate;
 using Core;
 using Daldevel.Utils;
-using Daldevel.RemoteDesktopManager.Credential;
 using Task = System.Threading.Tasks.Task;
 using Path = System.IO.Path;
 

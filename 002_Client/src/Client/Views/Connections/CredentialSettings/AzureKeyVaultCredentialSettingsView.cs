@@ -8,7 +8,6 @@ using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
-using Daldevel.Wayk;
 using Label = Gtk.Label;
 
 namespace Client.Views.Connections.CredentialSettings

@@ -8,7 +8,6 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Kernel;
-using Daldevel.Wayk;
 using Kernel = Daldevel.RemoteDesktopManager.Kernel;
 
 namespace Client.Views.Connections.CredentialSettings

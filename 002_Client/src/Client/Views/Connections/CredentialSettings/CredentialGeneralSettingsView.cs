@@ -12,6 +12,7 @@ using Client.Helpers;
 
 namespace Client.Views.Connections.CredentialSettings
 {
+	using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
 	/// <summary>
 	/// General tab for a credential entry: its name and the folder it is stored in.
 	/// </summary>

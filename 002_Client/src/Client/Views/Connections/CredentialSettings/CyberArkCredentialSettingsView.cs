@@ -15,6 +15,7 @@ using Application = Gtk.Application;
 
 namespace Client.Views.Connections.CredentialSettings
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     [EditorForTypeDescriptor(typeof(CyberArkCredentialResolverConnectionTypeDescriptor))]
     public class CyberArkCredentialSettingsView : BaseConnectionSettingsView
     {

@@ -6,7 +6,6 @@ using Client.Interfaces;
 using Client.Views.Controls;
 using Client.Windows.Select;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
-using Daldevel.RemoteDesktopManager.Core;
 using Daldevel.RemoteDesktopManager.Properties;
 using Gtk;
 using Core.Graphics;

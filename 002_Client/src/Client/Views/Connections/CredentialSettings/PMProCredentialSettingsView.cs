@@ -12,6 +12,7 @@ using Gtk;
 
 namespace Client.Views.Connections.CredentialSettings
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Editor for connections using the PMPro credential resolver. Values are edited in the
     /// controls and the two ID fields, and are only written back to the connection by Save.

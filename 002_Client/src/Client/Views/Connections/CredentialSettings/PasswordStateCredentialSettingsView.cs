@@ -1,5 +1,4 @@
 using Client.Helpers;
-using Client.Kernel;
 using Client.Windows.Select;
 using Core;
 using Core.Graphics;
@@ -17,6 +16,7 @@ using System.Collections.Generic;
 
 namespace Client.Views.Connections.CredentialSettings
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Settings panel for a connection whose credentials are resolved from a Passwordstate server;
     /// it edits connection.Credentials only when Save succeeds.

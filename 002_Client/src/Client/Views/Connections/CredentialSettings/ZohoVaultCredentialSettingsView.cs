@@ -14,6 +14,7 @@ using Client.Helpers;
 
 namespace Client.Views.Connections.CredentialSettings
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Editor for the Zoho Vault credential entry; the account ID is written straight to the
     /// credentials while browsing, while all other fields wait until Save.

@@ -7,8 +7,6 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Gtk;
-using Stock = Client.Resources.Stock;
-
 namespace Client.Views.Connections.DataEntrySettings
 {
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Client.Helpers;
-using Client.ViewModels;
 using Client.Views.Controls;
 using Client.Windows.Select;
 using Core.Graphics;

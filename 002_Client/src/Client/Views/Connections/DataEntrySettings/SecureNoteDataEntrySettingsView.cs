@@ -5,9 +5,6 @@ using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using System;
-using Client.Managers;
-using Client.Util;
-using Client.Views.Defaults.Settings;
 using Client.Views.TextEditor.Markdown;
 using Builder = Gtk.Builder;
 

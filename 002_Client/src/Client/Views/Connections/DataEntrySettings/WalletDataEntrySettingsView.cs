@@ -7,7 +7,6 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Windows;
 using Label = Gtk.Label;
 
 namespace Client.Views.Connections.DataEntrySettings

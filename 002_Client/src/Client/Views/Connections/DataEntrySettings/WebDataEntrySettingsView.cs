@@ -10,7 +10,6 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Windows;
 using Daldevel.Utils;
 using OTPSettingsWindow = Client.Windows.OTPSettingsWindow;
 using Widget = Gtk.Widget;

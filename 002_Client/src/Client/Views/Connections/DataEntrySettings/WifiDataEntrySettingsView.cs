@@ -3,13 +3,11 @@ using Gtk;
 using Client.Helpers;
 using Client.Views.Controls;
 using Core;
-using Core.Search;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
-using Daldevel.Wayk;
 
 namespace Client.Views.Connections.DataEntrySettings
 {

@@ -4,8 +4,6 @@ using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Properties;
 using Gtk;
-using Stock = Client.Resources.Stock;
-
 namespace Client.Views.Connections.DocumentSettings
 {
     /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using Client.Attributes;
 using Client.Helpers;
 using Client.Views.Controls;
 using Daldevel.RemoteDesktopManager.Business;

@@ -8,7 +8,6 @@ using Client.Views.Controls;
 using GtkSharp;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.ComponentModel.PropertyEditor;
 
 namespace Client.Views.Connections.GroupSettings
 {

@@ -17,6 +17,7 @@ using System.Linq;
 
 namespace Client.Views.Connections.GroupSettings
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     public class GroupGeneralSettingsView : BaseConnectionSettingsView
     {
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Client.Helpers;
-using Client.Resources;
 using Client.Views.Controls;
 using Client.Windows;
 using Client.Windows.ConnectionSettings;

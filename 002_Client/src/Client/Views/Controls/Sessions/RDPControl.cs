@@ -24,6 +24,7 @@ using Gtk;
 
 namespace Client.Views.Controls.Sessions
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     public class RDPControl : EventBox
     {
         private const int DefaultPort = 3389;

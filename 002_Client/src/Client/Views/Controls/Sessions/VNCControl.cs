@@ -13,6 +13,7 @@ using Client.Windows;
 
 namespace Client.Views.Controls.Sessions
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Gtk event box hosting a VNC session view; it translates Gtk keyboard, mouse, scroll and
     /// focus events into session input and mirrors the clipboard both ways.

@@ -3,9 +3,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Newtonsoft.Json.Linq;
-using RDPIPCProxies;
-using RDPIPCProxies.Proxies;
-using RDPIPCProxies.Sessions;
 
 namespace Client.Views.Controls.WaykNow
 {

@@ -1,5 +1,4 @@
 #pragma warning disable 0169, 0649
-using Client.Globalization;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;

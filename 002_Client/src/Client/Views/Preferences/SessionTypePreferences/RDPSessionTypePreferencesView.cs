@@ -6,7 +6,6 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Gtk;
 using Client.Interfaces;
-using Core.Helpers.Extensions;
 using DefaultBoolean = Daldevel.RemoteDesktopManager.DefaultBoolean;
 using UI = Gtk.Builder.ObjectAttribute;
 

@@ -1,6 +1,5 @@
 #pragma warning disable 0169, 0649
 using System;
-using Client.Globalization;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Managers;
 using Gdk;

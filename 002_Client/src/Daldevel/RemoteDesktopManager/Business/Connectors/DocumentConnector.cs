@@ -10,7 +10,6 @@ using Client;
 using System.ComponentModel;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors;
-using Daldevel.RemoteDesktopManager.VisualBasic;
 using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Business.Connectors

@@ -1,4 +1,5 @@
 using System;
+using Client;
 using Client.Interfaces;
 using Client.Views.Embedded;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;

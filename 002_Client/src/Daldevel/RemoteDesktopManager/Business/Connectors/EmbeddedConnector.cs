@@ -1,10 +1,7 @@
 using Client;
 using Client.Interfaces;
-using Client.Views.Embedded.BaseWindow;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
-using Daldevel.RemoteDesktopManager.Common;
 using Daldevel.RemoteDesktopManager.Forms;
-using Daldevel.RemoteDesktopManager.Integrations.Wayk.DataModels;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Client.Views.Embedded;

@@ -1,10 +1,10 @@
 using System;
+using Client;
 using Client.Interfaces;
 using Client.Views.Embedded;
 using Daldevel.Protocols;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
-using Daldevel.RemoteDesktopManager.Common.Logs;
 using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Business.Connectors

@@ -2,15 +2,11 @@ using System;
 using System.Reflection;
 using Client.Views.Login;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
-using Daldevel.RemoteDesktopManager.Common;
-using Daldevel.RemoteDesktopManager.Integrations.Wayk.DataModels;
 using Daldevel.RemoteDesktopManager.Managers;
 using Client;
 using Client.Interfaces;
 using Client.Views.Embedded;
-using Daldevel.WaykDen.Client;
 using Gtk;
-using WaykMessages = Daldevel.RemoteDesktopManager.Common.Wayk.WaykMessages;
 
 namespace Daldevel.RemoteDesktopManager.Business.Connectors
 {

@@ -4,7 +4,6 @@ using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 using Daldevel.RemoteDesktopManager.Managers;
 using System.Reflection;
 using Client;
-using Daldevel.RemoteDesktopManager.Common.Wayk;
 
 namespace Daldevel.RemoteDesktopManager.Business.Connectors
 {

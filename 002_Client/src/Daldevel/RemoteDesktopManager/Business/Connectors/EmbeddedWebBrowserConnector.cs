@@ -5,6 +5,7 @@ using Daldevel.RemoteDesktopManager.Forms;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using System.Reflection;
+using Client;
 using Client.Interfaces;
 using Client.Views.Embedded;
 

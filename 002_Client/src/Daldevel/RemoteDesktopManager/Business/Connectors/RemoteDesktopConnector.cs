@@ -17,6 +17,7 @@ using ResponseType = Gtk.ResponseType;
 
 namespace Daldevel.RemoteDesktopManager.Business.Connectors
 {
+	using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
 	[ConnectorForConnectionTypeDescriptor(typeof(RDPConnectionTypeDescriptor), false)]
 	public class RemoteDesktopConnector : BaseConnector
 	{

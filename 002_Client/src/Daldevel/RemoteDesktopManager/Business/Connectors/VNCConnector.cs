@@ -9,7 +9,6 @@ using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 using Daldevel.RemoteDesktopManager.Forms;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services;
-using Daldevel.RemoteDesktopManager.Forms.Credentials;
 using Client;
 using Client.Interfaces;
 using Client.Views.Embedded;

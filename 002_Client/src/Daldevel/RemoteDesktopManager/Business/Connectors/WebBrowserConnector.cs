@@ -1,9 +1,9 @@
 using System.Reflection;
 using System.Threading;
+using Client;
 using Client.Interfaces;
 using Client.Views.Embedded;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
-using Daldevel.RemoteDesktopManager.Common.Logs;
 using Daldevel.RemoteDesktopManager.Forms;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;

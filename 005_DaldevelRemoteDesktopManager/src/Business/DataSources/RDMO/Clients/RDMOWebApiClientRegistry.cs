@@ -2,7 +2,6 @@ using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.RDMOProxy;
-using Daldevel.RemoteDesktopManager.RDMOProxy.Models;
 using System;
 using System.Collections.Generic;
 

@@ -1,0 +1,7 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface IBusinessApplicationService
+    {
+        bool IsInternetConnected { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface IBusinessLocalizationService
+    {
+        string GetYesNo(bool value);
+    }
+}

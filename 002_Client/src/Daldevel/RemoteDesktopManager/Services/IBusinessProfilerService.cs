@@ -1,0 +1,7 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface IBusinessProfilerService
+    {
+        void LogDebug(string text, ProfilerLevel level);
+    }
+}

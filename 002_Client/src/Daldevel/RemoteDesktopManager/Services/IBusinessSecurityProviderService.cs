@@ -1,0 +1,7 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    public interface IBusinessSecurityProviderService
+    {
+        void EncryptPassphraseFiles(bool oldApplicationPasswordEncrypt);
+    }
+}

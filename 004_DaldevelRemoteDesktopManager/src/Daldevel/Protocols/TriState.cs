@@ -1,0 +1,12 @@
+namespace Daldevel.Protocols
+{
+    /// <summary>
+    /// On, off or automatic.
+    /// </summary>
+    public enum TriState
+    {
+        Auto,
+        Off,
+        On
+    }
+}

@@ -1,0 +1,12 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    /// <summary>
+    /// The kind of a wallet data entry.
+    /// </summary>
+    public enum DataEntryWalletType
+    {
+        Database,
+        Db2,
+        VM
+    }
+}

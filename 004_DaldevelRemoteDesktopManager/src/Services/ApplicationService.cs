@@ -1,0 +1,85 @@
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Managers;
+
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    /// <summary>
+    /// Application service. It forwards to the static ApplicationManager and the managers that
+    /// hold each value.
+    /// </summary>
+    public class ApplicationService : IApplicationService
+    {
+        public string ApplicationName => ApplicationManager.ApplicationName;
+
+        public IApplicationDescriptor Descriptor => ApplicationManager.Descriptor;
+
+        public bool Is64Bit => ApplicationManager.Is64Bit;
+
+        public bool IsInternetConnected => NetworkHelper.IsInternetConnected;
+
+        public bool IsProfileEnabled => ProfileManager.IsEnabled;
+
+        public bool IsRemoteDesktopManager => ApplicationManager.IsRemoteDesktopManager;
+
+        public string MemoryUsageText => ApplicationManager.MemoryUsageText;
+
+        public string RunningSinceText => ApplicationManager.RunningSinceText;
+
+        public string ServiceName => "ApplicationService";
+
+        /// <summary>
+        /// AppleScript runs only on macOS; this client runs on Linux.
+        /// </summary>
+        public bool SupportAppleScript => false;
+
+        public string Version => ApplicationManager.Version;
+
+        public void DoEvents()
+        {
+            ApplicationManager.DoEvents();
+        }
+
+        public void Exit()
+        {
+            ApplicationManager.Exit();
+        }
+
+        public bool ForceExit(bool doExit = true, bool unattended = false, bool saveOpenedConnections = true, bool saveOptions = true)
+        {
+            return ApplicationManager.ForceExit(doExit, unattended, saveOpenedConnections, saveOptions);
+        }
+
+        /// <summary>
+        /// First phase of the start, before any window: translations and options, then the
+        /// command line. Returns the exit code when the command line was handled in console mode
+        /// (the program then ends), or null to go on.
+        /// </summary>
+        public int? InitializePhaseOne(string[] args)
+        {
+            LocalizationManager.Initialize();
+            OptionManager.LoadOptions();
+
+            return args.Length == 0 ? (int?)null : ConsoleManager.Run(args);
+        }
+
+        /// <summary>
+        /// Second phase of the start: opens the default data source and loads its entries.
+        /// </summary>
+        public void InitializePhaseTwo(string[] args)
+        {
+            var dataSource = DataSourceManager.GetDefaultDataSource();
+            if (dataSource == null)
+            {
+                return;
+            }
+
+            ConnectionManager.DataSource = dataSource;
+            ConnectionManager.LoadConnections(dataSource);
+        }
+
+        public bool IsProfileLevel(ProfilerLevel level)
+        {
+            return ProfileManager.IsProfilerLevel(level);
+        }
+    }
+}

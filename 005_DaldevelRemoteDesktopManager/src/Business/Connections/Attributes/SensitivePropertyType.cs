@@ -1,0 +1,8 @@
+namespace Daldevel.RemoteDesktopManager.Business.Connections.Attributes
+{
+    public enum SensitivePropertyType
+    {
+        Normal,
+        Password
+    }
+}

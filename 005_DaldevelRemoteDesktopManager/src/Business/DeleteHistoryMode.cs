@@ -1,0 +1,12 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The delete history mode values: Orphan, Filter, Duplicate.
+    /// </summary>
+    public enum DeleteHistoryMode
+    {
+        Orphan,
+        Filter,
+        Duplicate
+    }
+}

@@ -1,0 +1,28 @@
+namespace Daldevel.RemoteDesktopManager.Business.Entities
+{
+    public enum ServerLoginResult
+    {
+        Error,
+        Success,
+        UserTwoFactorProviderForbiddenMail,
+        UserTwoFactorProviderForbiddenSms,
+        OfflineSettingsChanged,
+        InvalidUserNameOrPassword,
+        NeedUserTwoFactorConfiguration,
+        NeedUserTwoFactorValidation,
+        NeedUserTwoFactorConfigurationSuccess,
+        UnableToReachDPSServer,
+        CriticalLicenseExpired,
+        ExpiredSubscription,
+        InvalidSubscriptionForDPS,
+        AccountDisabled,
+        UserNotApproved,
+        UserLockedOut,
+        UserTwoFactorForbidden,
+        DataSourceError,
+        Failed,
+        Succeed,
+        NeedToChangePassword,
+        Need2FA
+    }
+}

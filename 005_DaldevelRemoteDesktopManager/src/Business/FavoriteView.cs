@@ -1,0 +1,12 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum FavoriteView
+    {
+        None,
+        All,
+        ListExtended,
+        Organizational,
+        LocalExclusive,
+        Local
+    }
+}

@@ -1,0 +1,9 @@
+namespace Daldevel.RemoteDesktopManager.Business.Helpers.ScreenConnect
+{
+    public enum ScreenConnectSessionGroup
+    {
+        Sessions,
+        Meetings,
+        Machines
+    }
+}

@@ -1,0 +1,9 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The link between the application and its browser extensions.
+    /// </summary>
+    public interface IHttpBrowserLinker
+    {
+    }
+}

@@ -1,0 +1,32 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The entry property a CSV column is imported into. Title and Username are the names the
+    /// generic login importer gives to Name and UserName.
+    /// </summary>
+    public enum ImportProperty
+    {
+        Name,
+        Host,
+        Port,
+        Url,
+        UserName,
+        Domain,
+        Password,
+        Group,
+        Description,
+        Keywords,
+        ConnectionType,
+        ConnectionSubType,
+        EntryType,
+        EntrySubType,
+        MetaData1,
+        MetaData2,
+        MetaData3,
+        MetaData4,
+        MetaData5,
+
+        Title = Name,
+        Username = UserName
+    }
+}

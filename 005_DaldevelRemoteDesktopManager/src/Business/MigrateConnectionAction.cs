@@ -1,7 +1,0 @@
-namespace Daldevel.RemoteDesktopManager.Business
-{
-    public enum MigrateConnectionAction
-    {
-        None
-    }
-}

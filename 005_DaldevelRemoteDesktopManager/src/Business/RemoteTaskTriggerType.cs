@@ -1,0 +1,15 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public enum RemoteTaskTriggerType
+    {
+        OnEvent,
+        OnTimeOnly,
+        Daily,
+        Weekly,
+        Monthly,
+        MonthlyDOW,
+        OnIdle,
+        AtStartup,
+        AtLogon
+    }
+}

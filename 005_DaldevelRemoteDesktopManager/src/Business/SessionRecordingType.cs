@@ -1,8 +1,0 @@
-namespace Daldevel.RemoteDesktopManager.Business
-{
-    public enum SessionRecordingType
-    {
-        Trp,
-        WebM
-    }
-}

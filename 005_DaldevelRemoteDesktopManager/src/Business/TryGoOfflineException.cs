@@ -1,0 +1,15 @@
+using System;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// A failure reaching the data source after which the user may be offered the offline mode.
+    /// </summary>
+    public class TryGoOfflineException : Exception
+    {
+        public TryGoOfflineException(string message, Exception innerException)
+            : base(message, innerException)
+        {
+        }
+    }
+}

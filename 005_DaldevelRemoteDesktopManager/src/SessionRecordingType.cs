@@ -1,0 +1,8 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    public enum SessionRecordingType
+    {
+        Trp,
+        WebM
+    }
+}

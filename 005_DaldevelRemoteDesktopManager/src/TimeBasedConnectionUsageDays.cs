@@ -1,0 +1,17 @@
+namespace Daldevel.RemoteDesktopManager
+{
+    public enum TimeBasedConnectionUsageDays
+    {
+        Default,
+        Always,
+        CustomDaySelection,
+        Never,
+        Inherited,
+        Custom,
+        Inherit,
+        NoRestriction,
+        Weekdays,
+        Weekend,
+        SelectedDays
+    }
+}

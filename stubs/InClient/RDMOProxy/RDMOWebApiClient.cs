@@ -1,0 +1,176 @@
+// Stand-in for Daldevel.RemoteDesktopManager.RDMOProxy, the maker's client of its online service
+// (backups, custom installers, user licences, online drive, support messages). It is compiled
+// into the program because it takes the program's own types. The service is not here: every call
+// that would reach it fails with the WebException of an unreachable server; nothing is invented,
+// and so no licence is ever handed out.
+using System;
+using System.Collections.Generic;
+using System.Net;
+using Daldevel.Cloud.ApiWrapper;
+using Daldevel.RemoteDesktopManager.Business.Entities;
+
+namespace Daldevel.RemoteDesktopManager.RDMOProxy
+{
+    public interface ICloudDataSource
+    {
+        string Server { get; }
+
+        bool RequiresCloudAuthentication { get; }
+
+        void Login();
+
+        void Logoff(bool resetCredentials);
+    }
+
+    public interface IRDMOClient
+    {
+        string Email { get; }
+
+        string BearerToken { get; }
+
+        bool UserCanceled { get; set; }
+
+        string Host { get; }
+
+        string Database { get; }
+
+        RDMOLoginEntity Login(string userName, string password, bool forcePrompt, string source, string applicationPassword = null);
+
+        void PersistHeader(RDMOLoginEntity loginInfo);
+
+        void ResetWebClient();
+
+        void Logout();
+
+        RDMODriveDataSourceInfo[] GetDriveDataSources();
+
+        string GetDriveConnectionsFileUrl(string fileName);
+
+        AccountInfoEntity GetAccountInfo();
+
+        string[] GetBackupDataSources();
+
+        RDMOBackupHistory[] GetBackupHistory(string dataSourceName);
+
+        RDMOCustomInstaller[] GetCustomInstallers();
+
+        RDMOCustomInstallerTemplate[] GetCustomInstallerTemplates();
+
+        RDMOUserLicense[] GetUserLicenses();
+
+        BaseResultEntity AddCustomInstaller(RDMOCustomInstaller customInstaller, byte[] data);
+
+        BaseResultEntity DeleteBackup(string dataSourceName);
+
+        BaseResultEntity DeleteBackupHistory(string dataSourceName, int historyId);
+
+        BaseResultEntity DeleteCustomInstaller(string customInstallerId);
+
+        BaseResultEntity SaveUserLicense(RDMOUserLicense userLicense);
+
+        RDMOSaveBackupResult SaveBackupHistory(RDMOSaveBackupInfo backupInfo, byte[] data);
+
+        byte[] RestoreBackupHistory(string dataSourceName, int historyId);
+
+        RDMOSaveBackupResult SaveBackupHistoryNote(string dataSourceName, int historyId, string note);
+
+        RDMOSaveBackupResult StarBackupHistory(string dataSourceName, int historyId, bool star);
+
+        void SendSupportMessage(string companyName, string email, string subject, string message, string information, string application, List<RDMOEmailAttachment> attachments);
+
+        void SendErrorMessage(string companyName, string email, string message, string details, string productInformation);
+    }
+
+    public class RDMOWebApiClient : IRDMOClient
+    {
+        private readonly ICloudDataSource dataSource;
+        private CloudWebClient webClient;
+
+        public RDMOWebApiClient(ICloudDataSource dataSource)
+        {
+            this.dataSource = dataSource;
+        }
+
+        public string InitialUserName { get; set; }
+
+        public string Email { get; private set; }
+
+        public string BearerToken => webClient?.DaldevelLoginCredentials?.BearerToken;
+
+        public bool UserCanceled { get; set; }
+
+        public string Host => dataSource?.Server;
+
+        public string Database { get; private set; }
+
+        public CloudWebClient WebClient => webClient ?? (webClient = new CloudWebClient(dataSource?.Server, null));
+
+        /// <summary>
+        /// Asks the service to sign in; it is not reachable.
+        /// </summary>
+        public RDMOLoginEntity Login(string userName, string password, bool forcePrompt, string source, string applicationPassword = null)
+        {
+            Email = userName ?? InitialUserName;
+            throw Unreachable();
+        }
+
+        public void PersistHeader(RDMOLoginEntity loginInfo)
+        {
+            Database = loginInfo?.DataSourceName;
+        }
+
+        public void ResetWebClient()
+        {
+            webClient = null;
+        }
+
+        public void Logout()
+        {
+            Email = null;
+            Database = null;
+        }
+
+        public RDMODriveDataSourceInfo[] GetDriveDataSources() => throw Unreachable();
+
+        public string GetDriveConnectionsFileUrl(string fileName) => throw Unreachable();
+
+        public AccountInfoEntity GetAccountInfo() => throw Unreachable();
+
+        public string[] GetBackupDataSources() => throw Unreachable();
+
+        public RDMOBackupHistory[] GetBackupHistory(string dataSourceName) => throw Unreachable();
+
+        public RDMOCustomInstaller[] GetCustomInstallers() => throw Unreachable();
+
+        public RDMOCustomInstallerTemplate[] GetCustomInstallerTemplates() => throw Unreachable();
+
+        public RDMOUserLicense[] GetUserLicenses() => throw Unreachable();
+
+        public BaseResultEntity AddCustomInstaller(RDMOCustomInstaller customInstaller, byte[] data) => throw Unreachable();
+
+        public BaseResultEntity DeleteBackup(string dataSourceName) => throw Unreachable();
+
+        public BaseResultEntity DeleteBackupHistory(string dataSourceName, int historyId) => throw Unreachable();
+
+        public BaseResultEntity DeleteCustomInstaller(string customInstallerId) => throw Unreachable();
+
+        public BaseResultEntity SaveUserLicense(RDMOUserLicense userLicense) => throw Unreachable();
+
+        public RDMOSaveBackupResult SaveBackupHistory(RDMOSaveBackupInfo backupInfo, byte[] data) => throw Unreachable();
+
+        public byte[] RestoreBackupHistory(string dataSourceName, int historyId) => throw Unreachable();
+
+        public RDMOSaveBackupResult SaveBackupHistoryNote(string dataSourceName, int historyId, string note) => throw Unreachable();
+
+        public RDMOSaveBackupResult StarBackupHistory(string dataSourceName, int historyId, bool star) => throw Unreachable();
+
+        public void SendSupportMessage(string companyName, string email, string subject, string message, string information, string application, List<RDMOEmailAttachment> attachments) => throw Unreachable();
+
+        public void SendErrorMessage(string companyName, string email, string message, string details, string productInformation) => throw Unreachable();
+
+        private WebException Unreachable()
+        {
+            return new WebException("Unable to connect to the remote server " + dataSource?.Server, WebExceptionStatus.ConnectFailure);
+        }
+    }
+}
