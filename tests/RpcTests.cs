@@ -5,6 +5,7 @@ using System.Threading;
 using Daldevel.Rpc.Attributes;
 using Daldevel.Rpc.Proxy;
 using Daldevel.Rpc.Rpc;
+using RpcClient = Daldevel.Rpc.Rpc.Client;
 using Xunit;
 
 namespace Tests
@@ -42,7 +43,7 @@ namespace Tests
         {
             var server = new Server(new TcpServerSettings(IPAddress.Loopback, 0));
             server.RegisterCallee(new Calculator());
-            var client = new Client(new TcpClientSettings("127.0.0.1", server.Port));
+            var client = new RpcClient(new TcpClientSettings("127.0.0.1", server.Port));
             try
             {
                 var proxy = client.InstanciateProxy<CalculatorProxy>();
@@ -60,7 +61,7 @@ namespace Tests
         public void CallWithoutCalleeReportsRemoteError()
         {
             var server = new Server(new TcpServerSettings(IPAddress.Loopback, 0));
-            var client = new Client(new TcpClientSettings("127.0.0.1", server.Port));
+            var client = new RpcClient(new TcpClientSettings("127.0.0.1", server.Port));
             var errors = new List<string>();
             client.OnError += (peer, message) => errors.Add(message);
             try

@@ -578,12 +578,12 @@ namespace Client.Views.Connections.ConnectionSettings.
 
         private void FillSecurityType()
         {
-            EnumHelper.PopulateLocalized(cbSecurityType, value => value == connection.Ftp.SecurityType);
+            EnumHelper.PopulateLocalized<FtpSecurityType>(cbSecurityType, value => value == connection.Ftp.SecurityType);
         }
 
         private void FillProxyType()
         {
-            EnumHelper.PopulateLocalized(cbProxyType, value => value == connection.Ftp.ProxyType);
+            EnumHelper.PopulateLocalized<FtpProxyType>(cbProxyType, value => value == connection.Ftp.ProxyType);
         }
 
         private FtpSecurityType GetSecurityType()

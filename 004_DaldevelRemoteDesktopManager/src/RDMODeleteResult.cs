@@ -5,6 +5,7 @@ namespace Daldevel.RemoteDesktopManager
     /// </summary>
     public enum RDMODeleteResult
     {
+        Success,
         Error
     }
 }

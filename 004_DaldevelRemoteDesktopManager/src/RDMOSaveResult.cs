@@ -5,6 +5,7 @@ namespace Daldevel.RemoteDesktopManager
     /// </summary>
     public enum RDMOSaveResult
     {
+        Success,
         AccessDenied,
         AlreadyExists,
         Error,

@@ -9,6 +9,18 @@ namespace Daldevel.RemoteDesktopManager
         Name,
         Description,
         Version,
-        SearchTerm
+        SearchTerm,
+        Status,
+        OS,
+        Host,
+        PasswordStrength,
+        SecurityGroup,
+        IsFavorite,
+        Username,
+        Domain,
+        CustomField,
+        Keyword,
+        ContactReference,
+        ServerRole
     }
 }

@@ -15,6 +15,8 @@ namespace Daldevel.RemoteDesktopManager
         Summary,
         Normal,
         Private,
-        MRU
+        MRU,
+        PrivateVault,
+        Main
     }
 }

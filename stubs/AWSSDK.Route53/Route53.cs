@@ -1,5 +1,6 @@
 // Stand-in for AWSSDK.Route53 (not served by NuGet): the hosted zones, record sets and traffic
-// policies of the local "aws-route53" data (see AwsLocalData). Only the members AwsManager calls.
+// policies and policy instances of the local "aws-route53" data (see AwsLocalData). Only the members
+// AwsManager calls.
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -26,6 +27,8 @@ namespace Amazon.Route53
         Task<ListResourceRecordSetsResponse> ListResourceRecordSetsAsync(ListResourceRecordSetsRequest request, CancellationToken cancellationToken = default);
 
         Task<ListTrafficPoliciesResponse> ListTrafficPoliciesAsync(ListTrafficPoliciesRequest request, CancellationToken cancellationToken = default);
+
+        Task<ListTrafficPolicyInstancesResponse> ListTrafficPolicyInstancesAsync(ListTrafficPolicyInstancesRequest request, CancellationToken cancellationToken = default);
     }
 
     public class AmazonRoute53Client : IAmazonRoute53
@@ -60,6 +63,11 @@ namespace Amazon.Route53
         public Task<ListTrafficPoliciesResponse> ListTrafficPoliciesAsync(ListTrafficPoliciesRequest request, CancellationToken cancellationToken = default)
         {
             return Task.Run(() => new ListTrafficPoliciesResponse { TrafficPolicySummaries = AwsLocalData.List<TrafficPolicySummary>(Account(), "TrafficPolicySummaries") });
+        }
+
+        public Task<ListTrafficPolicyInstancesResponse> ListTrafficPolicyInstancesAsync(ListTrafficPolicyInstancesRequest request, CancellationToken cancellationToken = default)
+        {
+            return Task.Run(() => new ListTrafficPolicyInstancesResponse { TrafficPolicyInstances = AwsLocalData.List<TrafficPolicyInstance>(Account(), "TrafficPolicyInstances") });
         }
 
         private JObject Account()
@@ -138,5 +146,21 @@ namespace Amazon.Route53.Model
     public class ListTrafficPoliciesResponse
     {
         public List<TrafficPolicySummary> TrafficPolicySummaries { get; set; }
+    }
+
+    public class TrafficPolicyInstance
+    {
+        public string Id { get; set; }
+
+        public string Name { get; set; }
+    }
+
+    public class ListTrafficPolicyInstancesRequest
+    {
+    }
+
+    public class ListTrafficPolicyInstancesResponse
+    {
+        public List<TrafficPolicyInstance> TrafficPolicyInstances { get; set; }
     }
 }

@@ -193,6 +193,10 @@ namespace Daldevel.Wayk.Net
     {
     }
 
+    public class NowInvitation : NowObject
+    {
+    }
+
     public class NowChatChannel : NowChannel
     {
         public event Action<NowChatChannel, string> NameChange;

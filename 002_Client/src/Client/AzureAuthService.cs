@@ -44,7 +44,7 @@ namespace Client
         /// <summary>
         /// Must run before Authenticate so the manager has the server info and token cache path.
         /// </summary>
-        public void Initialize(Daldevel.RemoteDesktopManager.Business.Entities.WebServerInfo wsi, string cachePath, bool alwaysPrompt, Daldevel.RemoteDesktopManager.AzureInteractiveMode azureInteractiveMode)
+        public void Initialize(Daldevel.RemoteDesktopManager.Business.Entities.WebServerInfo wsi, string cachePath, bool alwaysPrompt, Daldevel.RemoteDesktopManager.Business.AzureInteractiveMode azureInteractiveMode)
         {
             AzureAuthManager.Initialize(wsi, cachePath, alwaysPrompt, azureInteractiveMode);
         }

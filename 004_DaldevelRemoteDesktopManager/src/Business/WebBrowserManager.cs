@@ -47,6 +47,14 @@ namespace Daldevel.RemoteDesktopManager.Business
         }
 
         /// <summary>
+        /// Opens the address, as given, in the user's default web browser.
+        /// </summary>
+        public static void OpenBrowser(string url)
+        {
+            System.Diagnostics.Process.Start("xdg-open", url);
+        }
+
+        /// <summary>
         /// Looks up a credential entry by the stored search string and, when none matches, asks the
         /// user whether to pick a KeePass credential entry instead. Returns null if the user
         /// declines or cancels.

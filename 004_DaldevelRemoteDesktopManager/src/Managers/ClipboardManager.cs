@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.UI;
 using Daldevel.Utils;
 using Gtk;
 using Clipboard = System.Windows.Forms.Clipboard;

@@ -6,15 +6,12 @@ using Daldevel.IdentityModel;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Business.Entities;
-using Daldevel.RemoteDesktopManager.Business.Security;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
-using Daldevel.RemoteDesktopManager.Utils;
 using Daldevel.Utils;
 using System.Windows.Forms;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.View;
 using EventArgs = System.EventArgs;
 using System.Diagnostics;
 using System.Text;
@@ -1163,7 +1160,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		/// flag opts out. Offline creation requires offline edit to be allowed, marks the entry as
 		/// created offline, and returns before any of the online checks below.
 		/// </summary>
-		public static void AddConnection(BaseConnectionDataSource dataSource, Connection connection, bool isSharedTemplate, bool forceSharedConnection = false, bool skipPrivateVaultDataSourceCheck = false)
+		public static void AddConnection(BaseConnectionDataSource dataSource, Connection connection, bool isSharedTemplate = false, bool forceSharedConnection = false, bool skipPrivateVaultDataSourceCheck = false)
 		{
             if (!skipPrivateVaultDataSourceCheck && PrivateConnectionManager.IsCurrent && !isSharedTemplate && !forceSharedConnection)
             {
@@ -1995,7 +1992,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return con.ConnectionString;
         }
 
-        public static CredentialInfo ExtractCredentials(Connection connection, bool applyCredentials, bool resolve)
+        public static CredentialInfo ExtractCredentials(Connection connection, bool applyCredentials, bool resolve = true)
         {
             // Returns an empty CredentialInfo instead of null, so callers can read its members
             // without a null check.

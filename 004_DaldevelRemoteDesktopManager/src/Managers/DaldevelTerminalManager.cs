@@ -1,4 +1,3 @@
-using Daldevel.Images;
 using Daldevel.Protocols;
 using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.Utils;
@@ -349,19 +348,19 @@ namespace Daldevel.RemoteDesktopManager.Managers
             string msg;
             switch (e)
             {
-                case SshTerminalConnectionEventCode.ShutdownOnFatalError:
+                case SshTerminalConnectionEventCode.FatalError:
                     msg = Properties.MsgResources.FatalErrorPleaseMakeSureYourConnectionSettingsAreValid;
                     break;
-                case SshTerminalConnectionEventCode.ShutdownOnTunnelConnectError:
+                case SshTerminalConnectionEventCode.TunnelError:
                     msg = Properties.MsgResources.ErrorUnableToEstablishTheTunnelConnectionPleaseMakeSureYourConnectionSettingsAreValid;
                     break;
-                case SshTerminalConnectionEventCode.ShutdownOnConnectError:
+                case SshTerminalConnectionEventCode.ConnectionError:
                     msg = Properties.MsgResources.ErrorUnableToEstablishTheConnectionPleaseMakeSureYourConnectionSettingsAreValid;
                     break;
-                case SshTerminalConnectionEventCode.AuthPasswordError:
+                case SshTerminalConnectionEventCode.PasswordAuthenticationDenied:
                     msg = Properties.MsgResources.ErrorPasswordAuthenticationDenied;
                     break;
-                case SshTerminalConnectionEventCode.AuthPrivateKeyError:
+                case SshTerminalConnectionEventCode.KeyFileNotFoundOrDenied:
                     msg = Properties.MsgResources.ErrorKeyFileNotFoundOrDenied;
                     break;
                 default:
@@ -434,12 +433,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 Business.Connection externalConnection = null;
                 // A key stored in another entry is looked up in the data source or the private
                 // vault by its ID.
-                if (terminalConnection.SSHGatewayPrivateKeyType == PrivateKeyType.PasswordList)
+                if (terminalConnection.SSHGatewayPrivateKeyType == Business.PrivateKeyType.PasswordList)
                 {
                     externalConnection = EngineCurrencyManager.DataSourceEngine.FindConnection(terminalConnection.SSHGatewayPrivateKeyConnectionID);
                 }
 
-                if (terminalConnection.SSHGatewayPrivateKeyType == PrivateKeyType.PrivateVault)
+                if (terminalConnection.SSHGatewayPrivateKeyType == Business.PrivateKeyType.PrivateVault)
                 {
                     externalConnection = EngineCurrencyManager.PrivateVaultEngine.FindConnection(terminalConnection.SSHGatewayPrivateKeyConnectionID);
                 }
@@ -472,7 +471,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 // This check runs after the external lookup. A key resolved from another entry
                 // that is itself of the MyPersonalPrivateKey type is therefore expanded here as
                 // well.
-                if (terminalConnection.SSHGatewayPrivateKeyType == PrivateKeyType.MyPersonalPrivateKey)
+                if (terminalConnection.SSHGatewayPrivateKeyType == Business.PrivateKeyType.MyPersonalPrivateKey)
                 {
                     Business.Connection myPersonal = TemplateManager.CreateMyPersonalPrivateKey(false);
                     terminalConnection.SSHGatewayPrivateKeyType = myPersonal.Credentials.PrivateKeyType;
@@ -1424,9 +1423,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return;
             }
 
-            Business.DataPrivateKey privateKey = !isJumpHost ? terminalConnection.ToPrivateKey() : terminalConnection.ToSSHGatewayPrivateKey();
+            DataPrivateKey privateKey = !isJumpHost ? terminalConnection.ToPrivateKey() : terminalConnection.ToSSHGatewayPrivateKey();
             // Inherited or missing keys leave the control's key settings unchanged.
-            if (privateKey == null || privateKey.PrivateKeyType == PrivateKeyType.Inherited)
+            if (privateKey == null || privateKey.PrivateKeyType == Business.PrivateKeyType.Inherited)
             {
                 return;
             }
@@ -1434,7 +1433,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             string privateKeyFileName = privateKey.PrivateKeyFileName;
 
             // Empty key data or an empty file name is set as null, not as an empty string.
-            if (privateKey.PrivateKeyType == PrivateKeyType.DataInMemory)
+            if (privateKey.PrivateKeyType == Business.PrivateKeyType.DataInMemory)
             {
                 if (!isJumpHost)
                 {
@@ -1445,7 +1444,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 }
             }
 
-            if (privateKey.PrivateKeyType == PrivateKeyType.File)
+            if (privateKey.PrivateKeyType == Business.PrivateKeyType.File)
             {
                 if (!isJumpHost)
                 {

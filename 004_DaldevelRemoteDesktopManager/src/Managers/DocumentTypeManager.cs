@@ -6,8 +6,6 @@ using System.Net;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.UI;
-using Daldevel.RemoteDesktopManager.UI.Shared;
 using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers

@@ -7,7 +7,6 @@ using System.Web;
 using System.Net;
 using Daldevel.RemoteDesktopManager.Services;
 using Core.Graphics;
-using Daldevel.RemoteDesktopManager.Kernel.Events;
 using Daldevel.Server;
 using Daldevel.Utils;
 using HtmlAgilityPack;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Sockets;
 using Daldevel.Protocols;
 using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.Rpc.Utils;
 using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers
@@ -75,7 +76,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             // Completion is marshalled through ThreadManager, and errors there are neither shown
             // nor rethrown.
-            ThreadManager.BeginInvoke(EndSequence, showErrors: false, throwErrors: false);
+            ThreadManager.BeginInvoke(EndSequence);
         }
 
         private static void Client_OnLog(object sender, LogType type, string message)
@@ -90,7 +91,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 }
 
                 LogManager.LogToFile(LogPath, message);
-            }, showErrors: false, throwErrors: false);
+            });
         }
 
         private static PortKnockClient.PortType ToNativePortType(PortKnockProtocolType type)

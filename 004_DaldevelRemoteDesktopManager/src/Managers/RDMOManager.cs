@@ -14,7 +14,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
     using Business.Entities;
     using Core;
     using Kernel;
-    using Kernel.Interface;
     using Kernel.Types;
     using Properties;
     using RDMOProxy;

@@ -27,6 +27,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         {
             ServiceInitializer.Initialize();
             ServiceMediator.DefaultInitialise();
+            Daldevel.RemoteManagement.RemoteCommandDispatcherInitializer.Initialize();
             Tick += TickManager.Tick;
         }
 

@@ -8,7 +8,6 @@ using System;
 using System.Data;
 using System.Security;
 using Core;
-using Daldevel.Images;
 using Daldevel.RemoteDesktopManager.Properties;
 using DataRow = Core.DataRow;
 using DataTable = Core.DataTable;

@@ -158,7 +158,7 @@ namespace Daldevel.RemoteDesktopManager.Services
             
             // connection types
             SupportManager.supportedAddOn.Add(
-                ((AddOnConnectionTypeDescriptor)RemoteDesktopManager.Kernel.ConnectionTypeService.Descriptors.Where(addOn => addOn is AddOnConnectionTypeDescriptor && ((AddOnConnectionTypeDescriptor)addOn).SessionAddOn is NoMachineAddOn).FirstOrDefault()).SessionAddOn.AddOnID.ToString(),
+                ((AddOnConnectionTypeDescriptor)RemoteDesktopManager.Kernel.Kernel.ConnectionTypeService.Descriptors.Where(addOn => addOn is AddOnConnectionTypeDescriptor && ((AddOnConnectionTypeDescriptor)addOn).SessionAddOn is NoMachineAddOn).FirstOrDefault()).SessionAddOn.AddOnID.ToString(),
                 true);
         }
 
@@ -209,7 +209,7 @@ namespace Daldevel.RemoteDesktopManager.Services
             SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.RDPConnection, SupportedAction.AddEdit);
             // Vault is always registered so that lookups find it. Off a development machine, None
             // makes both checks return false.
-            if (RemoteDesktopManager.Kernel.SystemService.IsDevelopmentComputer)
+            if (RemoteDesktopManager.Kernel.Kernel.SystemService.IsDevelopmentComputer)
             {
                 SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.Vault,
                     SupportedAction.AddEdit);

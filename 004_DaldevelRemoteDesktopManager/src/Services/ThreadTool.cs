@@ -21,7 +21,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         public void DoInvokeOnMainThread(System.Action action)
         {
             var ev = new ManualResetEvent(false);
-            Application.Invoke(delegate
+            Gtk.Application.Invoke(delegate
             {
                 action();
                 ev.Set();
@@ -32,7 +32,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public void DoBeginInvokeOnMainThread(System.Action action)
         {
-            Application.Invoke(delegate { action(); });
+            Gtk.Application.Invoke(delegate { action(); });
         }
     }
 }

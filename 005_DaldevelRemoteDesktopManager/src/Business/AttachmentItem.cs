@@ -40,7 +40,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string PrivateSubType { get; set; }
 
-        public string SecurityGroup { get; set; }
+        public Guid SecurityGroup { get; set; }
 
         public int Size { get; set; }
 

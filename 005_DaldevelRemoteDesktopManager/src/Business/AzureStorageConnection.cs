@@ -17,16 +17,16 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string Container { get; set; }
 
-        public string ForceNodeRefresh { get; set; }
+        public bool ForceNodeRefresh { get; set; }
 
         public string LocalPath { get; set; }
 
-        public string ShowFilesInTreeView { get; set; }
+        public bool ShowFilesInTreeView { get; set; }
 
-        public string ShowLocalFiles { get; set; }
+        public bool ShowLocalFiles { get; set; }
 
-        public string UseDevelopmentStorage { get; set; }
+        public bool UseDevelopmentStorage { get; set; }
 
-        public string UseSSL { get; set; }
+        public bool UseSSL { get; set; }
     }
 }

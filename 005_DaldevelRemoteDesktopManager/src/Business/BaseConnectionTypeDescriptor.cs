@@ -38,16 +38,6 @@ namespace Daldevel.RemoteDesktopManager.Business
             get { return GetSmallImage(SubType); }
         }
 
-        Core.Graphics.IImage IConnectionTypeDescriptor.DefaultLargeImage
-        {
-            get { return DefaultLargeImage; }
-        }
-
-        Core.Graphics.IImage IConnectionTypeDescriptor.DefaultSmallImage
-        {
-            get { return DefaultSmallImage; }
-        }
-
         public virtual ImagePaletteType ImagePaletteType
         {
             get { return ImagePaletteType.Default; }

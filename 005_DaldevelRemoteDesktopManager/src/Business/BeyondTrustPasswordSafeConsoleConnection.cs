@@ -8,15 +8,10 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// <summary>
     /// Settings of beyond trust password safe console entries, kept on the entry.
     /// </summary>
-    public class BeyondTrustPasswordSafeConsoleConnection
+    public class BeyondTrustPasswordSafeConsoleConnection : WebConnection
     {
-        public string Domain { get; set; }
 
         public string Host { get; set; }
 
-        [SensitiveProperty(SensitivePropertyType.Password)]
-        public string Password { get; set; }
-
-        public string UserName { get; set; }
     }
 }

@@ -1,5 +1,4 @@
 using Daldevel.RemoteDesktopManager.Kernel;
-using Daldevel.RemoteDesktopManager.Kernel.ConnectionIcons;
 using Daldevel.RemoteDesktopManager.Managers;
 using static Daldevel.RemoteDesktopManager.Managers.OptionManager;
 using Daldevel.RemoteDesktopManager.Properties;

@@ -8,9 +8,9 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class ClientApplicationInfo
     {
-        public string ApplicationPlatform { get; set; }
+        public ApplicationPlatform ApplicationPlatform { get; set; }
 
-        public string ApplicationSource { get; set; }
+        public ApplicationSource ApplicationSource { get; set; }
 
         public string Version { get; set; }
     }

@@ -73,13 +73,13 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string CustomField3Value { get; set; }
 
-        public string CustomField4Hidden { get; set; }
+        public bool CustomField4Hidden { get; set; }
 
         public string CustomField4Title { get; set; }
 
         public string CustomField4Value { get; set; }
 
-        public string CustomField5Hidden { get; set; }
+        public bool CustomField5Hidden { get; set; }
 
         public string CustomField5Title { get; set; }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Daldevel.RemoteDesktopManager.Business
+namespace Daldevel.RemoteDesktopManager.Business.Models.DPS
 {
     /// <summary>
     /// The details of a credential entry shown to a user.

@@ -1,5 +1,4 @@
 using System;
-using Daldevel.RemoteDesktopManager.Helper;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 

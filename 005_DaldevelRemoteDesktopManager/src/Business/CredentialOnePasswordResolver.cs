@@ -4,13 +4,11 @@ using System.Security.Cryptography;
 using System.Windows.Forms;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Helper;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using OnePasswordManagement;
 using PasswordManagerAccess.OnePassword;
 using Core;
-using Core.Presentation;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

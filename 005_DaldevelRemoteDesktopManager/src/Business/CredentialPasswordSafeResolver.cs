@@ -1,11 +1,9 @@
 using System.IO;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Helper;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Core;
-using Core.Presentation;
 using System.Windows.Forms;
 
 namespace Daldevel.RemoteDesktopManager.Business

@@ -1,11 +1,9 @@
 using System;
 using System.Windows.Forms;
 using Daldevel.RemoteDesktopManager;
-using Daldevel.RemoteDesktopManager.Helper;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Core;
-using Core.Presentation;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

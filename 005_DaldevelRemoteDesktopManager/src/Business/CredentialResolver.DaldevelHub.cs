@@ -5,6 +5,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Services;
 using static Daldevel.Utils.ExtensionUtils;
+using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

@@ -51,7 +51,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string CredentialManagerEntry { get; set; }
 
-        public string CredentialType { get; set; }
+        public CredentialResolverConnectionType CredentialType { get; set; }
 
         public string Credentials { get; set; }
 
@@ -59,7 +59,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string CyberArkAimApplicationId { get; set; }
 
-        public string CyberArkAimCertificateMode { get; set; }
+        public CyberArkAimCertificateMode CyberArkAimCertificateMode { get; set; }
 
         public string CyberArkAimCertificateThumbprint { get; set; }
 
@@ -198,14 +198,14 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string MetaInformation { get; set; }
 
-        public string OTPCodeSize { get; set; }
+        public OTPCodeSize OTPCodeSize { get; set; }
 
-        public string OTPHashAlgorithm { get; set; }
+        public OTPHashAlgorithm OTPHashAlgorithm { get; set; }
 
         [SensitiveProperty(SensitivePropertyType.Normal)]
         public string OTPKey { get; set; }
 
-        public string OTPTimeStep { get; set; }
+        public int OTPTimeStep { get; set; }
 
         public string OnePasswordAccountId { get; set; }
 
@@ -233,7 +233,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string OnePasswordWebDomainField { get; set; }
 
-        public string OnePasswordWebEndpoint { get; set; }
+        public OnePasswordWebEndpoint OnePasswordWebEndpoint { get; set; }
 
         public OnePasswordWebHostMode OnePasswordWebHostMode { get; set; }
 
@@ -254,7 +254,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string PMProResourceName { get; set; }
 
-        public string PMProUseMyAccountSettings { get; set; }
+        public bool PMProUseMyAccountSettings { get; set; }
 
         public string PMProWebUrl { get; set; }
 

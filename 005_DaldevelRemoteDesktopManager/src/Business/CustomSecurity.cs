@@ -11,7 +11,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     {
         public bool AllowDragAndDrop { get; set; }
 
-        public string AllowOfflineMode { get; set; }
+        public bool AllowOfflineMode { get; set; }
 
         public string AzureADFederation { get; set; }
 

@@ -12,7 +12,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string AppID { get; set; }
 
-        public string CertificateMode { get; set; }
+        public CyberArkAimCertificateMode CertificateMode { get; set; }
 
         public string CertificateThumbprint { get; set; }
 

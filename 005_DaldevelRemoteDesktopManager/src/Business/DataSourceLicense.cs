@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Core.Graphics;
+using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -8,6 +11,19 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class DataSourceLicense
     {
+        public DataSourceLicense()
+        {
+        }
+
+        /// <summary>
+        /// A licence typed in by a user. Its serial is kept as typed; no serial is recognised here,
+        /// so it stays not valid until the data source that checks licences reads it.
+        /// </summary>
+        public DataSourceLicense(string serial)
+        {
+            Serial = serial;
+        }
+
         public int Count { get; set; }
 
         public string EndDate { get; set; }
@@ -44,6 +60,27 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string Serial { get; set; }
 
-        public string SmallImage { get; set; }
+        public IImage SmallImage { get; set; }
+
+        /// <summary>
+        /// How many users the licence is given to in the current data source.
+        /// </summary>
+        public int GetActiveUserCount()
+        {
+            return UserManager.GetLicenseUsers(Serial)?.Count(u => u.IsMember) ?? 0;
+        }
+
+        /// <summary>
+        /// The image of the licence's state: expired, expiring soon, or in force.
+        /// </summary>
+        public IImage GetStatusImage()
+        {
+            if (!IsValid || IsExpired)
+            {
+                return ImageResources.StatusExpiredSmall;
+            }
+
+            return ExpiringSoon ? ImageResources.StatusWarningSmall : ImageResources.StatusSuccessSmall;
+        }
     }
 }

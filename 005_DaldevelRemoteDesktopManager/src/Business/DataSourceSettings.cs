@@ -23,7 +23,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool AllowAccessWindowsRDM { get; set; }
 
-        public string AllowAttachments { get; set; }
+        public bool AllowAttachments { get; set; }
 
         public string AllowClipboardPassword { get; set; }
 
@@ -51,7 +51,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool AllowMacroScriptToolUsageFromPrivateVault { get; set; }
 
-        public string AllowOfflineCaching { get; set; }
+        public bool AllowOfflineCaching { get; set; }
 
         public string AllowOfflineEdit { get; set; }
 
@@ -121,11 +121,11 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public int CustomUserPasswordMinimumUppercase { get; set; }
 
-        public string CustomUserPasswordPwnedUsage { get; set; }
+        public PasswordPwnedUsage CustomUserPasswordPwnedUsage { get; set; }
 
         public string CustomUserPasswordTemplateID { get; set; }
 
-        public string CustomUserPasswordTemplateUsage { get; set; }
+        public PasswordComplexityTemplateUsage CustomUserPasswordTemplateUsage { get; set; }
 
         public string DBID { get; set; }
 
@@ -185,7 +185,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string[] ExcludedTypes { get; set; }
 
-        public string FileSizeAboluteMaxBytes { get; set; }
+        public long FileSizeAboluteMaxBytes { get; set; }
 
         public bool FlagAsClosedAutomatically { get; set; }
 
@@ -233,7 +233,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool LoadSessionToolInSessions { get; set; }
 
-        public string MaxFileSizeByte { get; set; }
+        public long MaxFileSizeByte { get; set; }
 
         public int MaxFileSizeMByte { get; set; }
 
@@ -301,7 +301,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string SecurityProviderSettings { get; set; }
 
-        public string SelectedDayOfWeek { get; set; }
+        public int SelectedDayOfWeek { get; set; }
 
         public TimeZoneInfo SelectedTimeZone { get; set; }
 
@@ -346,6 +346,11 @@ namespace Daldevel.RemoteDesktopManager.Business
             var permissions = (Permissions ?? new DataSourcePermission[0]).Where(p => p.Right != info.Right).ToList();
             permissions.Add(info.ToPermission());
             Permissions = permissions.ToArray();
+        }
+
+        public bool IsExludedType(string typeID)
+        {
+            return ExcludedTypes != null && ExcludedTypes.Contains(typeID, StringComparer.OrdinalIgnoreCase);
         }
     }
 }

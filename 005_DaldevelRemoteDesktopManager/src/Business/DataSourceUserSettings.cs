@@ -87,6 +87,10 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string PassPortalPassword { get; set; }
 
+        public string RSASecurIDPin { get; set; }
+
+        public string RSASecurIDUsername { get; set; }
+
         public string PassPortalUsername { get; set; }
 
         public string PasswordstateCredentialID { get; set; }

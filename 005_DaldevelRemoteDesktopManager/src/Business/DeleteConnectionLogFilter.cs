@@ -8,7 +8,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class DeleteConnectionLogFilter
     {
-        public string Date { get; set; }
+        public DateTime? Date { get; set; }
 
         public bool IncludeAdministrationLogs { get; set; }
 

@@ -10,24 +10,24 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class FileExplorerConnection
     {
-        public string CloseSessionIfCannotNavigate { get; set; }
+        public bool CloseSessionIfCannotNavigate { get; set; }
 
         public string Domain { get; set; }
 
         public string Folder { get; set; }
 
-        public string HideNavigationPane { get; set; }
+        public bool HideNavigationPane { get; set; }
 
         public string Host { get; set; }
 
         [SensitiveProperty(SensitivePropertyType.Password)]
         public string Password { get; set; }
 
-        public string RunAsAdmin { get; set; }
+        public bool RunAsAdmin { get; set; }
 
-        public string ShowHiddenFiles { get; set; }
+        public bool ShowHiddenFiles { get; set; }
 
-        public string UseRemote { get; set; }
+        public bool UseRemote { get; set; }
 
         public string UserName { get; set; }
 

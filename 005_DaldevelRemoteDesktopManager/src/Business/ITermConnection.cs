@@ -10,15 +10,15 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class ITermConnection
     {
-        public string CloseWindowOnDisconnect { get; set; }
+        public bool CloseWindowOnDisconnect { get; set; }
 
         public string CustomCommand { get; set; }
 
-        public string FontAntiAliased { get; set; }
+        public bool FontAntiAliased { get; set; }
 
         public string FontName { get; set; }
 
-        public string FontSize { get; set; }
+        public int FontSize { get; set; }
 
         public string LogDirectory { get; set; }
 
@@ -26,7 +26,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string NonAsciiFontName { get; set; }
 
-        public string NonAsciiFontSize { get; set; }
+        public int NonAsciiFontSize { get; set; }
 
         public ITermOptionKeyType OptionLeft { get; set; }
 
@@ -44,14 +44,14 @@ namespace Daldevel.RemoteDesktopManager.Business
         [SensitiveProperty(SensitivePropertyType.Password)]
         public string PrivateKeyPassPhrase { get; set; }
 
-        public string PrivateKeyType { get; set; }
+        public PrivateKeyType PrivateKeyType { get; set; }
 
         public ITermProtocolType ProtocolType { get; set; }
 
         [SensitiveProperty(SensitivePropertyType.Password)]
         public string SafePassword { get; set; }
 
-        public string SshX11Forwarding { get; set; }
+        public bool SshX11Forwarding { get; set; }
 
         public string TerminalName { get; set; }
 

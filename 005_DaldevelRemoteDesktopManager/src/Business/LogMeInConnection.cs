@@ -6,7 +6,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// <summary>
     /// Settings of log me in entries, kept on the entry.
     /// </summary>
-    public class LogMeInConnection
+    public class LogMeInConnection : WebConnection
     {
         public string RssImportName { get; set; }
 

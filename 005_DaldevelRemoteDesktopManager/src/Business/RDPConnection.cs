@@ -61,7 +61,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string GatewayCredentialDynamicValue { get; set; }
 
-        public string GatewayCredentialInheritedMode { get; set; }
+        public CredentialInheritedMode GatewayCredentialInheritedMode { get; set; }
 
         public RDPGatewayCredentialsSource GatewayCredentialsSource { get; set; }
 

@@ -7,6 +7,15 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class TryGoOfflineException : Exception
     {
+        public TryGoOfflineException()
+        {
+        }
+
+        public TryGoOfflineException(string message)
+            : base(message)
+        {
+        }
+
         public TryGoOfflineException(string message, Exception innerException)
             : base(message, innerException)
         {

@@ -10,20 +10,20 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class VMRCConnection
     {
-        public string AuthPassthrough { get; set; }
+        public bool AuthPassthrough { get; set; }
 
         public string Domain { get; set; }
 
-        public string Fullsreen { get; set; }
+        public bool Fullsreen { get; set; }
 
         public string Hostname { get; set; }
 
         [SensitiveProperty(SensitivePropertyType.Password)]
         public string Password { get; set; }
 
-        public string PromptForVMName { get; set; }
+        public bool PromptForVMName { get; set; }
 
-        public string UseVMPlayer { get; set; }
+        public bool UseVMPlayer { get; set; }
 
         public string UserName { get; set; }
 
@@ -31,7 +31,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string VMPathAndFile { get; set; }
 
-        public string VMWareConsole { get; set; }
+        public VMWareConsoleType VMWareConsole { get; set; }
 
         public string VMid { get; set; }
     }

@@ -39,7 +39,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string Domain { get; set; }
 
-        public string EnableAutoDetectIsOnlineVPN { get; set; }
+        public DefaultBoolean EnableAutoDetectIsOnlineVPN { get; set; }
 
         public bool Enabled { get; set; }
 

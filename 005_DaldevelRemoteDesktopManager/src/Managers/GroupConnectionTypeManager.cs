@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections;
 using Daldevel.RemoteDesktopManager.Kernel;
-using Daldevel.RemoteDesktopManager.Kernel.UI;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.Utils;
@@ -74,7 +73,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			// the lists pick it up.
 			ConnectionManager.SaveConnection(ConnectionManager.DataSource, connection, null, ConnectionDataSourceDestination.Auto, true);
 
-			ConnectionManager.RefreshConnections(null);
+			ConnectionManager.RefreshConnections();
 		}
 
 		/// <summary>

@@ -4,6 +4,7 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
+using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
@@ -124,11 +125,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     return CreateSerializer(type, extraTypes).Deserialize(reader);
                 }
             }
-            catch (Exception)
+            catch (InvalidOperationException e)
             {
                 if (!silent)
                 {
-                    throw;
+                    throw new XmlDeserializationException("Unable to read a " + type.Name + " from its XML.", e);
                 }
 
                 return null;

@@ -4682,7 +4682,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Runs on the xweeks {0} days each {1} months starting {2} {3}.
+        ///   Looks up a localized string similar to Runs on the {0} weeks {1} days each {2} months starting {3}.
         /// </summary>
         public static string lblRunsOnTheXweeksYDaysEachZMonthsStartingT {
             get {
@@ -5510,7 +5510,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Xof YZ {0} {1} {2}.
+        ///   Looks up a localized string similar to {0} of {1} {2}.
         /// </summary>
         public static string lblXofYZ {
             get {

@@ -84,6 +84,8 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
         public string DataSourceName { get; set; }
 
         public RDMOMessage[] Messages { get; set; }
+
+        public RDMOUserInfo UserInfo { get; set; }
     }
 
     public class AccountInfoEntity

@@ -29,7 +29,7 @@ namespace Client.Helpers
         /// <summary>
         /// Walks the whole tree, including menu item submenus, which AllChildren does not reach.
         /// </summary>
-        public static void Translate(Container root)
+        public static void Translate(this Container root)
         {
             TranslateWidget(root);
 

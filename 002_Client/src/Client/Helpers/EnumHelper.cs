@@ -72,7 +72,7 @@ namespace Client.Helpers
         /// Selects the first value matching isDefault, moving to later matches; if none matches,
         /// the first row is selected, and an empty store leaves nothing active.
         /// </summary>
-        public static void PopulateLocalized<T>(ComboBox comboBox, Predicate<T> isDefault, T[] excludedValues = null)
+        public static void PopulateLocalized<T>(this ComboBox comboBox, Predicate<T> isDefault, params T[] excludedValues)
         {
             var valueSelected = false;
             var store = comboBox.Model as ListStore;
@@ -93,7 +93,7 @@ namespace Client.Helpers
                 comboBox.SetActiveIter(firstIter);
         }
 
-        public static void PopulateLocalizedFromList<T>(ComboBox comboBox, T[] list, Predicate<T> isDefault, T[] excludedValues = null)
+        public static void PopulateLocalizedFromList<T>(this ComboBox comboBox, T[] list, Predicate<T> isDefault, T[] excludedValues = null)
         {
             var valueSelected = false;
             var store = comboBox.Model as ListStore;
@@ -115,7 +115,7 @@ namespace Client.Helpers
         /// <summary>
         /// The store must have a single column of T, since only the value is appended.
         /// </summary>
-        public static void PopulateFromList<T>(ComboBox comboBox, T[] list, Predicate<T> isDefault)
+        public static void PopulateFromList<T>(this ComboBox comboBox, T[] list, Predicate<T> isDefault)
         {
             var valueSelected = false;
             var store = comboBox.Model as ListStore;

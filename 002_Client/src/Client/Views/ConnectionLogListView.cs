@@ -179,8 +179,8 @@ namespace Client.Views
             butDateMax.Label = this.endDateTime.ToShortDateString();
 
             // The month filter is preselected and the local time zone is the default mode.
-            EnumHelper.PopulateLocalized(cbTimeFrame, value => value == DateFilter.ThisMonth);
-            EnumHelper.PopulateLocalized(cbTimeZone, value => value == ConnectionLogGridDateKind.Local,
+            EnumHelper.PopulateLocalized<DateFilter>(cbTimeFrame, value => value == DateFilter.ThisMonth);
+            EnumHelper.PopulateLocalized<ConnectionLogGridDateKind>(cbTimeZone, value => value == ConnectionLogGridDateKind.Local,
                 ConnectionLogGridDateKind.Displayed);
 
             RefreshData();

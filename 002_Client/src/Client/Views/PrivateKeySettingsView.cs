@@ -8,8 +8,6 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.UI;
-using Daldevel.RemoteDesktopManager.UI.Css;
 using Client.Helpers;
 using Client.Windows;
 using Client.Windows.Select;

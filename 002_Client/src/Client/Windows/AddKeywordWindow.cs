@@ -10,7 +10,6 @@ using Daldevel.Utils;
 using Gtk;
 using Key = Gdk.Key;
 using Builder = Gtk.Builder;
-using Extensions = Daldevel.Utils.ExtensionUtils;
 
 // ReSharper disable once CheckNamespace
 namespace Client.Windows

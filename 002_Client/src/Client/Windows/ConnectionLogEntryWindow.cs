@@ -8,7 +8,6 @@ using Client.Views.Connections.CredentialSettings;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Managers;
-using Document = Daldevel.RemoteDesktopManager.Document;
 using Daldevel.RemoteDesktopManager.Properties;
 using Task=System.Threading.Tasks.Task;
 using Exception=System.Exception;

@@ -302,7 +302,7 @@ namespace Client.Windows
             }
             else
             {
-                ConnectionManager.RefreshConnections(null);
+                ConnectionManager.RefreshConnections();
                 openedSessionsView.AutoRefresh = false;
                 openedSessionsView.RefreshOpenedSessions();
                 openedSessionsView.AutoRefresh = (bool)autoRefresh;
@@ -749,7 +749,7 @@ namespace Client.Windows
                 // A full reload runs when the connection list reports a change or when nothing has
                 // been loaded yet since startup or since ResetFirstLoadedConnections; otherwise
                 // the tree is only rebuilt from the connections already held.
-                if (ConnectionManager.RefreshConnections(null) || !firstloadedConnections)
+                if (ConnectionManager.RefreshConnections() || !firstloadedConnections)
                 {
                     ConnectionStateManager.RefreshConnectionStates();
                     LogActions.DoFlagAsClosedAutoRefresh();

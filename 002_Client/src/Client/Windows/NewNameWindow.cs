@@ -7,7 +7,6 @@ using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
 using Gdk;
 using Gtk;
-using Constants = Daldevel.RemoteDesktopManager.Constants;
 
 namespace Client.Windows
 {

@@ -8,7 +8,6 @@ using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.Utils;
 using Gdk;
 using Gtk;
-using Constants = Daldevel.RemoteDesktopManager.Constants;
 
 namespace Client.Windows
 {

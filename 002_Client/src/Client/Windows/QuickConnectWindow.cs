@@ -19,7 +19,6 @@ using Image = Daldevel.Drawing.Image;
 namespace Client.Windows
 {
     using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
-    using Extensions = ExtensionUtils;
 
     /// <summary>
     /// Modal dialog that connects to a host by built-in protocol or user session template,

@@ -702,7 +702,7 @@ namespace Client.Windows
                     // Names without the expected ending get the .pub extension;
                     // Path.ChangeExtension replaces any existing extension, for example key.txt
                     // becomes key.pub.
-                    File.WriteAllText(found ? dialog.Filename : Path.ChangeExtension(dialog.Filename, "pub"), txtOpenSsh.Buffer.Text);
+                    File.WriteAllText(found ? dialog.Filename : System.IO.Path.ChangeExtension(dialog.Filename, "pub"), txtOpenSsh.Buffer.Text);
                     UIManager.ShowMessage(MsgResources.ThePublicKeyWasSuccessfulySaved);
                 }
             }
@@ -767,7 +767,7 @@ namespace Client.Windows
 
                     // Names without the expected ending are changed to .pri, so existing
                     // extensions are replaced.
-                    File.WriteAllText(found ? dialog.Filename : Path.ChangeExtension(dialog.Filename, "pri"), this.PrivateKeyText);
+                    File.WriteAllText(found ? dialog.Filename : System.IO.Path.ChangeExtension(dialog.Filename, "pri"), this.PrivateKeyText);
                     UIManager.ShowMessage(MsgResources.ThePrivateKeyWasSuccessfulySaved);
                 }
             }

@@ -10,7 +10,6 @@ using Entry = Gtk.Entry;
 // ReSharper disable once CheckNamespace
 namespace Client.Windows
 {
-    using Extensions = Daldevel.Utils.ExtensionUtils;
 
     /// <summary>
     /// Prompts for the remaining credentials; only one of the password and RADIUS password rows is

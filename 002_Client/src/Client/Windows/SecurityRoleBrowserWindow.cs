@@ -146,7 +146,7 @@ namespace Client.Windows
             // empty the source if it were passed directly.
             this.LoadList(this.rolesList.ToArray());
             this.LoadSelectedList(this.selectedRolesList.ToArray());
-            Helpers.EnumHelper.PopulateLocalized(this.cbType, value => value == PermissionFilterType.All);
+            Helpers.EnumHelper.PopulateLocalized<PermissionFilterType>(this.cbType, value => value == PermissionFilterType.All);
         }
 
         /// <summary>

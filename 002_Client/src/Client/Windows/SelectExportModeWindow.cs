@@ -4,7 +4,6 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.Utils;
 using Gtk;
 using Builder = Gtk.Builder;
-using Extensions = Daldevel.Utils.ExtensionUtils;
 
 // ReSharper disable once CheckNamespace
 namespace Client.Windows

@@ -40,7 +40,7 @@ namespace Daldevel.NativeSessions
 
         private string id;
 
-        private Server server;
+        private Rpc.Rpc.Server server;
 
         #endregion
 
@@ -132,7 +132,7 @@ namespace Daldevel.NativeSessions
         {
             // Port 0 lets the system pick a free loopback port, which the child receives as its
             // first argument.
-            server = new Server(new TcpServerSettings(IPAddress.Loopback, 0));
+            server = new Rpc.Rpc.Server(new TcpServerSettings(IPAddress.Loopback, 0));
             ServerProxy = new RDPServerProxy();
 
             server.RegisterCallee(ServerProxy);

@@ -18,7 +18,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connections
 
         public string ID { get; set; }
 
-        public string IsRevertable { get; set; }
+        public bool IsRevertable { get; set; }
 
         public DateTime ModifiedDate { get; set; }
 
@@ -28,6 +28,6 @@ namespace Daldevel.RemoteDesktopManager.Business.Connections
 
         public string Name { get; set; }
 
-        public string Version { get; set; }
+        public int Version { get; set; }
     }
 }

@@ -1155,7 +1155,7 @@ WHERE s.UserType = @UserType AND (s.AuthenticationType IS NULL OR s.Authenticati
         /// </summary>
         protected static string GetFullName(UserEntity user)
         {
-            if (user.UserSecurity.UserType == 1)
+            if (user.UserSecurity.UserType == UserType.Role)
             {
                 return user.UserAccount.FullName;
             }
@@ -1673,7 +1673,7 @@ where ID = ?";
 
             // UserType 1 is a role. Only roles can be renamed here. Login email and authentication
             // type apply only to users.
-            var isRole = user.UserSecurity.UserType == 1;
+            var isRole = user.UserSecurity.UserType == UserType.Role;
 
             var additionalParam = string.Empty;
 

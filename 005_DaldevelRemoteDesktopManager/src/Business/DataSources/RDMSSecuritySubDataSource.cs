@@ -9,6 +9,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using static Daldevel.RemoteDesktopManager.Managers.ErrorManager;
 using Daldevel.Server.ApiWrapper.Models;
+using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {

@@ -8,7 +8,6 @@ using Daldevel.Protocols;
 using System.IO;
 using System.Threading;
 using System.Text;
-using Daldevel.Core.UI.Winform;
 using System.Threading.Tasks;
 using System.Net.Sockets;
 using Daldevel.Utils;

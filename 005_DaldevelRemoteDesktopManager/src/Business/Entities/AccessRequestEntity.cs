@@ -42,7 +42,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public DateTime RequestedDate { get; set; }
 
-        public string RequestedDuration { get; set; }
+        public TimeSpan RequestedDuration { get; set; }
 
         public string RequestedDurationDisplay { get; set; }
 

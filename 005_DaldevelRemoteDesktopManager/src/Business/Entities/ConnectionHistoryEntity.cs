@@ -37,6 +37,6 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public int? RepositoryID { get; set; }
 
-        public string Uuid { get; set; }
+        public Guid Uuid { get; set; }
     }
 }

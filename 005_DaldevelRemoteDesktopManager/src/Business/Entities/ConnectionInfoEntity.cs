@@ -13,7 +13,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public int? AttachmentPrivateCount { get; set; }
 
-        public string ConnectionType { get; set; }
+        public ConnectionType ConnectionType { get; set; }
 
         public string Data { get; set; }
 

@@ -65,11 +65,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public int OpenMode { get; set; }
 
-        public string PrivateUserID { get; set; }
+        public Guid PrivateUserID { get; set; }
 
         public string Prompt { get; set; }
 
-        public string RepositoryID { get; set; }
+        public Guid RepositoryID { get; set; }
 
         public Guid? SecurityGroup { get; set; }
 

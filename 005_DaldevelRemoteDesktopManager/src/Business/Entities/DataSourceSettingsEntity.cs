@@ -9,7 +9,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
     /// </summary>
     public class DataSourceSettingsEntity
     {
-        public string AllowOfflineMode { get; set; }
+        public bool AllowOfflineMode { get; set; }
 
         public string ConnectionCacheID { get; set; }
 
@@ -21,7 +21,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public bool IsConnectionCached { get; set; }
 
-        public string OfflineModeExpiration { get; set; }
+        public int OfflineModeExpiration { get; set; }
 
         public RepositoryEntity Repository { get; set; }
 

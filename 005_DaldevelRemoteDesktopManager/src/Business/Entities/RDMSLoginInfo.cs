@@ -41,6 +41,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public ServerLoginResult Result { get; set; }
 
+        /// <summary>
+        /// End of the server's license subscription, when the server reports one (null: unknown).
+        /// </summary>
+        public DateTime? ServerExpiration { get; set; }
+
         public WebServerInfo ServerInfo { get; set; }
 
         public string ServerVersion { get; set; }

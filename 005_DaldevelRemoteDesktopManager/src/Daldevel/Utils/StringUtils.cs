@@ -210,7 +210,7 @@ namespace Daldevel.Utils
             return string.IsNullOrEmpty(value);
         }
 
-        public static bool IsNullOrEmpty(SecureString value)
+        public static bool IsNullOrEmpty(this SecureString value)
         {
             return value == null || value.Length == 0;
         }

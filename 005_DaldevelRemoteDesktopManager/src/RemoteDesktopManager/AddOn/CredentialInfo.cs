@@ -39,7 +39,7 @@ namespace RemoteDesktopManager.AddOn
 
         public string PrivateKeyPassPhrase { get; set; }
 
-        public string PrivateKeyPromptForPassPhrase { get; set; }
+        public bool PrivateKeyPromptForPassPhrase { get; set; }
 
         public int PrivateKeyType { get; set; }
 

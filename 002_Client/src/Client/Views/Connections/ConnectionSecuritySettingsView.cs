@@ -278,9 +278,9 @@ namespace Client.Views.Connections
 #pragma warning disable 618
             frameGeneral.Visible = ConnectionStateManager.IsSupported && !PrivateConnectionManager.IsCurrent;
 #pragma warning restore 618
-            EnumHelper.PopulateLocalized(cbCheckoutMode, value => value == connection.Security.CheckOutMode);
-            EnumHelper.PopulateLocalized(cbCheckoutPrompt, value => value == connection.Security.CheckOutCommentMode);
-            EnumHelper.PopulateLocalized(cbAllowOffline, value => value == connection.Security.AllowOffline);
+            EnumHelper.PopulateLocalized<CheckOutMode>(cbCheckoutMode, value => value == connection.Security.CheckOutMode);
+            EnumHelper.PopulateLocalized<CheckOutCommentMode>(cbCheckoutPrompt, value => value == connection.Security.CheckOutCommentMode);
+            EnumHelper.PopulateLocalized<AllowOffline>(cbAllowOffline, value => value == connection.Security.AllowOffline);
             // For private connections the check-out settings are shown but can't be edited.
             if (PrivateConnectionService.IsCurrent)
             {
@@ -291,8 +291,8 @@ namespace Client.Views.Connections
 #pragma warning disable 618
             frameTemporaryAccess.Visible = TemporaryAccessManager.IsSupported;
 #pragma warning restore 618
-            EnumHelper.PopulateLocalized(cbTemporaryAccessMode, value => value == connection.Security.TemporaryAccessMode);
-            EnumHelper.PopulateLocalized(cbTemporaryAccessAuthorizers, value => value == connection.Security.TemporaryAccessAuthorizer);
+            EnumHelper.PopulateLocalized<TemporaryAccessMode>(cbTemporaryAccessMode, value => value == connection.Security.TemporaryAccessMode);
+            EnumHelper.PopulateLocalized<TemporaryAccessAuthorizer>(cbTemporaryAccessAuthorizers, value => value == connection.Security.TemporaryAccessAuthorizer);
             storeCurrentAuthorizers.Clear ();
             // Each stored ID is looked up as a role first, then as a user key. An ID that matches
             // neither adds no row, so the next Save drops it from the list.
@@ -321,8 +321,8 @@ namespace Client.Views.Connections
                                           !ConnectionDefinitionManager.IsCredentialType(connection) &&
                                           !ConnectionDefinitionManager.IsDataEntryType(connection);
 #pragma warning restore 612
-            EnumHelper.PopulateLocalized(cbDays, value => value == connection.Security.TimeBasedUsageDays);
-            EnumHelper.PopulateLocalized(cbTime, value => value == connection.Security.TimeBasedUsageHours);
+            EnumHelper.PopulateLocalized<TimeBasedConnectionUsageDays>(cbDays, value => value == connection.Security.TimeBasedUsageDays);
+            EnumHelper.PopulateLocalized<TimeBasedConnectionUsageHours>(cbTime, value => value == connection.Security.TimeBasedUsageHours);
             // Each checkbox shows one bit of the stored flags. The checkboxes are filled even when
             // the mode isn't Custom, and then the grid just stays hidden.
             var selectedDays = (Days) connection.Security.SelectedDayOfWeek;

@@ -8,7 +8,6 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Gsa = Gtk.Action;
 using Gtk;
 using Window = Gtk.Window;
-using Daldevel.RemoteDesktopManager.Providers;
 using Client.Views.Controls.Dashboard;
 
 namespace Client.Views.Controls

@@ -2483,6 +2483,13 @@ namespace Client.Views.Controls
         }
 
         void ITreeConnectionSource.ExpandAll() => ExpandAll();
+
+        /// <summary>
+        /// The GTK tree holds TreeIter rows, not ITreeListNode nodes; its groups are walked by the
+        /// TreeIter overload.
+        /// </summary>
+        Connection[] ITreeConnectionSource.GetGroupConnections(ITreeListNode nodeParam, bool includeConnectionGroup) => throw new NotSupportedException();
+
         private bool IsGroupPath(TreePath x) => GetTagFromPath(x) is StringTag;
         private string GetGroupNameFromPath(TreePath x) => (GetTagFromPath(x) as StringTag)?.Value;
     }

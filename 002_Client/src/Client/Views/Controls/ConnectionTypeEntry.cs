@@ -1,12 +1,12 @@
 using Client.Helpers;
 using System;
 using Daldevel.Drawing;
-using Daldevel.Images;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Properties;
 using Gdk;
 using Gtk;
+using Image = Gtk.Image;
 
 namespace Client.Views.Controls
 {

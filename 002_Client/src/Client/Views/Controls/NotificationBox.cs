@@ -2,7 +2,6 @@ using Client.Helpers;
 using Daldevel.RemoteDesktopManager.Managers;
 using Gtk;
 using System;
-using Daldevel.Images;
 using Timer = System.Timers.Timer;
 
 namespace Client.Views.Controls

@@ -27,7 +27,7 @@ public class ReportTypeItem : FlowBoxChild
         builder.Autoconnect(this);
     }
 
-    public Daldevel.RemoteDesktopManager.ReportCategory? ReportCategory { get; set; } = null;
+    public Daldevel.RemoteDesktopManager.Business.ReportCategory? ReportCategory { get; set; } = null;
 
     public ReportDescriptor ReportDescriptor { get; set; }
 }

@@ -4,6 +4,7 @@ using System;
 using Daldevel.RemoteDesktopManager.Services;
 using Gtk;
 using Image = Daldevel.Drawing.Image;
+using Action = System.Action;
 
 public class TabHeader : Box
 {

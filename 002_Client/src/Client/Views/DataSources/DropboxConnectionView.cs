@@ -291,11 +291,11 @@ namespace Client.Views.DataSources
                 {
                     // None is passed as an argument to the combo population. A saved mode other
                     // than None is preselected; otherwise LocalPath is the default.
-                    EnumHelper.PopulateLocalized(cbDropBoxMode, mode => mode == dataSource.Mode, DropboxMode.None);
+                    EnumHelper.PopulateLocalized<DropboxMode>(cbDropBoxMode, mode => mode == dataSource.Mode, DropboxMode.None);
                 }
                 else
                 {
-                    EnumHelper.PopulateLocalized(cbDropBoxMode, mode => mode == DropboxMode.LocalPath, DropboxMode.None);
+                    EnumHelper.PopulateLocalized<DropboxMode>(cbDropBoxMode, mode => mode == DropboxMode.LocalPath, DropboxMode.None);
 
                 }
 

@@ -281,7 +281,7 @@ namespace Client.Views.DataSources
 
                 this.txtDatabaseId.Text = rdmodataSource.DataSourceID;
 
-                EnumHelper.PopulateLocalized(this.cbCachingMode,
+                EnumHelper.PopulateLocalized<SessionCachingType>(this.cbCachingMode,
                     value => value == rdmodataSource.SessionCachingType,
                     SessionCachingType.ThreadOnly);
 
@@ -329,7 +329,7 @@ namespace Client.Views.DataSources
 
                 this.ckbPromptOfflineMode.Active = false;
 
-                EnumHelper.PopulateLocalized(this.cbCachingMode,
+                EnumHelper.PopulateLocalized<SessionCachingType>(this.cbCachingMode,
                     value => value == SessionCachingType.Both,
                     SessionCachingType.ThreadOnly);
 

@@ -668,10 +668,10 @@ namespace Client.Views.DataSources
                 sbConnectionTimeout.Value = dataSource.Timeout;
                 sbCommandTimeout.Value = dataSource.CommandTimeout;
                 sbAutoRefresh.Value = dataSource.AutoRefreshInterval;
-                EnumHelper.PopulateLocalized(cbCachingMode, (value) => value == dataSource.SessionCachingType, null);
+                EnumHelper.PopulateLocalized<SessionCachingType>(cbCachingMode, (value) => value == dataSource.SessionCachingType, null);
                 // The type combo is selected from the SqlAzure flag: index 1 for Azure, 0
                 // otherwise.
-                EnumHelper.PopulateLocalized(cbSqlServerDataSourceType, (value) => (int)value == (dataSource.SqlAzure ? 1 : 0), (SqlServerDataSourceType.Azure));
+                EnumHelper.PopulateLocalized<SqlServerDataSourceType>(cbSqlServerDataSourceType, (value) => (int)value == (dataSource.SqlAzure ? 1 : 0), (SqlServerDataSourceType.Azure));
 
                 EnumHelper.PopulateLocalized(cbAzureInteractiveMode, (value) => value == dataSource.AzureInteractiveMode, AzureInteractiveMode.Auto, AzureInteractiveMode.Browser);
 
@@ -682,7 +682,7 @@ namespace Client.Views.DataSources
                     // Azure excludes only Integrated login; plain SQL Server excludes the
                     // rejectedLoginModes list. The store is cleared first so options are not
                     // appended twice.
-                    EnumHelper.PopulateLocalized(cbLoginMode, (value) => value == dataSource.LoginMode, SqlServerLoginMode.Integrated);
+                    EnumHelper.PopulateLocalized<SqlServerLoginMode>(cbLoginMode, (value) => value == dataSource.LoginMode, SqlServerLoginMode.Integrated);
                 }
                 else
                 {
@@ -723,9 +723,9 @@ namespace Client.Views.DataSources
                 sbCommandTimeout.Value = 60;
                 sbAutoRefresh.Value = 0;
 
-                EnumHelper.PopulateLocalized(cbSqlServerDataSourceType, (value) => value == SqlServerDataSourceType.SqlServer, SqlServerDataSourceType.Azure);
+                EnumHelper.PopulateLocalized<SqlServerDataSourceType>(cbSqlServerDataSourceType, (value) => value == SqlServerDataSourceType.SqlServer, SqlServerDataSourceType.Azure);
                 EnumHelper.PopulateLocalized(cbAzureInteractiveMode, (value) => value == AzureInteractiveMode.Default, AzureInteractiveMode.Auto, AzureInteractiveMode.Browser);
-                EnumHelper.PopulateLocalized(cbCachingMode, (value) => value == SessionCachingType.AllServerSessions, null);
+                EnumHelper.PopulateLocalized<SessionCachingType>(cbCachingMode, (value) => value == SessionCachingType.AllServerSessions, null);
                 EnumHelper.PopulateLocalized(cbLoginMode, (value) => value == SqlServerLoginMode.SQLServerAuthentication, rejectedLoginModes);
                 chkAllowChangeUserName.Active = false;
                 chkAutoGoOffline.Active = false;

@@ -312,7 +312,7 @@ namespace Client.Views.DataSources
                 // "Connections.db") is appended so the field always names a file.
                 if ((File.GetAttributes(pathSave) & FileAttributes.Directory) == FileAttributes.Directory)
                 {
-                    pathSave = Path.Combine(pathSave, file);
+                    pathSave = System.IO.Path.Combine(pathSave, file);
                 }
 
                 this.txtDatabase.Text = pathSave;

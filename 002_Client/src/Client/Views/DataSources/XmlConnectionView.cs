@@ -234,7 +234,7 @@ namespace Client.Views.DataSources
                 // name, e.g. "/home/u" with "Connections.xml" gives "/home/u/Connections.xml".
                 if ((File.GetAttributes(filePath2) & FileAttributes.Directory) == FileAttributes.Directory)
                 {
-                    filePath2 = Path.Combine(filePath2, filename);
+                    filePath2 = System.IO.Path.Combine(filePath2, filename);
                 }
 
                 txtFilename.Text = filePath2;

@@ -570,7 +570,7 @@ namespace Client.Views.Embedded
 		{
 			// The file is read from a temporary copy, so the caller's stream does not hold the
 			// original file open.
-			string tempFileName = Path.Combine(Path.GetTempPath(), Path.GetTempFileName());
+			string tempFileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetTempFileName());
 
 			File.Copy(fileName, tempFileName, true);
 			return new FileStream(tempFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
@@ -910,14 +910,14 @@ namespace Client.Views.Embedded
 			var itemData = customItemData ?? new ItemData
 			{
 				FullPath = path,
-				Name = name = Path.GetFileName(path),
+				Name = name = System.IO.Path.GetFileName(path),
 				IsDirectory = true,
 				IsRoot = true,
 				CustomIconKey = customIconKey
 			};
 
 			if (customItemData != null)
-				name = (string.IsNullOrWhiteSpace(customItemData.Name)) ? Path.GetFileName(path) : customItemData.Name;
+				name = (string.IsNullOrWhiteSpace(customItemData.Name)) ? System.IO.Path.GetFileName(path) : customItemData.Name;
 
 			// An empty name, as for a path like "/", is displayed as "/".
 			this.root = this.storeExternFolders.AppendValues(ImageResources.GroupFolderSmall.ToPixbuf(), string.IsNullOrWhiteSpace(name) ? "/" : name, itemData);
@@ -972,7 +972,7 @@ namespace Client.Views.Embedded
 				// A missing or minimum date is shown as blank.
 				itemData.DisplayDate = itemData.LastModified != null && itemData.LastModified != DateTime.MinValue ? itemData.LastModified.ToString() : string.Empty;
 				itemData.DisplaySize = itemData.IsDirectory ? string.Empty : FileManager.GetFileSize(itemData.Size);
-				itemData.Type = itemData.IsDirectory ? UIResources.lblFileFolder : Path.GetExtension(itemData.Name);
+				itemData.Type = itemData.IsDirectory ? UIResources.lblFileFolder : System.IO.Path.GetExtension(itemData.Name);
 			}
 
 			this.fileList.Add(itemData);
@@ -987,7 +987,7 @@ namespace Client.Views.Embedded
 			if (!itemData.IsDirectory && !ShowFileInTreeView) return TreeIter.Zero;
 
 			// Get Path if we didn't add the root path
-			var path = ToUnixPath(Path.GetDirectoryName(itemData.FullPath));
+			var path = ToUnixPath(System.IO.Path.GetDirectoryName(itemData.FullPath));
 
 			var rootIterData = storeExternFolders.GetValue(this.root, EXTERN_FOLDERS_COLUMN_VALUE) as ItemData;
 			// Items directly under "/" or with no directory part are attached to the root node.
@@ -1002,7 +1002,7 @@ namespace Client.Views.Embedded
 			// Insert node
 			var iter = this.storeExternFolders.AppendValues(parentIter,
 					itemData.IsDirectory ? ImageResources.GroupFolderSmall.ToPixbuf() : ImageResources.RibbonDocumentSmall.ToPixbuf(),
-					Path.GetFileName(itemData.Name) ?? UIResources.lblNA, itemData
+					System.IO.Path.GetFileName(itemData.Name) ?? UIResources.lblNA, itemData
 			);
 
 			// Add Dummy child for directory
@@ -1599,7 +1599,7 @@ namespace Client.Views.Embedded
 
 					var from = localFile.FullName;
 					// The new name is used as given, relative to the item's current folder.
-					var to = Path.Combine(Path.GetDirectoryName(from), newName);
+					var to = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(from), newName);
 
 					File.Move(from, to);
 					LocalRefresh();
@@ -1620,7 +1620,7 @@ namespace Client.Views.Embedded
 					if (string.IsNullOrWhiteSpace(newName)) return;
 
 					var from = localDir.FullName;
-					var to = Path.Combine(Path.GetDirectoryName(from), newName);
+					var to = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(from), newName);
 
 					Directory.Move(from, to);
 
@@ -1798,7 +1798,7 @@ namespace Client.Views.Embedded
 			else
 			{
 				// Pasting onto a file targets the file's folder.
-				parentDirectory = itemData.IsDirectory ? itemData.FullPath : this.ToUnixPath(Path.GetDirectoryName(itemData.FullPath));
+				parentDirectory = itemData.IsDirectory ? itemData.FullPath : this.ToUnixPath(System.IO.Path.GetDirectoryName(itemData.FullPath));
 			}
 
 			if (string.IsNullOrWhiteSpace(parentDirectory)) return;

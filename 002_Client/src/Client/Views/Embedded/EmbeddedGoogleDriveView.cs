@@ -256,7 +256,7 @@ namespace Client.Views.Embedded
 
             var parentFolder = new GoogleDriveItemData()
             {
-                FullPath = Path.GetDirectoryName(itemTransferProgress.DestinationPath),
+                FullPath = System.IO.Path.GetDirectoryName(itemTransferProgress.DestinationPath),
                 ID = (string)itemTransferProgress.Tag,
                 IsDirectory = true
             };
@@ -392,8 +392,8 @@ namespace Client.Views.Embedded
                 }
                 // Must build the same temp path as OpenItem, including the extension appended for
                 // exported types, or the downloaded file is not found.
-                var tmpPath = FileUtils.Combine(FileManager.TempDirectory, Path.GetFileName(data.FullPath));
-                if (!Path.HasExtension(tmpPath))
+                var tmpPath = FileUtils.Combine(FileManager.TempDirectory, System.IO.Path.GetFileName(data.FullPath));
+                if (!System.IO.Path.HasExtension(tmpPath))
                 {
                     tmpPath += $"{GoogleDriveManager.GetExtensionFromMimeType(googleDriveItemData.ExportMimeType)}";
                 }
@@ -444,7 +444,7 @@ namespace Client.Views.Embedded
                                 // The upload path is rebuilt from the temp folder plus the item's
                                 // Name, not tmpPath, so when an extension was appended for an
                                 // exported type the two names differ.
-                                var id = client.Upload(FileUtils.Combine(Path.GetDirectoryName(tmpPath), googleDriveItemData.Name), googleDriveItemData.ParentID);
+                                var id = client.Upload(FileUtils.Combine(System.IO.Path.GetDirectoryName(tmpPath), googleDriveItemData.Name), googleDriveItemData.ParentID);
                                 if (id == null)
                                 {
                                     continue;
@@ -460,7 +460,7 @@ namespace Client.Views.Embedded
 
                                 ThreadManager.Invoke(() =>
                                 {
-                                    AddProgress(id, Path.GetFileName(data.FullPath), tmpPath, data.FullPath, (ulong)data.Size, false);
+                                    AddProgress(id, System.IO.Path.GetFileName(data.FullPath), tmpPath, data.FullPath, (ulong)data.Size, false);
                                 });
                             }
                         }
@@ -658,8 +658,8 @@ namespace Client.Views.Embedded
                     }
                     // The upload goes to the folder shown in the list, and the progress row's Tag
                     // records that folder's ID for OpenFileLocation.
-                    var fileFolderPath = Path.GetDirectoryName(data.FullPath) + "/";
-                    var fileItemName = Path.GetFileName(data.FullPath);
+                    var fileFolderPath = System.IO.Path.GetDirectoryName(data.FullPath) + "/";
+                    var fileItemName = System.IO.Path.GetFileName(data.FullPath);
 
                     var id = client.Upload(FileUtils.Combine(fileFolderPath, fileItemName), currentListFolderData.ID);
                     if(id == null)
@@ -674,7 +674,7 @@ namespace Client.Views.Embedded
                     }
 
                     currentTransfers.Add(id, CurrentListFolderData);
-                    var itemProgress = AddProgress(id, Path.GetFileName(data.FullPath), data.FullPath, CurrentListPath, (ulong)data.Size, false);
+                    var itemProgress = AddProgress(id, System.IO.Path.GetFileName(data.FullPath), data.FullPath, CurrentListPath, (ulong)data.Size, false);
                     itemProgress.Tag = currentListFolderData.ID;
                 }
             }
@@ -754,7 +754,7 @@ namespace Client.Views.Embedded
             // For a file, the list shows its containing folder and is listed by the file's parent
             // ID. The path is normalised to start and end with "/" before comparing, so an
             // unchanged folder is not listed again.
-            string newFolderPath = dataFolder.IsDirectory ? dataFolder.FullPath : ToUnixPath(Path.GetDirectoryName(dataFolder.FullPath));
+            string newFolderPath = dataFolder.IsDirectory ? dataFolder.FullPath : ToUnixPath(System.IO.Path.GetDirectoryName(dataFolder.FullPath));
             newFolderPath = StringUtils.EnsureTraillingString(StringUtils.EnsureLeadingString(newFolderPath, "/"), "/");
 
             var id = dataFolder.IsDirectory ? dataFolder.ID : dataFolder.ParentID;
@@ -915,7 +915,7 @@ namespace Client.Views.Embedded
             firstItem.Name = name;
             // The new path keeps the old directory and swaps the name; backslashes from
             // Path.Combine are turned back into "/". A path with no directory part throws here.
-            firstItem.FullPath = Path.Combine(Path.GetDirectoryName(firstItem.FullPath) ?? throw new InvalidOperationException(), name).Replace("\\", "/");
+            firstItem.FullPath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(firstItem.FullPath) ?? throw new InvalidOperationException(), name).Replace("\\", "/");
             if (!iter.Equals(TreeIter.Zero))
             {
                 RenameNode(iter, firstItem);
@@ -1015,9 +1015,9 @@ namespace Client.Views.Embedded
                 // The temp file is named after the item's display name; a file without an
                 // extension gets one from its export MIME type, e.g. a name with no dot plus the
                 // type's mapped extension.
-                var tmpPath = FileUtils.Combine(FileManager.TempDirectory, Path.GetFileName(item.FullPath));
+                var tmpPath = FileUtils.Combine(FileManager.TempDirectory, System.IO.Path.GetFileName(item.FullPath));
 
-                if (!Path.HasExtension(tmpPath))
+                if (!System.IO.Path.HasExtension(tmpPath))
                 {
                     tmpPath += $"{GoogleDriveManager.GetExtensionFromMimeType(googleDriveItemData.ExportMimeType)}";
                 }

@@ -17,6 +17,7 @@ using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
+using Action = System.Action;
 
 namespace Client.Views.Embedded
 {
@@ -206,7 +207,7 @@ namespace Client.Views.Embedded
                 {
                     try
                     {
-                        var pathRoot = Path.GetPathRoot(connection.Ftp.LogPath);
+                        var pathRoot = System.IO.Path.GetPathRoot(connection.Ftp.LogPath);
                         if (String.IsNullOrEmpty(pathRoot) || !Directory.Exists(pathRoot))
                         {
                             UIManager.ShowWarningMessage(MsgResources.UnableToResolveTheLogPathPleaseMakeSureTheDriveExists);
@@ -691,7 +692,7 @@ namespace Client.Views.Embedded
             foreach (var item in itemData)
             {
                 items.Add(ToUnixPath(item.FullPath));
-                parents.Add(Path.GetDirectoryName(item.FullPath));
+                parents.Add(System.IO.Path.GetDirectoryName(item.FullPath));
             }
 
             // Nothing is deleted or removed from the views until the user confirms.
@@ -700,14 +701,14 @@ namespace Client.Views.Embedded
 
             // All paths travel under one command id, joined with Path.PathSeparator, for the
             // completion handler to split.
-            var destinations = string.Join(Path.PathSeparator.ToString(), items.ToArray());
+            var destinations = string.Join(System.IO.Path.PathSeparator.ToString(), items.ToArray());
             currentTreeCommands.Add(client.Delete(items.ToArray()), destinations);
             // Nodes are removed at once rather than waiting for the server reply; the list item
             // only when its parent is the folder on screen.
             foreach (var item in itemData)
             {
                 RemoveNode(item.FullPath);
-                if (Path.GetDirectoryName(item.FullPath).EnsureTraillingString("/") == CurrentListPath.EnsureTraillingString("/"))
+                if (System.IO.Path.GetDirectoryName(item.FullPath).EnsureTraillingString("/") == CurrentListPath.EnsureTraillingString("/"))
                 {
                     RemoveListItem(item.FullPath);
                 }
@@ -781,7 +782,7 @@ namespace Client.Views.Embedded
             // A file selection creates the new file beside it, in its parent folder.
             if (!item.IsDirectory)
             {
-                path = Path.GetDirectoryName(item.FullPath);
+                path = System.IO.Path.GetDirectoryName(item.FullPath);
             }
             // An empty byte array uploads a zero-length file.
             client.Upload(new byte[0], ToUnixPath(FileUtils.Combine(path, fileName)));
@@ -832,7 +833,7 @@ namespace Client.Views.Embedded
             }
             else
             {
-                destinationPath = ToUnixPath(Path.GetDirectoryName(destination.FullPath));
+                destinationPath = ToUnixPath(System.IO.Path.GetDirectoryName(destination.FullPath));
             }
 
             if (String.IsNullOrWhiteSpace(destinationPath))
@@ -938,7 +939,7 @@ namespace Client.Views.Embedded
             if (itemData == null || (String.IsNullOrWhiteSpace(itemData.FullPath) && !itemData.IsRoot))
                 return;
 
-            var path = itemData.IsDirectory ? itemData.FullPath : Path.GetDirectoryName(itemData.FullPath);
+            var path = itemData.IsDirectory ? itemData.FullPath : System.IO.Path.GetDirectoryName(itemData.FullPath);
             // Normalised to a leading and trailing slash so it compares equal to CurrentListPath
             // and avoids relisting the same folder.
             path = ToUnixPath(path).EnsureTraillingString("/").EnsureLeadingString("/");
@@ -1016,7 +1017,7 @@ namespace Client.Views.Embedded
 
                 // Downloads land in the temp folder under the remote file name, so two remote
                 // files with the same name share one temp path.
-                var tmpPath = FileUtils.Combine(FileManager.TempDirectory, Path.GetFileName(data.FullPath));
+                var tmpPath = FileUtils.Combine(FileManager.TempDirectory, System.IO.Path.GetFileName(data.FullPath));
                 // If the download did not produce the file, nothing is opened.
                 if (!File.Exists(tmpPath))
                     return;
@@ -1109,7 +1110,7 @@ namespace Client.Views.Embedded
             try
             {
                 // delete local file to force downloading file because file might not be up to date
-                var currentFile = FileUtils.Combine(FileManager.TempDirectory, Path.GetFileName(item.FullPath));
+                var currentFile = FileUtils.Combine(FileManager.TempDirectory, System.IO.Path.GetFileName(item.FullPath));
                 // Deleting the old copy forces a fresh download, since OpenEdit opens whatever
                 // file is in the temp path.
                 if (File.Exists(currentFile))

@@ -3,7 +3,6 @@ using Client.Enums;
 using Client.Interfaces;
 using Client.Views.Controls.Sessions;
 using Daldevel;
-using Daldevel.Images;
 using Daldevel.NativeSessions;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Client.Enums;
 using Client.Interfaces;
-using Daldevel.Crypto;
 using Daldevel.Protocols;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
@@ -162,7 +161,7 @@ namespace Client.Views.Embedded
                 return;
             }
 
-            string directoryName = Path.GetDirectoryName(logPath);
+            string directoryName = System.IO.Path.GetDirectoryName(logPath);
 
             if (string.IsNullOrEmpty(directoryName))
             {

@@ -8,6 +8,7 @@ using Gdk;
 using Gtk;
 using Client.Views.Controls;
 using Daldevel.RemoteDesktopManager.Services;
+using Image = Gtk.Image;
 
 namespace Client.Views.Login
 {

@@ -7,6 +7,7 @@ using Gtk;
 using Client.Views.Controls;
 using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.RemoteDesktopManager.Managers;
+using Image = Gtk.Image;
 
 namespace Client.Views.Login
 {

@@ -11,6 +11,7 @@ using Daldevel.RemoteDesktopManager.Utils;
 using Gtk;
 using UIResources = Daldevel.RemoteDesktopManager.Properties.UIResources;
 using MsgResources = Daldevel.RemoteDesktopManager.Properties.MsgResources;
+using Image = Gtk.Image;
 
 namespace Client.Views.Management
 {

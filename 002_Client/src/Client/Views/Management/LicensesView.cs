@@ -25,7 +25,6 @@ using static Daldevel.RemoteDesktopManager.Managers.OptionManager;
 using UI = Daldevel.RemoteDesktopManager.Managers.UIManager;
 using UIResources = Daldevel.RemoteDesktopManager.Properties.UIResources;
 using MsgResources = Daldevel.RemoteDesktopManager.Properties.MsgResources;
-using VersionMode = Daldevel.RemoteDesktopManager.API;
 using PWMGR = Daldevel.RemoteDesktopManager.Services;
 using System.Data;
 namespace Client.Views.Management

@@ -16,7 +16,6 @@ using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.RemoteDesktopManager.Views.Connections.CredentialSettings;
 using Gdk;
 using Gtk;
-using Color = Core.Graphics.Color;
 
 namespace Client.Windows.ConnectionSettings
 {

@@ -75,8 +75,8 @@ namespace Client.Windows.PMPro
             // Path.GetFileName keeps only the last path segment of the current user name.
             if (string.IsNullOrEmpty(PMProToken.UserName))
             {
-                PMProToken.UserName = Path.GetFileName(SecurityManager.CurrentWindowsUserName);
-                this.txtUsername.Text = Path.GetFileName(SecurityManager.CurrentWindowsUserName);
+                PMProToken.UserName = System.IO.Path.GetFileName(SecurityManager.CurrentWindowsUserName);
+                this.txtUsername.Text = System.IO.Path.GetFileName(SecurityManager.CurrentWindowsUserName);
             }
 
             if (string.IsNullOrEmpty(PMProToken.Workstation))

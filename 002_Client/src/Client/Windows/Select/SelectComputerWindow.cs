@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Threading;
-using Daldevel.Images;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Gtk;
@@ -12,7 +11,6 @@ using System.ComponentModel;
 
 using Client.Helpers;
 using Core;
-using Core.Extensions;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Data;
 using Daldevel.RemoteDesktopManager.Kernel;

@@ -6,7 +6,6 @@ using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using Gtk;
 using System;
-using Core.Extensions;
 
 namespace Client.Windows.Select {
 

@@ -9,7 +9,6 @@ using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Kernel;
 using PasswordManagerAccess.ZohoVault;
-using Application = Daldevel.RemoteDesktopManager.Managers.Application;
 using UIResources = Daldevel.RemoteDesktopManager.Properties.UIResources;
 
 namespace Client.Windows.Select

@@ -2,6 +2,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 {
     public enum ConnectionStatusBehavior
     {
+        Default,
         Lock,
         PostExpiration
     }

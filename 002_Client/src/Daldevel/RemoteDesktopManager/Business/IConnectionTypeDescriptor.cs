@@ -11,8 +11,8 @@ namespace Daldevel.RemoteDesktopManager.Business
     public interface IConnectionTypeDescriptor
     {
         string[] ConnectionSubTypeValues { get; }
-        IImage DefaultLargeImage { get; }
-        IImage DefaultSmallImage { get; }
+        Daldevel.Drawing.Image DefaultLargeImage { get; }
+        Daldevel.Drawing.Image DefaultSmallImage { get; }
         bool IsAddOn { get; }
         bool IsDeprecated { get; }
         bool IsExcludedFromFree { get; }

@@ -3,7 +3,6 @@ using Gdk;
 using Gtk;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.UI;
 using System.Security.Cryptography;
 
 namespace Daldevel.RemoteDesktopManager.Forms

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Daldevel.Images;
-using Daldevel.Images.Elements;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Business.Entities;
-using Daldevel.RemoteDesktopManager.Business.Licenses;
 using Daldevel.Server.Managers.Pam.Enums;
 using Daldevel.Server.Pam.Dto;
 using Daldevel.Utils;

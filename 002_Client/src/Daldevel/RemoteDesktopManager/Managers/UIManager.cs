@@ -23,7 +23,6 @@ using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.Utils;
-using RemoteDesktopManager.Client.Managers;
 using Gtk;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Core;
-using Core.Extensions;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services;
 using Gdk;

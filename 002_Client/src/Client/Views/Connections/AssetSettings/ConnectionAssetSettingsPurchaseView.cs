@@ -143,7 +143,7 @@ namespace Client.Views.Connections.AssetSettings
 
         private void FillVendorMode()
         {
-            EnumHelper.PopulateLocalized(cbVendorMode, value => value == connection.MetaInformation.VendorMode);
+            EnumHelper.PopulateLocalized<VendorMode>(cbVendorMode, value => value == connection.MetaInformation.VendorMode);
         }
 
         private void FillVendorList()

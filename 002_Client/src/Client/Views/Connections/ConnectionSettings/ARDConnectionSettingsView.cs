@@ -204,7 +204,7 @@ namespace Client.Views.Connections.ConnectionSettings
 		{
 			// The display-number controls are shown only for ARDDisplay_ID; this repeats
 			// OnScreenChoiceChange, since filling the combo here sets that initial state.
-			EnumHelper.PopulateLocalized(cbScreen, value => value == connection.VNC.SelectDisplayMode);
+			EnumHelper.PopulateLocalized<VNCSelectDisplayMode>(cbScreen, value => value == connection.VNC.SelectDisplayMode);
             if (cbScreen.GetActiveIter(out TreeIter iter))
             {
                 VNCSelectDisplayMode mode = (VNCSelectDisplayMode)cbScreen.Model.GetValue(iter, 1);
@@ -217,8 +217,8 @@ namespace Client.Views.Connections.ConnectionSettings
             // later shows the stored number.
             sbDisplayNo.Value = (double)connection.VNC.SelectDisplayIndex;
 
-            EnumHelper.PopulateLocalized(cbMouseCursor, value => value == connection.VNC.MouseCursorMode);
-			EnumHelper.PopulateLocalized(cbPreferredEncoding, value => value == connection.VNC.PreferredEncoding);
+            EnumHelper.PopulateLocalized<VNCCursorMode>(cbMouseCursor, value => value == connection.VNC.MouseCursorMode);
+			EnumHelper.PopulateLocalized<VNCEncoding>(cbPreferredEncoding, value => value == connection.VNC.PreferredEncoding);
 			// Authentication types in rejectListAuthTypes are left out of the combo.
 			EnumHelper.PopulateLocalized(cbAuthenticationType, value => value == connection.VNC.AuthentificationType, rejectListAuthTypes);
 			EnumHelper.PopulateLocalizedFromList(cbAlt, availableVNCKeys, value => value == connection.VNC.AltKeySymbol);

@@ -586,7 +586,7 @@ namespace Client.Views.Connections.ConnectionSettings
 		
 		private void FillDisplayMonitor()
 		{
-			EnumHelper.PopulateLocalized(cbDisplayMonitor, value => value == Connection.DisplayMonitor);
+			EnumHelper.PopulateLocalized<DisplayMonitor>(cbDisplayMonitor, value => value == Connection.DisplayMonitor);
 		}
 		
 		
@@ -808,7 +808,7 @@ namespace Client.Views.Connections.ConnectionSettings
 			SetControlStates();
 		}
 
-		[ConnectBefore]
+		[GLib.ConnectBefore]
 		private void OnCredentialDynamicParameter(object sender, ActivateLinkArgs args)
 		{
 			CredentialDynamicParameterBrowseResult result;

@@ -158,7 +158,7 @@ namespace Client.Views.Connections.ConnectionSettings
 
 		private void LoadSettings(DataPrivateKey dataPrivateKey)
 		{
-			EnumHelper.PopulateLocalized(cbPrivateKeyType, (value) => value == dataPrivateKey.PrivateKeyType);
+			EnumHelper.PopulateLocalized<PrivateKeyType>(cbPrivateKeyType, (value) => value == dataPrivateKey.PrivateKeyType);
 
 			List<Connection> vaultRepositories = new List<Connection>();
 
@@ -385,7 +385,7 @@ namespace Client.Views.Connections.ConnectionSettings
 
 					// Any existing file at that path is overwritten without asking. IO errors are
 					// reported through the catch below.
-					File.WriteAllText(containsExtension ? dialog.Filename : Path.ChangeExtension(dialog.Filename, extensions[1]), txtVwPrivateKey.Buffer.Text);
+					File.WriteAllText(containsExtension ? dialog.Filename : System.IO.Path.ChangeExtension(dialog.Filename, extensions[1]), txtVwPrivateKey.Buffer.Text);
 				}
 			}
 			catch (Exception ex)

@@ -1117,7 +1117,7 @@ namespace Client.Views.Connections.ConnectionSettings
                 }
 
                 txtRemoteDesktopEmbeddedFileName.Text = outFileName;
-                lblEmbeddedFileName.Text = Path.GetFileName(outFileName);
+                lblEmbeddedFileName.Text = System.IO.Path.GetFileName(outFileName);
                 txtEmbeddedContent.Buffer.Text = FileUtils.ReadAllText(outFileName);
             }
             finally

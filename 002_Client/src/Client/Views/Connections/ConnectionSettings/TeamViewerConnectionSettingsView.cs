@@ -120,7 +120,7 @@ namespace Client.Views.Connections.ConnectionSettings
 
         void LoadSettings(Connection connection)
         {
-            EnumHelper.PopulateLocalized(cbConnectionType, (value) => value == connection.TeamViewer.ConnectionType);
+            EnumHelper.PopulateLocalized<TeamViewerConnectionType>(cbConnectionType, (value) => value == connection.TeamViewer.ConnectionType);
             sbWaitTime.Value = this.connection.TeamViewer.WaitTime;
             txtId.Text = this.connection.TeamViewer.ID;
             txtPassword.Password = this.connection.TeamViewer.Password;

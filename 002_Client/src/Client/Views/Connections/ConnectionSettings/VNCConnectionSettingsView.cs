@@ -233,9 +233,9 @@ namespace Client.Views.Connections.ConnectionSettings
 
         void LoadSettings(Connection connection)
         {
-            EnumHelper.PopulateLocalized(cbColorDepth, value => value == connection.VNC.ScreenColorDepth);
-            EnumHelper.PopulateLocalized(cbMouseCursor, value => value == connection.VNC.MouseCursorMode);
-            EnumHelper.PopulateLocalized(cbPreferredEncoding, value => value == connection.VNC.PreferredEncoding);
+            EnumHelper.PopulateLocalized<VNCColorDepth>(cbColorDepth, value => value == connection.VNC.ScreenColorDepth);
+            EnumHelper.PopulateLocalized<VNCCursorMode>(cbMouseCursor, value => value == connection.VNC.MouseCursorMode);
+            EnumHelper.PopulateLocalized<VNCEncoding>(cbPreferredEncoding, value => value == connection.VNC.PreferredEncoding);
 
             EnumHelper.PopulateLocalizedFromList(cbAlt, availableVNCKeys, value => value == connection.VNC.AltKeySymbol);
             EnumHelper.PopulateLocalizedFromList(cbControl, availableVNCKeys, value => value == connection.VNC.CtrlKeySymbol);

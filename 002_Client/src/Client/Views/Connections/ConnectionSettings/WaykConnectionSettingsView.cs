@@ -14,7 +14,7 @@ using Gtk;
 
 namespace Client.Views.Connections.ConnectionSettings
 {
-    [Daldevel.RemoteDesktopManager.Attributes.EditorForTypeDescriptorAttribute(typeof(WaykConnectionTypeDescriptor))]
+    [EditorForTypeDescriptor(typeof(WaykConnectionTypeDescriptor))]
     public class WaykConnectionSettingsView : BaseConnectionSettingsView, IOptionChangeAware
     {
         private const int DEFAULT_PORT = 0;

@@ -205,7 +205,7 @@ namespace Client.Views.Connections.ContactSettings
         {
             (cbGender.Model as ListStore)?.Clear();
             // The predicate marks the stored gender as the active entry while the list is filled.
-            EnumHelper.PopulateLocalized(cbGender, value => value == connection.MetaInformation.Gender);
+            EnumHelper.PopulateLocalized<Gender>(cbGender, value => value == connection.MetaInformation.Gender);
         }
 
         private void FillPrefix()

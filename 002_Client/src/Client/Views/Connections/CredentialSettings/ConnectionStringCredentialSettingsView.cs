@@ -5,7 +5,6 @@ using Client.Helpers;
 using Client.Views.Controls;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Providers.ConnectionString;
 
 namespace Client.Views.Connections.CredentialSettings
 {

@@ -104,8 +104,8 @@ namespace Client.Views.Connections.CredentialSettings
 
         private void LoadSettings(Connection connection)
         {
-            EnumHelper.PopulateLocalized(cbCodeSize, value => value == connection.Credentials.OTPCodeSize);
-            EnumHelper.PopulateLocalized(cbHashAlgorithm, value => value == connection.Credentials.OTPHashAlgorithm);
+            EnumHelper.PopulateLocalized<OTPCodeSize>(cbCodeSize, value => value == connection.Credentials.OTPCodeSize);
+            EnumHelper.PopulateLocalized<OTPHashAlgorithm>(cbHashAlgorithm, value => value == connection.Credentials.OTPHashAlgorithm);
 
             txtKey.Password = connection.Credentials.OTPKey;
             sbTimeStep.Value = (double)connection.Credentials.OTPTimeStep;

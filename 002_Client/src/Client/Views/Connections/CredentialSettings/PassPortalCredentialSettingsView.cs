@@ -242,7 +242,7 @@ namespace Client.Views.Connections.CredentialSettings
 
         private void LoadSettings()
         {
-            EnumHelper.PopulateLocalized(cbHost, value => value == connection.Credentials.PassPortalHostMode);
+            EnumHelper.PopulateLocalized<PassPortalHostMode>(cbHost, value => value == connection.Credentials.PassPortalHostMode);
             cbEndpoint.Entry.Text = connection.Credentials.PassPortalEndPoint;
             txtEmail.Text = connection.Credentials.PassPortalUsername;
             txtMasterPassword.Password = connection.Credentials.PassPortalPassword;

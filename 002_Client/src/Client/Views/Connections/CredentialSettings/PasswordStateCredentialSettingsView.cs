@@ -13,6 +13,7 @@ using Gdk;
 using Gtk;
 using System;
 using System.Collections.Generic;
+using Image = Gtk.Image;
 
 namespace Client.Views.Connections.CredentialSettings
 {

@@ -12,6 +12,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.Utils;
 using Gtk;
+using Image = Gtk.Image;
 
 namespace Client.Views.Connections.DataEntrySettings
 {

@@ -54,7 +54,7 @@ namespace Client.Views.Connections.DataEntrySettings
             // touching the calendar stores today's date.
             this.calExpiration.Date = dataEntryConnection.DataEntry.PassportExpiration == System.DateTime.MinValue ? System.DateTime.Today : dataEntryConnection.DataEntry.PassportExpiration;
 
-            EnumHelper.PopulateLocalized(this.cbGender, foo => foo == dataEntryConnection.DataEntry.PassportGender);
+            EnumHelper.PopulateLocalized<Gender>(this.cbGender, foo => foo == dataEntryConnection.DataEntry.PassportGender);
 
             foreach (var country in CountryManager.Countries)
             {

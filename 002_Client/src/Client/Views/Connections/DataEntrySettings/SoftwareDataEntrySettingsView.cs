@@ -111,7 +111,7 @@ namespace Client.Views.Connections.DataEntrySettings
 			this.chkRenewalDate.Active = this.connection.DataEntry.SoftwareExpiration.HasValue;
 			this.calendarRenewalDate.Date = this.connection.DataEntry.SoftwareExpiration ?? DateTime.Today;
 
-			EnumHelper.PopulateLocalized(this.cbHidden, value => value == this.connection.DataEntry.SoftwareHidden);
+			EnumHelper.PopulateLocalized<DefaultBoolean>(this.cbHidden, value => value == this.connection.DataEntry.SoftwareHidden);
 		}
 
 		private void OnCopy(object sender, EventArgs args)

@@ -195,7 +195,7 @@ namespace Client.Views.Connections.DataEntrySettings
 			this.txtPassword.Password = this.connection.DataEntry.WebPassword;
 			this.chkEnableBrowserExtensionLink.Active = this.connection.DataEntry.WebEnableWebBrowserExtension;
 			
-			EnumHelper.PopulateLocalized(this.cbCompareType, value => value == this.connection.DataEntry.BrowserExtensionLinkerCompareTypeWeb);
+			EnumHelper.PopulateLocalized<BrowserExtensionLinkerCompareType>(this.cbCompareType, value => value == this.connection.DataEntry.BrowserExtensionLinkerCompareTypeWeb);
 
 			this.txtRegex.Text = connection.DataEntry.WebRegularExpression;
 		}

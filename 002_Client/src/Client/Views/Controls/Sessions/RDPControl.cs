@@ -25,6 +25,7 @@ using Gtk;
 namespace Client.Views.Controls.Sessions
 {
     using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
+    using Thread = System.Threading.Thread;
     public class RDPControl : EventBox
     {
         private const int DefaultPort = 3389;

@@ -10,7 +10,6 @@ namespace Client.Views.DataSourceSettings.GeneralDataSourceSettings
     using Daldevel.RemoteDesktopManager.Managers;
     using Gdk;
     using Gtk;
-    using RemoteDesktopManager.Business.Shared;
     using System;
 
     /// <summary>

@@ -4,9 +4,8 @@ using System.Linq;
 using System.Text;
 using Daldevel.Drawing;
 using global::RemoteDesktopManager.AddOn;
-using Daldevel.RemoteDesktopManager.Business;
 
-namespace Daldevel.RemoteDesktopManager
+namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>
     /// Describes a session type: what it supports and how the host, port and credentials of its

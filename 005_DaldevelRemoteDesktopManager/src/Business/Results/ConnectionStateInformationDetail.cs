@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Daldevel.RemoteDesktopManager.Business
+namespace Daldevel.RemoteDesktopManager.Business.Results
 {
     /// <summary>
     /// One user's state on an entry.

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Daldevel.RemoteDesktopManager.Business
+namespace Daldevel.RemoteDesktopManager.Business.Results
 {
     /// <summary>
     /// The state of an entry: checked out, locked or running, and by whom.

@@ -1,0 +1,9 @@
+namespace Daldevel.RemoteDesktopManager.Business.SecurityProviders
+{
+    /// <summary>
+    /// The security provider settings of a password server instance.
+    /// </summary>
+    public class ServerSecurityProviderConfiguration
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Daldevel.RemoteDesktopManager.Business.SecurityProviders
+{
+    /// <summary>
+    /// How a password server instance sends its logs to syslog.
+    /// </summary>
+    public enum SyslogSenderProtocol
+    {
+    }
+}

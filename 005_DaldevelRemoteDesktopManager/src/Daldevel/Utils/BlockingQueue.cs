@@ -1,0 +1,48 @@
+using System.Collections.Generic;
+using System.Threading;
+
+namespace Daldevel.Utils
+{
+    /// <summary>
+    /// A queue shared by threads: Dequeue waits until an item is there.
+    /// </summary>
+    public class BlockingQueue<T>
+    {
+        private readonly Queue<T> queue = new Queue<T>();
+
+        public bool HasItems
+        {
+            get
+            {
+                lock (queue)
+                {
+                    return queue.Count > 0;
+                }
+            }
+        }
+
+        public bool IsStopped { get; private set; }
+
+        public T Dequeue()
+        {
+            lock (queue)
+            {
+                while (queue.Count == 0)
+                {
+                    Monitor.Wait(queue);
+                }
+
+                return queue.Dequeue();
+            }
+        }
+
+        public void Enqueue(T item)
+        {
+            lock (queue)
+            {
+                queue.Enqueue(item);
+                Monitor.PulseAll(queue);
+            }
+        }
+    }
+}

@@ -1,0 +1,944 @@
+// Stand-in for RDMSWebClient of Daldevel.Server.ApiWrapper, the maker's REST client of its own
+// server (the DVLS web API). It is compiled into the program because it takes and returns the
+// program's own entities. The server is not here: every call that would reach it fails with the
+// WebException of an unreachable server, which RDMSWebApiClient handles like any lost connection;
+// nothing is invented, no sign-in or licence ever succeeds. Only the members the callers use.
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.Connections;
+using Daldevel.RemoteDesktopManager.Business.Entities;
+using Daldevel.RemoteDesktopManager.Business.Models;
+using Daldevel.RemoteDesktopManager.Business.Models.DPS;
+using Daldevel.RemoteDesktopManager.Business.Results;
+using Daldevel.RemoteDesktopManager.Business.Twilio.Model;
+using Daldevel.Server.ApiWrapper.Models;
+using Daldevel.Server.ApiWrapper.Models.Gateway;
+using Daldevel.Server.ApiWrapper.Models.Pam.Dto;
+using Daldevel.Server.Models;
+using Daldevel.Server.Pam.Dto;
+
+namespace Daldevel.Server.ApiWrapper
+{
+    public class RDMSWebClient
+    {
+        private readonly string baseAddress;
+
+        public RDMSWebClient(string baseAddress, int timeout, string application, string version, string platform)
+        {
+            this.baseAddress = baseAddress;
+        }
+
+        public string BearerToken { get; set; }
+
+        public X509Certificate2 ClientCertificate { get; set; }
+
+        public ClientCertificateOption ClientCertificateOption { get; set; }
+
+        public bool ProfilerEnabled { get; set; }
+
+        public bool UseWindowsAuthentication { get; set; }
+
+        public bool UserCanceled { get; set; }
+
+        public BaseResultEntity AddLogEntry(ConnectionLogEntity logEntry)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity AddUser(UserEntity user, string password)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity ApproveAccessRequest(Guid id, string message, string username, DateTime? expirationDate)
+        {
+            throw Unreachable();
+        }
+
+        public void BackupNow()
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity ChangePassword(Guid changePasswordID, string newPassword)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity ChangePassword(string oldPassword, string newPassword)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<GatewayHealth> CheckGatewayHealth(Guid gatewayId)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity CheckIn(Guid connectionID)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity CheckOut(Guid connectionID, string comment, DateTime? expirationDate)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<PamCheckout> CheckoutPamCredential(PamCheckout checkout)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<ConnectionHandbookPage> CreateConnectionHandbookPage(ConnectionHandbookPage connectionHandbookPage)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<string> CreatePasswordConfiguration(PasswordConfiguration passwordConfiguration)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity DeleteAttachment(AttachmentItem attachment)
+        {
+            throw Unreachable();
+        }
+
+        public DeleteInfoEntity DeleteConnection(string connectionID)
+        {
+            throw Unreachable();
+        }
+
+        public DeleteInfoEntity DeleteConnectionHandbookHistory(string historyID)
+        {
+            throw Unreachable();
+        }
+
+        public DeleteInfoEntity DeleteConnectionHandbookPage(Guid pageID)
+        {
+            throw Unreachable();
+        }
+
+        public DeleteInfoEntity DeleteDataSourceSettingHistory(int historyId)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity DeleteGroupInfo(Guid securityGroupId)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity DeleteGroupInfoHistory(int historyID)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity DeleteHistory(Guid? connectionID, int? historyID, DateTime? date)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity DeletePasswordConfiguration(PasswordConfiguration configuration)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity DeleteRepository(Guid repositoryId, Guid? newRepositoryID)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity DeleteRoleInfo(Guid id)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity DeleteUserInfo(Guid id)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity DeleteUserInfoHistory(int historyID)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity DenyAccessRequest(Guid id, string message, string username)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<byte[]> DownloadAttachmentDocument(Guid attachmentID, CancellationToken? cancellationToken = default)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<RecordingFileModel> DownloadRecording(Guid recordingId)
+        {
+            throw Unreachable();
+        }
+
+        public SaveInfoEntity EntriesDeleteHistory(Guid? connectionID, int? historyID, DateTime? date)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<RemoteCommandBatchResult> ExecuteBatchRemoteCommands(RemoteCommandBatchInput input)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<RemoteCommandResult> ExecuteRemoteCommand(string commandName, RemoteCommandInput input)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<string[]> GenerateAlternateBackupCodes()
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<TokenContainer> GenerateGatewayToken(Guid connectionId)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<bool> GenerateSendAlternateEmailValidationCode()
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<AccessRequestEntity> GetAccessRequest(string id)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<AccountInfoEntity> GetAccountInfo()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<PamCheckout> GetActivePendingPamCheckouts()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<ConnectionLogEntity> GetAdministrationLogs(LogAdministrationFilter logFilter)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<AccessRequestEntity> GetAllAccessRequests()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<ConnectionStateInformation> GetAllConnectionStates()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<AttachmentItem> GetAttachments(string connectionID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<AuthAnvilSettingsEntity> GetAuthAnvilSettings()
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<BackupJobEntity> GetBackupJob()
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<TwoFactorEntity> GetBaseUserTwoFactorEntity(Guid userInfoId, TwoFactorAuthenticationType twoFactorAuthenticationType)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<CacheValues> GetCacheValues(string repositoryID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<ConnectionStateInformationDetail> GetCheckOut(Guid connectionID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<ConnectionInfoEntity> GetConnectionFromHistory(Guid connectionID, int historyID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<ConnectionHandbookPage> GetConnectionHandbookPages(Guid connectionID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<ConnectionHandbookPageHistory> GetConnectionHandbookPagesHistory(Guid connectionID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<ConnectionLastUsageEntity> GetConnectionLastUsageLog()
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<string> GetConnectionOverridesHash()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<ConnectionType> GetConnectionTypes(Guid[] repositoryIDs)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<ConnectionInfoEntity> GetConnectionsWithMultiVaultFilter(Guid[] repositoryIDs, MultiVaultSearchItemParameters searchParameters)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<byte[]> GetCredentialEntryDetails(Guid connectionId)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<EntrySummary> GetCredentialTree(Guid repositoryId)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<UserEntity> GetCurrentUser(LoginParameters parameters)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<CustomUserPasswordPolicy> GetCustomUserPasswordPolicy()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<GatewaySummary> GetDaldevelGateways()
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<DataSourceSettingsEntity> GetData(DataOptionsEntity options)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<DataSourceInfoEntity> GetDataSourceInfo()
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<DataSourcePermissionModel> GetDataSourcePermissions()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<DataSourceSettingHistoryEntity> GetDataSourceSettingHistories()
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<string> GetDataSourceSettingHistoryData(int historyData)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<DataSourceSettings> GetDataSourceSettings(bool forEdit)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<BackupLogEntity> GetDatabaseBackupLogs(string backupLogId)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<DuoDevice> GetDuoDevices(string username)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<DuoDevice> GetDuoDevicesFromBody(string username)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<string> GetEmbeddedAttachment(string connectionID, string privateAttachmentType)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<TwoFactorInfo> GetEncrypted2FAInfo(Guid userSecurityEntityID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<bool> GetForcePublicIPValidation()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<GroupInfoHistoryEntity> GetGroupInfoHistories(Guid groupInfoID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<string> GetGroupInfoHistoryData(int historyID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<GroupInfoEntity> GetGroupInfos()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<GroupInfoEntity> GetGroupInfos(Guid userInfoId)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<string> GetGroupNames()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<ConnectionHandbookPage> GetHandbookPagesWithDataFilter(string filter)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<ConnectionHistoryEntity> GetHistory(Guid connectionID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<ConnectionHistoryEntity> GetHistoryDeleted(Guid repositoryID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<ConnectionStateInformationDetail> GetLockEdit(Guid connectionID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<ConnectionLogEntity> GetLogEntries(LogFilterEntity logFilter)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<LogMessageEntity> GetLogMessages(LogServerFilter filter)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<string> GetLogProfilers()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<LoginAttemptEntity> GetLoginAttempt(LoginAttemptFilterEntity filter)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<string> GetMachineNames()
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<byte[]> GetMaxSessionVersion(string repositoryID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<ConnectionLogEntity> GetOpenedConnectionInfo(Guid connectionID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<ConnectionLogEntity> GetOpenedConnections()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<ConnectionLogEntity> GetOpenedConnectionsAllVaults()
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<BrokeringTreeItem> GetPamBrokeringTree()
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<PamCredentialForBrokering> GetPamCredentialsForBrokeringById(Guid credentialPamID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<EntryNextAction.EntryNextAction> GetPamNextAction(Guid connectionID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<System.Security.SecureString> GetPamPassword(Guid credentialPamID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<AttachmentItem> GetPrivateAttachments(string connectionID, string privateAttachmentType)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<RepositoryEntity> GetRepositories()
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<RepositoryEntity> GetRepository(Guid repositoryID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<string> GetRepositoryName(Guid repositoryID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<RepositoryAssignmentEntity> GetRepositoryRoles(Guid repositoryId)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<RepositoryAssignmentEntity> GetRepositoryUsers(Guid repositoryId)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<RoleAssignment> GetRoleAssignments(Guid roleId)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<RoleEntity> GetRoles()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<RoleBaseReference> GetRolesBasic()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<SecurityGroupAssignment> GetSecurityGroupAssignments(Guid securityGroupId)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<ServerDiagnostic> GetServerDiagnostic()
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<WebServerInfo> GetServerInformation()
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<string> GetServerTime(Guid check)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<byte[]> GetServerVersions()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<TodoEntity> GetTodoData(RDMSTodoFilter todoFilter)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<int> GetTwoFactorEmailInterval()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<TwoFactorAuthenticationType> GetTwoFactorSupportedType()
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<UserEntity> GetUser(Guid userId)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<Guid> GetUserGroupInfos(Guid userInfoId)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<UserInfoHistoryEntity> GetUserInfoHistories(Guid userInfoID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<string> GetUserInfoHistoryData(int historyID)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<string> GetUserNames()
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<UserRoamingSettingModel> GetUserRoamingSettings(UserRoamingSettingType settingType, string cacheId)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<UserInfoTemplate> GetUserTemplates()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<UserEntity> GetUsers()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<UserListItem> GetUsersList()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<string> GetUsersLocked()
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<Guid> GetUsersWithSubscription()
+        {
+            throw Unreachable();
+        }
+
+        public void InvalidateCacheElement(ServerCacheElement cacheElement)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<bool> IsRepositoryEmpty(Guid repositoryID)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity LockAccessRequest(Guid id)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity LockEdit(Guid connectionID)
+        {
+            throw Unreachable();
+        }
+
+        public void LogOut()
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<LoginEntity> LoginWithPartial(string userName, LoginParameters parameters, CancellationToken? cancellationToken = default)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity MarkAsClosed(Guid connectionID)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity MarkAsClosedRunnings(Guid connectionID)
+        {
+            throw Unreachable();
+        }
+
+        public SaveResult PamCheckin(Guid userInfoID, Guid pamCredentialID)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity ReleaseLockEdit(Guid connectionID)
+        {
+            throw Unreachable();
+        }
+
+        public SaveInfoEntity ResetPassword(UserEntity user, string newPassword)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<bool> SafeNetValidation(string accountName, string passCode)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveAccessRequest(AccessRequestEntity accessRequest)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveAccount(UserProfileModel accountInfo)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveAttachment(AttachmentItem attachment, CancellationToken? cancellationToken = default)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveBackupJob(BackupJobEntity backupJob)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveConnection(ConnectionInfoEntity connection)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveConnectionOverride(ConnectionOverrideInfoEntity connectionOverride)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveConnections(ConnectionInfoEntity[] connectionInfos)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveDataSourcePermissions(DataSourcePermissionModel model)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveDataSourceSettings(DataSourceSettingsEntity dataSourceSettings)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveGroupInfo(string originalName, GroupInfoEntity groupInfo)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveLicenseUsers(LicenseAssignmentEntity[] licenseAssigment)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveLicenses(DataSourceLicense[] licenses)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveRepository(RepositoryEntity repository)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveRepositoryRoles(Guid repositoryId, RepositoryAssignmentEntity[] rolesAssigment)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveRepositoryUsers(Guid repositoryId, RepositoryAssignmentEntity[] usersAssigment)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveRole(RoleEntity role, SaveRoleElement saveElement)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveRoleAssignments(Guid roleId, RoleAssignment[] assignments)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveSecurityGroupAssignments(Guid securityGroupId, SecurityGroupAssignment[] assigments)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveTodo(TodoEntity todo)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveTwoFactorInfo(TwoFactorInfo twoFactorInfo)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveTwoFactorInfo(string userSecurityEntityID, TwoFactorInfo twoFactorInfo)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveUser(UserEntity user, SaveUserElement saveElement)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveUserRoamingSetting(UserRoamingSettingModel roamingSetting)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SaveUserSettings(string xml)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<ConnectionHandbookPage> SearchHandbookPages(string filter)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SendValidationCodeEmail()
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SendValidationCodeEmail(string receipient, string secretKey)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SendValidationCodeEmail(Guid userID, string receipient, string secretKey)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<Message> SendValidationCodeSms()
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<Message> SendValidationCodeSms(string receipient, string secretKey)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<Message> SendValidationCodeSms(Guid userID, string receipient, string secretKey)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity SetResetTwoFactor(string userID, bool resetTwoFactor)
+        {
+            throw Unreachable();
+        }
+
+        public InfoMultipleDataEntity<ServerUserType> SupportedServerUserTypes()
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity UnlockAccessRequest(Guid id)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity UnlockUsers(string[] users)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity UpdateAccessRequestStatus(Guid id, AccessRequestStatus status)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<ConnectionHandbookPage> UpdateConnectionHandbookPage(ConnectionHandbookPage connectionHandbookPage)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity UpdateConnectionHandbookPageSummaries(ConnectionHandbookPageSummary[] summaries)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity UpdateLogEntry(ConnectionLogEntity logEntry)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity UpdateLogEntryEnd(UpdateLogEntryEntity logEntry)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity UpdatePasswordConfiguration(PasswordConfiguration passwordConfiguration)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity UpdateUserName(UserEntity user)
+        {
+            throw Unreachable();
+        }
+
+        public BaseResultEntity UploadAttachmentDocument(Guid attachmentID, byte[] data, CancellationToken? cancellationToken = default)
+        {
+            throw Unreachable();
+        }
+
+        public SaveInfoEntity Validate2fa(TwoFactorInfo twoFactorInfo)
+        {
+            throw Unreachable();
+        }
+
+        public InfoDataEntity<bool> ValidateToken()
+        {
+            throw Unreachable();
+        }
+
+        private WebException Unreachable()
+        {
+            return new WebException("Unable to connect to the remote server " + baseAddress, WebExceptionStatus.ConnectFailure);
+        }
+    }
+
+    public enum ClientCertificateAuthentication
+    {
+        Disabled,
+        Enabled
+    }
+}

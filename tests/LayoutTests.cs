@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using Gtk;
+using Xunit;
+
+namespace Tests
+{
+    [CollectionDefinition("Gtk", DisableParallelization = true)]
+    public class GtkCollection
+    {
+    }
+
+    /// <summary>
+    /// The Gtk.Builder layouts embedded in Client: each loads, and each class that binds widgets
+    /// from one finds every bound id with a type its field can hold, and every handler the layout
+    /// names. Runs under Xvfb.
+    /// </summary>
+    [Collection("Gtk")]
+    public class LayoutTests
+    {
+        private const BindingFlags AllMembers = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+
+        private static readonly object initLock = new object();
+        private static bool initialized;
+
+        private static Assembly Client => Assembly.Load("Client");
+
+        private static void InitGtk()
+        {
+            lock (initLock)
+            {
+                if (!initialized)
+                {
+                    Gtk.Application.Init();
+                    // As BuilderHelper does: the layouts keep .NET values in GtkSharpValue columns.
+                    _ = (GLib.GType)typeof(object);
+                    initialized = true;
+                }
+            }
+        }
+
+        private static string Read(string name)
+        {
+            using (var stream = Client.GetManifestResourceStream(name))
+            using (var reader = new StreamReader(stream))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
+        /// <summary>
+        /// Layouts are embedded under their class's name, without an extension.
+        /// </summary>
+        private static Dictionary<string, string> Layouts()
+        {
+            return Client.GetManifestResourceNames()
+                .Where(n => !n.EndsWith(".resources") && !n.EndsWith(".css") && !n.Contains(".Resources.Images."))
+                .Select(n => new { Name = n, Text = Read(n) })
+                .Where(x => x.Text.Contains("<interface"))
+                .ToDictionary(x => x.Name, x => x.Text, StringComparer.OrdinalIgnoreCase);
+        }
+
+        private static Builder Load(string xml)
+        {
+            var builder = new Builder();
+            builder.AddFromString(xml);
+            return builder;
+        }
+
+        private static IEnumerable<Type> ClientTypes()
+        {
+            try
+            {
+                return Client.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
+        }
+
+        private static List<FieldInfo> BoundFields(Type type)
+        {
+            return type.GetFields(AllMembers)
+                .Where(f => f.GetCustomAttribute<Builder.ObjectAttribute>() != null)
+                .ToList();
+        }
+
+        private static string BoundId(FieldInfo field)
+        {
+            var attribute = field.GetCustomAttribute<Builder.ObjectAttribute>();
+            return attribute.Specified ? attribute.Name : field.Name;
+        }
+
+        private static bool HasMethod(Type type, string name)
+        {
+            for (var t = type; t != null; t = t.BaseType)
+            {
+                if (t.GetMethods(AllMembers).Any(m => m.Name == name))
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        [Fact]
+        public void EveryLayoutLoads()
+        {
+            InitGtk();
+            var layouts = Layouts();
+            var failures = new List<string>();
+
+            foreach (var layout in layouts)
+            {
+                try
+                {
+                    Load(layout.Value);
+                }
+                catch (Exception e)
+                {
+                    failures.Add(layout.Key + ": " + e.Message);
+                }
+            }
+
+            Assert.NotEmpty(layouts);
+            Assert.Empty(failures);
+        }
+
+        /// <summary>
+        /// A class finds its layout under its own name (a nested class under the class it sits in);
+        /// a class that shares another class's file finds the layout that holds all its ids.
+        /// </summary>
+        [Fact]
+        public void EveryBoundFieldAndHandlerIsInItsLayout()
+        {
+            InitGtk();
+            var layouts = Layouts();
+            var ids = layouts.ToDictionary(l => l.Key, l => new HashSet<string>(XDocument.Parse(l.Value).Descendants("object")
+                .Select(o => (string)o.Attribute("id")).Where(i => i != null)), StringComparer.OrdinalIgnoreCase);
+            var classesByLayout = new Dictionary<string, List<Type>>(StringComparer.OrdinalIgnoreCase);
+            var failures = new List<string>();
+
+            foreach (var type in ClientTypes())
+            {
+                var fields = BoundFields(type);
+                if (fields.Count == 0)
+                {
+                    continue;
+                }
+
+                var outer = type;
+                while (outer.DeclaringType != null)
+                {
+                    outer = outer.DeclaringType;
+                }
+
+                var name = layouts.ContainsKey(outer.FullName)
+                    ? outer.FullName
+                    : ids.Where(l => fields.All(f => l.Value.Contains(BoundId(f)))).Select(l => l.Key).FirstOrDefault();
+                if (name == null)
+                {
+                    failures.Add(type.FullName + ": no layout");
+                    continue;
+                }
+
+                if (!classesByLayout.TryGetValue(name, out var classes))
+                {
+                    classesByLayout[name] = classes = new List<Type>();
+                }
+
+                classes.Add(type);
+
+                var builder = Load(layouts[name]);
+                foreach (var field in fields)
+                {
+                    var id = BoundId(field);
+                    var widget = builder.GetObject(id);
+                    if (widget == null)
+                    {
+                        failures.Add(type.FullName + "." + field.Name + ": no object '" + id + "' in " + name);
+                    }
+                    else if (!field.FieldType.IsAssignableFrom(widget.GetType()))
+                    {
+                        failures.Add(type.FullName + "." + field.Name + ": " + widget.GetType().FullName + " is no " + field.FieldType.FullName);
+                    }
+                }
+            }
+
+            foreach (var entry in classesByLayout)
+            {
+                var handlers = XDocument.Parse(layouts[entry.Key]).Descendants("signal")
+                    .Select(s => (string)s.Attribute("handler")).Distinct();
+                foreach (var handler in handlers)
+                {
+                    if (!entry.Value.Any(t => HasMethod(t, handler)))
+                    {
+                        failures.Add(entry.Key + ": no method " + handler + " on " + string.Join(", ", entry.Value.Select(t => t.Name)));
+                    }
+                }
+            }
+
+            Assert.Empty(failures);
+        }
+    }
+}
