@@ -1,8 +1,6 @@
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.Drawing;
-using Daldevel.Drawing.Xml;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Tools;
 using RemoteDesktopManager.AddOn;
 using Daldevel.RemoteDesktopManager.Properties;
 

@@ -87,6 +87,12 @@ namespace Daldevel.Wayk.Native
         public int bottom;
     }
 
+    public enum NowDenError
+    {
+        NOW_DEN_SUCCESS,
+        NOW_DEN_FAILURE
+    }
+
     /// <summary>
     /// A string handed to the engine as UTF-8 in unmanaged memory.
     /// </summary>
@@ -103,6 +109,8 @@ namespace Daldevel.Wayk.Native
         public IntPtr Handle { get; private set; }
 
         public static implicit operator NativeUtf8String(string value) => new NativeUtf8String(value);
+
+        public static implicit operator IntPtr(NativeUtf8String value) => value?.Handle ?? IntPtr.Zero;
 
         public void Dispose()
         {
@@ -142,7 +150,7 @@ namespace Daldevel.Wayk.Native
 
         public static IntPtr NowI18n_Get(bool create) => IntPtr.Zero;
 
-        public static void NowI18n_SetLanguage(IntPtr i18n, NativeUtf8String language)
+        public static void NowI18n_SetLanguage(IntPtr i18n, IntPtr language)
         {
         }
 

@@ -313,6 +313,13 @@ namespace Daldevel.Wayk.Net
             OnStateChange?.Invoke(Url, NowDenState.Failed);
         }
 
+        /// <summary>Without the engine no session through the Den can be made.</summary>
+        public NowDenError CreateAndTestRdpTcpSession(string host, ref string proxyHost, ref string preconnectionBlob) => NowDenError.NOW_DEN_FAILURE;
+
+        public NowDenError CreateAndTestPwshSession(string host, string user, string password, ref string jetUrl) => NowDenError.NOW_DEN_FAILURE;
+
+        public static string GetErrorMessage(NowDenError error) => WaykMarshaller.GetUtf8String(NativeNow.NowStatus_GetText(NativeNow.NotAvailableStatus));
+
         public void Dispose()
         {
         }

@@ -104,7 +104,7 @@ namespace Daldevel.WaykDen.Credentials
 
         public Uri DenUri { get; private set; }
 
-        public string UserName { get; private set; }
+        public string User { get; private set; }
 
         public bool IsAuthenticated => token != null;
 
@@ -115,7 +115,7 @@ namespace Daldevel.WaykDen.Credentials
         public void Init(Uri denUri, string userName = null)
         {
             DenUri = denUri;
-            UserName = userName;
+            User = userName;
             var den = DenStore.Find(denUri);
             var parameters = new LoginAuthenticationParameters
             {
@@ -138,11 +138,11 @@ namespace Daldevel.WaykDen.Credentials
                 var (user, newRefreshToken) = provider.Authenticate(userName);
                 if (!string.IsNullOrEmpty(newRefreshToken))
                 {
-                    UserName = user ?? userName;
+                    User = user ?? userName;
                     Take(provider.GetAccessToken(newRefreshToken));
                 }
             }
-            Authenticated?.Invoke(IsAuthenticated, UserName);
+            Authenticated?.Invoke(IsAuthenticated, User);
         }
 
         public void Uninit()

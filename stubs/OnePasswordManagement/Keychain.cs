@@ -54,7 +54,7 @@ namespace OnePasswordManagement
             }
         }
 
-        public KeychainItem[] Items => items.Values.Where(i => !i.IsDeleted).OrderBy(i => i.Title).ToArray();
+        public KeychainItem[] Items => items.Values.Where(i => !i.IsDeleted).OrderBy(i => i.Name).ToArray();
 
         public bool TryGetItem(string id, out KeychainItem item)
         {
@@ -128,7 +128,7 @@ namespace OnePasswordManagement
         internal KeychainItem(string id, JObject overview, string encryptedData, bool isFolder, bool isDeleted, Func<JObject> details)
         {
             Id = id;
-            Title = (string)overview["title"] ?? string.Empty;
+            Name = (string)overview["title"] ?? string.Empty;
             Url = (string)overview["url"] ?? string.Empty;
             EncryptedData = encryptedData;
             IsFolder = isFolder;
@@ -138,7 +138,7 @@ namespace OnePasswordManagement
 
         public string Id { get; }
 
-        public string Title { get; }
+        public string Name { get; }
 
         public string Url { get; }
 

@@ -49,7 +49,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             }
 
             // Refreshed once per connection, after its batch has ended.
-            UIService.FrmMain.RefreshView();
+            UIService.FrmMain.RefreshView(false);
 
             return result;
         }

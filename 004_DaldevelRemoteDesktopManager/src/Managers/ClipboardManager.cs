@@ -100,7 +100,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             // extra check, empty string should always display a message
             if (string.IsNullOrEmpty(value))
             {
-                UserNotificationService.ShowStatusToolTip(MsgResources.ClipboardNotification, MsgResources.NothingToCopyToTtheClipboard);
+                UserNotificationService.ShowStatusToolTip(MsgResources.ClipboardNotification, MsgResources.NothingToCopyToTtheClipboard, ImageResources.StatusWarningLarge);
                 return false;
             }
 
@@ -127,7 +127,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             var clipboard = Gtk.Clipboard.Get(Gdk.Atom.Intern ("CLIPBOARD", false));
             // Each paste request dequeues the next value, so N values serve N pastes in order;
             // once the queue is empty a further request clears the clipboard.
-            clipboard.SetWithData(new TargetEntry[] { new TargetEntry("UTF8_STRING", TargetFlags.SameApp | TargetFlags.OtherApp, 0) }, ( cb, data, info ) =>
+            clipboard.SetWithData(new TargetEntry[] { new TargetEntry("UTF8_STRING", (TargetFlags)1 /* same application */ | TargetFlags.OtherApp, 0) }, ( cb, data, info ) =>
             {
                 if (ClipboardData.Count == 0)
                 {
@@ -160,7 +160,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             // extra check, empty string should always display a message
             if (string.IsNullOrEmpty(value))
             {
-                UserNotificationService.ShowStatusToolTip(MsgResources.ClipboardNotification, MsgResources.NothingToCopyToTtheClipboard);
+                UserNotificationService.ShowStatusToolTip(MsgResources.ClipboardNotification, MsgResources.NothingToCopyToTtheClipboard, ImageResources.StatusWarningLarge);
                 return false;
             }
 

@@ -275,7 +275,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         LoadedDataSourceID = dataSource.ID;
                     }
 
-                    RepositoryManager.InvokeRepositoryChanged();
+                    RepositoryManager.InvokeRepositoryChanged(RepositoryManager.Repository);
                     UIService.FrmMain?.RefreshRepositories();
 
                     // The root master password check is skipped for the "none" vault. The ID is
@@ -3937,7 +3937,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         {
                             connection.PromptCredentials = false;
                             openConnectionMode = OpenConnectionMode.Normal;
-                            var result = UIService.ShowUserLogin(connection.RDP.UserName, connection.RDP.Domain);
+                            var result = UIService.ShowUserLogin(connection.RDP.UserName, connection.RDP.Domain, string.Empty);
                             if (result.Cancel)
                             {
                                 return false;

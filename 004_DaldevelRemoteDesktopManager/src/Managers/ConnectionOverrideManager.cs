@@ -518,7 +518,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
             else
             {
-                UIService.FrmMain.RefreshView();
+                UIService.FrmMain.RefreshView(false);
             }
 
             ActionService.RefreshDashboard();

@@ -275,7 +275,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					{
 						return false;
 					}
-					ActionService.ExecuteMacroScript(connection, connectionToExecuteMacro);
+					ActionService.ExecuteMacroScript(connection, connectionToExecuteMacro, ExecuteMacroScriptMode.Normal);
 					return true;
 
 				case ConnectionEventType.CopyToClipboard:
@@ -312,7 +312,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				case AfterConnectionMacroMode.MacroScriptFile:
 					// The macro connection is looked up by ID when the timer fires, not when the
 					// macro is scheduled.
-					ActionService.ExecuteTypingMacro(EngineCurrencyManager.DataSourceEngine.FindConnection(macroTimer.Connection.Events.AfterConnectionTypingMacroID), connection: macroTimer.Connection);
+					ActionService.ExecuteTypingMacro(EngineCurrencyManager.DataSourceEngine.FindConnection(macroTimer.Connection.Events.AfterConnectionTypingMacroID), ExecuteMacroScriptMode.Normal, macroTimer.Connection);
 					break;
 			}
 		}

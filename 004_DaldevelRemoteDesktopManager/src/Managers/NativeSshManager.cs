@@ -351,16 +351,16 @@ namespace  Daldevel.RemoteDesktopManager.Managers
                 case SshTerminalConnectionEventCode.FatalError:
                     msgToDisplay = MsgResources.FatalErrorPleaseMakeSureYourConnectionSettingsAreValid;
                     break;
-                case SshTerminalConnectionEventCode.TunnelConnectError:
+                case SshTerminalConnectionEventCode.TunnelError:
                     msgToDisplay = MsgResources.ErrorUnableToEstablishTheTunnelConnectionPleaseMakeSureYourConnectionSettingsAreValid;
                     break;
-                case SshTerminalConnectionEventCode.SocketConnectError:
+                case SshTerminalConnectionEventCode.ConnectionError:
                     msgToDisplay = MsgResources.ErrorUnableToEstablishTheConnectionPleaseMakeSureYourConnectionSettingsAreValid;
                     break;
-                case SshTerminalConnectionEventCode.PasswordAuthDenied:
+                case SshTerminalConnectionEventCode.PasswordAuthenticationDenied:
                     msgToDisplay = MsgResources.ErrorPasswordAuthenticationDenied;
                     break;
-                case SshTerminalConnectionEventCode.PrivateKeyFileNotFoundOrDenied:
+                case SshTerminalConnectionEventCode.KeyFileNotFoundOrDenied:
                     msgToDisplay = MsgResources.ErrorKeyFileNotFoundOrDenied;
                     break;
                 default:

@@ -64,7 +64,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         /// </summary>
         public override string GetHost(RemoteDesktopManager.Business.Connection connection)
         {
-            return RemoteDesktopManager.Managers.ConnectionTypeManager.GetHost(connection, resolving: false);
+            return RemoteDesktopManager.Managers.ConnectionTypeManager.GetHost(connection, resolve: false);
         }
 
         /// <summary>

@@ -41,9 +41,12 @@ namespace Daldevel.RemoteDesktopManager.Services
             ProfileManager.ShowProfiles();
         }
 
+        /// <summary>
+        /// The profiler's viewer is the list of profile times.
+        /// </summary>
         public void ShowViewer()
         {
-            ProfileManager.ShowViewer();
+            ProfileManager.ShowProfiles();
         }
 
         public void StartProfile(string name)

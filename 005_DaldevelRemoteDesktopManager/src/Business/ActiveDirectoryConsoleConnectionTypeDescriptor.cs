@@ -1,7 +1,6 @@
 using Daldevel.RemoteDesktopManager.Properties;
 using System.Windows.Forms;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Business.Settings;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

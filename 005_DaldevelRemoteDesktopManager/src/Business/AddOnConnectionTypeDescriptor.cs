@@ -1,8 +1,6 @@
-using Daldevel.RemoteDesktopManager.Data.Structs;
 using Daldevel.RemoteDesktopManager.Managers;
 
 using RemoteDesktopManager.AddOn;
-using Daldevel.RemoteDesktopManager.Business.Settings;
 using Daldevel.Drawing;
 using Daldevel.Utils;
 

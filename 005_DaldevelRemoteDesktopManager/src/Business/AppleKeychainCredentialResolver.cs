@@ -1,4 +1,3 @@
-using Daldevel.RemoteDesktopManager.Applications.Credentials;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;

@@ -1,9 +1,6 @@
-using Daldevel.RemoteDesktopManager.Data.Structs;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using System.Windows.Forms;
-using Daldevel.RemoteDesktopManager.Business.Settings;
-using Daldevel.RemoteDesktopManager.Secure;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

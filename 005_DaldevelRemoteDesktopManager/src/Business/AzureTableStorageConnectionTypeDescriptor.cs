@@ -1,6 +1,4 @@
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Data.Structs;
-using Daldevel.RemoteDesktopManager.Business.Settings;
 using Daldevel.RemoteDesktopManager.Managers;
 
 using RemoteDesktopManager.AddOn;

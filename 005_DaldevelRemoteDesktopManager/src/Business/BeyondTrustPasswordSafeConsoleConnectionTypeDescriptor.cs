@@ -1,8 +1,6 @@
 using Daldevel.RemoteDesktopManager.Properties;
 using System.Windows.Forms;
-using Daldevel.RemoteDesktopManager.Business.Settings;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Secure;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

@@ -1,7 +1,5 @@
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Data.Structs;
-using Daldevel.RemoteDesktopManager.Business.Settings;
 using Daldevel.Utils;
 using System.IO;
 

@@ -5,7 +5,6 @@ using Daldevel.RemoteDesktopManager.Properties;
 #if !MAC
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
-using Daldevel.RemoteDesktopManager.View.UserControls;
 #endif
 
 #region

@@ -7,7 +7,6 @@ namespace Daldevel.RemoteDesktopManager.Business
     using Daldevel.RemoteDesktopManager.Properties;
     using Daldevel.RemoteDesktopManager.Kernel;
     using PasswordManagerAccess.Dashlane;
-    using Daldevel.RemoteDesktopManager.Utils;
 
     /// <summary>
     /// Resolves a credential entry by opening a Dashlane vault and copying the user name and

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Views;
 using Core;
 
 namespace Daldevel.RemoteDesktopManager.Business

@@ -4,7 +4,6 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Services;
-using static Daldevel.Utils.ExtensionUtils;
 using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Business

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Daldevel.RemoteDesktopManager.Database.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Kernel;

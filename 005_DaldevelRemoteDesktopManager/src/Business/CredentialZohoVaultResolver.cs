@@ -4,7 +4,6 @@ using System;
 namespace Daldevel.RemoteDesktopManager.Business
 {
     using Daldevel.RemoteDesktopManager.Kernel;
-    using Daldevel.RemoteDesktopManager.Business.ZohoVault;
     using Daldevel.RemoteDesktopManager.Services;
     using Daldevel.RemoteDesktopManager.Managers;
     using Daldevel.RemoteDesktopManager.Properties;

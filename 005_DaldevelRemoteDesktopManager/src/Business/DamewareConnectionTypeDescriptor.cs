@@ -5,7 +5,6 @@ using System.Windows.Forms;
 
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Utils;
 
 #endregion
 

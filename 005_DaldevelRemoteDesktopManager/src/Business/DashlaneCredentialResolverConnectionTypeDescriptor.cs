@@ -1,5 +1,3 @@
-using Core.Business;
-using Core.Credentials.Interfaces;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using PasswordManagerAccess.Dashlane;

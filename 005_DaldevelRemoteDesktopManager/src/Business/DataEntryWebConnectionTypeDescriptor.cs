@@ -1,4 +1,3 @@
-using Daldevel.RemoteDesktopManager.ControlManagers;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;

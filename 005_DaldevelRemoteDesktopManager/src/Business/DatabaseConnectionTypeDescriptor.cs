@@ -3,13 +3,10 @@ using Daldevel.RemoteDesktopManager.Data;
 using Daldevel.RemoteDesktopManager.Forms;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Tasks.DataReport;
-using Daldevel.RemoteDesktopManager.Utils;
 
 #if !MAC
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
-using Daldevel.RemoteDesktopManager.View.UserControls;
 #endif
 
 #region

@@ -1,10 +1,8 @@
 using Daldevel.RemoteDesktopManager.Business.Connectors;
-using Daldevel.RemoteDesktopManager.Business.Controls.FileExplorer;
 using Daldevel.RemoteDesktopManager.Data;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.Protocols.Sftp;
 using Daldevel.RemoteDesktopManager.AddOn;
 
 namespace Daldevel.RemoteDesktopManager.Business

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.UI.Forms;
 using Newtonsoft.Json;
 
 namespace Daldevel.RemoteDesktopManager.Business

@@ -1,4 +1,3 @@
-using Core.Credentials.Interfaces;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 

@@ -2,8 +2,6 @@ using System;
 using System.Windows.Forms;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.UI;
-using Daldevel.RemoteDesktopManager.UI.Forms;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

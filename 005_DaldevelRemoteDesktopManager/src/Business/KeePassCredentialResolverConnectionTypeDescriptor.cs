@@ -1,6 +1,5 @@
 using System.Text;
 using System.Windows.Forms;
-using Core.Credentials.Interfaces;
 using Daldevel.Cryptography;
 using Daldevel.RemoteDesktopManager.Data;
 using Daldevel.RemoteDesktopManager.Managers;

@@ -3,7 +3,6 @@ using RemoteDesktopManager.AddOn;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.ServicesInterfaces;
 using Timer = System.Timers.Timer;
 
 namespace Daldevel.RemoteDesktopManager.Business

@@ -6,5 +6,10 @@ namespace Daldevel.RemoteDesktopManager.Business
     public class MultiVaultSearchItemParameters
     {
         public MultiVaultSearchItemData[] Data { get; set; } = new MultiVaultSearchItemData[0];
+
+        /// <summary>
+        /// Whether the user's private vault is searched too (it is, unless turned off).
+        /// </summary>
+        public bool IncludePrivateVault { get; set; } = true;
     }
 }

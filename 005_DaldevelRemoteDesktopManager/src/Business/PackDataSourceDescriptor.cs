@@ -2,7 +2,6 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
 using Daldevel.RemoteDesktopManager.Kernel;
-using Core.Extensions;
 using Core.Graphics;
 
 namespace Daldevel.RemoteDesktopManager.Business

@@ -1,4 +1,3 @@
-using Daldevel.RemoteDesktopManager.Tools;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

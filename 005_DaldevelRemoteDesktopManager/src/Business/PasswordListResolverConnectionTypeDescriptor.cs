@@ -1,5 +1,4 @@
 using Core;
-using Core.Credentials.Interfaces;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;

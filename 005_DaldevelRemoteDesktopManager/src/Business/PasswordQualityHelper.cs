@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Core.Extensions;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;

@@ -1,5 +1,4 @@
 using Daldevel.Protocols;
-using Daldevel.RemoteDesktopManager.Connections;
 using Daldevel.RemoteDesktopManager.Data;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;

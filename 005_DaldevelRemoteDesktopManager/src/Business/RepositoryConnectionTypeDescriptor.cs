@@ -1,4 +1,3 @@
-using Daldevel.RemoteDesktopManager.Connections;
 using Daldevel.RemoteDesktopManager.Data;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.Utils;

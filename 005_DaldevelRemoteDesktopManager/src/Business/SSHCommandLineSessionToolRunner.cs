@@ -1,6 +1,5 @@
 using RemoteDesktopManager.AddOn;
 using Daldevel.RemoteDesktopManager.Kernel;
-using Daldevel.RemoteDesktopManager.ServicesInterfaces;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

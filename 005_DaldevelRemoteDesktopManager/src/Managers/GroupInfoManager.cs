@@ -107,7 +107,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static SaveDataRowResult SaveGroupInfo(GroupInfoEntity groupInfo)
         {
-            var result = SecurityManager.SecurityDataSource?.SaveGroupInfo(groupInfo);
+            // Without a security data source nothing is saved.
+            var result = SecurityManager.SecurityDataSource?.SaveGroupInfo(groupInfo) ?? SaveDataRowResult.None;
             ResetCache();
             return result;
         }

@@ -11,12 +11,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
     using System.Text.RegularExpressions;
     using Business.DataSources;
     using Business.Options;
-    using Business.Statistics;
-    using Business.Utils.WarningMessages;
     using Kernel;
     using Daldevel.Drawing;
     using Daldevel.Utils;
-    using global::Utils;
     using Image = Daldevel.Drawing.Image;
 
     public static class PrivateConnectionManager

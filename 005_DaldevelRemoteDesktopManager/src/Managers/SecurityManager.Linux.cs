@@ -1799,7 +1799,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return SecurityDataSource != null && SecurityDataSource.UpdateUserName(user);
         }
 
-        public static bool UserHasAccess(UserEntity user, UserHasAccessMode hasAccessMode)
+        public static bool UserHasAccess(UserEntity user, UserHasAccessMode hasAccessMode = UserHasAccessMode.Rdm)
         {
             // A user with no security record is treated as having access to every mode.
             if (user?.UserSecurity == null)

@@ -5,13 +5,11 @@ using System.Runtime.InteropServices;
 using System.Text;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Business.Attributes;
 using static Daldevel.RemoteDesktopManager.Extensions;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.RemoteDesktopManager.Forms;
-using Daldevel.RemoteDesktopManager.Forms.Wizard;
 using Daldevel.RemoteDesktopManager.Business.Options;
 
 using RemoteDesktopManager.AddOn;

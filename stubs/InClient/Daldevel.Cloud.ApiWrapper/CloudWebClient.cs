@@ -60,7 +60,7 @@ namespace Daldevel.Cloud.ApiWrapper
             throw Unreachable();
         }
 
-        public SaveInfoEntity DeleteHistory(int? connectionID, int? historyID, DateTime? modifiedDate)
+        public SaveInfoEntity DeleteHistory(Guid? connectionID, int? historyID, DateTime? modifiedDate)
         {
             throw Unreachable();
         }

@@ -63,10 +63,10 @@ namespace Client.Windows
 
 				// With no type boxes checked the filter's Type list stays empty; how that is
 				// treated is up to DeleteLogs.
-				if (this.chkDebug.Active) filter.Type.Add((int)MessageType.Debug);
-				if (this.chkError.Active) filter.Type.Add((int)MessageType.Error);
-				if (this.chkErrorSilent.Active) filter.Type.Add((int)MessageType.ErrorSilent);
-				if (this.chkInfo.Active) filter.Type.Add((int)MessageType.Information);
+				if (this.chkDebug.Active) filter.Type.Add((int)LocalLogType.Debug);
+				if (this.chkError.Active) filter.Type.Add((int)LocalLogType.Error);
+				if (this.chkErrorSilent.Active) filter.Type.Add((int)LocalLogType.ErrorSilent);
+				if (this.chkInfo.Active) filter.Type.Add((int)LocalLogType.Information);
 				if (this.chkDate.Active)
 				{
 					filter.StartDate = this.startDate;

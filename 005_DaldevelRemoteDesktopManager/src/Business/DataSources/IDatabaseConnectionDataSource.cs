@@ -1,4 +1,3 @@
-using Daldevel.RemoteDesktopManager.Business.DataSources.Cache.Manager;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Business.Models.DPS;
 

@@ -2,7 +2,6 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Managers;
 using static Daldevel.RemoteDesktopManager.Managers.AttachmentManager;
-using Daldevel.RemoteDesktopManager.ServiceClients.RDMService.V1;
 using Daldevel.Utils;
 using System;
 using System.Collections.Concurrent;

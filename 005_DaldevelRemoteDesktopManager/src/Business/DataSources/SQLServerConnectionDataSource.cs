@@ -19,7 +19,6 @@ using System.Xml.Serialization;
 using Daldevel.Analytics.EventInfos.DataSource;
 using Daldevel.Cryptography;
 using Daldevel.RemoteDesktopManager.Business.Entities;
-using Daldevel.RemoteDesktopManager.Business.Settings;
 using Daldevel.RemoteDesktopManager.Business.DataSources.SQLServer;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;

@@ -11,8 +11,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     using Daldevel.RemoteDesktopManager.Kernel;
     using Daldevel.RemoteDesktopManager.Managers;
     using Daldevel.RemoteDesktopManager.Properties;
-    using Daldevel.RemoteDesktopManager.Updates;
-    using Daldevel.RemoteDesktopManager.Utils;
     using Daldevel.Utils;
     
     public class SQLServerSecuritySubDataSource : DatabaseSecuritySubDataSource

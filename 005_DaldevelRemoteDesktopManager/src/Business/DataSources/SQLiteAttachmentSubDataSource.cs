@@ -8,7 +8,6 @@ using Daldevel.RemoteDesktopManager.Managers;
 using System.Data.Common;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
-using Daldevel.RemoteDesktopManager.Tools;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Daldevel.Utils;

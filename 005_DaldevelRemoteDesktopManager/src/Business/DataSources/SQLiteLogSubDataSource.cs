@@ -11,7 +11,6 @@ using System.Xml.Serialization;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.Utils;
-using Daldevel.RemoteDesktopManager.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {

@@ -6,7 +6,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     using System.IO;
     using System.Linq;
     using System.Security;
-    using Daldevel.RemoteDesktopManager.Business.Dtos;
     using Daldevel.RemoteDesktopManager.Business.Entities;
     using Daldevel.RemoteDesktopManager.Business.Models;
     using Daldevel.RemoteDesktopManager.Managers;

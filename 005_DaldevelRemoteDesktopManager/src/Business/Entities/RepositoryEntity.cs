@@ -72,6 +72,54 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
             return entity;
         }
 
+        /// <summary>
+        /// Reads the current record of a vault lookup (ID, Name, ImageBytes, ImageName,
+        /// IsAllowedOffline, RepositorySettings, by name); the columns the query leaves out keep
+        /// their defaults. The ID may come as a Guid, a string or bytes, depending on the engine.
+        /// </summary>
+        public static RepositoryEntity FromDataReader(IDataRecord record)
+        {
+            var entity = new RepositoryEntity();
+            if (record == null)
+            {
+                return entity;
+            }
+
+            object Read(string name)
+            {
+                for (int i = 0; i < record.FieldCount; i++)
+                {
+                    if (string.Equals(record.GetName(i), name, StringComparison.OrdinalIgnoreCase))
+                    {
+                        var value = record.GetValue(i);
+                        return value == DBNull.Value ? null : value;
+                    }
+                }
+
+                return null;
+            }
+
+            var id = Read("ID");
+            if (id is Guid guid) entity.ID = guid;
+            else if (id is byte[] bytes && bytes.Length == 16) entity.ID = new Guid(bytes);
+            else if (id != null && Guid.TryParse(id.ToString(), out var parsed)) entity.ID = parsed;
+            entity.Name = Read("Name") as string;
+            entity.Description = Read("Description") as string;
+            entity.ImageBytes = Read("ImageBytes") as byte[];
+            entity.ImageName = Read("ImageName") as string;
+            var allowed = Read("IsAllowedOffline");
+            if (allowed != null) entity.IsAllowedOffline = Convert.ToBoolean(allowed);
+            var settings = Read("RepositorySettings") as string;
+            if (settings != null) entity.RepositorySettings = RepositorySettings.FromXML(settings);
+            var created = Read("CreationDate");
+            if (created != null) entity.CreationDate = Convert.ToDateTime(created);
+            var modified = Read("ModifiedDate");
+            if (modified != null) entity.ModifiedDate = Convert.ToDateTime(modified);
+            entity.ModifiedUserName = Read("ModifiedUserName") as string;
+            entity.ModifiedLoggedUserName = Read("ModifiedLoggedUserName") as string;
+            return entity;
+        }
+
         public RepositoryEntity Clone()
         {
             var clone = (RepositoryEntity)MemberwiseClone();

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using Daldevel.Utils;
 using System.Web;
-using Daldevel.RemoteDesktopManager.Configuration;
 using System.Xml.Serialization;
 using Daldevel.RemoteDesktopManager.Managers;
 

@@ -33,9 +33,9 @@ namespace Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors
 
         public override string ApplicationSubType => AddOn.AddOnID.ToString();
 
-        public override Image DefaultLargeImage => Image.FromIImage(AddOn.LargeImage);
+        public override Image DefaultLargeImage => Daldevel.Drawing.Image.FromIImage(AddOn.LargeImage);
 
-        public override Image DefaultSmallImage => Image.FromIImage(AddOn.SmallImage);
+        public override Image DefaultSmallImage => Daldevel.Drawing.Image.FromIImage(AddOn.SmallImage);
 
         /// <summary>
         /// Credentials are offered only when the plug-in implements the second interface and says

@@ -4,16 +4,11 @@ using System.Collections.Generic;
 using Core.Graphics;
 using Daldevel.Drawing;
 using Image = Daldevel.Drawing.Image;
-using Daldevel.RemoteDesktopManager.Business.Attributes;
 using Daldevel.RemoteDesktopManager.Business.VPNOpeners;
-using Daldevel.RemoteDesktopManager.CLICommands;
 using Daldevel.RemoteDesktopManager.Controls;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Managers.Cache;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Utils;
-using Daldevel.Protocols.Forms;
 using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors

@@ -1,4 +1,3 @@
-using Daldevel.RemoteDesktopManager.Providers;
 
 namespace Daldevel.RemoteDesktopManager.Business.WaykDen
 {

@@ -3,7 +3,7 @@ namespace Daldevel.Drawing
     /// <summary>
     /// A colour given by its red, green and blue parts (0 to 255), opaque unless told otherwise.
     /// </summary>
-    public struct Color
+    public class Color
     {
         private Color(byte a, byte r, byte g, byte b)
         {

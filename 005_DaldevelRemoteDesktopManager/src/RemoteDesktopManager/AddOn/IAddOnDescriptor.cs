@@ -5,5 +5,6 @@ namespace RemoteDesktopManager.AddOn
     /// </summary>
     public interface IAddOnDescriptor
     {
+        bool SupportCredentials { get; }
     }
 }

@@ -8,5 +8,11 @@ namespace RemoteDesktopManager.AddOn
         SessionAddOnConnectionCategory ConnectionCategory { get; }
 
         bool SupportPreConnect { get; }
+
+        /// <summary>
+        /// Called once a session of this add-on has been closed, with the add-on settings
+        /// (serialised properties) of the closed entry.
+        /// </summary>
+        void AfterClose(string properties);
     }
 }

@@ -427,7 +427,7 @@ namespace Client.Views.DataSources
                 NewNameWindow newNameWindow = new NewNameWindow()
                 {
                     HeaderTitle = UIResources.lblSQLServer,
-                    HeaderImage = Managers.ImageResources.RibbonDataSourcesLarge.ToPixbuf(),
+                    HeaderImage = ImageResources.RibbonDataSourcesLarge.ToPixbuf(),
                     Label = UIResources.lblDatabaseName + ":"
                 };
 
@@ -786,15 +786,15 @@ namespace Client.Views.DataSources
 
             if (IsAzure)
             {
-                imgGeneral.Pixbuf = Managers.ImageResources.DataSourceAzureLarge.ToPixbuf();
-                imgAdvanced.Pixbuf = Managers.ImageResources.DataSourceAzureLarge.ToPixbuf();
-                imgSettings.Pixbuf = Managers.ImageResources.DataSourceAzureLarge.ToPixbuf();
+                imgGeneral.Pixbuf = ImageResources.DataSourceAzureLarge.ToPixbuf();
+                imgAdvanced.Pixbuf = ImageResources.DataSourceAzureLarge.ToPixbuf();
+                imgSettings.Pixbuf = ImageResources.DataSourceAzureLarge.ToPixbuf();
             }
             else
             {
-                imgGeneral.Pixbuf = Managers.ImageResources.DataSourceSQLServerLarge.ToPixbuf();
-                imgAdvanced.Pixbuf = Managers.ImageResources.DataSourceSQLServerLarge.ToPixbuf();
-                imgSettings.Pixbuf = Managers.ImageResources.DataSourceSQLServerLarge.ToPixbuf();
+                imgGeneral.Pixbuf = ImageResources.DataSourceSQLServerLarge.ToPixbuf();
+                imgAdvanced.Pixbuf = ImageResources.DataSourceSQLServerLarge.ToPixbuf();
+                imgSettings.Pixbuf = ImageResources.DataSourceSQLServerLarge.ToPixbuf();
             }
 
             butTwoFactor.Visible = RegistrationManager.IsEnterpriseEdition;

@@ -369,7 +369,7 @@ namespace Client.Views.DataSources
             // Sizes are in megabytes using 1,000,000 bytes; a 5,500,000 byte file shows as 5.5.
             var before = FileUtils.GetFileSize(fileName) / 1000000.0;
 
-            UIService.ShowWaitProgress(MsgResources.ProcessingFile, () =>
+            Kernel.UIService.ShowWaitProgress(MsgResources.ProcessingFile, () =>
             {
                 try
                 {

@@ -17,7 +17,6 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 using Daldevel.RemoteDesktopManager.Business.Connectors;
 using Daldevel.RemoteDesktopManager.Business.WaykDen;
-using Daldevel.RemoteDesktopManager.Utils;
 
 using Client.Helpers;
 using Client.Translation;

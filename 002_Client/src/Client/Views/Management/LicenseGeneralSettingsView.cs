@@ -7,7 +7,6 @@ using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services;
-using Daldevel.RemoteDesktopManager.Utils;
 using Gtk;
 using UIResources = Daldevel.RemoteDesktopManager.Properties.UIResources;
 using MsgResources = Daldevel.RemoteDesktopManager.Properties.MsgResources;

@@ -20,6 +20,37 @@ namespace Daldevel.RemoteDesktopManager.Managers
     public static class ActionManager
     {
         /// <summary>
+        /// The entry of the type chosen in the add window goes to the group selected in the source;
+        /// it is added to the data source once its editor is accepted.
+        /// </summary>
+        public static void AddEntry(IConnectionSource source, AddConnectionType addConnectionType)
+        {
+            Connection connection;
+            var window = new AddConnectionWindow { AddConnectionType = addConnectionType };
+            try
+            {
+                if ((ResponseType)window.Run() != ResponseType.Accept || window.SelectedConnection == null)
+                {
+                    return;
+                }
+                connection = window.SelectedConnection;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+
+            connection.Group = source?.CurrentGroup ?? string.Empty;
+            if (ShowConnectionEditor(new ConnectionEditorParameters { Connection = connection, IsNew = true, ConnectionEditMode = ConnectionEditMode.FullEdit }) != DialogResult.OK)
+            {
+                return;
+            }
+
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, connection, false);
+            source?.RefreshView(false);
+        }
+
+        /// <summary>
         /// Picks a credential entry among the given ones, or among all credential entries of the
         /// current view.
         /// </summary>
@@ -267,6 +298,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static void SelectDataSource(Guid dataSourceId)
         {
             DataSourceManager.SelectDataSource(dataSourceId);
+        }
+
+        /// <summary>
+        /// Canceling keeps the current vault.
+        /// </summary>
+        public static Business.Entities.RepositoryEntity SelectRepository(Business.Entities.RepositoryEntity current)
+        {
+            var result = UIManager.ShowSelectRepository(RepositoryManager.Repositories);
+            return result.Canceled ? current : result.Repository;
         }
 
         public static void ShowAccessRequestList()

@@ -5,6 +5,8 @@ using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {
+    using Daldevel.RemoteDesktopManager.Kernel;
+
     /// <summary>
     /// Read-only view of application, policy and install-path state for the business layer; each
     /// property is re-read from its manager on every access, so values are never cached here.
@@ -14,7 +16,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         public String ApplicationName => ApplicationManager.ApplicationName;
         public String RegistryApplicationPath => ApplicationManager.Descriptor.RegistryApplicationPath;
         public String RegistryPolicyPath => ApplicationManager.Descriptor.RegistryPolicyPath;
-        public Boolean IsDevelopmentComputer => SystemService.IsDevelopmentComputer;
+        public Boolean IsDevelopmentComputer => Kernel.SystemService.IsDevelopmentComputer;
         public Boolean IsInternetConnected => NetworkHelper.IsInternetConnected;
         public PolicyInformation Policy => PolicyManager.Policy;
         public String TempDirectory => FileManager.TempDirectory;

@@ -12,6 +12,8 @@ using System.Windows.Forms;
 
 namespace Daldevel.RemoteDesktopManager.Services
 {
+	using Daldevel.RemoteDesktopManager.Kernel;
+
 	/// <summary>
 	/// Handles prompting for and storing the passphrases used by the shared-password security
 	/// providers.
@@ -57,7 +59,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 			// cancel, but after an error message each time.
 			for (int i = 0; i < numOfRetry; ++i)
 			{
-				var prompt = UIService.ShowSharePasswordPrompt();
+				var prompt = Kernel.UIService.ShowSharePasswordPrompt();
 				if (prompt.Canceled)
 				{
 					// Canceling the prompt cancels the save/load operation
@@ -114,7 +116,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
 			for (int i = 0; i < numOfRetry; ++i)
 			{
-				var prompt = UIService.ShowSharePasswordPrompt();
+				var prompt = Kernel.UIService.ShowSharePasswordPrompt();
 				if (prompt.Canceled)
 				{
 					// Canceling the prompt cancels the save/load operation

@@ -2,7 +2,6 @@ using System;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.SSWebService;
 using Daldevel.RemoteDesktopManager.SSWebService101;
 
 namespace Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer

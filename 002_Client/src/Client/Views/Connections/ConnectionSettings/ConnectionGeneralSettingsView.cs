@@ -442,7 +442,7 @@ namespace Client.Views.Connections.ConnectionSettings
 			// The picker lists data-source credentials in Datasource mode and private-vault
 			// credentials otherwise, which follows LoadCredentials. A pick that is not in the
 			// combo list leaves the selection unchanged.
-			var cred = Managers.ActionManager.BrowseCredentials(GetCurrentCredentialSourceMode() == CredentialSourceMode.Datasource ? EngineCurrencyManager.CurrentUIEngine.CredentialsAndCredentialDataEntries : EngineCurrencyManager.PrivateVaultEngine.CredentialsAndCredentialDataEntries);
+			var cred = ActionManager.BrowseCredentials(GetCurrentCredentialSourceMode() == CredentialSourceMode.Datasource ? EngineCurrencyManager.CurrentUIEngine.CredentialsAndCredentialDataEntries : EngineCurrencyManager.PrivateVaultEngine.CredentialsAndCredentialDataEntries);
 
 			if (cred != null)
 			{

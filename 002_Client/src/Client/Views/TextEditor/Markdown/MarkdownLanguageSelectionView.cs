@@ -1,6 +1,5 @@
 using Daldevel.RemoteDesktopManager.Business.Helpers;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Utils;
 using Client.Helpers;
 using Gdk;
 using Gtk;
