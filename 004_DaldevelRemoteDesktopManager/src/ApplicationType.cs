@@ -6,10 +6,6 @@ namespace Daldevel.RemoteDesktopManager
     public enum ApplicationType
     {
         Agent,
-        EvaluationRdmWindows,
-        EvaluationWaykDen,
-        FreeRdmWindows,
-        FreeWaykDen,
         Main,
         RemoteDesktopManager
     }

@@ -1,4 +1,4 @@
-namespace Daldevel.RemoteDesktopManager
+namespace Daldevel.RemoteDesktopManager.Managers
 {
     public enum ImagePaletteType
     {

@@ -9,6 +9,10 @@ namespace Daldevel.RemoteDesktopManager
         Light = 0,
         Dark = 1,
         System = 2,
-        SystemDark = 3
+        SystemDark = 3,
+        MacDark = 4,
+        XpBlue = 5,
+        AdwaitaLight = 6,
+        AdwaitaDark = 7
     }
 }

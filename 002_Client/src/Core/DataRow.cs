@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+
 namespace Core
 {
     /// <summary>
@@ -15,6 +18,11 @@ namespace Core
 
         public object[] ItemArray { get; }
 
+        /// <summary>
+        /// The values in column order, as the rows of a list store take them.
+        /// </summary>
+        public IEnumerable<object> Values => this.ItemArray;
+
         public object this[int columnIndex]
         {
             get { return this.ItemArray[columnIndex]; }
@@ -30,12 +38,33 @@ namespace Core
             set { this.ItemArray[this.IndexOf(columnName)] = value; }
         }
 
+        public bool ContainsValue(object value)
+        {
+            return Array.IndexOf(this.ItemArray, value) >= 0;
+        }
+
+        /// <summary>
+        /// False, with a null value, when the table has no such column.
+        /// </summary>
+        public bool TryGetValue(string columnName, out object value)
+        {
+            var index = this.table.Columns.IndexOf(columnName);
+            if (index < 0 || index >= this.ItemArray.Length)
+            {
+                value = null;
+                return false;
+            }
+
+            value = this.ItemArray[index];
+            return true;
+        }
+
         private int IndexOf(string columnName)
         {
             var index = this.table.Columns.IndexOf(columnName);
             if (index < 0)
             {
-                throw new System.ArgumentException(columnName);
+                throw new ArgumentException(columnName);
             }
             return index;
         }

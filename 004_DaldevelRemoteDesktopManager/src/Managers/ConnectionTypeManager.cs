@@ -8,6 +8,7 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.Utils;
 using global::RemoteDesktopManager.AddOn;
+using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
 
 public static class ConnectionTypeManager
 {

@@ -19,6 +19,8 @@ using MySqlConnector;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
+
     /// <summary>
     /// Sorts exceptions into known cases: each case either stays silent, logs, shows a message, or
     /// routes to the connection/offline flow. Order of checks matters because the first match wins.

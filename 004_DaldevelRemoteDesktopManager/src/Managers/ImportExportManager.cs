@@ -652,7 +652,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 						{
 							var groups = connection.Group.Split(';').ToList();
 
-							groups.Remove(x => x != connection.GroupMain);
+							groups.RemoveAll(x => x != connection.GroupMain);
 
 							if (groups.Count == 1)
 							{
@@ -750,7 +750,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			// Returns null when there is no current group or the user declines to import into it.
 			if (!string.IsNullOrEmpty(UIService.FrmMain.CurrentGroup))
 			{
-				if (UIService.ShowConfirmationMessage(MsgResources.DoYouWantToImportTheSessionInTheCurrentGroup + Environment.NewLine + UIService.FrmMain.CurrentGroup, icon: MessageBoxIcon.Question))
+				if (UIService.ShowConfirmationMessage(MsgResources.DoYouWantToImportTheSessionInTheCurrentGroup + Environment.NewLine + UIService.FrmMain.CurrentGroup, messageBoxIcon: MessageBoxIcon.Question))
 				{
 					return UIService.FrmMain.CurrentGroup;
 				}

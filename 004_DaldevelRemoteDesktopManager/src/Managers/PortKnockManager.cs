@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Sockets;
 using Daldevel.Protocols;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.Rpc.Utils;
 using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers

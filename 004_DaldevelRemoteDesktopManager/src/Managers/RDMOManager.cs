@@ -17,7 +17,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
     using Kernel.Types;
     using Properties;
     using RDMOProxy;
-    using Services;
     using Utils;
     
     public static class RDMOManager

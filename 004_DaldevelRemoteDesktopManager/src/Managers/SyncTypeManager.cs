@@ -11,6 +11,8 @@ using System.Timers;
 using System.Windows.Forms;
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
+
     /// <summary>
     /// Static registry and scheduler for synchronizers. The type initializer starts the
     /// force-refresh timer and registers descriptors, so the first touch of any member starts timed

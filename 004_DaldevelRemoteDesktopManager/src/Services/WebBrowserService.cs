@@ -126,7 +126,7 @@ namespace Daldevel.RemoteDesktopManager.Services
                 // Errors are logged and shown to the user instead of thrown, so callers see only a
                 // null result.
                 LogManager.LogInfo(exc.ToString());
-                UIService.ShowErrorMessage(string.Format(MsgResources.UnableToExecuteTheWebBrowserX, url), false);
+                Kernel.Kernel.UIService.ShowErrorMessage(string.Format(MsgResources.UnableToExecuteTheWebBrowserX, url), false);
             }
 
             return null;

@@ -8,10 +8,24 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class BlockchainLookupResult
     {
-        public string Balance { get; set; }
+        public double Balance { get; set; }
 
-        public string Transactions { get; set; }
+        public List<TransactionResult> Transactions { get; set; }
 
-        public string USDMultiplier { get; set; }
+        public double USDMultiplier { get; set; }
+
+        /// <summary>
+        /// A transaction of the address: what it moved (negative when sent) and when.
+        /// </summary>
+        public class TransactionResult
+        {
+            public string Address { get; set; }
+
+            public double Amount { get; set; }
+
+            public DateTime Date { get; set; }
+
+            public string Hash { get; set; }
+        }
     }
 }

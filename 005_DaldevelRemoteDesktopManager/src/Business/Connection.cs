@@ -4,10 +4,13 @@ using Daldevel.RemoteDesktopManager.Business.Connections;
 using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 using System.Linq;
 using System.Reflection;
+using System.Xml.Serialization;
+using Newtonsoft.Json;
 using Core.Graphics;
 using Daldevel.Cryptography;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Managers;
+using RemoteDesktopManager.AddOn;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -176,6 +179,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool ExcludeFromNotifications { get; set; }
 
+        [XmlIgnore]
+        [JsonIgnore]
         public IImage FavoriteImage { get; set; }
 
         public FavoriteStatus FavoriteStatus { get; set; }
@@ -221,12 +226,16 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string GroupNameFormatted { get; set; }
 
+        [XmlIgnore]
+        [JsonIgnore]
         public string[] Groups => Connection.SplitGroup(Group);
 
         public bool HasContact { get; set; }
 
         public bool HasImage { get; set; }
 
+        [XmlIgnore]
+        [JsonIgnore]
         public string Host
         {
             get { return ConnectionTypeManager.GetHost(this); }
@@ -239,6 +248,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public HostConnection HostDetails { get; set; } = new HostConnection();
 
+        [XmlIgnore]
+        [JsonIgnore]
         public string HostDomain
         {
             get { return ConnectionTypeManager.GetHostDomain(this); }
@@ -247,22 +258,32 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string HostExpanded { get; set; }
 
+        [XmlIgnore]
+        [JsonIgnore]
         public string HostExtended => ConnectionTypeManager.GetHostExtended(this);
 
+        [XmlIgnore]
+        [JsonIgnore]
         public string HostFull
         {
             get { return ConnectionTypeManager.GetHostFull(this); }
             set { ConnectionTypeManager.SetHostFull(this, value); }
         }
 
+        [XmlIgnore]
+        [JsonIgnore]
         public bool HostHasPromptForCredentials => ConnectionTypeManager.GetHostHasPromptForCredentials(this);
 
+        [XmlIgnore]
+        [JsonIgnore]
         public string HostPassword
         {
             get { return ConnectionTypeManager.GetHostPassword(this); }
             set { ConnectionTypeManager.SetHostPassword(this, value); }
         }
 
+        [XmlIgnore]
+        [JsonIgnore]
         public int HostPort
         {
             get { return ConnectionTypeManager.GetHostPort(this); }
@@ -271,14 +292,20 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public HostSourceMode HostSourceMode { get; set; }
 
+        [XmlIgnore]
+        [JsonIgnore]
         public string HostUrl => ConnectionTypeManager.GetHostUrl(this);
 
+        [XmlIgnore]
+        [JsonIgnore]
         public string HostUserName
         {
             get { return ConnectionTypeManager.GetHostUserName(this); }
             set { ConnectionTypeManager.SetHostUserName(this, value); }
         }
 
+        [XmlIgnore]
+        [JsonIgnore]
         public string HostWithPort
         {
             get { return ConnectionTypeManager.GetHostWithPort(this); }
@@ -313,6 +340,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public InventoryReportConnection InventoryReport { get; set; } = new InventoryReportConnection();
 
+        [XmlIgnore]
+        [JsonIgnore]
         public bool IsChild => Parent != null;
 
         public bool IsDynamic { get; set; }
@@ -347,6 +376,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool IsShortcutRoot { get; set; }
 
+        [XmlIgnore]
+        [JsonIgnore]
         public bool IsTemplate => SharedTemplate || LocalTemplate;
 
         public bool IsWindowsOrUnknown { get; set; }
@@ -357,7 +388,11 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public KeyboardHook KeyboardHook { get; set; }
 
-        public IImage LargeImage { get; set; }
+        [System.Xml.Serialization.XmlIgnore]
+        [Newtonsoft.Json.JsonIgnore]
+        [XmlIgnore]
+        [JsonIgnore]
+        public Daldevel.Drawing.Image LargeImage { get; set; }
 
         public bool LocalTemplate { get; set; }
 
@@ -371,6 +406,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string NameFormatted { get; set; }
 
+        [XmlIgnore]
+        [JsonIgnore]
         public string NameFull => string.IsNullOrEmpty(GroupMain) ? Name : GroupMain + "\\" + Name;
 
         public OfflineAction OfflineAction { get; set; }
@@ -383,6 +420,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string PamCredentialName { get; set; }
 
+        [XmlIgnore]
+        [JsonIgnore]
         public Connection Parent { get; set; }
 
         public string ParentGroupName { get; set; }
@@ -461,7 +500,11 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public SkyDriveConnection SkyDrive { get; set; } = new SkyDriveConnection();
 
-        public IImage SmallImage { get; set; }
+        [System.Xml.Serialization.XmlIgnore]
+        [Newtonsoft.Json.JsonIgnore]
+        [XmlIgnore]
+        [JsonIgnore]
+        public Daldevel.Drawing.Image SmallImage { get; set; }
 
         public int SortPriority { get; set; }
 
@@ -1084,6 +1127,21 @@ namespace Daldevel.RemoteDesktopManager.Business
             return SensitivePropertyDefinition.Find(this, type);
         }
 
+        /// <summary>
+        /// A copy made to be pasted elsewhere, without its group when asked.
+        /// </summary>
+        public Connection Copy(ConnectionCopyParameters copyParameters)
+        {
+            var copy = Copy();
+            if (copyParameters != null && copyParameters.ResetGroupName)
+            {
+                copy.Group = string.Empty;
+                copy.ResetGroupMain(copy.Group);
+            }
+
+            return copy;
+        }
+
         public override string ToString()
         {
             return Name;
@@ -1162,7 +1220,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string NameLabel { get; set; }
 
-        public string OfflineEmbeddedDataInfo { get; set; }
+        public EmbeddedDataInfo OfflineEmbeddedDataInfo { get; set; }
 
         [SensitiveProperty(SensitivePropertyType.Password)]
         public string OldPassword { get; set; }

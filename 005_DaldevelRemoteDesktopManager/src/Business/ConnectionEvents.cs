@@ -25,15 +25,15 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string AfterConnectionTypingMacro { get; set; }
 
-        public string AfterConnectionTypingMacroCommandDelayValue { get; set; }
+        public int AfterConnectionTypingMacroCommandDelayValue { get; set; }
 
-        public string AfterConnectionTypingMacroDelayValue { get; set; }
+        public int AfterConnectionTypingMacroDelayValue { get; set; }
 
         public bool AfterConnectionTypingMacroEnabled { get; set; }
 
         public string AfterConnectionTypingMacroID { get; set; }
 
-        public string AfterConnectionTypingMacroInitialDelay { get; set; }
+        public int AfterConnectionTypingMacroInitialDelay { get; set; }
 
         [SensitiveProperty(SensitivePropertyType.Password)]
         public string AfterConnectionTypingMacroPassword { get; set; }
@@ -57,15 +57,15 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public PortKnock[] BeforeConnectionPortKnocks { get; set; }
 
-        public string BeforeConnectionPowerOnMode { get; set; }
+        public BeforeConnectionPowerOnMode BeforeConnectionPowerOnMode { get; set; }
 
         public string BeforeConnectionPromptMessage { get; set; }
 
         public bool BeforeConnectionPromptMessageLate { get; set; }
 
-        public string BeforeConnectionWOLPortScanTimeout { get; set; }
+        public int BeforeConnectionWOLPortScanTimeout { get; set; }
 
-        public string BeforeConnectionWOLRetryCount { get; set; }
+        public int BeforeConnectionWOLRetryCount { get; set; }
 
         public bool CloseCommentIsRequired { get; set; }
 

@@ -285,5 +285,21 @@ namespace Daldevel.RemoteDesktopManager.Business
             ContactPassword = credentialInfo.Password;
             ContactUsername = credentialInfo.UserName;
         }
+
+        /// <summary>
+        /// Keeps the passwords of a password list in the history.
+        /// </summary>
+        public void SavePasswordHistory(PasswordListItem[] passwordList)
+        {
+            if (passwordList == null)
+            {
+                return;
+            }
+
+            foreach (var item in passwordList)
+            {
+                SavePasswordHistory(item.Password);
+            }
+        }
     }
 }

@@ -231,7 +231,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             // With no stored UUID, a new random one is made for each login, so it is not persisted
             // between connections.
-            var onePasswordAccountUuid = string.IsNullOrWhiteSpace(credentialConnection.OnePasswordUuid) ? Client.GenerateRandomUuid() : credentialConnection.OnePasswordUuid;
+            var onePasswordAccountUuid = string.IsNullOrWhiteSpace(credentialConnection.OnePasswordUuid) ? PasswordManagerAccess.OnePassword.Client.GenerateRandomUuid() : credentialConnection.OnePasswordUuid;
 
             var webInfo = credentialConnection.OnePasswordWebEndpoint;
             var webUrl = credentialConnection.OnePasswordWebUrl;
@@ -280,7 +280,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                     {
                         continue;
                     }
-                    var account = Client.OpenVault(vault, session).Accounts.FirstOrDefault(x => x.Id == credentialConnection.OnePasswordAccountId);
+                    var account = PasswordManagerAccess.OnePassword.Client.OpenVault(vault, session).Accounts.FirstOrDefault(x => x.Id == credentialConnection.OnePasswordAccountId);
                     if (account == null)
                     {
                         continue;

@@ -9,6 +9,21 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class CustomSecurity
     {
+        public CustomSecurity()
+        {
+        }
+
+        /// <summary>
+        /// The custom security of a user; an administrator's grants everything.
+        /// </summary>
+        public CustomSecurity(bool isAdministrator)
+        {
+            if (isAdministrator)
+            {
+                SetAsAdministrator();
+            }
+        }
+
         public bool AllowDragAndDrop { get; set; }
 
         public bool AllowOfflineMode { get; set; }

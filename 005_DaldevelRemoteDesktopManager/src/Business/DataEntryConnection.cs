@@ -11,7 +11,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// <summary>
     /// Settings of data entry entries, kept on the entry.
     /// </summary>
-    public class DataEntryConnection
+    public class DataEntryConnection : IWebConnection
     {
         public DataEntryAlarmValue[] Alarms { get; set; }
 
@@ -422,5 +422,63 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             return values ?? new T[0];
         }
+
+        WebBrowserAuthenticationMode IWebConnection.AuthenticationMode => default(WebBrowserAuthenticationMode);
+
+        int IWebConnection.AutoFillDelay => 0;
+
+        bool IWebConnection.AutoFillLogin => WebEnableWebBrowserExtension;
+
+        bool IWebConnection.AutomaticRefresh => false;
+
+        int IWebConnection.AutomaticRefreshTime => 0;
+
+        bool IWebConnection.AutoSubmit => !string.IsNullOrEmpty(WebSubmitHtmlElementName);
+
+        bool IWebConnection.CanAutoFill => WebEnableWebBrowserExtension && !string.IsNullOrEmpty(Url);
+
+        WebCustomAutoFillHtmlItem[] IWebConnection.CustomAutoFillHtmlItems => CustomAutoFillHtmlItems;
+
+        int IWebConnection.DelayedRefreshTime => 0;
+
+        string IWebConnection.DomainControlId => WebDomainHtmlElementName;
+
+        bool IWebConnection.EnableAutoFillDelay => false;
+
+        string IWebConnection.FormId => WebFormIdHtmlElementName;
+
+        OTPCodeSize IWebConnection.OTPCodeSize => WebOTPCodeSize;
+
+        string IWebConnection.OTPCredentialId => WebOTPCredentialId;
+
+        OTPHashAlgorithm IWebConnection.OTPHashAlgorithm => WebOTPHashAlgorithm;
+
+        string IWebConnection.OTPKey => WebOTPKey;
+
+        string IWebConnection.OTPPrivateVaultSearchString => WebOTPPrivateVaultSearchString;
+
+        int IWebConnection.OTPTimeStep => WebOTPTimeStep;
+
+        string IWebConnection.PasswordControlId => WebPasswordHtmlElementName;
+
+        bool IWebConnection.ShowFavicon => true;
+
+        bool IWebConnection.ShowToolbar => true;
+
+        string IWebConnection.SubmitControlId => WebSubmitHtmlElementName;
+
+        bool IWebConnection.SubmitWithoutUserName => string.IsNullOrEmpty(WebUserName);
+
+        bool IWebConnection.UrlEncodeBasicAuthentication => false;
+
+        string IWebConnection.UserNameControlId => WebUsernameHtmlElementName;
+
+        string IWebConnection.WebBrowserDomain => WebDomain;
+
+        string IWebConnection.WebBrowserPassword => WebPassword;
+
+        string IWebConnection.WebBrowserUrl => Url;
+
+        string IWebConnection.WebBrowserUserName => WebUserName;
     }
 }

@@ -25,7 +25,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool AllowAttachments { get; set; }
 
-        public string AllowClipboardPassword { get; set; }
+        public bool? AllowClipboardPassword { get; set; }
 
         public string AllowConnectionLogs { get; set; }
 
@@ -263,7 +263,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public PasswordPwnedUsage PasswordPwnedUsage { get; set; }
 
-        public string PasswordStrengthMethod { get; set; }
+        public PasswordStrengthCalculator PasswordStrengthMethod { get; set; }
 
         public DataSourcePermission[] Permissions { get; set; }
 

@@ -16,6 +16,14 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
         }
 
+        /// <summary>
+        /// A folder at the root (no parent group).
+        /// </summary>
+        public FavoriteFolder(string name)
+            : this(string.Empty, name)
+        {
+        }
+
         public FavoriteFolder(string group, string name)
         {
             Group = group;

@@ -21,6 +21,7 @@ using RemoteDesktopManager.AddOn;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
+    using Utils = Daldevel.Cryptography.Utils;
     public sealed class HttpBrowserLinker : MarshalByRefObject, IHttpBrowserLinker
     {
         public const string ChannelClientName = "PVMLinkerClient";

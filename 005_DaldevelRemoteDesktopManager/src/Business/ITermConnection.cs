@@ -22,7 +22,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string LogDirectory { get; set; }
 
-        public string LogSessions { get; set; }
+        public bool LogSessions { get; set; }
 
         public string NonAsciiFontName { get; set; }
 

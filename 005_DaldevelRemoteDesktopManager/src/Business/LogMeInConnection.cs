@@ -12,6 +12,6 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string Url { get; set; }
 
-        public string WebBrowserApplication { get; set; }
+        public WebBrowserApplication WebBrowserApplication { get; set; }
     }
 }

@@ -8,6 +8,20 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class PortForward
     {
+        public PortForward()
+        {
+        }
+
+        public PortForward(string source, int sourcePort, string destination, int destinationPort, PortForwardMode mode, string description)
+        {
+            Source = source;
+            SourcePort = sourcePort;
+            Destination = destination;
+            DestinationPort = destinationPort;
+            Mode = mode;
+            Description = description;
+        }
+
         public string Description { get; set; }
 
         public string Destination { get; set; }

@@ -46,7 +46,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string ProxyUserName { get; set; }
 
-        public IEnumerable<string> Scripting { get; set; }
+        public string[] Scripting { get; set; }
 
         public int ScriptingDelay { get; set; }
 

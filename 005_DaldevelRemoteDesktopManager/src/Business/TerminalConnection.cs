@@ -129,7 +129,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public int ProxyHostPort { get; set; }
 
-        public string ProxyLocalHostConnections { get; set; }
+        public bool ProxyLocalHostConnections { get; set; }
 
         public ProxyMode ProxyMode { get; set; }
 
@@ -214,27 +214,27 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public TerminalEncoding Encoding { get; set; }
 
-        public string ForceNonDestructiveBackspace { get; set; }
+        public bool ForceNonDestructiveBackspace { get; set; }
 
         public TerminalFunctionKeysMode FunctionKeysMode { get; set; }
 
-        public string GssApiAuthentication { get; set; }
+        public bool GssApiAuthentication { get; set; }
 
-        public string GssApiCredentialDelegation { get; set; }
+        public bool GssApiCredentialDelegation { get; set; }
 
         public TerminalHomeEndKeyMode HomeEndKeyMode { get; set; }
 
-        public string ImplicitCRinLF { get; set; }
+        public bool ImplicitCRinLF { get; set; }
 
-        public string ImplicitLFinCR { get; set; }
+        public bool ImplicitLFinCR { get; set; }
 
         public TerminalKeypadMode KeypadMode { get; set; }
 
         public TerminalLocalEcho LocalEcho { get; set; }
 
-        public string LogPathType { get; set; }
+        public TerminalLogPathType LogPathType { get; set; }
 
-        public string PasteDelay { get; set; }
+        public int PasteDelay { get; set; }
 
         public string PingCharacter { get; set; }
 
@@ -332,6 +332,23 @@ namespace Daldevel.RemoteDesktopManager.Business
                 ColorANSICyanBold = ColorANSICyanBold,
                 ColorANSIWhite = ColorANSIWhite,
                 ColorANSIWhiteBold = ColorANSIWhiteBold
+            };
+        }
+
+        /// <summary>
+        /// Where the SSH gateway takes its credentials from, with what that source needs.
+        /// </summary>
+        public CredentialModeInfo GetSSHGatewayCredentialModeInfo()
+        {
+            return new CredentialModeInfo
+            {
+                CredentialConnectionGroup = SSHGatewayCredentialConnectionGroup,
+                CredentialConnectionID = SSHGatewayCredentialConnectionID,
+                CredentialDynamicDescription = SSHGatewayCredentialDynamicDescription,
+                CredentialDynamicValue = SSHGatewayCredentialDynamicValue,
+                CredentialSource = SSHGatewayCredentialSource.ToCredentialSource(),
+                Password = SSHGatewayPassword,
+                UserName = SSHGatewayUsername
             };
         }
     }

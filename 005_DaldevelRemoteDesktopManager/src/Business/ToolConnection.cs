@@ -74,7 +74,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string UserName { get; set; }
 
-        public string Visibility { get; set; }
+        public MacroScriptToolVisibility Visibility { get; set; }
 
         public bool IntelAMTIsSupported { get; set; }
     }

@@ -8,7 +8,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// <summary>
     /// Settings of web entries, kept on the entry.
     /// </summary>
-    public class WebConnection
+    public class WebConnection : IWebConnection
     {
         public WebBrowserAuthenticationMode AuthenticationMode { get; set; }
 
@@ -97,5 +97,21 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string CustomJavaScript { get; set; }
 
         public string RegularExpression { get; set; }
+
+        /// <summary>
+        /// The address the browser opens, with the account it signs in with.
+        /// </summary>
+        public string WebBrowserUrl { get; set; }
+
+        public string WebBrowserUserName { get; set; }
+
+        [SensitiveProperty(SensitivePropertyType.Password)]
+        public string WebBrowserPassword { get; set; }
+
+        public string WebBrowserDomain { get; set; }
+
+        public bool CanAutoFill => AutoFillLogin && !string.IsNullOrEmpty(WebBrowserUrl);
+
+        public bool SubmitWithoutUserName => string.IsNullOrEmpty(WebBrowserUserName);
     }
 }

@@ -18,6 +18,7 @@ using System.Net.Http;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using Utils = Daldevel.Cryptography.Utils;
     using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     /// <summary>
     /// Static bridge between the connection manager and a hosted password vault service. Every

@@ -14,6 +14,7 @@ using Newtonsoft.Json;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
+    using Utils = Daldevel.Cryptography.Utils;
     public static class DaldevelHubPersonalDataSourceManager
     {
         #region Fields

@@ -142,6 +142,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// <param name="connection"></param>
         /// <param name="favoriteUI"></param>
         /// <returns>True if le favorite is valid</returns>
+        /// <summary>
+        /// Whether the entry is a favorite in any enabled source.
+        /// </summary>
+        public static bool IsFavorite(Connection connection)
+        {
+            return IsFavorite(connection, FavoriteView.All);
+        }
+
         public static bool IsFavorite(Connection connection, FavoriteView favoriteUI)
         {
             if (connection == null)
@@ -152,10 +160,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
             // Each view checks one source: Organizational uses the shared flag, LocalExclusive and
             // None use the folder file, and Local uses the legacy option list. The data source
             // settings can disable shared or local favorites.
-            var isSharedFavoriteEnabled = !ConnectionManager.DataSourceSettings.DisableSharedFavorites && favoriteUI == FavoriteView.Organizational;
+            // All and ListExtended (the favorites list and tree) check every source that is enabled.
+            var checkAll = favoriteUI == FavoriteView.All || favoriteUI == FavoriteView.ListExtended;
+            var isSharedFavoriteEnabled = !ConnectionManager.DataSourceSettings.DisableSharedFavorites && (checkAll || favoriteUI == FavoriteView.Organizational);
             var isLocalFavoriteEnabled = !ConnectionManager.DataSourceSettings.DisableLocalFavorites &&
-                (favoriteUI == FavoriteView.LocalExclusive || favoriteUI == FavoriteView.None);
-            var isOfflineLocalFavoriteEnabled = !ConnectionManager.DataSourceSettings.DisableLocalFavorites && favoriteUI == FavoriteView.Local;
+                (checkAll || favoriteUI == FavoriteView.LocalExclusive || favoriteUI == FavoriteView.None);
+            var isOfflineLocalFavoriteEnabled = !ConnectionManager.DataSourceSettings.DisableLocalFavorites && (checkAll || favoriteUI == FavoriteView.Local);
 
             if (isSharedFavoriteEnabled)
             {

@@ -14,7 +14,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// A byte count with its unit, e.g. 1536 gives "1.5 KB". inBits counts bits (b, Kb, ...)
         /// and decimalUnits uses steps of 1000 instead of 1024.
         /// </summary>
-        public static string FormatByteToString(long size, bool inBits, bool decimalUnits)
+        public static string FormatByteToString(this long size, bool inBits = false, bool decimalUnits = false)
         {
             double value = inBits ? size * 8.0 : size;
             double step = decimalUnits ? 1000 : 1024;

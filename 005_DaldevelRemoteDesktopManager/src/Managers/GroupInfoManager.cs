@@ -18,16 +18,52 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private static GroupInfoEntity[] offlineAllGroupInfos;
         private static GroupInfoEntity[] offlineUserGroupInfos;
 
+        private static GroupInfoEntity[] groupInfoRole;
+
         /// <summary>
-        /// The groups of the logged-on user.
+        /// The groups of the logged-on user: as set at login (SetGroupInfoRole), else read for the
+        /// current user. Never null.
         /// </summary>
         public static GroupInfoEntity[] GroupInfoRole
         {
             get
             {
+                if (groupInfoRole != null)
+                {
+                    return groupInfoRole;
+                }
+
                 var userInfoID = SecurityManager.UserInfoID;
                 return userInfoID.HasValue ? GetGroupInfos(userInfoID.Value, true) : new GroupInfoEntity[0];
             }
+
+            set
+            {
+                groupInfoRole = value;
+            }
+        }
+
+        /// <summary>
+        /// Sets the groups of the logged-on user from their references (group IDs or names,
+        /// ignoring case), as the login computes them; references that match no group are left
+        /// out. Null (an administrator) clears it, so the groups are read for the user again.
+        /// </summary>
+        public static void SetGroupInfoRole(string[] references)
+        {
+            if (references == null)
+            {
+                groupInfoRole = null;
+                return;
+            }
+
+            var all = GetAllGroupInfos();
+            groupInfoRole = references
+                .Where(r => !string.IsNullOrEmpty(r))
+                .Select(r => all.FirstOrDefault(g => string.Equals(g.ID.ToString(), r, StringComparison.OrdinalIgnoreCase))
+                             ?? all.FirstOrDefault(g => string.Equals(g.Name, r, StringComparison.OrdinalIgnoreCase)))
+                .Where(g => g != null)
+                .Distinct()
+                .ToArray();
         }
 
         public static bool DeleteGroupInfo(Guid groupInfoID)

@@ -1594,7 +1594,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 }
             }
            
-            GroupInfoManager.GroupInfoRole = roles;
+            GroupInfoManager.SetGroupInfoRole(roles);
             LogManager.LogDebug(DebugStopwatchManager.IndentMessage("user.UserSecurity.IsAdministrator: " + user.UserSecurity.IsAdministrator), DebugLevel.Minimal);
             IsAdministrator = user.UserSecurity.IsAdministrator;
             // Administrators always get add, delete and edit, whatever their stored flags say.
@@ -1923,13 +1923,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     IntegratedSecurity = ConnectionManager.DataSource.Security.CreateDynamicUserIntegratedSecurity
                 };
 
-                SecuritySubDataSource.SaveUserInfoAdvancedCustomData data = new SecuritySubDataSource.SaveUserInfoAdvancedCustomData(allowAdministrator: false, updateStatusNeverLogonForDynamicUser: true);
+                SecuritySubDataSource.SaveUserInfoAdvancedCustomData data = new SecuritySubDataSource.SaveUserInfoAdvancedCustomData();
 
                 user.UserSecurity.CustomSecurity = SerializationManager.SaveObjectToString(customSecurity);
 
                 // Only a Failed result counts as failure. The audit entry is written only after
                 // the save.
-                if (ConnectionManager.DataSource.Security.SaveUser(user, false, null, data) == SaveDataRowResult.Failed)
+                if (ConnectionManager.DataSource.Security.SaveUser(user, false, null, data, new Guid[0], SaveUserElement.All) == SaveDataRowResult.Failed)
                 {
                     return false;
                 }
@@ -2086,7 +2086,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             user.UserSecurity.CustomSecurity = customSecurity.ToXml();
             // Repositories from the user and every matching role are combined, with duplicates
             // removed by ID.
-            user.UserSecurity.SaveRepositories(repos.DistinctBy(r => r.ID).ToArray());
+            user.UserSecurity.SaveRepositories(repos.GroupBy(r => r.ID).Select(g => g.First()).ToArray());
         }
 
         /// <summary>

@@ -48,6 +48,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return value.TrimStart(BOM);
         }
 
+        public static T LoadObjectFromBytes<T>(byte[] buffer)
+        {
+            return (T)LoadObjectFromBytes(buffer, typeof(T));
+        }
+
         public static object LoadObjectFromBytes(byte[] buffer, Type type)
         {
             if (buffer == null || buffer.Length == 0)

@@ -290,7 +290,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Application id redirect uri required azure active directory interactive.
+        ///   Looks up a localized string similar to Application ID redirect uri required azure active directory interactive.
         /// </summary>
         public static string ApplicationIdRedirectUriRequiredAzureActiveDirectoryInteractive {
             get {
@@ -857,7 +857,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Console manager invalid data source id.
+        ///   Looks up a localized string similar to Console manager invalid data source ID.
         /// </summary>
         public static string ConsoleManagerInvalidDataSourceId {
             get {
@@ -884,7 +884,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Console manager invalid session id specified.
+        ///   Looks up a localized string similar to Console manager invalid session ID specified.
         /// </summary>
         public static string ConsoleManagerInvalidSessionIdSpecified {
             get {
@@ -3467,7 +3467,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The client id is required.
+        ///   Looks up a localized string similar to The client ID is required.
         /// </summary>
         public static string TheClientIdIsRequired {
             get {

@@ -380,7 +380,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Ok.
+        ///   Looks up a localized string similar to OK.
         /// </summary>
         public static string butOk {
             get {
@@ -623,7 +623,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Enter AVM id.
+        ///   Looks up a localized string similar to Enter AVM ID.
         /// </summary>
         public static string FrmEnterAVMId_Title {
             get {
@@ -2009,7 +2009,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Air port id.
+        ///   Looks up a localized string similar to Air port ID.
         /// </summary>
         public static string lblAirPortId {
             get {

@@ -31,6 +31,26 @@ namespace Client.Windows
         }
 
         /// <summary>
+        /// Each edition offers its own service objectives and sizes: Basic only the Basic
+        /// objective and up to 2 GB, Standard S0 to S3 and up to 250 GB, Premium P1 to P3 and
+        /// every size. The Basic edition is selected first.
+        /// </summary>
+        private DataSourceAzureDatabaseCreationWindow(Builder builder) : base(builder.GetRawOwnedObject("MainWidget"))
+        {
+            builder.Autoconnect(this);
+            BuilderHelper.Translate(this);
+
+            basicServiceObjectiveExclusion = new[] { AzureDatabaseServiceObjective.S0, AzureDatabaseServiceObjective.S1, AzureDatabaseServiceObjective.S2, AzureDatabaseServiceObjective.S3, AzureDatabaseServiceObjective.P1, AzureDatabaseServiceObjective.P2, AzureDatabaseServiceObjective.P3 };
+            standardServiceObjectiveExclusion = new[] { AzureDatabaseServiceObjective.Basic, AzureDatabaseServiceObjective.P1, AzureDatabaseServiceObjective.P2, AzureDatabaseServiceObjective.P3 };
+            premiumServiceObjectiveExclusion = new[] { AzureDatabaseServiceObjective.Basic, AzureDatabaseServiceObjective.S0, AzureDatabaseServiceObjective.S1, AzureDatabaseServiceObjective.S2, AzureDatabaseServiceObjective.S3 };
+            basicMaxSizeExclusion = new[] { AzureDatabaseMaxSize._5GB, AzureDatabaseMaxSize._10GB, AzureDatabaseMaxSize._20GB, AzureDatabaseMaxSize._30GB, AzureDatabaseMaxSize._40GB, AzureDatabaseMaxSize._50GB, AzureDatabaseMaxSize._100GB, AzureDatabaseMaxSize._150GB, AzureDatabaseMaxSize._200GB, AzureDatabaseMaxSize._250GB, AzureDatabaseMaxSize._300GB, AzureDatabaseMaxSize._400GB, AzureDatabaseMaxSize._500GB };
+            standardMaxSizeExclusion = new[] { AzureDatabaseMaxSize._300GB, AzureDatabaseMaxSize._400GB, AzureDatabaseMaxSize._500GB };
+
+            cbEdition.PopulateLocalized<AzureDatabaseEdition>(value => value == AzureDatabaseEdition.Basic);
+            SetControlStates();
+        }
+
+        /// <summary>
         /// The selected edition is returned as the lowercase name expected by the service. It is
         /// empty when nothing is selected or the value is unmapped.
         /// </summary>

@@ -30,12 +30,28 @@ namespace Client.Windows
         [Builder.Object] readonly Entry txtSubmit;
         [Builder.Object] readonly FlowBox fbCustom;
         
-        /// <summary>
-        /// Forwards to a constructor that takes a Builder, which is not among the shown members of
-        /// this partial class.
-        /// </summary>
         public WebDataEntryAdvancedSettingsWindow(WebCustomAutoFillHtmlItem[] customControlItems = null, Connection connection = null, bool isViewMode = false) : this(customControlItems, connection, isViewMode, BuilderHelper.CreateBuilder())
         {
+        }
+
+        /// <summary>
+        /// The browser list starts on Default; the stored custom fields are shown, and in view
+        /// mode nothing can be added or accepted.
+        /// </summary>
+        private WebDataEntryAdvancedSettingsWindow(WebCustomAutoFillHtmlItem[] customControlItems, Connection connection, bool isViewMode, Builder builder) : base(builder.GetRawOwnedObject("MainWidget"))
+        {
+            builder.Autoconnect(this);
+            BuilderHelper.Translate(this);
+
+            EnumHelper.PopulateLocalized<WebBrowserApplication>(cbBrowser, value => value == WebBrowserApplication.Default);
+
+            foreach (var item in customControlItems ?? new WebCustomAutoFillHtmlItem[0])
+            {
+                fbCustom.Add(new WebCustomHtmlItem(item));
+            }
+
+            butAdd.Sensitive = !isViewMode;
+            butOk.Sensitive = !isViewMode;
         }
 
         public WebBrowserApplication WebBrowser

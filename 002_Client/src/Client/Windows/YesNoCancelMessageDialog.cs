@@ -24,7 +24,7 @@ namespace Client.Windows
         #region Constructors
 
         public YesNoCancelMessageDialog(Daldevel.Drawing.Image image, string message, string yesText, string noText,
-            string cancelText, string informativeText) : this
+            string cancelText, string informativeText = null) : this
             (image, message, yesText, noText, cancelText, informativeText, BuilderHelper.CreateBuilder())
         {
         }

@@ -17,6 +17,13 @@ namespace RemoteDesktopManager.AddOn
 
         public abstract Guid AddOnID { get; }
 
+        /// <summary>
+        /// Nothing to do after a session closes, unless the add-on overrides it.
+        /// </summary>
+        public virtual void AfterClose(string properties)
+        {
+        }
+
         public virtual string AddOnVersion => GetType().Assembly.GetName().Version.ToString();
 
         public virtual SessionAddOnConnectionCategory ConnectionCategory => SessionAddOnConnectionCategory.Remote;

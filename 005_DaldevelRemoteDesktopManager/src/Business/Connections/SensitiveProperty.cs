@@ -4,6 +4,7 @@ using Daldevel.RemoteDesktopManager.Business.Connections.Attributes;
 
 namespace Daldevel.RemoteDesktopManager.Business.Connections
 {
+    using Utils = Daldevel.Cryptography.Utils;
     /// <summary>
     /// A secret field of an entry as a vault keeps it (as JSON in the field): the value, encrypted
     /// or not, its kind, and the entry whose key encrypted it.

@@ -15,6 +15,7 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
 using Core.Graphics;
+using SecurityManager = Daldevel.RemoteDesktopManager.Managers.SecurityManager;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {

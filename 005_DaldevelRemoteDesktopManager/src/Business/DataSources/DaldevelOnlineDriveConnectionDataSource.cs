@@ -839,7 +839,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         private void SetLoginInfo(bool forcePromptLucid)
         {
-            using (new WaitProgressHandler(Properties.MsgResources.ConnectingToRemoteDesktopManagerOnline, 500))
+            using (new Managers.WaitProgressHandler(Properties.MsgResources.ConnectingToRemoteDesktopManagerOnline, 500))
             {
                 LoginInfo = Managers.ThreadManager.InvokeAndReturn(() => Client.Login(UserName, null, forcePromptLucid, TypeName + " - " + Name, ApplicationPassword));
             }

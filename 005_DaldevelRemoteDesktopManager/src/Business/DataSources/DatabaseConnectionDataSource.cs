@@ -31,6 +31,7 @@ using MultiVaultSearchItemData = Daldevel.RemoteDesktopManager.Business.MultiVau
 using MultiVaultSearchItemParameters = Daldevel.RemoteDesktopManager.Business.MultiVaultSearchItemParameters;
 using UIResources = Daldevel.RemoteDesktopManager.Properties.UIResources;
 using UserCancelConnectionException = Daldevel.RemoteDesktopManager.Business.UserCancelConnectionException;
+using SecurityManager = Daldevel.RemoteDesktopManager.Managers.SecurityManager;
 
 #endregion
 

@@ -11,6 +11,7 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
+using SecurityManager = Daldevel.RemoteDesktopManager.Managers.SecurityManager;
 
 // ReSharper disable once CheckNamespace
 namespace Daldevel.RemoteDesktopManager.Business.DataSources

@@ -26,6 +26,9 @@ using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.Utils;
 using Core;
 using Core.Graphics;
+using DataTable = System.Data.DataTable;
+using DataRow = System.Data.DataRow;
+using SecurityManager = Daldevel.RemoteDesktopManager.Managers.SecurityManager;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {

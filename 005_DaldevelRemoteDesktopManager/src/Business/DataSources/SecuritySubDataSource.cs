@@ -11,6 +11,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     using Daldevel.RemoteDesktopManager.Managers;
     using Daldevel.RemoteDesktopManager.Properties;
     using Daldevel.Utils;
+    using SecurityManager = Daldevel.RemoteDesktopManager.Managers.SecurityManager;
 
     public class SecuritySubDataSource : SubDataSource
     {

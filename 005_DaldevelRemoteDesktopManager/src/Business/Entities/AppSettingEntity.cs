@@ -13,11 +13,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public string CreatedByUserName { get; set; }
 
-        public string CreationDate { get; set; }
+        public DateTime CreationDate { get; set; }
 
-        public string Encrypt { get; set; }
+        public bool Encrypt { get; set; }
 
-        public string ModifiedDate { get; set; }
+        public DateTime ModifiedDate { get; set; }
 
         public string ModifiedLoggedUserName { get; set; }
 

@@ -11,7 +11,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
     {
         public bool CopyOnly { get; set; }
 
-        public string CreationDate { get; set; }
+        public DateTime CreationDate { get; set; }
 
         public string CreationLoggedUserName { get; set; }
 
@@ -29,7 +29,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public bool IsEnabledDatabase { get; set; }
 
-        public string ModifiedDate { get; set; }
+        public DateTime ModifiedDate { get; set; }
 
         public string ModifiedLoggedUserName { get; set; }
 
@@ -41,10 +41,10 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public int SQLBackupTimeout { get; set; }
 
-        public string StartDateTime { get; set; }
+        public DateTime StartDateTime { get; set; }
 
-        public string SuccessNotification { get; set; }
+        public bool SuccessNotification { get; set; }
 
-        public string TruncateLog { get; set; }
+        public bool TruncateLog { get; set; }
     }
 }

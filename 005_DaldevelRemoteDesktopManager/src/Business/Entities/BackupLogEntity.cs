@@ -9,22 +9,22 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
     /// </summary>
     public class BackupLogEntity
     {
-        public string Archived { get; set; }
+        public bool Archived { get; set; }
 
-        public string BackupJobID { get; set; }
+        public Guid BackupJobID { get; set; }
 
         public string DatabaseFileName { get; set; }
 
-        public string EndDate { get; set; }
+        public DateTime EndDate { get; set; }
 
         public string FileName { get; set; }
 
-        public string ID { get; set; }
+        public Guid ID { get; set; }
 
         public string Notes { get; set; }
 
-        public string StartDate { get; set; }
+        public DateTime StartDate { get; set; }
 
-        public string Success { get; set; }
+        public bool Success { get; set; }
     }
 }

@@ -11,8 +11,16 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
     {
         public string ErrorMessage { get; set; }
 
-        public bool Exists { get; set; }
+        public bool? Exists { get; set; }
 
         public SaveResult Result { get; set; }
+
+        /// <summary>
+        /// The result as its error code.
+        /// </summary>
+        public static explicit operator string(BaseResultEntity result)
+        {
+            return result?.Result.ToString();
+        }
     }
 }

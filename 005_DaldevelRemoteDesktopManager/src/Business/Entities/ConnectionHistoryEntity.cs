@@ -35,7 +35,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public string Name { get; set; }
 
-        public int? RepositoryID { get; set; }
+        public Guid? RepositoryID { get; set; }
 
         public Guid Uuid { get; set; }
     }

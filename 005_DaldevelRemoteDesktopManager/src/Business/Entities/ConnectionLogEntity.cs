@@ -86,5 +86,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
         public string Username { get; set; }
 
         public string Version { get; set; }
+
+        public string ActiveTime { get; set; }
+
+        public string RecordingID { get; set; }
     }
 }

@@ -17,10 +17,30 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public string Description { get; set; }
 
-        public DateTime LicenseExpiration { get; set; }
+        public DateTime? LicenseExpiration { get; set; }
 
         public string Name { get; set; }
 
         public RDMOSubscriptionType SubscriptionType { get; set; }
+
+        public long? AttachmentSize { get; set; }
+
+        public int ConnectionCount { get; set; }
+
+        public Guid ID { get; set; }
+
+        public bool IsEnabled { get; set; }
+
+        public bool IsTrial { get; set; }
+
+        public string License { get; set; }
+
+        public long? MaxAttachmentSize { get; set; }
+
+        public int MaxConnectionCount { get; set; }
+
+        public int MaxUserCount { get; set; }
+
+        public int UserCount { get; set; }
     }
 }

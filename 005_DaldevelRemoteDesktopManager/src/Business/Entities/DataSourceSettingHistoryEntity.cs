@@ -11,11 +11,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
     {
         public string Data { get; set; }
 
-        public string EventProcessed { get; set; }
+        public bool EventProcessed { get; set; }
 
-        public string ID { get; set; }
+        public int ID { get; set; }
 
-        public string ModifiedDate { get; set; }
+        public DateTime ModifiedDate { get; set; }
 
         public string ModifiedLoggedUserName { get; set; }
 

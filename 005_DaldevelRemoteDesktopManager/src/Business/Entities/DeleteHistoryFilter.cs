@@ -9,11 +9,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
     /// </summary>
     public class DeleteHistoryFilter
     {
-        public int? ConnectionID { get; set; }
+        public Guid? ConnectionID { get; set; }
 
         public int? HistoryID { get; set; }
 
-        public int? HistoryUuid { get; set; }
+        public Guid? HistoryUuid { get; set; }
 
         public DeleteHistoryMode Mode { get; set; }
 

@@ -6,11 +6,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Results
     /// <summary>
     /// One user's state on an entry.
     /// </summary>
-    public class ConnectionStateInformationDetail
+    public class ConnectionStateInformationDetail : ConnectionStateInformation
     {
         public string Comment { get; set; }
-
-        public string ConnectionID { get; set; }
 
         public string CreationDate { get; set; }
 
@@ -18,14 +16,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Results
 
         public string CreationUsername { get; set; }
 
-        public string ExpirationDate { get; set; }
-
-        public string MachineName { get; set; }
-
         public string RepositoryID { get; set; }
 
-        public ConnectionStateType State { get; set; }
-
-        public Guid UserID { get; set; }
     }
 }

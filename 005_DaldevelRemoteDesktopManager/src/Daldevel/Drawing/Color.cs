@@ -42,6 +42,11 @@ namespace Daldevel.Drawing
             return new Color(255, (byte)red, (byte)green, (byte)blue);
         }
 
+        public static implicit operator Color(System.Drawing.Color color)
+        {
+            return new Color(color.A, color.R, color.G, color.B);
+        }
+
         public static implicit operator System.Drawing.Color(Color color)
         {
             return System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);

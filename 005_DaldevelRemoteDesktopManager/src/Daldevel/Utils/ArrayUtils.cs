@@ -80,6 +80,14 @@ namespace Daldevel.Utils
             return (first ?? new T[0]).Union(second ?? new T[0]).ToArray();
         }
 
+        /// <summary>
+        /// Removes the items that match; gives how many were removed.
+        /// </summary>
+        public static int Remove<T>(this List<T> list, Predicate<T> match)
+        {
+            return list.RemoveAll(match);
+        }
+
         public static T[] Remove<T>(this T[] array, T item)
         {
             return array?.Where(i => !Equals(i, item)).ToArray();

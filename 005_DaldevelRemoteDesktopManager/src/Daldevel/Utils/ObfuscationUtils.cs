@@ -32,7 +32,7 @@ namespace Daldevel.Utils
         /// Reverses ObfuscateInternal; empty input gives it back. A wrong key throws
         /// CryptographicException.
         /// </summary>
-        public static byte[] Deobfuscate(byte[] data, string key)
+        public static byte[] Deobfuscate(this byte[] data, string key)
         {
             if (data == null || data.Length == 0)
             {
@@ -61,7 +61,7 @@ namespace Daldevel.Utils
             return Convert.ToBase64String(ObfuscateInternal(Encoding.UTF8.GetBytes(value), key));
         }
 
-        public static byte[] ObfuscateInternal(byte[] data, string key)
+        public static byte[] ObfuscateInternal(this byte[] data, string key)
         {
             if (data == null || data.Length == 0)
             {

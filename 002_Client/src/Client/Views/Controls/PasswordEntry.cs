@@ -8,6 +8,7 @@ using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Kernel;
 using GLib;
 using Gtk;
+using SecurityManager = Daldevel.RemoteDesktopManager.Managers.SecurityManager;
 
 namespace Client.Views.Controls
 {

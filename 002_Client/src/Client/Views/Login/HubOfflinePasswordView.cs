@@ -9,6 +9,7 @@ using GLib;
 using Gtk;
 namespace Client.Views.Login
 {
+	using Utils = Daldevel.Cryptography.Utils;
 	/// <summary>
 	/// Asks for the offline password and uses it to decrypt the private key held in the encryption
 	/// context. On success, PrivateKeyBytes holds the key.

@@ -53,6 +53,21 @@ namespace Client.Views.Navigation
 		{
 		}
 
+		/// <summary>
+		/// Starts on the local sessions; the refresh timer runs once AutoRefresh is set.
+		/// </summary>
+		private NavigationOpenedSessionsView(Builder builder) : base(builder.GetRawOwnedObject("MainView"))
+		{
+			builder.Autoconnect(this);
+			BuilderHelper.Translate(this);
+
+			tmRefresh = new Timer(OptionManager.Options.OpenedConnectionAutoRefreshInterval) { Enabled = false };
+			tmRefresh.Elapsed += tmRefresh_Tick;
+
+			EnumHelper.PopulateLocalized<OpenedConnectionSource>(cbConnectionSource, value => value == OpenedConnectionSource.Local);
+			LoadLocalOpenedConnections();
+		}
+
 		public void RefreshOpenedSessions()
 		{
 			LoadLocalOpenedConnections();

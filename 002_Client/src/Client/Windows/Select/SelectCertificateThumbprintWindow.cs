@@ -1,4 +1,5 @@
 using System;
+using System.Security.Cryptography.X509Certificates;
 using Client.Helpers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
@@ -33,6 +34,33 @@ namespace Client.Windows.Select
         public SelectCertificateThumbprintWindow()
             : this(BuilderHelper.CreateBuilder("/opt/vendor/vendor/Linux/RemoteDesktopManager/Core/Client/Windows/Select/SelectCertificateThumbprintWindow.cs"))
         {
+        }
+
+        /// <summary>
+        /// Lists the personal certificates of the current user; one outside its validity dates is
+        /// invalid and shows only with Show invalid ticked.
+        /// </summary>
+        private SelectCertificateThumbprintWindow(Builder builder) : base(builder.GetRawOwnedObject("MainWidget"))
+        {
+            builder.Autoconnect(this);
+            BuilderHelper.Translate(this);
+
+            this.filterCertificate.VisibleFunc = this.IsCertificateVisible;
+            this.butOk.Sensitive = false;
+
+            using (var store = new X509Store(StoreName.My, StoreLocation.CurrentUser))
+            {
+                store.Open(OpenFlags.ReadOnly);
+                foreach (var certificate in store.Certificates)
+                {
+                    var item = new CertificateItem(certificate.GetNameInfo(X509NameType.SimpleName, false), certificate.GetNameInfo(X509NameType.SimpleName, true),
+                        certificate.NotAfter.ToShortDateString(), certificate.FriendlyName, certificate.Thumbprint, certificate.SerialNumber)
+                    {
+                        Valid = DateTime.Now >= certificate.NotBefore && DateTime.Now <= certificate.NotAfter
+                    };
+                    this.storeCertificate.AppendValues(item.IssuedTo, item.IssuedBy, item.ExpirationDate, item.FriendlyName, item.SerialNumber, item.Thumbprint, item);
+                }
+            }
         }
 
         /// <summary>

@@ -6,6 +6,8 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class DataSourceVariable
     {
+        public string Description { get; set; }
+
         public string Name { get; set; }
 
         public string Value { get; set; }

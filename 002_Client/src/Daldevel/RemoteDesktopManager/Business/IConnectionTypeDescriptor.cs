@@ -21,6 +21,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         bool IsSupported { get; }
         string[] Keywords { get; }
         string Name { get; }
+        string SvgName { get; }
         string TypeID { get; }
         Image GetLargeImage(string connectionSubType);
         Image GetSmallImage(string connectionSubType);

@@ -22,6 +22,15 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public PasswordComplexityValidation Validation { get; set; }
 
+        /// <summary>
+        /// True when no minimum is set.
+        /// </summary>
+        public bool IsEmpty()
+        {
+            return this.MinimumLengthCount == 0 && this.MinimumLowerCaseCount == 0 && this.MinimumUpperCaseCount == 0
+                && this.MinimumNumericCount == 0 && this.MinimumSymbolCount == 0;
+        }
+
         public PasswordComplexity Clone()
         {
             return (PasswordComplexity)MemberwiseClone();

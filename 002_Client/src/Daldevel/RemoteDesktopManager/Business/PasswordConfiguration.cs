@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using System.Linq;
+using Daldevel.RemoteDesktopManager.Managers;
+
 namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>
@@ -79,5 +83,50 @@ namespace Daldevel.RemoteDesktopManager.Business
         public int Numerics { get; set; }
 
         public int Symbols { get; set; }
+
+        /// <summary>
+        /// Set on the templates kept in the data source settings rather than in the options.
+        /// </summary>
+        public bool IsShared { get; set; }
+
+        /// <summary>
+        /// The patterns used last, newest first.
+        /// </summary>
+        public string[] MRUPatternArray { get; set; } = new string[0];
+
+        /// <summary>
+        /// The number of characters the minimums ask for; the password must be at least that long.
+        /// Unchecked groups have a minimum of 0.
+        /// </summary>
+        public int RequiredChars => this.LowerCaseMin + this.UpperCaseMin + this.DigitsMin + this.SpecialCharMin + this.HighAnsiMin
+            + this.MinusMin + this.UnderlineMin + this.SpaceMin + this.BracketsMin + this.CustomCharactersMin;
+
+        /// <summary>
+        /// Moves the pattern to the front of the recent patterns, keeping at most
+        /// MRUPasswordPatternMaxItem of them.
+        /// </summary>
+        public void AddMRUPattern(string pattern)
+        {
+            var patterns = new List<string> { pattern };
+            patterns.AddRange(this.MRUPatternArray.Where(mruPattern => mruPattern != pattern));
+            this.MRUPatternArray = patterns.Take(OptionManager.Options.MRUPasswordPatternMaxItem).ToArray();
+        }
+
+        /// <summary>
+        /// The same minimums as a password complexity, under this template's ID and name.
+        /// </summary>
+        public PasswordComplexity ToComplexity()
+        {
+            return new PasswordComplexity
+            {
+                ID = this.ID,
+                Name = this.Name,
+                MinimumLengthCount = this.Length,
+                MinimumLowerCaseCount = this.LowerCaseMin,
+                MinimumUpperCaseCount = this.UpperCaseMin,
+                MinimumNumericCount = this.DigitsMin,
+                MinimumSymbolCount = this.SpecialCharMin
+            };
+        }
     }
 }

@@ -98,6 +98,98 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
+        /// A sub entry is checked in through its parent. Nothing happens where the data source
+        /// keeps no entry states.
+        /// </summary>
+        public static void CheckIn(Connection connection, bool isAutomaticCheckIn = false)
+        {
+            if (connection == null || !ConnectionStateManager.IsSupported)
+            {
+                return;
+            }
+
+            if (connection.IsChild)
+            {
+                connection = connection.Parent;
+            }
+
+            if (ConnectionManager.DataSource.State.CheckIn(connection.ID))
+            {
+                LogManager.LogConnectionCheckedIn(connection);
+            }
+
+            ConnectionStateManager.RefreshConnectionStates();
+        }
+
+        public static void CheckIn(IConnectionSource source)
+        {
+            foreach (var connection in source.CurrentConnections)
+            {
+                CheckIn(connection);
+            }
+        }
+
+        /// <summary>
+        /// On closing, an entry checked out automatically by the current user is checked in again.
+        /// </summary>
+        public static void CheckInAutomaticallyOnClose(Connection connection)
+        {
+            if (ConnectionStateManager.IsAutomaticCheckOut(connection) && ConnectionStateManager.IsCheckOutFromCurrentUser(connection))
+            {
+                CheckIn(connection, true);
+            }
+        }
+
+        /// <summary>
+        /// Asks for the comment and the duration; no duration means the check-out does not expire.
+        /// </summary>
+        public static void CheckOut(Connection connection)
+        {
+            if (connection == null || !ConnectionStateManager.IsCheckoutSupported)
+            {
+                return;
+            }
+
+            if (connection.IsChild)
+            {
+                connection = connection.Parent;
+            }
+
+            string comment;
+            DateTime? expirationDate;
+            var window = new CheckOutSettingsPromptWindow(connection);
+            try
+            {
+                if ((ResponseType)window.Run() != ResponseType.Ok)
+                {
+                    return;
+                }
+
+                comment = window.Comment;
+                expirationDate = window.ExpirationMinutes > 0 ? DateTime.UtcNow.AddMinutes(window.ExpirationMinutes) : (DateTime?)null;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+
+            if (ConnectionManager.DataSource.State.CheckOut(connection, comment, expirationDate))
+            {
+                LogManager.LogConnectionCheckedOut(connection, comment, expirationDate);
+            }
+
+            ConnectionStateManager.RefreshConnectionStates();
+        }
+
+        public static void CheckOut(IConnectionSource source)
+        {
+            foreach (var connection in source.CurrentConnections)
+            {
+                CheckOut(connection);
+            }
+        }
+
+        /// <summary>
         /// The automatic check stays silent when the version is current; a check the user asked
         /// for (isAutoUpdate false) runs in the background and reports its result.
         /// </summary>
@@ -111,6 +203,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 UpdateManager.CheckForUpdateAsync(false, false);
             }
+        }
+
+        /// <summary>
+        /// report receives each step as a line of text, when given.
+        /// </summary>
+        public static void ClearOfflineCache(BaseConnectionDataSource dataSource, Action<string> report)
+        {
+            OfflineManager.ClearCache(dataSource, report);
         }
 
         public static void CloseConnection(Connection connection)

@@ -2,7 +2,6 @@ using System;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Forms;
-using Daldevel.RemoteDesktopManager.Tools.LogCatcher;
 using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers

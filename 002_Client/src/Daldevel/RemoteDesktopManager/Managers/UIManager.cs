@@ -1273,7 +1273,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             public string MasterKey { get; set; }
         }
 
-        public static string ShowPasswordGenerator(bool withSelectButton, PasswordComplexity complexity = null)
+        public static string ShowPasswordGenerator(bool withSelectButton = true, PasswordComplexity complexity = null)
         {
             var window = new PasswordGeneratorWindow(withSelectButton, complexity);
             var result = String.Empty;

@@ -6,7 +6,7 @@ namespace RemoteDesktopManager.AddOn.VmrcAddon
     using Daldevel.RemoteDesktopManager.Kernel;
     using Daldevel.RemoteDesktopManager.Managers;
     using Daldevel.RemoteDesktopManager.Properties;
-    using Daldevel.RemoteDesktopManager.Services;
+    using IUserLoginResult = Daldevel.RemoteDesktopManager.Services.IUserLoginResult;
     using Daldevel.VMware;
     using System;
     using System.Diagnostics;

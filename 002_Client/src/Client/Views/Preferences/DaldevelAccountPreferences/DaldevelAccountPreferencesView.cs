@@ -20,6 +20,28 @@ namespace Client.Views.Preferences.DaldevelAccountPreferences
         }
 
         /// <summary>
+        /// Shows the stored values and keeps the ones OnChanged compares against.
+        /// </summary>
+        private DaldevelAccountPreferencesView(Gtk.Builder builder) : base(builder.GetRawOwnedObject(nameof(DaldevelAccountPreferencesView)))
+        {
+            builder.Autoconnect(this);
+            BuilderHelper.Translate(this);
+
+            Name = "cloudPreferences";
+            Title = Daldevel.RemoteDesktopManager.Properties.UIResources.lblDaldevelAccount;
+
+            initialRDMO = OptionManager.Options.RDMOUrl;
+            initialRedirectStoreToStaging = OptionManager.Options.RedirectStoreToStaging;
+            initialRedirectCrmToStaging = OptionManager.Options.RedirectCrmToStaging;
+
+            sbConnectionTimeout.Value = OptionManager.Options.DaldevelAccountConnectionTimeout;
+            txtRDMO.Text = initialRDMO;
+            chkRedirectStoreToStaging.Active = initialRedirectStoreToStaging;
+            chkRedirectCrmToStaging.Active = initialRedirectCrmToStaging;
+            lblDODBChanges.Visible = false;
+        }
+
+        /// <summary>
         /// These are compared against the current widgets in OnChanged. The connection timeout is
         /// not part of that comparison.
         /// </summary>

@@ -18,6 +18,22 @@ namespace Client.Views.Connections.ConnectionSettings.WebBrowserConnectionSettin
         }
 
         /// <summary>
+        /// Shows one item for each custom field already stored on the entry.
+        /// </summary>
+        private WebBrowserAuthenticationCustomView(Connection connection, Builder builder) : base(builder.GetRawOwnedObject("MainWidget"))
+        {
+            builder.Autoconnect(this);
+            BuilderHelper.Translate(this);
+
+            this.connection = connection;
+
+            foreach (var item in connection.Web.CustomAutoFillHtmlItems ?? new WebCustomAutoFillHtmlItem[0])
+            {
+                this.AddCustomHtmlItem(item);
+            }
+        }
+
+        /// <summary>
         /// Rebuilds the whole custom list from the items now shown; items whose own Save returns
         /// false are left out, so an empty page stores an empty array.
         /// </summary>

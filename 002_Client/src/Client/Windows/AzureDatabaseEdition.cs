@@ -1,0 +1,9 @@
+namespace Client.Windows
+{
+    public enum AzureDatabaseEdition
+    {
+        Basic,
+        Standard,
+        Premium
+    }
+}

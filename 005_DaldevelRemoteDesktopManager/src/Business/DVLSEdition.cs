@@ -1,0 +1,11 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// The edition of a server data source.
+    /// </summary>
+    public enum DVLSEdition
+    {
+        Standard,
+        Enterprise
+    }
+}
