@@ -66,7 +66,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             {
                 // Stored before returning so the next call against this connection can take the
                 // refresh path.
-                connectionID.AddGoToAssistRefreshToken(loginResponse.RefreshToken);
+                OptionExtension.AddGoToAssistRefreshToken(connectionID, loginResponse.RefreshToken);
                 return loginResponse.AccessToken;
             }
 

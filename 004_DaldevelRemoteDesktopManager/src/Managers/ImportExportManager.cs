@@ -824,7 +824,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
 			// The drop data is a URL-encoded, newline-separated URI list. The element after the
 			// final '\n' is dropped, so the data is expected to end with a newline.
-			string receivedString = HttpUtility.UrlDecode(Encoding.UTF8.GetString(args.SelectionData.Data));
+			string receivedString = System.Web.HttpUtility.UrlDecode(Encoding.UTF8.GetString(args.SelectionData.Data));
 			var fileStrings = receivedString.Split('\n');
 			var files = new string[fileStrings.Length - 1];
 

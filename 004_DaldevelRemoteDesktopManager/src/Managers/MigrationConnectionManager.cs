@@ -6,6 +6,7 @@ using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Data;
 using Daldevel.RemoteDesktopManager.Managers.Migrate;
 using Daldevel.RemoteDesktopManager.Properties;
+using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {

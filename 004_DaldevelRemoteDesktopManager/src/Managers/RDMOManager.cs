@@ -955,7 +955,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             bool needReturns = false;
             UIService.Invoke(() =>
             {
-                var dialog = UIService.ShowRDMOLogin(OptionManager.Options.RDMOUserName, string.Empty, RDMOLoginMode.SuperLogin, false);
+                var dialog = UIService.ShowRDMOLogin(OptionManager.Options.RDMOUserName, string.Empty, RDMOLoginMode.Default, false);
                 if (!dialog.Canceled)
                 {
                     tempUsername = dialog.Email;

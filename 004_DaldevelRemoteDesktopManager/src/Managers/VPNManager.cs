@@ -611,7 +611,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				Daldevel.RemoteDesktopManager.Business.VPNConnection vpnConnection = connection.VPN;
 				// Only waits for these two wait types. Microsoft VPN and VPN link return at once,
 				// as do existing sessions or gateways whose referenced session is itself a VPN.
-				if (vpnConnection.VPNConnectionWaitType == Daldevel.RemoteDesktopManager.VPNConnectionWaitType.OneValidConnection || vpnConnection.VPNConnectionWaitType == Daldevel.RemoteDesktopManager.VPNConnectionWaitType.Delay)
+				if (vpnConnection.VPNConnectionWaitType == Daldevel.RemoteDesktopManager.Business.VPNConnectionWaitType.OneValidConnection || vpnConnection.VPNConnectionWaitType == Daldevel.RemoteDesktopManager.Business.VPNConnectionWaitType.Delay)
 				{
 					bool flag2 = vpnConnection.Application == Daldevel.RemoteDesktopManager.VPNApplication.Microsoft_VPN || vpnConnection.Application == Daldevel.RemoteDesktopManager.VPNApplication.VPNLink;
 					if (flag2)

@@ -12,7 +12,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
         }
 
-        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination)
+        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination = CredentialRepositoryDestination.Connection)
         {
             CredentialsConnection connection = credConnection.Credentials;
 

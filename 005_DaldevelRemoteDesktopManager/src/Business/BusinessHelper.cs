@@ -145,7 +145,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             return networkInterface;
         }
 
-        public static int ExtractPort(string address, int defaultValue = -1)
+        public static int ExtractPort(this string address, int defaultValue = -1)
         {
             if (string.IsNullOrEmpty(address))
             {
@@ -182,7 +182,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             }
         }
 
-        public static string FormatIPv6(string address)
+        public static string FormatIPv6(this string address)
         {
             if (string.IsNullOrEmpty(address))
             {
@@ -951,7 +951,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             return url;
         }
 
-        public static string TrimNetworkInterface(string address)
+        public static string TrimNetworkInterface(this string address)
         {
             if (string.IsNullOrEmpty(address))
             {
@@ -986,7 +986,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             return address;
         }
 
-        public static string TrimPort(string address)
+        public static string TrimPort(this string address)
         {
             if (string.IsNullOrEmpty(address))
             {

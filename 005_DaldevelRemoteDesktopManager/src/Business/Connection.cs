@@ -48,7 +48,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool AlternalteHostVPNBefore { get; set; }
 
-        public IEnumerable<string> AlternateHostList { get; set; }
+        public string[] AlternateHostList { get; set; }
 
         public string AlternateHostMode { get; set; }
 
@@ -68,7 +68,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public BoxNetConnection BoxNet { get; set; } = new BoxNetConnection();
 
-        public List<Connection> Children { get; set; } = new List<Connection>();
+        public Connection[] Children { get; set; } = new Connection[0];
 
         public CitrixConnection Citrix { get; set; } = new CitrixConnection();
 
@@ -388,8 +388,6 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public KeyboardHook KeyboardHook { get; set; }
 
-        [System.Xml.Serialization.XmlIgnore]
-        [Newtonsoft.Json.JsonIgnore]
         [XmlIgnore]
         [JsonIgnore]
         public Daldevel.Drawing.Image LargeImage { get; set; }
@@ -500,8 +498,6 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public SkyDriveConnection SkyDrive { get; set; } = new SkyDriveConnection();
 
-        [System.Xml.Serialization.XmlIgnore]
-        [Newtonsoft.Json.JsonIgnore]
         [XmlIgnore]
         [JsonIgnore]
         public Daldevel.Drawing.Image SmallImage { get; set; }
@@ -673,13 +669,14 @@ namespace Daldevel.RemoteDesktopManager.Business
         public void AddChild(Connection child)
         {
             child.Parent = this;
-            Children.Add(child);
+            Children = Children.Concat(new[] { child }).ToArray();
         }
 
         public void RemoveChild(Connection child)
         {
-            if (Children.Remove(child))
+            if (Children.Contains(child))
             {
+                Children = Children.Where(c => c != child).ToArray();
                 child.Parent = null;
             }
         }
@@ -789,7 +786,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 Connection.CopySettings(this, clone);
             }
 
-            clone.Children = new List<Connection>();
+            clone.Children = new Connection[0];
             if (saveLinkedItems)
             {
                 foreach (var child in Children)
@@ -1154,7 +1151,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 child.Dispose();
             }
 
-            Children.Clear();
+            Children = new Connection[0];
             Parent = null;
         }
 
@@ -1203,7 +1200,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         private static bool IsSettings(Type type)
         {
-            return type.IsClass && type != typeof(Connection) && type.Assembly == typeof(Connection).Assembly && type.GetConstructor(Type.EmptyTypes) != null;
+            return type.IsClass && type != typeof(Connection) && type.Assembly == typeof(Connection).Assembly && (type.Namespace ?? string.Empty).StartsWith("Daldevel.RemoteDesktopManager", StringComparison.Ordinal) && type.GetConstructor(System.Type.EmptyTypes) != null;
         }
 
         public bool AlternateHostAllowCustomHost { get; set; }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Daldevel.Drawing;
+using Daldevel.RemoteDesktopManager.Managers;
 using global::RemoteDesktopManager.AddOn;
 
 namespace Daldevel.RemoteDesktopManager.Business
@@ -146,20 +147,20 @@ namespace Daldevel.RemoteDesktopManager.Business
         public virtual string ExportToXml(Connection connection, bool allowPassword)
         {
             var xml = new StringBuilder();
-            AppendXml(xml, "Host", GetHost(connection));
-            AppendXml(xml, "Port", GetHostPort(connection).ToString());
-            AppendXml(xml, "UserName", GetHostUserName(connection));
-            AppendXml(xml, "Domain", GetHostDomain(connection));
+            ExportXmlManager.AddXmlNode(xml, "Host", GetHost(connection), true);
+            ExportXmlManager.AddXmlNode(xml, "Port", GetHostPort(connection).ToString(), true);
+            ExportXmlManager.AddXmlNode(xml, "UserName", GetHostUserName(connection), true);
+            ExportXmlManager.AddXmlNode(xml, "Domain", GetHostDomain(connection), true);
             if (allowPassword)
             {
-                AppendXml(xml, "Password", GetHostPassword(connection, false));
+                ExportXmlManager.AddXmlNode(xml, "Password", GetHostPassword(connection, false), true);
             }
 
             ExportToXmlCustom(connection, xml);
             return xml.ToString();
         }
 
-        public virtual void ExportToXmlCustom(Connection connection, StringBuilder xml)
+        protected virtual void ExportToXmlCustom(Connection connection, StringBuilder xml)
         {
         }
 
@@ -175,7 +176,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             return columns.ToArray();
         }
 
-        public virtual void GetCsvColumnsCustom(Connection connection, List<string> columns)
+        protected virtual void GetCsvColumnsCustom(Connection connection, List<string> columns)
         {
         }
 
@@ -193,7 +194,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             return values.ToArray();
         }
 
-        public virtual void GetCsvValuesCustom(Connection connection, List<string> values)
+        protected virtual void GetCsvValuesCustom(Connection connection, List<string> values)
         {
         }
 
@@ -409,13 +410,6 @@ namespace Daldevel.RemoteDesktopManager.Business
         public virtual Connection TransformBeforeConnect(Connection connection)
         {
             return connection;
-        }
-
-        private static void AppendXml(StringBuilder xml, string name, string value)
-        {
-            xml.Append('<').Append(name).Append('>')
-               .Append(System.Security.SecurityElement.Escape(value ?? string.Empty))
-               .Append("</").Append(name).Append('>');
         }
     }
 }

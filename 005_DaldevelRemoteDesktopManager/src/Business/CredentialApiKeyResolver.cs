@@ -12,7 +12,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 		{
 		}
 
-		public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination)
+		public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination = CredentialRepositoryDestination.Connection)
 		{
 			// The mode can be changed to Never after construction, and in that case nothing is
 			// resolved.

@@ -28,7 +28,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// Web mode is handled separately and never reads the local vault file path. File mode
         /// needs a non-empty vault path, and paths ending in "opvault" are not resolved here.
         /// </summary>
-        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination)
+        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination = CredentialRepositoryDestination.Connection)
         {
             var credential = credConnection.Credentials;
 

@@ -8,7 +8,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 		public CredentialPMProResolver(CredentialsConnection credentialsConnection) : base(credentialsConnection, CredentialResolveMode.Auto)
 		{
 		}
-		public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination)
+		public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination = CredentialRepositoryDestination.Connection)
 		{
 			string pmProAuthToken;
 

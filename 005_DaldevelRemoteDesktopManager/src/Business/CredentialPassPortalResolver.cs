@@ -18,7 +18,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
         }
 
-        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination)
+        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination = CredentialRepositoryDestination.Connection)
         {
             // None mode means no user interaction is allowed, and every later step may show UI.
             if (CredentialResolveMode == CredentialResolveMode.None)

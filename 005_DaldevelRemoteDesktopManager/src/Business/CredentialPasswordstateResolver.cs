@@ -32,7 +32,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             return Kernel.UIService.ShowSelectPasswordstatePasswordListEntry(credential, false);
         }
 
-        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination)
+        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination = CredentialRepositoryDestination.Connection)
         {
             var credential = credConnection.Credentials;
             

@@ -12,7 +12,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 		/// Picks the personal connection ID from the sub-settings matching the destination; any
 		/// other destination falls back to the owner's own ID.
 		/// </summary>
-		public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination)
+		public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination = CredentialRepositoryDestination.Connection)
 		{
 			Connection personalConnection;
 

@@ -19,7 +19,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             return null;
         }
 
-        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination)
+        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination = CredentialRepositoryDestination.Connection)
         {
             CredentialsConnection credentialsConnection = credConnection.Credentials;
             using (PleasantPasswordServerReader reader = new PleasantPasswordServerReader(credentialsConnection))

@@ -10,7 +10,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
         }
 
-        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination)
+        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination = CredentialRepositoryDestination.Connection)
         {
             // Cancel mode stops before the private key is applied to the owner.
             if (this.CredentialResolveMode == CredentialResolveMode.Cancel)

@@ -20,7 +20,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// Returns false whenever no credentials are set. Any exception is logged and shown as a
         /// generic error, so callers never see a throw from this method.
         /// </summary>
-        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination)
+        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination = CredentialRepositoryDestination.Connection)
         {
             try
             {

@@ -19,7 +19,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// Cancels propagate as UserCancelConnectionException; other errors are shown and give
         /// false.
         /// </summary>
-        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination)
+        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination = CredentialRepositoryDestination.Connection)
         {
             try
             {

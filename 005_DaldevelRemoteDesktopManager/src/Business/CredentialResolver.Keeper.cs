@@ -15,7 +15,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
         }
 
-        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination)
+        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination = CredentialRepositoryDestination.Connection)
         {
             try
             {

@@ -58,7 +58,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 		
 		public string UserName { get; protected set; }
 
-		public virtual bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination)
+		public virtual bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination = CredentialRepositoryDestination.Connection)
 		{
 			CredentialsConnection credentialsConnection = credConnection.Credentials;
 			UserName = credentialsConnection.UserName;

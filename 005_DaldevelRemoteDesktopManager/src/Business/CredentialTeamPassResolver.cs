@@ -9,7 +9,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 		{
 		}
 
-		public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination)
+		public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination = CredentialRepositoryDestination.Connection)
 		{
 			CredentialsConnection credentialsConnection = credConnection.Credentials;
 			// In list mode the API key comes from user settings when the personal credential

@@ -18,7 +18,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public WebBrowserApplication Application { get; private set; }
         public WebFormFillerCredentialResolverConnectionTypeDescriptor Descriptor { get; private set; }
 
-        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination)
+        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination = CredentialRepositoryDestination.Connection)
         {
             Kernel.UIService.ShowErrorMessage(MsgResources.CredentialRedirectionNotSupportedOnThisPlatform, MsgResources.CredentialRedirectionNotSupportedOnThisPlatform_detailedInfo, false);
             // Returning false tells the caller that no credentials were filled.

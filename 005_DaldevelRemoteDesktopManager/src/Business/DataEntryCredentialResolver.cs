@@ -9,7 +9,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
         }
 
-        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination)
+        public override bool Execute(Connection credConnection, Connection owner, CredentialRepositoryDestination destination = CredentialRepositoryDestination.Connection)
         {
             // Only a data entry owner carries these fields, so any other owner resolves nothing.
             if (owner == null || owner.ConnectionType != ConnectionType.DataEntry)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Serialization;
 using Core.Graphics;
 using Daldevel.RemoteDesktopManager.Managers;
 
@@ -26,7 +27,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public int Count { get; set; }
 
-        public string EndDate { get; set; }
+        public DateTime EndDate { get; set; }
 
         public bool ExpiringSoon { get; set; }
 
@@ -60,6 +61,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string Serial { get; set; }
 
+        [XmlIgnore]
         public IImage SmallImage { get; set; }
 
         /// <summary>

@@ -193,7 +193,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public ForbiddenPasswordUsage ForbiddenPasswordUsage { get; set; }
 
-        public IEnumerable<string> ForbiddenPasswords { get; set; } = new string[0];
+        public string[] ForbiddenPasswords { get; set; } = new string[0];
 
         public bool ForbiddenPasswordsCaseSensitive { get; set; }
 
@@ -215,7 +215,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool IncludePrivateVaultLogs { get; set; }
 
-        public string InstalledAddOns { get; set; }
+        public string[] InstalledAddOns { get; set; }
 
         public string IntelligentCacheID { get; set; }
 
@@ -257,7 +257,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public PasswordComplexityUsage PasswordComplexityUsage { get; set; }
 
-        public IEnumerable<PasswordConfiguration> PasswordConfigurationTemplates { get; set; }
+        public List<PasswordConfiguration> PasswordConfigurationTemplates { get; set; } = new List<PasswordConfiguration>();
 
         public string PasswordHistory { get; set; }
 
@@ -351,6 +351,21 @@ namespace Daldevel.RemoteDesktopManager.Business
         public bool IsExludedType(string typeID)
         {
             return ExcludedTypes != null && ExcludedTypes.Contains(typeID, StringComparer.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// The data source's time-based usage rule, as a connection's security holds it.
+        /// </summary>
+        public TimeBasedUsageSettings ToTimeBasedUsageSettings()
+        {
+            return new TimeBasedUsageSettings
+            {
+                SelectedDayOfWeek = SelectedDayOfWeek,
+                TimeBasedUsageDays = TimeBasedUsageDays,
+                TimeBasedUsageEndTime = TimeBasedUsageEndTime,
+                TimeBasedUsageHours = TimeBasedUsageHours,
+                TimeBasedUsageStartTime = TimeBasedUsageStartTime
+            };
         }
     }
 }

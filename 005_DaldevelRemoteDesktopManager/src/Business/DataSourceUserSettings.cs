@@ -83,7 +83,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public List<PMProToken> PMProTokenArray { get; set; }
 
-        public string PMProTokenList { get; set; }
+        public List<PMProToken> PMProTokenList { get; set; } = new List<PMProToken>();
 
         public string PassPortalPassword { get; set; }
 

@@ -3,7 +3,6 @@ using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business.Connectors;
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
-using static Daldevel.RemoteDesktopManager.Managers.BusinessManager;
 using Daldevel.RemoteDesktopManager.Properties;
 using RemoteDesktopManager.AddOn;
 
@@ -275,8 +274,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// </summary>
         public override void SetHostWithPort(Connection connection, string host)
         {
-            SetHost(connection, HelperService.TrimPort(host));
-            SetHostPort(connection, HelperService.ExtractPort(host));
+            SetHost(connection, BusinessManager.HelperService.TrimPort(host));
+            SetHostPort(connection, BusinessManager.HelperService.ExtractPort(host));
         }
 
         public override void SetPrivateKey(Connection connection, DataPrivateKey dataPrivateKey)
@@ -542,8 +541,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public override void SetHostWithPort(Connection connection, string host)
         {
-            SetHost(connection, HelperService.TrimPort(host));
-            SetHostPort(connection, HelperService.ExtractPort(host));
+            SetHost(connection, BusinessManager.HelperService.TrimPort(host));
+            SetHostPort(connection, BusinessManager.HelperService.ExtractPort(host));
         }
 
         public override void SetPrivateKey(Connection connection, DataPrivateKey dataPrivateKey)
@@ -704,8 +703,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public override void SetHostWithPort(Connection connection, string host)
         {
-            SetHost(connection, HelperService.TrimPort(host));
-            SetHostPort(connection, HelperService.ExtractPort(host));
+            SetHost(connection, BusinessManager.HelperService.TrimPort(host));
+            SetHostPort(connection, BusinessManager.HelperService.ExtractPort(host));
         }
 
         public const int TelnetDefaultPort = 23;
@@ -785,7 +784,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             // Any ":port" part is removed before storing, and the port is not taken from it; the
             // port is set separately.
-            connection.PowerShell.Host = HelperService.TrimPort(host);
+            connection.PowerShell.Host = BusinessManager.HelperService.TrimPort(host);
         }
 
         /// <summary>

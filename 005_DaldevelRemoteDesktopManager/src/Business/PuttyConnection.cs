@@ -52,7 +52,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool ScriptingEnterAfterCommand { get; set; }
 
-        public IEnumerable<string> ScriptingMore { get; set; }
+        public string[] ScriptingMore { get; set; }
 
         public string SessionHost { get; set; }
 
@@ -79,7 +79,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public int FontSize { get; set; }
 
-        public string ForceNonDestructiveBackspace { get; set; }
+        public bool ForceNonDestructiveBackspace { get; set; }
 
         public TelnetFunctionKeysMode FunctionKeysMode { get; set; }
 
@@ -87,7 +87,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public TelnetHomeEndKeysMode HomeEndKeysMode { get; set; }
 
-        public string ImplicitCarriageReturnInLineFeed { get; set; }
+        public bool ImplicitCarriageReturnInLineFeed { get; set; }
 
         public InternetProtocol InternetProtocol { get; set; }
 

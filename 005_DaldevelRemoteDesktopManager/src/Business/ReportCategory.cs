@@ -5,6 +5,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         Data,
         Security,
         ConnectionHealtStatus,
-        Export
+        Export,
+        General,
+        VPN
     }
 }

@@ -10,6 +10,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         HtmlExportConnection,
         ConnectionExpiredEntry,
         ConnectionExpiredWarranty,
-        CredentialEntryUsage
+        CredentialEntryUsage,
+        Log,
+        VPNEntryUsage
     }
 }

@@ -16,10 +16,10 @@ namespace Daldevel.RemoteDesktopManager.Business
 		public SharedConnectionLogReportDescriptor()
 		{
 			ReportID = new System.Guid("{4CBD2641-EDFE-4D19-BD64-236FE246FDB4}");
-			ReportType = RemoteDesktopManager.ReportType.Log;
+			ReportType = ReportType.Log;
 			base.Name = BusinessResources.ReportType_SharedConnectionLog;
 			base.SvgName = SvgNames.SharedLog;
-			base.Category = RemoteDesktopManager.ReportCategory.General;
+			base.Category = ReportCategory.General;
 
 			ExportInvisibleColumns = true;
 			IsSecuritySupported = true;

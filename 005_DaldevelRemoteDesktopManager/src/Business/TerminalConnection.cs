@@ -202,7 +202,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public X11AuthenticationProtocol X11Protocol { get; set; }
 
-        public IEnumerable<string> AfterConnectMacrosMore { get; set; }
+        public string[] AfterConnectMacrosMore { get; set; }
 
         public TerminalAutoWrap AutoWrap { get; set; }
 
@@ -244,7 +244,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string RemoteCommand { get; set; }
 
-        public string ShowLogs { get; set; }
+        public bool ShowLogs { get; set; }
 
         public DataPrivateKey ToPrivateKey()
         {

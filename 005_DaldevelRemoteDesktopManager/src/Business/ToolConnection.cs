@@ -10,7 +10,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class ToolConnection
     {
-        public string ApplicationToolConnectionType { get; set; }
+        public ApplicationToolConnectionType ApplicationToolConnectionType { get; set; }
 
         public string ConnectionSubType { get; set; }
 

@@ -14,10 +14,10 @@ namespace Daldevel.RemoteDesktopManager.Business
 		public VPNEntryUsageReportDescriptor()
 		{
 			ReportID = new System.Guid("{DCB8FA7F-92E0-437E-85F2-8D80F21A683B}");
-			ReportType = RemoteDesktopManager.ReportType.VPNEntryUsage;
+			ReportType = ReportType.VPNEntryUsage;
 			base.Name = BusinessResources.ReportType_VPNEntryUsage;
 			base.SvgName = SvgNames.VPN;
-			base.Category = RemoteDesktopManager.ReportCategory.VPN;
+			base.Category = ReportCategory.VPN;
 		}
 
 		/// <summary>

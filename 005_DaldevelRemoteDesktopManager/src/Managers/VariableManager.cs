@@ -54,7 +54,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// <summary>
         /// The custom variables of the current data source, then the environment variables.
         /// </summary>
-        public static string ExpandVariables(string value)
+        public static string ExpandVariables(this string value)
         {
             if (string.IsNullOrEmpty(value))
             {

@@ -21,7 +21,16 @@ namespace Daldevel.Protocols
 
     public enum SshServerAuthenticationResponse
     {
-        Accept
+        Cancel,
+        Accept,
+        AcceptAll,
+        AcceptAlways,
+        AcceptOnce,
+        Continue,
+        ContinueAndSave,
+        Decline,
+        Once,
+        Persistent
     }
 
     /// <summary>

@@ -72,7 +72,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connections
 
         private static bool IsSettings(Type type)
         {
-            return type.IsClass && type != typeof(string) && type != typeof(Connection) && type.Assembly == typeof(Connection).Assembly && type.GetConstructor(Type.EmptyTypes) != null;
+            return type.IsClass && type != typeof(string) && type != typeof(Connection) && type.Assembly == typeof(Connection).Assembly && (type.Namespace ?? string.Empty).StartsWith("Daldevel.RemoteDesktopManager", StringComparison.Ordinal) && type.GetConstructor(System.Type.EmptyTypes) != null;
         }
     }
 }

@@ -47,6 +47,11 @@ namespace Daldevel.Cryptography
             return data == null ? null : Utils.EncodeToBase64String(EncryptWithKey(data, key));
         }
 
+        public static string EncryptWithKeyAsBase64String(byte[] data, byte[] key, CipherTextVersion version = CipherTextVersion.Version2)
+        {
+            return data == null ? null : Utils.EncodeToBase64String(EncryptWithKey(data, key));
+        }
+
         public static byte[] DecryptWithKey(byte[] data, byte[] key, byte[] unused = null)
         {
             return Open(data, SealKind.Key, prefix => KeyOf(key));

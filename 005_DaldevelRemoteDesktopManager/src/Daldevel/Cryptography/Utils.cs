@@ -33,7 +33,7 @@ namespace Daldevel.Cryptography
         /// <summary>
         /// Null when the text is not Base64.
         /// </summary>
-        public static byte[] DecodeFromBase64(string value)
+        public static byte[] DecodeFromBase64(this string value)
         {
             if (value == null)
             {
@@ -64,7 +64,7 @@ namespace Daldevel.Cryptography
             return DecodeFromBase64(base64.PadRight(base64.Length + (4 - base64.Length % 4) % 4, '='));
         }
 
-        public static string EncodeToBase64String(byte[] data)
+        public static string EncodeToBase64String(this byte[] data)
         {
             return data == null ? null : Convert.ToBase64String(data);
         }
@@ -79,7 +79,7 @@ namespace Daldevel.Cryptography
             return value == null ? null : Encoding.UTF8.GetBytes(value);
         }
 
-        public static string ByteArrayToUtf8String(byte[] data)
+        public static string ByteArrayToUtf8String(this byte[] data)
         {
             return data == null ? null : Encoding.UTF8.GetString(data);
         }

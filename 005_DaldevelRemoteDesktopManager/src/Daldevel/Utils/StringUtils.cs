@@ -169,6 +169,14 @@ namespace Daldevel.Utils
             }
         }
 
+        /// <summary>
+        /// The bytes as upper-case hexadecimal, two digits each, e.g. { 0x0A, 0xFF } gives "0AFF".
+        /// </summary>
+        public static string ByteArrayToHexString(this byte[] value)
+        {
+            return value == null ? string.Empty : Convert.ToHexString(value);
+        }
+
         public static byte[] HexStringToByteArray(string value)
         {
             var bytes = new byte[value.Length / 2];
@@ -267,7 +275,7 @@ namespace Daldevel.Utils
             return value;
         }
 
-        public static string RemoveTraillingSlash(string value)
+        public static string RemoveTraillingSlash(this string value)
         {
             return value == null ? null : value.TrimEnd('\\', '/');
         }
@@ -411,7 +419,7 @@ namespace Daldevel.Utils
             return ellipsis ? value.Substring(0, length - 1) + "…" : value.Substring(0, length);
         }
 
-        public static string XmlEncode(string value)
+        public static string XmlEncode(this string value)
         {
             return SecurityElement.Escape(value);
         }

@@ -10,7 +10,7 @@ namespace Daldevel.Utils
         /// <summary>
         /// The SHA-256 hash of the text, in Base64.
         /// </summary>
-        public static string CreateSHAHash(string text)
+        public static string CreateSHAHash(this string text)
         {
             using (var sha = SHA256.Create())
             {

@@ -412,7 +412,7 @@ namespace Client.Views.DataSources
             butClearValidation.Visible = !string.IsNullOrEmpty(userToken);
             // The cache button appears only when offline mode is on and the file-system offline
             // engine is configured.
-            btnManageCache.Visible = ckbAllowOfflineMode.Active && OptionManager.Options.OfflineEngineType == OfflineEngineType.FileSystem;
+            btnManageCache.Visible = ckbAllowOfflineMode.Active && OptionManager.Options.OfflineEngineType == Daldevel.RemoteDesktopManager.Business.OfflineEngineType.FileSystem;
 
             txtMasterKey.Sensitive = !ckbAlwaysAskMasterKey.Active;
             lblMasterKey.Sensitive = txtMasterKey.Sensitive;

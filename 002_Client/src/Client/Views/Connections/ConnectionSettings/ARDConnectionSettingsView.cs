@@ -71,6 +71,41 @@ namespace Client.Views.Connections.ConnectionSettings
 
         public ARDConnectionSettingsView(Connection connection) : this(connection, BuilderHelper.CreateBuilder()) { }
 
+        /// <summary>
+        /// The combos offer the authentication types the ARD session knows (its own three, MS
+        /// logon, UltraVNC and plain VNC); the names the VNC session uses for them are left out.
+        /// </summary>
+        private ARDConnectionSettingsView(Connection connection, Builder builder) : base(builder.GetRawOwnedObject("MainWidget"))
+        {
+            builder.Autoconnect(this);
+            BuilderHelper.Translate(this);
+
+            txtPassword = new PasswordEntry(builder.GetRawOwnedObject("txtPassword"), butRevealPassword) { TouchConnection = connection };
+
+            this.connection = connection;
+
+            // The four modifier combos all offer this same fixed list, as in the VNC settings.
+            this.availableVNCKeys = new VNCKeySymbol[]
+            {
+                VNCKeySymbol.None,
+                VNCKeySymbol.Alt,
+                VNCKeySymbol.Ctrl,
+                VNCKeySymbol.Shift,
+                VNCKeySymbol.Windows
+            };
+            this.rejectListAuthTypes = new[]
+            {
+                VNCAuthentificationType.ARD,
+                VNCAuthentificationType.ARD_ASK,
+                VNCAuthentificationType.ARD_OBERSERVER,
+                VNCAuthentificationType.MsLogon,
+                VNCAuthentificationType.None,
+                VNCAuthentificationType.Ultra
+            };
+
+            LoadSettings(connection);
+        }
+
 		private bool UseHostRepository { get; set; }
 
 		#region implement IOptionChangeAware
@@ -220,7 +255,7 @@ namespace Client.Views.Connections.ConnectionSettings
             EnumHelper.PopulateLocalized<VNCCursorMode>(cbMouseCursor, value => value == connection.VNC.MouseCursorMode);
 			EnumHelper.PopulateLocalized<VNCEncoding>(cbPreferredEncoding, value => value == connection.VNC.PreferredEncoding);
 			// Authentication types in rejectListAuthTypes are left out of the combo.
-			EnumHelper.PopulateLocalized(cbAuthenticationType, value => value == connection.VNC.AuthentificationType, rejectListAuthTypes);
+			EnumHelper.PopulateLocalized<VNCAuthentificationType>(cbAuthenticationType, value => value == connection.VNC.AuthentificationType, rejectListAuthTypes);
 			EnumHelper.PopulateLocalizedFromList(cbAlt, availableVNCKeys, value => value == connection.VNC.AltKeySymbol);
 			EnumHelper.PopulateLocalizedFromList(cbControl, availableVNCKeys, value => value == connection.VNC.CtrlKeySymbol);
 			EnumHelper.PopulateLocalizedFromList(cbShift, availableVNCKeys, value => value == connection.VNC.ShiftKeySymbol);

@@ -1,4 +1,4 @@
-namespace Daldevel.RemoteDesktopManager.Business
+namespace Daldevel.RemoteDesktopManager
 {
     /// <summary>
     /// The credential resolve mode values: All, Cache, Default, Everything, ....
