@@ -467,7 +467,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					return null;
 
 				webRootDomain = uri.Scheme + Uri.SchemeDelimiter + uri.Authority;
-				webRootDomain = webRootDomain.UrlDecode();
+				webRootDomain = System.Web.HttpUtility.UrlDecode(webRootDomain);
 
 				if (TryGetFavicon(webRootDomain, out var cachedFavicon))
 				{

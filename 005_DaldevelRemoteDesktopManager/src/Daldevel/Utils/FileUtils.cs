@@ -15,6 +15,15 @@ namespace Daldevel.Utils
         private static readonly string[] sizeUnits = { "B", "KB", "MB", "GB", "TB" };
 
         /// <summary>
+        /// Removes from both ends white space and the characters no path may hold (quotes, &lt;,
+        /// &gt;, | and NUL): a quoted path such as "C:\Tools" gives C:\Tools.
+        /// </summary>
+        public static string TrimIllegalPathChars(this string path)
+        {
+            return path?.Trim().Trim('"', '<', '>', '|', '\0').Trim();
+        }
+
+        /// <summary>
         /// Path.Combine that skips null or empty parts; a part that starts with a separator is
         /// appended rather than taken as a new root.
         /// </summary>
