@@ -174,7 +174,7 @@ namespace Daldevel.Utils
         /// </summary>
         public static string ByteArrayToHexString(this byte[] value)
         {
-            return value == null ? string.Empty : Convert.ToHexString(value);
+            return value == null ? string.Empty : BitConverter.ToString(value).Replace("-", string.Empty);
         }
 
         public static byte[] HexStringToByteArray(string value)
