@@ -504,7 +504,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// Same matching rules as AsException but returns a bool. The search depth is the same, so
         /// the two stay consistent.
         /// </summary>
-        public static bool IsException<T>(Exception exception, params string[] messages) where T : Exception
+        public static bool IsException<T>(this Exception exception, params string[] messages) where T : Exception
         {
             if (exception == null)
             {

@@ -9,34 +9,18 @@ namespace Daldevel.RemoteDesktopManager.Managers
     /// <summary>
     /// The registration of the application. No serial is accepted (License holds no validator),
     /// so the application runs as the free edition: the enterprise, trial and site checks refuse,
-    /// and the free registration is asked for once its grace period has passed.
+    /// and the free registration is asked for at once.
     /// </summary>
     public static class RegistrationManager
     {
-        private const int FreeRegistrationGraceDays = 30;
-
         public static string CurrentEditionLabel => IsEnterpriseEdition ? EnterpriseLabel : UIResources.gbFreeEdition;
 
         public static string EnterpriseLabel => BusinessResources.ApplicationEdition_Enterprise;
 
         /// <summary>
-        /// Days left to register the free edition, counted from the first time the application
-        /// asked (kept in the options).
+        /// Days left to register the free edition: none, as no grace period is granted.
         /// </summary>
-        public static int FreeRegistrationDaysLeft
-        {
-            get
-            {
-                var options = OptionManager.Options;
-                if (!DateTime.TryParse(options.StandardRegistrationDate, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime firstUse))
-                {
-                    firstUse = DateTime.Today;
-                    options.StandardRegistrationDate = firstUse.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-                }
-
-                return Math.Max(0, FreeRegistrationGraceDays - (int)(DateTime.Today - firstUse.Date).TotalDays);
-            }
-        }
+        public static int FreeRegistrationDaysLeft => 0;
 
         public static bool IsBeta => false;
 

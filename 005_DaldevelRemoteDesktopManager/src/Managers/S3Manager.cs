@@ -122,53 +122,51 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 if (region.DisplayName == regionEndpointName)
                 {
                     if (region == RegionEndpoint.USEast1)
-                        return S3Region.US;
+                        return S3Region.USEast1;
                     if (region == RegionEndpoint.USEast2)
-                        return S3Region.USE2;
+                        return S3Region.USEast2;
                     if (region == RegionEndpoint.USWest1)
-                        return S3Region.USW1;
+                        return S3Region.USWest1;
                     if (region == RegionEndpoint.USWest2)
-                        return S3Region.USW2;
+                        return S3Region.USWest2;
                     if (region == RegionEndpoint.APNortheast1)
-                        return S3Region.APN1;
+                        return S3Region.APNortheast1;
                     if (region == RegionEndpoint.APNortheast2)
-                        return S3Region.APN2;
+                        return S3Region.APNortheast2;
                     if (region == RegionEndpoint.APNortheast3)
-                        return S3Region.APN3;
+                        return S3Region.APNortheast3;
                     if (region == RegionEndpoint.APSoutheast1)
-                        return S3Region.APS1;
+                        return S3Region.APSoutheast1;
                     if (region == RegionEndpoint.APSoutheast2)
-                        return S3Region.APS2;
-                    // APSouth1 maps to APS3, not to a name built from "South";
-                    // GetRegionEndpointFromS3Region uses the same pairing in reverse.
+                        return S3Region.APSoutheast2;
                     if (region == RegionEndpoint.APSouth1)
-                        return S3Region.APS3;
+                        return S3Region.APSouth1;
                     if (region == RegionEndpoint.CACentral1)
-                        return S3Region.CAN1;
+                        return S3Region.CACentral1;
                     if (region == RegionEndpoint.CNNorth1)
-                        return S3Region.CN1;
+                        return S3Region.CNNorth1;
                     if (region == RegionEndpoint.CNNorthWest1)
-                        return S3Region.CNW1;
+                        return S3Region.CNNorthWest1;
                     if (region == RegionEndpoint.EUCentral1)
-                        return S3Region.EUC1;
+                        return S3Region.EUCentral1;
                     if (region == RegionEndpoint.EUWest1)
-                        return S3Region.EUW1;
+                        return S3Region.EUWest1;
                     if (region == RegionEndpoint.EUWest2)
-                        return S3Region.EUW2;
+                        return S3Region.EUWest2;
                     if (region == RegionEndpoint.EUWest3)
-                        return S3Region.EUW3;
+                        return S3Region.EUWest3;
                     if (region == RegionEndpoint.EUNorth1)
-                        return S3Region.EUN1;
+                        return S3Region.EUNorth1;
                     if (region == RegionEndpoint.USGovCloudWest1)
-                        return S3Region.GOVW1;
+                        return S3Region.USGovCloudWest1;
                     if (region == RegionEndpoint.SAEast1)
-                        return S3Region.SAE1;
+                        return S3Region.SAEast1;
                 }
             }
             // Reached both when no display name matches and when a matched region has no S3Region
             // mapping.
             LogManager.LogSilentError("Returning default region in GetAwsRegionFromEndpoint, had received EndPointName : " + regionEndpointName);
-            return S3Region.US;
+            return S3Region.USEast1;
         }
 
         /// <summary>
@@ -218,45 +216,45 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static RegionEndpoint GetRegionEndpointFromS3Region(S3Region s3Region)
         {
-            if (s3Region == S3Region.US)
+            if (s3Region == S3Region.USEast1)
                 return RegionEndpoint.USEast1;
-            if (s3Region == S3Region.USE2)
+            if (s3Region == S3Region.USEast2)
                 return RegionEndpoint.USEast2;
-            if (s3Region == S3Region.USW1)
+            if (s3Region == S3Region.USWest1)
                 return RegionEndpoint.USWest1;
-            if (s3Region == S3Region.USW2)
+            if (s3Region == S3Region.USWest2)
                 return RegionEndpoint.USWest2;
-            if (s3Region == S3Region.APN1)
+            if (s3Region == S3Region.APNortheast1)
                 return RegionEndpoint.APNortheast1;
-            if (s3Region == S3Region.APN2)
+            if (s3Region == S3Region.APNortheast2)
                 return RegionEndpoint.APNortheast2;
-            if (s3Region == S3Region.APN3)
+            if (s3Region == S3Region.APNortheast3)
                 return RegionEndpoint.APNortheast3;
-            if (s3Region == S3Region.APS1)
+            if (s3Region == S3Region.APSoutheast1)
                 return RegionEndpoint.APSoutheast1;
-            if (s3Region == S3Region.APS2)
+            if (s3Region == S3Region.APSoutheast2)
                 return RegionEndpoint.APSoutheast2;
-            if (s3Region == S3Region.APS3)
+            if (s3Region == S3Region.APSouth1)
                 return RegionEndpoint.APSouth1;
-            if (s3Region == S3Region.CAN1)
+            if (s3Region == S3Region.CACentral1)
                 return RegionEndpoint.CACentral1;
-            if (s3Region == S3Region.CN1)
+            if (s3Region == S3Region.CNNorth1)
                 return RegionEndpoint.CNNorth1;
-            if (s3Region == S3Region.CNW1)
+            if (s3Region == S3Region.CNNorthWest1)
                 return RegionEndpoint.CNNorthWest1;
-            if (s3Region == S3Region.EUC1)
+            if (s3Region == S3Region.EUCentral1)
                 return RegionEndpoint.EUCentral1;
-            if (s3Region == S3Region.EUW1)
+            if (s3Region == S3Region.EUWest1)
                 return RegionEndpoint.EUWest1;
-            if (s3Region == S3Region.EUW2)
+            if (s3Region == S3Region.EUWest2)
                 return RegionEndpoint.EUWest2;
-            if (s3Region == S3Region.EUW3)
+            if (s3Region == S3Region.EUWest3)
                 return RegionEndpoint.EUWest3;
-            if (s3Region == S3Region.EUN1)
+            if (s3Region == S3Region.EUNorth1)
                 return RegionEndpoint.EUNorth1;
-            if (s3Region == S3Region.GOVW1)
+            if (s3Region == S3Region.USGovCloudWest1)
                 return RegionEndpoint.USGovCloudWest1;
-            if (s3Region == S3Region.SAE1)
+            if (s3Region == S3Region.SAEast1)
                 return RegionEndpoint.SAEast1;
 
             return RegionEndpoint.USEast1;

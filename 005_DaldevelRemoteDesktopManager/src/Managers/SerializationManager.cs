@@ -38,7 +38,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return RemoveBOM(value).TrimStart().StartsWith("<", StringComparison.Ordinal);
         }
 
-        public static string RemoveBOM(string value)
+        public static string RemoveBOM(this string value)
         {
             if (string.IsNullOrEmpty(value))
             {

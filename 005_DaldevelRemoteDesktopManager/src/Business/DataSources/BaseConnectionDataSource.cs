@@ -2960,7 +2960,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 }
             }
 
-            if (ArrayUtils.IsNullOrEmpty<string>(strings))
+            if (ArrayUtils.IsNullOrEmpty(strings))
             {
                 return null;
             }

@@ -1237,7 +1237,7 @@ WHERE ID = @ID;";
 
         public void ShowWaitProgress(bool silent)
         {
-            UIManager.ShowWaitProgress(silent ? MsgResources.InitializingDataSource : MsgResources.UpgradingDatabase, 500);
+            WaitProgressManager.ShowWaitProgress(silent ? MsgResources.InitializingDataSource : MsgResources.UpgradingDatabase, 500);
         }
 
         public void ShowUpgradeError(Exception ex, DatabaseUpgradeAction action)

@@ -160,11 +160,11 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                     DataSource.CreateParameter("@Email", user.UserAccount.Email),
                     DataSource.CreateParameter("@Data", user.GetMetaData().ToXml()),
                     DataSource.CreateParameter("@CreationDate", DateTime.UtcNow),
-                    DataSource.CreateParameter("@CreatedByUserName", CurrentWindowsUserName.ToDBString()),
-                    DataSource.CreateParameter("@CreatedByLoggedUserName", CurrentLoggedUserName.ToDBString()),
+                    DataSource.CreateParameter("@CreatedByUserName", ToDBString(CurrentWindowsUserName)),
+                    DataSource.CreateParameter("@CreatedByLoggedUserName", ToDBString(CurrentLoggedUserName)),
                     DataSource.CreateParameter("@ModifiedDate", DateTime.UtcNow),
-                    DataSource.CreateParameter("@ModifiedUsername", CurrentWindowsUserName.ToDBString()),
-                    DataSource.CreateParameter("@ModifiedLoggedUserName", CurrentLoggedUserName.ToDBString()),
+                    DataSource.CreateParameter("@ModifiedUsername", ToDBString(CurrentWindowsUserName)),
+                    DataSource.CreateParameter("@ModifiedLoggedUserName", ToDBString(CurrentLoggedUserName)),
                     DataSource.CreateParameter("@UserMustChangePasswordAtNextLogon", user.UserAccount.UserMustChangePasswordAtNextLogon)
                 };
             }
@@ -179,11 +179,11 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                     DataSource.CreateParameter("@Email", user.UserAccount.Email),
                     DataSource.CreateParameter("@Data", user.GetMetaData().ToXml()),
                     DataSource.CreateParameter("@CreationDate", DateTime.UtcNow),
-                    DataSource.CreateParameter("@CreatedByUserName", CurrentWindowsUserName.ToDBString()),
-                    DataSource.CreateParameter("@CreatedByLoggedUserName", CurrentLoggedUserName.ToDBString()),
+                    DataSource.CreateParameter("@CreatedByUserName", ToDBString(CurrentWindowsUserName)),
+                    DataSource.CreateParameter("@CreatedByLoggedUserName", ToDBString(CurrentLoggedUserName)),
                     DataSource.CreateParameter("@ModifiedDate", DateTime.UtcNow),
-                    DataSource.CreateParameter("@ModifiedUsername", CurrentWindowsUserName.ToDBString()),
-                    DataSource.CreateParameter("@ModifiedLoggedUserName", CurrentLoggedUserName.ToDBString())
+                    DataSource.CreateParameter("@ModifiedUsername", ToDBString(CurrentWindowsUserName)),
+                    DataSource.CreateParameter("@ModifiedLoggedUserName", ToDBString(CurrentLoggedUserName))
                 };
             }
 
@@ -213,11 +213,11 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 DataSource.CreateParameter("@CanEdit", user.UserSecurity.CanEdit),
                 DataSource.CreateParameter("@CustomSecurity", user.UserSecurity.GetProtectCustomSecurity()),
                 DataSource.CreateParameter("@CreationDate", DateTime.UtcNow),
-                DataSource.CreateParameter("@CreatedByUserName", CurrentWindowsUserName.ToDBString()),
-                DataSource.CreateParameter("@CreatedByLoggedUserName", CurrentLoggedUserName.ToDBString()),
+                DataSource.CreateParameter("@CreatedByUserName", ToDBString(CurrentWindowsUserName)),
+                DataSource.CreateParameter("@CreatedByLoggedUserName", ToDBString(CurrentLoggedUserName)),
                 DataSource.CreateParameter("@ModifiedDate", DateTime.UtcNow),
-                DataSource.CreateParameter("@ModifiedUsername", CurrentWindowsUserName.ToDBString()),
-                DataSource.CreateParameter("@ModifiedLoggedUserName", CurrentLoggedUserName.ToDBString()),
+                DataSource.CreateParameter("@ModifiedUsername", ToDBString(CurrentWindowsUserName)),
+                DataSource.CreateParameter("@ModifiedLoggedUserName", ToDBString(CurrentLoggedUserName)),
                 DataSource.CreateParameter("@AuthenticationType", authenticationType),
                 DataSource.CreateParameter("@HasAccessRDM", user.UserSecurity.HasAccessRDM),
                 DataSource.CreateParameter("@HasAccessPVM", user.UserSecurity.HasAccessRDM),
@@ -278,19 +278,19 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             {
                 DataSource.CreateParameter("@ID", DataSource.GetGuidValue(user.UserProfile.ID)),
                 DataSource.CreateParameter("@UserID", DataSource.GetGuidValue(user.UserProfile.UserID)),
-                DataSource.CreateParameter("@Name", user.UserSecurity.Name.ToDBString(100)),
-                DataSource.CreateParameter("@FirstName", user.UserProfile.FirstName.ToDBString(100)),
-                DataSource.CreateParameter("@LastName", user.UserProfile.LastName.ToDBString(100)),
-                DataSource.CreateParameter("@CompanyName", user.UserProfile.CompanyName.ToDBString(100)),
-                DataSource.CreateParameter("@Phone", user.UserProfile.Phone.ToDBString(50)),
-                DataSource.CreateParameter("@Fax", user.UserProfile.Fax.ToDBString(50)),
-                DataSource.CreateParameter("@State", user.UserProfile.State.ToDBString(50)),
-                DataSource.CreateParameter("@Address", user.UserProfile.Address.ToDBString(100)),
-                DataSource.CreateParameter("@CountryCode", user.UserProfile.CountryCode.ToDBString(5)),
-                DataSource.CreateParameter("@CountryName", user.UserProfile.CountryName.ToDBString(100)),
-                DataSource.CreateParameter("@GravatarEmail", user.UserProfile.GravatarEmail.ToDBString(100)),
+                DataSource.CreateParameter("@Name", ToDBString(user.UserSecurity.Name, 100)),
+                DataSource.CreateParameter("@FirstName", ToDBString(user.UserProfile.FirstName, 100)),
+                DataSource.CreateParameter("@LastName", ToDBString(user.UserProfile.LastName, 100)),
+                DataSource.CreateParameter("@CompanyName", ToDBString(user.UserProfile.CompanyName, 100)),
+                DataSource.CreateParameter("@Phone", ToDBString(user.UserProfile.Phone, 50)),
+                DataSource.CreateParameter("@Fax", ToDBString(user.UserProfile.Fax, 50)),
+                DataSource.CreateParameter("@State", ToDBString(user.UserProfile.State, 50)),
+                DataSource.CreateParameter("@Address", ToDBString(user.UserProfile.Address, 100)),
+                DataSource.CreateParameter("@CountryCode", ToDBString(user.UserProfile.CountryCode, 5)),
+                DataSource.CreateParameter("@CountryName", ToDBString(user.UserProfile.CountryName, 100)),
+                DataSource.CreateParameter("@GravatarEmail", ToDBString(user.UserProfile.GravatarEmail, 100)),
                 DataSource.CreateParameter("@CreationDate", DateTime.UtcNow),
-                DataSource.CreateParameter("@Culture", user.UserProfile.Culture.ToDBString(15))
+                DataSource.CreateParameter("@Culture", ToDBString(user.UserProfile.Culture, 15))
             };
 
             string additionalFields = string.Empty, additionalParameterFields = string.Empty;
@@ -299,8 +299,8 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 additionalFields = ", Workphone, CellPhone";
                 additionalParameterFields = ", ?, ?";
 
-                parameters.Add(DataSource.CreateParameter("@Workphone", user.UserProfile.Workphone.ToDBString(50)));
-                parameters.Add(DataSource.CreateParameter("@CellPhone", user.UserProfile.CellPhone.ToDBString(50)));
+                parameters.Add(DataSource.CreateParameter("@Workphone", ToDBString(user.UserProfile.Workphone, 50)));
+                parameters.Add(DataSource.CreateParameter("@CellPhone", ToDBString(user.UserProfile.CellPhone, 50)));
             }
 
             if (IsUserProfileJobTitleSupported)
@@ -308,8 +308,8 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 additionalFields += ", JobTitle, Department";
                 additionalParameterFields += ", ?, ?";
 
-                parameters.Add(DataSource.CreateParameter("@JobTitle", user.UserProfile.JobTitle.ToDBString(200)));
-                parameters.Add(DataSource.CreateParameter("@Department", user.UserProfile.Department.ToDBString(200)));
+                parameters.Add(DataSource.CreateParameter("@JobTitle", ToDBString(user.UserProfile.JobTitle, 200)));
+                parameters.Add(DataSource.CreateParameter("@Department", ToDBString(user.UserProfile.Department, 200)));
             }
 
             // Insert UserProfile
@@ -349,8 +349,8 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                                     DataSource.CreateParameter("@GroupInfoID", DataSource.GetGuidValue(groupInfoId)),
                                     DataSource.CreateParameter("@GroupInfoID2", DataSource.GetGuidValue(groupInfoId)),
                                     DataSource.CreateParameter("@ModifiedDate", DateTime.UtcNow),
-                                    DataSource.CreateParameter("@ModifiedUsername", SecurityManager.CurrentWindowsUserName.ToDBString()),
-                                    DataSource.CreateParameter("@ModifiedLoggedUserName", SecurityManager.CurrentLoggedUserName.ToDBString()),
+                                    DataSource.CreateParameter("@ModifiedUsername", ToDBString(SecurityManager.CurrentWindowsUserName)),
+                                    DataSource.CreateParameter("@ModifiedLoggedUserName", ToDBString(SecurityManager.CurrentLoggedUserName)),
                                     DataSource.CreateParameter("@GroupInfoID3", DataSource.GetGuidValue(groupInfoId))
                                 };
                         DataSource.ExecuteNonQuery(string.Format(sql, DataSource.SQLTablePrefix, DataSource.SQLVariableDeclare), dbTransaction, parameters);
@@ -462,8 +462,8 @@ delete from {0}Repository where ID = @RepositoryID;";
                             DataSource.CreateParameter("@RepositoryID", DataSource.GetGuidValue(repositoryId)),
                             DataSource.CreateParameter("@newRepositoryID", DataSource.GetGuidValue(newRepositoryID)),
                             DataSource.CreateParameter("@ModifiedDate", DateTime.UtcNow),
-                            DataSource.CreateParameter("@ModifiedUsername", SecurityManager.CurrentWindowsUserName.ToDBString()),
-                            DataSource.CreateParameter("@ModifiedLoggedUserName", SecurityManager.CurrentLoggedUserName.ToDBString())
+                            DataSource.CreateParameter("@ModifiedUsername", ToDBString(SecurityManager.CurrentWindowsUserName)),
+                            DataSource.CreateParameter("@ModifiedLoggedUserName", ToDBString(SecurityManager.CurrentLoggedUserName))
                         };
                         DataSource.ExecuteNonQuery(string.Format(sql2, DataSource.SQLTablePrefix), dbTransaction, parameters1);
 
@@ -506,8 +506,8 @@ delete from {0}Repository where ID = @RepositoryID;";
                                 {
                                     DataSource.CreateParameter("@UserID", DataSource.GetGuidValue(role.UserAccount.ID)),
                                     DataSource.CreateParameter("@ModifiedDate", DateTime.UtcNow),
-                                    DataSource.CreateParameter("@ModifiedUsername", SecurityManager.CurrentWindowsUserName.ToDBString()),
-                                    DataSource.CreateParameter("@ModifiedLoggedUserName", SecurityManager.CurrentLoggedUserName.ToDBString())
+                                    DataSource.CreateParameter("@ModifiedUsername", ToDBString(SecurityManager.CurrentWindowsUserName)),
+                                    DataSource.CreateParameter("@ModifiedLoggedUserName", ToDBString(SecurityManager.CurrentLoggedUserName))
                                 };
                         DataSource.ExecuteNonQuery(string.Format(sql, DataSource.SQLTablePrefix, DataSource.SQLVariableDeclare), dbTransaction, parameters);
 
@@ -949,8 +949,8 @@ WHERE s.UserType = 0
                 DataSource.CreateParameter("@Name", groupInfo.Name),
                 DataSource.CreateParameter("@Description", groupInfo.Description),
                 DataSource.CreateParameter("@CreationDate",DateTime.UtcNow),
-                DataSource.CreateParameter("@CreatedByLoggedUserName", CurrentWindowsUserName.ToDBString()),
-                DataSource.CreateParameter("@CreatedByUserName", CurrentLoggedUserName.ToDBString()),
+                DataSource.CreateParameter("@CreatedByLoggedUserName", ToDBString(CurrentWindowsUserName)),
+                DataSource.CreateParameter("@CreatedByUserName", ToDBString(CurrentLoggedUserName)),
                 DataSource.CreateParameter("@Data", groupInfoCleaned.ToXml())
             };
 
@@ -1001,8 +1001,8 @@ WHERE s.UserType = 0
                     DataSource.CreateParameter("@Name", groupInfo.Name),
                     DataSource.CreateParameter("@Description", groupInfo.Description),
                     DataSource.CreateParameter("@ModifiedDate", DateTime.UtcNow),
-                    DataSource.CreateParameter("@ModifiedUsername", SecurityManager.CurrentWindowsUserName.ToDBString()),
-                    DataSource.CreateParameter("@ModifiedLoggedUserName", SecurityManager.CurrentLoggedUserName.ToDBString()),
+                    DataSource.CreateParameter("@ModifiedUsername", ToDBString(SecurityManager.CurrentWindowsUserName)),
+                    DataSource.CreateParameter("@ModifiedLoggedUserName", ToDBString(SecurityManager.CurrentLoggedUserName)),
                     DataSource.CreateParameter("@Data", groupInfoCleaned.ToXml()),
                     DataSource.CreateParameter("@ID", DataSource.GetGuidValue(groupInfo.ID))
                 };
@@ -1249,8 +1249,8 @@ WHERE s.UserType = @UserType AND (s.AuthenticationType IS NULL OR s.Authenticati
                         {
                             DataSource.CreateParameter("@Repositories", user.UserSecurity.Repositories),
                             DataSource.CreateParameter("@ModifiedDate", DateTime.UtcNow),
-                            DataSource.CreateParameter("@ModifiedUsername", CurrentWindowsUserName.ToDBString()),
-                            DataSource.CreateParameter("@ModifiedLoggedUserName", CurrentLoggedUserName.ToDBString()),
+                            DataSource.CreateParameter("@ModifiedUsername", ToDBString(CurrentWindowsUserName)),
+                            DataSource.CreateParameter("@ModifiedLoggedUserName", ToDBString(CurrentLoggedUserName)),
                             DataSource.CreateParameter("@ID", DataSource.GetGuidValue(user.UserSecurity.ID)),
                         };
                         DataSource.ExecuteNonQuery(sql, dbTransaction, parameters.ToArray());
@@ -1281,8 +1281,8 @@ WHERE s.UserType = @UserType AND (s.AuthenticationType IS NULL OR s.Authenticati
                         {
                             DataSource.CreateParameter("@Assigned", user.UserSecurity.Assigned),
                             DataSource.CreateParameter("@ModifiedDate", DateTime.UtcNow),
-                            DataSource.CreateParameter("@ModifiedUsername", CurrentWindowsUserName.ToDBString()),
-                            DataSource.CreateParameter("@ModifiedLoggedUserName", CurrentLoggedUserName.ToDBString()),
+                            DataSource.CreateParameter("@ModifiedUsername", ToDBString(CurrentWindowsUserName)),
+                            DataSource.CreateParameter("@ModifiedLoggedUserName", ToDBString(CurrentLoggedUserName)),
                             DataSource.CreateParameter("@ID", DataSource.GetGuidValue(user.UserSecurity.ID)),
                         };
                         DataSource.ExecuteNonQuery(sql, dbTransaction, parameters);
@@ -1506,8 +1506,8 @@ where ID = ?";
                     DataSource.CreateParameter("@Email", user.UserAccount.Email),
                     DataSource.CreateParameter("@Data", user.GetMetaData().ToXml()),
                     DataSource.CreateParameter("@ModifiedDate", DateTime.UtcNow),
-                    DataSource.CreateParameter("@ModifiedUsername", SecurityManager.CurrentWindowsUserName.ToDBString()),
-                    DataSource.CreateParameter("@ModifiedLoggedUserName", SecurityManager.CurrentLoggedUserName.ToDBString()),
+                    DataSource.CreateParameter("@ModifiedUsername", ToDBString(SecurityManager.CurrentWindowsUserName)),
+                    DataSource.CreateParameter("@ModifiedLoggedUserName", ToDBString(SecurityManager.CurrentLoggedUserName)),
                     DataSource.CreateParameter("@UserMustChangePasswordAtNextLogon", user.UserAccount.UserMustChangePasswordAtNextLogon), 
                     DataSource.CreateParameter("@ID", DataSource.GetGuidValue(user.UserAccount.ID))
                 };
@@ -1526,8 +1526,8 @@ where ID = ?";
                     DataSource.CreateParameter("@Email", user.UserAccount.Email),
                     DataSource.CreateParameter("@Data", user.GetMetaData().ToXml()),
                     DataSource.CreateParameter("@ModifiedDate", DateTime.UtcNow),
-                    DataSource.CreateParameter("@ModifiedUsername", SecurityManager.CurrentWindowsUserName.ToDBString()),
-                    DataSource.CreateParameter("@ModifiedLoggedUserName", SecurityManager.CurrentLoggedUserName.ToDBString()),
+                    DataSource.CreateParameter("@ModifiedUsername", ToDBString(SecurityManager.CurrentWindowsUserName)),
+                    DataSource.CreateParameter("@ModifiedLoggedUserName", ToDBString(SecurityManager.CurrentLoggedUserName)),
                     DataSource.CreateParameter("@ID", DataSource.GetGuidValue(user.UserAccount.ID))
                 };
             }
@@ -1611,32 +1611,32 @@ where ID = ?";
             string sql = @"update {0}UserProfile set FirstName = ?, LastName = ?, CompanyName = ?, Phone = ?, Fax = ?, State = ?, Address = ?, CountryCode = ?, CountryName = ?, GravatarEmail = ?, Culture = ?{1} where ID = ?;";
 
             var parameters = new List<IDbDataParameter>();
-            parameters.Add(DataSource.CreateParameter("@FirstName", user.UserProfile.FirstName.ToDBString(100)));
-            parameters.Add(DataSource.CreateParameter("@LastName", user.UserProfile.LastName.ToDBString(100)));
-            parameters.Add(DataSource.CreateParameter("@CompanyName", user.UserProfile.CompanyName.ToDBString(100)));
-            parameters.Add(DataSource.CreateParameter("@Phone", user.UserProfile.Phone.ToDBString(50)));
-            parameters.Add(DataSource.CreateParameter("@Fax", user.UserProfile.Fax.ToDBString(50)));
-            parameters.Add(DataSource.CreateParameter("@State", user.UserProfile.State.ToDBString(50)));
-            parameters.Add(DataSource.CreateParameter("@Address", user.UserProfile.Address.ToDBString(100)));
-            parameters.Add(DataSource.CreateParameter("@CountryCode", user.UserProfile.CountryCode.ToDBString(5)));
-            parameters.Add(DataSource.CreateParameter("@CountryName", user.UserProfile.CountryName.ToDBString(100)));
-            parameters.Add(DataSource.CreateParameter("@GravatarEmail", user.UserProfile.GravatarEmail.ToDBString(100)));
-            parameters.Add(DataSource.CreateParameter("@Culture", user.UserProfile.Culture.ToDBString(15)));
+            parameters.Add(DataSource.CreateParameter("@FirstName", ToDBString(user.UserProfile.FirstName, 100)));
+            parameters.Add(DataSource.CreateParameter("@LastName", ToDBString(user.UserProfile.LastName, 100)));
+            parameters.Add(DataSource.CreateParameter("@CompanyName", ToDBString(user.UserProfile.CompanyName, 100)));
+            parameters.Add(DataSource.CreateParameter("@Phone", ToDBString(user.UserProfile.Phone, 50)));
+            parameters.Add(DataSource.CreateParameter("@Fax", ToDBString(user.UserProfile.Fax, 50)));
+            parameters.Add(DataSource.CreateParameter("@State", ToDBString(user.UserProfile.State, 50)));
+            parameters.Add(DataSource.CreateParameter("@Address", ToDBString(user.UserProfile.Address, 100)));
+            parameters.Add(DataSource.CreateParameter("@CountryCode", ToDBString(user.UserProfile.CountryCode, 5)));
+            parameters.Add(DataSource.CreateParameter("@CountryName", ToDBString(user.UserProfile.CountryName, 100)));
+            parameters.Add(DataSource.CreateParameter("@GravatarEmail", ToDBString(user.UserProfile.GravatarEmail, 100)));
+            parameters.Add(DataSource.CreateParameter("@Culture", ToDBString(user.UserProfile.Culture, 15)));
 
             string additionalParam = string.Empty;
 
             if (IsUserProfilePhoneNumbersSupported)
             {
                 additionalParam += ", Workphone = ?, CellPhone = ?";
-                parameters.Add(DataSource.CreateParameter("@Workphone", user.UserProfile.Workphone.ToDBString(50)));
-                parameters.Add(DataSource.CreateParameter("@CellPhone", user.UserProfile.CellPhone.ToDBString(50)));
+                parameters.Add(DataSource.CreateParameter("@Workphone", ToDBString(user.UserProfile.Workphone, 50)));
+                parameters.Add(DataSource.CreateParameter("@CellPhone", ToDBString(user.UserProfile.CellPhone, 50)));
             }
 
             if (IsUserProfileJobTitleSupported)
             {
                 additionalParam += ", JobTitle = ?, Department = ?";
-                parameters.Add(DataSource.CreateParameter("@JobTitle", user.UserProfile.JobTitle.ToDBString(200)));
-                parameters.Add(DataSource.CreateParameter("@Department", user.UserProfile.Department.ToDBString(200)));
+                parameters.Add(DataSource.CreateParameter("@JobTitle", ToDBString(user.UserProfile.JobTitle, 200)));
+                parameters.Add(DataSource.CreateParameter("@Department", ToDBString(user.UserProfile.Department, 200)));
             }
 
             // Update UserProfile
@@ -1661,8 +1661,8 @@ where ID = ?";
                 DataSource.CreateParameter("@IsEnabled", user.UserSecurity.IsEnabled),
                 DataSource.CreateParameter("@CustomSecurity", user.UserSecurity.GetProtectCustomSecurity()),
                 DataSource.CreateParameter("@ModifiedDate", DateTime.UtcNow),
-                DataSource.CreateParameter("@ModifiedUsername", SecurityManager.CurrentWindowsUserName.ToDBString()),
-                DataSource.CreateParameter("@ModifiedLoggedUserName", SecurityManager.CurrentLoggedUserName.ToDBString()),
+                DataSource.CreateParameter("@ModifiedUsername", ToDBString(SecurityManager.CurrentWindowsUserName)),
+                DataSource.CreateParameter("@ModifiedLoggedUserName", ToDBString(SecurityManager.CurrentLoggedUserName)),
                 DataSource.CreateParameter("@HasAccessRDM", user.UserSecurity.HasAccessRDM),
                 DataSource.CreateParameter("@HasAccessPVM", user.UserSecurity.HasAccessRDM),
                 DataSource.CreateParameter("@HasAccessWeb", user.UserSecurity.HasAccessWeb),
@@ -1937,13 +1937,13 @@ where ID = ?";
                 DataSource.CreateParameter("@Name", repository.Name),
                 DataSource.CreateParameter("@Description", repository.Description),
                 DataSource.CreateParameter("@ImageBytes", DbType.Binary, repository.ImageBytes.IsNullOrEmpty() ? (object)DBNull.Value : repository.ImageBytes),
-                DataSource.CreateParameter("@ImageName", repository.ImageName.ToDBString()),
+                DataSource.CreateParameter("@ImageName", ToDBString(repository.ImageName)),
                 DataSource.CreateParameter("@IsAllowedOffline", repository.IsAllowedOffline),
                 DataSource.CreateParameter("@RepositorySettings", DbType.String, repository.RepositorySettings == null ? (object)DBNull.Value : repository.RepositorySettings.ToXML()),
                 DataSource.CreateParameter("@CreationDate", DateTime.UtcNow),
                 DataSource.CreateParameter("@ModifiedDate", DateTime.UtcNow),
-                DataSource.CreateParameter("@ModifiedUserName", CurrentLoggedUserName.ToDBString()),
-                DataSource.CreateParameter("@ModifiedLoggedUserName", CurrentWindowsUserName.ToDBString())
+                DataSource.CreateParameter("@ModifiedUserName", ToDBString(CurrentLoggedUserName)),
+                DataSource.CreateParameter("@ModifiedLoggedUserName", ToDBString(CurrentWindowsUserName))
             };
 
             var sql = @"INSERT INTO {0}Repository (ID, Name, Description, ImageBytes, ImageName, IsAllowedOffline, RepositorySettings, CreationDate, ModifiedDate, ModifiedUserName, ModifiedLoggedUserName) VALUES (?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?);";
@@ -2016,12 +2016,12 @@ WHERE ID = ?;";
                 DataSource.CreateParameter("@Name", repository.Name),
                 DataSource.CreateParameter("@Description", repository.Description),
                 DataSource.CreateParameter("@ImageBytes", DbType.Binary, repository.ImageBytes.IsNullOrEmpty() ? (object)DBNull.Value : repository.ImageBytes),
-                DataSource.CreateParameter("@ImageName", repository.ImageName.ToDBString()),
+                DataSource.CreateParameter("@ImageName", ToDBString(repository.ImageName)),
                 DataSource.CreateParameter("@IsAllowedOffline", repository.IsAllowedOffline),
                 DataSource.CreateParameter("@RepositorySettings", DbType.String, repository.RepositorySettings == null ? (object)DBNull.Value : repository.RepositorySettings.ToXML()),
                 DataSource.CreateParameter("@ModifiedDate", DateTime.UtcNow),
-                DataSource.CreateParameter("@ModifiedUsername", CurrentWindowsUserName.ToDBString()),
-                DataSource.CreateParameter("@ModifiedLoggedUserName", CurrentLoggedUserName.ToDBString()),
+                DataSource.CreateParameter("@ModifiedUsername", ToDBString(CurrentWindowsUserName)),
+                DataSource.CreateParameter("@ModifiedLoggedUserName", ToDBString(CurrentLoggedUserName)),
                 DataSource.CreateParameter("@ID", DataSource.GetGuidValue(repository.ID))
             };
 

@@ -62,7 +62,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             if (attachmentItem == null) return null;
             // The wait indicator is hidden in finally so a failed download or an exception never
             // leaves it on screen.
-            UIManager.ShowWaitProgress(MsgResources.DownloadingDocument, 2000);
+            WaitProgressManager.ShowWaitProgress(MsgResources.DownloadingDocument, 2000);
             try
             {
                 return DataSource.HandleWebException(() => DataSource.Client.GetAttachmentDocument(attachmentItem.ConnectionID.ToString(), attachmentItem.ID.ToString())?.Data);
@@ -76,7 +76,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         public override AttachmentItem GetEmbeddedAttachment(string connectionID, PrivateAttachmentType privateSubType)
         {
             if (string.IsNullOrEmpty(connectionID)) return null;
-            UIManager.ShowWaitProgress(MsgResources.DownloadingDocument, 2000);
+            WaitProgressManager.ShowWaitProgress(MsgResources.DownloadingDocument, 2000);
             try
             {
                 // The service returns the item as an XML string rather than an object.

@@ -97,7 +97,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             if (string.IsNullOrEmpty(connectionID)) { return null; }
             // The progress window is hidden in the finally block, so it closes whether or not
             // loading or deserializing the embedded attachment fails.
-            UIManager.ShowWaitProgress(MsgResources.DownloadingDocument, 2000);
+            WaitProgressManager.ShowWaitProgress(MsgResources.DownloadingDocument, 2000);
             try
             {
                 return SerializationManager.LoadObjectFromString<AttachmentItem>(DataSource.Client.GetEmbeddedAttachment(connectionID, privateSubType), false);

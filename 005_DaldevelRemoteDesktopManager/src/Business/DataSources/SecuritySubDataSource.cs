@@ -29,6 +29,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         public virtual string ConnectionProtocol => string.Empty;
         public virtual bool CreateDynamicUserIntegratedSecurity => false;
         public virtual string CurrentLoggedUserName => SecurityManager.CurrentWindowsUserName;
+        public string CurrentWindowsUserName => SecurityManager.CurrentWindowsUserName;
         public bool DisableSaveFailedCommands { get; set; }
         public virtual ServerUserType DynamicUserServerType => ServerUserType.DynamicWindowsUser;
         public virtual bool IsActiveDirectoryRoleSupported => false;

@@ -46,17 +46,20 @@ namespace Daldevel.Utils
             return array != null && array.Contains(item);
         }
 
-        public static void ForEach<T>(this IEnumerable<T> values, Action<T> action)
+        public static IEnumerable<T> ForEach<T>(this IEnumerable<T> values, Action<T> action)
         {
             if (values == null)
             {
-                return;
+                return values;
             }
 
-            foreach (var value in values.ToList())
+            var list = values.ToList();
+            foreach (var value in list)
             {
                 action(value);
             }
+
+            return list;
         }
 
         /// <summary>

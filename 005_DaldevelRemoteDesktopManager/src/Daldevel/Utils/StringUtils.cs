@@ -419,6 +419,110 @@ namespace Daldevel.Utils
             return ellipsis ? value.Substring(0, length - 1) + "…" : value.Substring(0, length);
         }
 
+        /// <summary>
+        /// True when the text holds a character that XML 1.0 does not allow (control characters
+        /// other than tab, line feed and carriage return, lone surrogates, U+FFFE and U+FFFF).
+        /// </summary>
+        public static bool ContainsInvalidXmlChar(this string value)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                return false;
+            }
+
+            for (var i = 0; i < value.Length; i++)
+            {
+                if (char.IsHighSurrogate(value[i]) && i + 1 < value.Length && char.IsLowSurrogate(value[i + 1]))
+                {
+                    i++;
+                    continue;
+                }
+
+                if (!System.Xml.XmlConvert.IsXmlChar(value[i]))
+                {
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// string.Format with the text as the format, e.g. "{0}-{1}".F(1, 2) gives "1-2".
+        /// </summary>
+        public static string F(this string format, params object[] args)
+        {
+            return string.Format(format, args);
+        }
+
+        public static bool IsNullOrEmptyTrim(this string value)
+        {
+            return value == null || value.Trim().Length == 0;
+        }
+
+        /// <summary>
+        /// Doubles each backtick, so the text can stand inside a `quoted` MySQL identifier.
+        /// </summary>
+        public static string ProtectBacktick(this string value)
+        {
+            return value?.Replace("`", "``");
+        }
+
+        /// <summary>
+        /// Doubles each single quote and backslash, so the text can stand inside a 'quoted' SQL
+        /// literal.
+        /// </summary>
+        public static string ProtectSingleQuote(this string value)
+        {
+            return value?.Replace("\\", "\\\\").Replace("'", "''");
+        }
+
+        /// <summary>
+        /// Replaces only the first occurrence of oldValue; the text is returned as is when it has
+        /// none.
+        /// </summary>
+        public static string ReplaceFirst(this string value, string oldValue, string newValue)
+        {
+            if (string.IsNullOrEmpty(value) || string.IsNullOrEmpty(oldValue))
+            {
+                return value;
+            }
+
+            var index = value.IndexOf(oldValue, StringComparison.Ordinal);
+            return index < 0 ? value : value.Substring(0, index) + newValue + value.Substring(index + oldValue.Length);
+        }
+
+        /// <summary>
+        /// Like Substring, but a range reaching past the end is cut to the text, and null stays
+        /// null.
+        /// </summary>
+        public static string SubString(this string value, int startIndex, int length)
+        {
+            if (value == null || startIndex >= value.Length)
+            {
+                return value == null ? null : string.Empty;
+            }
+
+            return value.Substring(startIndex, Math.Min(length, value.Length - startIndex));
+        }
+
+        /// <summary>
+        /// The Guid the text holds, or null for empty or unparsable text.
+        /// </summary>
+        public static Guid? ToGuidNullable(this string value)
+        {
+            return Guid.TryParse(value, out var guid) ? guid : (Guid?)null;
+        }
+
+        /// <summary>
+        /// The bytes as upper-case hexadecimal (see ByteArrayToHexString), with "0x" in front when
+        /// prefix is set.
+        /// </summary>
+        public static string ToHex(this byte[] value, bool prefix = false)
+        {
+            return (prefix ? "0x" : string.Empty) + value.ByteArrayToHexString();
+        }
+
         public static string XmlEncode(this string value)
         {
             return SecurityElement.Escape(value);

@@ -50,7 +50,7 @@ namespace Client.Views.Connections.CredentialSettings
         /// fills them; LoadSettings therefore comes last.
         /// </summary>
         private OTPCredentialSettingsView(Connection credentialsConnection, Builder builder)
-            : base((Widget)builder.GetRawOwnedObject("MainWidget"))
+            : base(builder.GetRawOwnedObject("MainWidget"))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);

@@ -128,7 +128,7 @@ namespace Client.Views.Connections.CredentialSettings
         }
 
         private PassPortalCredentialSettingsView(Connection connection, Builder builder)
-            : base((Widget)builder.GetRawOwnedObject("MainWidget"))
+            : base(builder.GetRawOwnedObject("MainWidget"))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);

@@ -38,7 +38,7 @@ namespace Client.Views.Connections.CredentialSettings
         }
 
         private PasswordSafeCredentialSettingsView(Connection connection, Builder builder)
-            : base((Widget)builder.GetRawOwnedObject("MainWidget"))
+            : base(builder.GetRawOwnedObject("MainWidget"))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);

@@ -56,7 +56,7 @@ namespace Client.Views.Connections.DocumentSettings
         }
 
         private DefaultDocumentSettingsView(Connection documentConnection, Builder builder)
-            : base((Widget)builder.GetRawOwnedObject("MainWidget"))
+            : base(builder.GetRawOwnedObject("MainWidget"))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);

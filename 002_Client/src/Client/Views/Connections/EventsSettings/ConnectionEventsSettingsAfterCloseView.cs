@@ -28,7 +28,7 @@ namespace Client.Views.Connections.EventsSettings
         }
 
         private ConnectionEventsSettingsAfterCloseView(Connection connection, Builder builder)
-            : base((Widget)builder.GetRawOwnedObject("MainWidget"))
+            : base(builder.GetRawOwnedObject("MainWidget"))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);

@@ -30,7 +30,7 @@ namespace Client.Views.Connections.EventsSettings
         }
 
         private ConnectionEventsSettingsBeforeOpenView(Connection connection, Builder builder)
-            : base((Widget)builder.GetRawOwnedObject("MainWidget"))
+            : base(builder.GetRawOwnedObject("MainWidget"))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);

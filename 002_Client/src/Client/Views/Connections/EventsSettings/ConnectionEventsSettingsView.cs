@@ -18,7 +18,7 @@ namespace Client.Views.Connections.EventsSettings
         }
 
         private ConnectionEventsSettingsView(Connection connection, Builder builder)
-            : base((Widget)builder.GetRawOwnedObject("MainWidget"))
+            : base(builder.GetRawOwnedObject("MainWidget"))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);

@@ -41,7 +41,7 @@ namespace Client.Views.Connections.GroupSettings
         private PrinterGroupSettingsView(
             Connection connection,
             Builder builder)
-            : base((Widget)builder.GetRawOwnedObject("MainWidget"))
+            : base(builder.GetRawOwnedObject("MainWidget"))
         {
             // Autoconnect must run before any builder field is used, because until then txtHost
             // and the other marked fields are still null.
