@@ -6,6 +6,9 @@ namespace Daldevel.RemoteDesktopManager
     public enum SecretServerVersion
     {
         Cloud,
-        SS10
+        SS10,
+        v8,
+        v9,
+        v10
     }
 }

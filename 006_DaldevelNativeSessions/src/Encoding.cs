@@ -9,6 +9,7 @@ namespace Daldevel.NativeSessions
         Hextile = 5,
         ZLib = 6,
         Tight = 7,
+        Trle = 15,
         Zrle = 16
     }
 }

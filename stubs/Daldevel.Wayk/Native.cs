@@ -65,6 +65,21 @@ namespace Daldevel.Wayk.Native
         AppleScript
     }
 
+    /// <summary>
+    /// The execution styles a server offers, one bit each in its exec capset.
+    /// </summary>
+    [Flags]
+    public enum WaykExecCap : uint
+    {
+        Run = 0x01,
+        Cmd = 0x02,
+        Process = 0x04,
+        Batch = 0x08,
+        Shell = 0x10,
+        PowerShell = 0x20,
+        AppleScript = 0x40
+    }
+
     public struct NativeNowInputActionDef
     {
         public NowInputAction code;

@@ -19,7 +19,7 @@ namespace Client
         Guid currentDataSourceId = Guid.Empty;
         readonly TargetEntry[] targets = new TargetEntry[]
         {
-            new TargetEntry ("GTK_TREE_MODEL_RO", TargetFlags.SameWidget, 0)
+            new TargetEntry ("GTK_TREE_MODEL_RO", TargetFlags.Widget, 0)
         };
         public ConnectionTreeStateHelper(TreeView connectionTree)
         {

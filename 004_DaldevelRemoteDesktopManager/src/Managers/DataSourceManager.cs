@@ -990,7 +990,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (settings == null)
                 return;
 
-            var securityProviderName = DefaultSecurityProvider.ProviderName;
+            var securityProviderName = NoSecurityProvider.ProviderName;
             settings.SecurityProviderName = securityProviderName;
             // Upper-cased to match the case used for session ids elsewhere in this class.
             settings.DBID = Guid.NewGuid().ToString().ToUpperInvariant();

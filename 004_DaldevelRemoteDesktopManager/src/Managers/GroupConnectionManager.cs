@@ -13,7 +13,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 {
     public static class GroupConnectionManager
     {
-        public static Connection[] GetAvailableGroups(Connection[] allConnections, Connection includeConnection)
+        public static Connection[] GetAvailableGroups(this Connection[] allConnections, Connection includeConnection)
         {
             if (ArrayUtils.IsNullOrEmpty(allConnections) || includeConnection == null)
                 return new Connection[0];

@@ -396,7 +396,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             destination.ID = source.ID;
         }
 
-        public static Connection CreateDefaultTypeTemplate(string defaultTemplateTypeId, string templateSubModeID, bool allowNull, string currentGroup, bool reset = false)
+        public static Connection CreateDefaultTypeTemplate(string defaultTemplateTypeId, string templateSubModeID = null, bool allowNull = false, string currentGroup = null, bool reset = false)
         {
             var connection = DoCreateDefaultTypeTemplate(defaultTemplateTypeId, templateSubModeID, allowNull, currentGroup);
 

@@ -1,3 +1,4 @@
+using RemoteDesktopManager.AddOn;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using System.Windows.Forms;

@@ -8,7 +8,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// What every kind of entry has in common (sessions, credentials, data entries, documents, contacts,
     /// groups...): its name, the type value it describes, its images and how it is matched.
     /// </summary>
-    public abstract class BaseConnectionTypeDescriptor : IConnectionTypeDescriptor
+    public abstract class BaseConnectionTypeDescriptor : IConnectionTypeDescriptor, ITypeDescriptor
     {
         private readonly Image smallImage;
 
@@ -47,11 +47,18 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool IsDeprecated { get; protected set; }
 
+        /// <summary>
+        /// Empty unless a type names the paths of the programs it opens.
+        /// </summary>
+        public virtual InstallationPathInfo[] InstallationPathInfos => new InstallationPathInfo[0];
+
         public bool IsExcludedFromFree { get; protected set; }
 
         public bool IsGeneral { get; protected set; }
 
         public bool IsMisc { get; protected set; }
+
+        public bool IsSystem { get; protected set; }
 
         public virtual bool IsSupported
         {

@@ -9,7 +9,6 @@ using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
 
 using Newtonsoft.Json.Linq;
-using BeyondTrustPasswordSafeConsoleCredential = global::BeyondTrustPasswordSafeConsoleCredential;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

@@ -21,6 +21,7 @@ using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Xml.Linq;
+using HttpUtility = System.Web.HttpUtility;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
@@ -43,7 +44,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// A port of zero returns the host untouched. Otherwise one trailing slash is replaced by
         /// ":port/", e.g. ("srv/", 80) gives "srv:80/".
         /// </summary>
-        public static string AddPortToHost(string host, int port)
+        public static string AddPortToHost(this string host, int port)
         {
             if (port == 0)
             {

@@ -14,7 +14,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public CitrixColorDepth DesiredColor { get; set; }
 
-        public string EnableCompression { get; set; }
+        public bool EnableCompression { get; set; }
 
         public CitrixEncryptionStrength EncryptionStrength { get; set; }
 

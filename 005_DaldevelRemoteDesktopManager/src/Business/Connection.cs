@@ -1207,7 +1207,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool DomainHostOverride { get; set; }
 
-        public string DomainOverrideType { get; set; }
+        public DomainOverrideType DomainOverrideType { get; set; }
 
         public bool ExludeFromOpenedSession { get; set; }
 

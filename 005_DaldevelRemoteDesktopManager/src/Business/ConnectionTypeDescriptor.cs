@@ -98,6 +98,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool SupportLogoff { get; protected set; }
 
+        public bool SupportParentHypervisorHost { get; protected set; }
+
         public bool SupportNetworkScan { get; protected set; }
 
         public bool SupportNoConsole { get; protected set; }
@@ -284,6 +286,11 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// so none are reported.
         /// </summary>
         protected OpenedConnection[] GetOpenedConnectionsFromProcess(params string[] processNames)
+        {
+            return new OpenedConnection[0];
+        }
+
+        protected OpenedConnection[] GetOpenedConnectionsFromProcess(System.Diagnostics.Process[] processes, string subType)
         {
             return new OpenedConnection[0];
         }

@@ -41,7 +41,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 			// The identity rows are wrapped first so they appear above the address and phone
 			// sections in the output.
 			System.Text.StringBuilder exportContent = new System.Text.StringBuilder();
-			Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteItemContent(viewSysInfo, Business.ContactConnectorDescriptor.HtmlStyleName, exportContent);
+			Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteItemContent(viewSysInfo, HtmlStyleName, exportContent);
 
 			//General
 			System.Text.StringBuilder generalContent = new System.Text.StringBuilder();

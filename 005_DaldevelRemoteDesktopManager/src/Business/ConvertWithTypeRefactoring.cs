@@ -41,7 +41,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return false;
             }
 
-            return (SecurityManager.IsAdministrator || PrivateConnectionService.IsCurrent);
+            return (SecurityManager.IsAdministrator || Kernel.PrivateConnectionService.IsCurrent);
         }
 
         protected override bool DoExecute(Connection[] connections)
@@ -73,7 +73,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// </summary>
         private static Connection[] ConvertWithType(Connection[] connections)
         {
-            IConvertWithTypeResult result = UIService.ShowRefactoringConvertWithType();
+            IConvertWithTypeResult result = Kernel.UIService.ShowRefactoringConvertWithType();
             if (result.Canceled)
             {
                 return null;

@@ -31,7 +31,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 			StringBuilder viewSysInfo = new StringBuilder();
 
-			Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteItemContentStart(Business.CredentialConnectorDescriptor.HtmlStyleName, viewSysInfo);
+			Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteItemContentStart(HtmlStyleName, viewSysInfo);
 
 			Kernel.HtmlExportService.WriteRow("Host", UIResources.lblHost, ConnectionTypeService.GetHost(connection), viewSysInfo);
 
@@ -92,7 +92,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 					foreach (PasswordListItem pwd in items)
 					{
-						Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteItemContentStart(Business.CredentialConnectorDescriptor.HtmlStyleName, viewSysInfo);
+						Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteItemContentStart(HtmlStyleName, viewSysInfo);
 
 						Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteRow("UserName", UIResources.lblUserName, pwd.User, viewSysInfo);
 						Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteRow("Domain", UIResources.lblDomain, pwd.Domain, viewSysInfo);

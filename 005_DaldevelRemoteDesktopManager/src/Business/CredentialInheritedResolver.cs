@@ -32,7 +32,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             // ParentOnly limits the search to the direct parent; any other mode walks the whole
             // hierarchy.
-            if (owner.CredentialInheritedMode == Daldevel.RemoteDesktopManager.CredentialInheritedMode.ParentOnly)
+            if (owner.CredentialInheritedMode == CredentialInheritedMode.ParentOnly)
             {
                 loopThrouHerarchy = false;
             }
@@ -125,7 +125,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
             var loopThrouHerarchy = true;
 
-            if (connection.CredentialInheritedMode == Daldevel.RemoteDesktopManager.CredentialInheritedMode.ParentOnly)
+            if (connection.CredentialInheritedMode == CredentialInheritedMode.ParentOnly)
             {
                 loopThrouHerarchy = false;
             }

@@ -477,7 +477,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public ConnectionStringDataSourceType DataSourceType { get; set; }
 
-        public string DefaultAction { get; set; }
+        public CredentialEntryAction DefaultAction { get; set; }
 
         public bool IsEmptyEmbeddedCredentials { get; set; }
 
@@ -485,7 +485,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool KeePassAlwaysAskPassword { get; set; }
 
-        public string KeePassMethod { get; set; }
+        public KeePassMethod KeePassMethod { get; set; }
 
         [SensitiveProperty(SensitivePropertyType.Password)]
         public string KeePassPassword { get; set; }

@@ -14,8 +14,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string[] Roles { get; set; }
 
-        public string RolesOnly { get; set; }
+        public string[] RolesOnly { get; set; }
 
-        public string UsersOnly { get; set; }
+        public string[] UsersOnly { get; set; }
     }
 }

@@ -81,7 +81,15 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string OnePasswordUsername { get; set; }
 
-        public List<PMProToken> PMProTokenArray { get; set; }
+        /// <summary>
+        /// The tokens of PMProTokenList as an array (a copy; setting it replaces the list).
+        /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
+        public PMProToken[] PMProTokenArray
+        {
+            get { return PMProTokenList.ToArray(); }
+            set { PMProTokenList = new List<PMProToken>(value ?? new PMProToken[0]); }
+        }
 
         public List<PMProToken> PMProTokenList { get; set; } = new List<PMProToken>();
 
@@ -122,7 +130,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public DataSourceUserSettings Clone()
         {
             var clone = (DataSourceUserSettings)MemberwiseClone();
-            clone.PMProTokenArray = PMProTokenArray == null ? null : new List<PMProToken>(PMProTokenArray);
+            clone.PMProTokenList = new List<PMProToken>(PMProTokenList);
             return clone;
         }
 

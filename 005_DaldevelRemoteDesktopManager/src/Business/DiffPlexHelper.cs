@@ -4,6 +4,7 @@ using Daldevel.Utils;
 using System;
 using System.Collections.Generic;
 using System.Text;
+using HttpUtility = System.Web.HttpUtility;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

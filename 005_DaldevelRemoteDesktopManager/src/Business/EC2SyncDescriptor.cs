@@ -213,7 +213,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                             }
                             else
                             {
-                                if (con.ConnectionType == ConnectionType.Group)
+                                if (con.ConnectionType == Daldevel.RemoteDesktopManager.ConnectionType.Group)
                                 {
                                     groupPath += "\\" + groupLevelName + "\\" + con.Name;
                                 }
@@ -267,14 +267,14 @@ namespace Daldevel.RemoteDesktopManager.Business
             }
             else
             {
-                ConnectionType connectionType = ConnectionType.RDPConfigured;
+                ConnectionType connectionType = Daldevel.RemoteDesktopManager.ConnectionType.RDPConfigured;
 
                 // An empty platform string maps to Putty. Otherwise RDP is used, and a null
                 // platform is switched to Putty below.
                 switch (awsInstance.Platform)
                 {
                     case "":
-                        connectionType = ConnectionType.Putty;
+                        connectionType = Daldevel.RemoteDesktopManager.ConnectionType.Putty;
                         break;
 
                     default:
@@ -284,7 +284,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
                 if (awsInstance.Platform == null)
                 {
-                    connection.ConnectionType = ConnectionType.Putty;
+                    connection.ConnectionType = Daldevel.RemoteDesktopManager.ConnectionType.Putty;
                     connection.SubMode = 2;
                     connection.HostPort = 22;
                     connection.HostUserName = "ec2-user";

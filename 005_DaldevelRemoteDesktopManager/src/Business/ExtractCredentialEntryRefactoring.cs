@@ -39,7 +39,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return false;
             }
 
-            return (SecurityManager.IsAdministrator || PrivateConnectionService.IsCurrent);
+            return (SecurityManager.IsAdministrator || Kernel.PrivateConnectionService.IsCurrent);
         }
 
         protected override bool DoExecute(Connection[] connections)
@@ -57,7 +57,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         private bool ExtractAndApplyCredentialEntry(Connection selectedConnection)
         {
             // A null dialog result means the user canceled.
-            IExtractCredentialResult result = UIService.ShowRefactoringExtractCredentialEntry(selectedConnection);
+            IExtractCredentialResult result = Kernel.UIService.ShowRefactoringExtractCredentialEntry(selectedConnection);
 
             if (result == null)
             {
@@ -73,7 +73,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             string group = string.Empty;
             if (createInSameGroup)
             {
-                group = ((IConnectionSource)UIService.FrmMain).CurrentGroup;
+                group = ((IConnectionSource)Kernel.UIService.FrmMain).CurrentGroup;
             }
 
             Connection newCredential = RefactoringAction.GetNewCredentialEntryFromConnection(selectedConnection, newCredentialEntryName, group);
@@ -116,13 +116,13 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             if (oldEntryCount == 0)
             {
-                UIService.ShowMessage(MsgResources.CredentialEntryHasBeenCreatedSuccesfullyAndSessionHasBeenLinkedToIt);
+                Kernel.UIService.ShowMessage(MsgResources.CredentialEntryHasBeenCreatedSuccesfullyAndSessionHasBeenLinkedToIt);
             }
             else
             {
                 // The count includes the selected session; for example 3 matched sessions yield a
                 // message for 4.
-                UIService.ShowMessage(string.Format(MsgResources.CredentialEntryHasBeenCreatedSuccesfullyAndXsessionsHaveBeenLinkedToIt, oldEntryCount + 1));
+                Kernel.UIService.ShowMessage(string.Format(MsgResources.CredentialEntryHasBeenCreatedSuccesfullyAndXsessionsHaveBeenLinkedToIt, oldEntryCount + 1));
             }
 
             return true;

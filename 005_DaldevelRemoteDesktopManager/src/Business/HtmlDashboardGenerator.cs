@@ -7,6 +7,7 @@ using Daldevel.Drawing;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
+using HttpUtility = System.Web.HttpUtility;
 using Color = Daldevel.Drawing.Color;
 
 namespace Daldevel.RemoteDesktopManager.Business

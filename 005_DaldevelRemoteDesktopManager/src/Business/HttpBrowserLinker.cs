@@ -84,8 +84,8 @@ namespace Daldevel.RemoteDesktopManager.Business
             }
             return new[]
             {
-                ConnectionManager.ExtractUserName(selectedConnection, accessCheck: true),
-                ConnectionManager.ExtractPassword(selectedConnection, accessCheck: true)
+                ConnectionManager.ExtractUserName(selectedConnection, true),
+                ConnectionManager.ExtractPassword(selectedConnection, true)
             };
         }
 
@@ -275,7 +275,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 var result = DialogResult.No;
                 ThreadManager.Invoke(() =>
                 {
-                    UIManager.RestoreApplication(UIManager.FrmMain);
+                    UIManager.RestoreApplication(UIManager.FrmMain, false);
                     result = UIManager.ShowYesNoQuestionMessage(
                         string.Format(MsgResources.XIsRequestingAccessToYClickAllowIfYouInitiatedItZClientName, UIResources.gbDaldevelWebLoginBrowserExtensions,
                             UIResources.lblRemoteDesktopManager, requestData.FriendlyName));

@@ -25,11 +25,11 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 			StringBuilder viewSysInfo = new StringBuilder();
 
-			Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteItemContentStart(Business.NativePortForwardConnectionConnectorDescriptor.HtmlStyleName, viewSysInfo);
+			Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteItemContentStart(HtmlStyleName, viewSysInfo);
 			Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteRow("Host", UIResources.lblHost, Kernel.ConnectionTypeService.GetHost(connection), viewSysInfo);
 			Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteItemContentEnd(viewSysInfo);
 
-			Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteItemContentStart(Business.NativePortForwardConnectionConnectorDescriptor.HtmlStyleName, viewSysInfo);
+			Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.WriteItemContentStart(HtmlStyleName, viewSysInfo);
 			// Each cell is HTML encoded; source reads host and port joined by a colon, for example
 			// "localhost:8080".
 			viewSysInfo.Append(Daldevel.RemoteDesktopManager.Kernel.Kernel.HtmlExportService.GetRowTable(new string[] { UIResources.gbMode, UIResources.gbSource, UIResources.gbDestination },

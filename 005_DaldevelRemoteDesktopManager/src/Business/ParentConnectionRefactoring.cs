@@ -40,7 +40,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return false;
             }
 
-            return (SecurityManager.IsAdministrator || PrivateConnectionService.IsCurrent);
+            return (SecurityManager.IsAdministrator || Kernel.PrivateConnectionService.IsCurrent);
         }
 
         protected override bool DoExecute(Connection[] connections)
@@ -69,7 +69,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 childIDs.Add(child.ID);
             }
 
-            Connection convertedConnection = ActionService.ParentConnections(newParent, connections, useParentCredential, useInheritedVPN);
+            Connection convertedConnection = Kernel.ActionService.ParentConnections(newParent, connections, useParentCredential, useInheritedVPN);
             if (convertedConnection == null)
             {
                 return false;
@@ -98,7 +98,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             // Offers only top-level entries that are not among the selection, so an entry cannot
             // become its own parent.
-            IRefactoringSelectParentResult result = UIService.ShowRefactoringSelectConnectionForParent(AvailableParents(selectedConnections));
+            IRefactoringSelectParentResult result = Kernel.UIService.ShowRefactoringSelectConnectionForParent(AvailableParents(selectedConnections));
 
             if (result.Canceled)
             {

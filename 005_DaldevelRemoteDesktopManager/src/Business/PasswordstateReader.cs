@@ -228,12 +228,14 @@ namespace Daldevel.RemoteDesktopManager.Business
 								req.Credentials = CredentialCache.DefaultNetworkCredentials;
 								break;
 							case CredentialMode.Manual:
+							case CredentialMode.Custom:
 								winapiCredential.UserName = options.PasswordstateUsername;
 								winapiCredential.Domain = options.PasswordstateDomain;
 								winapiCredential.Password = options.PasswordstatePassword;
 								req.Credentials = winapiCredential;
 								break;
 							case CredentialMode.DataSource:
+							case CredentialMode.Link:
 								var meta = EngineCurrencyManager.DataSourceEngine.FindConnection(options.PasswordstateCredentialID);
 								// No credential is assigned on this branch, so the request goes
 								// out without credentials.

@@ -9,6 +9,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     public class RemoteCommandBatchContext
     {
         private readonly List<Action> commands = new List<Action>();
+        private readonly List<(string Name, object Parameter, Type ResultType, Action<object> OnResult)> items = new List<(string, object, Type, Action<object>)>();
 
         public RemoteCommandBatchContext(ConnectionContext connectionContext)
         {
@@ -16,6 +17,11 @@ namespace Daldevel.RemoteDesktopManager.Business
         }
 
         public ConnectionContext ConnectionContext { get; }
+
+        /// <summary>
+        /// The queued commands, for a data source that runs the batch elsewhere.
+        /// </summary>
+        public IReadOnlyList<(string Name, object Parameter, Type ResultType, Action<object> OnResult)> Items => items;
 
         /// <summary>
         /// Queues a command; its result is handed to onResult when the batch runs.
@@ -27,6 +33,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 var result = RemoteCommandDispatcher.ExecuteCommand<T, U>(commandName, ConnectionContext, parameter, true);
                 onResult?.Invoke(result);
             });
+            items.Add((commandName, parameter, typeof(T), result => onResult?.Invoke((T)result)));
         }
 
         /// <summary>

@@ -193,7 +193,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             }
 
             LogManager.LogReportOpened(this);
-            EmbeddedViewService.OpenReportViewer(this, result, this.ImageSmall);
+            Kernel.Kernel.EmbeddedViewService.OpenReportViewer(this, result, this.ImageSmall);
             return true;
         }
 
@@ -281,7 +281,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             // Every theme other than Dark uses the light stylesheet.
             switch (UIService.Theme)
             {
-                case Theme.Standard:
+                case Theme.Light:
                     reportResourcePath = "Daldevel.RemoteDesktopManager.Resources.CSS.ExportHtmlStyle.css";
                     break;
                 case Theme.Dark:

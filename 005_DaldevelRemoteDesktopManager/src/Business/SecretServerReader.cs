@@ -40,7 +40,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                     break;
             }
             stopwatch.Stop();
-            LogManager.LogDebug("SecretServerReader - Proxy Creation: " + stopwatch.ElapsedMilliseconds.ToString() + " milliseconds", requiredDebugLevel: DebugLevel.VaultDebug);
+            LogManager.LogDebug("SecretServerReader - Proxy Creation: " + stopwatch.ElapsedMilliseconds.ToString() + " milliseconds", level: DebugLevel.VaultDebug);
         }
 
         public ISecretServerAdapter Proxy { get; set; }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Daldevel.Drawing;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
@@ -11,6 +12,8 @@ namespace Daldevel.RemoteDesktopManager.Business;
 public abstract class SessionToolConnectionTypeDescriptor : BaseConnectionTypeDescriptor
 {
     public bool CanExecuteStandalone { get; set; }
+
+    public List<InstallationPathInfo> InstallationPathInfoList { get; } = new List<InstallationPathInfo>();
 
     /// <summary>
     /// Macro maps to Macro, and the listed script kinds map to Session. Any kind not listed,

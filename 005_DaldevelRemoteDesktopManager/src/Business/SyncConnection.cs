@@ -47,7 +47,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string DestinationGroup { get; set; }
 
-        public string DuplicateCheck { get; set; }
+        public ActiveDirectoryDuplicateCheck DuplicateCheck { get; set; }
 
         public AwsFieldImportSettings ImportHost { get; set; }
 

@@ -14,7 +14,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string Comment { get; set; }
 
-        public Guid ConnectionID { get; set; }
+        public Guid? ConnectionID { get; set; }
 
         public DateTime CreationDate { get; set; }
 

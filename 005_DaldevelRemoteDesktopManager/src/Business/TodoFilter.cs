@@ -1,5 +1,6 @@
 using System;
 using System.Xml.Serialization;
+using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {

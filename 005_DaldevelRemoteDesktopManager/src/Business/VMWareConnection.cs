@@ -10,7 +10,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class VMWareConnection
     {
-        public string Application { get; set; }
+        public VMWareApplication Application { get; set; }
 
         public string Domain { get; set; }
 

@@ -76,6 +76,6 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public VNCKeySymbol WindowskeySymbol { get; set; }
 
-        public string VNCEmbeddedType { get; set; }
+        public VNCEmbeddedType VNCEmbeddedType { get; set; }
     }
 }

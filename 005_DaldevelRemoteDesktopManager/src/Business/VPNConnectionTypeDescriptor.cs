@@ -22,7 +22,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             SupportCredentials = true;
             SupportConnectionOverrides = true;
             ConnectionSubCategory = ConnectionRemoteConnectionCategory.EncryptedTunnel;
-            SupportLogCloseExternal = RemoteDesktopManager.AddOn.ConnectionLogCloseMode.Disabled;
+            SupportLogCloseExternal = global::RemoteDesktopManager.AddOn.ConnectionLogCloseMode.Disabled;
 
             SupportHostRepository = HostTypeManager.IsRepositorySupported;
         }

@@ -63,7 +63,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool UseWebDavOverSsh { get; set; }
 
-        public string VerboseLevel { get; set; }
+        public int VerboseLevel { get; set; }
 
         public DataPrivateKey ToPrivateKey()
         {

@@ -15,7 +15,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             SupportPrivateKey = true;
             ConnectionCategory = ConnectionCategory.Remoting;
             ConnectionSubCategory= ConnectionRemoteConnectionCategory.Web;
-            SupportLogCloseEmbedded = RemoteDesktopManager.AddOn.ConnectionLogCloseMode.Disabled;
+            SupportLogCloseEmbedded = global::RemoteDesktopManager.AddOn.ConnectionLogCloseMode.Disabled;
             SupportEmbedded = true;
             SupportSessionRecording = true;
 

@@ -25,7 +25,7 @@ namespace Daldevel.RemoteDesktopManager.Forms
         /// </summary>
         void EnableSetControlStates(bool shouldSetControlStates = true);
         void FocusFilter();
-        void LoadAllConnectionView(bool saveState);
+        void LoadAllConnectionView(bool saveState = true);
         void Lock();
         /// <summary>
         /// forced defaults to true, so a refresh runs unless a caller passes false.

@@ -16,6 +16,8 @@ namespace Daldevel.RemoteDesktopManager.Forms
         /// </summary>
         Connection[] GetGroupConnections(ITreeListNode nodeParam, bool includeConnectionGroup);
         void ExpandAll();
+        void SelectConnection(Connection connection, bool extendSelection);
+        void SelectGroup(string groupName, ConnectionRootType connectionRootType);
         /// <summary>
         /// Same signatures as on IMainForm, so the main window can pass these calls on to its tree.
         /// </summary>

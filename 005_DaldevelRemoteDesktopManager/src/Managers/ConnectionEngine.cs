@@ -513,7 +513,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                 if (!DataSource.Security.IsPrivateVaultSecurityProviderSupported)
                 {
-                    return DefaultSecurityProvider.ProviderName;
+                    return NoSecurityProvider.ProviderName;
                 }
 
                 // In a private vault the user's chosen provider wins, and an empty choice falls
@@ -1140,7 +1140,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 {
                     // For a chain A, A\B, A\B\C reversed and one skipped, the result is A\B, the
                     // group just above.
-                    return groups.Reverse().Skip(1).FirstOrDefault();
+                    return groups.AsEnumerable().Reverse().Skip(1).FirstOrDefault();
                 }
 
                 return null;

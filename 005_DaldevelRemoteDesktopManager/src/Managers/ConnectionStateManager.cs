@@ -75,7 +75,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             if (connectionStateInformation.State == ConnectionStateType.LockEdit)
             {
-                Guid connectionUserId = connectionStateInformation.UserID;
+                Guid connectionUserId = connectionStateInformation.UserID.GetValueOrDefault();
                 // Only a lock taken by the current user on this same machine is released. A lock
                 // by the same user from another machine stays.
                 if (connectionUserId == SecurityManager.UserInfoID && connectionStateInformation.MachineName == Environment.MachineName)
@@ -152,7 +152,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             var connectionStateInformation = FindCheckOutState(connection);
-            return connectionStateInformation != null ? string.Format(MsgResources.CheckOutByToolTip, UserManager.GetUserName(connectionStateInformation.UserID), connectionStateInformation.MachineName) : string.Empty;
+            return connectionStateInformation != null ? string.Format(MsgResources.CheckOutByToolTip, UserManager.GetUserName(connectionStateInformation.UserID.GetValueOrDefault()), connectionStateInformation.MachineName) : string.Empty;
         }
         public static string GetLockEditToolTip(Connection connection)
         {
@@ -162,7 +162,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             var connectionStateInformation = FindLockEditState(connection);
-            return connectionStateInformation != null ? string.Format(MsgResources.LockEditByToolTip, UserManager.GetUserName(connectionStateInformation.UserID), connectionStateInformation.MachineName) : string.Empty;
+            return connectionStateInformation != null ? string.Format(MsgResources.LockEditByToolTip, UserManager.GetUserName(connectionStateInformation.UserID.GetValueOrDefault()), connectionStateInformation.MachineName) : string.Empty;
         }
         public static string GetRunningToolTip(Connection connection)
         {
@@ -172,7 +172,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             ConnectionStateInformation connectionStateInformation = FindRunningState(connection);
-            return connectionStateInformation != null ? string.Format(MsgResources.RunningOnToolTip, UserManager.GetUserName(connectionStateInformation.UserID), connectionStateInformation.MachineName) : string.Empty;
+            return connectionStateInformation != null ? string.Format(MsgResources.RunningOnToolTip, UserManager.GetUserName(connectionStateInformation.UserID.GetValueOrDefault()), connectionStateInformation.MachineName) : string.Empty;
         }
         public static bool HasCheckedOutEntriesByUser(Guid? userId)
         {
@@ -300,7 +300,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             return FindCheckOutState(connection) != null;
         }
-        public static bool IsCheckedOutByOtherUser(Connection connection, bool checkLocally)
+        public static bool IsCheckedOutByOtherUser(Connection connection, bool checkLocally = false)
         {
             if (connection == null)
             {

@@ -1057,7 +1057,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// Copies only the domain, and only when the linked entry is a manual-entry Credentials
         /// entry. Otherwise nothing changes.
         /// </summary>
-        public static void PrepareCredentialsDomainOnly(Connection connection, String credentialConnectionID, CredentialRepositoryDestination destination)
+        public static void PrepareCredentialsDomainOnly(Connection connection, String credentialConnectionID, CredentialRepositoryDestination destination = CredentialRepositoryDestination.Connection)
         {
             if (!IsDefaultCredentialEntry(credentialConnectionID))
             {
@@ -1103,7 +1103,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
-        public static CredentialResolver ResolveCredentials(Connection connectionCredential, Connection owner, CredentialRepositoryDestination destination, CredentialResolveMode credentialResolveMode, bool resolveSensitive)
+        public static CredentialResolver ResolveCredentials(Connection connectionCredential, Connection owner, CredentialRepositoryDestination destination = CredentialRepositoryDestination.Connection, CredentialResolveMode credentialResolveMode = CredentialResolveMode.Auto, bool resolveSensitive = true)
         {
             if (connectionCredential == null)
             {

@@ -8,6 +8,7 @@ using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
 using Newtonsoft.Json.Linq;
+using HttpUtility = System.Web.HttpUtility;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {

@@ -261,12 +261,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return null;
         }
 
-        public static IEnumerable<AttachmentItem> GetConnectionAttachments(Guid dataSourceId, Connection connection, bool getContent)
+        public static IEnumerable<AttachmentItem> GetConnectionAttachments(Guid dataSourceId, Connection connection, bool getContent = false)
         {
             return GetConnectionAttachments(dataSourceId, connection.ID, getContent);
         }
 
-        public static IEnumerable<AttachmentItem> GetConnectionAttachments(Guid dataSourceId, Guid connectionId, bool getContent)
+        public static IEnumerable<AttachmentItem> GetConnectionAttachments(Guid dataSourceId, Guid connectionId, bool getContent = false)
         {
             var client = GetClient(dataSourceId);
 

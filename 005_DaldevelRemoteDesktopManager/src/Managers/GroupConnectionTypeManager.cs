@@ -341,7 +341,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// entry (shared data source only), each ancestor group, then the parent when includeParent
         /// is set.
         /// </summary>
-        public static Connection[] GetInheritedGroups(Connection connection, bool includeParent)
+        public static Connection[] GetInheritedGroups(Connection connection, bool includeParent = false)
         {
             if (connection == null)
             {

@@ -24,6 +24,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static Image ApplicationSmall => GetSmallImage("Application");
         public static Image BatchActionAutomaticAutofillWebLarge => GetLargeImage("BatchActionAutomaticAutofillWeb");
         public static Image BatchActionAutomaticAutofillWebSmall => GetSmallImage("BatchActionAutomaticAutofillWeb");
+        public static Image CheckOutGreenOverlaySmall => GetSmallImage("CheckOutGreenOverlay");
         public static Image CheckOutRedOverlaySmall => GetSmallImage("CheckOutRedOverlay");
         public static Image ContactDefaultLarge => GetLargeImage("ContactDefault");
         public static Image ContactDefaultSmall => GetSmallImage("ContactDefault");

@@ -15,7 +15,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// afterwards.
         /// </summary>
         public LogConnectionClosedInfo(string resultId, string dataSourceId, string repositoryId, Connection connection,
-            string comment, bool hasSessionRecording, int? activeTime) : base(connection, dataSourceId, repositoryId)
+            string comment, bool hasSessionRecording = false, int? activeTime = null) : base(connection, dataSourceId, repositoryId)
         {
             this.ResultID = resultId;
             this.ClosePrompt = comment;

@@ -35,7 +35,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		#endregion
 		#region ctor
 
-		public LogServerInfo(string title, string message, LogMessageCategory logMessageCategory, LogMessageType logMessageType, Guid? contextID)
+		public LogServerInfo(string title, string message, LogMessageCategory logMessageCategory, LogMessageType logMessageType, Guid? contextID = null)
 		{
 			this.Title = title;
 			this.Message = message;

@@ -1921,8 +1921,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             offlineData.ResultID = info.ResultID;
             offlineData.StartDateTime = info.StartDateTime;
             offlineData.StartDateTimeUtc = info.StartDateTimeUtc;
-            offlineData.EndDateTime = info.EndDateTime;
-            offlineData.EndDateTimeUtc = info.EndDateTimeUtc;
+            offlineData.EndDateTime = info.EndDateTime.GetValueOrDefault();
+            offlineData.EndDateTimeUtc = info.EndDateTimeUtc.GetValueOrDefault();
             return offlineData;
         }
 

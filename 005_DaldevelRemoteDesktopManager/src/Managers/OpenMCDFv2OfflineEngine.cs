@@ -335,7 +335,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             report("Cache ID: " + this.meta.CacheID);
             report("Expires: " + this.meta.Expiration);
-            report("Version: 0x" + this.meta.Version.BytesToString());
+            report("Version: 0x" + this.meta.Version.ByteArrayToHexString());
         }
         
         public byte[] ReadFromSecuredBytes(byte[] bytes, SecureString encryptionKey = null)

@@ -806,7 +806,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             // the current data source still points at the source vault.
             unprocessedGroupToEdit.ForEach(c => ConnectionManager.SaveConnection(
                 ConnectionManager.DataSource,
-                c, saveType: ConnectionDataSourceDestination.Database, isAutoSave: true));
+                c, destination: ConnectionDataSourceDestination.Database));
 
             // Folders are saved first, ordered by path, so every parent exists before its children
             // and before any entry placed in it.
@@ -863,7 +863,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 }
 
                 c.RepositoryID = destinationRepositoryID.ToString();
-                ConnectionManager.SaveConnection(ConnectionManager.DataSource, c, saveType: ConnectionDataSourceDestination.Database, isAutoSave: true);
+                ConnectionManager.SaveConnection(ConnectionManager.DataSource, c, destination: ConnectionDataSourceDestination.Database);
             }
 
             // Server data sources cache connections on the client side, so that cache is cleared

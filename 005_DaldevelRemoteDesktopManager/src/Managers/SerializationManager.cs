@@ -141,6 +141,34 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
+        /// <summary>
+        /// Reads XML whose elements stand in the given default namespace.
+        /// </summary>
+        public static object LoadObjectFromString(string value, Type type, bool silent, string defaultNamespace)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                return null;
+            }
+
+            try
+            {
+                using (var reader = new StringReader(RemoveBOM(value)))
+                {
+                    return new XmlSerializer(type, defaultNamespace).Deserialize(reader);
+                }
+            }
+            catch (InvalidOperationException e)
+            {
+                if (!silent)
+                {
+                    throw new XmlDeserializationException("Unable to read a " + type.Name + " from its XML.", e);
+                }
+
+                return null;
+            }
+        }
+
         public static byte[] SaveObjectToBytes(object value)
         {
             using (var stream = new MemoryStream())

@@ -92,7 +92,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 case SessionRecordingFileNameMode.Inherit:
                     // The inherited groups are walked in reverse so the first non-Inherit setting
                     // found wins.
-                    foreach (var connectionToProcess in GroupConnectionTypeManager.GetInheritedGroups(connection, true).Reverse())
+                    foreach (var connectionToProcess in GroupConnectionTypeManager.GetInheritedGroups(connection, true).AsEnumerable().Reverse())
                     {
 
                         if (connectionToProcess != null)
@@ -418,7 +418,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     // Unlike GetInheritedDestinationMode, only RecordingDataPath is skipped here;
                     // any other mode ends the walk through the switch with found still false, and
                     // the loop carries on.
-                    foreach (var connectionToProcess in GroupConnectionTypeManager.GetInheritedGroups(connection, true).Reverse())
+                    foreach (var connectionToProcess in GroupConnectionTypeManager.GetInheritedGroups(connection, true).AsEnumerable().Reverse())
                     {
                         if (connectionToProcess != null)
                         {

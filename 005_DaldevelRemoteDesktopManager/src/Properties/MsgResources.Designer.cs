@@ -1478,6 +1478,15 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Do you want to refresh all vaults.
+        /// </summary>
+        public static string DoYouWantToRefreshAllVaults {
+            get {
+                return ResourceManager.GetString("DoYouWantToRefreshAllVaults", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Do you want to update the information in XY {0} {1}.
         /// </summary>
         public static string DoYouWantToUpdateTheInformationInXY {

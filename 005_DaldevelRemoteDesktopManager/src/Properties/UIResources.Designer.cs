@@ -5933,6 +5933,15 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Filter only on enter key.
+        /// </summary>
+        public static string mnuFilterOnlyOnEnterKey {
+            get {
+                return ResourceManager.GetString("mnuFilterOnlyOnEnterKey", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Inventory report.
         /// </summary>
         public static string mnuInventoryReport {
@@ -6019,6 +6028,15 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         public static string mnuPrivateVault {
             get {
                 return ResourceManager.GetString("mnuPrivateVault", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Refresh.
+        /// </summary>
+        public static string mnuRefresh {
+            get {
+                return ResourceManager.GetString("mnuRefresh", resourceCulture);
             }
         }
         

@@ -54,7 +54,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         void ExecuteTypingMacro(Connection currentConnection, ExecuteMacroScriptMode mode, Connection connection = null);
         void ForgotRDMOPassword();
         void ManageLicenses(bool licensesOnly = false, string licenseID = null);
-        ConnectionResult OpenConnection(Connection currentConnection, OpenConnectionMode openConnectionMode);
+        ConnectionResult OpenConnection(Connection currentConnection, OpenConnectionMode openConnectionMode = OpenConnectionMode.Default);
         /// <summary>
         /// Takes an array and reports a single ConnectionResult for the whole batch.
         /// </summary>

@@ -77,7 +77,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         void LoadDataSourceSettingsFromOfflineIfNotYetLoaded(BaseConnectionDataSource dataSource);
         void LogConnectionCacheInfo(BaseConnectionDataSource dataSource);
         void Logoff();
-        ConnectionResult OpenConnection(Connection connection, OpenConnectionMode mode);
+        ConnectionResult OpenConnection(Connection connection, OpenConnectionMode mode = OpenConnectionMode.Default);
         ConnectionResult OpenConnection(Connection connection, OpenConnectionParameter parameter, IForm undockedWindow = null);
         Connection[] Prepare(Connection[] connectionList, bool applyCredentials, bool applyAlternate, bool applyVPN, bool applyOverrideCredentials);
         /// <summary>

@@ -19,7 +19,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         /// </summary>
         string GetProtectedBlock(string data, HtmlExportParameters parameters);
         string GetRowLabel(string label, string className = "", string title = "");
-        string GetRow(string label, string value, string icon = "", string action = "");
+        string GetRow(string label, string value = null, string icon = "", string action = "");
         /// <summary>
         /// With showWhenNoData false, an empty rows array produces no table.
         /// </summary>

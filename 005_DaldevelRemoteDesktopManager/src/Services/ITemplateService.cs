@@ -33,9 +33,9 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         Connection CreateDefaultTypeTemplate(ConnectionType connectionType, string connectionSubType, bool allowNull, string currentGroup);
 
-        Connection CreateDefaultTypeTemplate(GroupConnectionType connectionType, string connectionSubType, bool allowNull, string currentGroup);
+        Connection CreateDefaultTypeTemplate(GroupConnectionType connectionType, string connectionSubType = null, bool allowNull = false, string group = null);
 
-        Connection CreateDefaultTypeTemplate(DataEntryConnectionType connectionType, string connectionSubType, bool allowNull, string currentGroup);
+        Connection CreateDefaultTypeTemplate(DataEntryConnectionType connectionType, string connectionSubType = null, bool allowNull = false, string currentGroup = null);
 
         Connection CreateDefaultTypeTemplate(CredentialResolverConnectionType connectionType, string connectionSubType, bool allowNull, string currentGroup);
 

@@ -315,7 +315,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         void ShowMessage(string message, string informativeText);
         void ShowMessageWithAction(string message, string informationText, string actionButtonText, EventHandler action);
         IMySQLLoginResult ShowMySQLLogin(string userName, bool userNameEditable, string database, bool isOfflinePrompt = false);
-        IOfflinePasswordResult ShowOfflinePassword(string password, bool isForceClearVisible);
+        IOfflinePasswordResult ShowOfflinePassword(string password, bool isForceClearVisible = false);
         bool ShowOKCancelConfirmationMessage(string message);
         DialogResult ShowOKCancelWarningMessage(string message);
         IOneDriveAuthenticationResult ShowWaitingForOneDrive();
@@ -506,6 +506,8 @@ namespace Daldevel.RemoteDesktopManager.Services
         DialogResult ShowUpgradeNotAvailable(IDatabaseConnectionDataSource dataSource, IWindow parentWindow, Dictionary<string, int> values, bool showUpgrade, bool useSchema = true);
         IUserLoginResult ShowUserLogin(string userName, string domain, string password);
         IUserLoginResult ShowUserLogin(string password);
+
+        DialogResult ShowWaitingForDropBox();
         void ShowValidationMessage(string message);
         string ShowVaultLogin(string vaultName, IImage vaultImage);
         IUserLoginResult ShowVNCLogin(string host, bool allowSetUser, string user = null, bool isARD = false);

@@ -36,7 +36,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
     {
         public bool AllowAttachments { get; set; }
 
-        public string AllowClipboardPassword { get; set; }
+        public bool? AllowClipboardPassword { get; set; }
 
         public string AllowConnectionLogs { get; set; }
 

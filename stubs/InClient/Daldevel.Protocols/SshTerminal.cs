@@ -17,6 +17,8 @@ namespace Daldevel.Protocols
 
     public enum SshServerAuthenticationCode
     {
+        UnknownHost,
+        HostKeyChanged
     }
 
     public enum SshServerAuthenticationResponse

@@ -46,7 +46,7 @@ namespace Daldevel.Server.ApiWrapper.Models
 
         public UserEntity UserEntity { get; set; }
 
-        public UserLicenseType UserLicenceType { get; set; }
+        public UserLicenceTypeMode UserLicenceType { get; set; }
     }
 
     public class AuthAnvilSettingsEntity
@@ -62,18 +62,26 @@ namespace Daldevel.Server.ApiWrapper.Models
 
     public class RemoteCommandInput
     {
+        public string CommandName { get; set; }
+
+        public string HostUsername { get; set; }
+
+        public string Parameter { get; set; }
     }
 
     public class RemoteCommandResult
     {
+        public string Result { get; set; }
     }
 
     public class RemoteCommandBatchInput
     {
+        public RemoteCommandInput[] Commands { get; set; }
     }
 
     public class RemoteCommandBatchResult
     {
+        public RemoteCommandResult[] Results { get; set; }
     }
 
     public class RoleBaseReference

@@ -135,7 +135,7 @@ namespace Client.Controls
         {
             this.handle = handle;
 
-            Drag.DestUnset(this); // fix "drag and drop not supported when popup menu over a new tab and we pressed right click" in Linux
+            Gtk.Drag.DestUnset(this); // fix "drag and drop not supported when popup menu over a new tab and we pressed right click" in Linux
         }
 
         public void AcceptCookies()

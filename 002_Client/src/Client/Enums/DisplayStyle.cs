@@ -7,5 +7,9 @@ namespace Client.Enums
     {
         Scale,
         Scrollbar,
+        Fit = Scale,
+        Stretch = Scale,
+        Resize = Scale,
+        Normal = Scrollbar,
     }
 }

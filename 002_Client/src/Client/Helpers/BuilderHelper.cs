@@ -49,7 +49,7 @@ namespace Client.Helpers
         /// <summary>
         /// Notebooks stay sensitive so tabs can still be switched, but their children are disabled.
         /// </summary>
-        public static void SetReadOnly(Container root)
+        public static void SetReadOnly(this Container root)
         {
             foreach( Widget child in root.AllChildren )
             {
@@ -148,7 +148,7 @@ namespace Client.Helpers
             if( string.IsNullOrEmpty(key) )
                 return;
 
-            if( widget is Window window )
+            if( widget is Gtk.Window window )
             {
                 window.Title = key;
                 return;

@@ -17,7 +17,7 @@ namespace Client.Helpers
         /// <summary>
         /// Values come in declaration order; a null excluded list means nothing is skipped.
         /// </summary>
-        public static void EachValue<T>(Action<T> callback, T[] excluded = null)
+        public static void EachValue<T>(Action<T> callback, params T[] excluded)
         {
             foreach( T value in Enum.GetValues(typeof(T)).Cast<T>() )
                 if( excluded == null || !excluded.Contains(value) )
@@ -26,7 +26,7 @@ namespace Client.Helpers
                 }
         }
 
-        public static void EachLocalizedValue<T>(Action<T, string> callback, T[] excluded = null)
+        public static void EachLocalizedValue<T>(Action<T, string> callback, params T[] excluded)
         {
             foreach( T value in Enum.GetValues(typeof(T)).Cast<T>() )
                 if( excluded == null || !excluded.Contains(value) )

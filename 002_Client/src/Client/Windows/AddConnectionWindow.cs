@@ -169,7 +169,7 @@ namespace Client.Windows
         /// <summary>
         /// Id of the first selected tile, or null when nothing or a non-entry child is selected.
         /// </summary>
-        public string CurrentNewEntryItem => (fbConnectionTypes.SelectedChildren.Count > 0 && fbConnectionTypes.SelectedChildren[0] is ConnectionTypeEntry connEntry) ? connEntry.Id : null;
+        public string CurrentNewEntryItem => (fbConnectionTypes.SelectedChildren.Length > 0 && fbConnectionTypes.SelectedChildren[0] is ConnectionTypeEntry connEntry) ? connEntry.Id : null;
 
         public bool IsChild { get; set; }
 
@@ -452,7 +452,7 @@ namespace Client.Windows
             if (!CanLoadVPNTypes)
                 return;
 
-            foreach (VPNTypeDescriptors.VPNTypeDescriptor vpnType in VPNManager.Descriptors)
+            foreach (Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors.VPNTypeDescriptor vpnType in VPNManager.Descriptors)
             {
                 if (vpnType.IsEmbeddedOnly ||  VPNManager.IsExcludedType(vpnType))
                     continue;
@@ -702,8 +702,8 @@ namespace Client.Windows
 
         private void OnConnectionTypeChanged(object sender, EventArgs args)
         {
-            GLib.List items = fbConnectionTypes.SelectedChildren;
-            if (items.Count == 0)
+            var items = fbConnectionTypes.SelectedChildren;
+            if (items.Length == 0)
             {
                 return;
             }

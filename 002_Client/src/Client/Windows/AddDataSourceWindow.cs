@@ -69,7 +69,7 @@ namespace Client.Windows
             get
             {
                 var selectedChildren = fbDataSources.SelectedChildren;
-                if (selectedChildren.Count != 0)
+                if (selectedChildren.Length != 0)
                 {
                     if (selectedChildren[0] is DataSourceEntry selectedEntry)
                     {
@@ -102,9 +102,9 @@ namespace Client.Windows
                 case 0:
                     return true;
                 case 1:
-                    return dataSource.DataSourceCategory == Daldevel.RemoteDesktopManager.DataSourceCategory.Individual;
+                    return dataSource.DataSourceCategory == Daldevel.RemoteDesktopManager.Business.DataSourceCategory.Individual;
                 default:
-                    return dataSource.DataSourceCategory == Daldevel.RemoteDesktopManager.DataSourceCategory.Secure;
+                    return dataSource.DataSourceCategory == Daldevel.RemoteDesktopManager.Business.DataSourceCategory.Secure;
             }
         }
 
@@ -139,7 +139,7 @@ namespace Client.Windows
         private void OnDataSourceChanged(object sender, EventArgs args)
         {
             var selectedChildren = this.fbDataSources.SelectedChildren;
-            if (selectedChildren.Count == 0)
+            if (selectedChildren.Length == 0)
             {
                 this.butOk.Sensitive = false;
                 return;

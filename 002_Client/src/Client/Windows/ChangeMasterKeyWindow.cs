@@ -139,7 +139,7 @@ namespace Client.Windows
         /// </summary>
         private bool IsForbiddenPassword(string password)
         {
-            string[] badPasswords = PasswordQualityHelper.GetForbiddenPasswords();
+            var badPasswords = PasswordQualityHelper.GetForbiddenPasswords();
 
             foreach (string badPassword in badPasswords)
             {

@@ -37,7 +37,7 @@ namespace Client.Windows
             butGoOffline.Label = connectionDataSource.IsGoingOnline ? UIResources.butStayOffline : UIResources.butGoOffline;
             // The offline button is shown only when the manager allows offline mode, the caller
             // allows it, and the failure is not a user security exception.
-            butGoOffline.Visible = OfflineManager.OfflineModeAvailable(connectionDataSource: connectionDataSource) && offlineModeAvailable && !(ex is UserSecurityConnectionException);
+            butGoOffline.Visible = OfflineManager.OfflineModeAvailable(connectionDataSource) && offlineModeAvailable && !(ex is UserSecurityConnectionException);
 
             // The details button stays in its builder-defined state when there is no exception.
             if (!string.IsNullOrEmpty(ex?.ToString()))

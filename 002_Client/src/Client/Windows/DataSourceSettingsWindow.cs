@@ -150,7 +150,7 @@ namespace Client.Windows
                 }    
             }
 
-            UIManager.FrmMain.RefreshView();
+            UIManager.FrmMain.RefreshView(false);
 
             Respond(ResponseType.Ok);
         }

@@ -64,7 +64,7 @@ namespace Client.Windows
 			}
 			else if (this.rbOverwriteIfSizeDiffers.Active)
 			{
-				this.result = FileExistsResult.OverwriteIfSizeDiffers;
+				this.result = FileExistsResult.OverwriteIfSizeDiffer;
 			}
 			else if (this.rbSkip.Active)
 			{
@@ -97,7 +97,7 @@ namespace Client.Windows
 			this.rbOverwrite.Visible = !this.excludedOptions.Contains(FileExistsResult.Overwrite);
 			this.rbOverwriteAll.Visible = !this.excludedOptions.Contains(FileExistsResult.OverwriteAll);
 			this.rbOverwriteAllOlder.Visible = !this.excludedOptions.Contains(FileExistsResult.OverwriteAllOlder);
-			this.rbOverwriteIfSizeDiffers.Visible = !this.excludedOptions.Contains(FileExistsResult.OverwriteIfSizeDiffers);
+			this.rbOverwriteIfSizeDiffers.Visible = !this.excludedOptions.Contains(FileExistsResult.OverwriteIfSizeDiffer);
 			this.rbSkip.Visible = !this.excludedOptions.Contains(FileExistsResult.Skip);
 			this.rbSkipAll.Visible = !this.excludedOptions.Contains(FileExistsResult.SkipAll);
 			this.rbRename.Visible = !this.excludedOptions.Contains(FileExistsResult.Rename);

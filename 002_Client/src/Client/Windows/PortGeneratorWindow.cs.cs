@@ -57,7 +57,7 @@ namespace Client.Windows
         {
             get
             {
-                if (fbPorts.SelectedChildren.Count > 0)
+                if (fbPorts.SelectedChildren.Length > 0)
                 {
                     Widget child = ((FlowBoxChild)fbPorts.SelectedChildren[0]).Child;
                     if (child is Label label)
@@ -161,7 +161,7 @@ namespace Client.Windows
         private void OnSelectedChildrenChanged(object sender, EventArgs args)
         {
             // Keeps both buttons enabled only while a port is selected.
-            btnSelect.Sensitive = btnClipboard.Sensitive = fbPorts.SelectedChildren.Count > 0;
+            btnSelect.Sensitive = btnClipboard.Sensitive = fbPorts.SelectedChildren.Length > 0;
         }
     }
 }

@@ -200,7 +200,7 @@ namespace Client.Windows
             // User Session templates
 
             var templates = TemplateService.Templates
-                .Where(template => ConnectionDefinitionService.IsSessionType(template))
+                .Where(template => ConnectionDefinitionService.IsSessionType(template, false))
                 .ToArray();
 
             // The separator is added only when there is at least one template to separate.

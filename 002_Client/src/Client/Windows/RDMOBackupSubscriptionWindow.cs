@@ -53,7 +53,7 @@ namespace Client.Windows
         private void OnLogin(object sender, EventArgs args)
         {
             // If login fails or is cancelled, the controls are left as they were.
-            if (!RDMOManager.Login(true))
+            if (!RDMOManager.Login(true, false))
             {
                 return;
             }

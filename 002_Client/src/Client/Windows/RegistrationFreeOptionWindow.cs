@@ -209,7 +209,7 @@ namespace Client.Windows
 
 				// A key is generated locally from the email, product name, version and current
 				// time, and stored both in the manager and in the token.
-				serial.Serial = RegistrationManager.Serial = License.GenerateKey(userEmail, ApplicationManager.Descriptor.LicenseProductName, ApplicationManager.Descriptor.LicenseProductVersion, DateTime.Now, 1).Serial;
+				serial.Serial = RegistrationManager.Serial = Daldevel.RemoteDesktopManager.Business.License.GenerateKey(userEmail, ApplicationManager.Descriptor.LicenseProductName, ApplicationManager.Descriptor.LicenseProductVersion, DateTime.Now, 1).Serial;
 				serial.Name = userEmail;
 				OptionManager.Options.LocalLicenseToken = serial;
 
@@ -233,7 +233,7 @@ namespace Client.Windows
 			}
 
 			// Only non-trial serials send the standard registration.
-			if (registrationMode == RegistrationMode.Serial && !License.IsTrial(serialString, ApplicationManager.Descriptor.LicenseProductName, ApplicationManager.Descriptor.LicenseProductVersion))
+			if (registrationMode == RegistrationMode.Serial && !Daldevel.RemoteDesktopManager.Business.License.IsTrial(serialString, ApplicationManager.Descriptor.LicenseProductName, ApplicationManager.Descriptor.LicenseProductVersion))
 			{
 				RDMOManager.SendRegistrationStandard(name);
 			}

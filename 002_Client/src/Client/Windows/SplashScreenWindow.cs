@@ -1,12 +1,14 @@
 using Client.Helpers;
 using Gdk;
 using Gtk;
+using Image = Gtk.Image;
+using WindowType = Gtk.WindowType;
 
 namespace Client.Windows
 {
-    public class SplashScreenWindow : Window
+    public class SplashScreenWindow : Gtk.Window
     {
-        public SplashScreenWindow(Window parent) : base(WindowType.Toplevel)
+        public SplashScreenWindow(Gtk.Window parent) : base(WindowType.Toplevel)
         {
             // An RGBA visual plus AppPaintable lets transparent pixels of the logo show through
             // the borderless window.

@@ -27,9 +27,13 @@ namespace Daldevel.Utils
             dictionary[key] = value;
         }
 
-        public static T[] ToSingleArray<T>(this T item)
+        /// <summary>
+        /// Runs the action on the value and returns the same value, to chain a change in an expression.
+        /// </summary>
+        public static T With<T>(this T value, Action<T> action)
         {
-            return new[] { item };
+            action(value);
+            return value;
         }
     }
 }

@@ -25,8 +25,8 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     public class GoogleDriveConnectionDataSource : BaseXmlConnectionDataSource
     {
         // The application's OAuth client, as the embedded Google Drive view names it.
-        private const string ClientId = "YOUR_GOOGLE_CLIENT_ID.apps.googleusercontent.com";
-        private const string ClientSecret = "YOUR_GOOGLE_CLIENT_SECRET";
+        public const string ClientId = "YOUR_GOOGLE_CLIENT_ID.apps.googleusercontent.com";
+        public const string ClientSecret = "YOUR_GOOGLE_CLIENT_SECRET";
         private const string XmlMimeType = "text/xml";
 
         public GoogleDriveConnectionDataSource()

@@ -18,6 +18,7 @@ namespace Daldevel.Protocols
         Socks5WithResolving,
         Ssh,
         Transparent,
-        TunnelingHttp
+        TunnelingHttp,
+        Wingate
     }
 }

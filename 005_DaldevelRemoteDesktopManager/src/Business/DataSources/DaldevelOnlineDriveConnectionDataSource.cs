@@ -738,7 +738,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 return;
             }
 
-            var response = Managers.WebBrowserManager.ReadBytesFromWebIfModifiedSince(DaldevelDriveFileUrl, DevolutionOnlineDriveFileDateTime);
+            var response = WebBrowserManager.ReadBytesFromWebIfModifiedSince(DaldevelDriveFileUrl, DevolutionOnlineDriveFileDateTime);
 
             if (response == null)
             {
@@ -907,7 +907,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 UploadText(content);
                 return true;
             }
-            catch (Microsoft.Azure.Storage.StorageException se)
+            catch (Microsoft.WindowsAzure.Storage.StorageException se)
             {
                 Managers.LogManager.LogSilentError(se);
 

@@ -35,12 +35,12 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             // Without history support the row is removed outright, with no audit stamp.
             if (!IsAttachmentHistorySupported)
             {
-                IDbDataParameter[] parameters =
+                IDbDataParameter[] deleteParameters =
                 {
                     DataSource.CreateParameter("@ID", DataSource.GetGuidValue(attachmentItem.ID))
                 };
 
-                DataSource.ExecuteNonQuery(string.Format("DELETE FROM {0}Attachment WHERE ID=?", DataSource.SQLTablePrefix), parameters);
+                DataSource.ExecuteNonQuery(string.Format("DELETE FROM {0}Attachment WHERE ID=?", DataSource.SQLTablePrefix), deleteParameters);
                 return;
             }
 
@@ -80,12 +80,12 @@ DELETE FROM {DataSource.SQLTablePrefix}Attachment WHERE ID=@ID";
             // inside the caller's transaction.
             if (!IsAttachmentHistorySupported)
             {
-                IDbDataParameter[] parameters =
+                IDbDataParameter[] deleteParameters =
                 {
                     DataSource.CreateParameter("@ConnectionID", DataSource.GetGuidValue(connection.ID))
                 };
 
-                DataSource.ExecuteNonQuery(string.Format("DELETE FROM {0}Attachment WHERE ConnectionID=?", DataSource.SQLTablePrefix), transaction as IDbTransaction, parameters);
+                DataSource.ExecuteNonQuery(string.Format("DELETE FROM {0}Attachment WHERE ConnectionID=?", DataSource.SQLTablePrefix), transaction as IDbTransaction, deleteParameters);
                 return;
             }
 

@@ -346,7 +346,7 @@ WHERE ID = @ID;";
             }
         }
 
-        public int ExecuteNonQuery(string sql, IDbConnection dbConnection, IDbDataParameter[] parameters, int commandTimeout = -1)
+        public int ExecuteNonQuery(string sql, IDbConnection dbConnection, IDbDataParameter[] parameters = null, int commandTimeout = -1)
         {
             using (DebugStopwatchManager.Create(FormatLogSQL(sql), true, ProfilerLevel.Sql))
             {
@@ -361,7 +361,7 @@ WHERE ID = @ID;";
         /// The command is disposed on return, but the reader stays usable. The caller owns the
         /// reader and the open connection.
         /// </summary>
-        public virtual IDataReader ExecuteReader(string sql, IDbConnection dbConnection, IDbDataParameter[] parameters)
+        public virtual IDataReader ExecuteReader(string sql, IDbConnection dbConnection, IDbDataParameter[] parameters = null)
         {
             using (DebugStopwatchManager.Create(FormatLogSQL(sql), true, ProfilerLevel.Sql))
             {
@@ -463,7 +463,7 @@ WHERE ID = @ID;";
             }
         }
 
-        public T ExecuteScalar<T>(string sql, IDbConnection dbConnection, IDbDataParameter[] parameters)
+        public T ExecuteScalar<T>(string sql, IDbConnection dbConnection, IDbDataParameter[] parameters = null)
         {
             using (DebugStopwatchManager.Create(FormatLogSQL(sql), true, ProfilerLevel.Sql))
             {
@@ -525,7 +525,7 @@ WHERE ID = @ID;";
             }
         }
 
-        public int ExecuteScalar(string sql, IDbConnection dbConnection, IDbDataParameter[] parameters)
+        public int ExecuteScalar(string sql, IDbConnection dbConnection, IDbDataParameter[] parameters = null)
         {
             using (DebugStopwatchManager.Create(FormatLogSQL(sql), true, ProfilerLevel.Sql))
             {
@@ -1863,7 +1863,7 @@ set Settings = ?
             {
                 return new DataSourceSettings
                 {
-                    SecurityProviderName = DefaultSecurityProvider.ProviderName
+                    SecurityProviderName = NoSecurityProvider.ProviderName
                 };
             }
 

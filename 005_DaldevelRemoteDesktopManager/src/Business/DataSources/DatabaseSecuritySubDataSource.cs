@@ -685,7 +685,7 @@ where U.UserInfoID = ?";
             }
             catch (Exception ex)
             {
-                LogManager.LogDebug(ex, warning: true);
+                LogManager.LogDebug(ex);
             }
 
             return null;
@@ -803,7 +803,7 @@ WHERE s.UserType = 0
         {
             if (DataSource == null) return -1;
 
-            return DataSource.ExecuteScalar(string.Format("select count(*) from {0}UserSecurity where UserType = 0;", DataSource.SQLTablePrefix));
+            return DataSource.ExecuteScalar<int>(string.Format("select count(*) from {0}UserSecurity where UserType = 0;", DataSource.SQLTablePrefix));
         }
 
         public override Guid[] GetUserGroupInfos(Guid userInfoId)

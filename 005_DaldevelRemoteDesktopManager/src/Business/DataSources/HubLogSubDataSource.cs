@@ -43,7 +43,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 // The full history data is stored in a blob, so we need to decrypt and deserialize it.
                 var decryptedXml = DataSource.Engine.SecurityProvider.Decrypt(Parent, connectionID, data.Data);
 
-                var deserialized = (Connection)SerializationManager.LoadObjectFromString(decryptedXml, typeof(Connection), false, null);
+                var deserialized = (Connection)SerializationManager.LoadObjectFromString(decryptedXml, typeof(Connection), false);
                 // The stored blob's repository may differ from the current one, so the version is
                 // re-bound to the repository reported by the API.
                 deserialized.RepositoryID = data.RepositoryID.ToString();

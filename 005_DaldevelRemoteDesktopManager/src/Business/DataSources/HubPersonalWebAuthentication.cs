@@ -88,8 +88,8 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             var webAuth = new WebAuthentication.WebAuthentication(CloudManager.CreateAuthenticationContextWindowless(null));
             var oldRefreshToken = RefreshToken;
             var refreshTokenWithoutAuthenticationContext = webAuth.RefreshTokenWithoutAuthenticationContext(oldRefreshToken);
-            var newRefreshToken = refreshTokenWithoutAuthenticationContext.newRefreshToken;
-            var newBearerToken = refreshTokenWithoutAuthenticationContext.newBearerToken;
+            var newRefreshToken = refreshTokenWithoutAuthenticationContext.refreshToken;
+            var newBearerToken = refreshTokenWithoutAuthenticationContext.accessToken;
 
             if (string.IsNullOrEmpty(newBearerToken) || string.IsNullOrEmpty(newRefreshToken))
                 return;

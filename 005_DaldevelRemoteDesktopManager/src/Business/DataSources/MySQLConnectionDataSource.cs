@@ -794,7 +794,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 		public override object ConvertVersionFromBytes(byte[] bytes)
 		{
 			// Db uses BigEndian
-			return BitConverter.ToUInt64(bytes.Reverse().ToArray(), 0);
+			return BitConverter.ToUInt64(Enumerable.Reverse(bytes).ToArray(), 0);
 		}
 
 		public override byte[] ConvertVersionToBytes(object value)
@@ -803,7 +803,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 			if (value is UInt64)
 			{
 				var ulongValue = (UInt64)value;
-				return BitConverter.GetBytes(ulongValue).Reverse().ToArray();
+				return Enumerable.Reverse(BitConverter.GetBytes(ulongValue)).ToArray();
 			}
 
 			return base.ConvertVersionToBytes(value);
@@ -841,7 +841,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 			this.AlwaysAskForPassword = true;
 		}
 
-		public override IDataReader ExecuteReader(string sql, IDbConnection dbConnection,  IDbDataParameter[] parameters)
+		public override IDataReader ExecuteReader(string sql, IDbConnection dbConnection,  IDbDataParameter[] parameters = null)
 		{
 			using (DebugStopwatchManager.Create(FormatLogSQL(sql)))
 			{

@@ -166,7 +166,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         /// Trial suffix applies only to paid tiers; any other subscription type falls through to
         /// the free label with no trial marker.
         /// </summary>
-        private static string GetSubscriptionDescription(SubscriptionProductType subscriptionType, bool isTrial)
+        private static string GetSubscriptionDescription(RDMOSubscriptionType subscriptionType, bool isTrial)
         {
             string trialText = string.Empty; 
 
@@ -177,9 +177,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
             switch (subscriptionType)
             {
-                case SubscriptionProductType.Basic: return UIResources.lblBasicSubscription + trialText;
-                case SubscriptionProductType.Professional: return UIResources.lblProfessionalSubscription + trialText;
-                case SubscriptionProductType.Enterprise: return UIResources.lblEnterpriseSubscription + trialText;
+                case RDMOSubscriptionType.Basic: return UIResources.lblBasicSubscription + trialText;
+                case RDMOSubscriptionType.Pro: return UIResources.lblProfessionalSubscription + trialText;
+                case RDMOSubscriptionType.Enterprise: return UIResources.lblEnterpriseSubscription + trialText;
             }
 
             return UIResources.lblFreeSubscription;

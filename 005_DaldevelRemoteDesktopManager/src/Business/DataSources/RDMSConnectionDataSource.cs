@@ -259,7 +259,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         private bool ChangeRDMSPassword()
         {
-            return Kernel.UIService.ShowRDMSChangePassword(LoginInfo.NeedToChangePasswordID);
+            return Kernel.UIService.ShowRDMSChangePassword(LoginInfo.NeedToChangePasswordID, this.Security, false, null);
         }
 
         private bool CheckConfigureTwoFactorSupported()
@@ -2246,7 +2246,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         private static DebugStopwatch MultiThreadedStopwatch(string name, DebugStopwatch parent)
         {
-            return DebugStopwatchManager.Create(name + (RunMultiThreaded ? " - multi-threaded" : string.Empty), parent, runNow: false);
+            return DebugStopwatchManager.Create(name + (RunMultiThreaded ? " - multi-threaded" : string.Empty), parent, active: false);
         }
 
         private static DatabaseConnectionInformation ToDatabaseConnectionInformation(ConnectionInfoThread c, ConnectionEngine engine)

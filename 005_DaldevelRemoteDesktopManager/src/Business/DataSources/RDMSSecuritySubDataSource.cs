@@ -546,7 +546,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             {
                 // A user cancel must reach the caller. Any other failure is swallowed and treated
                 // as no forced validation.
-                if (IsException<UserCancelConnectionException>(exception))
+                if (ErrorManager.IsException<UserCancelConnectionException>(exception))
                 {
                     throw;
                 }

@@ -112,7 +112,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 					{
 						if (DataSource.IsTwoFactorServerRequired)
 						{
-							DataSource.Login(loginFromServerConfig: false);
+							DataSource.Login(false);
 						}
 						else
 						{
@@ -128,7 +128,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 					{
 						try
 						{
-							DataSource.Login(loginFromServerConfig: i == 2);
+							DataSource.Login(i == 2);
 
 							if (UserCanceled)
 							{
@@ -1600,7 +1600,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 			}
 		}
 
-		public void ResetServerCache(ServerCacheElement cacheElement)
+		public void ResetServerCache(ServerCacheElement cacheElement = ServerCacheElement.All)
 		{
 			using (DebugStopwatchManager.Create(ProfilerLabelPrefix + nameof(ResetServerCache), true, ProfilerLevel.ApiPublic))
 			{

@@ -144,7 +144,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 return new Connection[0];
             }
 
-            return (Connection[])SerializationManager.LoadObjectFromString(content, typeof(Connection[]), false, null);
+            return (Connection[])SerializationManager.LoadObjectFromString(content, typeof(Connection[]), false);
         }
 
 

@@ -1013,7 +1013,7 @@ WHERE us.Name = ? AND us.AuthenticationType = ?";
                     switch (user.UserSecurity.ServerUserType)
                     {
                         case ServerUserType.SqlServerAuthentication:
-                            if (((BaseCustomSecurity)customData).IntegratedSecurity)
+                            if (((CustomSecurity)customData).IntegratedSecurity)
                             {
                                 // The user don't need a login, he connect with his windows account, nothing to do
                                 return false;
@@ -1259,7 +1259,7 @@ WHERE us.Name = ? AND us.AuthenticationType = ?";
                 return false;
             }
 
-            if (user.UserSecurity.ServerUserType != ServerUserType.Windows && (user.UserSecurity.ServerUserType != ServerUserType.SqlServerAuthentication || ((BaseCustomSecurity)user.UserSecurity.GetCustomSecurityObject()).IntegratedSecurity))
+            if (user.UserSecurity.ServerUserType != ServerUserType.Windows && (user.UserSecurity.ServerUserType != ServerUserType.SqlServerAuthentication || ((CustomSecurity)user.UserSecurity.GetCustomSecurityObject()).IntegratedSecurity))
             {
                 return false;
             }
@@ -1912,7 +1912,7 @@ WHERE sys.database_principals.name = ISNULL(@UserName, CURRENT_USER);
                                 Name = user.UserSecurity.Name,
                                 Entity = user,
                                 Roles =
-                                    ((BaseCustomSecurity)user.UserSecurity.GetCustomSecurityObject()).CustomRoles
+                                    ((CustomSecurity)user.UserSecurity.GetCustomSecurityObject()).CustomRoles
                                                                                                              .Select(
                                         id => roles.FirstOrDefault(
                                                     r => string.Equals(((UserEntity)r).UserSecurity.ID.ToString(), id, StringComparison.CurrentCultureIgnoreCase)))

@@ -893,7 +893,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             }
 
             // Valid only when the hash of the entered password equals the stored hash exactly.
-            return offlineHash == UnsafeEncryptionManager.CreateHash(password);
+            return offlineHash == UnsafeEncryptionManager.CreateHash(password.FromSecureString());
         }
 
         public virtual bool ValidateUserName(string userName, bool integratedSecurity, bool isNew)

@@ -29,7 +29,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public ConnectionMetaDataEntity MetaData { get; set; }
 
-        public string RepositoryID { get; set; }
+        public Guid? RepositoryID { get; set; }
 
         public Guid SecurityGroup { get; set; }
 

@@ -23,7 +23,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public string Comment { get; set; }
 
-        public Guid ConnectionID { get; set; }
+        public Guid? ConnectionID { get; set; }
 
         public string ConnectionName { get; set; }
 
@@ -47,7 +47,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public Guid ID { get; set; }
 
-        public bool IsEmbedded { get; set; }
+        public bool? IsEmbedded { get; set; }
 
         public bool IsPrivate { get; set; }
 
@@ -57,13 +57,13 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public string ManualClosedBy { get; set; }
 
-        public string ManualEndDateTime { get; set; }
+        public DateTime? ManualEndDateTime { get; set; }
 
         public string Message { get; set; }
 
         public int? MessageType { get; set; }
 
-        public int OpenMode { get; set; }
+        public int? OpenMode { get; set; }
 
         public Guid PrivateUserID { get; set; }
 
@@ -79,7 +79,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public string Status { get; set; }
 
-        public bool SupportClose { get; set; }
+        public bool? SupportClose { get; set; }
 
         public string TicketNumber { get; set; }
 

@@ -23,7 +23,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public RDMOSubscriptionType SubscriptionType { get; set; }
 
-        public long? AttachmentSize { get; set; }
+        public int AttachmentSize { get; set; }
 
         public int ConnectionCount { get; set; }
 
@@ -35,7 +35,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public string License { get; set; }
 
-        public long? MaxAttachmentSize { get; set; }
+        public int MaxAttachmentSize { get; set; }
 
         public int MaxConnectionCount { get; set; }
 

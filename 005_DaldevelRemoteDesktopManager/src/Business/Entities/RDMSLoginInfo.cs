@@ -56,6 +56,6 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public UserEntity User { get; set; }
 
-        public UserLicenseType UserLicenseType { get; set; }
+        public UserLicenceTypeMode UserLicenseType { get; set; }
     }
 }

@@ -10,7 +10,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Results
     {
         public Guid ConnectionID { get; set; }
 
-        public DateTime ExpirationDate { get; set; }
+        public DateTime? ExpirationDate { get; set; }
 
         public string MachineName { get; set; }
 

@@ -10,13 +10,13 @@ namespace Daldevel.RemoteDesktopManager.Business.Results
     {
         public string Comment { get; set; }
 
-        public string CreationDate { get; set; }
+        public DateTime CreationDate { get; set; }
 
         public string CreationLoggedUserName { get; set; }
 
         public string CreationUsername { get; set; }
 
-        public string RepositoryID { get; set; }
+        public Guid RepositoryID { get; set; }
 
     }
 }

@@ -30,6 +30,11 @@ namespace Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors
 
         public abstract void SetUserName(Connection connection, string userName);
 
+        protected VPNTypeDescriptor(string name)
+            : this(name, null, null, null)
+        {
+        }
+
         protected VPNTypeDescriptor(string name, string svgName)
             : this(name, null, null, svgName)
         {

@@ -14,5 +14,10 @@ namespace Daldevel.Cryptography
         public byte[] PrivateKey { get; }
 
         public byte[] PublicKey { get; }
+
+        /// <summary>
+        /// The public key in Base64.
+        /// </summary>
+        public string PublicKeyString => System.Convert.ToBase64String(PublicKey);
     }
 }

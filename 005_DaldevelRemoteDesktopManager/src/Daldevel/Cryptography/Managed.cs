@@ -169,6 +169,14 @@ namespace Daldevel.Cryptography
             }
         }
 
+        /// <summary>
+        /// The hash kept as bytes: the UTF-8 text of the HashPassword result.
+        /// </summary>
+        public static bool VerifyPassword(byte[] password, byte[] hash)
+        {
+            return VerifyPassword(password, hash == null ? null : System.Text.Encoding.UTF8.GetString(hash));
+        }
+
         public static bool VerifyPassword(byte[] password, string hash)
         {
             var parts = (hash ?? string.Empty).Split(':');

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Security;
 
 namespace Daldevel.Protocols
@@ -14,6 +15,22 @@ namespace Daldevel.Protocols
         {
             this.value = value;
             this.value.MakeReadOnly();
+        }
+
+        /// <summary>
+        /// The plain text, for the protocol clients that must send it.
+        /// </summary>
+        internal string Reveal()
+        {
+            var ptr = Marshal.SecureStringToGlobalAllocUnicode(value);
+            try
+            {
+                return Marshal.PtrToStringUni(ptr);
+            }
+            finally
+            {
+                Marshal.ZeroFreeGlobalAllocUnicode(ptr);
+            }
         }
 
         public void Dispose()

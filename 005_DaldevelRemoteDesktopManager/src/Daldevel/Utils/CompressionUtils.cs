@@ -14,7 +14,7 @@ namespace Daldevel.Utils
     /// </summary>
     public static class CompressionUtils
     {
-        public static byte[] CompressBytes(byte[] bytes, CompressionUtilsMode mode)
+        public static byte[] CompressBytes(this byte[] bytes, CompressionUtilsMode mode)
         {
             using (var output = new MemoryStream())
             {
@@ -32,7 +32,7 @@ namespace Daldevel.Utils
             return Convert.ToBase64String(CompressBytes(Encoding.UTF8.GetBytes(value), mode));
         }
 
-        public static byte[] Decompress(byte[] bytes, CompressionUtilsMode mode)
+        public static byte[] Decompress(this byte[] bytes, CompressionUtilsMode mode)
         {
             using (var input = new MemoryStream(bytes))
             using (var stream = CreateStream(input, mode, false))

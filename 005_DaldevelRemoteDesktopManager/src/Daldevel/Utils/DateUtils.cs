@@ -18,6 +18,16 @@ namespace Daldevel.Utils
             return DateTime.SpecifyKind(localTime.Value, DateTimeKind.Local).ToUniversalTime();
         }
 
+        public static DateTime? ConvertUtcToLocalTime(this DateTime? utcTime)
+        {
+            if (utcTime == null)
+            {
+                return null;
+            }
+
+            return DateTime.SpecifyKind(utcTime.Value, DateTimeKind.Utc).ToLocalTime();
+        }
+
         public static DateTime FromUnixTimestamp(long seconds)
         {
             return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(seconds);

@@ -231,7 +231,7 @@ namespace Daldevel.Utils
         /// <summary>
         /// 0 when the file does not exist.
         /// </summary>
-        public static long GetFileSize(string fileName)
+        public static long GetFileSize(this string fileName)
         {
             return File.Exists(fileName) ? new FileInfo(fileName).Length : 0;
         }
@@ -276,6 +276,11 @@ namespace Daldevel.Utils
         public static string ReadAllText(string fileName)
         {
             return File.ReadAllText(fileName);
+        }
+
+        public static string ReadAllText(string fileName, Encoding encoding)
+        {
+            return File.ReadAllText(fileName, encoding);
         }
 
         public static void SetFileReadOnly(string fileName, bool readOnly)

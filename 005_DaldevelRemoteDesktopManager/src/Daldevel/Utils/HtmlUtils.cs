@@ -7,7 +7,7 @@ namespace Daldevel.Utils
         /// <summary>
         /// Escapes text for HTML; null gives an empty string.
         /// </summary>
-        public static string HtmlEncode(string text)
+        public static string HtmlEncode(this string text)
         {
             return text == null ? string.Empty : WebUtility.HtmlEncode(text);
         }

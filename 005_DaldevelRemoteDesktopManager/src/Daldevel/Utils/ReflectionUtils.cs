@@ -38,9 +38,11 @@ namespace Daldevel.Utils
 
         /// <summary>
         /// The value of the named property. A missing property gives null, or throws
-        /// ArgumentException when ignoreMissing is false.
+        /// ArgumentException when ignoreMissing is false. With createIfNull, a null value of a
+        /// writable property whose type has a public parameterless constructor is replaced by a
+        /// new instance first (a settings container about to be written to).
         /// </summary>
-        public static object GetPropertyValue(object source, string propertyName, bool ignoreMissing = true)
+        public static object GetPropertyValue(object source, string propertyName, bool ignoreMissing = true, bool createIfNull = false)
         {
             var property = GetPropertyPropertyInfo(source, propertyName);
             if (property == null)
@@ -53,17 +55,30 @@ namespace Daldevel.Utils
                 throw new ArgumentException($"Property '{propertyName}' not found.", nameof(propertyName));
             }
 
-            return property.GetValue(source);
+            var value = property.GetValue(source);
+            if (value == null && createIfNull && property.CanWrite && !property.PropertyType.IsAbstract && property.PropertyType.GetConstructor(Type.EmptyTypes) != null)
+            {
+                value = Activator.CreateInstance(property.PropertyType);
+                property.SetValue(source, value);
+            }
+
+            return value;
         }
 
         /// <summary>
-        /// Sets the named property; false when there is no such writable property.
+        /// Sets the named property; false when there is no such writable property, or throws
+        /// ArgumentException then when ignoreMissing is false.
         /// </summary>
-        public static bool SetPropertyValue(object source, string propertyName, object value)
+        public static bool SetPropertyValue(object source, string propertyName, object value, bool ignoreMissing = true)
         {
             var property = GetPropertyPropertyInfo(source, propertyName);
             if (property == null || !property.CanWrite)
             {
+                if (!ignoreMissing)
+                {
+                    throw new ArgumentException($"Property '{propertyName}' not found.", nameof(propertyName));
+                }
+
                 return false;
             }
 

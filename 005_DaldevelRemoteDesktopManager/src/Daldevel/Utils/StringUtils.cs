@@ -49,7 +49,7 @@ namespace Daldevel.Utils
             return string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
         }
 
-        public static string Concat(IEnumerable<string> values, string separator)
+        public static string Concat<T>(IEnumerable<T> values, string separator)
         {
             return values == null ? string.Empty : string.Join(separator, values);
         }
@@ -177,7 +177,7 @@ namespace Daldevel.Utils
             return value == null ? string.Empty : BitConverter.ToString(value).Replace("-", string.Empty);
         }
 
-        public static byte[] HexStringToByteArray(string value)
+        public static byte[] HexStringToByteArray(this string value)
         {
             var bytes = new byte[value.Length / 2];
             for (var i = 0; i < bytes.Length; i++)
@@ -226,6 +226,14 @@ namespace Daldevel.Utils
         public static bool IsRtf(string value)
         {
             return value != null && value.TrimStart().StartsWith(@"{\rtf", StringComparison.Ordinal);
+        }
+
+        /// <summary>
+        /// A menu label without its trailing dots ("Settings..." gives "Settings").
+        /// </summary>
+        public static string TrimDots(this string value)
+        {
+            return value?.TrimEnd('.', '\u2026');
         }
 
         public static string NullToEmpty(this string value)

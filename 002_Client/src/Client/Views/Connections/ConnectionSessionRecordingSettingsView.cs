@@ -156,6 +156,17 @@ namespace Client.Views.Connections
             this.SetControlsState();
         }
 
+        private void LoadSettings()
+        {
+            this.cbMode.PopulateLocalized<SessionRecordingMode>(this.IsCurrentMode);
+            this.cbRecording.PopulateLocalized<SessionRecordingTarget>(this.IsCurrentRecordingTarget);
+            this.cbDestination.PopulateLocalized<SessionRecordingDirectoryMode>(this.IsCurrentDirectoryMode);
+            this.cbFilename.PopulateLocalized<SessionRecordingFileNameMode>(this.IsCurrentFileNameMode);
+            this.txtDestination.Text = this.connection.Recording.Destination ?? string.Empty;
+            this.txtFilename.Text = this.connection.Recording.CustomFileName ?? string.Empty;
+            this.chkAlwaysPromptName.Active = this.connection.Recording.CustomPromptForName;
+        }
+
         private bool IsCurrentMode(SessionRecordingMode value)
         {
             return value == this.connection.Recording.Mode;

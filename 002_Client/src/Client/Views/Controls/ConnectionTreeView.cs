@@ -554,7 +554,7 @@ namespace Client.Views.Controls
             // so the "filtered" suffix follows the current filter state.
             ConnectionStore.SetValue(SessionsRoot, CONN_TREE_COLUMN_VISIBLE, true);
             ConnectionStore.SetValue(SessionsRoot, CONN_TREE_COLUMN_NAME, GetRootText());
-            ((Model as TreeModelFilter)?.Refilter());
+            (Model as TreeModelFilter)?.Refilter();
 
             if (IsFiltered)
             {

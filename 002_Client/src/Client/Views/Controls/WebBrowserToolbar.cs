@@ -103,7 +103,7 @@ namespace Client.Views.Controls
 			// Reloads the favicon from the current URL text, but only while the icon is visible.
 			if (imgFavicon.Visible)
 			{
-				imgFavicon.Pixbuf = (Pixbuf) ImageUtils.ResizeImage((Daldevel.Drawing.Image) ImageManager.GetFavicon(txtUrl.Text).ToPixbuf(), 32, 32);
+				imgFavicon.Pixbuf = (Pixbuf) ImageUtils.ResizeImage((Daldevel.Drawing.Image) ImageManager.GetFavicon(txtUrl.Text, ImageResources.RibbonWebLarge).ToPixbuf(), 32, 32);
 			}
 		}
 

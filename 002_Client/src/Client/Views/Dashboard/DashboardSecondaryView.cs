@@ -113,7 +113,7 @@ namespace Client.Views.Dashboard
         {
             // Only navigation actions are looked at; new-window and response decisions go to
             // WebKit.
-            if (type != WebView.WebKitPolicyDecisionType.WebkitPolicyDecisionTypeNavigationAction)
+            if (type != WebView.WebKitPolicyDecisionType.WEBKIT_POLICY_DECISION_TYPE_NAVIGATION_ACTION)
             {
                 return false;
             }

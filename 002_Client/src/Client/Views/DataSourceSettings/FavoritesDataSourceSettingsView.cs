@@ -22,7 +22,7 @@ namespace Client.Views.DataSourceSettings
         private FavoritesDataSourceSettingsView(RDMSConnectionDataSource dataSource, Builder builder) : base(builder.GetRawOwnedObject("FavoritesSystemSettingsView"))
         {
             builder.Autoconnect(this);
-            Translate(this);
+            this.Translate();
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace Client.Views.DataSourceSettings
         private GeneralDataSourceSettingsView(RDMSConnectionDataSource dataSource, Builder builder) : base(builder.GetRawOwnedObject("GeneralSystemSettingsView"))
         {
             builder.Autoconnect(this);
-            Translate(this);
+            this.Translate();
         }
 
         /// <summary>

@@ -208,12 +208,12 @@ namespace Client.Views.DataSources
                     break;
 
                 case BackupConnectionType.File:
-                    this.stackBackup.SetVisibleChildFull("FileStack");
+                    this.stackBackup.SetVisibleChildFull("FileStack", this.stackBackup.TransitionType);
                     this.stackBackup.Visible = true;
                     break;
 
                 case BackupConnectionType.Online:
-                    this.stackBackup.SetVisibleChildFull("OnlineStack");
+                    this.stackBackup.SetVisibleChildFull("OnlineStack", this.stackBackup.TransitionType);
                     this.stackBackup.Visible = true;
                     break;
             }

@@ -195,7 +195,7 @@ namespace Client.Views.DataSources
                 return false;
             }
 
-            if (!ValidationUtils.IsValidFileName(txtFilename.Text))
+            if (!FileUtils.IsFilePathValid(txtFilename.Text))
             {
                 UIManager.ShowErrorMessage(MsgResources.TheFileNameIsInvalid);
                 return false;
@@ -373,7 +373,7 @@ namespace Client.Views.DataSources
                 if (drives != null)
                 {
                     // Drive names arrive URL-encoded and are decoded for display.
-                    driveNames.AddRange(drives.Select(dataSourceInfo => HttpUtility.UrlDecode(dataSourceInfo.Name)));
+                    driveNames.AddRange(drives.Select(dataSourceInfo => System.Web.HttpUtility.UrlDecode(dataSourceInfo.Name)));
                 }
 
                 OnlineDriveSelectorWindow onlineDriveSelectorDialog = new OnlineDriveSelectorWindow(driveNames.ToArray());

@@ -985,7 +985,7 @@ namespace Client.Views.DataSources
         {
             var datasource = new MySQLConnectionDataSource();
             SaveDataSource(datasource);
-            UIManager.ShowLogFile(datasource.Upgrader.DBScriptFullUpgrade, string.Empty);
+            UIManager.ShowLogFile(datasource.Upgrader.DBScriptFullUpgrade, string.Empty, false, false);
         }
 
         #endregion Events Members

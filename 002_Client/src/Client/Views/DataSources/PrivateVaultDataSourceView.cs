@@ -118,7 +118,7 @@ namespace Client.Views.DataSources
                     return false;
                 }
 
-                if (!ValidationUtils.IsValidFileName(txtFilename.Text))
+                if (!FileUtils.IsFilePathValid(txtFilename.Text))
                 {
                     UIManager.ShowErrorMessage(MsgResources.TheFileNameIsInvalid);
                     return false;
@@ -151,7 +151,7 @@ namespace Client.Views.DataSources
             if (!RDMOManager.IsLogged)
             {
                 // If the login is cancelled or fails, the browse dialog is not opened.
-                if (!RDMOManager.Login())
+                if (!RDMOManager.Login(false, false))
                 {
                     return;
                 }
@@ -165,7 +165,7 @@ namespace Client.Views.DataSources
                 {
                     // Names come back URL-encoded and are decoded before display, for example
                     // "My%20Vault" becomes "My Vault".
-                    var name = DevUtils.HttpUtility.UrlDecode(dataSourceInfo.Name);
+                    var name = System.Web.HttpUtility.UrlDecode(dataSourceInfo.Name);
                     names.Add(name);
                 }
             }

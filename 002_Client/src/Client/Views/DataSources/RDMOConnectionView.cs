@@ -363,10 +363,10 @@ namespace Client.Views.DataSources
         {
             this.butTwoFactor.Visible = RegistrationManager.IsEnterpriseEdition;
             this.lblTwoFactor.Visible = RegistrationManager.IsEnterpriseEdition;
-            this.ckbPromptOfflineMode.Sensitive = this.CurrentCachingMode != Daldevel.RemoteDesktopManager.SessionCachingType.Nothing;
+            this.ckbPromptOfflineMode.Sensitive = this.CurrentCachingMode != SessionCachingType.Nothing;
             this.lblServer.Visible = SystemService.IsDevelopmentComputer;
             this.cbServer.Visible = SystemService.IsDevelopmentComputer;
-            this.butManageCache.Visible = this.CurrentCachingMode != Daldevel.RemoteDesktopManager.SessionCachingType.Nothing && OptionManager.Options.OfflineEngineType == OfflineEngineType.RemoteDesktopManagerLocalCache;
+            this.butManageCache.Visible = this.CurrentCachingMode != SessionCachingType.Nothing && OptionManager.Options.OfflineEngineType == OfflineEngineType.RemoteDesktopManagerLocalCache;
             this.privateVaultView.SetControlStates();
         }
 

@@ -234,6 +234,45 @@ namespace Client.Views.DataSources
         }
 
         /// <summary>
+        /// The private vault page goes in at index 2, like the other database views'; the
+        /// advanced settings offer the SQL Server connection string keys.
+        /// </summary>
+        private SQLServerConnectionView(BaseConnectionDataSource dataSource, bool isReadOnly, Builder builder) : base(builder.GetRawOwnedObject("MainView"))
+        {
+            builder.Autoconnect(this);
+
+            availableSettings = new[]
+            {
+                "Encrypt",
+                "TrustServerCertificate",
+                "Connect Timeout",
+                "Application Name",
+                "Workstation ID",
+                "Pooling",
+                "Min Pool Size",
+                "Max Pool Size",
+                "MultipleActiveResultSets",
+                "MultiSubnetFailover",
+                "Failover Partner",
+                "ApplicationIntent",
+                "Packet Size"
+            };
+
+            ConnectionDataSource = dataSource;
+
+            if (ConnectionDataSource == null) return;
+
+            privateVaultView = new PrivateVaultDataSourceView(dataSource);
+            notebook.InsertPage(privateVaultView, new Gtk.Label { Text = "[Private Vault]", Name = "gbPrivateVault" }, 2);
+
+            BuilderHelper.Translate(this);
+
+            if (isReadOnly) BuilderHelper.SetReadOnly(this);
+
+            LoadDataSource(ConnectionDataSource);
+        }
+
+        /// <summary>
         /// The clone taken before saving lets OfflineCacheDirty compare old and new settings; it
         /// must be made before SaveDataSource mutates DataSource.
         /// </summary>

@@ -235,25 +235,25 @@ namespace Client.Views.DataSources
             {
                 case TwoFactorAuthenticationType.GoogleAuthenticator:
                     this.butTwoFactor.Label = LocalizationManager.Source.GetTranslationWithNull(
-                        nameof(Localization.LastPassTwoFactorAuthenticationType_GoogleAuthenticator),
+                        nameof(Daldevel.RemoteDesktopManager.Properties.Resources.LastPassTwoFactorAuthenticationType_GoogleAuthenticator),
                         LocalizationManager.UICulture);
 
                     break;
                 case TwoFactorAuthenticationType.YubiKey:
                     this.butTwoFactor.Label = LocalizationManager.Source.GetTranslationWithNull(
-                        nameof(Localization.LastPassTwoFactorAuthenticationType_Yubikey),
+                        nameof(Daldevel.RemoteDesktopManager.Properties.Resources.LastPassTwoFactorAuthenticationType_Yubikey),
                         LocalizationManager.UICulture);
 
                     break;
                 case TwoFactorAuthenticationType.Duo:
                     this.butTwoFactor.Label = LocalizationManager.Source.GetTranslationWithNull(
-                        nameof(Localization.LastPassTwoFactorAuthenticationType_Duo),
+                        nameof(Daldevel.RemoteDesktopManager.Properties.Resources.LastPassTwoFactorAuthenticationType_Duo),
                         LocalizationManager.UICulture);
 
                     break;
                 default:
                     this.butTwoFactor.Label = LocalizationManager.Source.GetTranslationWithNull(
-                        nameof(Localization.LastPassTwoFactorAuthenticationType_None),
+                        nameof(Daldevel.RemoteDesktopManager.Properties.Resources.LastPassTwoFactorAuthenticationType_None),
                         LocalizationManager.UICulture);
 
                     break;
@@ -326,7 +326,7 @@ namespace Client.Views.DataSources
             var dataSource = new SQLiteConnectionDataSource();
             this.SaveDataSource(dataSource);
 
-            UIManager.ShowDiagnoseSQLiteOfflineCache(dataSource, false);
+            Kernel.UIService.ShowDiagnoseSQLiteOfflineCache(dataSource, false);
         }
 
         private void OnManagePassword(object sender, EventArgs args)

@@ -443,7 +443,7 @@ namespace Client.Views.Embedded
 			// These target names and IDs tie drag sources to drop sites. The tile view only sends
 			// tile drags, and the remote folder tree only sends row drags to other widgets.
 			owFlowBox = new TargetEntry("GTK_FLOW_BOX", TargetFlags.OtherWidget, 4);
-			wTreeModelRow = new TargetEntry("GTK_TREE_MODEL_ROW", TargetFlags.SameWidget, 5);
+			wTreeModelRow = new TargetEntry("GTK_TREE_MODEL_ROW", TargetFlags.Widget, 5);
 			owTreeModelRow = new TargetEntry("GTK_TREE_MODEL_ROWW", TargetFlags.OtherWidget, 6);
 
 			this.tvExternFiles.EnableModelDragDest(new[] { owFlowBox, owTreeModelRow }, Gdk.DragAction.Move);
@@ -971,7 +971,7 @@ namespace Client.Views.Embedded
 			{
 				// A missing or minimum date is shown as blank.
 				itemData.DisplayDate = itemData.LastModified != null && itemData.LastModified != DateTime.MinValue ? itemData.LastModified.ToString() : string.Empty;
-				itemData.DisplaySize = itemData.IsDirectory ? string.Empty : FileManager.GetFileSize(itemData.Size);
+				itemData.DisplaySize = itemData.IsDirectory ? string.Empty : FileUtils.GetDisplayFileSize(itemData.Size);
 				itemData.Type = itemData.IsDirectory ? UIResources.lblFileFolder : System.IO.Path.GetExtension(itemData.Name);
 			}
 

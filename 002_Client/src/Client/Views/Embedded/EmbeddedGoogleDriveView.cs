@@ -312,7 +312,7 @@ namespace Client.Views.Embedded
                         ID = item.Id,
                         ParentID = parentFolder.ID,
                         MimeType = item.MimeType,
-                        ExportMimeType = GoogleDriveManager.GetExportMimeType(item.MimeType, item.ExportLinks),
+                        ExportMimeType = GoogleDriveFileHelper.GetExportMimeType(item.MimeType, item.ExportLinks),
                         NeedsExport = item.ExportLinks != null
                     });
                 }
@@ -339,7 +339,7 @@ namespace Client.Views.Embedded
                         ID = item.Id,
                         ParentID = parentNode.ID,
                         MimeType = item.MimeType,
-                        ExportMimeType = GoogleDriveManager.GetExportMimeType(item.MimeType, item.ExportLinks),
+                        ExportMimeType = GoogleDriveFileHelper.GetExportMimeType(item.MimeType, item.ExportLinks),
                         NeedsExport = item.ExportLinks != null
                     }, parentNode.ID);
                 }
@@ -395,7 +395,7 @@ namespace Client.Views.Embedded
                 var tmpPath = FileUtils.Combine(FileManager.TempDirectory, System.IO.Path.GetFileName(data.FullPath));
                 if (!System.IO.Path.HasExtension(tmpPath))
                 {
-                    tmpPath += $"{GoogleDriveManager.GetExtensionFromMimeType(googleDriveItemData.ExportMimeType)}";
+                    tmpPath += $"{GoogleDriveFileHelper.GetExtensionFromMimeType(googleDriveItemData.ExportMimeType)}";
                 }
 
                 // Nothing is opened or watched when the download did not produce the expected
@@ -1019,7 +1019,7 @@ namespace Client.Views.Embedded
 
                 if (!System.IO.Path.HasExtension(tmpPath))
                 {
-                    tmpPath += $"{GoogleDriveManager.GetExtensionFromMimeType(googleDriveItemData.ExportMimeType)}";
+                    tmpPath += $"{GoogleDriveFileHelper.GetExtensionFromMimeType(googleDriveItemData.ExportMimeType)}";
                 }
 
                 // Any earlier copy is deleted so the later existence check in OpenEdit reflects

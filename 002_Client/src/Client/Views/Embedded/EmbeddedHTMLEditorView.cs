@@ -7,6 +7,7 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Gtk;
 using Daldevel.RemoteDesktopManager.Business;
 using System.Text;
+using Daldevel.Utils;
 
 namespace Client.Views.Embedded
 {
@@ -36,8 +37,6 @@ namespace Client.Views.Embedded
             this.webView = new WebView(gObject, WebView.webview_get_view(gObject));
             var mainVertical = new Box(Orientation.Vertical, 5)
             {
-                Fill = true,
-                Expand = true,
                 Hexpand = true,
                 Vexpand = true,
                 BorderWidth = 5

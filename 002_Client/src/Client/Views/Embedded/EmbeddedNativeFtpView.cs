@@ -113,7 +113,7 @@ namespace Client.Views.Embedded
             if (Connection.Ftp.AlwaysAskForPassword)
             {
                 var loginPassView = new LoginPasswordView(UIResources.gbPassword, ImageResources.RibbonCredentialsLarge);
-                if (loginPassView.Run() != (int)EmbeddedViewResponse.Login)
+                if (loginPassView.Run() != (int)ResponseType.Ok)
                     return false;
                 client.Password = SecretStringUtils.FromString(loginPassView.Password);
             }
@@ -374,7 +374,7 @@ namespace Client.Views.Embedded
                     var itemData = new ItemData();
                     // The trailing slash is trimmed first, otherwise GetDirectoryName would return
                     // the folder itself.
-                    itemData.FullPath = Path.GetDirectoryName(path.TrimEnd('/'));
+                    itemData.FullPath = System.IO.Path.GetDirectoryName(path.TrimEnd('/'));
                     itemData.IsDirectory = true;
                     itemData.IsParentDirectoryLink = true;
                     itemData.Name = "..";
@@ -476,7 +476,7 @@ namespace Client.Views.Embedded
                             if (t.Result != CompletionCode.Success || t.Details == null)
                                 return;
 
-                            var folder = Path.GetDirectoryName(t.Details[0].Name).NullToEmpty();
+                            var folder = System.IO.Path.GetDirectoryName(t.Details[0].Name).NullToEmpty();
                             // Both sides get a trailing slash before comparing, so "/a" and "/a/"
                             // count as the same folder.
                             GetList(folder, true, ToUnixPath(folder).EnsureTraillingString("/") == CurrentListPath.EnsureTraillingString("/"));
@@ -526,7 +526,7 @@ namespace Client.Views.Embedded
                             // Move commands register their id in currentTreeCommands, and several
                             // paths may be packed there joined by Path.PathSeparator, so the value
                             // is split back into separate folders to refresh.
-                            var destinations = currentTreeCommands[t.Id].Split(Path.PathSeparator);
+                            var destinations = currentTreeCommands[t.Id].Split(System.IO.Path.PathSeparator);
                             foreach (var destination in destinations)
                             {
                                 GetList(destination, true, ToUnixPath(destination).EnsureTraillingString("/") == CurrentListPath.EnsureTraillingString("/"));
@@ -888,7 +888,7 @@ namespace Client.Views.Embedded
             var secWindow = new PrivateKeyPassphraseWindow();
 
             // Returning null tells the client no passphrase was given.
-            if (secWindow.Run() != (int)EmbeddedViewResponse.Login)
+            if (secWindow.Run() != (int)ResponseType.Ok)
                 return null;
 
             return SecretStringUtils.FromString(secWindow.Passphrase);
@@ -898,7 +898,7 @@ namespace Client.Views.Embedded
         {
             var loginPassView = new LoginPasswordView(UIResources.gbPassword, ImageResources.RibbonCredentialsLarge);
 
-            if (loginPassView.Run() != (int)EmbeddedViewResponse.Login)
+            if (loginPassView.Run() != (int)ResponseType.Ok)
                 return null;
 
             return SecretStringUtils.FromString(loginPassView.Password);
@@ -908,7 +908,7 @@ namespace Client.Views.Embedded
         {
             var loginPassView = new LoginPasswordView(UIResources.lblProxyPassword, ImageResources.RibbonCredentialsLarge);
 
-            if (loginPassView.Run() != (int)EmbeddedViewResponse.Login)
+            if (loginPassView.Run() != (int)ResponseType.Ok)
                 return null;
 
             return SecretStringUtils.FromString(loginPassView.Password);
@@ -1044,7 +1044,7 @@ namespace Client.Views.Embedded
                             currentTransfers.Add(id, ToUnixPath(FileUtils.GetDirectoryName(data.FullPath)));
                             ThreadManager.Invoke(new Action(() =>
                             {
-                                AddProgress(id, Path.GetFileName(data.FullPath), tmpPath, data.FullPath, (ulong)data.Size, false);
+                                AddProgress(id, System.IO.Path.GetFileName(data.FullPath), tmpPath, data.FullPath, (ulong)data.Size, false);
                             }));
                         }
                     }
@@ -1162,7 +1162,7 @@ namespace Client.Views.Embedded
             {
                 var secWindow = new PrivateKeyPassphraseWindow();
                 // A cancelled passphrase prompt leaves no key set on the client.
-                if (secWindow.Run() != (int)EmbeddedViewResponse.Login)
+                if (secWindow.Run() != (int)ResponseType.Ok)
                     return;
 
                 passPhrase = secWindow.Passphrase;

@@ -116,7 +116,7 @@ namespace Client.Views.Embedded
 
         private bool WebViewOnOnDecidePolicyHandler(IntPtr view, IntPtr decision, WebView.WebKitPolicyDecisionType type)
         {
-            if (type != WebView.WebKitPolicyDecisionType.NavigationAction)
+            if (type != WebView.WebKitPolicyDecisionType.WEBKIT_POLICY_DECISION_TYPE_NAVIGATION_ACTION)
             {
                 return false;
             }

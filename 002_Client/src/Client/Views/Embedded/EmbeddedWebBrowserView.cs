@@ -345,7 +345,7 @@ namespace Client.Views.Embedded
 
             findWindow = new WebviewFindWindow(webView)
             {
-                TransientFor = Toplevel as Window,
+                TransientFor = Toplevel as Gtk.Window,
                 CloseAction = () => { findWindow = null; }
             };
         }

@@ -118,7 +118,7 @@ namespace Client.Views.Navigation
 			}
 			// The selection is captured before forceReload rebuilds the model.
 			Connection currentConnection = ConnectionTree.CurrentConnection;
-			ConnectionTree.LoadConnectionList(FavoriteManager.GetFavorites(FavoriteView.All), forceReload: true);
+			ConnectionTree.LoadConnectionList(FavoriteManager.GetFavorites(FavoriteView.All));
 			if (currentConnection == null)
 			{
 				if (ConnectionTree.Model.GetIterFirst(out var iter))

@@ -51,7 +51,7 @@ namespace Client.Views.Navigation
 		public void LoadPersonalConnections()
 		{
 			PrivateConnectionManager.Refresh(null);
-			ConnectionTree.LoadConnectionList(PrivateConnectionManager.Connections, forceReload: true);
+			ConnectionTree.LoadConnectionList(PrivateConnectionManager.Connections);
 		}
 
 		private void OnDoubleClick(IConnectionSource source)

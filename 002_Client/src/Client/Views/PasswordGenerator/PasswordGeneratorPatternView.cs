@@ -6,7 +6,6 @@ using Gdk;
 using Gtk;
 using Pixbuf = Gdk.Pixbuf;
 
-using Logger = Daldevel.RemoteDesktopManager.Utils.Logger;
 
 
 namespace Client.Views.PasswordGenerator

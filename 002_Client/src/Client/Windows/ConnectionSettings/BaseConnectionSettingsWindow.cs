@@ -255,7 +255,7 @@ namespace Client.Windows.ConnectionSettings
 
             this.typeSelectionView = new ConnectionTypeSelectionView
             {
-                Image = typeDescriptor.GetLargeImage(),
+                Image = typeDescriptor.DefaultLargeImage,
                 Text = typeDescriptor.Name,
                 TypeDescriptor = typeDescriptor,
                 DisableChangeTypes = !canChangeType

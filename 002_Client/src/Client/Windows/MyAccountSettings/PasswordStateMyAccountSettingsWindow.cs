@@ -5,6 +5,8 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using Gtk;
 using System;
+using System.Linq;
+using Daldevel.Utils;
 
 namespace Client.Windows.MyAccountSettings
 {
@@ -69,6 +71,51 @@ namespace Client.Windows.MyAccountSettings
 
         #region Constructors and Private Methods
         public PasswordStateMyAccountSettingsWindow() : this(BuilderHelper.CreateBuilder()) { }
+
+        /// <summary>
+        /// Loads the modes (no credential, custom, linked credential entry), the credential
+        /// entries and the saved account settings.
+        /// </summary>
+        private PasswordStateMyAccountSettingsWindow(Builder builder) : base(builder.GetRawOwnedObject("MainWidget"))
+        {
+            builder.Autoconnect(this);
+            BuilderHelper.Translate(this);
+
+            this.txtPassword = new PasswordEntry(builder.GetRawOwnedObject("txtPassword"), builder.GetObject("butPasswordVisibility") as Button);
+
+            var settings = DataSourceManager.UserSettings;
+            foreach (var mode in new[] { CredentialMode.NoCredential, CredentialMode.Custom, CredentialMode.Link })
+            {
+                var iter = this.storeCredentialsMode.AppendValues(LocalizationManager.GetEnumText(mode), mode);
+                if (mode == settings.PasswordstateCredentialMode)
+                {
+                    this.cbCredentialsMode.SetActiveIter(iter);
+                }
+            }
+
+            foreach (var credential in EngineCurrencyManager.DataSourceEngine.CredentialsAndCredentialDataEntries)
+            {
+                this.storeCredential.AppendValues(credential.Name, credential);
+            }
+
+            this.txtUsername.Text = settings.PasswordstateUsername ?? string.Empty;
+            this.txtDomain.Text = settings.PasswordstateDomain ?? string.Empty;
+            this.txtPassword.Password = settings.PasswordstatePassword ?? string.Empty;
+            this.SelectedCredential = EngineCurrencyManager.DataSourceEngine.CredentialsAndCredentialDataEntries.FirstOrDefault(c => c.ID.ToString() == settings.PasswordstateCredentialID);
+
+            this.cbCredentialsMode.Changed += (sender, args) => SetControlStates();
+            SetControlStates();
+        }
+
+        /// <summary>
+        /// The custom fields for a custom credential, the entry list for a linked one.
+        /// </summary>
+        private void SetControlStates()
+        {
+            var mode = this.cbCredentialsMode.GetActiveIter(out var iter) ? (CredentialMode)this.storeCredentialsMode.GetValue(iter, COMBO_BOX_VALUE) : CredentialMode.NoCredential;
+            this.sgCustom.Widgets.ForEach(widget => widget.Sensitive = mode == CredentialMode.Custom);
+            this.sgLinked.Widgets.ForEach(widget => widget.Sensitive = mode == CredentialMode.Link);
+        }
 
         #endregion
 

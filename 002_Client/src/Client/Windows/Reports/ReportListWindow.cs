@@ -126,6 +126,26 @@ namespace Client.Windows.Reports
             // to run it again.
             fbReportTypes.FilterFunc = new FlowBoxFilterFunc(FilterConnections);
         }
+        /// <summary>
+        /// The report categories the selected row stands for; null when no row is selected or its
+        /// key is unknown.
+        /// </summary>
+        ReportCategory[] GetAvailableCategories()
+        {
+            switch (GetSelectedCategory())
+            {
+                case ALL:
+                    return (ReportCategory[])Enum.GetValues(typeof(ReportCategory));
+                case ENTRY:
+                    return new[] { ReportCategory.Data };
+                case EXPIRATION:
+                    return new[] { ReportCategory.ConnectionHealtStatus };
+                case PASSWORD_AND_SECURITY:
+                    return new[] { ReportCategory.Security };
+                default:
+                    return null;
+            }
+        }
         string GetSelectedCategory()
         {
             ITreeModel model;
@@ -172,7 +192,7 @@ namespace Client.Windows.Reports
         {
             var selectedChildren = fbReportTypes.SelectedChildren;
             // With no selection the previously chosen ReportDescriptor is kept.
-            if (selectedChildren.Count == 0)
+            if (selectedChildren.Length == 0)
             {
                 return;
             }

@@ -71,7 +71,7 @@ namespace Client.Windows.Select
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);
 
-            txtSearch.PlaceholderText = Properties.UIResources.mnuSearch;
+            txtSearch.PlaceholderText = Daldevel.RemoteDesktopManager.Properties.UIResources.mnuSearch;
             this.url = url;
             Client = Core.AzureKeyVaultManager.InitializeClient(clientID, clientSecret);
 

@@ -71,8 +71,8 @@ namespace Client.Windows.Select
             new Client.Views.Controls.PasswordVisibilityButton(builder.GetRawOwnedObject("butShowPassword"));
             txtPassword = new PasswordEntry(builder.GetRawOwnedObject("txtPassword"), (builder.GetObject("butShowPassword")) as Button);
 
-            txtSearch.PlaceholderText = Properties.UIResources.mnuSearch;
-            txtSearchPrivateVault.PlaceholderText = Properties.UIResources.mnuSearch;
+            txtSearch.PlaceholderText = Daldevel.RemoteDesktopManager.Properties.UIResources.mnuSearch;
+            txtSearchPrivateVault.PlaceholderText = Daldevel.RemoteDesktopManager.Properties.UIResources.mnuSearch;
             treeVault = new ConnectionTreeView(builder.GetRawOwnedObject("treeVault"));
             treePrivateVault = new ConnectionTreeView(builder.GetRawOwnedObject("treePrivateVault"));
 

@@ -82,7 +82,7 @@ namespace Client.Windows.Select {
 
 			// Accounts are fetched from the vault each time the safe changes, using the url, app
 			// name and token given.
-			foreach (var account in CyberArkManager.GetAccounts(this.url, this.virtualAppName, this.token, safe.SafeName)) {
+			foreach (var account in CyberArkManager.GetAccounts(this.url, this.virtualAppName, this.token, safe.SafeName, 0)) {
 				this.storeAccount.AppendValues(ImageResources.CredentialCyberArkSmall.ToPixbuf(), account.Username, account.Address, account);
 			}
 

@@ -95,7 +95,7 @@ namespace Client.Windows.Select
 
 			// The custom row has a null client; selection handling uses that null to detect the
 			// custom row.
-			storeClients.AppendValues(Properties.UIResources.lblCustom, null);
+			storeClients.AppendValues(Daldevel.RemoteDesktopManager.Properties.UIResources.lblCustom, null);
 		}
 
 		private void OnCancel(object sender, System.EventArgs args)
@@ -134,7 +134,7 @@ namespace Client.Windows.Select
 			// The custom row is recognized by its localized label, so an enum value whose label
 			// matches it would count as custom too.
 			isCustom = model.GetValue(iter, MODEL_COLUMN_NAME)
-          			.Equals(Properties.UIResources.lblCustom);
+          			.Equals(Daldevel.RemoteDesktopManager.Properties.UIResources.lblCustom);
         
 			object value = model.GetValue(iter, MODEL_COLUMN_CLIENT);
         

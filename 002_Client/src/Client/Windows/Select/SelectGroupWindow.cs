@@ -91,7 +91,7 @@ namespace Client.Windows.Select
             // Collapsing after the expand loop leaves only the path to the selected group open,
             // because SelectGroup runs last.
             this.treeVault.CollapseAll();
-            this.treeVault.SelectGroup(group);
+            this.treeVault.SelectGroup(group, ConnectionRootType.None);
 
             this.butCurrentGroup.Visible = showCurrentGroupButton;
         }
@@ -115,7 +115,7 @@ namespace Client.Windows.Select
         {
             // This returns to the group passed to LoadConnectionList, not to whatever is selected
             // now.
-            this.treeVault.SelectGroup(this.loadedGroup);
+            this.treeVault.SelectGroup(this.loadedGroup, ConnectionRootType.None);
         }
     }
 }

@@ -62,7 +62,7 @@ namespace Client.Windows.Select
             {
                 // Names are URL-decoded for display, so SelectedDataSource gives the decoded form
                 // back.
-                storeDataSource.AppendValues(HttpUtility.UrlDecode(row));
+                storeDataSource.AppendValues(System.Web.HttpUtility.UrlDecode(row));
             }
 
             return true;

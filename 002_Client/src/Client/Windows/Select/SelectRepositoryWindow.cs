@@ -91,7 +91,7 @@ namespace Client.Windows.Select
         private void OnOk(object sender, EventArgs args)
         {
             var iter = new TreeIter();
-            if (!this.tvRepositories.Selection.GetSelected(ref iter)) return;
+            if (!this.tvRepositories.Selection.GetSelected(out iter)) return;
             this.Respond(ResponseType.Ok);
             this.Hide();
         }

@@ -3,8 +3,8 @@ namespace Daldevel.RemoteDesktopManager.Business
     public enum CompletionCode
     {
         Success,
-        Ok,
-        OK,
+        Ok = Success,
+        OK = Success,
         ErrorPassphraseNeeded,
         ErrorWrongPassphrase,
         ErrorFileFormatInvalid,

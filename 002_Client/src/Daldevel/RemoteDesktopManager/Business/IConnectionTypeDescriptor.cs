@@ -8,17 +8,23 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// What the type lists, the add-entry window and the image caches read from any entry type
     /// descriptor (session, data entry, credential, VPN, sync, ...).
     /// </summary>
-    public interface IConnectionTypeDescriptor
+    public interface IConnectionTypeDescriptor : ITypeDescriptor
     {
         string[] ConnectionSubTypeValues { get; }
         Daldevel.Drawing.Image DefaultLargeImage { get; }
         Daldevel.Drawing.Image DefaultSmallImage { get; }
+        Managers.ImagePaletteType ImagePaletteType { get; }
+        /// <summary>
+        /// Where the programs the type opens are installed; empty when it opens none.
+        /// </summary>
+        InstallationPathInfo[] InstallationPathInfos { get; }
         bool IsAddOn { get; }
         bool IsDeprecated { get; }
         bool IsExcludedFromFree { get; }
         bool IsGeneral { get; }
         bool IsMisc { get; }
         bool IsSupported { get; }
+        bool IsSystem { get; }
         string[] Keywords { get; }
         string Name { get; }
         string SvgName { get; }

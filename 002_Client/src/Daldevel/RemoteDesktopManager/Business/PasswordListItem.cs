@@ -23,6 +23,11 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string Password { get; set; }
 
+        /// <summary>
+        /// The security roles that see this item; null or empty means everyone.
+        /// </summary>
+        public string[] Roles { get; set; }
+
         public string Description { get; set; }
 
         public bool Expire { get; set; }

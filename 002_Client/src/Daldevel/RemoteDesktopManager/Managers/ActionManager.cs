@@ -1,12 +1,19 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Client.Windows;
+using Client.Views.Management;
 using Client.Windows.TemporaryAccess;
 using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.AzureAD;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Forms;
+using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
+using Daldevel.Utils;
 using Gtk;
 using DialogResult = System.Windows.Forms.DialogResult;
 
@@ -331,9 +338,17 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return ConnectionManager.OpenConnections(connections, new OpenConnectionParameter(mode) { WarnOnMultipleOpen = warnOnMultipleOpen });
         }
 
-        public static void QuitApplication()
+        /// <summary>
+        /// False when the user declines the exit confirmation (ConfirmExit option).
+        /// </summary>
+        public static bool QuitApplication()
         {
-            ApplicationManager.Exit();
+            if (OptionManager.Options.ConfirmExit && !UIManager.ShowConfirmationMessage(MsgResources.DoYouWantToQuit))
+            {
+                return false;
+            }
+
+            return ApplicationManager.ForceExit();
         }
 
         public static void RefreshDashboard()
@@ -457,6 +472,695 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static bool ViewBackupSubscription()
         {
             return RunDialog(new RDMOBackupSubscriptionWindow()) == ResponseType.Ok;
+        }
+
+        /// <summary>
+        /// prompt opens the editor first; a canceled editor adds nothing.
+        /// </summary>
+        public static bool AddConnection(Connection connection, bool refresh, bool prompt)
+        {
+            if (connection == null)
+            {
+                return false;
+            }
+
+            if (prompt && ShowConnectionEditor(new ConnectionEditorParameters { Connection = connection, IsNew = true, ConnectionEditMode = ConnectionEditMode.FullEdit }) != DialogResult.OK)
+            {
+                return false;
+            }
+
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, connection);
+            if (refresh)
+            {
+                UIManager.RefreshView(false);
+            }
+
+            return true;
+        }
+
+        /// <summary>
+        /// The sub entry is saved with its parent.
+        /// </summary>
+        public static bool AddSubConnection(Connection parent, Connection connection, bool refresh = true)
+        {
+            if (parent == null || connection == null)
+            {
+                return false;
+            }
+
+            var edited = parent.Clone();
+            edited.AddChild(connection);
+            ConnectionManager.SaveConnection(ConnectionManager.DataSource, edited, parent);
+            if (refresh)
+            {
+                UIManager.RefreshView(false);
+            }
+
+            return true;
+        }
+
+        public static void AddToLocalFavorite(IConnectionSource source)
+        {
+            foreach (var connection in source.CurrentConnectionsWithGroups)
+            {
+                FavoriteManager.AddToFavorite(connection, string.Empty);
+            }
+
+            FavoriteManager.SaveFavoriteFolders();
+            source.RefreshView(false);
+        }
+
+        /// <summary>
+        /// The application's own log file, in the log viewer.
+        /// </summary>
+        public static void ApplicationLogs()
+        {
+            var fileName = FileManager.LogFileName;
+            var text = File.Exists(fileName) ? FileUtils.ReadAllText(fileName) : string.Empty;
+            RunDialog(new ViewLogWindow(text, fileName, true, true));
+        }
+
+        public static void BeginRename(IConnectionSource source)
+        {
+            (UIManager.FrmMain as MainWindow)?.BeginRename();
+        }
+
+        public static void BrowseHelpTypingMacro()
+        {
+            TrackingManager.OpenUrl(ApplicationManager.Descriptor.WebSiteHelp, TrackingManager.CampaignHelp);
+        }
+
+        /// <summary>
+        /// The host entry chosen among the data source's hosts; null when the user cancels.
+        /// </summary>
+        public static Connection BrowseHosts()
+        {
+            return UIManager.ShowSelectEntry(EngineCurrencyManager.DataSourceEngine.Hosts ?? new Connection[0]);
+        }
+
+        public static bool CanCopySerial(Connection connection)
+        {
+            return connection?.DataEntry != null && !string.IsNullOrEmpty(connection.DataEntry.SoftwareSerials);
+        }
+
+        /// <summary>
+        /// Canceling, or choosing the current vault, changes nothing.
+        /// </summary>
+        public static void ChangeCurrentRepository()
+        {
+            var current = RepositoryManager.Repository;
+            var repository = SelectRepository(current);
+            if (repository == null || repository == current)
+            {
+                return;
+            }
+
+            RepositoryManager.ChangeRepository(repository.ID);
+            RefreshConnections(false, false, true, true);
+        }
+
+        /// <summary>
+        /// The key typed in the window becomes the master key of the current XML data source;
+        /// false when canceled.
+        /// </summary>
+        public static bool ChangeMasterKey()
+        {
+            string masterKey;
+            var window = new ChangeMasterKeyWindow();
+            try
+            {
+                if ((ResponseType)window.Run() != ResponseType.Ok)
+                {
+                    return false;
+                }
+
+                masterKey = window.MasterKey;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+
+            if (ConnectionManager.DataSource is BaseXmlConnectionDataSource xmlDataSource)
+            {
+                xmlDataSource.MasterKey = masterKey.ToSecureString();
+                xmlDataSource.MasterKeyPassword = masterKey;
+            }
+
+            return true;
+        }
+
+        public static void CloseConnection(IConnectionSource source)
+        {
+            foreach (var connection in source.CurrentConnections)
+            {
+                CloseConnection(connection);
+            }
+        }
+
+        /// <summary>
+        /// The online account is created on its web site.
+        /// </summary>
+        public static void CreateRDMOAccount()
+        {
+            TrackingManager.OpenUrl(RDMO_URL, TrackingManager.CampaignRDMO);
+        }
+
+        /// <summary>
+        /// Asks once for all the selected entries.
+        /// </summary>
+        public static void DeleteConnections(IConnectionSource source)
+        {
+            var connections = source.CurrentConnectionsWithGroups;
+            if (connections == null || connections.Length == 0 || !UIManager.ShowConfirmationMessage(MsgResources.AreYouSureYouWantToDeleteTheSelectedItems))
+            {
+                return;
+            }
+
+            foreach (var connection in connections)
+            {
+                ConnectionManager.DeleteConnection(ConnectionManager.DataSource, connection);
+            }
+
+            source.RefreshView(false);
+        }
+
+        /// <summary>
+        /// The local copy of the online drive file is its offline cache.
+        /// </summary>
+        public static void DeleteOnlineDriveFile(BaseConnectionDataSource dataSource)
+        {
+            if (UIManager.ShowConfirmationMessage(MsgResources.AreYouSureYouWantToDeleteTheCacheFile))
+            {
+                ClearOfflineCache(dataSource, null);
+            }
+        }
+
+        /// <summary>
+        /// A data entry opens in its own default action unless the mode is given.
+        /// </summary>
+        public static void DoDataEntryOpen(Connection connection, bool useSpecifiedOpenMode = false, OpenConnectionMode openMode = OpenConnectionMode.None)
+        {
+            OpenConnection(connection, useSpecifiedOpenMode ? openMode : DataEntryConnectionTypeManager.GetDefaultAction(connection));
+        }
+
+        /// <summary>
+        /// Where the data source settings ask for it, the user may refresh every vault at once.
+        /// </summary>
+        public static void DoPromptRefreshAllVaults()
+        {
+            if (ConnectionManager.DataSourceSettings?.PromptRefreshAllVaultsOnStartup == true && UIManager.ShowConfirmationMessage(MsgResources.DoYouWantToRefreshAllVaults))
+            {
+                RefreshConnections(true, false, true);
+            }
+        }
+
+        /// <summary>
+        /// The copy gets new IDs and the duplicate label, and is added once its editor is
+        /// accepted.
+        /// </summary>
+        public static void DuplicateConnection(IConnectionSource source)
+        {
+            var connection = source?.CurrentConnectionWithGroup;
+            if (connection == null)
+            {
+                return;
+            }
+
+            var duplicate = ConnectionManager.CloneConnection(connection, true);
+            Connection.ResetID(duplicate);
+            duplicate.Name = ConnectionManager.FormatDuplicateConnectionLabel(connection.Name);
+            AddConnection(duplicate, true, true);
+        }
+
+        public static void EditDataSource()
+        {
+            RunDialog(new DataSourceOptionsWindow());
+        }
+
+        public static bool EditMyPersonalCredentials()
+        {
+            return TemplateManager.EditMyPersonalCredentials();
+        }
+
+        public static bool EditMyPersonalPrivateKey()
+        {
+            return TemplateManager.EditMyPersonalPrivateKey();
+        }
+
+        /// <summary>
+        /// A data source without root settings yet gets them on the first accepted edit.
+        /// </summary>
+        public static void EditRootSettings()
+        {
+            if (RootConnectionManager.HasRootConnection)
+            {
+                EditConnection(RootConnectionManager.RootConnection);
+                return;
+            }
+
+            AddConnection(RootConnectionManager.CreateNoneRootConnection(), true, true);
+        }
+
+        public static void ExecuteBackup()
+        {
+            var engine = EngineCurrencyManager.DataSourceEngine;
+            BackupManager.BackupForce(engine.DataSource, engine.Connections, engine.Stats.EntryCount);
+        }
+
+        /// <summary>
+        /// The tool runs prepared (command line, VPN, credentials) for the entry.
+        /// </summary>
+        public static void ExecuteMacroScript(Connection connection, Connection sessionTool, ExecuteMacroScriptMode mode)
+        {
+            SessionToolManager.ProcessExecuteScriptMode(mode);
+            var prepared = SessionToolManager.PrepareConnection(sessionTool, true);
+            if (prepared == null)
+            {
+                return;
+            }
+
+            LogManager.LogMacroScriptToolExecution(connection, sessionTool);
+            OpenConnection(prepared);
+        }
+
+        /// <summary>
+        /// The macro entry runs for connection (the session it was set on), else on its own.
+        /// </summary>
+        public static void ExecuteTypingMacro(Connection macro, ExecuteMacroScriptMode mode, Connection connection = null)
+        {
+            if (macro != null)
+            {
+                ExecuteMacroScript(connection ?? macro, macro, mode);
+            }
+        }
+
+        /// <summary>
+        /// xml: the plain XML export, else the product's own (.rdm) file.
+        /// </summary>
+        public static void ExportAllConnections(bool xml)
+        {
+            ExportConnections(EngineCurrencyManager.DataSourceEngine.Connections, xml);
+        }
+
+        public static void ExportConnectionToRDP(IConnectionSource source)
+        {
+            var connection = source?.CurrentConnection;
+            if (connection == null)
+            {
+                return;
+            }
+
+            UIManager.ShowSavePanel(new[] { "rdp" }, connection.Name + ".rdp", fileName => ImportExportManager.ExportToRDPFile(connection, fileName, OpenConnectionMode.External));
+        }
+
+        public static void ExportCurrentConnections(IConnectionSource source, bool xml)
+        {
+            ExportConnections(source.CurrentConnectionsWithGroups, xml);
+        }
+
+        /// <summary>
+        /// Saves the document of the selected entry to a file the user names.
+        /// </summary>
+        public static void ExportDocumentAs(IConnectionSource source, bool tempDocumentReadOnly)
+        {
+            var connection = source?.CurrentConnection;
+            if (connection == null)
+            {
+                return;
+            }
+
+            var exported = DocumentTypeManager.ExportDocumentToFile(connection, tempDocumentReadOnly);
+            if (string.IsNullOrEmpty(exported))
+            {
+                return;
+            }
+
+            UIManager.ShowSavePanel(new[] { Path.GetExtension(exported).TrimStart('.') }, Path.GetFileName(exported), fileName => File.Copy(exported, fileName, true));
+        }
+
+        public static void ForgotRDMOPassword()
+        {
+            TrackingManager.OpenUrl(RDMO_URL, TrackingManager.CampaignRDMO);
+        }
+
+        /// <summary>
+        /// The data source's licences, in the licences view.
+        /// </summary>
+        public static void ManageLicenses(bool licensesOnly = false, string licenseID = null)
+        {
+            RunViewDialog(UIResources.lblLicenses, new LicensesView(SecurityManager.DefaultManager));
+        }
+
+        /// <summary>
+        /// The entries become sub entries of a copy of parent, which is returned (null when
+        /// nothing was moved); saving them is left to the caller.
+        /// </summary>
+        public static Connection ParentConnections(Connection parent, Connection[] connections, bool useParentCredentials, bool useInheritedVPN)
+        {
+            if (parent == null || connections == null || connections.Length == 0)
+            {
+                return null;
+            }
+
+            var converted = parent.Clone();
+            foreach (var connection in connections)
+            {
+                var child = connection.Clone();
+                if (useParentCredentials)
+                {
+                    child.CredentialConnectionID = string.Empty;
+                }
+
+                if (useInheritedVPN)
+                {
+                    child.VPN.Mode = VPNMode.Inherited;
+                }
+
+                converted.AddChild(child);
+            }
+
+            return converted;
+        }
+
+        public static void Reconnect(Connection connection)
+        {
+            CloseConnection(connection);
+            OpenConnection(connection);
+        }
+
+        /// <summary>
+        /// Run now and then: a signed-in account asks its token again (from the token cache
+        /// while it holds one).
+        /// </summary>
+        public static void RefreshAzureToken()
+        {
+            if (AzureAuthManager.Valid && AzureAuthManager.AuthResult != null)
+            {
+                AzureAuthManager.Authenticate(AzureAuthManager.AuthResult.UserInfo?.DisplayableId);
+            }
+        }
+
+        /// <summary>
+        /// Force, or resetCache, reloads from the data source instead of the cache.
+        /// </summary>
+        public static void RefreshConnections(bool resetCache = false, bool resetUserInfo = false, bool goonline = true, bool changingRepository = false, ConnectionEngine engine = null, RefreshConnectionsMode mode = RefreshConnectionsMode.Normal)
+        {
+            var dataSource = engine?.DataSource ?? ConnectionManager.DataSource;
+            if (resetCache || mode == RefreshConnectionsMode.Force)
+            {
+                ConnectionManager.ResetCache(dataSource);
+            }
+
+            if (resetUserInfo)
+            {
+                UserManager.ResetCache();
+                RoleManager.ResetCache();
+                GroupInfoManager.ResetCache();
+            }
+
+            if (changingRepository)
+            {
+                RepositoryManager.ResetCache();
+            }
+
+            if (goonline && OfflineManager.IsOffline)
+            {
+                OfflineManager.GoOnline(dataSource);
+            }
+
+            ConnectionManager.RefreshConnections(engine);
+        }
+
+        public static void RemoveFromLocalFavorite(IConnectionSource source)
+        {
+            foreach (var connection in source.CurrentConnectionsWithGroups)
+            {
+                FavoriteManager.RemoveFromFavorite(connection);
+            }
+
+            FavoriteManager.SaveFavoriteFolders();
+            source.RefreshView(false);
+        }
+
+        /// <summary>
+        /// Every entry of the group and of its sub groups takes the new name; the entry of ID
+        /// ignoreID (the group entry renamed already) is left alone.
+        /// </summary>
+        public static void RenameGroup(string oldValue, string newValue, Guid ignoreID)
+        {
+            var dataSource = ConnectionManager.DataSource;
+            var connections = EngineCurrencyManager.DataSourceEngine.Connections.Where(connection => connection.ID != ignoreID).ToArray();
+            if (OfflineManager.IsOffline)
+            {
+                OfflineManager.SaveRenameToOffline(dataSource, connections, oldValue, newValue);
+            }
+            else
+            {
+                foreach (var connection in connections)
+                {
+                    var renamed = connection.Clone();
+                    if (renamed.ReplaceGroup(oldValue, newValue))
+                    {
+                        ConnectionManager.SaveConnection(dataSource, renamed, connection);
+                    }
+                }
+            }
+
+            RefreshConnections();
+        }
+
+        /// <summary>
+        /// Gives back the temporary access the current user holds on the selected entry.
+        /// </summary>
+        public static void RevokeTemporaryAccess(IConnectionSource source)
+        {
+            var connection = source?.CurrentConnection;
+            if (connection == null || !UIManager.ShowConfirmationMessage(MsgResources.AreYouSureYouWantToRevokeYourTemporaryAccessRightToThisEntry))
+            {
+                return;
+            }
+
+            foreach (var request in TemporaryAccessManager.GetActiveAccessRequests(connection.ID, SecurityManager.UserInfoID))
+            {
+                TemporaryAccessManager.RevokeTemporaryAccess(request);
+            }
+
+            UIManager.ShowMessage(MsgResources.YourTemporaryAccessRightHasBeenRevoked);
+            source.RefreshView(false);
+        }
+
+        /// <summary>
+        /// The overview as an HTML file.
+        /// </summary>
+        public static void SaveAsRootDashboardOverView()
+        {
+            UIManager.ShowSavePanel(new[] { "html" }, "Overview.html", fileName => File.WriteAllText(fileName, RootDashboardOverviewManager.GenerateHtml()));
+        }
+
+        public static void SecurityGroupsManagement()
+        {
+            RunViewDialog(UIResources.lblSecurityGroups, new SecurityGroupsView(SecurityManager.DefaultManager));
+        }
+
+        /// <summary>
+        /// The backup is chosen in the history, then restored by the wizard.
+        /// </summary>
+        public static void ShowBackupRestoreWizard()
+        {
+            Business.Entities.RDMOBackupHistory history = null;
+            var window = new RDMOBackupHistoryWindow(RDMOBackupHistoryWindow.BackupHistoryMode.Restore);
+            try
+            {
+                if ((ResponseType)window.Run() == ResponseType.Ok && window.SelectedBackupHistory.Length == 1)
+                {
+                    history = window.SelectedBackupHistory[0];
+                }
+            }
+            finally
+            {
+                window.Destroy();
+            }
+
+            if (history != null)
+            {
+                RunDialog(new RDMOBackupRestoreWizardWindow(history));
+            }
+        }
+
+        public static void ShowForum()
+        {
+            TrackingManager.OpenUrl(ApplicationManager.Descriptor.WebSiteForum, TrackingManager.CampaignHelp);
+        }
+
+        public static void ShowHelp()
+        {
+            TrackingManager.OpenUrl(ApplicationManager.Descriptor.WebSiteHelp, TrackingManager.CampaignHelp);
+        }
+
+        public static void ShowHome()
+        {
+            TrackingManager.OpenUrl(ApplicationManager.Descriptor.WebSiteHome, TrackingManager.CampaignDefault);
+        }
+
+        /// <summary>
+        /// A recorded session file is played by the program the desktop has for it.
+        /// </summary>
+        public static void ShowTrpPlayer(string fileName = null)
+        {
+            if (string.IsNullOrEmpty(fileName))
+            {
+                UIManager.ShowOpenPanel(new[] { "trp" }, false, fileNames => ShowTrpPlayer(fileNames.FirstOrDefault()));
+                return;
+            }
+
+            Process.Start("xdg-open", fileName);
+        }
+
+        /// <summary>
+        /// The password ages come from the entries' password history, which the reports right
+        /// opens.
+        /// </summary>
+        public static bool SupportPasswordAnalyzer => SecurityRoleManager.HasAccess(SecurityRoleDataSourceRight.CredentialReport);
+
+        /// <summary>
+        /// Opens the vault the entry belongs to.
+        /// </summary>
+        public static void SwitchConnectionRepository(Connection connection)
+        {
+            if (connection == null || !Guid.TryParse(connection.RepositoryID, out var repositoryID))
+            {
+                return;
+            }
+
+            RepositoryManager.ChangeRepository(repositoryID);
+            RefreshConnections(false, false, true, true);
+        }
+
+        /// <summary>
+        /// The sub entries become entries of their parent's group; the changed parents come back
+        /// with them. Saving them is left to the caller.
+        /// </summary>
+        public static Connection[] UnParentSubConnections(Connection[] connections)
+        {
+            if (connections == null)
+            {
+                return null;
+            }
+
+            var parents = new Dictionary<Guid, Connection>();
+            var converted = new List<Connection>();
+            foreach (var connection in connections.Where(c => c.IsChild))
+            {
+                if (!parents.TryGetValue(connection.Parent.ID, out var parent))
+                {
+                    parent = connection.Parent.Clone();
+                    parents.Add(parent.ID, parent);
+                }
+
+                var child = parent.Children.FirstOrDefault(c => c.ID == connection.ID);
+                if (child == null)
+                {
+                    continue;
+                }
+
+                parent.RemoveChild(child);
+                child.Group = parent.Group;
+                converted.Add(child);
+            }
+
+            return converted.Concat(parents.Values).ToArray();
+        }
+
+        /// <summary>
+        /// The file chosen replaces the document of the selected entry.
+        /// </summary>
+        public static void UpdateDocument(IConnectionSource source)
+        {
+            var connection = source?.CurrentConnection;
+            if (connection == null)
+            {
+                return;
+            }
+
+            UIManager.ShowOpenPanel(new[] { "*" }, false, fileNames =>
+            {
+                if (fileNames != null && fileNames.Length > 0)
+                {
+                    ConnectionManager.UpdateDocument(connection, fileNames[0]);
+                }
+            });
+        }
+
+        /// <summary>
+        /// The resolved password in a message, once the viewing is logged.
+        /// </summary>
+        public static void ViewPassword(Connection connection)
+        {
+            if (!CanViewPassword(connection))
+            {
+                return;
+            }
+
+            var comment = ConnectionManager.GetMessagePasswordViewed(connection);
+            DataEntryConnectionTypeManager.TouchViewPassword(connection, comment);
+            UIManager.ShowMessage(ConnectionTypeManager.GetHostPassword(connection));
+        }
+
+        private const string RDMO_URL = "https://cloud.vendor.example/default.aspx";
+
+        /// <summary>
+        /// Asks the export options (credentials, master key), then the file.
+        /// </summary>
+        private static void ExportConnections(Connection[] connections, bool xml)
+        {
+            if (connections == null || connections.Length == 0)
+            {
+                return;
+            }
+
+            bool includeCredentials;
+            string masterKey;
+            var window = new SelectExportModeWindow();
+            try
+            {
+                if ((ResponseType)window.Run() != ResponseType.Ok)
+                {
+                    return;
+                }
+
+                includeCredentials = window.IncludeCredentials;
+                masterKey = window.MasterKey;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+
+            var extension = xml ? "xml" : "rdm";
+            UIManager.ShowSavePanel(new[] { extension }, "Connections." + extension, fileName =>
+            {
+                if (xml)
+                {
+                    ImportExportManager.ExportConnectionToXmlFile(connections, fileName, masterKey);
+                }
+                else
+                {
+                    ImportExportManager.ExportToRDMFile(fileName, connections, includeCredentials, true, true, string.IsNullOrEmpty(masterKey) ? null : masterKey.ToSecureString());
+                }
+            });
+        }
+
+        /// <summary>
+        /// A view shown alone in a dialog with a Close button.
+        /// </summary>
+        private static void RunViewDialog(string title, Widget view)
+        {
+            var dialog = new Dialog(title, UIManager.GetCurrentModalWindow(), DialogFlags.Modal, UIResources.butClose, ResponseType.Close);
+            dialog.SetDefaultSize(800, 600);
+            dialog.ContentArea.PackStart(view, true, true, 0);
+            dialog.ShowAll();
+            RunDialog(dialog);
         }
 
         private static ResponseType RunDialog(Dialog window)

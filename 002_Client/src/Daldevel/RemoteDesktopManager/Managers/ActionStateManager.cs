@@ -2316,7 +2316,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 							try
 							{
 								// The argument is true when no account user name is stored.
-								if (!RDMOManager.Login(String.IsNullOrWhiteSpace(OptionManager.Options.DaldevelAccountUsername)))
+								if (!RDMOManager.Login(String.IsNullOrWhiteSpace(OptionManager.Options.DaldevelAccountUsername), false))
 								{
 									UIManager.ShowErrorMessage(Properties.MsgResources.UnableToLoginPleaseVerifyYourInternetConnection);
 									return;

@@ -667,7 +667,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
-        public static IForm Open(Connection connection, IEmbeddedView frame, bool isConnected, OpenConnectionMode openConnectionMode, bool undocked, IImage image, bool isEmbeddedConnection = true)
+        public static IForm Open(Connection connection, IEmbeddedView frame, bool isConnected, OpenConnectionMode openConnectionMode, bool undocked, IImage image = null, bool isEmbeddedConnection = true)
         {
             // Control-state updates are held back for the whole open and resumed when the disabler
             // is disposed.

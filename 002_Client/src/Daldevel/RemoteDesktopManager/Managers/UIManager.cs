@@ -164,7 +164,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             parents.Pop();
         }
 
-        public static int GeneratePort(int[] excludedPorts = null)
+        public static int GeneratePort(params int[] excludedPorts)
         {
             var result = -1;
             var window = new PortGeneratorWindow(excludedPorts);
@@ -274,7 +274,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             if (OptionManager.Options.AutoLockOnMinimize && !LockService.IsLocked)
             {
-                LockService.Lock(showAccessDenied: false);
+                LockService.Lock(false, true);
             }
         }
 

@@ -15,7 +15,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public abstract void LogError(Exception exception);
 
-        public abstract void LogError(string title, string message, LogMessageCategory category, Guid? contextId);
+        public abstract void LogError(string title, string message, LogMessageCategory category, Guid? contextId = null);
 
         public abstract void LogInfo(string message);
 

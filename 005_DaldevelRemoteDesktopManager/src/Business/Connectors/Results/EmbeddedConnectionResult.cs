@@ -54,7 +54,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors.Results
 
         protected override void DoClose()
         {
-            EmbeddedViewService.Close(EmbeddedContainer);
+            Kernel.Kernel.EmbeddedViewService.Close(EmbeddedContainer);
         }
     }
 }

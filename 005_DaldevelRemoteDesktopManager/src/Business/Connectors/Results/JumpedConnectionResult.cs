@@ -96,7 +96,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors.Results
         {
             if (Parent is EmbeddedConnectionResult)
             {
-                return EmbeddedViewService.GetEmbeddedView(Parent as EmbeddedConnectionResult) as IJumpView;
+                return Kernel.Kernel.EmbeddedViewService.GetEmbeddedView(Parent as EmbeddedConnectionResult) as IJumpView;
             }
 
             return null;

@@ -265,10 +265,10 @@ namespace Client.Views.Connections.ConnectionSettings
 			
 			switch (connection.Jump.JumpType)
 			{
-				case JumpType.Off:
+				case JumpType.None:
 					btnJump.Label = UIResources.lblOff;
 					break;
-				case JumpType.Inherited:
+				case JumpType.InheritedJump:
 					btnJump.Label = UIResources.lblInherited;
 					break;
 				default:
@@ -584,6 +584,20 @@ namespace Client.Views.Connections.ConnectionSettings
 			this.HostConnectionID = this.Connection.HostConnectionID;
 		}
 		
+		private void FillDisplayMode()
+		{
+			// Default, Embedded, External and Fullscreen are offered, each of the last three only
+			// when the entry's type supports it.
+			var descriptor = ConnectionTypeManager.Find(Connection);
+			var modes = new List<ConnectionDisplayMode> { ConnectionDisplayMode.Default };
+
+			if (descriptor == null || descriptor.SupportEmbedded) modes.Add(ConnectionDisplayMode.Embedded);
+			if (descriptor == null || descriptor.SupportExternal) modes.Add(ConnectionDisplayMode.External);
+			if (descriptor == null || descriptor.SupportFullscreen) modes.Add(ConnectionDisplayMode.Fullscreen);
+
+			EnumHelper.PopulateLocalizedFromList(cbDisplayMode, modes.ToArray(), value => value == Connection.DisplayMode);
+		}
+
 		private void FillDisplayMonitor()
 		{
 			EnumHelper.PopulateLocalized<DisplayMonitor>(cbDisplayMonitor, value => value == Connection.DisplayMonitor);

@@ -231,6 +231,15 @@ namespace Client.Views.Connections.ConnectionSettings
             LoadSettings(connection);
         }
 
+        /// <summary>
+        /// Lists the renderers; the one named by the entry (by enum name) is selected, else the
+        /// first.
+        /// </summary>
+        static void InitializeRenderingEngineComboBox(ComboBox comboBox, string renderingEngine)
+        {
+            comboBox.PopulateLocalized<Client.Enums.RendererType>(value => string.Equals(value.ToString(), renderingEngine, StringComparison.OrdinalIgnoreCase));
+        }
+
         void LoadSettings(Connection connection)
         {
             EnumHelper.PopulateLocalized<VNCColorDepth>(cbColorDepth, value => value == connection.VNC.ScreenColorDepth);

@@ -596,7 +596,7 @@ namespace Client.Views.Connections.CredentialSettings
         private void OnShowPasswordGenerator(object sender, EventArgs e)
         {
             // An empty result is treated as no choice and leaves the current password untouched.
-            var pass = UIManager.ShowPasswordGenerator(showSelection: true);
+            var pass = UIManager.ShowPasswordGenerator(withSelectButton: true);
 
             if (string.IsNullOrEmpty(pass))
             {
@@ -652,6 +652,14 @@ namespace Client.Views.Connections.CredentialSettings
         private void OnAskForTicketNumberToggle(object sender, EventArgs e)
         {
             this.txtTicketingSystem.Sensitive = this.chkAskForTicketNumber.Active;
+        }
+
+        private static void ForeachWidgetTable(Action<Widget> action, SizeGroup sizeGroup)
+        {
+            foreach (var widget in sizeGroup.Widgets)
+            {
+                action(widget);
+            }
         }
 
         private void OnUseMyAccountToggle(object sender, EventArgs e)

@@ -48,7 +48,7 @@ namespace Client.Views.Connections.CredentialSettings
 		private Guid entryID;
 		private Guid repositoryID;
 
-		public DaldevelHubCredentialSettingsView(Connection connection) : this(connection, BuilderHelper.CreateBuilder(FileSystemHelper.AutoSelectCased(StaticPath.Instance.StaticDesignerPath + "Views/Connections/CredentialSettings/DaldevelHubCredentialSettingsView.cs")))
+		public DaldevelHubCredentialSettingsView(Connection connection) : this(connection, BuilderHelper.CreateBuilder())
 		{
 		}
 
@@ -395,7 +395,7 @@ namespace Client.Views.Connections.CredentialSettings
 				string bearerToken;
 				if (string.IsNullOrEmpty(refreshToken))
 				{
-					bearerToken = webAuthentication.Authenticate(username, useLucid: true).BearerToken;
+					bearerToken = webAuthentication.Authenticate(username).BearerToken;
 				}
 				else
 				{

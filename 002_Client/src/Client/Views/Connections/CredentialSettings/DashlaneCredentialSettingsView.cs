@@ -33,7 +33,7 @@ namespace Client.Views.Connections.CredentialSettings
 		private readonly Connection connection;
 		private Account account;
 
-		public DashlaneCredentialSettingsView(Connection connection) : this(connection, BuilderHelper.CreateBuilder(FileSystemHelper.AutoSelectCased(StaticPath.Instance.StaticDesignerPath + "Views/Connections/CredentialSettings/DashlaneCredentialSettingsView.cs")))
+		public DashlaneCredentialSettingsView(Connection connection) : this(connection, BuilderHelper.CreateBuilder())
 		{
 		}
 

@@ -44,7 +44,7 @@ namespace Client.Views.Connections.CredentialSettings
         private KeeperCredentialSettingsView(Connection credentialsConnection, Builder builder) : base(builder.GetRawOwnedObject("MainWidget"))
         {
             builder.Autoconnect(this);
-            Translate(this);
+            this.Translate();
 
             // Constructed for the effect it has on the builder's button. The instance is not kept.
             new PasswordVisibilityButton(builder.GetRawOwnedObject("butHidePassword"));

@@ -196,9 +196,9 @@ namespace Client.Views.Connections.CredentialSettings
         {
             // Each combo is filled and the stored value is selected; this selection can fire the
             // change handlers, which depend on the other widgets being built.
-            cbMode.PopulateLocalized(value => value == connection.Credentials.OnePasswordMode);
-            cbHost.PopulateLocalized(value => value == connection.Credentials.OnePasswordWebHostMode);
-            cbRegion.PopulateLocalized(value => value == connection.Credentials.OnePasswordWebEndpoint);
+            cbMode.PopulateLocalized((OnePasswordModeType value) => value == connection.Credentials.OnePasswordMode);
+            cbHost.PopulateLocalized((OnePasswordWebHostMode value) => value == connection.Credentials.OnePasswordWebHostMode);
+            cbRegion.PopulateLocalized((OnePasswordWebEndpoint value) => value == connection.Credentials.OnePasswordWebEndpoint);
 
             txtUrl.Text             = connection.Credentials.OnePasswordWebUrl;
             chkAccountSettings.Active = connection.Credentials.OnePasswordUseMyAccountSettings;

@@ -310,7 +310,7 @@ namespace Client.Views.Connections.CredentialSettings
                 organizationPassphrase = txtPassphrase.Password;
             }
 
-            ISelectPassPortalEntryResult result = UIService.ShowSelectPassPortalEntry(Url, txtEmail.Text, txtMasterPassword.Password, organizationPassphrase);
+            ISelectPassPortalEntryResult result = UIService.ShowSelectPassPortalEntry(Url, txtEmail.Text, txtMasterPassword.Password, organizationPassphrase, null);
             if (result.Canceled)
             {
                 return;

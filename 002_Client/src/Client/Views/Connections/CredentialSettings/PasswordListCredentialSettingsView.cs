@@ -91,8 +91,8 @@ namespace Client.Views.Connections.CredentialSettings
             this.isLoading = true;
 
             builder.Autoconnect(this);
-            Translate(this);
-            Translate(this.popAddEdit);
+            this.Translate();
+            this.popAddEdit.Translate();
 
             this.credentialsConnection = credentialsConnection;
 

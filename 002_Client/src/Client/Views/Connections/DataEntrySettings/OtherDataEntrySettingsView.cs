@@ -68,8 +68,8 @@ namespace Client.Views.Connections.DataEntrySettings
         {
             builder.Autoconnect(this);
             this.Translate();
-            this.Translate(this.popAdd);
-            this.Translate(this.popEdit);
+            this.popAdd.Translate();
+            this.popEdit.Translate();
 
             this.connection = connection;
             this.txtValue = new PasswordEntry(builder.GetRawOwnedObject("txtValue"), this.chkIsHidden) { TouchConnection = this.connection };

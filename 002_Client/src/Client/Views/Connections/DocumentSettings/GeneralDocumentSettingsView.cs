@@ -41,7 +41,7 @@ namespace Client.Views.Connections.DocumentSettings
         }
 
         private GeneralDocumentSettingsView(Connection connection, Gtk.Builder builder, string selectedGroup = null)
-            : base((Gtk.Widget)builder.GetRawOwnedObject("MainWidget"))
+            : base(builder.GetRawOwnedObject("MainWidget"))
         {
             builder.Autoconnect(this);
             Client.Helpers.BuilderHelper.Translate(this);

@@ -121,7 +121,7 @@ namespace Client.Views.Connections.GroupSettings
         {
             switch (optionName)
             {
-                case nameof(GroupIdentity.CredentialConnectionID):
+                case nameof(Connection.CredentialConnectionID):
                     {
                         if (option is CredentialSourceMode)
                         {

@@ -1,6 +1,7 @@
 using System;
 using Client.Helpers;
 using Client.Views.Controls;
+using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Gtk;
 

@@ -160,10 +160,10 @@ namespace Client.Views.Connections.GroupSettings
             // Jump
             switch (connection.Jump.JumpType)
             {
-                case JumpType.JumpTypeDisable:
+                case JumpType.None:
                     btnJump.Label = UIResources.lblOff;
                     break;
-                case JumpType.JumpTypeInherit:
+                case JumpType.InheritedJump:
                     btnJump.Label = UIResources.lblInherited;
                     break;
                 // A specific jump target is shown by name. If it cannot be found, a generic
@@ -402,7 +402,7 @@ namespace Client.Views.Connections.GroupSettings
                         return;
                 }
 
-                for (int index = 0; store.IterNthChild(ref iter, index); index++)
+                for (int index = 0; store.IterNthChild(out iter, index); index++)
                 {
                     var item = (Connection)store.GetValue(iter, COLUMN_CREDENTIAL_VALUE);
 

@@ -265,7 +265,7 @@ namespace Client.Views.Connections.RootSettings
                 }
             }
 
-            var editor = ConnectionEditorManager.GetEditor(connection, ConnectionEditMode.AuthenticationCredentialEntry);
+            var editor = ConnectionEditorManager.GetEditor(connection, ConnectionEditMode.AuthenticationCredentialEntry, false);
 
             try
             {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Gdk;
 using Gtk;
 using EventArgs = System.EventArgs;
+using Key = Gdk.Key;
 
 namespace Client.Views.Controls.Editor
 {

@@ -301,9 +301,9 @@ public class ARDControl : EventBox
     {
         return sessionSelectType switch
         {
-            ARDSessionSelectRequestType.Consoles => SessionSelectRequestType.Consoles,
-            ARDSessionSelectRequestType.Remote => SessionSelectRequestType.Remote,
-            _ => SessionSelectRequestType.Both
+            ARDSessionSelectRequestType.AskOtherPersonLogin => SessionSelectRequestType.AskToShare,
+            ARDSessionSelectRequestType.NewVirtualSession => SessionSelectRequestType.Virtual,
+            _ => SessionSelectRequestType.Share
         };
     }
 
@@ -348,10 +348,10 @@ public class ARDControl : EventBox
     static DataTable GetDataTableDisplayInfos(ushort numOfDisplays, Display2[] displayInfos)
     {
         DataTable result = new DataTable();
-        result.Columns.Add(new DataColumn("DisplayNo"));
-        result.Columns.Add(new DataColumn("IsPrimary"));
-        result.Columns.Add(new DataColumn("Height"));
-        result.Columns.Add(new DataColumn("Width"));
+        result.Columns.Add("DisplayNo");
+        result.Columns.Add("IsPrimary");
+        result.Columns.Add("Height");
+        result.Columns.Add("Width");
 
         for (var i = 0; i < numOfDisplays; i++)
         {
@@ -378,9 +378,9 @@ public class ARDControl : EventBox
         {
             VNCEncoding.Hextile => Encoding.Hextile,
             VNCEncoding.Raw => Encoding.Raw,
-            VNCEncoding.TRLE => Encoding.TRLE,
+            VNCEncoding.TRLE => Encoding.Trle,
             VNCEncoding.Tight => Encoding.Tight,
-            _ => Encoding.ZRLE
+            _ => Encoding.Zrle
         };
     }
 

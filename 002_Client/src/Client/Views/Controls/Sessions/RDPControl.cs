@@ -153,7 +153,7 @@ namespace Client.Views.Controls.Sessions
             {
                 // Window server and other may require to change the NLA after connecting and see the error
                 // Active the opposite of the connection and retry for now.
-                if (RDPHelper.GetConnectError(this.result.ErrorCode) == RDPHelper.ConnectError.Security)
+                if (RDPHelper.GetConnectError(this.result.ErrorCode) == RDPHelper.ConnectError.ERRCONNECT_SECURITY_NEGO_CONNECT_FAILED)
                 {
                     // Only a security-class error triggers this single retry with NLA flipped; the
                     // flipped value is kept in Configuration for later connects.

@@ -392,10 +392,10 @@ namespace Client.Views.Controls.Sessions
         private static DataTable GetDataTableDisplayInfos(ushort numOfDisplays, Daldevel.NativeSessions.Display2[] displayInfos)
         {
             var dataTable = new DataTable();
-            dataTable.Columns.Add(new DataColumn("DisplayNo"));
-            dataTable.Columns.Add(new DataColumn("IsPrimary"));
-            dataTable.Columns.Add(new DataColumn("Height"));
-            dataTable.Columns.Add(new DataColumn("Width"));
+            dataTable.Columns.Add("DisplayNo");
+            dataTable.Columns.Add("IsPrimary");
+            dataTable.Columns.Add("Height");
+            dataTable.Columns.Add("Width");
 
             for (var i = 0; i < numOfDisplays; i++)
             {
@@ -427,12 +427,12 @@ namespace Client.Views.Controls.Sessions
 
             if (encoding == VNCEncoding.ZlibRaw)
             {
-                return Encoding.Zlib;
+                return Encoding.ZLib;
             }
 
             if (encoding == VNCEncoding.ZRLE)
             {
-                return Encoding.ZRLE;
+                return Encoding.Zrle;
             }
 
             return Encoding.Hextile;

@@ -9,6 +9,7 @@ using Daldevel.RemoteDesktopManager.Renderers;
 using Daldevel.Wayk.Native;
 using Daldevel.Wayk.Net;
 using Gdk;
+using Encoding = System.Text.Encoding;
 
 namespace Client.Views.Controls.WaykNow
 {

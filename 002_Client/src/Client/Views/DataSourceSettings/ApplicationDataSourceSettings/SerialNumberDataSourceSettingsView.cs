@@ -92,7 +92,7 @@ namespace Client.Views.DataSourceSettings.ApplicationDataSourceSettings
                                               !OfflineManager.IsOffline &&
                                               ConnectionManager.DataSource?.Security?.IsLicensesSupported == true &&
                                               SecurityRoleManager.HasAccess(SecurityRoleDataSourceRight
-                                                  .ManageLicenses);
+                                                  .CanManageLicenses);
         }
 
         /// <summary>

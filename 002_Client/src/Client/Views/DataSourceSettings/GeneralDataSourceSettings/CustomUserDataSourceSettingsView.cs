@@ -50,7 +50,7 @@ namespace Client.Views.DataSourceSettings.GeneralDataSourceSettings
         {
             builder.Autoconnect(this);
 
-            Translate(this);
+            this.Translate();
 
             this.dataSource = dataSource;
             LoadSettings();

@@ -10,6 +10,8 @@ using System.Linq;
 
 namespace Client.Views.DataSourceSettings.GeneralDataSourceSettings
 {
+    using DataSourceSettings = Daldevel.RemoteDesktopManager.Business.DataSourceSettings;
+
     // ReSharper disable once InconsistentNaming
     public class UserTemplateDataSourceSettingsView : Frame, ISettingPage, IOptionChangeAware
     {

@@ -9,6 +9,8 @@ using System;
 
 namespace Client.Views.DataSourceSettings.GeneralDataSourceSettings
 {
+    using DataSourceSettings = Daldevel.RemoteDesktopManager.Business.DataSourceSettings;
+
     // ReSharper disable once InconsistentNaming
     public class VaultDataSourceSettingsView : Frame, ISettingPage
     {
@@ -213,7 +215,7 @@ namespace Client.Views.DataSourceSettings.GeneralDataSourceSettings
             // The byte limit is converted to whole megabytes with integer division, for example
             // 52428800 / 1024 / 1024 = 50. For an RDMS source the limit comes from the server;
             // otherwise it comes from the settings.
-            int fileSizeAbsoluteMaximum = (this.dataSource.DataSourceType == DataSourceType.RDMS
+            long fileSizeAbsoluteMaximum = (this.dataSource.DataSourceType == DataSourceType.RDMS
                 ? ((RDMSConnectionDataSource)this.dataSource).ServerInfo.MaxUploadSizeByte
                 : dataSourceSettings.FileSizeAboluteMaxBytes) / 1024 / 1024;
 

@@ -176,7 +176,7 @@ namespace Client.Windows.Options.ExcludedTypes
         void SelectFirstItem()
         {
             TreeIter first = new TreeIter();
-            if (this.sortedModel.GetIterFirst(ref first))
+            if (this.sortedModel.GetIterFirst(out first))
             {
                 this.tvTypeAvailability.Selection.SelectIter(first);
             }

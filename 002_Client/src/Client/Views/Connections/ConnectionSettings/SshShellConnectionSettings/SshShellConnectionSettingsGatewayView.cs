@@ -11,7 +11,6 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
 
-using GLib;
 using UI = Gtk.Builder.ObjectAttribute;
 
 namespace Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings
@@ -292,14 +291,9 @@ namespace Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings
             AppendCredentialMode(CredentialMode.Vault, Resources.VaultCredential);
 
             List<Connection> credentials = new List<Connection>();
-            foreach (Connection credential in Runtime.DataSources.GetConnections(Settings.Default.Terminal_CredentialPrefilterType))
+            foreach (Connection credential in EngineCurrencyManager.CurrentUIEngine.CredentialsAndCredentialDataEntries)
             {
-                // Only connections whose type carries default credentials are offered as
-                // repository entries.
-                if (credential.Type.HasDefaultCredentials())
-                {
-                    credentials.Add(credential);
-                }
+                credentials.Add(credential);
             }
 
             // Ordinal comparison keeps the order the same in every culture.

@@ -153,7 +153,7 @@ namespace Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings
 
         private void LoadSettings(Connection connection)
         {
-            cbProxyMode.PopulateLocalized(value => value == connection.Terminal.ProxyMode);
+            cbProxyMode.PopulateLocalized((ProxyMode value) => value == connection.Terminal.ProxyMode);
 
             List<Connection> proxies = new List<Connection>();
             // Only connections of type Proxy can be linked.
@@ -194,7 +194,7 @@ namespace Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings
             txtPassword.Password = connection.Terminal.ProxyPassword;
             ckbAlwaysAskPassword.Active = connection.Terminal.ProxyPromptForPassword;
 
-            cbDNSName.PopulateLocalized(value => value == connection.Terminal.ProxyDnsLookupType);
+            cbDNSName.PopulateLocalized((TelnetTerminalDnsLookupType value) => value == connection.Terminal.ProxyDnsLookupType);
         }
 
         private void OnProxyBrowse(object sender, EventArgs args)

@@ -181,10 +181,10 @@ namespace Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings
             // General Tab //
             ////////////////
             
-            cbResetScrollOnDisplay.PopulateLocalized(v => v == connection.Terminal.ResetScrollOnDisplay);
+            cbResetScrollOnDisplay.PopulateLocalized((DefaultBoolean v) => v == connection.Terminal.ResetScrollOnDisplay);
             spinMaxScrollbackLines.Value = connection.Terminal.MaxScrollbackLines;
             txtPasswordString.Text = connection.Terminal.ExpectedPasswordPrompt;
-            cbFontMode.PopulateLocalized(v => v == connection.Terminal.FontMode);
+            cbFontMode.PopulateLocalized((TerminalFontMode v) => v == connection.Terminal.FontMode);
             // The stored size is shortened by character count before it is put in a Pango font
             // string. For example "12000" becomes "12" and "9000" becomes "9", which assumes the
             // value carries three extra digits. Shorter strings pass through as they are.
@@ -206,7 +206,7 @@ namespace Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings
             // Colors Tab //
             ////////////////
 
-            cbColors.PopulateLocalized(v => v == connection.Terminal.ColorMode);
+            cbColors.PopulateLocalized((TerminalColorMode v) => v == connection.Terminal.ColorMode);
             // These twenty buttons only preview the global option palette shown on the "default"
             // stack page.
             butForeground.Rgba = GetColorFromString(OptionManager.Options.SSHTerminalColorDefaultForeground);

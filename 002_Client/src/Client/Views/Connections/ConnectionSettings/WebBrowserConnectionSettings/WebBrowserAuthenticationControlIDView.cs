@@ -298,11 +298,11 @@ namespace Client.Views.Connections.ConnectionSettings.WebBrowserConnectionSettin
         {
             if (hasDiscovered) { return true; }
 
-            WebKitLoadEvent evntType = (WebKitLoadEvent)evnt.evntType;
+            WebView.WebKitLoadEvent evntType = (WebView.WebKitLoadEvent)evnt.evntType;
 
             // Each finished load restarts the 500 ms timer, so a burst of loads leads to only one
             // read, 500 ms after the last of them.
-            if (evntType == WebKitLoadEvent.Finished)
+            if (evntType == WebView.WebKitLoadEvent.WEBKIT_LOAD_FINISHED)
             {
                 webTimer.Stop();
                 webTimer.Start();

@@ -175,7 +175,7 @@ namespace Client.Views.Connections.ConnectionSettings.WebBrowserConnectionSettin
             // Address check runs last, after every field is already written, so a false result
             // still leaves the connection changed. Variables are expanded first so a templated
             // address is checked in its final form.
-            return ValidationHelper.IsValidWebUrlWithMessage(VariableManager.FormatAddhoc(WebBrowserManager.ExtractUrl(txtUrl.Text), true, connection), false);
+            return ValidationHelper.IsValidWebUrlWithMessage(VariableManager.FormatAddhoc(WebBrowserManager.ExtractUrl(txtUrl.Text), true, connection));
 
         }
 

@@ -1,0 +1,4 @@
+namespace Daldevel.Protocols
+{
+    public delegate FileExistsResponse FileExistEventHandler(object sender, string filename);
+}

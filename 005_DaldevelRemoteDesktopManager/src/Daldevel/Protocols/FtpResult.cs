@@ -1,0 +1,6 @@
+namespace Daldevel.Protocols
+{
+    public class FtpResult : TransferResult
+    {
+    }
+}

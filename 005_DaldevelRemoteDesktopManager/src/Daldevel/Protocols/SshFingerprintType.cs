@@ -1,0 +1,8 @@
+namespace Daldevel.Protocols
+{
+    public enum SshFingerprintType
+    {
+        SHA256,
+        MD5
+    }
+}

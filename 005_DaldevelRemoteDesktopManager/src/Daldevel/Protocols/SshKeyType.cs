@@ -1,0 +1,10 @@
+namespace Daldevel.Protocols
+{
+    public enum SshKeyType
+    {
+        RSA,
+        DSA,
+        ECDSA,
+        ED25519
+    }
+}

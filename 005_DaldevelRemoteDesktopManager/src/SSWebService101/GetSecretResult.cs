@@ -1,0 +1,13 @@
+namespace Daldevel.RemoteDesktopManager.SSWebService101 {
+    
+    [System.SerializableAttribute()]
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace="urn:thesecretserver.com")]
+    public partial class GetSecretResult {
+        
+        public string[] Errors { get; set; }
+        
+        public Secret Secret { get; set; }
+        
+        public SecretError SecretError { get; set; }
+    }
+}
