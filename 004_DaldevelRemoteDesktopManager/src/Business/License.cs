@@ -8,7 +8,22 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class License
     {
+        public string ProductName { get; private set; }
+
         public string Serial { get; private set; }
+
+        /// <summary>
+        /// A licence that cannot be validated counts as expired.
+        /// </summary>
+        public bool IsExpired => true;
+
+        /// <summary>
+        /// Null: no serial is validated here, so none makes a licence.
+        /// </summary>
+        public static License Create(string serial)
+        {
+            return null;
+        }
 
         public static License GenerateKey(string name, string productName, string productVersion, DateTime date, int quantity)
         {

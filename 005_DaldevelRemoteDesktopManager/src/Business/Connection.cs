@@ -50,7 +50,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string[] AlternateHostList { get; set; }
 
-        public string AlternateHostMode { get; set; }
+        public AlternateHostMode AlternateHostMode { get; set; }
 
         public string AlternateHosts { get; set; }
 

@@ -10,6 +10,6 @@ namespace Daldevel.RemoteDesktopManager.Business
     {
         public string ConnectionID { get; set; }
 
-        public string JumpType { get; set; }
+        public JumpType JumpType { get; set; }
     }
 }

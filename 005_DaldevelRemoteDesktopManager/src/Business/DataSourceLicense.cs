@@ -31,7 +31,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool ExpiringSoon { get; set; }
 
-        public string ID { get; set; }
+        public Guid ID { get; set; }
 
         public bool IsAutoAssigned { get; set; }
 
@@ -53,7 +53,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string LicenseDescription { get; set; }
 
-        public string MaximumUsers { get; set; }
+        public int MaximumUsers { get; set; }
 
         public string MaximumUsersLabel { get; set; }
 

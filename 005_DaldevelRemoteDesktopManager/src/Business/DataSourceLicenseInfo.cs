@@ -8,10 +8,10 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class DataSourceLicenseInfo
     {
-        public string ExpirationDate { get; set; }
+        public DateTime? ExpirationDate { get; set; }
 
         public bool IsFree { get; set; }
 
-        public string ProductName { get; set; }
+        public ProductLicense.ProductNames ProductName { get; set; }
     }
 }

@@ -24,7 +24,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string Domain { get; set; }
 
-        public string HandbookStyleSheets { get; set; }
+        public HandbookStyleSheet[] HandbookStyleSheets { get; set; }
 
         [SensitiveProperty(SensitivePropertyType.Password)]
         public string Password { get; set; }

@@ -47,6 +47,6 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string WaykDenConnectionId { get; set; }
 
-        public string WaykLoginSessionType { get; set; }
+        public Daldevel.Wayk.Native.NowLoginSessionType WaykLoginSessionType { get; set; }
     }
 }

@@ -99,13 +99,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return check.Canceled ? null : new Passcode(check.Result, check.Remember);
             }
 
-            public DuoChoice ChooseDuoFactor(DuoDevice[] devices)
+            public DuoChoice ChooseDuoFactor(PasswordManagerAccess.Common.DuoDevice[] devices)
             {
                 var check = UIService.ShowPasswordManagerAccessDuo2FA(devices, true, false, false);
                 return check.Canceled ? null : new DuoChoice(check.DuoDevice, check.DuoFactor, false);
             }
 
-            public string ProvideDuoPasscode(DuoDevice device)
+            public string ProvideDuoPasscode(PasswordManagerAccess.Common.DuoDevice device)
             {
                 var check = UIService.ShowPasswordManagementTwoFactorLogin(PasswordManagerAccessTwoFactorMode.DuoSecurity, false);
                 return check.Canceled ? null : check.Result;

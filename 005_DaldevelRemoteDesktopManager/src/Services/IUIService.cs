@@ -506,8 +506,6 @@ namespace Daldevel.RemoteDesktopManager.Services
         DialogResult ShowUpgradeNotAvailable(IDatabaseConnectionDataSource dataSource, IWindow parentWindow, Dictionary<string, int> values, bool showUpgrade, bool useSchema = true);
         IUserLoginResult ShowUserLogin(string userName, string domain, string password);
         IUserLoginResult ShowUserLogin(string password);
-
-        DialogResult ShowWaitingForDropBox();
         void ShowValidationMessage(string message);
         string ShowVaultLogin(string vaultName, IImage vaultImage);
         IUserLoginResult ShowVNCLogin(string host, bool allowSetUser, string user = null, bool isARD = false);

@@ -1,9 +1,16 @@
-// Stands in for the SSH terminal of the Daldevel.Protocols library (not available): it keeps the
-// connection settings it is given, but holds no SSH engine, so Connect reports in the terminal that
-// the connection cannot be made and fails.
+// The SSH terminal of Daldevel.Protocols: SSH.NET does the protocol (password, key and keyboard-
+// interactive sign-in, proxy, jump host, local/dynamic/remote tunnels); the shell's output is shown
+// in TerminalControl with its escape sequences left out, and typed keys go to the shell. X11 and
+// agent forwarding and GSSAPI are not offered by the library: asking for them is logged.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
 using Daldevel.RemoteDesktopManager.Business;
+using Renci.SshNet;
+using Renci.SshNet.Common;
 
 namespace Daldevel.Protocols
 {
@@ -52,11 +59,17 @@ namespace Daldevel.Protocols
 
     public class SshTerminal : Gtk.ScrolledWindow
     {
-        private readonly List<string> tunnels = new List<string>();
+        private static readonly Regex escapes = new Regex(@"\x1B(\[[0-?]*[ -/]*[@-~]|\][^\x07\x1B]*(\x07|\x1B\\)|[()][0-9A-Za-z]|[@-Z\\-_=>])|[\x00-\x08\x0B\x0C\x0E-\x1F\x7F]|\r(?!\n)");
+
+        private readonly List<ForwardedPort> tunnels = new List<ForwardedPort>();
+        private SshClient client;
+        private SshClient jump;
+        private ShellStream shell;
 
         public SshTerminal()
         {
             Add(TerminalControl);
+            TerminalControl.Input += text => shell?.Write(text);
         }
 
         public event EventHandler Connected;
@@ -147,17 +160,17 @@ namespace Daldevel.Protocols
 
         public void AddDynamicTunnel(int sourcePort, string source)
         {
-            tunnels.Add($"D {source}:{sourcePort}");
+            tunnels.Add(new ForwardedPortDynamic(string.IsNullOrEmpty(source) ? "127.0.0.1" : source, (uint)sourcePort));
         }
 
         public void AddForwardTunnel(int sourcePort, string source, int destinationPort, string destination)
         {
-            tunnels.Add($"L {source}:{sourcePort} -> {destination}:{destinationPort}");
+            tunnels.Add(new ForwardedPortLocal(string.IsNullOrEmpty(source) ? "127.0.0.1" : source, (uint)sourcePort, destination, (uint)destinationPort));
         }
 
         public void AddReverseTunnel(int sourcePort, string source, int destinationPort, string destination)
         {
-            tunnels.Add($"R {source}:{sourcePort} -> {destination}:{destinationPort}");
+            tunnels.Add(new ForwardedPortRemote(string.IsNullOrEmpty(source) ? "127.0.0.1" : source, (uint)sourcePort, destination, (uint)destinationPort));
         }
 
         public void ClearAllTunnels()
@@ -166,23 +179,79 @@ namespace Daldevel.Protocols
         }
 
         /// <summary>
-        /// There is no SSH engine: the attempt is logged and shown, and fails.
+        /// Signs in (through the jump host when one is set), starts the tunnels and the shell, and
+        /// raises Connected; on failure logs why, raises Disconnected and gives false.
         /// </summary>
         public bool Connect()
         {
-            string message = $"SSH connection to {User}@{Host}:{Port} is not available: no SSH engine is installed.";
-            Log?.Invoke(this, LogType.Error, message);
-            if (LogToTerminal)
+            try
             {
-                TerminalControl.WriteLine(message);
-            }
+                var host = Host;
+                var port = Port == 0 ? 22 : Port;
+                if (!string.IsNullOrEmpty(JumpHost))
+                {
+                    var jumpPort = JumpPort == 0 ? 22 : JumpPort;
+                    jump = new SshClient(CreateConnectionInfo(JumpHost, jumpPort, JumpUser, JumpPassword, JumpKeyFilePath, JumpKeyData, JumpKeyFilePassword, true));
+                    jump.HostKeyReceived += (sender, e) => VerifyHostKey(JumpHost, jumpPort, e);
+                    jump.Connect();
+                    var forward = new ForwardedPortLocal("127.0.0.1", 0, host, (uint)port);
+                    jump.AddForwardedPort(forward);
+                    forward.Start();
+                    host = "127.0.0.1";
+                    port = (int)forward.BoundPort;
+                }
 
-            DisconnectionReason = CompletionCode.ConnectionFailed;
-            return false;
+                client = new SshClient(CreateConnectionInfo(host, port, User, Password, KeyFilePath, KeyData, KeyFilePassword, jump == null));
+                client.HostKeyReceived += (sender, e) => VerifyHostKey(Host, Port == 0 ? 22 : Port, e);
+                if (TcpKeepAlive)
+                {
+                    client.KeepAliveInterval = TimeSpan.FromSeconds(60);
+                }
+
+                LogMessage(LogType.Debug, $"Connecting to {User}@{Host}:{Port}");
+                client.Connect();
+                if (X11Forwarding || AgentForwarding || GssapiAuthentication)
+                {
+                    LogMessage(LogType.Message, "X11 forwarding, agent forwarding and GSSAPI are not available; the session goes on without them.");
+                }
+
+                foreach (var tunnel in tunnels)
+                {
+                    client.AddForwardedPort(tunnel);
+                    tunnel.Start();
+                }
+
+                shell = client.CreateShellStream(string.IsNullOrEmpty(TerminalControl.TerminalType) ? "xterm" : TerminalControl.TerminalType, 80, 24, 800, 600, 4096);
+                shell.DataReceived += (sender, e) => TerminalControl.Write(escapes.Replace(Encoding.UTF8.GetString(e.Data), string.Empty));
+                shell.Closed += (sender, e) => Disconnect();
+                if (!string.IsNullOrEmpty(RemoteCommand))
+                {
+                    shell.WriteLine(RemoteCommand);
+                }
+
+                DisconnectionReason = CompletionCode.Success;
+                Connected?.Invoke(this, EventArgs.Empty);
+                return true;
+            }
+            catch (Exception e)
+            {
+                LogMessage(LogType.Error, e.Message);
+                DisconnectionReason = e is SshAuthenticationException ? CompletionCode.Error : CompletionCode.ConnectionFailed;
+                Close();
+                Disconnected?.Invoke(this, EventArgs.Empty);
+                return false;
+            }
         }
 
         public void Disconnect()
         {
+            if (client == null)
+            {
+                return;
+            }
+
+            Close();
+            Disconnected?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -190,7 +259,102 @@ namespace Daldevel.Protocols
         /// </summary>
         public void Send(string text)
         {
-            TerminalControl.Send(text);
+            if (shell == null)
+            {
+                TerminalControl.Send(text);
+                return;
+            }
+
+            shell.Write(text);
+        }
+
+        private void Close()
+        {
+            var session = client;
+            client = null;
+            shell?.Dispose();
+            shell = null;
+            session?.Dispose();
+            jump?.Dispose();
+            jump = null;
+        }
+
+        /// <summary>
+        /// The key (file or data) when one is set, then the password (asked with NeedPassword when
+        /// missing) and the keyboard-interactive prompts (SshInteractive).
+        /// </summary>
+        private ConnectionInfo CreateConnectionInfo(string host, int port, string user, SecretString password, string keyPath, string keyData, SecretString keyPassword, bool withProxy)
+        {
+            var methods = new List<AuthenticationMethod>();
+            if (!string.IsNullOrEmpty(keyPath) || !string.IsNullOrEmpty(keyData))
+            {
+                var data = !string.IsNullOrEmpty(keyData) ? keyData : File.ReadAllText(keyPath);
+                methods.Add(new PrivateKeyAuthenticationMethod(user, new PrivateKeyFile(new MemoryStream(Encoding.UTF8.GetBytes(data)), keyPassword?.Reveal())));
+            }
+
+            var secret = (password ?? NeedPassword?.Invoke(this))?.Reveal();
+            if (secret != null)
+            {
+                methods.Add(new PasswordAuthenticationMethod(user, secret));
+            }
+
+            var interactive = new KeyboardInteractiveAuthenticationMethod(user);
+            interactive.AuthenticationPrompt += (sender, e) =>
+            {
+                var questions = new SshInteractive();
+                questions.Prompts.AddRange(e.Prompts.Select(x => new SshInteractivePrompt { Text = x.Request }));
+                SshInteractive?.Invoke(this, questions);
+                foreach (var pair in e.Prompts.Zip(questions.Prompts, (prompt, answer) => new { prompt, answer }))
+                {
+                    pair.prompt.Response = pair.answer.Response ?? string.Empty;
+                }
+            };
+            methods.Add(interactive);
+
+            var proxyTypes = withProxy && !string.IsNullOrEmpty(ProxyHost) ? SshProxies.ToProxyTypes(ProxyType) : ProxyTypes.None;
+            if (proxyTypes == ProxyTypes.None)
+            {
+                return new ConnectionInfo(host, port, user, methods.ToArray());
+            }
+
+            return new ConnectionInfo(host, port, user, proxyTypes, ProxyHost, ProxyPort, ProxyUser, ProxyPassword?.Reveal(), methods.ToArray());
+        }
+
+        private void LogMessage(LogType type, string message)
+        {
+            if (type == LogType.Debug && VerboseLevel <= 0)
+            {
+                return;
+            }
+
+            Log?.Invoke(this, type, message);
+            if (LogToTerminal && type != LogType.Debug)
+            {
+                TerminalControl.WriteLine(message);
+            }
+        }
+
+        /// <summary>
+        /// A remembered key passes; an unknown or changed one is put to SshServerAuthentication.
+        /// </summary>
+        private void VerifyHostKey(string host, int port, HostKeyEventArgs e)
+        {
+            var key = "ssh " + host + ":" + port;
+            var known = KnownHosts.Read(key);
+            if (known == e.FingerPrintSHA256)
+            {
+                e.CanTrust = true;
+                return;
+            }
+
+            var code = known == null ? SshServerAuthenticationCode.UnknownHost : SshServerAuthenticationCode.HostKeyChanged;
+            var response = SshServerAuthentication?.Invoke(this, code, e.FingerPrintSHA256) ?? SshServerAuthenticationResponse.Cancel;
+            if (response == SshServerAuthenticationResponse.Persistent || response == SshServerAuthenticationResponse.AcceptAlways || response == SshServerAuthenticationResponse.ContinueAndSave)
+            {
+                KnownHosts.Write(key, e.FingerPrintSHA256);
+            }
+
+            e.CanTrust = response != SshServerAuthenticationResponse.Cancel && response != SshServerAuthenticationResponse.Decline;
         }
     }
 }

@@ -1,6 +1,7 @@
-// Stands in for the VT100 terminal emulator control of the Daldevel.Protocols library (not
-// available): a text view that keeps the settings it is given and shows the text sent to it; it
-// emulates no terminal.
+// The terminal control of Daldevel.Protocols: a text view that keeps the settings it is given, shows
+// the session's text and hands typed keys to the session; it emulates no VT100 screen (cursor
+// movement and colours are left out).
+using System;
 using System.Collections.Generic;
 
 namespace Daldevel.Protocols
@@ -14,7 +15,13 @@ namespace Daldevel.Protocols
             Editable = false;
             Monospace = true;
             WrapMode = Gtk.WrapMode.Char;
+            KeyPressEvent += OnKeyPress;
         }
+
+        /// <summary>
+        /// The characters of a typed key, for the session.
+        /// </summary>
+        internal event Action<string> Input;
 
         /// <summary>
         /// Copies leave the colours out.
@@ -114,9 +121,77 @@ namespace Daldevel.Protocols
 #pragma warning restore 612, 618
         }
 
+        /// <summary>
+        /// Shows the session's output.
+        /// </summary>
+        internal void Write(string text)
+        {
+            Gtk.Application.Invoke((sender, args) =>
+            {
+                var end = Buffer.EndIter;
+                Buffer.Insert(ref end, text.Replace("\r\n", "\n"));
+                ScrollToMark(Buffer.InsertMark, 0, false, 0, 0);
+            });
+        }
+
         internal void WriteLine(string text)
         {
             Send(text + "\n");
+        }
+
+        [GLib.ConnectBefore]
+        private void OnKeyPress(object sender, Gtk.KeyPressEventArgs args)
+        {
+            if (Input == null)
+            {
+                return;
+            }
+
+            string text;
+            switch (args.Event.Key)
+            {
+                case Gdk.Key.Return:
+                case Gdk.Key.KP_Enter:
+                    text = "\r";
+                    break;
+                case Gdk.Key.BackSpace:
+                    text = BackspaceIsDelete ? "\x7f" : "\b";
+                    break;
+                case Gdk.Key.Tab:
+                    text = "\t";
+                    break;
+                case Gdk.Key.Escape:
+                    text = "\x1b";
+                    break;
+                case Gdk.Key.Up:
+                    text = "\x1b[A";
+                    break;
+                case Gdk.Key.Down:
+                    text = "\x1b[B";
+                    break;
+                case Gdk.Key.Right:
+                    text = "\x1b[C";
+                    break;
+                case Gdk.Key.Left:
+                    text = "\x1b[D";
+                    break;
+                case Gdk.Key.Delete:
+                    text = "\x1b[3~";
+                    break;
+                default:
+                    var c = (char)Gdk.Keyval.ToUnicode((uint)args.Event.Key);
+                    if (c == 0)
+                    {
+                        return;
+                    }
+
+                    // Control with a letter gives its control character (Ctrl+C is 3).
+                    text = (args.Event.State & Gdk.ModifierType.ControlMask) != 0 && char.IsLetter(c) ? ((char)(char.ToUpperInvariant(c) - '@')).ToString() : c.ToString();
+                    break;
+            }
+
+            Input(text);
+            args.RetVal = true;
         }
     }
 }

@@ -27,6 +27,11 @@ namespace Daldevel.Utils
             dictionary[key] = value;
         }
 
+        public static T[] ToSingleArray<T>(this T item)
+        {
+            return new[] { item };
+        }
+
         /// <summary>
         /// Runs the action on the value and returns the same value, to chain a change in an expression.
         /// </summary>

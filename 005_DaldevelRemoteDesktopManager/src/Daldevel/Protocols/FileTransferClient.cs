@@ -22,8 +22,6 @@ namespace Daldevel.Protocols
     {
         #region Private Fields
 
-        private static readonly object trustLock = new object();
-
         private readonly BlockingCollection<Command> commands = new BlockingCollection<Command>();
         private readonly ConcurrentQueue<TResult> completedTransfers = new ConcurrentQueue<TResult>();
         private readonly ConcurrentDictionary<IntPtr, Command> pending = new ConcurrentDictionary<IntPtr, Command>();
@@ -189,7 +187,7 @@ namespace Daldevel.Protocols
         {
             return Queue(ResultType.Download, (command, result) =>
             {
-                using (var source = OpenRead(remotePath, 0, TransferMode.Binary))
+                using (var source = OpenRead(remotePath, TransferMode.Binary))
                 using (var target = new MemoryStream(buffer))
                 {
                     Copy(source, target, buffer.Length, command);
@@ -270,7 +268,7 @@ namespace Daldevel.Protocols
             return Queue(ResultType.Upload, (command, result) =>
             {
                 using (var source = new MemoryStream(data))
-                using (var target = OpenWrite(remotePath, data.Length, false, TransferMode.Binary))
+                using (var target = OpenWrite(remotePath, data.Length, TransferMode.Binary))
                 {
                     Copy(source, target, data.Length, command);
                 }
@@ -323,9 +321,9 @@ namespace Daldevel.Protocols
         /// </summary>
         protected abstract void Open();
 
-        protected abstract Stream OpenRead(string path, long offset, TransferMode mode);
+        protected abstract Stream OpenRead(string path, TransferMode mode);
 
-        protected abstract Stream OpenWrite(string path, long length, bool append, TransferMode mode);
+        protected abstract Stream OpenWrite(string path, long length, TransferMode mode);
 
         protected abstract void RenameItem(string path, string newPath);
 
@@ -371,7 +369,7 @@ namespace Daldevel.Protocols
             };
             methods.Add(interactive);
 
-            var proxyTypes = withProxy ? ToSshProxyTypes(ProxyType) : ProxyTypes.None;
+            var proxyTypes = withProxy ? SshProxies.ToProxyTypes(ProxyType) : ProxyTypes.None;
             if (proxyTypes == ProxyTypes.None)
             {
                 return new ConnectionInfo(host, port, user, methods.ToArray());
@@ -405,7 +403,7 @@ namespace Daldevel.Protocols
         protected void VerifyHostKey(string host, int port, HostKeyEventArgs e)
         {
             var key = "ssh " + host + ":" + port;
-            var known = ReadTrusted(key);
+            var known = KnownHosts.Read(key);
             if (known == e.FingerPrintSHA256)
             {
                 e.CanTrust = true;
@@ -419,7 +417,7 @@ namespace Daldevel.Protocols
                 case SshServerAuthenticationResponse.Persistent:
                 case SshServerAuthenticationResponse.AcceptAlways:
                 case SshServerAuthenticationResponse.ContinueAndSave:
-                    WriteTrusted(key, e.FingerPrintSHA256);
+                    KnownHosts.Write(key, e.FingerPrintSHA256);
                     e.CanTrust = true;
                     break;
 
@@ -452,7 +450,7 @@ namespace Daldevel.Protocols
 
             var key = "tls " + Host + ":" + Port;
             var thumbprint = certificate.GetCertHashString();
-            if (ReadTrusted(key) == thumbprint)
+            if (KnownHosts.Read(key) == thumbprint)
             {
                 return true;
             }
@@ -461,7 +459,7 @@ namespace Daldevel.Protocols
             var response = SslCertificateVerify?.Invoke(this, code, certificate) ?? SslCertificateVerifyResponse.Cancel;
             if (response == SslCertificateVerifyResponse.Persistent || response == SslCertificateVerifyResponse.ContinueAndSave)
             {
-                WriteTrusted(key, thumbprint);
+                KnownHosts.Write(key, thumbprint);
             }
 
             return response != SslCertificateVerifyResponse.Cancel;
@@ -475,61 +473,6 @@ namespace Daldevel.Protocols
         {
             var trimmed = path.TrimEnd('/');
             return trimmed.Substring(trimmed.LastIndexOf('/') + 1);
-        }
-
-        private static string TrustFile =>
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Daldevel", "known_hosts");
-
-        private static ProxyTypes ToSshProxyTypes(ProxyType type)
-        {
-            switch (type)
-            {
-                case ProxyType.Socks4:
-                case ProxyType.Socks4A:
-                    return ProxyTypes.Socks4;
-
-                case ProxyType.Socks:
-                case ProxyType.Socks5:
-                case ProxyType.Socks5UserPass:
-                case ProxyType.Socks5WithResolving:
-                    return ProxyTypes.Socks5;
-
-                case ProxyType.Http:
-                case ProxyType.HttpTunnel10:
-                case ProxyType.HttpTunnel11:
-                case ProxyType.TunnelingHttp:
-                    return ProxyTypes.Http;
-
-                default:
-                    return ProxyTypes.None;
-            }
-        }
-
-        private static string ReadTrusted(string key)
-        {
-            lock (trustLock)
-            {
-                if (!File.Exists(TrustFile))
-                {
-                    return null;
-                }
-
-                return File.ReadAllLines(TrustFile)
-                    .Where(x => x.StartsWith(key + " "))
-                    .Select(x => x.Substring(key.Length + 1))
-                    .LastOrDefault();
-            }
-        }
-
-        private static void WriteTrusted(string key, string value)
-        {
-            lock (trustLock)
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(TrustFile));
-                var lines = File.Exists(TrustFile) ? File.ReadAllLines(TrustFile).Where(x => !x.StartsWith(key + " ")).ToList() : new List<string>();
-                lines.Add(key + " " + value);
-                File.WriteAllLines(TrustFile, lines);
-            }
         }
 
         private void Copy(Stream source, Stream target, long size, Command command)
@@ -578,28 +521,16 @@ namespace Daldevel.Protocols
                 return;
             }
 
-            long offset = 0;
-            if (File.Exists(localPath))
+            if (File.Exists(localPath) && !Overwrite(localPath, command))
             {
-                var answer = FileExist?.Invoke(this, localPath) ?? FileExistsResponse.Overwrite;
-                if (answer == FileExistsResponse.Cancel)
-                {
-                    throw new OperationCanceledException();
-                }
-
-                if (answer == FileExistsResponse.Skip)
-                {
-                    return;
-                }
-
-                offset = answer == FileExistsResponse.Resume ? new FileInfo(localPath).Length : 0;
+                return;
             }
 
             LogMessage(LogType.Debug, "Download " + remotePath + " -> " + localPath);
-            using (var source = OpenRead(remotePath, offset, TransferMode.Binary))
-            using (var target = new FileStream(localPath, offset > 0 ? FileMode.Append : FileMode.Create))
+            using (var source = OpenRead(remotePath, TransferMode.Binary))
+            using (var target = new FileStream(localPath, FileMode.Create))
             {
-                Copy(source, target, item.Size > 0 ? item.Size - offset : -1, command);
+                Copy(source, target, item.Size > 0 ? item.Size : -1, command);
             }
 
             FinishTransfer();
@@ -618,6 +549,26 @@ namespace Daldevel.Protocols
                 passphrase = NeedKeyPassword?.Invoke(this)?.Reveal();
                 return new PrivateKeyFile(new MemoryStream(Encoding.UTF8.GetBytes(data)), passphrase);
             }
+        }
+
+        /// <summary>
+        /// Asks whether an existing file is replaced (a given "all" answer holds for the rest of
+        /// the command); Cancel aborts the command.
+        /// </summary>
+        private bool Overwrite(string path, Command command)
+        {
+            var answer = command.AllAnswer ?? FileExist?.Invoke(this, path) ?? FileExistsResponse.Overwrite;
+            if (answer == FileExistsResponse.OverwriteAll || answer == FileExistsResponse.SkipAll)
+            {
+                command.AllAnswer = answer;
+            }
+
+            if (answer == FileExistsResponse.Cancel)
+            {
+                throw new OperationCanceledException();
+            }
+
+            return answer == FileExistsResponse.Overwrite || answer == FileExistsResponse.OverwriteAll;
         }
 
         private IntPtr Queue(ResultType type, Action<Command, TResult> action)
@@ -713,32 +664,16 @@ namespace Daldevel.Protocols
                 return;
             }
 
-            var existing = GetItem(remotePath);
-            long offset = 0;
-            if (existing != null)
+            if (GetItem(remotePath) != null && !Overwrite(remotePath, command))
             {
-                var answer = FileExist?.Invoke(this, remotePath) ?? FileExistsResponse.Overwrite;
-                if (answer == FileExistsResponse.Cancel)
-                {
-                    throw new OperationCanceledException();
-                }
-
-                if (answer == FileExistsResponse.Skip)
-                {
-                    return;
-                }
-
-                offset = answer == FileExistsResponse.Resume ? existing.Value.Size : 0;
+                return;
             }
 
             LogMessage(LogType.Debug, "Upload " + localPath + " -> " + remotePath);
             using (var source = new FileStream(localPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var target = OpenWrite(remotePath, source.Length, mode))
             {
-                source.Position = Math.Min(offset, source.Length);
-                using (var target = OpenWrite(remotePath, source.Length - source.Position, offset > 0, mode))
-                {
-                    Copy(source, target, source.Length - source.Position, command);
-                }
+                Copy(source, target, source.Length, command);
             }
 
             FinishTransfer();
@@ -758,6 +693,8 @@ namespace Daldevel.Protocols
             }
 
             public Action<Command, TResult> Action { get; }
+
+            public FileExistsResponse? AllAnswer { get; set; }
 
             public CancellationTokenSource Cancel { get; } = new CancellationTokenSource();
 

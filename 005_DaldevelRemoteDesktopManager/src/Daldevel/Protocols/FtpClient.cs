@@ -86,7 +86,6 @@ namespace Daldevel.Protocols
         protected override TransferResult.ListItem[] ListFolder(string path)
         {
             return ftp.GetListing(path)
-                .Where(x => x.Type != FtpObjectType.Link || x.LinkTarget != null)
                 .Select(x => new TransferResult.ListItem
                 {
                     Name = x.Name,
@@ -134,15 +133,14 @@ namespace Daldevel.Protocols
             HomeDir = ftp.GetWorkingDirectory();
         }
 
-        protected override Stream OpenRead(string path, long offset, TransferMode mode)
+        protected override Stream OpenRead(string path, TransferMode mode)
         {
-            return ftp.OpenRead(path, mode == TransferMode.Ascii ? FtpDataType.ASCII : FtpDataType.Binary, offset, false);
+            return ftp.OpenRead(path, mode == TransferMode.Ascii ? FtpDataType.ASCII : FtpDataType.Binary, 0, false);
         }
 
-        protected override Stream OpenWrite(string path, long length, bool append, TransferMode mode)
+        protected override Stream OpenWrite(string path, long length, TransferMode mode)
         {
-            var type = mode == TransferMode.Ascii ? FtpDataType.ASCII : FtpDataType.Binary;
-            return append ? ftp.OpenAppend(path, type, false) : ftp.OpenWrite(path, type, false);
+            return ftp.OpenWrite(path, mode == TransferMode.Ascii ? FtpDataType.ASCII : FtpDataType.Binary, false);
         }
 
         protected override void RenameItem(string path, string newPath)

@@ -69,16 +69,14 @@ namespace Daldevel.Protocols
             HomeDir = sftp.WorkingDirectory;
         }
 
-        protected override Stream OpenRead(string path, long offset, TransferMode mode)
+        protected override Stream OpenRead(string path, TransferMode mode)
         {
-            var stream = sftp.OpenRead(path);
-            stream.Position = offset;
-            return stream;
+            return sftp.OpenRead(path);
         }
 
-        protected override Stream OpenWrite(string path, long length, bool append, TransferMode mode)
+        protected override Stream OpenWrite(string path, long length, TransferMode mode)
         {
-            return append ? sftp.Open(path, FileMode.Append, FileAccess.Write) : sftp.Open(path, FileMode.Create, FileAccess.Write);
+            return sftp.Open(path, FileMode.Create, FileAccess.Write);
         }
 
         protected override void RenameItem(string path, string newPath)

@@ -100,10 +100,5 @@ namespace Daldevel.Utils
         {
             return array?.OrderBy(s => s, StringComparer.CurrentCultureIgnoreCase).ToArray();
         }
-
-        public static T[] ToSingleArray<T>(this T item)
-        {
-            return new[] { item };
-        }
     }
 }

@@ -306,6 +306,136 @@ namespace Client.Views.Connections
         {
         }
 
+        /// <summary>
+        /// The lists are filled before the change handlers are attached, so loading writes
+        /// nothing back; the type combo's own handler (from the layout) builds the type page.
+        /// </summary>
+        private ConnectionVPNSettingsView(Connection connection, Builder builder) : base(builder.GetRawOwnedObject("MainWidget"))
+        {
+            builder.Autoconnect(this);
+            BuilderHelper.Translate(this);
+
+            this.connection = connection;
+            this.vpnFrameList = new List<BaseVPNSettingsView>();
+            this.advancedSettings = new VPNConnectionAdvancedSettings(connection);
+
+            this.LoadSettings();
+
+            this.cbVPNOpenMode.Changed += (sender, args) => this.SetControlStates();
+            this.cbVPNCloseMode.Changed += (sender, args) => this.SetControlStates();
+            this.cbCredentialMode.Changed += (sender, args) => this.SetControlStates();
+            this.cbCredentialSession.Changed += (sender, args) => this.SetControlStates();
+            this.chkCloseConnectionAfterTime.Toggled += (sender, args) => this.SetControlStates();
+            this.tvCommands.Selection.Changed += (sender, args) => this.SetControlStates();
+
+            this.SetControlStates();
+        }
+
+        /// <summary>
+        /// Fills every control from the entry's VPN settings; the reverse of
+        /// SaveConnectionFromControls.
+        /// </summary>
+        private void LoadSettings()
+        {
+            var vpn = this.connection.VPN;
+
+            this.cbVPNOpenMode.PopulateLocalized<VPNMode>(value => value == vpn.Mode);
+            this.cbVPNCloseMode.PopulateLocalized<VPNCloseMode>(value => value == vpn.CloseMode);
+            this.cbVPNReconnectMode.PopulateLocalized<VPNReconnectMode>(value => value == vpn.ReconnectMode);
+            this.cbVPNTimeConfig.PopulateLocalized<VPNConnectionWaitType>(value => value == vpn.VPNConnectionWaitType);
+
+            foreach (var groupName in VPNManager.GetAllVPNGroupName(ConnectionManager.Connections) ?? new string[0])
+            {
+                this.storeVPNGroupName.AppendValues(groupName);
+            }
+
+            this.cbVPNGroupName.Entry.Text = vpn.VPNGroupName ?? string.Empty;
+
+            // The credential sessions are listed before the mode, so the mode's id can select its
+            // row.
+            var credentials = new List<Connection>(EngineCurrencyManager.CurrentUIEngine.CredentialsAndCredentialDataEntries ?? new Connection[0]);
+            credentials.Sort((x, y) => string.Compare(x.NameFull, y.NameFull, StringComparison.Ordinal));
+            credentials.ForEach(credential => this.storeCredentialSession.AppendValues(credential.NameFull, credential));
+
+            var credentialMode = GetCredentialSourceMode(vpn.VPNCredentialConnectionID);
+            EnumHelper.PopulateLocalizedFromList(this.cbCredentialMode, new[]
+            {
+                CredentialSourceMode.None,
+                CredentialSourceMode.CredentialConnection,
+                CredentialSourceMode.MyCredential,
+                CredentialSourceMode.FromPrivateData,
+                CredentialSourceMode.DataSource,
+                CredentialSourceMode.OnePassword,
+                CredentialSourceMode.AskPerConnection,
+                CredentialSourceMode.Console
+            }, value => value == credentialMode);
+
+            this.CredentialConnectionID = vpn.VPNCredentialConnectionID;
+            this.CredentialDynamicConnectionID = vpn.VPNCredentialConnectionID;
+            this.CredentialDynamicValue = vpn.CredentialDynamicValue;
+            this.CredentialDynamicDescription = vpn.CredentialDynamicDescription;
+            this.CredentialConnectionGroup = vpn.CredentialConnectionGroup;
+            this.txtPrivateVaultSearch.Text = vpn.PrivateVaultSearchString ?? string.Empty;
+
+            foreach (var command in vpn.VPNConnectionCommands ?? new VPNConnectionCommand[0])
+            {
+                this.storeCommands.AppendValues(command.Name, command.GetAfterConnectCommand("$GATEWAY$"), command.GetBeforeDisconnectCommand("$GATEWAY$"), command);
+            }
+
+            this.chkAfterConnectVpnCommandEnabled.Active = vpn.IsAfterConnectCommandEnabled;
+            this.chkBeforeDisconnectVpnCommandEnabled.Active = vpn.IsBeforeDisconnectCommandEnabled;
+            this.chkRunRoutesInBatch.Active = vpn.RunRoutesInBatch;
+            this.chkGoOfflineOnConnect.Active = vpn.GoOfflineOnConnect;
+            this.chkGoOnlineOnDisconnectAfter.Active = vpn.GoOnlineOnDisconnect;
+            this.sbGoOnlineOnDisconnectDelay.Value = vpn.GoOnlineOnDisconnectDelay;
+            this.chkUseAdapterToDetectOpened.Active = vpn.UseAdapterToDetectOpened;
+            this.chkEnableAutoDetectIsOnlineVPN.Active = vpn.EnableAutoDetectIsOnlineVPN == DefaultBoolean.True;
+            this.sbVPNExistingSessionWaitTime.Value = vpn.ExistingSessionWaitTime;
+            this.sbAdapterIPWaitTime.Value = vpn.AdapterIPWaitTime;
+            this.sbAdapterAfterIPDelayMilliseconds.Value = vpn.AdapterAfterIPDelayMilliseconds;
+            this.txtNetworkAdapter.Text = vpn.AdapterName ?? string.Empty;
+            this.chkCloseConnectionAfterTime.Active = vpn.CloseConnectionAfterTime > 0;
+            this.sbCloseConnectionAfterTime.Value = vpn.CloseConnectionAfterTime;
+
+            // Selecting the type last runs OnTypeChange, which builds the type's settings page
+            // from the entry.
+            foreach (var descriptor in VPNManager.Descriptors)
+            {
+                var iter = this.storeVPNType.AppendValues((Pixbuf)descriptor.DefaultSmallImage, descriptor.DisplayName, descriptor);
+                if (descriptor.Application == vpn.Application && descriptor.ApplicationSubType == vpn.ApplicationSubType)
+                {
+                    this.cbVPNType.SetActiveIter(iter);
+                }
+            }
+        }
+
+        /// <summary>
+        /// The reverse of the marker ids that CredentialConnectionID writes for the fixed sources.
+        /// </summary>
+        private static CredentialSourceMode GetCredentialSourceMode(string credentialConnectionID)
+        {
+            switch (credentialConnectionID?.ToUpperInvariant())
+            {
+                case null:
+                case "":
+                    return CredentialSourceMode.None;
+                case "0C0C8D0A-CE6D-40E7-84D0-343D488E2DBA":
+                    return CredentialSourceMode.MyCredential;
+                case "9F3C3BCF-068A-4927-B996-CA52154CAE3B":
+                    return CredentialSourceMode.FromPrivateData;
+                case "1310CF82-6FAB-4B7A-9EEA-3E2E451CA2CF":
+                    return CredentialSourceMode.DataSource;
+                case "245A4245-48E7-4DF5-9C4C-11861D8E1F81":
+                    return CredentialSourceMode.OnePassword;
+                case "88E4BE76-4C5B-4694-AA9C-D53B7E0FE0DC":
+                    return CredentialSourceMode.AskPerConnection;
+                case "B87B29D9-9239-4D7B-86D8-9B53DCD3BA9F":
+                    return CredentialSourceMode.Console;
+                default:
+                    return CredentialSourceMode.CredentialConnection;
+            }
+        }
+
 
         /// <summary>
         /// Returns false and changes nothing when validation fails, so the caller can keep the

@@ -540,7 +540,7 @@ namespace Client.Views.Embedded
                             }
 
                             break;
-                        case GoogleDriveActionType.Download:
+                        case GoogleDriveActionType.Transfer:
 
                             // A failed download drops its progress row and transfer entry and
                             // returns, which also stops processing of the remaining completed

@@ -13,7 +13,7 @@ namespace Client.Views.Preferences
         [Builder.Object] private readonly Stack stkSettings;
         [Builder.Object] private readonly StackSidebar stackSidebar;
         
-        public PagedPreferencesView(string title, BasePreferencesView[] pages)
+        public PagedPreferencesView(string title, params BasePreferencesView[] pages)
             : this(title, pages, BuilderHelper.CreateBuilder())
         {
         }

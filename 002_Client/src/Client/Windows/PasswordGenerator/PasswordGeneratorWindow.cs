@@ -250,7 +250,8 @@ namespace Client.Windows.PasswordGenerator
                 {
                     var answer = UIManager.ShowYesNoCancelMessage(null, MsgResources.DoYouWantToCreateASharedOrLocalTemplate,
                         MsgResources.CreateALocalTemplate,
-                        MsgResources.CreateASharedTemplate);
+                        MsgResources.CreateASharedTemplate,
+                        GUI.butCancel);
 
                     // Cancel stops the whole operation before the name prompt opens.
                     if (answer == System.Windows.Forms.DialogResult.Cancel) return;

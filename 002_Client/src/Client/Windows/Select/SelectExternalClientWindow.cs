@@ -46,7 +46,7 @@ namespace Client.Windows.Select
 
 		private bool isCustom;
 
-        public SelectExternalClientWindow(T client, Connection connection, Core.Graphics.IImage image = null, T[] clientIgnoreList = null)
+        public SelectExternalClientWindow(T client, Connection connection, Core.Graphics.IImage image = null, params T[] clientIgnoreList)
             : this(client, connection, BuilderHelper.CreateBuilder(), image, clientIgnoreList)
 		{
 		}

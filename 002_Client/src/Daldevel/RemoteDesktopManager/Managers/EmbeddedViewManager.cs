@@ -653,7 +653,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                    return;
                 
                 if(container.EmbeddedView != null)
-                    Kernel.UIService.FrmMain.SelectConnection(container.EmbeddedView.Connection, false);
+                    Kernel.UIService.FrmMain.TreeSource?.SelectConnection(container.EmbeddedView.Connection, false);
             };
             
             return dstBook;

@@ -415,6 +415,43 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return ShowErrorMessage(MsgResources.TheCurrentSubscriptionIsExpired);
         }
 
+        /// <summary>
+        /// An information message (the asterisk icon), over parent or the current modal window.
+        /// </summary>
+        public static void ShowAsteriskMessage(string message, Gtk.Window parent)
+        {
+            SplashScreenManager.HideSplashScreen();
+
+            using (var dialog = new MessageDialog(parent ?? GetCurrentModalWindow(), DialogFlags.Modal,
+                MessageType.Info, ButtonsType.Ok, false, "{0}", message))
+            {
+                dialog.Run();
+                dialog.Destroy();
+            }
+        }
+
+        /// <summary>
+        /// The data source error with its Go offline button; true when the user chose to go
+        /// offline.
+        /// </summary>
+        public static bool ShowGoOfflinePrompt(BaseConnectionDataSource dataSource, Exception exception, string message, bool largeMode = false)
+        {
+            return Kernel.Kernel.UIService.ShowUnableToConnectToDataSource(dataSource, exception, message, true, largeMode) == DialogResult.Yes;
+        }
+
+        public static bool ShowOKCancelConfirmationMessage(string message)
+        {
+            return ShowOkCancelWarningMessage(message) == DialogResult.OK;
+        }
+
+        /// <summary>
+        /// The online data source's subscription is expired or disabled: the message, as an error.
+        /// </summary>
+        public static bool ShowRDMOExpiredSubscriptionMessage(string message)
+        {
+            return ShowErrorMessage(message);
+        }
+
         public static IXmlMasterKeyResult ShowXmlDataSourceMasterKey()
         {
             IXmlMasterKeyResult result;
@@ -528,6 +565,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// The file-exists prompt of a protocol transfer, with only the choices a transfer acts on.
+        /// </summary>
+        public static Daldevel.Protocols.FileExistsResponse ShowFileExistsMessage(string filename)
+        {
+            return (Daldevel.Protocols.FileExistsResponse)ShowFileExists(filename, FileExistsResult.OverwriteAllOlder, FileExistsResult.OverwriteIfSizeDiffer, FileExistsResult.Rename, FileExistsResult.Retry);
         }
 
         public static FileExistsResult ShowFileExists(string filename, params FileExistsResult[] exclude)
@@ -767,9 +812,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
-        public static DialogResult ShowYesNoCancelMessage(Image image, string message, string yesButtonText, string noButtonText, string cancelButtonText, string informativeText = null)
+        /// <summary>
+        /// Without cancelButtonText the Cancel button reads Cancel.
+        /// </summary>
+        public static DialogResult ShowYesNoCancelMessage(Image image, string message, string yesButtonText, string noButtonText, string cancelButtonText = null, string informativeText = null)
         {
-            var window = new YesNoCancelMessageDialog(image, message, yesButtonText, noButtonText, cancelButtonText, informativeText);
+            var window = new YesNoCancelMessageDialog(image, message, yesButtonText, noButtonText, cancelButtonText ?? UIResources.butCancel, informativeText);
             var result = window.Run();
             window.Destroy();
 

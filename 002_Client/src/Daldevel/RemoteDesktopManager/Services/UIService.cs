@@ -2051,6 +2051,109 @@ namespace Daldevel.RemoteDesktopManager.Services
             public Business.Connection SelectedEntry { get; set; }
         }
 
+        /// <summary>
+        /// A one-line text prompt (a plain dialog); canceled when it is not closed with Ok.
+        /// </summary>
+        private static string PromptText(string title, string label, string value, out bool canceled)
+        {
+            var dialog = new Gtk.Dialog(title, UIManager.GetCurrentModalWindow(), Gtk.DialogFlags.Modal, UIResources.butCancel, Gtk.ResponseType.Cancel, UIResources.butOk, Gtk.ResponseType.Ok);
+            var entry = new Gtk.Entry { Text = value ?? string.Empty, ActivatesDefault = true };
+            var box = new Gtk.Box(Gtk.Orientation.Vertical, 6) { BorderWidth = 12 };
+            box.PackStart(new Gtk.Label(label) { Xalign = 0 }, false, false, 0);
+            box.PackStart(entry, false, false, 0);
+            dialog.ContentArea.PackStart(box, true, true, 0);
+            dialog.DefaultResponse = Gtk.ResponseType.Ok;
+            dialog.ShowAll();
+            try
+            {
+                canceled = (Gtk.ResponseType)dialog.Run() != Gtk.ResponseType.Ok;
+                return canceled ? null : entry.Text;
+            }
+            finally
+            {
+                dialog.Destroy();
+            }
+        }
+
+        private class PromptCyberArkAIMResult : IPromptCyberArkAIMResult
+        {
+            public bool Canceled { get; set; }
+
+            public string Result { get; set; }
+        }
+
+        private class RefactoringConvertToResult : IRefactoringConvertToResult
+        {
+            public bool Canceled { get; set; }
+
+            public string EntryName { get; set; }
+
+            public bool KeepInTheSameGroup { get; set; }
+        }
+
+        private class ExtractCredentialResult : IExtractCredentialResult
+        {
+            public bool ApplyToAllMatchingSession { get; set; }
+
+            public bool CreateCredentialInSameGroup { get; set; }
+
+            public string NewCredentialEntryName { get; set; }
+        }
+
+        /// <summary>
+        /// One item picked in a plain list dialog; default (null) when canceled.
+        /// </summary>
+        private static T SelectFromList<T>(string title, T[] items, Func<T, string> text)
+        {
+            var store = new Gtk.ListStore(typeof(string), typeof(int));
+            for (var i = 0; i < items.Length; i++)
+            {
+                store.AppendValues(text(items[i]), i);
+            }
+
+            var list = new Gtk.TreeView(store) { HeadersVisible = false };
+            list.AppendColumn(string.Empty, new Gtk.CellRendererText(), "text", 0);
+            var scrolled = new Gtk.ScrolledWindow { ShadowType = Gtk.ShadowType.In };
+            scrolled.Add(list);
+
+            var dialog = new Gtk.Dialog(title, UIManager.GetCurrentModalWindow(), Gtk.DialogFlags.Modal, UIResources.butCancel, Gtk.ResponseType.Cancel, UIResources.butOk, Gtk.ResponseType.Ok);
+            dialog.SetDefaultSize(400, 400);
+            dialog.ContentArea.PackStart(scrolled, true, true, 0);
+            list.RowActivated += (sender, args) => dialog.Respond(Gtk.ResponseType.Ok);
+            dialog.ShowAll();
+            try
+            {
+                if ((Gtk.ResponseType)dialog.Run() != Gtk.ResponseType.Ok || !list.Selection.GetSelected(out var model, out var iter))
+                {
+                    return default(T);
+                }
+
+                return items[(int)model.GetValue(iter, 1)];
+            }
+            finally
+            {
+                dialog.Destroy();
+            }
+        }
+
+        private class StatusMessageResult : IStatusMessageResult
+        {
+            public bool Canceled { get; set; }
+
+            public string Message { get; set; }
+        }
+
+        private class RefactoringSelectParentResult : IRefactoringSelectParentResult
+        {
+            public bool Canceled { get; set; }
+
+            public Connection NewParent { get; set; }
+
+            public bool UseInheritedVPN { get; set; }
+
+            public bool UseParentCredentials { get; set; }
+        }
+
         private class GoogleDriveAuthenticationResult : IGoogleDriveAuthenticationResult
         {
             public string RefreshToken { get; set; }
@@ -2089,7 +2192,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         /// </summary>
         public void ActivateApp(string application)
         {
-            throw new NotSupportedException();
+            // Names a macOS application; on this desktop the opened terminal comes forward itself.
         }
 
         public void ApplyFilter()
@@ -2779,12 +2882,12 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public void ExecuteEntry(Connection currentConnection, OpenConnectionMode openConnectionMode)
         {
-            throw new NotSupportedException();
+            ActionManager.ExecuteEntry(currentConnection, openConnectionMode);
         }
 
         public void ExecuteMacroScript(Connection currentConnection, Connection sessionTool, ExecuteMacroScriptMode mode)
         {
-            throw new NotSupportedException();
+            ActionManager.ExecuteMacroScript(currentConnection, sessionTool, mode);
         }
 
         public void ExportToUserFiles(Connection[] connections, string fileName, SecureString masterKey)
@@ -2799,7 +2902,8 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public string GetSecretServerCommentary()
         {
-            throw new NotSupportedException();
+            // Null when canceled.
+            return PromptText("Secret Server", UIResources.lblViewEntryComment, string.Empty, out _);
         }
 
         public void Initialize()
@@ -2811,12 +2915,15 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public IPromptCyberArkAIMResult PromptCyberArkAIMReason()
         {
-            throw new NotSupportedException();
+            var reason = PromptText("CyberArk", UIResources.lblViewEntryComment, string.Empty, out var canceled);
+            return new PromptCyberArkAIMResult { Canceled = canceled, Result = reason };
         }
 
         public bool PromptForCertificate(X509Certificate certificate, string host)
         {
-            throw new NotSupportedException();
+            // The certificate the host presented is accepted only when the user says so.
+            var message = $"{host}{Environment.NewLine}{certificate.Subject}{Environment.NewLine}{certificate.Issuer}{Environment.NewLine}{certificate.GetCertHashString()}";
+            return ThreadManager.InvokeAndReturn(() => UIManager.ShowYesNoQuestionMessage(message) == DialogResult.Yes);
         }
 
         public IPamCheckOutApprovalResult PromptPamCheckoutApproval(Daldevel.Server.Pam.Dto.PamCheckout pamCheckout, bool isCheckIn)
@@ -2831,7 +2938,16 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public BaseConnectionDataSource SelectDataSource()
         {
-            throw new NotSupportedException();
+            // The data source list; Accept (its Ok) gives the data source selected in it.
+            var window = new Client.Windows.DataSourceOptionsWindow();
+            try
+            {
+                return (Gtk.ResponseType)window.Run() == Gtk.ResponseType.Accept ? window.CurrentDataSource : null;
+            }
+            finally
+            {
+                window.Destroy();
+            }
         }
 
         public EntrySummary SelectDpsEntry(IRDMSConnectionDataSource datasource, Guid repositoryId)
@@ -2876,7 +2992,25 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public string SelectVariable(SelectVariableParameter parameter)
         {
-            throw new NotSupportedException();
+            // The data source variables (global), the variables of the entries (grouped) and the
+            // environment variables (%NAME%), as asked; null when canceled.
+            var names = new List<string>();
+            if (parameter.IncludeGlobal || parameter.IncludeDatabase)
+            {
+                names.AddRange(DataSourceService.DataSource?.GetDataSourceSettings()?.DataSourceVariables?.Select(v => v.Name).Where(n => !string.IsNullOrEmpty(n)) ?? new string[0]);
+            }
+
+            if (parameter.HasGroup || parameter.IncludeCustom || parameter.IncludeSession)
+            {
+                names.AddRange(VariableManager.Variables?.Select(v => v.Name) ?? new string[0]);
+            }
+
+            if (parameter.IncludeEnvironment)
+            {
+                names.AddRange(Environment.GetEnvironmentVariables().Keys.Cast<string>().OrderBy(n => n).Select(n => "%" + n + "%"));
+            }
+
+            return SelectFromList(UIResources.gbCustomVariables, names.Distinct().ToArray(), name => name);
         }
 
         public void SetToolbarItemsVisibility()
@@ -2901,7 +3035,16 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public void ShowBatchActionResults(BatchActionResults batchActionResults)
         {
-            throw new NotSupportedException();
+            // One line an entry: its name, status and message, under the counts.
+            var text = new System.Text.StringBuilder();
+            text.AppendLine($"{batchActionResults.SuccessCount} / {batchActionResults.ResultCount}");
+            foreach (var result in batchActionResults.Results)
+            {
+                var name = EngineCurrencyManager.DataSourceEngine.FindConnection(result.ConnectionId, null)?.Name ?? result.ConnectionId.ToString();
+                text.AppendLine($"{name}\t{result.Status}\t{result.Message}");
+            }
+
+            UIManager.ShowLogFile(text.ToString(), string.Empty, false, false);
         }
 
         public bool ShowChangePassword(SecuritySubDataSource securitySubDataSource, UserEntity user = null, bool isCustomUser = false, bool canCancel = true)
@@ -2916,7 +3059,9 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public IStatusMessageResult ShowConnectionStatusMessage(Connection connection, string message)
         {
-            throw new NotSupportedException();
+            // The message shown with the status, prefilled with the current one.
+            var text = PromptText(connection.Name, UIResources.lblMessage, message, out var canceled);
+            return new StatusMessageResult { Canceled = canceled, Message = text };
         }
 
         public BaseConnectionOverride ShowCredentialOverrideView(Connection currentConnection, BaseConnectionOverride connectionOverride, ConnectionOverrideMode connectionOverrideMode)
@@ -2956,7 +3101,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public void ShowFreeUpgradePeriodOver()
         {
-            throw new NotSupportedException();
+            UIManager.ShowMessage(MsgResources.AnUpdateWasFoundBuYourFreeUpgradePeriodIsExpiredDo);
         }
 
         public string ShowGoToAssistLogin(string username, string password, bool autoLogin, string redirectUrl, string authenticationUrl)
@@ -3027,17 +3172,20 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public IRefactoringConvertToResult ShowRefactoringConvertToCredential(string connectionName)
         {
-            throw new NotSupportedException();
+            var name = PromptText(connectionName, UIResources.lblName, connectionName, out var canceled);
+            return new RefactoringConvertToResult { Canceled = canceled, EntryName = name, KeepInTheSameGroup = true };
         }
 
         public IRefactoringConvertToResult ShowRefactoringConvertToDataEntry(string connectionName)
         {
-            throw new NotSupportedException();
+            var name = PromptText(connectionName, UIResources.lblName, connectionName, out var canceled);
+            return new RefactoringConvertToResult { Canceled = canceled, EntryName = name, KeepInTheSameGroup = true };
         }
 
         public IRefactoringConvertToResult ShowRefactoringConvertToWebEntry(string connectionName)
         {
-            throw new NotSupportedException();
+            var name = PromptText(connectionName, UIResources.lblName, connectionName, out var canceled);
+            return new RefactoringConvertToResult { Canceled = canceled, EntryName = name, KeepInTheSameGroup = true };
         }
 
         public IConvertWithTemplateResult ShowRefactoringConvertWithTemplate()
@@ -3052,27 +3200,48 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public IExtractCredentialResult ShowRefactoringExtractCredentialEntry(Connection connection)
         {
-            throw new NotSupportedException();
+            // Null when canceled; the credential entry goes beside the entry, for it alone.
+            var name = PromptText(connection.Name, UIResources.lblName, connection.Name, out var canceled);
+            return canceled ? null : new ExtractCredentialResult { NewCredentialEntryName = name, CreateCredentialInSameGroup = true };
         }
 
         public Connection[] ShowRefactoringMatchingEntryList(Connection[] matchingConnections)
         {
-            throw new NotSupportedException();
+            // The matching entries are listed; Ok takes them all, Cancel gives null.
+            var names = string.Join(Environment.NewLine, matchingConnections.Select(c => c.NameFull));
+            return UIManager.ShowOkCancelWarningMessage(names) == DialogResult.OK ? matchingConnections : null;
         }
 
         public string ShowRefactoringNewVPNEntry(Connection connection)
         {
-            throw new NotSupportedException();
+            // The name of the new VPN entry; null when canceled.
+            return PromptText(UIResources.lblName, UIResources.lblName, connection.Name + " VPN", out _);
         }
 
         public IRefactoringSelectParentResult ShowRefactoringSelectConnectionForParent(Connection[] availableParents)
         {
-            throw new NotSupportedException();
+            var parent = UIManager.ShowSelectEntry(availableParents, UIResources.lblParentConnection);
+            if (parent == null)
+            {
+                return new RefactoringSelectParentResult { Canceled = true };
+            }
+
+            // The new sub entries take the parent's credentials and VPN when asked.
+            return new RefactoringSelectParentResult
+            {
+                NewParent = parent,
+                UseParentCredentials = UIManager.ShowYesNoQuestionMessage(UIResources.lblInherited + ": " + UIResources.gbCredentials) == DialogResult.Yes,
+                UseInheritedVPN = UIManager.ShowYesNoQuestionMessage(UIResources.lblInherited + ": VPN") == DialogResult.Yes
+            };
         }
 
         public void ShowRequiredInstall(string message, string url, Core.Graphics.IImage image)
         {
-            throw new NotSupportedException();
+            // Yes opens the download page of what is missing.
+            if (UIManager.ShowYesNoQuestionMessage(message) == DialogResult.Yes)
+            {
+                TrackingManager.OpenUrl(url);
+            }
         }
 
         public IResetPasswordResult ShowResetPassword()
@@ -3117,7 +3286,8 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public PMProToken ShowSelectPMProAccount()
         {
-            throw new NotSupportedException();
+            // One of the accounts of the user's settings; null when canceled.
+            return SelectFromList("PMPro", DataSourceService.UserSettings.PMProTokenArray, token => $"{token.UserName} ({token.Workstation})");
         }
 
         public ISelectRoboFormPasswordEntryResult ShowSelectRobotoRepository(string roboFormEmail, string password, string roboFormUsernameKey)
@@ -3147,7 +3317,16 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public DialogResult ShowVPNAutocloseConfirmation(Connection connection)
         {
-            throw new NotSupportedException();
+            // Yes closes the VPN (OK), No asks again later (None), Cancel stops asking.
+            switch (UIManager.ShowYesNoCancelMessage(null, connection.Name + ": " + MsgResources.ClosingVPNConnection, UIResources.butYes, UIResources.butNo))
+            {
+                case DialogResult.Yes:
+                    return DialogResult.OK;
+                case DialogResult.No:
+                    return DialogResult.None;
+                default:
+                    return DialogResult.Cancel;
+            }
         }
 
         public IWaitingForAgent ShowWaitingForAgent(int delay)
@@ -3182,7 +3361,16 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public void ShowWaitingForVPN(int waitTime, string customMessage = null)
         {
-            throw new NotSupportedException();
+            // waitTime is in seconds; the wait keeps the window responsive.
+            UIManager.ShowWaitProgress(customMessage ?? MsgResources.OpeningVPNConnection);
+            try
+            {
+                UIManager.Sleep(waitTime * 1000);
+            }
+            finally
+            {
+                UIManager.HideWaitProgress();
+            }
         }
 
         public IUserChallengeResult ShowWaykChallenge(string friendlyName, string friendlyText)

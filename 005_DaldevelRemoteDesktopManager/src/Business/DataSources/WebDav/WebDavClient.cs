@@ -119,24 +119,13 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources.WebDav
             open = true;
         }
 
-        protected override Stream OpenRead(string path, long offset, TransferMode mode)
+        protected override Stream OpenRead(string path, TransferMode mode)
         {
-            var request = CreateRequest("GET", path);
-            if (offset > 0)
-            {
-                request.AddRange(offset);
-            }
-
-            return request.GetResponse().GetResponseStream();
+            return CreateRequest("GET", path).GetResponse().GetResponseStream();
         }
 
-        protected override Stream OpenWrite(string path, long length, bool append, TransferMode mode)
+        protected override Stream OpenWrite(string path, long length, TransferMode mode)
         {
-            if (append)
-            {
-                throw new NotSupportedException("WebDAV does not resume uploads.");
-            }
-
             var request = CreateRequest("PUT", path);
             request.ContentLength = length;
             request.AllowWriteStreamBuffering = false;

@@ -32,7 +32,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 						else
 						{
 				            // An empty or cancelled password prompt aborts the connection.
-				            string retPwd = UIManager.ShowLoginPassword();
+				            string retPwd = UIManager.ShowLoginPassword(result.Connection.Name, result.Connection.SmallImage);
 				            if (String.IsNullOrEmpty(retPwd))
 				            {
 								return null;

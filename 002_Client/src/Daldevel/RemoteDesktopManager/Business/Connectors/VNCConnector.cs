@@ -62,6 +62,17 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 
 
 		/// <summary>
+		/// Every viewer type opens in the desktop's VNC viewer (vncviewer), given the host and
+		/// port as host::port.
+		/// </summary>
+		private static ConnectionResult DoConnect(Connection connection, VNCType type, OpenConnectionMode openConnectionMode)
+		{
+			var host = ConnectionTypeManager.GetHost(connection, true);
+			var address = connection.VNC.Port > 0 ? host + "::" + connection.VNC.Port : host;
+			return DoConnectToConfigFileName(connection, "vncviewer", address, openConnectionMode);
+		}
+
+		/// <summary>
 		/// With no executable the config file itself is passed to Process.Start; otherwise it
 		/// becomes the argument. Failure is logged, shown to the user and returns null.
 		/// </summary>
