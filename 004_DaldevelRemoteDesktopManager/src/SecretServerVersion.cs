@@ -9,6 +9,6 @@ namespace Daldevel.RemoteDesktopManager
         SS10,
         v8,
         v9,
-        v10
+        v10 = SS10
     }
 }

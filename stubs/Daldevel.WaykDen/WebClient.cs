@@ -53,14 +53,14 @@ namespace Daldevel.WaykDen.Entities
 
     public class MachineGroup
     {
-        public string Id { get; set; }
+        public Guid Id { get; set; }
 
         public string Name { get; set; }
     }
 
     public class Server
     {
-        public string Id { get; set; }
+        public Guid Id { get; set; }
 
         public string MachineName { get; set; }
 
@@ -70,7 +70,7 @@ namespace Daldevel.WaykDen.Entities
 
         public string DenId { get; set; }
 
-        public string GroupId { get; set; }
+        public Guid GroupId { get; set; }
 
         public ConnectionState ConnectionState { get; set; }
 

@@ -2905,7 +2905,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					}
 
 					logConnectionOpenedInfo.OpenConnectionMode = parameter.Mode;
-					logConnectionOpenedInfo.SupportClose = SupportLogClose(connection, result) != CommandState.Invisible;
+					logConnectionOpenedInfo.SupportClose = SupportLogClose(connection, result) != ConnectionLogCloseMode.None;
 
 					// The session counts as embedded when the entry opens embedded and is not
 					// forced external, or when it is forced embedded.
@@ -4549,7 +4549,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             ConnectionType type = connection.ConnectionType;
-            ConnectionSubType subType = connection.ConnectionSubType;
+            string subType = connection.ConnectionSubType;
 
             // Unknown type and subtype combinations yield null rather than a partial entry.
             if (ConnectionTypeManager.Find(type, subType) == null)

@@ -130,7 +130,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     {
                         // The option is read but not used, because this branch returns Embedded
                         // whatever the option says.
-                        DataEntryDefaultDisplayMode dataEntryDefaultDisplayMode = OptionManager.Options.DefaultDataEntryDisplayMode;
+                        var dataEntryDefaultDisplayMode = OptionManager.Options.DefaultDataEntryDisplayMode;
                         return ConnectionDisplayMode.Embedded;
                     }
             }

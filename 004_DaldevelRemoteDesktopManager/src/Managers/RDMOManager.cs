@@ -282,7 +282,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             
             if (loginInfo != null)
             {
-                loginResult = loginInfo.Result;
+                loginResult = loginInfo.Result.GetValueOrDefault();
             }
             
             if (loginResult == RDMOLoginResult.Success)

@@ -491,16 +491,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                         case OfflineAction.Add:
                             {
-                                // overwriteExisting is true here, unlike RollbackChanges, so the
-                                // offline copy replaces the current entry.
-                                ConnectionService.DoMergeConnections(this.DataSource, new[] { s.Offline }, overwriteExisting: true);
+                                ConnectionService.DoMergeConnections(this.DataSource, new[] { s.Offline }, true);
                                 AddOrUpdate(s.Offline, s.Offline.OfflineAction, s.OriginalXml);
                             }
                             break;
 
                         case OfflineAction.Modify:
                             {
-                                ConnectionService.DoMergeConnections(this.DataSource, new[] { s.Offline }, overwriteExisting: true);
+                                ConnectionService.DoMergeConnections(this.DataSource, new[] { s.Offline }, true);
                                 AddOrUpdate(s.Offline, s.Offline.OfflineAction, s.OriginalXml);
                             }
                             break;

@@ -57,6 +57,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static Image DashboardSQLiteLarge => GetLargeImage("DashboardSQLite");
         public static Image DashboardSessionLarge => GetLargeImage("DashboardSession");
         public static Image DashboardSessionSmall => GetSmallImage("DashboardSession");
+        public static Image DashboardRDMOLarge => GetLargeImage("DashboardRDMO");
         public static Image DashboardWebDavLarge => GetLargeImage("DashboardWebDav");
         public static Image DashboardWebLarge => GetLargeImage("DashboardWeb");
         public static Image DashboardXmlLarge => GetLargeImage("DashboardXml");
@@ -78,6 +79,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static Image DataSourceFtpSmall => GetSmallImage("DataSourceFtp");
         public static Image DataSourceMariaDBLarge => GetLargeImage("DataSourceMariaDB");
         public static Image DataSourceMariaDBSmall => GetSmallImage("DataSourceMariaDB");
+        public static Image DataSourceRDMOLarge => GetLargeImage("DataSourceRDMO");
+        public static Image DataSourceRDMOSmall => GetSmallImage("DataSourceRDMO");
         public static Image DataSourceMySQLLarge => GetLargeImage("DataSourceMySQL");
         public static Image DataSourceMySQLSmall => GetSmallImage("DataSourceMySQL");
         public static Image DataSourceS3Large => GetLargeImage("DataSourceS3");

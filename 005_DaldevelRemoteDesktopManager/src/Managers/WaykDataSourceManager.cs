@@ -76,12 +76,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 foreach (var server in client.GetServers().Result)
                 {
                     var connection = ConnectionService.CreateConnectionInstance(ConnectionType.Wayk);
-                    connection.ID = Guid.TryParse(server.Id, out var id) ? id : ToGuid(server.Id);
+                    connection.ID = server.Id;
                     connection.Name = string.IsNullOrEmpty(server.DisplayName) ? server.MachineName : server.DisplayName;
-                    connection.Group = server.GroupId != null && groups.TryGetValue(server.GroupId, out var groupName) ? groupName : string.Empty;
+                    connection.Group = groups.TryGetValue(server.GroupId, out var groupName) ? groupName : string.Empty;
                     connection.Wayk.UseWaykDen = true;
                     connection.Wayk.DenAddress = credential.DenUri?.ToString();
-                    connection.Wayk.WaykDenConnectionId = server.Id;
+                    connection.Wayk.WaykDenConnectionId = server.Id.ToString();
                     connection.Wayk.Host = server.MachineName;
                     result.Add(connection);
                 }

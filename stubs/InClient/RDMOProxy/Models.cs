@@ -79,7 +79,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
     public class RDMOLoginEntity
     {
-        public RDMOLoginResult Result { get; set; }
+        public RDMOLoginResult? Result { get; set; }
 
         public string DataSourceName { get; set; }
 

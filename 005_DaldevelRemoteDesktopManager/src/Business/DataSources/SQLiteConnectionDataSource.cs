@@ -347,7 +347,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                     ds.AlwaysAskForPassword = false;
                 }
 
-                ds.SaveConnection();
                 OptionManager.SaveOptions();
             }
 

@@ -12,6 +12,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
     {
         public String[] Departments { get; set; }
 
+        /// <summary>
+        /// The department given on the command line (or by a protocol link), if any.
+        /// </summary>
+        public String[] DepartmentCommandLine => string.IsNullOrEmpty(Managers.AutoOpenManager.Department) ? new String[0] : new[] { Managers.AutoOpenManager.Department };
+
         public bool HasDepartments => Departments != null && Departments.Any(d => !string.IsNullOrEmpty(d));
 
         public bool HasFilters => HasDepartments;

@@ -36,8 +36,8 @@ namespace Client.Views.Login
             BuilderHelper.Translate (this);
 
             imgLogo.Pixbuf = isOfflinePrompt ? ImageResources.RibbonGoOfflineLarge : ImageResources.DataSourceMySQLLarge;
-            lblTitle.Text = isOfflinePrompt ? Properties.UIResources.FrmOfflineSecurity_WizardTitle : Properties.UIResources.FrmMySQLLogin_WizardTitle;
-            butOk.Label = isOfflinePrompt ? Properties.UIResources.butGoOffline : Properties.UIResources.butLogin;
+            lblTitle.Text = isOfflinePrompt ? Daldevel.RemoteDesktopManager.Properties.UIResources.FrmOfflineSecurity_WizardTitle : Daldevel.RemoteDesktopManager.Properties.UIResources.FrmMySQLLogin_WizardTitle;
+            butOk.Label = isOfflinePrompt ? Daldevel.RemoteDesktopManager.Properties.UIResources.butGoOffline : Daldevel.RemoteDesktopManager.Properties.UIResources.butLogin;
 
             new PasswordVisibilityButton(builder.GetRawOwnedObject("butPasswordVisibility"));
             txtPassword = new PasswordEntry(builder.GetRawOwnedObject("txtPassword"), builder.GetObject("butPasswordVisibility") as Button);

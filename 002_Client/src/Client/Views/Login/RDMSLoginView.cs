@@ -58,7 +58,7 @@ namespace Client.Views.Login
             // In unlock mode the Go Offline button is always hidden.
             butGoOffline.Visible = ShowGoOffline && !UnlockMode;
 
-            butOk.Label = UnlockMode ? Properties.UIResources.butUnlock : Properties.UIResources.butOk;
+            butOk.Label = UnlockMode ? Daldevel.RemoteDesktopManager.Properties.UIResources.butUnlock : Daldevel.RemoteDesktopManager.Properties.UIResources.butOk;
 
             // controls population
             txtUsername.Text = Username;
@@ -67,7 +67,7 @@ namespace Client.Views.Login
             txtPassword.Text = Password;
 
             imgLogo.Pixbuf = IsOfflinePrompt ? ImageResources.RibbonGoOfflineLarge : ImageResources.DataSourceDPSLarge;
-            lblTitle.Text = IsOfflinePrompt ? Properties.UIResources.FrmOfflineSecurity_WizardTitle : Properties.UIResources.FrmRDMSLogin_WizardTitle;
+            lblTitle.Text = IsOfflinePrompt ? Daldevel.RemoteDesktopManager.Properties.UIResources.FrmOfflineSecurity_WizardTitle : Daldevel.RemoteDesktopManager.Properties.UIResources.FrmRDMSLogin_WizardTitle;
         }
 
         private void OnOk (object sender, EventArgs args)

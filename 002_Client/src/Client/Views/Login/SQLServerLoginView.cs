@@ -86,11 +86,11 @@ namespace Client.Views.Login
             // These two lines are overwritten just below; the SQL Server logo and title are what
             // is shown.
             imgLogo.Pixbuf = IsOfflinePrompt ? ImageResources.RibbonGoOfflineLarge : ImageResources.DataSourceDPSLarge;
-            lblTitle.Text = IsOfflinePrompt ? Properties.UIResources.FrmOfflineSecurity_WizardTitle : Properties.UIResources.FrmRDMSLogin_WizardTitle;
+            lblTitle.Text = IsOfflinePrompt ? Daldevel.RemoteDesktopManager.Properties.UIResources.FrmOfflineSecurity_WizardTitle : Daldevel.RemoteDesktopManager.Properties.UIResources.FrmRDMSLogin_WizardTitle;
 
             imgLogo.Pixbuf = IsOfflinePrompt ? ImageResources.RibbonGoOfflineLarge : ImageResources.DataSourceSQLServerLarge;
-            lblTitle.Text = IsOfflinePrompt ? Properties.UIResources.FrmOfflineSecurity_WizardTitle : Properties.UIResources.FrmSQLServerLogin_WizardTitle;
-            Title = IsOfflinePrompt ? Properties.UIResources.FrmOfflineSecurity_WizardTitle : Properties.UIResources.FrmSQLServerLogin_WizardTitle;
+            lblTitle.Text = IsOfflinePrompt ? Daldevel.RemoteDesktopManager.Properties.UIResources.FrmOfflineSecurity_WizardTitle : Daldevel.RemoteDesktopManager.Properties.UIResources.FrmSQLServerLogin_WizardTitle;
+            Title = IsOfflinePrompt ? Daldevel.RemoteDesktopManager.Properties.UIResources.FrmOfflineSecurity_WizardTitle : Daldevel.RemoteDesktopManager.Properties.UIResources.FrmSQLServerLogin_WizardTitle;
         }
 
         private void OnCancel (object sender, EventArgs args)

@@ -4,8 +4,6 @@ namespace Daldevel.RemoteDesktopManager.Business
     {
         AskOtherPersonLogin,
         ShareScreen,
-        NewVirtualSession,
-        Consoles,
-        Remote
+        NewVirtualSession
     }
 }

@@ -2136,6 +2136,40 @@ namespace Daldevel.RemoteDesktopManager.Services
             }
         }
 
+        private class ConvertWithTemplateResult : IConvertWithTemplateResult
+        {
+            public bool AddTemplateSubConnections { get; set; }
+
+            public bool Canceled { get; set; }
+
+            public bool ClearCurrentSubConnections { get; set; }
+
+            public bool KeepCredentials { get; set; }
+
+            public bool KeepCustomImage { get; set; }
+
+            public bool KeepDescription { get; set; }
+
+            public bool KeepGroup { get; set; }
+
+            public bool KeepHost { get; set; }
+
+            public bool KeepInformation { get; set; }
+
+            public bool KeepVPN { get; set; }
+
+            public string TemplateID { get; set; }
+        }
+
+        private class SelectOnePasswordEntryResult : ISelectOnePasswordEntryResult
+        {
+            public bool Canceled { get; set; }
+
+            public string Name { get; set; }
+
+            public string UuId { get; set; }
+        }
+
         private class StatusMessageResult : IStatusMessageResult
         {
             public bool Canceled { get; set; }
@@ -2997,7 +3031,7 @@ namespace Daldevel.RemoteDesktopManager.Services
             var names = new List<string>();
             if (parameter.IncludeGlobal || parameter.IncludeDatabase)
             {
-                names.AddRange(DataSourceService.DataSource?.GetDataSourceSettings()?.DataSourceVariables?.Select(v => v.Name).Where(n => !string.IsNullOrEmpty(n)) ?? new string[0]);
+                names.AddRange(DataSourceManager.DataSource?.GetDataSourceSettings()?.DataSourceVariables?.Select(v => v.Name).Where(n => !string.IsNullOrEmpty(n)) ?? new string[0]);
             }
 
             if (parameter.HasGroup || parameter.IncludeCustom || parameter.IncludeSession)
@@ -3049,7 +3083,37 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public bool ShowChangePassword(SecuritySubDataSource securitySubDataSource, UserEntity user = null, bool isCustomUser = false, bool canCancel = true)
         {
-            throw new NotSupportedException();
+            // The current password, then the new one (typed twice in the password window); the data
+            // source changes it or says why not.
+            var oldPassword = UIManager.ShowLoginPassword(user?.Name ?? string.Empty, null, UIResources.lblPassword);
+            if (oldPassword == null)
+            {
+                return false;
+            }
+
+            string newPassword;
+            var window = new Client.Windows.ManagePasswordWindow();
+            try
+            {
+                if ((Gtk.ResponseType)window.Run() != Gtk.ResponseType.Ok || string.IsNullOrEmpty(window.Password))
+                {
+                    return false;
+                }
+
+                newPassword = window.Password;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+
+            if (!securitySubDataSource.ChangePassword(user, oldPassword.ToSecureString(), newPassword.ToSecureString(), out var message))
+            {
+                UIManager.ShowErrorMessage(message);
+                return false;
+            }
+
+            return true;
         }
 
         public BaseConnectionOverride ShowConnectionOverrideView(Connection currentConnection, BaseConnectionOverride connectionOverride, ConnectionOverrideMode connectionOverrideMode, bool supportPamCredentials)
@@ -3190,7 +3254,26 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public IConvertWithTemplateResult ShowRefactoringConvertWithTemplate()
         {
-            throw new NotSupportedException();
+            // The template is chosen in the template window; the entries keep what makes them
+            // theirs (host, group, description, information, image, VPN, and their credentials
+            // unless the template's are asked for) and their own sub entries.
+            var selection = ShowSelectTemplate(Daldevel.RemoteDesktopManager.Kernel.Kernel.TemplateService.Templates.ToArray());
+            if (selection.Result != DialogResult.OK || string.IsNullOrEmpty(selection.TemplateId))
+            {
+                return new ConvertWithTemplateResult { Canceled = true };
+            }
+
+            return new ConvertWithTemplateResult
+            {
+                TemplateID = selection.TemplateId,
+                KeepCredentials = !selection.UseCredentialsFromTemplate,
+                KeepCustomImage = true,
+                KeepDescription = true,
+                KeepGroup = true,
+                KeepHost = true,
+                KeepInformation = true,
+                KeepVPN = true
+            };
         }
 
         public IConvertWithTypeResult ShowRefactoringConvertWithType()
@@ -3266,7 +3349,13 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public ISelectKasperskyPasswordManagerEntryResult ShowSelectKasperskyPasswordManagerEntry()
         {
-            throw new NotSupportedException();
+            // One line a credential of each account of the opened vault: "account\name".
+            var entries = (KasperskyManager.GetAccounts() ?? new PasswordManagerAccess.Kaspersky.Account[0])
+                .SelectMany(account => account.Credentials.Select(credentials => new SelectedKasperskyEntry { SelectedAccount = account, SelectedCredentials = credentials }))
+                .ToArray();
+            var selected = SelectFromList(BusinessResources.CredentialResolverConnectionType_KasperskyPasswordManager, entries,
+                entry => entry.SelectedAccount.Name + "\\" + (string.IsNullOrEmpty(entry.SelectedCredentials.Name) ? entry.SelectedCredentials.Username : entry.SelectedCredentials.Name));
+            return selected ?? new SelectedKasperskyEntry { Canceled = true };
         }
 
         public ISelectKeePassEntry ShowSelectKeePassEntry(KeePassSettings settings)
@@ -3281,13 +3370,17 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public ISelectOnePasswordEntryResult ShowSelectOnePasswordEntry(string database, Keychain keyChain)
         {
-            throw new NotSupportedException();
+            // The items of the opened keychain (folders left out), by name.
+            var item = SelectFromList(database, keyChain.Items.Where(i => !i.IsFolder).ToArray(), i => i.Name);
+            return item == null
+                ? new SelectOnePasswordEntryResult { Canceled = true }
+                : new SelectOnePasswordEntryResult { Name = item.Name, UuId = item.Id };
         }
 
         public PMProToken ShowSelectPMProAccount()
         {
             // One of the accounts of the user's settings; null when canceled.
-            return SelectFromList("PMPro", DataSourceService.UserSettings.PMProTokenArray, token => $"{token.UserName} ({token.Workstation})");
+            return SelectFromList("PMPro", DataSourceManager.UserSettings.PMProTokenArray, token => $"{token.UserName} ({token.Workstation})");
         }
 
         public ISelectRoboFormPasswordEntryResult ShowSelectRobotoRepository(string roboFormEmail, string password, string roboFormUsernameKey)
@@ -3312,7 +3405,9 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public DialogResult ShowUpgradeNotAvailable(IDatabaseConnectionDataSource dataSource, IWindow parentWindow, Dictionary<string, int> values, bool showUpgrade, bool useSchema = true)
         {
-            throw new NotSupportedException();
+            // The objects the database lacks, one a line; Retry (the first button) checks again.
+            var message = MsgResources.ADatabaseUpgradeIsRequiredConnectTo + Environment.NewLine + string.Join(Environment.NewLine, values.Select(v => $"{v.Key}: {v.Value}"));
+            return UIManager.ShowActionsMessage(null, message, UIResources.butRetry, UIResources.butCancel) == 0 ? DialogResult.Retry : DialogResult.Cancel;
         }
 
         public DialogResult ShowVPNAutocloseConfirmation(Connection connection)
@@ -3385,7 +3480,44 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public WebCustomAutoFillHtmlItem[] ShowWebCustomAutoFillPrompt(WebCustomAutoFillHtmlItem[] items)
         {
-            throw new NotSupportedException();
+            // One field an item, masked for a secure one; Ok gives copies holding the typed values
+            // (SecureValue for a secure item), Cancel null.
+            var dialog = new Gtk.Dialog(string.Empty, UIManager.GetCurrentModalWindow(), Gtk.DialogFlags.Modal, UIResources.butCancel, Gtk.ResponseType.Cancel, UIResources.butOk, Gtk.ResponseType.Ok);
+            var grid = new Gtk.Grid { RowSpacing = 6, ColumnSpacing = 12, BorderWidth = 12 };
+            var entries = new Gtk.Entry[items.Length];
+            for (var i = 0; i < items.Length; i++)
+            {
+                entries[i] = new Gtk.Entry { Visibility = !items[i].Secure, ActivatesDefault = true, Text = items[i].GetResolvedValue() ?? string.Empty };
+                grid.Attach(new Gtk.Label(items[i].Name) { Xalign = 0 }, 0, i, 1, 1);
+                grid.Attach(entries[i], 1, i, 1, 1);
+            }
+
+            dialog.ContentArea.PackStart(grid, true, true, 0);
+            dialog.DefaultResponse = Gtk.ResponseType.Ok;
+            dialog.ShowAll();
+            try
+            {
+                if ((Gtk.ResponseType)dialog.Run() != Gtk.ResponseType.Ok)
+                {
+                    return null;
+                }
+
+                return items.Select((item, i) => new WebCustomAutoFillHtmlItem
+                {
+                    FormID = item.FormID,
+                    HtmlControlID = item.HtmlControlID,
+                    InputType = item.InputType,
+                    Name = item.Name,
+                    Prompt = item.Prompt,
+                    Secure = item.Secure,
+                    Value = item.Secure ? item.Value : entries[i].Text,
+                    SecureValue = item.Secure ? entries[i].Text : item.SecureValue
+                }).ToArray();
+            }
+            finally
+            {
+                dialog.Destroy();
+            }
         }
 
         public void UpdateNavigationTabLocation()
