@@ -205,7 +205,7 @@ namespace Tests
                 }
             }
 
-            Assert.Empty(failures);
+            Assert.True(failures.Count == 0, string.Join("\n", failures));
         }
     }
 }
