@@ -1,9 +1,13 @@
+using Client.Windows;
 using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Services;
 
 namespace Client
 {
     /// <summary>
-    /// The program's client on Linux: the main application's descriptor and the client's services.
+    /// The program's client on Linux: the main application's descriptor, the client's services,
+    /// and the main window, opened once the services have started.
     /// </summary>
     public class LinuxClient : BaseLinuxClient
     {
@@ -11,7 +15,15 @@ namespace Client
 
         protected override void OnRegisterServices()
         {
-            ServiceInitializer.Initialize();
+            Daldevel.RemoteDesktopManager.ServiceInitializer.Initialize();
+            ServiceMediator.OnStarted += (sender, args) => ShowMainWindow();
+        }
+
+        private static void ShowMainWindow()
+        {
+            var mainWindow = new MainWindow();
+            UIManager.FrmMain = mainWindow;
+            mainWindow.ShowAll();
         }
     }
 }

@@ -1,6 +1,3 @@
-using Client.Windows;
-using Daldevel.RemoteDesktopManager.Managers;
-
 namespace Client
 {
     public static class Program
@@ -9,12 +6,7 @@ namespace Client
         {
             Gtk.Application.Init();
 
-            var client = new LinuxClient();
-            client.Initialize();
-
-            var mainWindow = new MainWindow();
-            UIManager.FrmMain = mainWindow;
-            mainWindow.ShowAll();
+            new LinuxClient().Initialize();
 
             Gtk.Application.Run();
         }

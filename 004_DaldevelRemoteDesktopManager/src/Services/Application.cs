@@ -38,13 +38,12 @@ namespace Daldevel.RemoteDesktopManager.Services
         }
 
         /// <summary>
-        /// Starts the services, then the two phases of the start with the command line's arguments:
-        /// a command line that phase one runs to an exit code ends the process with it.
+        /// Runs the start's first phase (translations, options; a command line that it runs to an
+        /// exit code ends the process with it), starts the services (the client opens its main
+        /// window when they have started), then the second phase (the default data source).
         /// </summary>
         public static void Run()
         {
-            ServiceMediator.Run();
-
             var applicationService = Daldevel.RemoteDesktopManager.Kernel.Kernel.ApplicationService;
             var args = Environment.GetCommandLineArgs().Skip(1).ToArray();
             var exitCode = applicationService.InitializePhaseOne(args);
@@ -53,6 +52,7 @@ namespace Daldevel.RemoteDesktopManager.Services
                 Environment.Exit(exitCode.Value);
             }
 
+            ServiceMediator.Run();
             applicationService.InitializePhaseTwo(args);
 
             tickSource = GLib.Timeout.Add(TickInterval, () =>
