@@ -24,6 +24,10 @@ namespace Client
             var mainWindow = new MainWindow();
             UIManager.FrmMain = mainWindow;
             mainWindow.ShowAll();
+
+            // The vault view is the main window's first view: it holds the entries that the
+            // default data source loads next.
+            UIManager.ViewMode = ViewMode.All;
         }
     }
 }

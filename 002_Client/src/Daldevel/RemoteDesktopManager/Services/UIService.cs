@@ -2878,40 +2878,286 @@ namespace Daldevel.RemoteDesktopManager.Services
             public string OTP { get; set; }
         }
 
+        private class SelectStickyPasswordEntryResult : Core.ISelectStickyPasswordEntryResult
+        {
+            public long AccountId { get; set; }
+
+            public string AccountName { get; set; }
+
+            public bool Canceled { get; set; }
+
+            public string CredentialUsername { get; set; }
+        }
+
+        private class ConvertWithTypeResult : IConvertWithTypeResult
+        {
+            public bool Canceled { get; set; }
+
+            public string SelectedDetailID { get; set; }
+
+            public ConnectionTypeDescriptor SelectedTypeDescriptor { get; set; }
+        }
+
+        private class Duo2FAResult : IDuo2FAResult
+        {
+            public bool Canceled { get; set; }
+
+            public PasswordManagerAccess.Common.DuoDevice DuoDevice { get; set; }
+
+            public PasswordManagerAccess.Common.DuoFactor DuoFactor { get; set; }
+
+            public bool Remember { get; set; }
+        }
+
+        /// <summary>
+        /// A user name and a masked secret (a plain dialog), prefilled; false when not closed with Ok.
+        /// </summary>
+        private static bool PromptLogin(string title, string secretLabel, ref string username, ref string secret)
+        {
+            var dialog = new Gtk.Dialog(title, UIManager.GetCurrentModalWindow(), Gtk.DialogFlags.Modal, UIResources.butCancel, Gtk.ResponseType.Cancel, UIResources.butOk, Gtk.ResponseType.Ok);
+            var usernameEntry = new Gtk.Entry { Text = username ?? string.Empty, ActivatesDefault = true };
+            var secretEntry = new Gtk.Entry { Text = secret ?? string.Empty, ActivatesDefault = true, Visibility = false };
+            var grid = new Gtk.Grid { RowSpacing = 6, ColumnSpacing = 12, BorderWidth = 12 };
+            grid.Attach(new Gtk.Label(UIResources.lblUserName) { Xalign = 0 }, 0, 0, 1, 1);
+            grid.Attach(usernameEntry, 1, 0, 1, 1);
+            grid.Attach(new Gtk.Label(secretLabel) { Xalign = 0 }, 0, 1, 1, 1);
+            grid.Attach(secretEntry, 1, 1, 1, 1);
+            dialog.ContentArea.PackStart(grid, true, true, 0);
+            dialog.DefaultResponse = Gtk.ResponseType.Ok;
+            dialog.ShowAll();
+            try
+            {
+                if ((Gtk.ResponseType)dialog.Run() != Gtk.ResponseType.Ok)
+                {
+                    return false;
+                }
+
+                username = usernameEntry.Text;
+                secret = secretEntry.Text;
+                return true;
+            }
+            finally
+            {
+                dialog.Destroy();
+            }
+        }
+
+        private class SelectKeePassEntryResult : ISelectKeePassEntry
+        {
+            public CredentialInfo CustomCredentials { get; set; }
+
+            public bool IsCustomCredentials { get; set; }
+
+            public KeePassAccount KeePassAccount { get; set; }
+
+            public bool Canceled { get; set; }
+        }
+
+        private class AwsCreateConnectionOptionsResult : IAwsCreateConnectionOptionsResult
+        {
+            public bool Canceled { get; set; }
+
+            public string SelectedHost { get; set; }
+        }
+
+        /// <summary>
+        /// The user name, domain and password an override gives the entry (a plain dialog),
+        /// prefilled from the current override; null when canceled. All left empty (and no
+        /// credential entry) makes the override empty, which removes it.
+        /// </summary>
+        private static BaseConnectionOverride ShowOverrideCredentials(Connection currentConnection, BaseConnectionOverride connectionOverride)
+        {
+            var result = connectionOverride ?? new BaseConnectionOverride();
+            var dialog = new Gtk.Dialog(currentConnection.Name, UIManager.GetCurrentModalWindow(), Gtk.DialogFlags.Modal, UIResources.butCancel, Gtk.ResponseType.Cancel, UIResources.butOk, Gtk.ResponseType.Ok);
+            var username = new Gtk.Entry { ActivatesDefault = true, Text = result.UserName ?? string.Empty };
+            var domain = new Gtk.Entry { ActivatesDefault = true, Text = result.Domain ?? string.Empty };
+            var password = new Gtk.Entry { ActivatesDefault = true, Visibility = false, Text = result.Password ?? string.Empty };
+            var grid = new Gtk.Grid { RowSpacing = 6, ColumnSpacing = 12, BorderWidth = 12 };
+            grid.Attach(new Gtk.Label(UIResources.lblUserName) { Xalign = 0 }, 0, 0, 1, 1);
+            grid.Attach(username, 1, 0, 1, 1);
+            grid.Attach(new Gtk.Label(UIResources.lblDomain) { Xalign = 0 }, 0, 1, 1, 1);
+            grid.Attach(domain, 1, 1, 1, 1);
+            grid.Attach(new Gtk.Label(UIResources.lblPassword) { Xalign = 0 }, 0, 2, 1, 1);
+            grid.Attach(password, 1, 2, 1, 1);
+            dialog.ContentArea.PackStart(grid, true, true, 0);
+            dialog.DefaultResponse = Gtk.ResponseType.Ok;
+            dialog.ShowAll();
+            try
+            {
+                if ((Gtk.ResponseType)dialog.Run() != Gtk.ResponseType.Ok)
+                {
+                    return null;
+                }
+
+                result.UserName = username.Text;
+                result.Domain = domain.Text;
+                result.Password = password.Text;
+                result.IsEmpty = string.IsNullOrEmpty(username.Text) && string.IsNullOrEmpty(domain.Text) && string.IsNullOrEmpty(password.Text) && string.IsNullOrEmpty(result.CredentialConnectionID);
+                result.OverrideCredential = !result.IsEmpty;
+                return result;
+            }
+            finally
+            {
+                dialog.Destroy();
+            }
+        }
+
+        private class OpenTrueKeyResult : IOpenTrueKeyResult
+        {
+            public bool Canceled { get; set; }
+
+            public PasswordManagerAccess.TrueKey.Vault Vault { get; set; }
+        }
+
+        private class DuoAuthenticationResult : IDuoAuthenticationResult
+        {
+            public bool Canceled { get; set; }
+
+            public bool IsAllowed { get; set; }
+
+            public RDMSLoginInfo LoginInfo { get; set; }
+
+            public string Passcode { get; set; }
+        }
+
+        /// <summary>
+        /// The code sent to the account, asked again until it is the one expected; false when canceled.
+        /// </summary>
+        private static bool ValidateTwoFactorCode(TwoFactorInfo info, string invalidMessage)
+        {
+            while (true)
+            {
+                var code = PromptText(info.AccountName, UIResources.lblCode, string.Empty, out var canceled);
+                if (canceled)
+                {
+                    return false;
+                }
+
+                if (code.Trim() == info.ValidationCode)
+                {
+                    return true;
+                }
+
+                UIManager.ShowErrorMessage(invalidMessage);
+            }
+        }
+
+        private class KeeperTwoFactorResult : IKeeperTwoFactorResult
+        {
+            public DialogResult DialogResult { get; set; }
+
+            public string Code { get; set; }
+
+            public TwoFactorDuration Duration { get; set; }
+
+            public TwoFactorPushAction PushAction { get; set; }
+
+            public ITwoFactorChannelInfo ChannelInfo { get; set; }
+        }
+
         #endregion
 
         #region Dialogs the GTK client does not have
 
-        // No window of the client serves these prompts yet; each says so by throwing.
+        // Prompts with no window of their own: a plain dialog where the callers need one; the
+        // others still say so by throwing.
 
         public bool ConfigureAzureMFA(TwoFactorInfo userTwoFactorInfo, bool canConfigureLater)
         {
-            throw new NotSupportedException();
+            // The account the server's Azure MFA calls; the user confirms it at its own login when
+            // that can be done later.
+            var accountName = PromptText(BusinessResources.TwoFactorAuthenticationType_AzureMFA, UIResources.lblUserName, userTwoFactorInfo.AccountName, out var canceled);
+            if (canceled)
+            {
+                return false;
+            }
+
+            userTwoFactorInfo.AccountName = accountName;
+            userTwoFactorInfo.AuthenticationType = TwoFactorAuthenticationType.AzureMFA;
+            userTwoFactorInfo.IsPreConfigured = canConfigureLater;
+            userTwoFactorInfo.IsConfigured = !canConfigureLater;
+            return true;
         }
 
         public bool ConfigureAzureMFAPreconfigured(TwoFactorInfo info)
         {
-            throw new NotSupportedException();
+            var accountName = PromptText(BusinessResources.TwoFactorAuthenticationType_AzureMFA, UIResources.lblUserName, info.AccountName, out var canceled);
+            if (canceled)
+            {
+                return false;
+            }
+
+            info.AccountName = accountName;
+            return true;
         }
 
         public bool ConfigureEmailAuthenticator(TwoFactorInfo info, ISecurityManager manager, bool canConfigureLater)
         {
-            throw new NotSupportedException();
+            // The address; when it can be done later the user validates it at its own login,
+            // otherwise the code is sent to it now and must be typed back.
+            var email = PromptText(BusinessResources.TwoFactorAuthenticationType_Email, UIResources.lblEmail, info.AccountName, out var canceled);
+            if (canceled)
+            {
+                return false;
+            }
+
+            info.AccountName = email;
+            info.AuthenticationType = TwoFactorAuthenticationType.Email;
+            if (canConfigureLater)
+            {
+                info.IsPreConfigured = true;
+                info.IsConfigured = false;
+                return true;
+            }
+
+            EmailTwoFactorDescriptor.SendConfigurationTwoFactorEmail(info, Guid.Empty, manager);
+            info.IsConfigured = ValidateTwoFactorCode(info, MsgResources.UnableToValidateYourEmailCode);
+            return info.IsConfigured;
         }
 
         public bool ConfigureEmailAuthenticatorPreconfigured(TwoFactorInfo userTwoFactorInfo, string accountName, ISecurityManager manager, Guid userId)
         {
-            throw new NotSupportedException();
+            // The code was sent to the address; it must be typed back.
+            return ValidateTwoFactorCode(userTwoFactorInfo, MsgResources.UnableToValidateYourEmailCode);
         }
 
         public bool ConfigureSms(TwoFactorInfo info, ISecurityManager manager, bool canConfigureLater, Guid userID)
         {
-            throw new NotSupportedException();
+            // The phone number; when it can be done later the user validates it at its own login,
+            // otherwise the code is sent to it now and must be typed back.
+            var phone = PromptText(BusinessResources.TwoFactorAuthenticationType_Sms, UIResources.lblPhone, info.AccountName, out var canceled);
+            if (canceled)
+            {
+                return false;
+            }
+
+            info.AccountName = phone;
+            info.AuthenticationType = TwoFactorAuthenticationType.Sms;
+            if (canConfigureLater)
+            {
+                info.IsPreConfigured = true;
+                info.IsConfigured = false;
+                return true;
+            }
+
+            SmsTwoFactorDescriptor.SendConfigurationTwoFactorSms(info, userID, manager);
+            info.IsConfigured = ValidateTwoFactorCode(info, MsgResources.UnableToValidateYourSmsCode);
+            return info.IsConfigured;
         }
 
         public bool ConfigureSmsPreconfigured(TwoFactorInfo userTwoFactorInfo, bool isTwilioActivated)
         {
-            throw new NotSupportedException();
+            // The phone number (prefilled), the code sent to it, then typed back.
+            var phone = PromptText(BusinessResources.TwoFactorAuthenticationType_Sms, UIResources.lblPhone, userTwoFactorInfo.AccountName, out var canceled);
+            if (canceled)
+            {
+                return false;
+            }
+
+            userTwoFactorInfo.AccountName = phone;
+            userTwoFactorInfo.IsTwilio = isTwilioActivated;
+            SmsTwoFactorDescriptor.SendConfigurationTwoFactorSms(userTwoFactorInfo, Guid.Empty, null);
+            return ValidateTwoFactorCode(userTwoFactorInfo, MsgResources.UnableToValidateYourSmsCode);
         }
 
         public void ExecuteEntry(Connection currentConnection, OpenConnectionMode openConnectionMode)
@@ -2986,17 +3232,30 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public EntrySummary SelectDpsEntry(IRDMSConnectionDataSource datasource, Guid repositoryId)
         {
-            throw new NotSupportedException();
+            // Null when canceled.
+            var window = new Client.Windows.Select.SelectDPSCredentialEntryWindow(datasource, repositoryId);
+            try
+            {
+                return window.Run() == (int)Gtk.ResponseType.Ok ? window.SelectedEntry : null;
+            }
+            finally
+            {
+                window.Destroy();
+            }
         }
 
         public DuoDevice SelectDuoDevice(DuoDevice[] duoDevices)
         {
-            throw new NotSupportedException();
+            // Null when canceled.
+            return ThreadManager.InvokeAndReturn(() => SelectFromList("Duo", duoDevices, device => device.ToString()));
         }
 
         public string SelectGoToAssistComputer(string companyId, string acessToken)
         {
-            throw new NotSupportedException();
+            // The unattended computers of the company ("name (status)"); the id of the one chosen,
+            // null when canceled.
+            var machines = GoToAssistHelper.GetUnnatendedMachines(companyId, acessToken).ToArray();
+            return ThreadManager.InvokeAndReturn(() => SelectFromList("GoToAssist", machines, m => $"{m.MachineName} ({m.MachineStatus})"))?.MachineUuid;
         }
 
         public ISelectPamEntry SelectPamEntry(Daldevel.Server.ApiWrapper.Models.Pam.Dto.BrokeringTreeItem pamCredentials)
@@ -3054,17 +3313,66 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public DialogResult ShowAttachment(AttachmentItem attachment, bool isNew, string filename = "")
         {
-            throw new NotSupportedException();
+            // The title (the file's name without extension by default) and description; Ok sets
+            // them on the attachment, with the file it is saved from.
+            var dialog = new Gtk.Dialog(UIResources.lblName, UIManager.GetCurrentModalWindow(), Gtk.DialogFlags.Modal, UIResources.butCancel, Gtk.ResponseType.Cancel, UIResources.butOk, Gtk.ResponseType.Ok);
+            var title = new Gtk.Entry { ActivatesDefault = true, Text = isNew && string.IsNullOrEmpty(attachment.Title) ? Path.GetFileNameWithoutExtension(filename ?? string.Empty) : attachment.Title ?? string.Empty };
+            var description = new Gtk.Entry { ActivatesDefault = true, Text = attachment.Description ?? string.Empty };
+            var grid = new Gtk.Grid { RowSpacing = 6, ColumnSpacing = 12, BorderWidth = 12 };
+            grid.Attach(new Gtk.Label(UIResources.lblName) { Xalign = 0 }, 0, 0, 1, 1);
+            grid.Attach(title, 1, 0, 1, 1);
+            grid.Attach(new Gtk.Label(UIResources.lblDescription) { Xalign = 0 }, 0, 1, 1, 1);
+            grid.Attach(description, 1, 1, 1, 1);
+            dialog.ContentArea.PackStart(grid, true, true, 0);
+            dialog.DefaultResponse = Gtk.ResponseType.Ok;
+            dialog.ShowAll();
+            try
+            {
+                if ((Gtk.ResponseType)dialog.Run() != Gtk.ResponseType.Ok)
+                {
+                    return DialogResult.Cancel;
+                }
+
+                attachment.Title = title.Text;
+                attachment.Description = description.Text;
+                if (!string.IsNullOrEmpty(filename))
+                {
+                    attachment.Filename = filename;
+                }
+
+                if (isNew)
+                {
+                    attachment.DisplayMode = ConnectionDisplayMode.NewTab;
+                }
+
+                return DialogResult.OK;
+            }
+            finally
+            {
+                dialog.Destroy();
+            }
         }
 
         public IAwsCreateConnectionOptionsResult ShowAwsCreateConnectionOptions(List<KeyValuePair<AwsHostType, string>> availableHostTypes)
         {
-            throw new NotSupportedException();
+            // One line a host of the instance: "type: host".
+            var host = SelectFromList("AWS", availableHostTypes.ToArray(), h => h.Key + ": " + h.Value);
+            return new AwsCreateConnectionOptionsResult { Canceled = host.Value == null, SelectedHost = host.Value };
         }
 
         public DialogResult ShowAwsQuickConnect(AwsInstance awsInstance, Connection connection)
         {
-            throw new NotSupportedException();
+            // The login of the PuTTY session opened on the instance.
+            var loginName = connection.Putty.LoginName;
+            var password = connection.Putty.Password;
+            if (!PromptLogin(awsInstance.NameOrDnsName, UIResources.lblPassword, ref loginName, ref password))
+            {
+                return DialogResult.Cancel;
+            }
+
+            connection.Putty.LoginName = loginName;
+            connection.Putty.Password = password;
+            return DialogResult.OK;
         }
 
         public void ShowBatchActionResults(BatchActionResults batchActionResults)
@@ -3118,7 +3426,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public BaseConnectionOverride ShowConnectionOverrideView(Connection currentConnection, BaseConnectionOverride connectionOverride, ConnectionOverrideMode connectionOverrideMode, bool supportPamCredentials)
         {
-            throw new NotSupportedException();
+            return ShowOverrideCredentials(currentConnection, connectionOverride);
         }
 
         public IStatusMessageResult ShowConnectionStatusMessage(Connection connection, string message)
@@ -3130,12 +3438,12 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public BaseConnectionOverride ShowCredentialOverrideView(Connection currentConnection, BaseConnectionOverride connectionOverride, ConnectionOverrideMode connectionOverrideMode)
         {
-            throw new NotSupportedException();
+            return ShowOverrideCredentials(currentConnection, connectionOverride);
         }
 
         public BaseConnectionOverride ShowDataEntryOverrideView(Connection currentConnection, BaseConnectionOverride connectionOverride, ConnectionOverrideMode connectionOverrideMode)
         {
-            throw new NotSupportedException();
+            return ShowOverrideCredentials(currentConnection, connectionOverride);
         }
 
         public bool ShowDownloadFreeEditionMessage()
@@ -3150,7 +3458,39 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public IDuoAuthenticationResult ShowDuoAuthenticationLogin(DuoDevice device, TwoFactorUsageMode usageMode, string accountName, Func<DuoCapability, string, string, CancellationToken?, RDMSLoginInfo> getDuoAuthenticationChoice = null)
         {
-            throw new NotSupportedException();
+            // The way to confirm, among the device's capabilities: a passcode typed (MobileOtp) goes
+            // back to the caller; the others are answered by the server through
+            // getDuoAuthenticationChoice. Without it nothing here can allow the login.
+            if (device == null)
+            {
+                return new DuoAuthenticationResult { Canceled = true };
+            }
+
+            var capabilities = (device.Capabilities ?? new DuoCapability[0]).Select(c => (DuoCapability?)c).ToArray();
+            var capability = ThreadManager.InvokeAndReturn(() => SelectFromList(device.ToString(), capabilities, c => c.ToString()));
+            if (capability == null)
+            {
+                return new DuoAuthenticationResult { Canceled = true };
+            }
+
+            if (capability == DuoCapability.MobileOtp)
+            {
+                var passcode = ThreadManager.InvokeAndReturn(() => PromptText(device.ToString(), UIResources.lblPasscode, string.Empty, out _));
+                return new DuoAuthenticationResult { Canceled = passcode == null, Passcode = passcode };
+            }
+
+            if (getDuoAuthenticationChoice == null)
+            {
+                return new DuoAuthenticationResult();
+            }
+
+            RDMSLoginInfo loginInfo;
+            using (new WaitProgressHandler(UIResources.lblWaitingProcess, 500))
+            {
+                loginInfo = getDuoAuthenticationChoice(capability.Value, device.Device, null, null);
+            }
+
+            return new DuoAuthenticationResult { IsAllowed = loginInfo != null, LoginInfo = loginInfo };
         }
 
         public ConnectionPlayList ShowEditPlayList(ConnectionPlayList playList)
@@ -3170,17 +3510,66 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public string ShowGoToAssistLogin(string username, string password, bool autoLogin, string redirectUrl, string authenticationUrl)
         {
-            throw new NotSupportedException();
+            // The sign-in page in a browser window; the code is read from the address it is sent
+            // back to (redirectUrl?code=...). Null when the window is closed first.
+            return ThreadManager.InvokeAndReturn(() =>
+            {
+                string code = null;
+                var view = new Client.Views.Login.AzureAuthenticationView();
+                view.OnNavigating += (sender, uri, html) =>
+                {
+                    if (code == null && uri.AbsoluteUri.StartsWith(redirectUrl, StringComparison.OrdinalIgnoreCase))
+                    {
+                        code = uri.Query.TrimStart('?').Split('&').Select(p => p.Split(new[] { '=' }, 2)).Where(p => p.Length == 2 && p[0] == "code").Select(p => Uri.UnescapeDataString(p[1])).FirstOrDefault() ?? string.Empty;
+                        sender.Close();
+                    }
+                };
+                view.Open(authenticationUrl);
+                return string.IsNullOrEmpty(code) ? null : code;
+            });
         }
 
         public BaseConnectionOverride ShowGroupOverrideView(Connection currentConnection, BaseConnectionOverride connectionOverride, ConnectionOverrideMode connectionOverrideMode)
         {
-            throw new NotSupportedException();
+            return ShowOverrideCredentials(currentConnection, connectionOverride);
         }
 
         public DialogResult ShowKeePassMyAccountSettings()
         {
-            throw new NotSupportedException();
+            // The database and password of the user's settings (the key file stays); Ok saves them.
+            var settings = DataSourceManager.UserSettings;
+            var dialog = new Gtk.Dialog("KeePass", UIManager.GetCurrentModalWindow(), Gtk.DialogFlags.Modal, UIResources.butCancel, Gtk.ResponseType.Cancel, UIResources.butOk, Gtk.ResponseType.Ok);
+            var database = new Gtk.FileChooserButton(UIResources.lblDatabase, Gtk.FileChooserAction.Open);
+            var password = new Gtk.Entry { Visibility = false, ActivatesDefault = true, Text = settings.KeePassPassword ?? string.Empty };
+            if (!string.IsNullOrEmpty(settings.KeePassFilename))
+            {
+                database.SetFilename(settings.KeePassFilename);
+            }
+
+            var grid = new Gtk.Grid { RowSpacing = 6, ColumnSpacing = 12, BorderWidth = 12 };
+            grid.Attach(new Gtk.Label(UIResources.lblDatabase) { Xalign = 0 }, 0, 0, 1, 1);
+            grid.Attach(database, 1, 0, 1, 1);
+            grid.Attach(new Gtk.Label(UIResources.lblPassword) { Xalign = 0 }, 0, 1, 1, 1);
+            grid.Attach(password, 1, 1, 1, 1);
+            dialog.ContentArea.PackStart(grid, true, true, 0);
+            dialog.DefaultResponse = Gtk.ResponseType.Ok;
+            dialog.ShowAll();
+            try
+            {
+                if ((Gtk.ResponseType)dialog.Run() != Gtk.ResponseType.Ok)
+                {
+                    return DialogResult.Cancel;
+                }
+
+                settings.KeePassFilename = database.Filename ?? string.Empty;
+                settings.KeePassPassword = password.Text;
+                DataSourceManager.SaveUserSettings();
+                return DialogResult.OK;
+            }
+            finally
+            {
+                dialog.Destroy();
+            }
         }
 
         public string ShowKeeperSSOLogin(string actionInfoSsoLoginUrl)
@@ -3190,7 +3579,9 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public ConnectionPlayList ShowLastOpenPlayList(Connection[] connections)
         {
-            throw new NotSupportedException();
+            // The entries open at the last exit are listed; Yes opens them again, No gives null.
+            var names = string.Join(Environment.NewLine, connections.Select(c => c.NameFull));
+            return UIManager.ShowYesNoQuestionMessage(names) == DialogResult.Yes ? new ConnectionPlayList(string.Empty, connections) : null;
         }
 
         public PasswordManagerAccess.OnePassword.Ui.Passcode ShowOnePasswordTwoFactorLogin()
@@ -3206,7 +3597,19 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public bool ShowPassPortalMyAccountSettings()
         {
-            throw new NotSupportedException();
+            // The user name and password of the user's settings; Ok saves them.
+            var settings = DataSourceManager.UserSettings;
+            var username = settings.PassPortalUsername;
+            var password = settings.PassPortalPassword;
+            if (!PromptLogin("PassPortal", UIResources.lblPassword, ref username, ref password))
+            {
+                return false;
+            }
+
+            settings.PassPortalUsername = username;
+            settings.PassPortalPassword = password;
+            DataSourceManager.SaveUserSettings();
+            return true;
         }
 
         public string ShowPassPortalTwoFactorLogin(string twoFactorType)
@@ -3221,17 +3624,52 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public IDuo2FAResult ShowPasswordManagerAccessDuo2FA(PasswordManagerAccess.Common.DuoDevice[] devices, bool showUsePasscode, bool showRememberMe, bool showPhone = true)
         {
-            throw new NotSupportedException();
+            // One line a factor of each device ("device: factor"); the passcode and the phone factors
+            // only when asked for.
+            var choices = devices
+                .SelectMany(device => device.Factors.Select(factor => new Duo2FAResult { DuoDevice = device, DuoFactor = factor }))
+                .Where(choice => showUsePasscode || choice.DuoFactor != PasswordManagerAccess.Common.DuoFactor.Passcode)
+                .Where(choice => showPhone || (choice.DuoFactor != PasswordManagerAccess.Common.DuoFactor.Call && choice.DuoFactor != PasswordManagerAccess.Common.DuoFactor.SendPasscodesBySms))
+                .ToArray();
+            var selected = ThreadManager.InvokeAndReturn(() => SelectFromList("Duo", choices, choice => choice.DuoDevice.Name + ": " + choice.DuoFactor));
+            return selected ?? new Duo2FAResult { Canceled = true };
         }
 
         public bool ShowRDMSChangePassword(Guid changePasswordID, SecuritySubDataSource securitySubDataSource, bool isCustomUser, CustomUserPasswordPolicy customUserPasswordPolicy)
         {
-            throw new NotSupportedException();
+            // The new password (typed twice in the password window), sent under the change request
+            // the server gave.
+            var window = new Client.Windows.ManagePasswordWindow();
+            try
+            {
+                if ((Gtk.ResponseType)window.Run() != Gtk.ResponseType.Ok || string.IsNullOrEmpty(window.Password))
+                {
+                    return false;
+                }
+
+                return ((RDMSSecuritySubDataSource)securitySubDataSource).ChangePassword(changePasswordID, window.Password);
+            }
+            finally
+            {
+                window.Destroy();
+            }
         }
 
         public bool ShowRSASecurIDMyAccountSettings()
         {
-            throw new NotSupportedException();
+            // The user name and PIN of the user's settings; Ok saves them.
+            var settings = DataSourceManager.UserSettings;
+            var username = settings.RSASecurIDUsername;
+            var pin = settings.RSASecurIDPin;
+            if (!PromptLogin("RSA SecurID", UIResources.lblPIN, ref username, ref pin))
+            {
+                return false;
+            }
+
+            settings.RSASecurIDUsername = username;
+            settings.RSASecurIDPin = pin;
+            DataSourceManager.SaveUserSettings();
+            return true;
         }
 
         public IRefactoringConvertToResult ShowRefactoringConvertToCredential(string connectionName)
@@ -3278,7 +3716,9 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public IConvertWithTypeResult ShowRefactoringConvertWithType()
         {
-            throw new NotSupportedException();
+            // The entry types, by name; the converted entries keep their own sub type (no detail).
+            var descriptor = SelectFromList(UIResources.lblType, ConnectionTypeManager.Descriptors.OrderBy(d => d.Name).ToArray(), d => d.Name);
+            return new ConvertWithTypeResult { Canceled = descriptor == null, SelectedTypeDescriptor = descriptor };
         }
 
         public IExtractCredentialResult ShowRefactoringExtractCredentialEntry(Connection connection)
@@ -3360,12 +3800,19 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public ISelectKeePassEntry ShowSelectKeePassEntry(KeePassSettings settings)
         {
-            throw new NotSupportedException();
+            // The entries of the database (the filtered list when there is one), by name.
+            var accounts = settings.FilteredAccountList ?? KeePassManager.GetEntriesDirect(settings) ?? new KeePassAccount[0];
+            var account = SelectFromList("KeePass", accounts, a => a.Name);
+            return new SelectKeePassEntryResult { Canceled = account == null, KeePassAccount = account };
         }
 
         public ISelectOnePasswordEntryResult ShowSelectOnePasswordEntry(CredentialsConnection credentialsConnection)
         {
-            throw new NotSupportedException();
+            // The keychain of the entry's database; canceled when it can't be opened.
+            var keyChain = OnePasswordManager.GetKeyChain(credentialsConnection);
+            return keyChain == null
+                ? new SelectOnePasswordEntryResult { Canceled = true }
+                : ShowSelectOnePasswordEntry(credentialsConnection.OnePasswordDatabase, keyChain);
         }
 
         public ISelectOnePasswordEntryResult ShowSelectOnePasswordEntry(string database, Keychain keyChain)
@@ -3395,12 +3842,33 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public Core.ISelectStickyPasswordEntryResult ShowSelectStickyPasswordEntry(string username, string password, IEnumerable<PasswordManagerAccess.StickyPassword.Account> accountList, string accountName)
         {
-            throw new NotSupportedException();
+            // One line a credential of each account: "account\username"; the account named is listed first.
+            var entries = accountList
+                .OrderBy(account => account.Name != accountName)
+                .SelectMany(account => account.Credentials.Select(credentials => new SelectStickyPasswordEntryResult { AccountId = account.Id, AccountName = account.Name, CredentialUsername = credentials.Username }))
+                .ToArray();
+            var selected = SelectFromList("Sticky Password", entries, entry => entry.AccountName + "\\" + entry.CredentialUsername);
+            return selected ?? new SelectStickyPasswordEntryResult { Canceled = true };
         }
 
         public void ShowTrueKeyUI(CredentialsConnection credentialsConnection, Action<IOpenTrueKeyResult> done)
         {
-            throw new NotSupportedException();
+            // The vault is opened with the entry's login; a failure is shown and gives no vault.
+            PasswordManagerAccess.TrueKey.Vault vault = null;
+            try
+            {
+                using (new WaitProgressHandler(BusinessResources.CredentialResolverConnectionType_TrueKey, 500))
+                {
+                    vault = PasswordManagerAccess.TrueKey.Vault.Open(credentialsConnection.TrueKeyEmail, credentialsConnection.TrueKeyPassword);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogManager.LogSilentError(ex);
+                UIManager.ShowErrorMessage(ex.Message);
+            }
+
+            done(new OpenTrueKeyResult { Canceled = vault == null, Vault = vault });
         }
 
         public DialogResult ShowUpgradeNotAvailable(IDatabaseConnectionDataSource dataSource, IWindow parentWindow, Dictionary<string, int> values, bool showUpgrade, bool useSchema = true)
@@ -3431,22 +3899,55 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public (DialogResult, string) ShowWaitingForKeeperCodeOrPush(bool isPush, bool invalidCode = false, bool isDataKeyChannelInfo = false, bool isDeviceApprovalChannelInfo = false, bool isTwoFactorAppCodeInfo = false)
         {
-            throw new NotSupportedException();
+            // A push is waited for until Ok (given) or Cancel; otherwise the code sent is asked for.
+            return ThreadManager.InvokeAndReturn(() =>
+            {
+                if (isPush)
+                {
+                    return (UIManager.ShowOkCancelWarningMessage(MsgResources.ARequestForThisActionIsCurrentlyWaitingForApproval) == DialogResult.OK ? DialogResult.OK : DialogResult.Cancel, (string)null);
+                }
+
+                var code = PromptText("Keeper", invalidCode ? MsgResources.VerificationCodeFailed : UIResources.lblCode, string.Empty, out var canceled);
+                return (canceled ? DialogResult.Cancel : DialogResult.OK, code);
+            });
         }
 
         public (DialogResult, IDataKeyChannelInfo) ShowWaitingForKeeperDataKeyChannelInfo(IDataKeyChannelInfo[] channels)
         {
-            throw new NotSupportedException();
+            // The channel the data key is asked through; Cancel when none is chosen.
+            var channel = ThreadManager.InvokeAndReturn(() => SelectFromList("Keeper", channels, c => c.Channel.ToString()));
+            return (channel == null ? DialogResult.Cancel : DialogResult.OK, channel);
         }
 
         public (DialogResult, IDeviceApprovalChannelInfo) ShowWaitingForKeeperDeviceApprovalChannelInfo(IDeviceApprovalChannelInfo[] channels)
         {
-            throw new NotSupportedException();
+            // The channel the device is approved through; Cancel when none is chosen.
+            var channel = ThreadManager.InvokeAndReturn(() => SelectFromList("Keeper", channels, c => c.Channel.ToString()));
+            return (channel == null ? DialogResult.Cancel : DialogResult.OK, channel);
         }
 
         public IKeeperTwoFactorResult ShowWaitingForKeeperTwoFactor(bool invalidCode, KeeperSecurity.Authentication.ITwoFactorChannelInfo[] channels)
         {
-            throw new NotSupportedException();
+            // The channel, then: a push channel sends the push action chosen (Retry), an app code
+            // channel takes the code typed (OK); Cancel when nothing is chosen.
+            return ThreadManager.InvokeAndReturn(() =>
+            {
+                var channel = SelectFromList("Keeper", channels, c => c.Channel.ToString());
+                if (channel is ITwoFactorPushInfo)
+                {
+                    var actions = Enum.GetValues(typeof(TwoFactorPushAction)).Cast<TwoFactorPushAction>().Where(a => a != TwoFactorPushAction.None).ToArray();
+                    var action = SelectFromList("Keeper", actions.Cast<object>().ToArray(), a => a.ToString());
+                    return new KeeperTwoFactorResult { DialogResult = action == null ? DialogResult.Cancel : DialogResult.Retry, ChannelInfo = channel, PushAction = (TwoFactorPushAction)(action ?? TwoFactorPushAction.None) };
+                }
+
+                if (channel == null)
+                {
+                    return new KeeperTwoFactorResult { DialogResult = DialogResult.Cancel };
+                }
+
+                var code = PromptText("Keeper", invalidCode ? MsgResources.VerificationCodeFailed : UIResources.lblCode, string.Empty, out var canceled);
+                return new KeeperTwoFactorResult { DialogResult = canceled ? DialogResult.Cancel : DialogResult.OK, ChannelInfo = channel, Code = code };
+            });
         }
 
         public IOneDriveAuthenticationResult ShowWaitingForOneDrive()
