@@ -28,14 +28,17 @@ namespace Daldevel.RemoteDesktopManager.Business
             get { return new string[0]; }
         }
 
+        /// <summary>
+        /// The type's own image, not the sub-type's: GetLargeImage overrides fall back to it.
+        /// </summary>
         public virtual Image DefaultLargeImage
         {
-            get { return GetLargeImage(SubType); }
+            get { return largeImage ?? ImageResources.GetSvgLargeImage(SvgName, ImagePaletteType); }
         }
 
         public virtual Image DefaultSmallImage
         {
-            get { return GetSmallImage(SubType); }
+            get { return smallImage ?? ImageResources.GetSvgSmallImage(SvgName, ImagePaletteType); }
         }
 
         public virtual ImagePaletteType ImagePaletteType
