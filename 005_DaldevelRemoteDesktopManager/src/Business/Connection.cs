@@ -799,13 +799,12 @@ namespace Daldevel.RemoteDesktopManager.Business
         }
 
         /// <summary>
-        /// A new entry made from this one (a template's instance): a deep copy with a new ID.
+        /// A deep copy that keeps the entry's ID (the engine's cached root, a session's prepared
+        /// entry); callers that make a new entry from it reset the ID themselves.
         /// </summary>
         public Connection Copy()
         {
-            var copy = Clone(true, true);
-            Connection.ResetID(copy);
-            return copy;
+            return Clone(true, true);
         }
 
         public IsOnlineParameter ToIsOnlineParameter()
