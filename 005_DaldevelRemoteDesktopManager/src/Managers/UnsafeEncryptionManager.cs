@@ -2,13 +2,15 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
     /// <summary>
     /// Hashes and AES encryption with keys derived from a pass phrase, for settings, offline files
-    /// and attachments. Obfuscate puts a random IV in front of the cipher text; EncryptWithSalt
-    /// derives key and IV from the pass phrase and the salt, so the same input gives the same output.
+    /// and attachments. Obfuscate is ObfuscationUtils' scheme (a random salt in front of the
+    /// cipher text); EncryptWithSalt derives key and IV from the pass phrase and the salt, so the
+    /// same input gives the same output.
     /// </summary>
     public static class UnsafeEncryptionManager
     {
@@ -19,7 +21,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             using (var md5 = MD5.Create())
             {
-                return ToHex(md5.ComputeHash(value));
+                return md5.ComputeHash(value).ByteArrayToHexString().ToLowerInvariant();
             }
         }
 
@@ -32,7 +34,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             using (var sha = SHA256.Create())
             {
-                return ToHex(sha.ComputeHash(Encoding.UTF8.GetBytes(value ?? string.Empty)));
+                return sha.ComputeHash(Encoding.UTF8.GetBytes(value ?? string.Empty)).ByteArrayToHexString().ToLowerInvariant();
             }
         }
 
@@ -57,15 +59,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static byte[] Deobfuscate(byte[] data, string passPhrase)
         {
-            using (var aes = Aes.Create())
-            {
-                aes.Key = DeriveKey(passPhrase);
-                aes.IV = CopyOf(data, 0, IVSize);
-                using (var decryptor = aes.CreateDecryptor())
-                {
-                    return decryptor.TransformFinalBlock(data, IVSize, data.Length - IVSize);
-                }
-            }
+            return ObfuscationUtils.Deobfuscate(data, passPhrase);
         }
 
         public static string Deobfuscate(string cipherText, string passPhrase)
@@ -141,19 +135,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static byte[] Obfuscate(byte[] data, string passPhrase)
         {
-            using (var aes = Aes.Create())
-            {
-                aes.Key = DeriveKey(passPhrase);
-                aes.GenerateIV();
-                using (var encryptor = aes.CreateEncryptor())
-                {
-                    var cipher = encryptor.TransformFinalBlock(data, 0, data.Length);
-                    var result = new byte[IVSize + cipher.Length];
-                    aes.IV.CopyTo(result, 0);
-                    cipher.CopyTo(result, IVSize);
-                    return result;
-                }
-            }
+            return ObfuscationUtils.ObfuscateInternal(data, passPhrase);
         }
 
         public static Stream Obfuscate(Stream plainText, string passPhrase)
@@ -181,13 +163,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
             File.WriteAllBytes(fileName, Obfuscate(data, machineName ?? Environment.MachineName));
         }
 
-        private static byte[] CopyOf(byte[] data, int offset, int count)
-        {
-            var result = new byte[count];
-            Array.Copy(data, offset, result, 0, count);
-            return result;
-        }
-
         private static Aes CreateAes(string passPhrase, string saltValue)
         {
             // Rfc2898DeriveBytes needs at least eight bytes of salt; the hash of the salt text
@@ -205,25 +180,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 aes.IV = derive.GetBytes(IVSize);
                 return aes;
             }
-        }
-
-        private static byte[] DeriveKey(string passPhrase)
-        {
-            using (var sha = SHA256.Create())
-            {
-                return sha.ComputeHash(Encoding.UTF8.GetBytes(passPhrase ?? string.Empty));
-            }
-        }
-
-        private static string ToHex(byte[] bytes)
-        {
-            var builder = new StringBuilder(bytes.Length * 2);
-            foreach (var b in bytes)
-            {
-                builder.Append(b.ToString("x2"));
-            }
-
-            return builder.ToString();
         }
     }
 }
