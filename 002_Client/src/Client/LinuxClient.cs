@@ -21,9 +21,7 @@ namespace Client
 
         private static void ShowMainWindow()
         {
-            var mainWindow = new MainWindow();
-            UIManager.FrmMain = mainWindow;
-            mainWindow.ShowAll();
+            new MainWindow().ShowAll();
 
             // The vault view is the main window's first view: it holds the entries that the
             // default data source loads next.
