@@ -69,9 +69,7 @@ namespace Client.Windows
 			{
 				TreeIter iter = startupStore?.AppendValues(text, value) ?? TreeIter.Zero;
 
-				if (value == DataSourceStartUpType.OpenLast && OptionManager.Options.ReOpenLastDatasource)
-					cbOnStartup.SetActiveIter(iter);
-				else
+				if ((value == DataSourceStartUpType.OpenLast) == OptionManager.Options.ReOpenLastDatasource)
 					cbOnStartup.SetActiveIter(iter);
 			}, DataSourceStartUpType.RemoteDataSource);
 		}

@@ -184,6 +184,11 @@ namespace Client.Views.Navigation
 			// previous source stays loaded.
 			ConnectionManager.ClearLoadedDataSource();
 			ConnectionManager.DataSource = baseConnectionDataSource;
+			if (OptionManager.Options.ReOpenLastDatasource)
+			{
+				OptionManager.SetDataSourceToDefault(baseConnectionDataSource.ID);
+				OptionManager.SaveOptions();
+			}
 			if (ConnectionManager.IsReady && OfflineManager.IsOffline)
 			{
 				// Adds an offline suffix to the row text. Each change made while offline appends

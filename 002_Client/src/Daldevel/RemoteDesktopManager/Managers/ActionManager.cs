@@ -580,8 +580,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// The key typed in the window becomes the master key of the current XML data source;
-        /// false when canceled.
+        /// The key typed in the window (none for "no master key") becomes the master key of the
+        /// current XML data source, whose file is written again under it; false when canceled.
         /// </summary>
         public static bool ChangeMasterKey()
         {
@@ -589,12 +589,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
             var window = new ChangeMasterKeyWindow();
             try
             {
-                if ((ResponseType)window.Run() != ResponseType.Ok)
+                var response = (ResponseType)window.Run();
+                if (response != ResponseType.Ok && response != ResponseType.Reject)
                 {
                     return false;
                 }
 
-                masterKey = window.MasterKey;
+                masterKey = response == ResponseType.Ok ? window.MasterKey : string.Empty;
             }
             finally
             {
@@ -603,8 +604,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             if (ConnectionManager.DataSource is BaseXmlConnectionDataSource xmlDataSource)
             {
+                var connections = xmlDataSource.GetConnections();
                 xmlDataSource.MasterKey = masterKey.ToSecureString();
                 xmlDataSource.MasterKeyPassword = masterKey;
+                xmlDataSource.RestoreConnections(connections);
+                OptionManager.SaveOptions();
             }
 
             return true;
@@ -693,9 +697,30 @@ namespace Daldevel.RemoteDesktopManager.Managers
             AddConnection(duplicate, true, true);
         }
 
+        /// <summary>
+        /// An accepted edit replaces the data sources in the options and saves them; the current
+        /// data source is taken again from the new list, or the first one once it was deleted.
+        /// </summary>
         public static void EditDataSource()
         {
-            RunDialog(new DataSourceOptionsWindow());
+            var window = new DataSourceOptionsWindow();
+            try
+            {
+                if ((ResponseType)window.Run() != ResponseType.Accept)
+                {
+                    return;
+                }
+
+                OptionManager.Options.DataSources = window.DataSources;
+            }
+            finally
+            {
+                window.Destroy();
+            }
+
+            OptionManager.SaveOptions();
+            ConnectionManager.DataSource = DataSourceManager.FindDataSource(ConnectionManager.DataSource.ID) ?? DataSourceManager.DataSources[0];
+            UIManager.FrmMain.RefreshDataSources();
         }
 
         public static bool EditMyPersonalCredentials()
