@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
+using Daldevel.Utils;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 using Xunit;
 
@@ -75,6 +76,65 @@ namespace Tests
         public void MySQLWrongPasswordIsReported()
         {
             Assert.Contains("Access denied", NewMySQL(string.Empty, "wrong-password").TestConnection());
+        }
+
+        [Fact]
+        public void SQLiteNewFileKeepsItsEntries()
+        {
+            var file = Path.Combine(home, Guid.NewGuid().ToString("N") + ".db");
+            var dataSource = new SQLiteConnectionDataSource { Database = file };
+            Assert.True(dataSource.Initialize());
+            dataSource.SaveConnection(NewEntry("one"));
+            dataSource.SaveConnection(NewEntry("two"));
+
+            var names = new SQLiteConnectionDataSource { Database = file }.GetConnections().Select(c => c.Name).ToArray();
+            Assert.Contains("one", names);
+            Assert.Contains("two", names);
+        }
+
+        [Fact]
+        public void XmlFileIsReadAgainUnderItsChangedMasterKey()
+        {
+            var file = Path.Combine(home, Guid.NewGuid().ToString("N") + ".xml");
+            var dataSource = new XmlConnectionDataSource { FileName = file, MasterKeyPassword = "first key", PromptForMasterKeyPassword = false };
+            dataSource.SaveConnection(NewEntry("one"));
+            dataSource.SaveConnection(NewEntry("two"));
+            Assert.DoesNotContain("one", File.ReadAllText(file));
+
+            // As the change of master key does: read under the old key, write under the new one.
+            var connections = dataSource.GetConnections();
+            dataSource.MasterKey = "second key".ToSecureString();
+            dataSource.MasterKeyPassword = "second key";
+            dataSource.RestoreConnections(connections);
+
+            var reopened = new XmlConnectionDataSource { FileName = file, MasterKeyPassword = "second key", PromptForMasterKeyPassword = false };
+            Assert.Equal(new[] { "one", "two" }, reopened.GetConnections().Select(c => c.Name).OrderBy(n => n).ToArray());
+        }
+
+        [Fact]
+        public void SQLServerScriptParsesAsOneStatementPerBatch()
+        {
+            var dataSource = new SQLServerConnectionDataSource();
+            var script = new TSql150Parser(true).Parse(new StringReader(dataSource.Upgrader.DBScriptInit), out var errors) as TSqlScript;
+
+            Assert.Empty(errors.Select(e => e.Line + ": " + e.Message));
+            var batches = Regex.Split(dataSource.Upgrader.DBScriptInit, @"^\s*GO\s*$", RegexOptions.Multiline).Count(b => !string.IsNullOrWhiteSpace(b));
+            Assert.Equal(batches, script.Batches.Count);
+            Assert.All(script.Batches, b => Assert.True(b.Statements.Count == 1 || b.Statements[0] is CreateTableStatement));
+        }
+
+        [Fact]
+        public void SQLServerConnectionStringComesFromTheViewsFields()
+        {
+            LayoutTests.InitGtk();
+            var dataSource = new SQLServerConnectionDataSource { Server = "127.0.0.1,1433", Database = "vault", LoginMode = SqlServerLoginMode.SQLSPI, User = "reader", Password = "secret" };
+            var view = new Client.Views.DataSources.SQLServerConnectionView(dataSource, false);
+
+            var connectionString = (string)typeof(Client.Views.DataSources.SQLServerConnectionView)
+                .GetMethod("GetTestConnectionString", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(view, null);
+            var builder = new System.Data.SqlClient.SqlConnectionStringBuilder(connectionString);
+            Assert.Equal(new[] { "127.0.0.1,1433", "vault", "reader", "secret" }, new[] { builder.DataSource, builder.InitialCatalog, builder.UserID, builder.Password });
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Tests
 
         private static Assembly Client => Assembly.Load("Client");
 
-        private static void InitGtk()
+        internal static void InitGtk()
         {
             lock (initLock)
             {
