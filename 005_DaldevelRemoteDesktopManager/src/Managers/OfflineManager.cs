@@ -28,6 +28,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             AllowOfflineCheck = true;
             System.Threading.ThreadPool.QueueUserWorkItem(MergeThread, queue);
+            // The merge worker ends with the program, instead of waiting for the queue forever.
+            AppDomain.CurrentDomain.ProcessExit += (sender, args) => queue.Stop();
+            AppDomain.CurrentDomain.DomainUnload += (sender, args) => queue.Stop();
         }
 
         #endregion

@@ -4,7 +4,7 @@ using System.Threading;
 namespace Daldevel.Utils
 {
     /// <summary>
-    /// A queue shared by threads: Dequeue waits until an item is there.
+    /// A queue shared by threads: Dequeue waits until an item is there, or the queue is stopped.
     /// </summary>
     public class BlockingQueue<T>
     {
@@ -27,12 +27,24 @@ namespace Daldevel.Utils
         {
             lock (queue)
             {
-                while (queue.Count == 0)
+                while (queue.Count == 0 && !IsStopped)
                 {
                     Monitor.Wait(queue);
                 }
 
-                return queue.Dequeue();
+                return IsStopped ? default(T) : queue.Dequeue();
+            }
+        }
+
+        /// <summary>
+        /// Wakes the waiting readers, which get no item from then on.
+        /// </summary>
+        public void Stop()
+        {
+            lock (queue)
+            {
+                IsStopped = true;
+                Monitor.PulseAll(queue);
             }
         }
 
