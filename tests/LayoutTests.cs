@@ -110,7 +110,7 @@ namespace Tests
         }
 
         [Fact]
-        public void EveryLayoutLoads()
+        public void EveryLayoutLoads() => TestProgram.Invoke(() =>
         {
             InitGtk();
             var layouts = Layouts();
@@ -130,14 +130,14 @@ namespace Tests
 
             Assert.NotEmpty(layouts);
             Assert.Empty(failures);
-        }
+        });
 
         /// <summary>
         /// A class finds its layout under its own name (a nested class under the class it sits in);
         /// a class that shares another class's file finds the layout that holds all its ids.
         /// </summary>
         [Fact]
-        public void EveryBoundFieldAndHandlerIsInItsLayout()
+        public void EveryBoundFieldAndHandlerIsInItsLayout() => TestProgram.Invoke(() =>
         {
             InitGtk();
             var layouts = Layouts();
@@ -206,6 +206,6 @@ namespace Tests
             }
 
             Assert.True(failures.Count == 0, string.Join("\n", failures));
-        }
+        });
     }
 }

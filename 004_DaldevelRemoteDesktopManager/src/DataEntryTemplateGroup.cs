@@ -5,5 +5,6 @@ namespace Daldevel.RemoteDesktopManager
     /// </summary>
     public enum DataEntryTemplateGroup
     {
+        Default = 0
     }
 }

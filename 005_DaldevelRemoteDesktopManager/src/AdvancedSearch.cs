@@ -33,7 +33,6 @@ namespace Daldevel.RemoteDesktopManager
     /// Class for the Advanced Search parameters.
     /// </summary>
     [Serializable]
-    [XmlSerializerAssembly("Core.XmlSerializers")]
     public class SearchItemData : ISearchData
     {
         /// <summary>
@@ -174,7 +173,6 @@ namespace Daldevel.RemoteDesktopManager
     /// Advanced search parameter serialisation class.
     /// </summary>
     [Serializable]
-    [XmlSerializerAssembly("Core.XmlSerializers")]
     [Obfuscation(ApplyToMembers = true)]
     public class SearchItemParameters
     {

@@ -19,7 +19,7 @@ namespace Client
 
         private bool initialized;
 
-        public void Initialize()
+        public void Initialize(params string[] args)
         {
             if (initialized)
             {
@@ -45,7 +45,7 @@ namespace Client
                 this.OnRegisterServices();
 
                 Daldevel.RemoteDesktopManager.Services.Application.PushClient(this);
-                Daldevel.RemoteDesktopManager.Services.Application.Run();
+                Daldevel.RemoteDesktopManager.Services.Application.Run(args);
 
                 AnalyticsManager.Initialize();
 

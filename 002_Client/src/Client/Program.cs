@@ -6,7 +6,7 @@ namespace Client
         {
             Gtk.Application.Init();
 
-            new LinuxClient().Initialize();
+            new LinuxClient().Initialize(args);
 
             Gtk.Application.Run();
         }

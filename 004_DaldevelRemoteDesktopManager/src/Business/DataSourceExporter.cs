@@ -13,7 +13,6 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// types listed on DataSources, so a subclass that is not listed fails to serialize.
     /// </summary>
     [Serializable]
-    [XmlSerializerAssembly("Services.XmlSerializers")]
     public class DataSourceExporter
     {
         private readonly SortableBindingList<BaseConnectionDataSource> dataSourceList = new SortableBindingList<BaseConnectionDataSource>();

@@ -6,5 +6,6 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public enum MandatoryProperty
     {
+        Default = 0
     }
 }

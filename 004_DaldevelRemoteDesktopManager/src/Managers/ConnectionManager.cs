@@ -385,8 +385,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                 if (!dataSource.PrivateVaultMode)
                 {
-                    var rootConnection = connections.FirstOrDefault(c => c.ConnectionType == ConnectionType.Group);
-                    // A cache without a group entry has no root. false tells LoadConnections to
+                    var rootConnection = connections.FirstOrDefault(c => c.ConnectionType == ConnectionType.Root);
+                    // A cache without a root entry has no root. false tells LoadConnections to
                     // discard the caches and fetch everything.
                     if (rootConnection == null)
                         return false;
@@ -394,10 +394,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     engine.RootConnection = rootConnection.Clone(true, true);
                 }
 
-                // Groups, shared templates and entries still pending creation are kept out of the
+                // The root, shared templates and entries still pending creation are kept out of the
                 // main list. Clones are added so the engine does not share objects with the
                 // preloaded set.
-                var filteredConnections = connections.Where(c => !c.SharedTemplate && c.ConnectionType != ConnectionType.Group && c.OfflineAction != OfflineAction.PendingCreate).Select(c => c.Clone(true, true)).ToArray();
+                var filteredConnections = connections.Where(c => !c.SharedTemplate && c.ConnectionType != ConnectionType.Root && c.OfflineAction != OfflineAction.PendingCreate).Select(c => c.Clone(true, true)).ToArray();
                 var cloned = PrepareConnectionList(dataSource, filteredConnections, true);
 
                 engine.InternalConnectionList.AddRange(cloned);
@@ -606,7 +606,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         {
                             // We need to retrieve this data before we do the event connection otherwise customFields from RootConnection won't be available and the autologon condition may fail on the first load.
                             // We pass mode equal offlineMode or null(DataSourceTable)
-                            var rootConnection = connections.FirstOrDefault(c => c.ConnectionType == ConnectionType.Group && (c.OfflineAction == OfflineAction.PendingUpdate || c.OfflineAction == OfflineAction.PendingView || c.OfflineAction == OfflineAction.Update));
+                            var rootConnection = connections.FirstOrDefault(c => c.ConnectionType == ConnectionType.Root && (c.OfflineAction == OfflineAction.PendingUpdate || c.OfflineAction == OfflineAction.PendingView || c.OfflineAction == OfflineAction.Update));
                             if (rootConnection != null)
                             {
                                 engine.DataSource.Engine.RootConnection = rootConnection;
@@ -3704,9 +3704,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
                                 continue;
                             }
                             
-                            // The Report entry becomes the engine root only when it is unchanged
+                            // The root entry becomes the engine root only when it is unchanged
                             // (Noop). It is kept out of the main list and the ID set.
-                            if (connection.ConnectionType == ConnectionType.Report)
+                            if (connection.ConnectionType == ConnectionType.Root)
                             {
                                 if(connection.IntelligentCacheAction == IntelligentCacheAction.Noop)
                                     dataSource.Engine.RootConnection = connection;
@@ -3853,7 +3853,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 if (item.IntelligentCacheAction == IntelligentCacheAction.Remove)
                     continue;
 
-                if (item.ConnectionType == ConnectionType.Report)
+                if (item.ConnectionType == ConnectionType.Root)
                     continue;
 
                 // make sure item is part of group
@@ -4469,9 +4469,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         MigrationConnectionManager.MigrateConnection(dataSource, connection);
                         connection.Initialize();
 
-                        // An external credential provider entry becomes the engine root and is
-                        // never added to the normal list.
-                        if (connection.ConnectionType == ConnectionType.ExternalCredentialProvider)
+                        // The root entry becomes the engine root and is never added to the normal
+                        // list.
+                        if (connection.ConnectionType == ConnectionType.Root)
                         {
 
                             if (dataSource != null && dataSource.Engine != null)
@@ -4607,7 +4607,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             return connectionList
                 .Where(c =>
-                    (c.ConnectionType == ConnectionType.ExternalCredentialProvider)
+                    (c.ConnectionType == ConnectionType.Root)
                     || SecurityManager.HasAccess(c.SecurityGroup, guids)
                 ).ToArray();
         }

@@ -29,6 +29,14 @@ namespace Daldevel.RemoteDesktopManager.Services
             ServiceMediator.DefaultInitialise();
             Daldevel.RemoteManagement.RemoteCommandDispatcherInitializer.Initialize();
             Tick += TickManager.Tick;
+            LogManager.Initialize();
+            // An exception in a GTK handler is handled as the program's own errors are, and the
+            // program goes on.
+            GLib.ExceptionManager.UnhandledException += args =>
+            {
+                args.ExitApplication = false;
+                LogManager.HandleException(args.ExceptionObject as Exception);
+            };
         }
 
         public static void PushClient(BaseClient client)
@@ -42,10 +50,9 @@ namespace Daldevel.RemoteDesktopManager.Services
         /// exit code ends the process with it), starts the services (the client opens its main
         /// window when they have started), then the second phase (the default data source).
         /// </summary>
-        public static void Run()
+        public static void Run(string[] args)
         {
             var applicationService = Daldevel.RemoteDesktopManager.Kernel.Kernel.ApplicationService;
-            var args = Environment.GetCommandLineArgs().Skip(1).ToArray();
             var exitCode = applicationService.InitializePhaseOne(args);
             if (exitCode.HasValue)
             {

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 namespace Daldevel.RemoteDesktopManager.Business
 {
 	[Serializable]
-	[XmlSerializerAssembly("Core.XmlSerializers")]
 	[XmlInclude(typeof(WorkspaceSplitItem))]
 	[XmlInclude(typeof(WorkspaceTabItem))]
 	public abstract class BaseWorkspaceItem

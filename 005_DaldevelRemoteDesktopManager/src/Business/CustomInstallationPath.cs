@@ -8,7 +8,6 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// Holds a named installation path; both values start empty to match their XML defaults.
     /// </summary>
     [Serializable]
-    [XmlSerializerAssembly("Core.XmlSerializers")]
     public class CustomInstallationPath
     {
         public CustomInstallationPath()

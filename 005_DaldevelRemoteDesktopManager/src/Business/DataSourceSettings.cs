@@ -227,7 +227,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string JumpSerial { get; set; }
 
-        public DataSourceLicense[] Licenses { get; set; }
+        public DataSourceLicense[] Licenses { get; set; } = new DataSourceLicense[0];
 
         public bool LoadCredentialsInSessions { get; set; }
 

@@ -12,7 +12,6 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// Settings for the duplicate report, stored through XML serialization.
     /// </summary>
     [Serializable]
-    [XmlSerializerAssembly("Core.XmlSerializers")]
     public sealed class DuplicateEntryReportConfiguration
     {
         public DuplicateEntryReportConfiguration()

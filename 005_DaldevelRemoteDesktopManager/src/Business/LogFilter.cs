@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 namespace Daldevel.RemoteDesktopManager.Business
 {
     [Serializable]
-    [XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
     public class LogFilter
     {
         public LogFilter()

@@ -6,7 +6,6 @@ using System.ComponentModel;
 namespace Daldevel.RemoteDesktopManager.Business
 {
     [Serializable]
-    [XmlSerializerAssembly("Core.XmlSerializers")]
     public class ProxySettings
     {
         public ProxySettings()

@@ -5,7 +5,6 @@ using Daldevel.Utils;
 namespace Daldevel.RemoteDesktopManager.Business
 {
     [Serializable]
-    [XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
     public class TodoFilter
     {
         private bool? includeDeleted;

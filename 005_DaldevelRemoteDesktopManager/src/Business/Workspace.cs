@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 namespace Daldevel.RemoteDesktopManager.Business
 {
 	[Serializable]
-	[XmlSerializerAssembly("Core.XmlSerializers")]
 	public class Workspace
 	{
 		/// <summary>

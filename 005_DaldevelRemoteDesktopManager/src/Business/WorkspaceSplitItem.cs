@@ -7,7 +7,6 @@ using System.Xml.Serialization;
 namespace Daldevel.RemoteDesktopManager.Business
 {
     [Serializable]
-	[XmlSerializerAssembly("Core.XmlSerializers")]
 	public class WorkspaceSplitItem : BaseWorkspaceItem
     {
         /// <summary>

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 namespace Daldevel.RemoteDesktopManager.Business
 {
 	[Serializable]
-	[XmlSerializerAssembly("Core.XmlSerializers")]
 	public class WorkspaceTabItem : BaseWorkspaceItem
 	{
 		/// <summary>

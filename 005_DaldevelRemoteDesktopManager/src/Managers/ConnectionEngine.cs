@@ -1309,10 +1309,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
             set
             {
                 // Setting the same instance again is ignored, and any non-null value that is not a
-                // configuration-section entry is dropped without error, leaving the old root in
-                // place.
+                // root entry is dropped without error, leaving the old root in place.
                 if (ReferenceEquals(value, rootConnection)) return;
-                if (value != null && value.ConnectionType != ConnectionType.ConnectionOpenDBConfigurationSection)
+                if (value != null && value.ConnectionType != ConnectionType.Root)
                     return;
 
                 // An assigned root counts as already stored, so a later SaveRoot updates it

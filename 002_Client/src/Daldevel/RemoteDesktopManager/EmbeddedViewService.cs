@@ -49,7 +49,7 @@ namespace Daldevel.RemoteDesktopManager
 
         public void FocusDashboard()
         {
-            // The dashboard, session tool and tick members of this service throw
+            // The dashboard and session tool members of this service throw
             // NotImplementedException when called.
             throw new NotImplementedException();
         }
@@ -87,7 +87,7 @@ namespace Daldevel.RemoteDesktopManager
 
         public void Tick()
         {
-            throw new NotImplementedException();
+            // The embedded views of this client have no work to do on the tick.
         }
         #endregion
     }

@@ -21,7 +21,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     /// uploads the whole file again.
     /// </summary>
     [Serializable]
-    [XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
     public class GoogleDriveConnectionDataSource : BaseXmlConnectionDataSource
     {
         // The application's OAuth client, as the embedded Google Drive view names it.

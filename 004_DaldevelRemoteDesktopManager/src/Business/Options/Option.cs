@@ -14,7 +14,6 @@ using Daldevel.Utils;
 namespace Daldevel.RemoteDesktopManager.Business.Options
 {
     [Serializable]
-    [XmlSerializerAssembly("Services.XmlSerializers")]
     public class Option : IOption
     {
         private readonly List<OptionGlobalAddOnSettings> addOnGlobalSettings = new List<OptionGlobalAddOnSettings>();

@@ -2,7 +2,6 @@ using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Business.Options
 {
-    [System.Xml.Serialization.XmlSerializerAssembly("Services.XmlSerializers")]
     [System.Serializable()]
     public class RestartOptions
     {

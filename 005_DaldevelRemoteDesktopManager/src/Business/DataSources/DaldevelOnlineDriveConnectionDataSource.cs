@@ -10,7 +10,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
     using Daldevel.RemoteDesktopManager.Kernel;
     [Serializable]
-    [XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
     public class DaldevelOnlineDriveConnectionDataSource : BaseXmlConnectionDataSource, IDaldevelOnlineDriveConnectionDataSource, RDMOProxy.ICloudDataSource
     {
         public const string DefaultServer = "https://cloud.daldevel.net";

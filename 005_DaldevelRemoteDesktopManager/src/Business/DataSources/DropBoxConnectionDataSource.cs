@@ -12,7 +12,6 @@ using Daldevel.RemoteDesktopManager.Properties;
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
     [Serializable]
-    [XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
     public class DropBoxConnectionDataSource : BaseXmlConnectionDataSource
     {
         private List<Connection> BatchConnections { get; set; }

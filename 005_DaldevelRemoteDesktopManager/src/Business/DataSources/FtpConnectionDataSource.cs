@@ -27,7 +27,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     /// on each save or delete.
     /// </summary>
     [Serializable]
-    [XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
     public class FtpConnectionDataSource : BaseXmlConnectionDataSource
     {
         private InterruptibleResetEvent resetEvent;

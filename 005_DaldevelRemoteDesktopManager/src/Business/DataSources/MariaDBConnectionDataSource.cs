@@ -11,7 +11,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     /// display name and security sub data source.
     /// </summary>
     [Serializable]
-    [System.Xml.Serialization.XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
     public class MariaDBConnectionDataSource : MySQLConnectionDataSource
     {
         #region Properties

@@ -15,7 +15,6 @@ using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
-	[XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
 	[Serializable()]
 	public class MySQLConnectionDataSource : DatabaseConnectionDataSource
 	{

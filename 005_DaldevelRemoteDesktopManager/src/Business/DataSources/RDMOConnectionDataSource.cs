@@ -42,7 +42,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     /// login state and plain application password are [XmlIgnore].
     /// </summary>
     [Serializable]
-    [XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
     public class RDMOConnectionDataSource : BaseConnectionDataSource, ICloudDataSource
     {
         public class CloudClient : CloudWebClient

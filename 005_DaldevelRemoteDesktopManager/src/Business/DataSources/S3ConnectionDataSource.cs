@@ -21,7 +21,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     /// object, so every save or delete reads, rewrites and uploads the full list.
     /// </summary>
     [System.Serializable]
-    [System.Xml.Serialization.XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
     public class S3ConnectionDataSource : BaseConnectionDataSource
     {
         public string AccessKeyId { get; set; }

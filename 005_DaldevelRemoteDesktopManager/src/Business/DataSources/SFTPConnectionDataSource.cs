@@ -20,7 +20,6 @@ using System.Xml.Serialization;
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
 	[Serializable]
-	[XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
 	public class SFTPConnectionDataSource : BaseXmlConnectionDataSource
 	{
 		private class SFTPAction

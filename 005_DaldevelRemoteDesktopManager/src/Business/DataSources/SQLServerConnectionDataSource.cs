@@ -34,7 +34,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
     using Daldevel.RemoteDesktopManager.Kernel;
     [Serializable]
-    [System.Xml.Serialization.XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
     public class SQLServerConnectionDataSource : DatabaseConnectionDataSource
     {
         private string[] indexes = null;

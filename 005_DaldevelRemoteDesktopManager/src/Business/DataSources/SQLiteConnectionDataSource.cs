@@ -21,7 +21,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
     using static Daldevel.RemoteDesktopManager.Kernel.Kernel;
     [Serializable]
-    [XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
     public sealed class SQLiteConnectionDataSource : DatabaseConnectionDataSource
     {
         /// <summary>

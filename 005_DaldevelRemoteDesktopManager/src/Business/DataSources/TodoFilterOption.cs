@@ -8,7 +8,6 @@ using Daldevel.Utils;
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
     [Serializable]
-    [XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
     public class TodoFilterOption
     {
         public TodoFilterOption()

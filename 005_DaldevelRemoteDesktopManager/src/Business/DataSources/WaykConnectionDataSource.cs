@@ -13,7 +13,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     /// stay in step with it.
     /// </summary>
     [Serializable]
-    [System.Xml.Serialization.XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
     public class WaykConnectionDataSource : BaseConnectionDataSource, IWaykApiExceptionHandler
     {
         private WaykWebAuthentication webAuthentication;

@@ -18,7 +18,6 @@ using Daldevel.RemoteDesktopManager.Properties;
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
     [Serializable]
-    [XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
     public class WebDavConnectionDataSource : BaseXmlConnectionDataSource
     {
         private readonly List<WebDavAction> currentActions = new List<WebDavAction>();

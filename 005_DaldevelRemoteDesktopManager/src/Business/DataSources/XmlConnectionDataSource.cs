@@ -14,7 +14,6 @@ using Daldevel.RemoteDesktopManager.Kernel;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
-    [XmlSerializerAssembly("RemoteDesktopManager.Core.XmlSerializers")]
     [Serializable()]
     public class XmlConnectionDataSource : BaseXmlConnectionDataSource
     {

@@ -9,7 +9,6 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
     /// Saved inventory scan choices; constructor values match the DefaultValue attributes so
     /// defaults are left out of the XML.
     /// </summary>
-    [XmlSerializerAssembly("Core.XmlSerializers")]
     [Serializable]
     public class InventoryOption
     {

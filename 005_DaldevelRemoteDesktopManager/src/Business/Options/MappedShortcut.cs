@@ -8,7 +8,6 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
     /// Maps one local key combination to a remote one; -1 key codes mean no key has been assigned
     /// yet.
     /// </summary>
-    [XmlSerializerAssembly("Core.XmlSerializers")]
     [Serializable]
     public class MappedShortcut
     {

@@ -10,7 +10,6 @@ using Daldevel.Utils;
 namespace Daldevel.RemoteDesktopManager.Business.Options
 {
     [Serializable]
-    [System.Xml.Serialization.XmlSerializerAssembly("Core.XmlSerializers")]
     public class OptionExtension
     {
         [DefaultValue("")]

@@ -7,7 +7,6 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
     /// <summary>
     /// Which side tabs are shown; every tab is shown by default.
     /// </summary>
-    [XmlSerializerAssembly("Core.XmlSerializers")]
     [Serializable]
     public class OptionUILayout
     {

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 
 namespace Daldevel.RemoteDesktopManager.Business.Options
 {
-    [XmlSerializerAssembly("Core.XmlSerializers")]
     [Serializable]
     public class ShortcutDefinition
     {

@@ -14,7 +14,6 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
     /// of the XML and is restored by the constructor on load.
     /// </summary>
     [Serializable]
-    [XmlSerializerAssembly("Core.XmlSerializers")]
     public class SyntaxHighlightingItem
     {
         public SyntaxHighlightingItem()

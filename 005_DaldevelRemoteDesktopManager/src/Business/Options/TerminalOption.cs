@@ -12,7 +12,6 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
     /// Saved terminal appearance and behaviour; each constructor value mirrors its DefaultValue
     /// attribute so defaults are omitted from the XML, and IsEmpty depends on that.
     /// </summary>
-    [XmlSerializerAssembly("Core.XmlSerializers")]
     [Serializable]
     public class TerminalOption
     {

@@ -7,7 +7,6 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
     /// One tree column's saved position and width.
     /// </summary>
     [Serializable]
-    [XmlSerializerAssembly("Core.XmlSerializers")]
     public class TreeListColumnInfo
     {
         public TreeListColumnInfo()

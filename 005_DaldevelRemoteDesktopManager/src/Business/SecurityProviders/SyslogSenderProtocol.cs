@@ -5,5 +5,6 @@ namespace Daldevel.RemoteDesktopManager.Business.SecurityProviders
     /// </summary>
     public enum SyslogSenderProtocol
     {
+        Default = 0
     }
 }

@@ -5,5 +5,6 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public enum LicenseUserCountType
     {
+        Default = 0
     }
 }
