@@ -35,7 +35,8 @@ namespace Daldevel.RemoteDesktopManager.Services
             GLib.ExceptionManager.UnhandledException += args =>
             {
                 args.ExitApplication = false;
-                LogManager.HandleException(args.ExceptionObject as Exception);
+                var exception = args.ExceptionObject as Exception;
+                LogManager.HandleException(exception is System.Reflection.TargetInvocationException ? exception.InnerException : exception);
             };
         }
 
