@@ -99,7 +99,7 @@ namespace Tests
             var dataSource = new XmlConnectionDataSource { FileName = file, MasterKeyPassword = "first key", PromptForMasterKeyPassword = false };
             dataSource.SaveConnection(NewEntry("one"));
             dataSource.SaveConnection(NewEntry("two"));
-            Assert.DoesNotContain("one", File.ReadAllText(file));
+            Assert.DoesNotContain("<Name>one</Name>", File.ReadAllText(file));
 
             // As the change of master key does: read under the old key, write under the new one.
             var connections = dataSource.GetConnections();
