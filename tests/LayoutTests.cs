@@ -207,5 +207,49 @@ namespace Tests
 
             Assert.True(failures.Count == 0, string.Join("\n", failures));
         }
+
+        private static IEnumerable<Widget> Descendants(Widget widget)
+        {
+            yield return widget;
+            if (widget is Container container)
+            {
+                foreach (var child in container.Children.SelectMany(Descendants))
+                {
+                    yield return child;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The main menu's popovers are reached only through the menu buttons on its pages: each
+        /// opens from one and holds buttons.
+        /// </summary>
+        [Fact]
+        public void EveryMainMenuPopoverOpensFromAPageAndHoldsButtons()
+        {
+            InitGtk();
+            var layout = Layouts()["Client.Menus.MainMenu"];
+            var builder = Load(layout);
+            var menuButtons = Descendants((Widget)builder.GetObject("MainWidget")).OfType<MenuButton>().ToList();
+            var popoverIds = XDocument.Parse(layout).Root.Elements("object")
+                .Where(o => ((string)o.Attribute("class")).StartsWith("GtkPopover")).Select(o => (string)o.Attribute("id"));
+            var failures = new List<string>();
+
+            foreach (var id in popoverIds)
+            {
+                var popover = (Popover)builder.GetObject(id);
+                if (!menuButtons.Any(b => b.Popover == popover))
+                {
+                    failures.Add(id + ": no menu button opens it");
+                }
+
+                if (!Descendants(popover).OfType<Button>().Any())
+                {
+                    failures.Add(id + ": holds no button");
+                }
+            }
+
+            Assert.True(failures.Count == 0, string.Join("\n", failures));
+        }
     }
 }
