@@ -1,36 +1,37 @@
 namespace Daldevel.RemoteDesktopManager
 {
     /// <summary>
-    /// The credential resolve mode values: All, Cache, Default, Everything, ....
+    /// How far a credential is resolved. Default is the full resolve of opening a session, which
+    /// may ask the user; the resolvers test it under the names that follow it.
     /// </summary>
     public enum CredentialResolveMode
     {
-        All,
-        Cache,
         Default,
-        Everything,
-        Forced,
-        FullResolve,
-        LinkedEntry,
         None,
-        Prepare,
-        Prompt,
         ResolveVariable,
         RetrieveCredentialOnly,
-        Smart,
-        Standard,
-        Strict,
         Unattended,
         UseGatewayCredentials,
-        UserPrompt,
-        Auto,
-        Ask,
         Cancel,
-        EnforcePrompt,
         DisablePrompt,
         AfterPasswordEncryption,
         Never,
         Silent,
-        AutomaticWithPromptFallback
+        All = Default,
+        Cache = Default,
+        Everything = Default,
+        Forced = Default,
+        FullResolve = Default,
+        LinkedEntry = Default,
+        Prepare = Default,
+        Prompt = Default,
+        Smart = Default,
+        Standard = Default,
+        Strict = Default,
+        UserPrompt = Default,
+        Auto = Default,
+        Ask = Default,
+        EnforcePrompt = Default,
+        AutomaticWithPromptFallback = Default
     }
 }

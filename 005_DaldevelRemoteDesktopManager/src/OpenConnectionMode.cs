@@ -14,16 +14,15 @@ namespace Daldevel.RemoteDesktopManager
         External,
         Embedded,
         EmbeddedTab,
-        EmbeddedSpecial,
         Tab,
         Window,
         Panel,
         Internal,
         Browser,
         FullScreen,
-        OpenExternal,
-        OpenEmbedded,
-        OpenFullScreen,
+        OpenExternal = External,
+        OpenEmbedded = Embedded,
+        OpenFullScreen = FullScreen,
         OpenOrFocus,
         Duplicate,
         Force,
@@ -59,6 +58,7 @@ namespace Daldevel.RemoteDesktopManager
         TypingCredentialDomain,
         TypingCredentialDomainExitAfter,
         OpenLocalAppoved,
-        CaptureSignal
+        CaptureSignal,
+        EmbeddedSpecial = Embedded
     }
 }

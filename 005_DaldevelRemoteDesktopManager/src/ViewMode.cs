@@ -2,21 +2,21 @@ namespace Daldevel.RemoteDesktopManager
 {
     public enum ViewMode
     {
-        Connections,
-        OpenConnections,
-        FavoriteConnections,
-        RecentlyOpenedConnections,
-        PrivateConnections,
         All,
         Favorite,
         OpenedSessions,
         PersonalVault,
+        MRU,
         Wayk,
         Summary,
-        Normal,
-        Private,
-        MRU,
-        PrivateVault,
-        Main
+        Main,
+        Connections = All,
+        OpenConnections = OpenedSessions,
+        FavoriteConnections = Favorite,
+        RecentlyOpenedConnections = MRU,
+        PrivateConnections = PersonalVault,
+        Normal = All,
+        Private = PersonalVault,
+        PrivateVault = PersonalVault
     }
 }

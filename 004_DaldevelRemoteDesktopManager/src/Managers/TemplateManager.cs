@@ -651,7 +651,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             Connection credentials = CreateMyPersonalPrivateKey();
             // The type is forced to private key on every edit, whatever the file holds.
-            credentials.Credentials.CredentialType = CredentialResolverConnectionType.Private_Key;
+            credentials.Credentials.CredentialType = CredentialResolverConnectionType.PrivateKey;
 
             ConnectionEditorParameters parameters = new ConnectionEditorParameters();
             parameters.Connection = credentials;

@@ -187,26 +187,26 @@ namespace Daldevel.RemoteDesktopManager.Services
             SupportManager.supportedDescriptor.Add(ConnectionType.PuttyTel, SupportedAction.AddEdit);
 
             ////Credential
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.System, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.GlobalConfigCredentials, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.Inherit, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.Default, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.TrueKey, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.PasswordList, SupportedAction.AddEdit);
             SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.PrivateKey, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.AwsPrivateKeyLoader, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.DelineaSecretServerLoader, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.AccessManaged, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.ApplicationPassword, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.BitwardenLoader, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.CyberArkImport, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.CyberArkVault, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.DatabasePassword, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.Delinea, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.Fixed, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.HashiCorp, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.AzureKeyVault, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.SecretServer, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.PMPro, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.PasswordSafe, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.Bitwarden, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.CyberArkAim, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.CyberArk, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.ConnectionString, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.Passwordstate, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.OTP, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.DPS, SupportedAction.AddEdit);
             SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.LastPass, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.NoCredentials, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.OnePasswordLoader, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.ThycoticLoader, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.RDPConnection, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.Dashlane, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.OnePassword, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.PleasantPasswordServer, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.KasperskyPasswordManager, SupportedAction.AddEdit);
             // Vault is always registered so that lookups find it. Off a development machine, None
             // makes both checks return false.
             if (RemoteDesktopManager.Kernel.Kernel.SystemService.IsDevelopmentComputer)
@@ -219,10 +219,11 @@ namespace Daldevel.RemoteDesktopManager.Services
                 SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.Vault,
                     SupportedAction.None);
             }
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.Url, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.VaultPasswordOne, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.VaultHostSsh, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.WallixAPI, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.PassPortal, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.DaldevelHub, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.KeeperEnterprise, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.TeamPass, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.ZohoVault, SupportedAction.AddEdit);
 
 
             // Tools

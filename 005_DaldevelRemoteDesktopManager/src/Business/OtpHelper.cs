@@ -102,7 +102,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// </summary>
         public static OtpResult Generate(Connection connection, bool ignoreAddOns = false)
         {
-            if (connection.ConnectionType == ConnectionType.CredentialResolver && connection.Credentials.CredentialType == CredentialResolverConnectionType.OnetimePassword)
+            if (connection.ConnectionType == ConnectionType.CredentialResolver && connection.Credentials.CredentialType == CredentialResolverConnectionType.OTP)
             {
                 if (string.IsNullOrEmpty(connection.Credentials.OTPKey))
                 {

@@ -115,7 +115,7 @@ namespace Client.Windows.Select
 
             // Keeps hub credentials, hub data entries and groups; groups stay so the kept entries
             // keep their folder structure.
-            var connectionSource = connections.Where(c => (c.ConnectionType == ConnectionType.Credential && c.Credentials.CredentialType == CredentialResolverConnectionType.Hub) ||
+            var connectionSource = connections.Where(c => (c.ConnectionType == ConnectionType.Credential && c.Credentials.CredentialType == CredentialResolverConnectionType.DaldevelHub) ||
                                                           (c.ConnectionType == ConnectionType.DataEntry && c.DataEntry.HasType(DataEntryConnectionType.DaldevelHub)) ||
                                                           c.ConnectionType == ConnectionType.Group
                                                     ).ToArray();

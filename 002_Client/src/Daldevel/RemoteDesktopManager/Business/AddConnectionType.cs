@@ -5,17 +5,17 @@ namespace Daldevel.RemoteDesktopManager.Business
         Credential,
         Group,
         Unset,
-        Connection,
-        Entry,
-        DataEntry,
-        DocumentEntry,
         Information,
         SessionTool,
         Contact,
         Document,
         Session,
         Import,
-        Credentials,
-        OnlyAuthenticationConnection
+        Connection = Session,
+        Entry = Unset,
+        DataEntry = Information,
+        DocumentEntry = Document,
+        Credentials = Credential,
+        OnlyAuthenticationConnection = Credential
     }
 }

@@ -115,7 +115,7 @@ namespace Client.Views.Connections.CredentialSettings
 
             // Only SecurId credential entries are listed. The stored ID is compared as a string,
             // so an empty or unknown ID leaves the combo with no selection.
-            foreach (var item in ConnectionManager.Connections.Where(conn => conn.ConnectionType == ConnectionType.CredentialEntry && conn.Credentials.CredentialType == CredentialResolverConnectionType.SecurId))
+            foreach (var item in ConnectionManager.Connections.Where(conn => conn.ConnectionType == ConnectionType.CredentialEntry && conn.Credentials.CredentialType == CredentialResolverConnectionType.RSASecurID))
             {
                 var activeIter = this.storeRSASecurID.AppendValues(item.Name, item);
                 if (item.ID.ToString() == connection.Credentials.CyberArkRSASecurIDConnectionID)

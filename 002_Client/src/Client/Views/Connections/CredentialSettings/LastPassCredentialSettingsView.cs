@@ -72,7 +72,7 @@ namespace Client.Views.Connections.CredentialSettings
         {
             // Another resolver type is selected, so there is nothing to check or store and saving
             // must not be blocked.
-            if (connection.Credentials.CredentialType != CredentialResolverConnectionType.Lastpass)
+            if (connection.Credentials.CredentialType != CredentialResolverConnectionType.LastPass)
             {
                 return true;
             }

@@ -1,0 +1,62 @@
+using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.Connectors;
+using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Services;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The rules that rest on values set under one name and tested under another: the menu's
+    /// open modes, the resolve mode of opening a session, the credential types offered.
+    /// </summary>
+    public class EnumRuleTests
+    {
+        static EnumRuleTests()
+        {
+            // The services as the program's start registers them.
+            Daldevel.RemoteDesktopManager.Services.ServiceInitializer.Initialize();
+            Daldevel.RemoteDesktopManager.ServiceInitializer.Initialize();
+        }
+
+        [Fact]
+        public void MenuOpenModesReachTheWebConnectorTheyName()
+        {
+            var descriptor = new WebBrowserConnectionConnectorDescriptor { Descriptor = new WebBrowserConnectionTypeDescriptor() };
+            var entry = new Connection { ConnectionType = ConnectionType.WebBrowser, OpenEmbedded = false };
+
+            Assert.IsType<EmbeddedWebBrowserConnector>(descriptor.CreateConnector(entry, OpenConnectionMode.OpenEmbedded));
+
+            entry.OpenEmbedded = true;
+            Assert.IsType<WebBrowserConnector>(descriptor.CreateConnector(entry, OpenConnectionMode.OpenExternal));
+        }
+
+        [Fact]
+        public void OpeningASessionReachesThePasswordListChoice()
+        {
+            var credential = new Connection { ConnectionType = ConnectionType.Credential };
+            credential.Credentials.CredentialType = CredentialResolverConnectionType.PasswordList;
+            credential.Credentials.PasswordList = new[]
+            {
+                new PasswordListItem { Id = "a", User = "alice", Password = "one" },
+                new PasswordListItem { Id = "b", User = "bob", Password = "two" }
+            };
+            credential.Credentials.PasswordListItemId = "b";
+
+            // The mode that ConnectionManager.Prepare hands on when a session opens.
+            var resolver = CredentialTypeManager.ResolveCredentials(credential, new Connection(), CredentialRepositoryDestination.Current, CredentialResolveMode.Default);
+
+            Assert.Equal("bob", resolver?.UserName);
+            Assert.Equal("two", resolver.Password);
+        }
+
+        [Fact]
+        public void CredentialTypesWithSettingsAreOfferedForAdd()
+        {
+            Assert.True(SupportManager.IsAddSupport(new DefaultCredentialResolverConnectionTypeDescriptor()));
+            Assert.True(SupportManager.IsAddSupport(new PasswordListResolverConnectionTypeDescriptor()));
+            Assert.False(SupportManager.IsAddSupport(new WindowsVaultCredentialResolverConnectionTypeDescriptor()));
+        }
+    }
+}
