@@ -7,6 +7,6 @@ namespace Daldevel.RemoteDesktopManager
     {
         Line,
         Off,
-        On
+        On = Line
     }
 }

@@ -5,8 +5,8 @@ namespace Daldevel.RemoteDesktopManager
     /// </summary>
     public enum TelnetBackspaceSequence
     {
-        Control,
         ControlH,
-        Delete
+        Delete,
+        Control = ControlH
     }
 }

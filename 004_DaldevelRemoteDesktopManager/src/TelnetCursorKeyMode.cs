@@ -6,7 +6,7 @@ namespace Daldevel.RemoteDesktopManager
     public enum TelnetCursorKeyMode
     {
         Application,
-        Applications,
-        Normal
+        Normal,
+        Applications = Application
     }
 }

@@ -5,9 +5,9 @@ namespace Daldevel.RemoteDesktopManager
     /// </summary>
     public enum TelnetHomeEndKeysMode
     {
-        RxvtEmulation,
         StandardLinux,
-        VTXXX,
-        XTerm
+        RxvtEmulation,
+        VTXXX = StandardLinux,
+        XTerm = RxvtEmulation
     }
 }

@@ -5,9 +5,9 @@ namespace Daldevel.RemoteDesktopManager
     /// </summary>
     public enum TerminalAutoWrap
     {
-        Default,
         Auto,
         Off,
-        On
+        On,
+        Default = Auto
     }
 }

@@ -5,11 +5,11 @@ namespace Daldevel.RemoteDesktopManager
     /// </summary>
     public enum TerminalCursorKeyMode
     {
-        Default,
-        Application,
         Auto,
-        CursorKeyMode,
         Normal,
-        NormalMode
+        Application,
+        Default = Auto,
+        NormalMode = Normal,
+        CursorKeyMode = Application
     }
 }

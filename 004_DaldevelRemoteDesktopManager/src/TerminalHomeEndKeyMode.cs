@@ -5,11 +5,11 @@ namespace Daldevel.RemoteDesktopManager
     /// </summary>
     public enum TerminalHomeEndKeyMode
     {
-        Default,
         Auto,
-        RxvtEmulation,
-        Standard,
         StandardLinuxXterm,
-        XTerm
+        RxvtEmulation,
+        Default = Auto,
+        Standard = StandardLinuxXterm,
+        XTerm = RxvtEmulation
     }
 }

@@ -5,12 +5,12 @@ namespace Daldevel.RemoteDesktopManager
     /// </summary>
     public enum TerminalLocalEcho
     {
-        Default,
         Auto,
         AutoAlias,
         Force,
-        Off,
-        On,
-        Remove
+        Remove,
+        Default = Auto,
+        On = Force,
+        Off = Remove
     }
 }

@@ -2,12 +2,12 @@ namespace Daldevel.RemoteDesktopManager
 {
     public enum TerminalBackspaceKeyMode
     {
-        Default,
-        Control,
-        Delete,
+        Auto,
         ControlH,
         Backspace,
-        Auto,
-        AutoDetect
+        Default = Auto,
+        AutoDetect = Auto,
+        Control = ControlH,
+        Delete = Backspace
     }
 }

@@ -6,10 +6,10 @@ namespace Daldevel.RemoteDesktopManager.Business
     public enum BatchActionResultStatus
     {
         Error,
-        Failed,
         None,
-        OK,
         Skip,
-        Success
+        Success,
+        Failed = Error,
+        OK = Success
     }
 }

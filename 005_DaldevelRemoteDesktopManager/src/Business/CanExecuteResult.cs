@@ -6,11 +6,11 @@ namespace Daldevel.RemoteDesktopManager.Business
     public enum CanExecuteResult
     {
         Allow,
-        AllowedExecution,
-        Authorized,
         NotAllowed,
         Refused,
-        Success,
-        TemporaryAccessPending
+        TemporaryAccessPending,
+        AllowedExecution = Allow,
+        Authorized = Allow,
+        Success = Allow
     }
 }

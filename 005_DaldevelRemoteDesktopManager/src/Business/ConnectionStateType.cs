@@ -6,10 +6,10 @@ namespace Daldevel.RemoteDesktopManager.Business
     public enum ConnectionStateType
     {
         CheckedOut,
-        CheckOut,
-        Locked,
         LockEdit,
         MarkAsClosed,
-        Running
+        Running,
+        CheckOut = CheckedOut,
+        Locked = LockEdit
     }
 }

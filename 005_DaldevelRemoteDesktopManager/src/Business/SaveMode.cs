@@ -4,7 +4,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     {
         Insert,
         Delete,
-        Add,
-        Edit
+        Edit,
+        Add = Insert
     }
 }

@@ -19,7 +19,7 @@ namespace Client.Helpers
         /// </summary>
         public static void EachValue<T>(Action<T> callback, params T[] excluded)
         {
-            foreach( T value in Enum.GetValues(typeof(T)).Cast<T>() )
+            foreach( T value in Enum.GetValues(typeof(T)).Cast<T>().Distinct() )
                 if( excluded == null || !excluded.Contains(value) )
                 {
                     callback(value);
@@ -28,7 +28,7 @@ namespace Client.Helpers
 
         public static void EachLocalizedValue<T>(Action<T, string> callback, params T[] excluded)
         {
-            foreach( T value in Enum.GetValues(typeof(T)).Cast<T>() )
+            foreach( T value in Enum.GetValues(typeof(T)).Cast<T>().Distinct() )
                 if( excluded == null || !excluded.Contains(value) )
                 {
                     // When no localized text exists, the enum member name is used, so the callback

@@ -6,12 +6,12 @@ namespace Daldevel.RemoteDesktopManager.Business
         Overwrite,
         None,
         DuplicateAll,
-        Cancel,
-        Ignore,
-        Add,
-        AddAll,
         SkipAll,
         Skip,
-        Duplicate
+        Duplicate,
+        Cancel = None,
+        Ignore = Skip,
+        Add = Duplicate,
+        AddAll = DuplicateAll
     }
 }

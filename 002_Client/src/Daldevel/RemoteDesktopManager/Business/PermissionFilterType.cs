@@ -6,7 +6,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         Roles,
         Users,
         Permission,
-        Role,
-        User
+        Role = Roles,
+        User = Users
     }
 }
