@@ -6,8 +6,8 @@ namespace Daldevel.RemoteDesktopManager
     public enum X11AuthenticationProtocol
     {
         Default,
-        MagicKey,
         MitMagicCookie1,
-        Xdm
+        Xdm,
+        MagicKey = MitMagicCookie1
     }
 }

@@ -1,14 +1,14 @@
 namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>
-    /// The description mode values: Rtf, RTF, Simple, Text, ....
+    /// How an entry's description is kept: plain text (the default), RTF or a URL.
     /// </summary>
     public enum DescriptionMode
     {
-        Rtf,
-        RTF,
-        Simple,
         Text,
-        Url
+        Rtf,
+        Url,
+        RTF = Rtf,
+        Simple = Text
     }
 }

@@ -1,8 +1,9 @@
 namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>
-    /// The entry property a CSV column is imported into. Title and Username are the names the
-    /// generic login importer gives to Name and UserName.
+    /// The entry property a CSV column is imported into. Title, Username, EntryType and EntrySubType
+    /// are the names the generic login importer gives to Name, UserName, ConnectionType and
+    /// ConnectionSubType.
     /// </summary>
     public enum ImportProperty
     {
@@ -18,8 +19,6 @@ namespace Daldevel.RemoteDesktopManager.Business
         Keywords,
         ConnectionType,
         ConnectionSubType,
-        EntryType,
-        EntrySubType,
         MetaData1,
         MetaData2,
         MetaData3,
@@ -27,6 +26,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         MetaData5,
 
         Title = Name,
-        Username = UserName
+        Username = UserName,
+        EntryType = ConnectionType,
+        EntrySubType = ConnectionSubType
     }
 }

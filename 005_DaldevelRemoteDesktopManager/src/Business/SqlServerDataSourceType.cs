@@ -5,7 +5,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         SqlServer,
         AzureSql,
         Azure,
-        AzureSqlDatabase,
-        Normal
+        AzureSqlDatabase = AzureSql,
+        Normal = SqlServer
     }
 }

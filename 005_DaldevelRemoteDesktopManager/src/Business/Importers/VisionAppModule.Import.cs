@@ -520,7 +520,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                                         connection.VNC.AuthentificationType = VNCAuthentificationType.VNC;
                                         break;
                                     case "MSWIN":
-                                        connection.VNC.AuthentificationType = VNCAuthentificationType.MsLogon;
+                                        connection.VNC.AuthentificationType = VNCAuthentificationType.MSLogon;
                                         break;
                                 }
                             }

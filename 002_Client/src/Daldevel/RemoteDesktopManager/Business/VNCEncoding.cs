@@ -13,10 +13,10 @@ namespace Daldevel.RemoteDesktopManager.Business
         Lossless,
         Rre,
         CoRre,
-        Zlib,
         ZlibHex,
-        Zrle,
         Ultra,
-        Adaptative
+        Adaptative,
+        Zlib = ZlibRaw,
+        Zrle = ZRLE
     }
 }
