@@ -5,6 +5,6 @@ namespace Daldevel.RemoteDesktopManager.Business
         Favorite,
         PrivateVault,
         Credentials,
-        Personal
+        Personal = PrivateVault
     }
 }
