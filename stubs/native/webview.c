@@ -1,6 +1,7 @@
 /*
- * Native side of Client.Controls.WebView: a WebKitGTK web view with one callback slot per kind.
- * Built into lib/libWebView.so next to Client.exe (see Client.csproj).
+ * Stand-in for lib/libWebView.so, the native web view library that Client.Controls.WebView loads
+ * (outside code that is not here): a WebKitGTK web view with one callback slot per kind.
+ * Built into lib/libWebView.so next to Client.exe (see 002_Client/Client.csproj).
  * C# bool arguments and results are marshalled as 4-byte ints, hence gboolean throughout.
  */
 #include <string.h>
