@@ -278,8 +278,8 @@ namespace Client.Views.Embedded
         }
 
         /// <summary>
-        /// The view closes itself when the connect was cancelled or OnConnectCompleted reports
-        /// failure.
+        /// The view closes itself when the connect was cancelled, threw (its error is shown) or
+        /// OnConnectCompleted reports failure.
         /// </summary>
         private void Background_ConnectCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
@@ -287,7 +287,12 @@ namespace Client.Views.Embedded
 
             var success = false;
 
-            if (!e.Cancelled)
+            if (e.Error != null)
+            {
+                LogManager.LogError(e.Error);
+                UIManager.ShowErrorMessage(e.Error.Message);
+            }
+            else if (!e.Cancelled)
             {
                 success = OnConnectCompleted();
             }

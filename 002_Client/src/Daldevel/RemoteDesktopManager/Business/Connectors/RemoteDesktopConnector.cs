@@ -58,8 +58,8 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 				return null;
 			}
 
-			// Only a client under /usr/bin or /bin is accepted; a custom client elsewhere makes
-			// this return null silently.
+			// A client named without a path is looked for under /usr/bin or /bin; a custom client's
+			// full path is taken as it is.
 			if (!CheckForApp(process.StartInfo.FileName))
 			{
 				return null;
@@ -171,21 +171,18 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 
 			};
 
-			// Only the default xfreerdp or a custom client gets a file name and arguments; any
-			// other built-in choice leaves them empty.
+			// Every built-in choice opens the RDP file with the default xfreerdp; a custom client
+			// gets its own command and arguments.
 			if (!formRdpSelectClient.IsCustom)
 			{
-				if (formRdpSelectClient.Client == RDPType.None)
-				{
-					startInfo.FileName = appName;
+				startInfo.FileName = appName;
 
-					args.Append(" \"" + rdpFileName + "\"");
-					
-					
-					args.Append(" /from-stdin");
+				args.Append(" \"" + rdpFileName + "\"");
+				
+				
+				args.Append(" /from-stdin");
 
-					startInfo.Arguments = args.ToString();
-				}
+				startInfo.Arguments = args.ToString();
 			}
 			else
 			{
@@ -203,7 +200,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 
 		private bool CheckForApp(string clientName)
 		{
-			if (File.Exists("/usr/bin/" + clientName) || File.Exists("/bin/" + clientName))
+			if (Path.IsPathRooted(clientName) ? File.Exists(clientName) : File.Exists("/usr/bin/" + clientName) || File.Exists("/bin/" + clientName))
 			{
 				return true;
 			}
