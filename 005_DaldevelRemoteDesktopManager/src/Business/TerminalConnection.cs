@@ -107,7 +107,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         [SensitiveProperty(SensitivePropertyType.Password)]
         public string Password { get; set; }
 
-        public PortForward[] PortForwards { get; set; }
+        public PortForward[] PortForwards { get; set; } = new PortForward[0];
 
         [SensitiveProperty(SensitivePropertyType.Normal)]
         public string PrivateKeyData { get; set; }
