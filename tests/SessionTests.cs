@@ -112,5 +112,42 @@ namespace Tests
             Assert.False(Run(terminal.Connect));
             Assert.Equal(CompletionCode.Error, terminal.DisconnectionReason);
         }
+
+        /// <summary>
+        /// The FTP entry opens in the FTP view, whose client (set up as the view sets it up) lists,
+        /// uploads and downloads on the local vsftpd.
+        /// </summary>
+        [Fact]
+        public void FtpListsUploadsAndDownloadsOnTheLocalServer()
+        {
+            Start();
+            var entry = new Connection { ConnectionType = ConnectionType.NativeFtp, Name = "ftp", OpenEmbedded = true };
+            Assert.IsType<EmbeddedNativeFtpConnector>(ConnectionTypeManager.FindConnector(entry.ConnectionType, entry.ConnectionSubType).CreateConnector(entry, OpenConnectionMode.Default));
+
+            var client = new FtpClient { Host = Env("TEST_SSH_HOST"), Port = int.Parse(Env("TEST_FTP_PORT")), User = Env("TEST_SESSION_USER"), Password = SecretStringUtils.FromString(Env("TEST_SESSION_PASSWORD")), IsPassive = true };
+            var results = new System.Collections.Concurrent.ConcurrentDictionary<IntPtr, FtpResult>();
+            client.Completed += (sender, e) => Array.ForEach(client.CompletedTransfers, r => results[r.Id] = r);
+            var connected = false;
+            client.Connected += (sender, e) => connected = true;
+            Assert.Equal(CompletionCode.Success, client.Connect());
+            Assert.True(Wait(() => connected));
+
+            var name = "session-test-" + Guid.NewGuid().ToString("N") + ".txt";
+            var path = client.HomeDir.TrimEnd('/') + "/" + name;
+            var upload = client.Upload(System.Text.Encoding.UTF8.GetBytes("hello ftp"), path);
+            Assert.True(Wait(() => results.ContainsKey(upload)));
+            Assert.Equal(CompletionCode.Success, results[upload].Result);
+
+            var list = client.List(client.HomeDir);
+            Assert.True(Wait(() => results.ContainsKey(list)));
+            Assert.Contains(results[list].List, item => item.Name == name && item.Size == 9);
+
+            var buffer = new byte[9];
+            var download = client.Download(path, buffer);
+            Assert.True(Wait(() => results.ContainsKey(download)));
+            Assert.Equal("hello ftp", System.Text.Encoding.UTF8.GetString(buffer));
+            client.Delete(new[] { path });
+            client.Disconnect();
+        }
     }
 }
