@@ -38,6 +38,7 @@ namespace Tests
                     Daldevel.RemoteDesktopManager.ServiceInitializer.Initialize();
                     Daldevel.RemoteDesktopManager.Services.Application.PushClient(new Client.LinuxClient());
                     Daldevel.RemoteDesktopManager.Kernel.Kernel.ApplicationService.InitializePhaseOne(new string[0]);
+                    Daldevel.RemoteDesktopManager.Kernel.Kernel.ApplicationService.InitializePhaseTwo(new string[0]);
                     initialized = true;
                 }
             }
@@ -148,6 +149,44 @@ namespace Tests
             Assert.Equal("hello ftp", System.Text.Encoding.UTF8.GetString(buffer));
             client.Delete(new[] { path });
             client.Disconnect();
+        }
+
+        private static Connection Document(DocumentConnectionType type, string fileName, string data)
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.Document, Name = fileName, OpenEmbedded = true };
+            entry.Document.DocumentType = type;
+            entry.Document.Filename = fileName;
+            entry.Document.DocumentDataMode = DocumentDataMode.EmbeddedDataInConnection;
+            entry.Document.Data = System.Text.Encoding.UTF8.GetBytes(data);
+            return entry;
+        }
+
+        /// <summary>
+        /// A text document opens in the text view, which shows the entry's text.
+        /// </summary>
+        [Fact]
+        public void TextDocumentShowsItsTextInTheTextView()
+        {
+            Start();
+            var entry = Document(DocumentConnectionType.TextPlain, "notes.txt", "first line\nsecond line");
+            Assert.IsType<EmbeddedTextDocumentConnector>(ConnectionTypeManager.FindConnector(entry.ConnectionType, entry.ConnectionSubType).CreateConnector(entry, OpenConnectionMode.Default));
+            var view = new EmbeddedTextView(new EmbeddedConnectionResult(entry.ConnectionType, entry, OpenConnectionMode.Default), Daldevel.RemoteDesktopManager.Kernel.Kernel.DocumentTypeService.ExportDocumentToString(entry));
+            var text = ((Gtk.TextView)((Gtk.ScrolledWindow)view.Child).Child).Buffer.Text;
+            Assert.Equal("first line" + Environment.NewLine + "second line", text);
+        }
+
+        /// <summary>
+        /// An HTML or image document is written to a file that the desktop's application opens.
+        /// </summary>
+        [Fact]
+        public void HtmlDocumentIsWrittenForTheDesktopApplication()
+        {
+            Start();
+            var entry = Document(DocumentConnectionType.Html, "page.html", "<h1>hello</h1>");
+            Assert.IsType<DocumentConnector>(ConnectionTypeManager.FindConnector(entry.ConnectionType, entry.ConnectionSubType).CreateConnector(entry, OpenConnectionMode.Default));
+            var start = DocumentConnector.PrepareProcessStartInfo(entry, out var fileName);
+            Assert.Equal("xdg-open", start.FileName);
+            Assert.Equal("<h1>hello</h1>", File.ReadAllText(fileName));
         }
     }
 }

@@ -170,14 +170,14 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 
             try
             {
-                // A start failure is reported to the user but not rethrown, so a ConnectionResult
-                // is still returned.
+                // A start failure is reported to the user and nothing is opened.
                 process.Start();
             }
             catch (Exception e)
             {
                 Console.WriteLine(e);
                 UIManager.ShowMessage("No application knows how to open " + fileName);
+                return null;
             }
 
             if (process.Id < 0)
