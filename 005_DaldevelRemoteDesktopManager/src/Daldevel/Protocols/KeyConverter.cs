@@ -142,7 +142,9 @@ namespace Daldevel.Protocols
         {
             return Run(() =>
             {
-                var info = PrivateKeyInfoFactory.CreatePrivateKeyInfo(privateKey).GetDerEncoded();
+                // Without the public key of an Ed25519 key, which OpenSSL does not read there.
+                var keyInfo = PrivateKeyInfoFactory.CreatePrivateKeyInfo(privateKey);
+                var info = new PrivateKeyInfo(keyInfo.PrivateKeyAlgorithm, keyInfo.ParsePrivateKey()).GetDerEncoded();
                 var secret = passphrase?.Reveal();
                 if (string.IsNullOrEmpty(secret))
                 {
@@ -201,24 +203,45 @@ namespace Daldevel.Protocols
         }
 
         /// <summary>
-        /// OpenSSH text: the openssh-key-v1 form for Ed25519 (unencrypted only), the traditional PEM
-        /// form (AES-128-CBC with a passphrase) for the others.
+        /// OpenSSH text: the openssh-key-v1 form (with a passphrase, aes256-ctr under bcrypt_pbkdf
+        /// with the given rounds); a DSA key, which that form's reader does not take, in the
+        /// traditional PEM form (AES-128-CBC with a passphrase).
         /// </summary>
         public CompletionCode MakeOpenSshText(SecretString passphrase, int rounds)
         {
-            if (!(privateKey is Ed25519PrivateKeyParameters))
+            if (privateKey is DsaPrivateKeyParameters)
             {
                 return MakePkcs1Text(passphrase, SshPkcs1Encryption.None);
             }
 
             return Run(() =>
             {
-                if (!string.IsNullOrEmpty(passphrase?.Reveal()))
+                var secret = passphrase?.Reveal();
+                var publicBlob = OpenSshPublicKeyUtilities.EncodePublicKey(publicKey);
+                var check = new byte[4];
+                random.NextBytes(check);
+                var section = check.Concat(check).Concat(OpenSshPrivateFields(publicBlob)).Concat(SshString(Encoding.UTF8.GetBytes(comment))).ToList();
+                for (byte i = 1; section.Count % (string.IsNullOrEmpty(secret) ? 8 : 16) != 0; i++)
                 {
-                    throw new NotSupportedException("An OpenSSH key file is written without a passphrase; choose PuTTY or PKCS#8 to protect it.");
+                    section.Add(i);
                 }
 
-                keyText = WritePem(new PemObject("OPENSSH PRIVATE KEY", OpenSshPrivateKeyUtilities.EncodePrivateKey(privateKey)));
+                var cipher = "none";
+                var kdf = "none";
+                var options = new byte[0];
+                var stored = section.ToArray();
+                if (!string.IsNullOrEmpty(secret))
+                {
+                    var salt = new byte[16];
+                    random.NextBytes(salt);
+                    rounds = rounds > 0 ? rounds : 16;
+                    options = SshString(salt).Concat(UInt32(rounds)).ToArray();
+                    stored = OpenSshCipher(secret, salt, rounds, stored, true);
+                    cipher = "aes256-ctr";
+                    kdf = "bcrypt";
+                }
+
+                keyText = WritePem(new PemObject("OPENSSH PRIVATE KEY", OpenSshBlob(cipher, kdf, options, publicBlob, stored)));
             });
         }
 
@@ -288,11 +311,27 @@ namespace Daldevel.Protocols
                 if (text.Contains("BEGIN OPENSSH PRIVATE KEY"))
                 {
                     var data = new PemReader(new StringReader(text)).ReadPemObject().Content;
-                    var cipher = ReadString(data, 15, out _);
+                    var cipher = ReadString(data, 15, out var next);
                     if (cipher != "none")
                     {
-                        log.AppendLine("This OpenSSH key is encrypted with " + cipher + ", which is not read; save it as PEM or PuTTY first.");
-                        return secret == null ? CompletionCode.ErrorPassphraseNeeded : CompletionCode.ErrorFileFormatInvalid;
+                        if (string.IsNullOrEmpty(secret))
+                        {
+                            return CompletionCode.ErrorPassphraseNeeded;
+                        }
+
+                        ReadBytes(data, next, out next);
+                        var options = ReadBytes(data, next, out next);
+                        var salt = ReadBytes(options, 0, out var roundsAt);
+                        var publicBlob = ReadBytes(data, next + 4, out next);
+                        var section = OpenSshCipher(secret, salt, (int)ReadUInt32(options, roundsAt), ReadBytes(data, next, out _), false);
+                        if (ReadUInt32(section, 0) != ReadUInt32(section, 4))
+                        {
+                            return CompletionCode.ErrorWrongPassphrase;
+                        }
+
+                        // The reader takes the padding of an unencrypted key (to 8 bytes), not of a cipher's block.
+                        var padding = section[section.Length - 1] < 16 ? section[section.Length - 1] : 0;
+                        data = OpenSshBlob("none", "none", new byte[0], publicBlob, section.Take((section.Length - padding + 7) / 8 * 8).ToArray());
                     }
 
                     SetPrivate(OpenSshPrivateKeyUtilities.ParsePrivateKeyBlob(data));
@@ -354,6 +393,36 @@ namespace Daldevel.Protocols
             return SshString(value.ToByteArray());
         }
 
+        private static byte[] OpenSshBlob(string cipher, string kdf, byte[] options, byte[] publicBlob, byte[] privateSection)
+        {
+            return Encoding.ASCII.GetBytes("openssh-key-v1\0").Concat(SshString(Encoding.ASCII.GetBytes(cipher))).Concat(SshString(Encoding.ASCII.GetBytes(kdf)))
+                .Concat(SshString(options)).Concat(UInt32(1)).Concat(SshString(publicBlob)).Concat(SshString(privateSection)).ToArray();
+        }
+
+        /// <summary>
+        /// aes256-ctr with the key and IV from bcrypt_pbkdf, which SSH.NET holds for its own reading
+        /// of these keys.
+        /// </summary>
+        private static byte[] OpenSshCipher(string secret, byte[] salt, int rounds, byte[] data, bool encrypt)
+        {
+            var bcrypt = typeof(Renci.SshNet.PrivateKeyFile).Assembly.GetType("Renci.SshNet.Security.Cryptography.BCrypt");
+            var derived = new byte[48];
+            bcrypt.GetMethod("Pbkdf").Invoke(Activator.CreateInstance(bcrypt), new object[] { Encoding.UTF8.GetBytes(secret), salt, rounds, derived });
+            var cipher = CipherUtilities.GetCipher("AES/CTR/NoPadding");
+            cipher.Init(encrypt, new ParametersWithIV(new KeyParameter(derived, 0, 32), derived, 32, 16));
+            return cipher.DoFinal(data);
+        }
+
+        private static uint ReadUInt32(byte[] data, int offset)
+        {
+            return (uint)((data[offset] << 24) | (data[offset + 1] << 16) | (data[offset + 2] << 8) | data[offset + 3]);
+        }
+
+        private static byte[] UInt32(int value)
+        {
+            return new[] { (byte)(value >> 24), (byte)(value >> 16), (byte)(value >> 8), (byte)value };
+        }
+
         private static byte[] PuttyCipher(string secret, byte[] data, bool encrypt)
         {
             using (var sha = SHA1.Create())
@@ -404,6 +473,29 @@ namespace Daldevel.Protocols
                 pemWriter.WriteObject(pem);
                 pemWriter.Writer.Flush();
                 return writer.ToString();
+            }
+        }
+
+        /// <summary>
+        /// The key's fields in an OpenSSH private section: the public ones (RSA in its own order),
+        /// then the private ones.
+        /// </summary>
+        private byte[] OpenSshPrivateFields(byte[] publicBlob)
+        {
+            switch (privateKey)
+            {
+                case RsaPrivateCrtKeyParameters rsa:
+                    return SshString(Encoding.ASCII.GetBytes("ssh-rsa")).Concat(Mpint(rsa.Modulus)).Concat(Mpint(rsa.PublicExponent)).Concat(Mpint(rsa.Exponent))
+                        .Concat(Mpint(rsa.QInv)).Concat(Mpint(rsa.P)).Concat(Mpint(rsa.Q)).ToArray();
+
+                case ECPrivateKeyParameters ec:
+                    return publicBlob.Concat(Mpint(ec.D)).ToArray();
+
+                case Ed25519PrivateKeyParameters ed:
+                    return publicBlob.Concat(SshString(ed.GetEncoded().Concat(ed.GeneratePublicKey().GetEncoded()).ToArray())).ToArray();
+
+                default:
+                    throw new NotSupportedException("No key to write.");
             }
         }
 

@@ -27,6 +27,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private const string BRACKETS = "()[]{}<>";
         private const string CONSONANTS = "bcdfghjklmnprstvwxz";
         private const string VOWELS = "aeiouy";
+        private const string XML_ESCAPED = "&<>'\"";
         private const int DEFAULT_LENGTH = 12;
 
         private static readonly string[] NatoAlphabet =
@@ -124,7 +125,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static string GenerateFromCharacters(PasswordConfiguration configuration)
         {
-            var excluded = (configuration.ExcludeCharacters ?? string.Empty) + (configuration.CustomExcludeCharacters ?? string.Empty);
+            var excluded = (configuration.ExcludeCharacters ?? string.Empty) + (configuration.CustomExcludeCharacters ?? string.Empty) + (configuration.XmlCompliant ? XML_ESCAPED : string.Empty);
             var kinds = new List<(string characters, int minimum)>();
             void AddKind(bool included, string characters, int minimum)
             {
@@ -201,14 +202,17 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// Syllables (Syllables of them, else as many as the length takes), the first letter of
-        /// each in upper case, then the numbers and symbols asked for.
+        /// Readable: Syllables syllables, the first letter of each in upper case, then the numbers
+        /// and symbols asked for. Pronounceable: syllables up to the length, in mixed case, with
+        /// digits (when included) and the extra characters put in place of some letters.
         /// </summary>
         private static string GeneratePronounceable(PasswordConfiguration configuration)
         {
-            var syllables = configuration.Syllables > 0 ? configuration.Syllables : Math.Max(1, (configuration.Length > 0 ? configuration.Length : DEFAULT_LENGTH) / 2);
+            var length = configuration.Length > 0 ? configuration.Length : DEFAULT_LENGTH;
+            var readable = configuration.Mode == PasswordGeneratorMode.Readable;
+            var syllables = readable && configuration.Syllables > 0 ? configuration.Syllables : int.MaxValue;
             var password = new StringBuilder();
-            for (var i = 0; i < syllables; i++)
+            for (var i = 0; i < syllables && (readable || password.Length < length); i++)
             {
                 password.Append(char.ToUpperInvariant(Pick(CONSONANTS)));
                 password.Append(Pick(VOWELS));
@@ -216,6 +220,27 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 {
                     password.Append(Pick(CONSONANTS));
                 }
+            }
+
+            if (!readable)
+            {
+                // PronounceableCaseMode.AllMixedCaseNumbersAndSymbols
+                var letters = password.ToString(0, length).ToLowerInvariant().ToCharArray();
+                for (var i = 0; i < letters.Length; i++)
+                {
+                    if (Next(2) == 0)
+                    {
+                        letters[i] = char.ToUpperInvariant(letters[i]);
+                    }
+                }
+
+                var extras = (configuration.IncludeDigits ? DIGITS : string.Empty) + (configuration.CustomCharacters ?? string.Empty);
+                for (var i = 0; extras.Length > 0 && i < Math.Max(1, length / 4); i++)
+                {
+                    letters[Next(length)] = Pick(extras);
+                }
+
+                return new string(letters);
             }
 
             for (var i = 0; i < configuration.Numerics; i++)
