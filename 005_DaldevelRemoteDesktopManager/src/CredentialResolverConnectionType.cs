@@ -70,6 +70,7 @@ namespace Daldevel.RemoteDesktopManager
         SecretServer,
         SecurId,
         SQLDatabase,
+        StickyPassword,
         System,
         SystemCredential,
         TeamPass,

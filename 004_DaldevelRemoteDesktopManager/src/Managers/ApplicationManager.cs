@@ -174,6 +174,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static void DoEvents()
         {
+            while (ThreadManager.IsMainThread && Gtk.Application.EventsPending())
+            {
+                Gtk.Application.RunIteration();
+            }
         }
 
         public static void EnsureApplicationCurrentDirectory()

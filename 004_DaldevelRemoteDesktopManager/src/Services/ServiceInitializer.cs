@@ -34,6 +34,7 @@ namespace Daldevel.RemoteDesktopManager.Services
             ServiceContainer.Register(typeof(IImageService), new ImageService());
             ServiceContainer.Register(typeof(IImportExportService), new ImportExportService());
             ServiceContainer.Register(typeof(IInstallationPathService), new InstallationPathService());
+            ServiceContainer.Register(typeof(ICyberArkAimService), new CyberArkAimService());
             ServiceContainer.Register(typeof(ILastPassService), new LastPassService());
             ServiceContainer.Register(typeof(ILocalizationService), new LocalizationService());
             ServiceContainer.Register(typeof(ILockService), new LockService());
@@ -50,6 +51,7 @@ namespace Daldevel.RemoteDesktopManager.Services
             // descriptor interface, so the two lookups return different objects.
             ServiceContainer.Register(typeof(ISessionToolTypeService), new SessionToolConnectionTypeService());
             ServiceContainer.Register(typeof(ISupportService), new SupportService());
+            ServiceContainer.Register(typeof(IStickyPasswordService), new StickyPasswordService());
             ServiceContainer.Register(typeof(ISystemService), new SystemService());
             ServiceContainer.Register(typeof(ITemplateService), new TemplateService());
             ServiceContainer.Register(typeof(ITrackingService), new TrackingService());

@@ -1344,6 +1344,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             descriptors.Add(new PMProCredentialResolverConnectionTypeDescriptor());
             descriptors.Add(new OnePasswordCredentialResolverConnectionTypeDescriptor());
             descriptors.Add(new SecretServerCredentialResolverConnectionTypeDescriptor());
+            descriptors.Add(new StickyPasswordCredentialResolverConnectionTypeDescriptor());
             descriptors.Add(new TeamPassCredentialResolverConnectionTypeDescriptor());
             descriptors.Add(new TrueKeyCredentialResolverConnectionTypeDescriptor());
             descriptors.Add(new ZohoVaultCredentialResolverConnectionTypeDescriptor());

@@ -141,6 +141,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
             VaultOnline vaultOnline;
             try
             {
+                // The login's prompts run on the main thread: its events go on while it waits.
+                while (!loadTask.IsCompleted)
+                {
+                    UIManager.Sleep(10);
+                    ApplicationManager.DoEvents();
+                }
+
                 vaultOnline = loadTask.Result;
             }
             finally
@@ -542,7 +549,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 {
                     while (true)
                     {
-                        var password = UIService.ShowLoginPassword(UIResources.gbKeeperPassword);
+                        var password = ThreadManager.InvokeAndReturn(() => UIService.ShowLoginPassword(UIResources.gbKeeperPassword));
                         if (string.IsNullOrEmpty(password))
                         {
                             return false;

@@ -1,7 +1,7 @@
 // Stand-in for PasswordManagerAccess.Kdbx (not served by NuGet): reads a KeePass database file
-// (KDBX 3.1, and KDBX 4 with the AES key derivation) with its master password and optional key
-// file: AES-256 or ChaCha20 payload, Salsa20/ChaCha20 protected values. Argon2 key derivation is
-// not read (NotSupportedException). Each entry becomes an Account with the path of its groups.
+// (KDBX 3.1, and KDBX 4 with the AES or Argon2 key derivation, Argon2 by BouncyCastle) with its
+// master password and optional key file: AES-256 or ChaCha20 payload, Salsa20/ChaCha20 protected
+// values. Each entry becomes an Account with the path of its groups.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,6 +11,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Linq;
 using Org.BouncyCastle.Crypto.Engines;
+using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto.Parameters;
 
 namespace PasswordManagerAccess.Kdbx
@@ -34,9 +35,12 @@ namespace PasswordManagerAccess.Kdbx
 
     public class Vault
     {
-        private static readonly Guid AesCipher = new Guid("31c1f2e6-bf71-4350-be58-05216afc5aff");
-        private static readonly Guid ChaChaCipher = new Guid("d6038a2b-8b6f-4cb5-a524-339a31dbb59a");
-        private static readonly Guid AesKdf = new Guid("c9d9f39a-628a-4460-bf74-0d08c18a4fea");
+        // As new Guid(byte[]) reads the UUIDs of the file (its first three groups little-endian).
+        private static readonly Guid AesCipher = new Guid("e6f2c131-71bf-5043-be58-05216afc5aff");
+        private static readonly Guid ChaChaCipher = new Guid("2b8a03d6-6f8b-b54c-a524-339a31dbb59a");
+        private static readonly Guid AesKdf = new Guid("9af3d9c9-8a62-6044-bf74-0d08c18a4fea");
+        private static readonly Guid Argon2dKdf = new Guid("df6d63ef-298c-4b44-91f7-a9a403e30a0c");
+        private static readonly Guid Argon2idKdf = new Guid("198b299e-db56-7347-b23d-fc3ec6f0a1e6");
 
         private Vault(Account[] accounts)
         {
@@ -79,11 +83,9 @@ namespace PasswordManagerAccess.Kdbx
             if (major >= 4)
             {
                 var kdf = ReadVariants(header[11]);
-                if (new Guid((byte[])kdf["$UUID"]) != AesKdf)
-                {
-                    throw new NotSupportedException("Only the AES key derivation is read");
-                }
-                var transformed = AesTransform(composite, (byte[])kdf["S"], (ulong)kdf["R"]);
+                var transformed = new Guid((byte[])kdf["$UUID"]) == AesKdf
+                    ? AesTransform(composite, (byte[])kdf["S"], (ulong)kdf["R"])
+                    : Argon2Transform(composite, kdf);
                 var seed = header[4];
                 var masterKey = Sha256(seed, transformed);
                 var hmacBase = Sha512(seed, transformed, new byte[] { 1 });
@@ -326,6 +328,30 @@ namespace PasswordManagerAccess.Kdbx
                 gzip.CopyTo(output);
                 return output.ToArray();
             }
+        }
+
+        /// <summary>
+        /// Argon2d, or Argon2id by its UUID; any other key derivation is refused.
+        /// </summary>
+        private static byte[] Argon2Transform(byte[] key, Dictionary<string, object> kdf)
+        {
+            var uuid = new Guid((byte[])kdf["$UUID"]);
+            if (uuid != Argon2dKdf && uuid != Argon2idKdf)
+            {
+                throw new NotSupportedException("Unknown key derivation " + uuid);
+            }
+            var parameters = new Argon2Parameters.Builder(uuid == Argon2dKdf ? Argon2Parameters.Argon2d : Argon2Parameters.Argon2id)
+                .WithVersion((int)(ulong)kdf["V"])
+                .WithSalt((byte[])kdf["S"])
+                .WithIterations((int)(ulong)kdf["I"])
+                .WithMemoryAsKB((int)((ulong)kdf["M"] / 1024))
+                .WithParallelism((int)(ulong)kdf["P"])
+                .Build();
+            var generator = new Argon2BytesGenerator();
+            generator.Init(parameters);
+            var result = new byte[32];
+            generator.GenerateBytes(key, result);
+            return result;
         }
 
         private static Dictionary<string, object> ReadVariants(byte[] data)

@@ -3574,7 +3574,12 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public string ShowKeeperSSOLogin(string actionInfoSsoLoginUrl)
         {
-            throw new NotSupportedException();
+            // The SSO page opens in the browser; the token it gives at its end is pasted here.
+            return ThreadManager.InvokeAndReturn(() =>
+            {
+                System.Diagnostics.Process.Start("xdg-open", actionInfoSsoLoginUrl);
+                return PromptText("Keeper SSO", actionInfoSsoLoginUrl, string.Empty, out _);
+            });
         }
 
         public ConnectionPlayList ShowLastOpenPlayList(Connection[] connections)
