@@ -112,6 +112,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             reports.Add(new CredentialEntryUsageReportDescriptor());
             reports.Add(new VPNEntryUsageReportDescriptor());
             reports.Add(new ConnectionReportDescriptor());            
+            reports.Add(new PasswordAnalyzerReportDescriptor());
         }
     }
 }

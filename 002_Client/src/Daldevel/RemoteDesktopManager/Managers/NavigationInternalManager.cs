@@ -57,6 +57,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 case ProtocolHandlerAction.Report:
                     ProcessReport(uri);
                     break;
+                case ProtocolHandlerAction.ViewActionMacro:
+                    ReportManager.GetReportDescriptor(new Guid(ProtocolHandlerManager.ExtractUrlDefaultParameter(uri)))?.Execute();
+                    break;
                 case ProtocolHandlerAction.AccessRequests:
                     ActionManager.ShowAccessRequestList();
                     break;

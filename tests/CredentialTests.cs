@@ -1,0 +1,204 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Daldevel.Protocols;
+using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Managers;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The program's services as its start registers them, with a HOME and vault stores of the
+    /// tests' own.
+    /// </summary>
+    public class CredentialServices
+    {
+        public CredentialServices()
+        {
+            Home = Path.Combine(Path.GetTempPath(), "credential-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Home);
+            Environment.SetEnvironmentVariable("HOME", Home);
+            Environment.SetEnvironmentVariable("PASSWORD_MANAGER_ACCESS_DIR", Home);
+            Environment.SetEnvironmentVariable("KEEPER_STORE", Path.Combine(Home, "keeper.json"));
+            Gtk.Application.Init();
+            Daldevel.RemoteDesktopManager.Services.Application.Initialise();
+            Daldevel.RemoteDesktopManager.ServiceInitializer.Initialize();
+            Daldevel.RemoteDesktopManager.Services.Application.PushClient(new Client.LinuxClient());
+            var application = Daldevel.RemoteDesktopManager.Kernel.Kernel.ApplicationService;
+            application.InitializePhaseOne(new string[0]);
+            Daldevel.RemoteDesktopManager.Services.ServiceMediator.Run();
+            application.InitializePhaseTwo(new string[0]);
+        }
+
+        public string Home { get; }
+    }
+
+    /// <summary>
+    /// Credential entries resolved by their type's resolver, as a session that links them does;
+    /// the password and SSH key generators.
+    /// </summary>
+    [Collection("Gtk")]
+    public class CredentialTests : IClassFixture<CredentialServices>
+    {
+        private readonly CredentialServices services;
+
+        public CredentialTests(CredentialServices services)
+        {
+            this.services = services;
+        }
+
+        private static Connection Credential(CredentialResolverConnectionType type, Action<CredentialsConnection> set)
+        {
+            var credential = new Connection { ConnectionType = ConnectionType.Credentials, Name = type.ToString() };
+            credential.Credentials.CredentialType = type;
+            set(credential.Credentials);
+            return credential;
+        }
+
+        /// <summary>
+        /// As a session's entry resolves its linked credential: the owner's own dynamic value
+        /// names the item.
+        /// </summary>
+        private static CredentialResolver Resolve(Connection credential, string dynamicValue = null)
+        {
+            var owner = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = "server", CredentialConnectionID = credential.ID.ToString(), CredentialDynamicValue = dynamicValue };
+            return CredentialTypeManager.ResolveCredentials(credential, owner, CredentialRepositoryDestination.Self);
+        }
+
+        private static string Run(string program, string arguments)
+        {
+            var process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            var output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+            process.WaitForExit();
+            return output.Trim();
+        }
+
+        [Fact]
+        public void UserNameAndPasswordCredentialGivesItsValues()
+        {
+            var resolver = Resolve(Credential(CredentialResolverConnectionType.Default, c =>
+            {
+                c.UserName = "alice";
+                c.Domain = "lab";
+                c.Password = "pa55word";
+            }));
+
+            Assert.Equal(new[] { "alice", "lab", "pa55word" }, new[] { resolver.UserName, resolver.Domain, resolver.Password });
+        }
+
+        [Fact]
+        public void OtpCredentialGivesTheCodeOfOathtool()
+        {
+            var resolver = Resolve(Credential(CredentialResolverConnectionType.OTP, c =>
+            {
+                c.OTPKey = "JBSWY3DPEHPK3PXP";
+                c.OTPTimeStep = 30;
+                c.OTPHashAlgorithm = OTPHashAlgorithm.SHA256;
+                c.OTPCodeSize = OTPCodeSize.Eight_digit;
+            }));
+
+            Assert.Equal(Run("oathtool", "--totp=sha256 -d 8 -b JBSWY3DPEHPK3PXP"), resolver.Password);
+        }
+
+        [Fact]
+        public void KeePassResolverReadsAnArgon2Database()
+        {
+            var database = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "argon2.kdbx");
+            var id = PasswordManagerAccess.Kdbx.Vault.Open(database, "master1").Accounts.Single(a => a.Username == "bob").Id;
+            var resolver = Resolve(Credential(CredentialResolverConnectionType.KeePass, c =>
+            {
+                c.KeepassDatabase = database;
+                c.KeePassPassword = "master1";
+            }), id);
+
+            Assert.Equal("bob", resolver.UserName);
+            Assert.Equal("secretB", resolver.Password);
+        }
+
+        /// <summary>
+        /// The vaults kept by the PasswordManagerAccess stand-in (here Sticky Password, through
+        /// its service): the item of the owner's dynamic value; nothing with a wrong master password.
+        /// </summary>
+        [Fact]
+        public void VaultResolverGivesItsItemAndNothingWithAWrongMasterPassword()
+        {
+            File.WriteAllText(Path.Combine(services.Home, "stickypassword.json"), "[{ 'Username': 'me@lab', 'Password': 'master1', 'Accounts': ["
+                + "{ 'Id': 7, 'Name': 'web', 'Credentials': [{ 'Username': 'admin', 'Password': 'webpass' }, { 'Username': 'guest', 'Password': 'guestpass' }] },"
+                + "{ 'Id': 8, 'Name': 'db', 'Credentials': [{ 'Username': 'dba', 'Password': 'dbpass' }] }] }]");
+            Connection Sticky(string master) => Credential(CredentialResolverConnectionType.StickyPassword, c =>
+            {
+                c.StickyPasswordUsername = "me@lab";
+                c.StickyPasswordPassword = master;
+            });
+
+            var resolver = Resolve(Sticky("master1"), "7||guest");
+
+            Assert.Equal("guest", resolver.UserName);
+            Assert.Equal("guestpass", resolver.Password);
+            Assert.Null(Resolve(Sticky("wrong"), "7||guest"));
+        }
+
+        [Fact]
+        public void KeeperResolverGivesTheRecordOfItsVault()
+        {
+            File.WriteAllText(Path.Combine(services.Home, "keeper.json"), "[{ 'Username': 'me@lab', 'Password': 'master1', 'Records': ["
+                + "{ 'Uid': 'r1', 'Title': 'web', 'Login': 'admin', 'Password': 'webpass' }, { 'Uid': 'r2', 'Title': 'db', 'Login': 'dba', 'Password': 'dbpass' }] }]");
+
+            var resolver = Resolve(Credential(CredentialResolverConnectionType.KeeperEnterprise, c =>
+            {
+                c.KeeperUsername = "me@lab";
+                c.KeeperPassword = "master1";
+            }), "r2");
+
+            Assert.Equal("dba", resolver.UserName);
+            Assert.Equal("dbpass", resolver.Password);
+        }
+
+        [Fact]
+        public void PasswordGeneratorKeepsEachModesSettings()
+        {
+            var advanced = PasswordGeneratorHelper.Generate(new PasswordConfiguration
+            {
+                Mode = PasswordGeneratorMode.Advanced, Length = 40, IncludeLowerCase = true, IncludeSpecialChar = true, SpecialCharMin = 10,
+                XmlCompliant = true, CustomExcludeCharacters = "a"
+            });
+            var pattern = PasswordGeneratorHelper.Generate(new PasswordConfiguration { Mode = PasswordGeneratorMode.Pattern, Pattern = @"uu-ddd\d" });
+            var pronounceable = PasswordGeneratorHelper.Generate(new PasswordConfiguration { Mode = PasswordGeneratorMode.Pronounceable, Length = 15 });
+            var readable = PasswordGeneratorHelper.Generate(new PasswordConfiguration { Mode = PasswordGeneratorMode.Readable, Syllables = 3, MorePronounceable = true, Numerics = 2, Symbols = 1 });
+
+            Assert.Equal(40, advanced.Length);
+            Assert.DoesNotContain(advanced, c => "a&<>'\"".IndexOf(c) >= 0);
+            Assert.Matches(@"^[A-Z]{2}-[0-9]{3}d$", pattern);
+            Assert.Equal(15, pronounceable.Length);
+            Assert.Matches(@"^([A-Z][a-z]){3}[0-9]{2}[^A-Za-z0-9]$", readable);
+        }
+
+        /// <summary>
+        /// Each key type in the OpenSSH form with a passphrase (and its rounds): ssh-keygen reads
+        /// it back; the generator reads it back, not with a wrong passphrase.
+        /// </summary>
+        [Fact]
+        public void SshKeyGeneratorWritesOpenSshKeysThatSshKeygenReads()
+        {
+            foreach (SshKeyType type in Enum.GetValues(typeof(SshKeyType)))
+            {
+                var generator = new KeyConverter();
+                Assert.Equal(CompletionCode.Success, generator.Generate(type, 2048));
+                generator.SetCommentText("me@lab");
+                Assert.Equal(CompletionCode.Success, generator.MakeOpenSshText(SecretStringUtils.FromString("s3cret"), 8));
+                var key = generator.GetKeyText();
+                generator.MakePublicText();
+                var file = Path.Combine(services.Home, "id_" + type);
+                File.WriteAllText(file, key);
+                Run("chmod", "600 " + file);
+
+                Assert.Equal(string.Join(" ", generator.GetKeyText().Split(' ').Take(2)), string.Join(" ", Run("ssh-keygen", "-y -P s3cret -f " + file).Split(' ').Take(2)));
+                Assert.Equal(CompletionCode.Success, new KeyConverter().Set(key, SecretStringUtils.FromString("s3cret")));
+                Assert.Equal(CompletionCode.ErrorWrongPassphrase, new KeyConverter().Set(key, SecretStringUtils.FromString("wrong")));
+            }
+        }
+    }
+}
