@@ -157,6 +157,66 @@ namespace Tests
             Assert.Equal("dbpass", resolver.Password);
         }
 
+        /// <summary>
+        /// The free edition stops the CyberArk AIM resolver at its licence check (its message
+        /// answered); behind it, the AIM service registered for it asks the web service of the
+        /// entry's settings (here on loopback) for the account, after the reason prompt.
+        /// </summary>
+        [Fact]
+        public void CyberArkAimResolverIsRefusedByTheLicenceAndItsServiceReadsTheAccount()
+        {
+            var listener = new System.Net.HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:18722/");
+            listener.Start();
+            string query = null;
+            listener.BeginGetContext(result =>
+            {
+                var context = listener.EndGetContext(result);
+                query = context.Request.Url.Query;
+                var body = System.Text.Encoding.UTF8.GetBytes("{ \"UserName\": \"svc-web\", \"Content\": \"aimpass\" }");
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }, null);
+            var window = new Gtk.Window("main");
+            UIManager.RegisterModalWindow(window);
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
+                {
+                    dialog.Respond(Gtk.ResponseType.Ok);
+                }
+
+                return true;
+            });
+            try
+            {
+                var credential = Credential(CredentialResolverConnectionType.CyberArkAim, c =>
+                {
+                    c.CyberArkAimUrl = "http://127.0.0.1:18722";
+                    c.CyberArkAimApplicationId = "app1";
+                    c.CyberArkAimSafeName = "safe1";
+                    c.CyberArkAimObject = "web account";
+                });
+                Assert.Null(Resolve(credential));
+
+                var account = Daldevel.RemoteDesktopManager.Kernel.Kernel.CyberArkAimService.GetPassword(new CyberArkAimParameter
+                {
+                    AimUrl = credential.Credentials.CyberArkAimUrl, AppID = "app1", Safe = "safe1", Object = "web account"
+                });
+
+                Assert.Equal("?AppID=app1&Safe=safe1&Folder=Root&Object=web%20account", query);
+                Assert.Equal("svc-web", account.Username);
+                Assert.Equal("aimpass", account.Password);
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+                UIManager.UnregisterModalWindow();
+                window.Destroy();
+                listener.Stop();
+            }
+        }
+
         [Fact]
         public void PasswordGeneratorKeepsEachModesSettings()
         {
