@@ -2,14 +2,16 @@ using System;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Daldevel.NativeSessions;
+using Daldevel.RemoteDesktopManager;
 using Daldevel.Utils;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// Part 006's sessions against the local servers that .ci/run starts: x11vnc on its own X
-    /// display, filled with one colour (TEST_VNC_PORT, TEST_VNC_PASSWORD, TEST_VNC_COLOR).
+    /// Part 006's sessions against the local servers that .ci/run starts on one X display filled
+    /// with one colour (TEST_VNC_COLOR): x11vnc (TEST_VNC_PORT, TEST_VNC_PASSWORD) and FreeRDP's
+    /// shadow server with NLA (TEST_RDP_PORT, TEST_RDP_USER, TEST_RDP_PASSWORD).
     /// </summary>
     public class NativeSessionTests
     {
@@ -22,6 +24,58 @@ namespace Tests
             Encoding = Daldevel.NativeSessions.Encoding.Tight,
             Quality = 9
         };
+
+        private static int Color => Convert.ToInt32(Environment.GetEnvironmentVariable("TEST_VNC_COLOR") ?? "ff0000", 16);
+
+        private static RDPSession RdpSession(string password) => new RDPSession
+        {
+            Width = 640,
+            Height = 480,
+            Configuration = new RDPConfiguration
+            {
+                Host = "127.0.0.1",
+                Port = int.Parse(Environment.GetEnvironmentVariable("TEST_RDP_PORT") ?? "3390"),
+                Username = Environment.GetEnvironmentVariable("TEST_RDP_USER") ?? "rdpuser",
+                Password = password,
+                ScreenColor = 32,
+                UseNLA = true,
+                UseTLS = true,
+                AuthentificationLevel = AuthentificationLevel.AlwaysConnect
+            }
+        };
+
+        [Fact]
+        public void RdpSessionDrawsTheServersDesktopIntoItsBuffer()
+        {
+            var session = RdpSession(Environment.GetEnvironmentVariable("TEST_RDP_PASSWORD") ?? "rdp-pass");
+            var drawn = new ManualResetEventSlim();
+            var closed = new ManualResetEventSlim();
+            session.OnRegionUpdated = (x, y, width, height) =>
+            {
+                if (x <= session.Width / 4 && session.Width / 4 < x + width && y <= session.Height / 4 && session.Height / 4 < y + height)
+                {
+                    drawn.Set();
+                }
+            };
+            session.OnDisconnectionCompleted = () => closed.Set();
+
+            Assert.True(session.Connect().Succesful);
+            session.StartUpdateProcess();
+            Assert.True(drawn.Wait(TimeSpan.FromSeconds(20)));
+            Assert.Equal(Color, Marshal.ReadInt32(session.MemoryBuffer.Handle, (session.Height / 4 * session.Width + session.Width / 4) * 4) & 0xffffff);
+
+            session.Disconnect();
+            Assert.True(closed.Wait(TimeSpan.FromSeconds(10)));
+        }
+
+        [Fact]
+        public void RdpSessionWithAWrongPasswordReportsItsError()
+        {
+            var result = RdpSession("wrong").Connect();
+
+            Assert.False(result.Succesful);
+            Assert.NotEqual(int.MaxValue, result.ErrorCode);
+        }
 
         [Fact]
         public void VncSessionDrawsTheServersDesktopIntoItsBuffer()
@@ -48,7 +102,7 @@ namespace Tests
                 {
                     pixel = Marshal.ReadInt32(session.MemoryBuffer.Handle, (session.Height / 4 * session.Width + session.Width / 4) * 4);
                 }
-                Assert.Equal(Convert.ToInt32(Environment.GetEnvironmentVariable("TEST_VNC_COLOR") ?? "ff0000", 16), pixel & 0xffffff);
+                Assert.Equal(Color, pixel & 0xffffff);
             }
             finally
             {
