@@ -1028,13 +1028,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		{
 			get
 			{
-				// With no data sources defined, this is null. Otherwise the first data source
-				// becomes current on first access.
+				// With no data sources defined, this is null. Otherwise the default data source
+				// (the first one when none is marked) becomes current on first access.
 				if (DataSourceManager.DataSources.Length == 0) return null;
 
 				if (currentDataSource == null)
 				{
-					currentDataSource = DataSourceManager.DataSources[0];
+					currentDataSource = DataSourceManager.GetDefaultDataSource();
 				}
 				return currentDataSource;
 			}
