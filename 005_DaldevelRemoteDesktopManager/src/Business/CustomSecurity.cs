@@ -44,7 +44,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool ContainedDatabaseUser { get; set; }
 
-        public string[] CustomRoles { get; set; }
+        public string[] CustomRoles { get; set; } = new string[0];
 
         public string[] DenyAdd { get; set; }
 

@@ -303,7 +303,17 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public int SelectedDayOfWeek { get; set; }
 
-        public TimeZoneInfo SelectedTimeZone { get; set; }
+        [System.Xml.Serialization.XmlIgnore]
+        public TimeZoneInfo SelectedTimeZone { get; set; } = TimeZoneInfo.Local;
+
+        /// <summary>
+        /// The time zone as the settings are stored: by its ID (this machine's when empty).
+        /// </summary>
+        public string SelectedTimeZoneID
+        {
+            get => SelectedTimeZone?.Id;
+            set => SelectedTimeZone = string.IsNullOrEmpty(value) ? TimeZoneInfo.Local : TimeZoneInfo.FindSystemTimeZoneById(value);
+        }
 
         public string Serial { get; set; }
 

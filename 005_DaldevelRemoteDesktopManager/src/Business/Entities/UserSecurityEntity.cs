@@ -75,7 +75,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
 
         public bool HasAccessPVM { get; set; }
 
-        public bool HasAccessRDM { get; set; }
+        public bool HasAccessRDM { get; set; } = true;
 
         public bool HasAccessWeb { get; set; }
 
@@ -110,7 +110,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
         [XmlIgnore]
         public string ServerUserTypeString => ServerUserType.ToString();
 
-        public string UPN { get; set; }
+        public string UPN { get; set; } = string.Empty;
 
         public UserLicenceTypeMode UserLicenceType { get; set; }
 
@@ -164,7 +164,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
                 CanEditDataEntry = DataRowHelper.GetBoolField(row, "CanEditDataEntry", false),
                 CanDeleteCredentials = DataRowHelper.GetBoolField(row, "CanDeleteCredentials", false),
                 CanDeleteDataEntry = DataRowHelper.GetBoolField(row, "CanDeleteDataEntry", false),
-                UPN = DataRowHelper.GetNullableStringField(row, "UPN"),
+                UPN = DataRowHelper.GetNullableStringField(row, "UPN") ?? string.Empty,
                 LoginEmail = DataRowHelper.GetNullableStringField(row, "LoginEmail"),
                 Repositories = DataRowHelper.GetNullableStringField(row, "Repositories"),
                 HasAccessRDM = DataRowHelper.GetBoolField(row, "HasAccessRDM", true),
