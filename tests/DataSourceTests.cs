@@ -56,6 +56,13 @@ namespace Tests
             var names = NewMySQL(database).GetConnections().Select(c => c.Name).ToArray();
             Assert.Contains("first", names);
             Assert.Contains("second", names);
+
+            // The settings page's values (its time zone among them) are stored and read back.
+            var settings = dataSource.GetDataSourceSettings();
+            settings.SystemMessage = "read me";
+            dataSource.SaveDataSourceSettings(settings);
+            var saved = NewMySQL(database).GetDataSourceSettings();
+            Assert.Equal(new[] { "read me", TimeZoneInfo.Local.Id }, new[] { saved.SystemMessage, saved.SelectedTimeZone.Id });
         });
 
         [Fact]
