@@ -69,6 +69,19 @@ namespace Tests
         }
 
         [Fact]
+        public void SharedBufferWrittenByItsCreatorIsReadUnderItsName()
+        {
+            var name = Guid.NewGuid().ToString("N");
+            var created = SharedMemoryBuffer.NewInstanceCreate(name, 16);
+            var read = SharedMemoryBuffer.NewInstanceRead(name, 16);
+            Marshal.WriteInt32(created.Handle, 4, 0x00ff00);
+
+            Assert.Equal(0x00ff00, Marshal.ReadInt32(read.Handle, 4));
+            read.Dispose();
+            created.Dispose();
+        }
+
+        [Fact]
         public void RdpSessionWithAWrongPasswordReportsItsError()
         {
             var result = RdpSession("wrong").Connect();
