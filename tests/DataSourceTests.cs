@@ -1,0 +1,140 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.DataSources;
+using Daldevel.Utils;
+using Microsoft.SqlServer.TransactSql.ScriptDom;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The data sources: SQLite and XML files, MySQL/MariaDB against the server that .ci/run
+    /// starts (MYSQL_HOST, MYSQL_PORT, MYSQL_USER, MYSQL_PASSWORD), SQL Server's creation script.
+    /// </summary>
+    [Collection("Gtk")]
+    public class DataSourceTests
+    {
+        private static readonly string home = Path.Combine(Path.GetTempPath(), "datasourcetests-" + Guid.NewGuid().ToString("N"));
+
+        /// <summary>
+        /// As the client starts, in a new HOME: its services, then translations and options.
+        /// </summary>
+        static DataSourceTests()
+        {
+            Directory.CreateDirectory(home);
+            Environment.SetEnvironmentVariable("HOME", home);
+            Daldevel.RemoteDesktopManager.Services.Application.Initialise();
+            Daldevel.RemoteDesktopManager.ServiceInitializer.Initialize();
+            Daldevel.RemoteDesktopManager.Services.Application.PushClient(new Client.LinuxClient());
+            Daldevel.RemoteDesktopManager.Kernel.Kernel.ApplicationService.InitializePhaseOne(new string[0]);
+        }
+
+        private static Connection NewEntry(string name)
+        {
+            return new Connection { ID = Guid.NewGuid(), Name = name, ConnectionType = ConnectionType.SSHShell };
+        }
+
+        private static MySQLConnectionDataSource NewMySQL(string database, string password = null)
+        {
+            return new MariaDBConnectionDataSource
+            {
+                Host = Environment.GetEnvironmentVariable("MYSQL_HOST") ?? "127.0.0.1",
+                Port = int.Parse(Environment.GetEnvironmentVariable("MYSQL_PORT") ?? "3306"),
+                User = Environment.GetEnvironmentVariable("MYSQL_USER"),
+                Password = password ?? Environment.GetEnvironmentVariable("MYSQL_PASSWORD"),
+                Database = database
+            };
+        }
+
+        [Fact]
+        public void MySQLSchemaIsCreatedAndEntriesAreReadBack()
+        {
+            var database = "rdm" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var server = NewMySQL(string.Empty);
+            Assert.Equal(string.Empty, server.TestConnection());
+
+            // As the data source view creates a schema: the database, then the creation script in it.
+            MySQLHelper.CreateSchema(database, server.MySqlConnectionString);
+            var dataSource = NewMySQL(database);
+            MySQLHelper.ExecuteNonQuery(dataSource.Upgrader.DBScriptInit, dataSource.MySqlConnectionString);
+            Assert.Equal(string.Empty, MySQLHelper.TestSchemaConnection(dataSource));
+            Assert.True(dataSource.Upgrader.Upgrade(true));
+
+            dataSource.SaveConnection(NewEntry("first"));
+            dataSource.SaveConnection(NewEntry("second"));
+
+            var names = NewMySQL(database).GetConnections().Select(c => c.Name).ToArray();
+            Assert.Contains("first", names);
+            Assert.Contains("second", names);
+        }
+
+        [Fact]
+        public void MySQLWrongPasswordIsReported()
+        {
+            Assert.Contains("Access denied", NewMySQL(string.Empty, "wrong-password").TestConnection());
+        }
+
+        [Fact]
+        public void SQLiteNewFileKeepsItsEntries()
+        {
+            var file = Path.Combine(home, Guid.NewGuid().ToString("N") + ".db");
+            var dataSource = new SQLiteConnectionDataSource { Database = file };
+            Assert.True(dataSource.Initialize());
+            dataSource.SaveConnection(NewEntry("one"));
+            dataSource.SaveConnection(NewEntry("two"));
+
+            var names = new SQLiteConnectionDataSource { Database = file }.GetConnections().Select(c => c.Name).ToArray();
+            Assert.Contains("one", names);
+            Assert.Contains("two", names);
+        }
+
+        [Fact]
+        public void XmlFileIsReadAgainUnderItsChangedMasterKey()
+        {
+            var file = Path.Combine(home, Guid.NewGuid().ToString("N") + ".xml");
+            var dataSource = new XmlConnectionDataSource { FileName = file, MasterKeyPassword = "first key", PromptForMasterKeyPassword = false };
+            dataSource.SaveConnection(NewEntry("one"));
+            dataSource.SaveConnection(NewEntry("two"));
+            Assert.DoesNotContain("<Name>one</Name>", File.ReadAllText(file));
+
+            // As the change of master key does: read under the old key, write under the new one.
+            var connections = dataSource.GetConnections();
+            dataSource.MasterKey = "second key".ToSecureString();
+            dataSource.MasterKeyPassword = "second key";
+            dataSource.RestoreConnections(connections);
+
+            var reopened = new XmlConnectionDataSource { FileName = file, MasterKeyPassword = "second key", PromptForMasterKeyPassword = false };
+            Assert.Equal(new[] { "one", "two" }, reopened.GetConnections().Select(c => c.Name).OrderBy(n => n).ToArray());
+        }
+
+        [Fact]
+        public void SQLServerScriptParsesAsOneStatementPerBatch()
+        {
+            var dataSource = new SQLServerConnectionDataSource();
+            var script = new TSql150Parser(true).Parse(new StringReader(dataSource.Upgrader.DBScriptInit), out var errors) as TSqlScript;
+
+            Assert.Empty(errors.Select(e => e.Line + ": " + e.Message));
+            var batches = Regex.Split(dataSource.Upgrader.DBScriptInit, @"^\s*GO\s*$", RegexOptions.Multiline).Count(b => !string.IsNullOrWhiteSpace(b));
+            Assert.Equal(batches, script.Batches.Count);
+            Assert.All(script.Batches, b => Assert.True(b.Statements.Count == 1 || b.Statements[0] is CreateTableStatement));
+        }
+
+        [Fact]
+        public void SQLServerConnectionStringComesFromTheViewsFields()
+        {
+            LayoutTests.InitGtk();
+            var dataSource = new SQLServerConnectionDataSource { Server = "127.0.0.1,1433", Database = "vault", LoginMode = SqlServerLoginMode.SQLSPI, User = "reader", Password = "secret" };
+            var view = new Client.Views.DataSources.SQLServerConnectionView(dataSource, false);
+
+            var connectionString = (string)typeof(Client.Views.DataSources.SQLServerConnectionView)
+                .GetMethod("GetTestConnectionString", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(view, null);
+            var builder = new System.Data.SqlClient.SqlConnectionStringBuilder(connectionString);
+            Assert.Equal(new[] { "127.0.0.1,1433", "vault", "reader", "secret" }, new[] { builder.DataSource, builder.InitialCatalog, builder.UserID, builder.Password });
+        }
+    }
+}
