@@ -2,7 +2,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 {
     public enum ConnectionViewMode
     {
-        Favorite,
+        Favorite = 1,
         PrivateVault,
         Credentials,
         Personal = PrivateVault
