@@ -251,5 +251,22 @@ namespace Tests
 
             Assert.True(failures.Count == 0, string.Join("\n", failures));
         });
+
+        /// <summary>
+        /// A refresh of the vault tree, as a rename or a favorite change from the menu runs it: the
+        /// tree keeps every entry, so the entry stays selectable.
+        /// </summary>
+        [Fact]
+        public void VaultTreeKeepsItsEntriesWhenItRefreshes() => TestProgram.Invoke(() =>
+        {
+            var entry = new Daldevel.RemoteDesktopManager.Business.Connection { ID = Guid.NewGuid(), Name = "layout-entry", ConnectionType = Daldevel.RemoteDesktopManager.ConnectionType.SSHShell };
+            Daldevel.RemoteDesktopManager.Managers.ConnectionManager.DataSource.SaveConnection(entry);
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (Client.Views.Controls.ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+
+            tree.RefreshView(false);
+            tree.SelectConnection(entry);
+            Assert.Equal(entry.ID, tree.CurrentConnection?.ID);
+        });
     }
 }
