@@ -36,7 +36,11 @@ namespace Daldevel.RemoteDesktopManager.Services
             {
                 args.ExitApplication = false;
                 var exception = args.ExceptionObject as Exception;
-                LogManager.HandleException(exception is System.Reflection.TargetInvocationException ? exception.InnerException : exception);
+                exception = exception is System.Reflection.TargetInvocationException ? exception.InnerException : exception;
+                if (exception != null && !LogManager.LogError(exception))
+                {
+                    Daldevel.RemoteDesktopManager.Kernel.Kernel.UIService.ShowErrorDetailMessage(exception);
+                }
             };
         }
 
