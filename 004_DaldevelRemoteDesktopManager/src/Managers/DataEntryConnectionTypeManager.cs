@@ -5,6 +5,7 @@ using RemoteDesktopManager.AddOn;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
+using Daldevel.Utils;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
@@ -100,8 +101,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             foreach (DataEntryConnectionTypeDescriptor descriptor in descriptors)
             {
                 // ToUpper uses the current culture, so the sub type match can depend on the user's
-                // locale. A descriptor with a null SubType would throw here.
-                if (descriptor.ConnectionType == connectionType && descriptor.SubType.ToUpper() == connectionSubType.ToUpper())
+                // locale.
+                if (descriptor.ConnectionType == connectionType && StringUtils.NullToEmpty(descriptor.SubType).ToUpper() == connectionSubType.ToUpper())
                 {
                     return descriptor;
                 }

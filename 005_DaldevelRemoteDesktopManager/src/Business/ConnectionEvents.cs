@@ -44,7 +44,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public int AfterDisconnectionPortKnockVerboseLevel { get; set; }
 
-        public PortKnock[] AfterDisconnectionPortKnocks { get; set; }
+        public PortKnock[] AfterDisconnectionPortKnocks { get; set; } = new PortKnock[0];
 
         [SensitiveProperty(SensitivePropertyType.Password)]
         public string BeforeConnectionPassCode { get; set; }
@@ -55,7 +55,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public int BeforeConnectionPortKnockVerboseLevel { get; set; }
 
-        public PortKnock[] BeforeConnectionPortKnocks { get; set; }
+        public PortKnock[] BeforeConnectionPortKnocks { get; set; } = new PortKnock[0];
 
         public BeforeConnectionPowerOnMode BeforeConnectionPowerOnMode { get; set; }
 

@@ -44,7 +44,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public TemporaryAccessAuthorizer TemporaryAccessAuthorizer { get; set; }
 
-        public string[] TemporaryAccessAuthorizerIDs { get; set; }
+        public string[] TemporaryAccessAuthorizerIDs { get; set; } = new string[0];
 
         public TemporaryAccessMode TemporaryAccessMode { get; set; }
 

@@ -57,7 +57,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool AllowOfflineMode { get; set; }
 
-        public bool AllowRevealPassword { get; set; }
+        public bool AllowRevealPassword { get; set; } = true;
 
         public string AllowRightsPropagationByRole { get; set; }
 

@@ -670,6 +670,22 @@ namespace Client.Windows
         /// </summary>
         private void OnOK(object sender, EventArgs args)
         {
+            // A template tile holds the template itself and the sub-type tiles of a type share
+            // one entry: the new entry is an instance of the template, or of the tile's type
+            // (its saved default settings first) with its sub-type applied.
+            if (fbConnectionTypes.SelectedChildren.FirstOrDefault() is ConnectionTypeEntry item)
+            {
+                if (item.ItemType == ItemTypeEnum.Template)
+                {
+                    SelectedConnection = TemplateManager.CreateFromTemplate(item.Connection.ID.ToString());
+                }
+                else
+                {
+                    SelectedConnection = TemplateManager.CreateDefaultTypeTemplate(item.DefaultTemplateId, item.SubTemplateId, true, null, true) ?? item.Connection;
+                    item.SubTemplateDescriptor?.Apply(SelectedConnection);
+                }
+            }
+
             SaveOptions();
             Respond(ResponseType.Accept);
             Hide();

@@ -26,7 +26,7 @@ namespace Client.Views.Controls
 			this()
 		{
 			ConnectionCategory = connectionCategory;
-			ItemType           = ItemTypeEnum.Terminal;
+			ItemType           = ItemTypeEnum.Connection;
 		}
 
 		public ConnectionTypeEntry(CredentialCategory credentialCategory) :
@@ -40,7 +40,7 @@ namespace Client.Views.Controls
 			this()
 		{
 			DataEntryCategory = dataEntryCategory;
-			ItemType          = ItemTypeEnum.DataEntry;
+			ItemType          = ItemTypeEnum.Information;
 		}
 
 		public ConnectionTypeEntry(DocumentTypeCategory documentCategory) :
@@ -61,7 +61,7 @@ namespace Client.Views.Controls
 			this()
 		{
 			MacroScriptToolCategory = macroScriptToolCategory;
-			ItemType                = ItemTypeEnum.MacroScript;
+			ItemType                = ItemTypeEnum.SessionTool;
 		}
 
 		public ConnectionTypeEntry(VPNTypeCategory vpnCategory) :

@@ -184,7 +184,7 @@ namespace Client.Views.Connections.ConnectionSettings
 
 			List<Connection> repositories = new List<Connection>();
 
-			PrivateConnectionManager.Engine.CredentialsWithSubConnections.Where(credential => credential.Credentials.CredentialType == CredentialResolverConnectionType.PasswordManager).ForEach(credential => repositories.Add(credential));
+			PrivateConnectionManager.Engine?.CredentialsWithSubConnections.Where(credential => credential.Credentials.CredentialType == CredentialResolverConnectionType.PasswordManager).ForEach(credential => repositories.Add(credential));
 			repositories.Sort((a, b) => String.Compare(a.NameFull, b.NameFull, StringComparison.Ordinal));
 			
 			repositories.ForEach(value => 
