@@ -169,7 +169,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public DropBoxConnection DropBox { get; set; } = new DropBoxConnection();
 
-        public byte[] EmbeddedData { get; set; }
+        public byte[] EmbeddedData { get; set; } = new byte[0];
 
         public EmbeddedDataInfo EmbeddedDataInfo { get; set; }
 

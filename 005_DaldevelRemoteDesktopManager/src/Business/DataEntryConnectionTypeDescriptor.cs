@@ -60,8 +60,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 		public static DataEntryConnectionType ToDataEntryConnectionType(object connectionTypeValue)
 		{
-			// A null value maps to None; a boxed value of another type throws on the cast.
-			return (DataEntryConnectionType?)connectionTypeValue ?? DataEntryConnectionType.None;
+			// A null value maps to None; a boxed value of another enum is taken by its number.
+			return connectionTypeValue == null ? DataEntryConnectionType.None : (DataEntryConnectionType)Convert.ToInt32(connectionTypeValue);
 		}
 
 		public virtual string ExportToHtml(Connection connection, HtmlExportParameters parameters)
