@@ -59,7 +59,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool IsBeforeDisconnectCommandEnabled { get; set; }
 
-        public VPNMode Mode { get; set; }
+        public VPNMode Mode { get; set; } = VPNMode.Disabled;
 
         public string Name { get; set; }
 
