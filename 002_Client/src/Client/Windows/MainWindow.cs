@@ -507,6 +507,7 @@ namespace Client.Windows
 
         public void BeginRename()
         {
+            (TreeSource as ConnectionTreeView)?.BeginRename();
         }
 
         public void EndRefreshView(bool checkOnline)
