@@ -2,9 +2,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 {
     public enum ConnectionViewMode
     {
-        Favorite,
+        Favorite = 1,
         PrivateVault,
         Credentials,
-        Personal
+        Personal = PrivateVault
     }
 }
