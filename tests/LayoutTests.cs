@@ -3,7 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Xml.Linq;
+using Client;
+using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Services;
 using Gtk;
 using Xunit;
 
@@ -206,6 +210,175 @@ namespace Tests
             }
 
             Assert.True(failures.Count == 0, string.Join("\n", failures));
+        }
+
+        /// <summary>
+        /// The program's start, as BaseLinuxClient runs it without its command line and main
+        /// window, in a home of its own.
+        /// </summary>
+        private static void StartServices()
+        {
+            lock (initLock)
+            {
+                if (Daldevel.RemoteDesktopManager.Services.Application.ActiveClient == null)
+                {
+                    var home = Path.Combine(Path.GetTempPath(), "layout-tests-" + Guid.NewGuid().ToString("N"));
+                    Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
+                    Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, ".local/share"));
+                    Daldevel.RemoteDesktopManager.Services.Application.Initialise();
+                    Daldevel.RemoteDesktopManager.ServiceInitializer.Initialize();
+                    Daldevel.RemoteDesktopManager.Services.Application.PushClient(new LinuxClient());
+                    var service = Daldevel.RemoteDesktopManager.Kernel.Kernel.ApplicationService;
+                    service.InitializePhaseOne(new string[0]);
+                    ServiceMediator.Run();
+                    service.InitializePhaseTwo(new string[0]);
+                    ThreadManager.RegisterTool(new GtkThreadTool());
+                }
+            }
+        }
+
+        /// <summary>
+        /// The client's ThreadTool takes the process's first thread for GTK's; xunit runs the
+        /// test, and so GTK, on another.
+        /// </summary>
+        private class GtkThreadTool : ThreadManager.IThreadTool
+        {
+            private readonly int thread = Thread.CurrentThread.ManagedThreadId;
+
+            public bool IsMain => Thread.CurrentThread.ManagedThreadId == thread;
+
+            public void DoInvokeOnMainThread(System.Action action)
+            {
+                if (IsMain)
+                {
+                    action();
+                    return;
+                }
+
+                var done = new ManualResetEvent(false);
+                Gtk.Application.Invoke(delegate
+                {
+                    action();
+                    done.Set();
+                });
+                done.WaitOne();
+            }
+
+            public void DoBeginInvokeOnMainThread(System.Action action)
+            {
+                Gtk.Application.Invoke(delegate { action(); });
+            }
+        }
+
+        /// <summary>
+        /// What a caller hands a constructor: an empty text, list or value, a new item of the
+        /// parameter's class (or of its first concrete class), and no parent window or callback.
+        /// </summary>
+        private static object Argument(Type type)
+        {
+            if (type == typeof(string))
+            {
+                return string.Empty;
+            }
+
+            if (type.IsValueType)
+            {
+                return Activator.CreateInstance(type);
+            }
+
+            if (type.IsArray)
+            {
+                return Array.CreateInstance(type.GetElementType(), 0);
+            }
+
+            if (type.IsGenericType && type.GetGenericArguments().Length == 1)
+            {
+                var list = typeof(List<>).MakeGenericType(type.GetGenericArguments());
+                if (type.IsAssignableFrom(list))
+                {
+                    return Activator.CreateInstance(list);
+                }
+            }
+
+            if (typeof(Widget).IsAssignableFrom(type) || typeof(Delegate).IsAssignableFrom(type))
+            {
+                return null;
+            }
+
+            var concrete = type.IsAbstract || type.IsInterface
+                ? type.Assembly.GetTypes().FirstOrDefault(t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && t.GetConstructor(Type.EmptyTypes) != null)
+                : type;
+            return concrete?.GetConstructor(Type.EmptyTypes)?.Invoke(null);
+        }
+
+        /// <summary>
+        /// Each window and view class that binds a layout is created through its public
+        /// constructor with its callers' kind of arguments, shown and closed; neither its
+        /// constructor nor a handler that runs as it shows may throw.
+        /// </summary>
+        [Fact]
+        public void EveryWindowAndViewIsCreatedAndShown()
+        {
+            InitGtk();
+            StartServices();
+            var failures = new List<string>();
+            var current = string.Empty;
+            Widget shown = null;
+            GLib.UnhandledExceptionHandler handler = args =>
+            {
+                args.ExitApplication = false;
+                failures.Add(current + ": " + args.ExceptionObject);
+            };
+            GLib.ExceptionManager.UnhandledException += handler;
+
+            // A message that a class runs as it opens is closed and counted.
+            var closer = GLib.Timeout.Add(300, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Dialog>().Where(d => d.Visible && d != shown))
+                {
+                    failures.Add(current + ": ran " + dialog.GetType().Name + " \"" + ((dialog as MessageDialog)?.Text ?? dialog.Title) + "\"");
+                    dialog.Respond(ResponseType.DeleteEvent);
+                }
+
+                return true;
+            });
+
+            try
+            {
+                foreach (var type in ClientTypes().Where(t => typeof(Widget).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && BoundFields(t).Count > 0).OrderBy(t => t.FullName))
+                {
+                    current = type.FullName;
+                    var constructor = type.GetConstructors().OrderBy(c => c.GetParameters().Length).FirstOrDefault();
+                    if (constructor == null)
+                    {
+                        continue;
+                    }
+
+                    try
+                    {
+                        shown = null;
+                        var widget = shown = (Widget)constructor.Invoke(constructor.GetParameters().Select(p => Argument(p.ParameterType)).ToArray());
+                        widget.Show();
+                        while (Gtk.Application.EventsPending())
+                        {
+                            Gtk.Application.RunIteration();
+                        }
+
+                        widget.Destroy();
+                    }
+                    catch (Exception e)
+                    {
+                        failures.Add(current + ": " + (e is TargetInvocationException ? e.InnerException : e));
+                    }
+                }
+            }
+            finally
+            {
+                GLib.ExceptionManager.UnhandledException -= handler;
+                GLib.Source.Remove(closer);
+            }
+
+            Assert.True(failures.Count == 0, failures.Count + " failed:\n" + string.Join("\n", failures));
         }
     }
 }
