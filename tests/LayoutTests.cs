@@ -213,8 +213,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// The program's start, as BaseLinuxClient runs it without its command line and main
-        /// window, in a home of its own.
+        /// The program's start, as BaseLinuxClient runs it without its command line, in a home of
+        /// its own: the client's services, then its main window once they have started.
         /// </summary>
         private static void StartServices()
         {
@@ -225,14 +225,15 @@ namespace Tests
                     var home = Path.Combine(Path.GetTempPath(), "layout-tests-" + Guid.NewGuid().ToString("N"));
                     Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
                     Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, ".local/share"));
+                    var client = new LinuxClient();
                     Daldevel.RemoteDesktopManager.Services.Application.Initialise();
-                    Daldevel.RemoteDesktopManager.ServiceInitializer.Initialize();
-                    Daldevel.RemoteDesktopManager.Services.Application.PushClient(new LinuxClient());
+                    typeof(LinuxClient).GetMethod("OnRegisterServices", AllMembers).Invoke(client, null);
+                    ThreadManager.RegisterTool(new GtkThreadTool());
+                    Daldevel.RemoteDesktopManager.Services.Application.PushClient(client);
                     var service = Daldevel.RemoteDesktopManager.Kernel.Kernel.ApplicationService;
                     service.InitializePhaseOne(new string[0]);
                     ServiceMediator.Run();
                     service.InitializePhaseTwo(new string[0]);
-                    ThreadManager.RegisterTool(new GtkThreadTool());
                 }
             }
         }
@@ -272,9 +273,10 @@ namespace Tests
 
         /// <summary>
         /// What a caller hands a constructor: an empty text, list or value, a new item of the
-        /// parameter's class (or of its first concrete class), and no parent window or callback.
+        /// parameter's class (or of its first concrete class) made with its shortest constructor,
+        /// and no parent window or callback.
         /// </summary>
-        private static object Argument(Type type)
+        private static object Argument(Type type, int depth = 0)
         {
             if (type == typeof(string))
             {
@@ -300,15 +302,23 @@ namespace Tests
                 }
             }
 
-            if (typeof(Widget).IsAssignableFrom(type) || typeof(Delegate).IsAssignableFrom(type))
+            if (depth > 2 || typeof(Widget).IsAssignableFrom(type) || typeof(Delegate).IsAssignableFrom(type))
             {
                 return null;
             }
 
             var concrete = type.IsAbstract || type.IsInterface
-                ? type.Assembly.GetTypes().FirstOrDefault(t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && t.GetConstructor(Type.EmptyTypes) != null)
+                ? type.Assembly.GetTypes().FirstOrDefault(t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && !typeof(Widget).IsAssignableFrom(t) && t.GetConstructors().Any())
                 : type;
-            return concrete?.GetConstructor(Type.EmptyTypes)?.Invoke(null);
+            var constructor = concrete?.GetConstructors().OrderBy(c => c.GetParameters().Length).FirstOrDefault();
+            try
+            {
+                return constructor?.Invoke(constructor.GetParameters().Select(p => Argument(p.ParameterType, depth + 1)).ToArray());
+            }
+            catch (TargetInvocationException)
+            {
+                return null;
+            }
         }
 
         /// <summary>
@@ -345,7 +355,7 @@ namespace Tests
 
             try
             {
-                foreach (var type in ClientTypes().Where(t => typeof(Widget).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && BoundFields(t).Count > 0).OrderBy(t => t.FullName))
+                foreach (var type in ClientTypes().Where(t => typeof(Widget).IsAssignableFrom(t) && t != typeof(Client.Windows.MainWindow) && !t.IsAbstract && !t.ContainsGenericParameters && BoundFields(t).Count > 0).OrderBy(t => t.FullName))
                 {
                     current = type.FullName;
                     var constructor = type.GetConstructors().OrderBy(c => c.GetParameters().Length).FirstOrDefault();

@@ -80,7 +80,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Helpers
         {
             try
             {
-                return ManifestManager.GetText(resourceName);
+                return ManifestManager.GetText(resourceName) ?? string.Empty;
             }
             catch (Exception)
             {
