@@ -273,8 +273,8 @@ namespace Tests
 
         /// <summary>
         /// What a caller hands a constructor: an empty text, list or value, a new item of the
-        /// parameter's class (or of its first concrete class) made with its shortest constructor,
-        /// and no parent window or callback.
+        /// parameter's class (or of its first concrete class) made with its shortest constructor
+        /// and its texts filled, and no parent window or callback.
         /// </summary>
         private static object Argument(Type type, int depth = 0)
         {
@@ -313,7 +313,16 @@ namespace Tests
             var constructor = concrete?.GetConstructors().OrderBy(c => c.GetParameters().Length).FirstOrDefault();
             try
             {
-                return constructor?.Invoke(constructor.GetParameters().Select(p => Argument(p.ParameterType, depth + 1)).ToArray());
+                var value = constructor?.Invoke(constructor.GetParameters().Select(p => Argument(p.ParameterType, depth + 1)).ToArray());
+                foreach (var text in concrete?.GetProperties().Where(p => p.PropertyType == typeof(string) && p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0) ?? Enumerable.Empty<PropertyInfo>())
+                {
+                    if (text.GetValue(value) == null)
+                    {
+                        text.SetValue(value, string.Empty);
+                    }
+                }
+
+                return value;
             }
             catch (TargetInvocationException)
             {

@@ -87,7 +87,7 @@ namespace Client.Windows
         /// </summary>
         private void AddToTagsList(string rawKeywords, bool selected)
         {
-            var elements = Regex.Matches(rawKeywords, REGEX).Cast<Match>().Select(m => m.Value.Replace("\"", string.Empty)).ToArray();
+            var elements = Regex.Matches(rawKeywords ?? string.Empty, REGEX).Cast<Match>().Select(m => m.Value.Replace("\"", string.Empty)).ToArray();
             foreach (var keyword in elements)
             {
                 if (!this.IsKeywordPresent(keyword) && !string.IsNullOrWhiteSpace(keyword))
