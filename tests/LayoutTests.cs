@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Xml.Linq;
-using Client;
-using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Services;
 using Gtk;
 using Xunit;
 
@@ -33,7 +29,7 @@ namespace Tests
 
         private static Assembly Client => Assembly.Load("Client");
 
-        private static void InitGtk()
+        internal static void InitGtk()
         {
             lock (initLock)
             {
@@ -114,7 +110,7 @@ namespace Tests
         }
 
         [Fact]
-        public void EveryLayoutLoads()
+        public void EveryLayoutLoads() => TestProgram.Invoke(() =>
         {
             InitGtk();
             var layouts = Layouts();
@@ -134,14 +130,14 @@ namespace Tests
 
             Assert.NotEmpty(layouts);
             Assert.Empty(failures);
-        }
+        });
 
         /// <summary>
         /// A class finds its layout under its own name (a nested class under the class it sits in);
         /// a class that shares another class's file finds the layout that holds all its ids.
         /// </summary>
         [Fact]
-        public void EveryBoundFieldAndHandlerIsInItsLayout()
+        public void EveryBoundFieldAndHandlerIsInItsLayout() => TestProgram.Invoke(() =>
         {
             InitGtk();
             var layouts = Layouts();
@@ -210,66 +206,51 @@ namespace Tests
             }
 
             Assert.True(failures.Count == 0, string.Join("\n", failures));
-        }
+        });
 
-        /// <summary>
-        /// The program's start, as BaseLinuxClient runs it without its command line, in a home of
-        /// its own: the client's services, then its main window once they have started.
-        /// </summary>
-        private static void StartServices()
+        private static IEnumerable<Widget> Descendants(Widget widget)
         {
-            lock (initLock)
+            yield return widget;
+            if (widget is Container container)
             {
-                if (Daldevel.RemoteDesktopManager.Services.Application.ActiveClient == null)
+                foreach (var child in container.Children.SelectMany(Descendants))
                 {
-                    var home = Path.Combine(Path.GetTempPath(), "layout-tests-" + Guid.NewGuid().ToString("N"));
-                    Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
-                    Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, ".local/share"));
-                    var client = new LinuxClient();
-                    Daldevel.RemoteDesktopManager.Services.Application.Initialise();
-                    typeof(LinuxClient).GetMethod("OnRegisterServices", AllMembers).Invoke(client, null);
-                    ThreadManager.RegisterTool(new GtkThreadTool());
-                    Daldevel.RemoteDesktopManager.Services.Application.PushClient(client);
-                    var service = Daldevel.RemoteDesktopManager.Kernel.Kernel.ApplicationService;
-                    service.InitializePhaseOne(new string[0]);
-                    ServiceMediator.Run();
-                    service.InitializePhaseTwo(new string[0]);
+                    yield return child;
                 }
             }
         }
 
         /// <summary>
-        /// The client's ThreadTool takes the process's first thread for GTK's; xunit runs the
-        /// test, and so GTK, on another.
+        /// The main menu's popovers are reached only through the menu buttons on its pages: each
+        /// opens from one and holds buttons.
         /// </summary>
-        private class GtkThreadTool : ThreadManager.IThreadTool
+        [Fact]
+        public void EveryMainMenuPopoverOpensFromAPageAndHoldsButtons() => TestProgram.Invoke(() =>
         {
-            private readonly int thread = Thread.CurrentThread.ManagedThreadId;
+            InitGtk();
+            var layout = Layouts()["Client.Menus.MainMenu"];
+            var builder = Load(layout);
+            var menuButtons = Descendants((Widget)builder.GetObject("MainWidget")).OfType<MenuButton>().ToList();
+            var popoverIds = XDocument.Parse(layout).Root.Elements("object")
+                .Where(o => ((string)o.Attribute("class")).StartsWith("GtkPopover")).Select(o => (string)o.Attribute("id"));
+            var failures = new List<string>();
 
-            public bool IsMain => Thread.CurrentThread.ManagedThreadId == thread;
-
-            public void DoInvokeOnMainThread(System.Action action)
+            foreach (var id in popoverIds)
             {
-                if (IsMain)
+                var popover = (Popover)builder.GetObject(id);
+                if (!menuButtons.Any(b => b.Popover == popover))
                 {
-                    action();
-                    return;
+                    failures.Add(id + ": no menu button opens it");
                 }
 
-                var done = new ManualResetEvent(false);
-                Gtk.Application.Invoke(delegate
+                if (!Descendants(popover).OfType<Button>().Any())
                 {
-                    action();
-                    done.Set();
-                });
-                done.WaitOne();
+                    failures.Add(id + ": holds no button");
+                }
             }
 
-            public void DoBeginInvokeOnMainThread(System.Action action)
-            {
-                Gtk.Application.Invoke(delegate { action(); });
-            }
-        }
+            Assert.True(failures.Count == 0, string.Join("\n", failures));
+        });
 
         /// <summary>
         /// What a caller hands a constructor: an empty text, list or value, a new item of the
@@ -336,10 +317,9 @@ namespace Tests
         /// constructor nor a handler that runs as it shows may throw.
         /// </summary>
         [Fact]
-        public void EveryWindowAndViewIsCreatedAndShown()
+        public void EveryWindowAndViewIsCreatedAndShown() => TestProgram.Invoke(() =>
         {
             InitGtk();
-            StartServices();
             var failures = new List<string>();
             var current = string.Empty;
             Widget shown = null;
@@ -364,7 +344,7 @@ namespace Tests
 
             try
             {
-                foreach (var type in ClientTypes().Where(t => typeof(Widget).IsAssignableFrom(t) && t != typeof(Client.Windows.MainWindow) && !t.IsAbstract && !t.ContainsGenericParameters && BoundFields(t).Count > 0).OrderBy(t => t.FullName))
+                foreach (var type in ClientTypes().Where(t => typeof(Widget).IsAssignableFrom(t) && t != typeof(global::Client.Windows.MainWindow) && !t.IsAbstract && !t.ContainsGenericParameters && BoundFields(t).Count > 0).OrderBy(t => t.FullName))
                 {
                     current = type.FullName;
                     var constructor = type.GetConstructors().OrderBy(c => c.GetParameters().Length).FirstOrDefault();
@@ -398,6 +378,6 @@ namespace Tests
             }
 
             Assert.True(failures.Count == 0, failures.Count + " failed:\n" + string.Join("\n", failures));
-        }
+        });
     }
 }
