@@ -294,7 +294,14 @@ namespace Tests
             var constructor = concrete?.GetConstructors().OrderBy(c => c.GetParameters().Length).FirstOrDefault();
             try
             {
-                var value = constructor?.Invoke(constructor.GetParameters().Select(p => Argument(p.ParameterType, depth + 1)).ToArray());
+                var parameters = constructor?.GetParameters() ?? new ParameterInfo[0];
+                var arguments = parameters.Select(p => Argument(p.ParameterType, depth + 1)).ToArray();
+                if (parameters.Where((p, i) => p.ParameterType.IsInterface && arguments[i] == null).Any())
+                {
+                    return null;
+                }
+
+                var value = constructor?.Invoke(arguments);
                 foreach (var text in concrete?.GetProperties().Where(p => p.PropertyType == typeof(string) && p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0) ?? Enumerable.Empty<PropertyInfo>())
                 {
                     if (text.GetValue(value) == null)
@@ -353,10 +360,18 @@ namespace Tests
                         continue;
                     }
 
+                    // A class whose caller hands it a live session view (an interface that only
+                    // views implement) is not created here.
+                    var arguments = constructor.GetParameters().Select(p => Argument(p.ParameterType)).ToArray();
+                    if (constructor.GetParameters().Where((p, i) => arguments[i] == null && !typeof(Widget).IsAssignableFrom(p.ParameterType) && !typeof(Delegate).IsAssignableFrom(p.ParameterType)).Any())
+                    {
+                        continue;
+                    }
+
                     try
                     {
                         shown = null;
-                        var widget = shown = (Widget)constructor.Invoke(constructor.GetParameters().Select(p => Argument(p.ParameterType)).ToArray());
+                        var widget = shown = (Widget)constructor.Invoke(arguments);
                         widget.Show();
                         while (Gtk.Application.EventsPending())
                         {
