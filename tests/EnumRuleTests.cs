@@ -11,15 +11,9 @@ namespace Tests
     /// The rules that rest on values set under one name and tested under another: the menu's
     /// open modes, the resolve mode of opening a session, the credential types offered.
     /// </summary>
+    [Collection("Gtk")]
     public class EnumRuleTests
     {
-        static EnumRuleTests()
-        {
-            // The services as the program's start registers them.
-            Daldevel.RemoteDesktopManager.Services.ServiceInitializer.Initialize();
-            Daldevel.RemoteDesktopManager.ServiceInitializer.Initialize();
-        }
-
         [Fact]
         public void MenuOpenModesReachTheWebConnectorTheyName()
         {
@@ -33,7 +27,7 @@ namespace Tests
         }
 
         [Fact]
-        public void OpeningASessionReachesThePasswordListChoice()
+        public void OpeningASessionReachesThePasswordListChoice() => TestProgram.Invoke(() =>
         {
             var credential = new Connection { ConnectionType = ConnectionType.Credential };
             credential.Credentials.CredentialType = CredentialResolverConnectionType.PasswordList;
@@ -49,7 +43,7 @@ namespace Tests
 
             Assert.Equal("bob", resolver?.UserName);
             Assert.Equal("two", resolver.Password);
-        }
+        });
 
         [Fact]
         public void CredentialTypesWithSettingsAreOfferedForAdd()
