@@ -16,33 +16,12 @@ namespace Tests
     /// <summary>
     /// Sessions opened through the program's connectors against the servers that .ci/run starts on
     /// loopback (sshd, vsftpd, a plain HTTP server); their addresses, user and password come from
-    /// the environment. The program's services start as the client starts them, without a window.
+    /// the environment.
     /// </summary>
     [Collection("Gtk")]
     public class SessionTests
     {
-        private static readonly object initLock = new object();
-        private static bool initialized;
-
         private static string Env(string name) => Environment.GetEnvironmentVariable(name);
-
-        private static void Start()
-        {
-            lock (initLock)
-            {
-                if (!initialized)
-                {
-                    Environment.SetEnvironmentVariable("HOME", Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "session-tests-" + Guid.NewGuid().ToString("N"))).FullName);
-                    Gtk.Application.Init();
-                    Daldevel.RemoteDesktopManager.Services.Application.Initialise();
-                    Daldevel.RemoteDesktopManager.ServiceInitializer.Initialize();
-                    Daldevel.RemoteDesktopManager.Services.Application.PushClient(new Client.LinuxClient());
-                    Daldevel.RemoteDesktopManager.Kernel.Kernel.ApplicationService.InitializePhaseOne(new string[0]);
-                    Daldevel.RemoteDesktopManager.Kernel.Kernel.ApplicationService.InitializePhaseTwo(new string[0]);
-                    initialized = true;
-                }
-            }
-        }
 
         private static Connection SshEntry(string password)
         {
@@ -55,63 +34,56 @@ namespace Tests
         }
 
         /// <summary>
-        /// The view that the SSH connector opens in a tab, set up for the entry as the tab sets it up.
+        /// Opens the entry as the main window's open does, and gives the view of its tab.
         /// </summary>
-        private static EmbeddedSshTerminalView View(Connection entry)
+        private static (ConnectionResult Result, T View) Open<T>(Connection entry) => TestProgram.Invoke(() =>
         {
-            var view = new EmbeddedSshTerminalView(new EmbeddedConnectionResult(entry.ConnectionType, entry, OpenConnectionMode.Default));
-            view.Setup(entry, OpenConnectionMode.Default);
-            return view;
-        }
-
-        /// <summary>
-        /// Runs a session call off the main loop, as the tab's background connect does, while the
-        /// loop runs the view's handlers.
-        /// </summary>
-        private static bool Run(Func<bool> call)
-        {
-            var task = System.Threading.Tasks.Task.Run(call);
-            Assert.True(Wait(() => task.IsCompleted));
-            return task.Result;
-        }
+            var result = ConnectionManager.OpenConnection(entry, OpenConnectionMode.Default);
+            return (result, (T)((Client.Interfaces.IFormConnectionContainer)((EmbeddedConnectionResult)result).EmbeddedContainer).EmbeddedView);
+        });
 
         private static bool Wait(Func<bool> done)
         {
             for (var i = 0; i < 100 && !done(); i++)
             {
-                while (Gtk.Application.EventsPending())
-                {
-                    Gtk.Application.RunIteration();
-                }
-
                 Thread.Sleep(100);
             }
 
             return done();
         }
 
-        [Fact]
-        public void SshShellRunsACommandOnTheLocalServer()
+        /// <summary>
+        /// The text of the error message that the program shows, once it shows; the message is
+        /// then closed as its OK button does.
+        /// </summary>
+        private static string ErrorShown()
         {
-            Start();
-            var entry = SshEntry(Env("TEST_SESSION_PASSWORD"));
-            var connector = ConnectionTypeManager.FindConnector(entry.ConnectionType, entry.ConnectionSubType).CreateConnector(entry, OpenConnectionMode.Default);
-            Assert.IsType<EmbeddedSshTerminalConnector>(connector);
-
-            var terminal = View(entry).Terminal;
-            Assert.True(Run(terminal.Connect));
-            terminal.Send("echo hel''lo\n");
-            Assert.True(Wait(() => terminal.TerminalControl.Buffer.Text.Contains("hello")), terminal.TerminalControl.Buffer.Text);
-            Run(() => { terminal.Disconnect(); return true; });
+            Gtk.MessageDialog dialog = null;
+            Wait(() => (dialog = TestProgram.Invoke(() => Gtk.Window.ListToplevels().OfType<Gtk.MessageDialog>().FirstOrDefault(d => d.Visible))) != null);
+            return dialog == null ? null : TestProgram.Invoke(() =>
+            {
+                var text = dialog.Text;
+                dialog.Respond(Gtk.ResponseType.Ok);
+                return text;
+            });
         }
 
         [Fact]
-        public void SshShellWithAWrongPasswordFailsWithAnError()
+        public void SshShellRunsACommandOnTheLocalServer()
         {
-            Start();
-            var terminal = View(SshEntry("wrong")).Terminal;
-            Assert.False(Run(terminal.Connect));
-            Assert.Equal(CompletionCode.Error, terminal.DisconnectionReason);
+            var (result, view) = Open<EmbeddedSshTerminalView>(SshEntry(Env("TEST_SESSION_PASSWORD")));
+            Assert.True(Wait(() => TestProgram.Invoke(() => view.Terminal.TerminalControl.Buffer.Text).Contains("$")));
+            view.Terminal.Send("echo hel''lo\n");
+            Assert.True(Wait(() => TestProgram.Invoke(() => view.Terminal.TerminalControl.Buffer.Text).Contains("hello")));
+            TestProgram.Invoke(result.Close);
+        }
+
+        [Fact]
+        public void SshShellWithAWrongPasswordShowsItsError()
+        {
+            var (_, view) = Open<EmbeddedSshTerminalView>(SshEntry("wrong"));
+            Assert.NotNull(ErrorShown());
+            Assert.Equal(CompletionCode.Error, view.Terminal.DisconnectionReason);
         }
 
         /// <summary>
@@ -121,7 +93,6 @@ namespace Tests
         [Fact]
         public void FtpListsUploadsAndDownloadsOnTheLocalServer()
         {
-            Start();
             var entry = new Connection { ConnectionType = ConnectionType.NativeFtp, Name = "ftp", OpenEmbedded = true };
             Assert.IsType<EmbeddedNativeFtpConnector>(ConnectionTypeManager.FindConnector(entry.ConnectionType, entry.ConnectionSubType).CreateConnector(entry, OpenConnectionMode.Default));
 
@@ -167,12 +138,9 @@ namespace Tests
         [Fact]
         public void TextDocumentShowsItsTextInTheTextView()
         {
-            Start();
-            var entry = Document(DocumentConnectionType.TextPlain, "notes.txt", "first line\nsecond line");
-            Assert.IsType<EmbeddedTextDocumentConnector>(ConnectionTypeManager.FindConnector(entry.ConnectionType, entry.ConnectionSubType).CreateConnector(entry, OpenConnectionMode.Default));
-            var view = new EmbeddedTextView(new EmbeddedConnectionResult(entry.ConnectionType, entry, OpenConnectionMode.Default), Daldevel.RemoteDesktopManager.Kernel.Kernel.DocumentTypeService.ExportDocumentToString(entry));
-            var text = ((Gtk.TextView)((Gtk.ScrolledWindow)view.Child).Child).Buffer.Text;
-            Assert.Equal("first line" + Environment.NewLine + "second line", text);
+            var (result, view) = Open<EmbeddedTextView>(Document(DocumentConnectionType.TextPlain, "notes.txt", "first line\nsecond line"));
+            Assert.Equal("first line" + Environment.NewLine + "second line", TestProgram.Invoke(() => ((Gtk.TextView)((Gtk.ScrolledWindow)view.Child).Child).Buffer.Text));
+            TestProgram.Invoke(result.Close);
         }
 
         /// <summary>
@@ -181,10 +149,10 @@ namespace Tests
         [Fact]
         public void HtmlDocumentIsWrittenForTheDesktopApplication()
         {
-            Start();
             var entry = Document(DocumentConnectionType.Html, "page.html", "<h1>hello</h1>");
             Assert.IsType<DocumentConnector>(ConnectionTypeManager.FindConnector(entry.ConnectionType, entry.ConnectionSubType).CreateConnector(entry, OpenConnectionMode.Default));
-            var start = DocumentConnector.PrepareProcessStartInfo(entry, out var fileName);
+            string fileName = null;
+            var start = TestProgram.Invoke(() => DocumentConnector.PrepareProcessStartInfo(entry, out fileName));
             Assert.Equal("xdg-open", start.FileName);
             Assert.Equal("<h1>hello</h1>", File.ReadAllText(fileName));
         }

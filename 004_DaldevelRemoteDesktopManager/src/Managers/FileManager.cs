@@ -56,7 +56,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string CurrentOptionLayoutFileName => Path.Combine(CurrentOptionDirectory, OptionFileBaseName + ".Layout.cfg");
 
-        public static string CurrentPlayListDirectory => Path.Combine(CurrentOptionDirectory, "PlayLists");
+        /// <summary>
+        /// The play lists' directory; created when missing.
+        /// </summary>
+        public static string CurrentPlayListDirectory => Directory.CreateDirectory(Path.Combine(CurrentOptionDirectory, "PlayLists")).FullName;
 
         public static string CustomImagePath => Path.Combine(CurrentOptionDirectory, "CustomImages");
 

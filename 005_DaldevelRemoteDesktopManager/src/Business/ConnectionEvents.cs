@@ -11,15 +11,15 @@ namespace Daldevel.RemoteDesktopManager.Business
     public class ConnectionEvents
     {
         /// <summary>
-        /// The command run once the session is open (none when null).
+        /// The command run once the session is open (none while its type is Undefined).
         /// </summary>
-        public ConnectionEventInfo AfterConnectEvent { get; set; }
+        public ConnectionEventInfo AfterConnectEvent { get; set; } = new ConnectionEventInfo();
 
-        public ConnectionEventInfo AfterDisconnectEvent { get; set; }
+        public ConnectionEventInfo AfterDisconnectEvent { get; set; } = new ConnectionEventInfo();
 
-        public ConnectionEventInfo BeforeConnectEvent { get; set; }
+        public ConnectionEventInfo BeforeConnectEvent { get; set; } = new ConnectionEventInfo();
 
-        public ConnectionEventInfo BeforeDisconnectEvent { get; set; }
+        public ConnectionEventInfo BeforeDisconnectEvent { get; set; } = new ConnectionEventInfo();
 
         public AfterConnectionMacroMode AfterConnectionMode { get; set; }
 
