@@ -122,6 +122,24 @@ namespace Tests
             client.Disconnect();
         }
 
+        /// <summary>
+        /// A web entry opens in the embedded web view, which shows the page of the local HTTP
+        /// server (the listing of the tests' folder, which it serves).
+        /// </summary>
+        [Fact]
+        public void WebEntryShowsTheLocalServersPage()
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.WebBrowser, Name = "web", OpenEmbedded = true, WebBrowserUrl = "http://" + Env("TEST_SSH_HOST") + ":" + Env("TEST_HTTP_PORT") + "/" };
+            var (result, view) = Open<EmbeddedWebBrowserView>(entry);
+            var webView = TestProgram.Invoke(() => ((Gtk.Box)view.Child).Children.OfType<Client.Controls.WebView>().Single());
+            Assert.True(Wait(() => TestProgram.Invoke(() =>
+            {
+                webView.EvaluateJavaScript("document.body.innerText");
+                return webView.GetJavaScriptRespond() ?? string.Empty;
+            }).Contains("SessionTests.cs")));
+            TestProgram.Invoke(result.Close);
+        }
+
         private static Connection Document(DocumentConnectionType type, string fileName, string data)
         {
             var entry = new Connection { ConnectionType = ConnectionType.Document, Name = fileName, OpenEmbedded = true };
