@@ -130,6 +130,7 @@ namespace Tests
         public void WebEntryShowsTheLocalServersPage()
         {
             var entry = new Connection { ConnectionType = ConnectionType.WebBrowser, Name = "web", OpenEmbedded = true, WebBrowserUrl = "http://" + Env("TEST_SSH_HOST") + ":" + Env("TEST_HTTP_PORT") + "/" };
+            Assert.Equal(Env("TEST_SSH_HOST"), TestProgram.Invoke(() => entry.Host));
             var (result, view) = Open<EmbeddedWebBrowserView>(entry);
             var webView = TestProgram.Invoke(() => ((Gtk.Box)view.Child).Children.OfType<Client.Controls.WebView>().Single());
             Assert.True(Wait(() => TestProgram.Invoke(() =>

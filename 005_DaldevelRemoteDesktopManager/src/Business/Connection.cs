@@ -614,7 +614,10 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string WebBrowserUrl { get; set; }
 
-        public string WebBrowserUrlMain { get; set; }
+        /// <summary>
+        /// The entry's URL, as its host and full host are read from it.
+        /// </summary>
+        public string WebBrowserUrlMain => WebBrowserUrl;
 
         public WebDavConnection WebDav { get; set; } = new WebDavConnection();
 
