@@ -69,7 +69,7 @@ namespace Client.Views.PasswordGenerator
             newConfiguration.SpaceMin = chkSpace.Active ? spinSpace.ValueAsInt : 0;
             newConfiguration.UnderlineMin = chkUnderline.Active ? spinUnderline.ValueAsInt : 0;
             newConfiguration.SpecialCharMin = chkSpecial.Active ? spinSpecial.ValueAsInt : 0;
-            newConfiguration.CustomCharactersMin = !string.IsNullOrEmpty(txtIncludeChars.Text) ? spinBrackets.ValueAsInt : 0;
+            newConfiguration.CustomCharactersMin = !string.IsNullOrEmpty(txtIncludeChars.Text) ? spinIncludeChars.ValueAsInt : 0;
             
             // The five characters that are markup-sensitive in XML are added to the exclusion list
             // only while the box is checked.

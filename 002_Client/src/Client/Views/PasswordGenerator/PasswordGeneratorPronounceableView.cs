@@ -49,9 +49,8 @@ namespace Client.Views.PasswordGenerator
 
         public override void LoadPasswordConfigurationIntoView(PasswordConfiguration passwordConfiguration)
         {
-            // Rows are appended on every load without clearing the store, so each call adds one
-            // more set of case modes. The row whose value matches the saved mode becomes the
-            // active one.
+            // The row whose value matches the saved mode becomes the active one.
+            caseModeStore.Clear();
             Helpers.EnumHelper.EachLocalizedValue<PronounceableCaseMode>((mode, value) =>
             {
                 TreeIter iter = caseModeStore.AppendValues(value, mode);

@@ -440,6 +440,8 @@ namespace Client.Windows.PasswordGenerator
                     break;
             }
 
+            this.currentModeView?.LoadPasswordConfigurationIntoView(this.SelectedPasswordConfiguration);
+
             this.butAddTemplate.Sensitive = !
                                             this.isTemplate && 
                                             this.SelectedPasswordGeneratorMode != PasswordGeneratorMode.ServerPasswordChange &&
