@@ -11,43 +11,16 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The program's services as its start registers them, with a HOME and vault stores of the
-    /// tests' own.
-    /// </summary>
-    public class CredentialServices
-    {
-        public CredentialServices()
-        {
-            Home = Path.Combine(Path.GetTempPath(), "credential-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Home);
-            Environment.SetEnvironmentVariable("HOME", Home);
-            Environment.SetEnvironmentVariable("PASSWORD_MANAGER_ACCESS_DIR", Home);
-            Environment.SetEnvironmentVariable("KEEPER_STORE", Path.Combine(Home, "keeper.json"));
-            Gtk.Application.Init();
-            Daldevel.RemoteDesktopManager.Services.Application.Initialise();
-            Daldevel.RemoteDesktopManager.ServiceInitializer.Initialize();
-            Daldevel.RemoteDesktopManager.Services.Application.PushClient(new Client.LinuxClient());
-            var application = Daldevel.RemoteDesktopManager.Kernel.Kernel.ApplicationService;
-            application.InitializePhaseOne(new string[0]);
-            Daldevel.RemoteDesktopManager.Services.ServiceMediator.Run();
-            application.InitializePhaseTwo(new string[0]);
-        }
-
-        public string Home { get; }
-    }
-
-    /// <summary>
     /// Credential entries resolved by their type's resolver, as a session that links them does;
     /// the password and SSH key generators.
     /// </summary>
     [Collection("Gtk")]
-    public class CredentialTests : IClassFixture<CredentialServices>
+    public class CredentialTests
     {
-        private readonly CredentialServices services;
-
-        public CredentialTests(CredentialServices services)
+        static CredentialTests()
         {
-            this.services = services;
+            Environment.SetEnvironmentVariable("PASSWORD_MANAGER_ACCESS_DIR", TestProgram.Home);
+            Environment.SetEnvironmentVariable("KEEPER_STORE", Path.Combine(TestProgram.Home, "keeper.json"));
         }
 
         private static Connection Credential(CredentialResolverConnectionType type, Action<CredentialsConnection> set)
@@ -65,7 +38,7 @@ namespace Tests
         private static CredentialResolver Resolve(Connection credential, string dynamicValue = null)
         {
             var owner = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = "server", CredentialConnectionID = credential.ID.ToString(), CredentialDynamicValue = dynamicValue };
-            return CredentialTypeManager.ResolveCredentials(credential, owner, CredentialRepositoryDestination.Self);
+            return TestProgram.Invoke(() => CredentialTypeManager.ResolveCredentials(credential, owner));
         }
 
         private static string Run(string program, string arguments)
@@ -125,7 +98,7 @@ namespace Tests
         [Fact]
         public void VaultResolverGivesItsItemAndNothingWithAWrongMasterPassword()
         {
-            File.WriteAllText(Path.Combine(services.Home, "stickypassword.json"), "[{ 'Username': 'me@lab', 'Password': 'master1', 'Accounts': ["
+            File.WriteAllText(Path.Combine(TestProgram.Home, "stickypassword.json"), "[{ 'Username': 'me@lab', 'Password': 'master1', 'Accounts': ["
                 + "{ 'Id': 7, 'Name': 'web', 'Credentials': [{ 'Username': 'admin', 'Password': 'webpass' }, { 'Username': 'guest', 'Password': 'guestpass' }] },"
                 + "{ 'Id': 8, 'Name': 'db', 'Credentials': [{ 'Username': 'dba', 'Password': 'dbpass' }] }] }]");
             Connection Sticky(string master) => Credential(CredentialResolverConnectionType.StickyPassword, c =>
@@ -144,7 +117,7 @@ namespace Tests
         [Fact]
         public void KeeperResolverGivesTheRecordOfItsVault()
         {
-            File.WriteAllText(Path.Combine(services.Home, "keeper.json"), "[{ 'Username': 'me@lab', 'Password': 'master1', 'Records': ["
+            File.WriteAllText(Path.Combine(TestProgram.Home, "keeper.json"), "[{ 'Username': 'me@lab', 'Password': 'master1', 'Records': ["
                 + "{ 'Uid': 'r1', 'Title': 'web', 'Login': 'admin', 'Password': 'webpass' }, { 'Uid': 'r2', 'Title': 'db', 'Login': 'dba', 'Password': 'dbpass' }] }]");
 
             var resolver = Resolve(Credential(CredentialResolverConnectionType.KeeperEnterprise, c =>
@@ -177,9 +150,7 @@ namespace Tests
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
             }, null);
-            var window = new Gtk.Window("main");
-            UIManager.RegisterModalWindow(window);
-            var answer = GLib.Timeout.Add(100, () =>
+            var answer = TestProgram.Invoke(() => GLib.Timeout.Add(100, () =>
             {
                 foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
                 {
@@ -187,7 +158,7 @@ namespace Tests
                 }
 
                 return true;
-            });
+            }));
             try
             {
                 var credential = Credential(CredentialResolverConnectionType.CyberArkAim, c =>
@@ -199,10 +170,10 @@ namespace Tests
                 });
                 Assert.Null(Resolve(credential));
 
-                var account = Daldevel.RemoteDesktopManager.Kernel.Kernel.CyberArkAimService.GetPassword(new CyberArkAimParameter
+                var account = TestProgram.Invoke(() => Daldevel.RemoteDesktopManager.Kernel.Kernel.CyberArkAimService.GetPassword(new CyberArkAimParameter
                 {
                     AimUrl = credential.Credentials.CyberArkAimUrl, AppID = "app1", Safe = "safe1", Object = "web account"
-                });
+                }));
 
                 Assert.Equal("?AppID=app1&Safe=safe1&Folder=Root&Object=web%20account", query);
                 Assert.Equal("svc-web", account.Username);
@@ -210,9 +181,7 @@ namespace Tests
             }
             finally
             {
-                GLib.Source.Remove(answer);
-                UIManager.UnregisterModalWindow();
-                window.Destroy();
+                TestProgram.Invoke(() => GLib.Source.Remove(answer));
                 listener.Stop();
             }
         }
@@ -251,7 +220,7 @@ namespace Tests
                 Assert.Equal(CompletionCode.Success, generator.MakeOpenSshText(SecretStringUtils.FromString("s3cret"), 8));
                 var key = generator.GetKeyText();
                 generator.MakePublicText();
-                var file = Path.Combine(services.Home, "id_" + type);
+                var file = Path.Combine(TestProgram.Home, "id_" + type);
                 File.WriteAllText(file, key);
                 Run("chmod", "600 " + file);
 

@@ -123,6 +123,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             switch (destination)
             {
                 case CredentialRepositoryDestination.Self:
+                case CredentialRepositoryDestination.Connection:
                     return owner.CredentialDynamicValue;
 
                 case CredentialRepositoryDestination.VPN:
