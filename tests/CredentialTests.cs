@@ -186,6 +186,25 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// The dashboard's password ages link opens the report of this id: one row an entry with
+        /// a password, with its strength.
+        /// </summary>
+        [Fact]
+        public void PasswordAnalyzerReportListsTheEntriesWithPasswords() => TestProgram.Invoke(() =>
+        {
+            var entry = new Connection { ID = Guid.NewGuid(), Name = "analyzed-web", ConnectionType = ConnectionType.SSHShell };
+            entry.HostPassword = "password";
+            ConnectionManager.DataSource.SaveConnection(entry);
+            ConnectionManager.LoadConnections(ConnectionManager.DataSource);
+            var report = ReportManager.GetReportDescriptor(new Guid(PasswordAnalyzerReportDescriptor.REPORT_ID));
+
+            Assert.True(report.Execute());
+            var content = report.Refresh(new ReportParameterInfo()).Content;
+            Assert.Contains("analyzed-web", content);
+            Assert.Contains(PasswordStrengthManager.GetQualityText(PasswordQualityHelper.EstimatePasswordWithZxcvbnMethod("password")), content);
+        });
+
         [Fact]
         public void PasswordGeneratorKeepsEachModesSettings()
         {
