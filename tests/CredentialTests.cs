@@ -205,6 +205,45 @@ namespace Tests
             Assert.Contains(PasswordStrengthManager.GetQualityText(PasswordQualityHelper.EstimatePasswordWithZxcvbnMethod("password")), content);
         });
 
+        /// <summary>
+        /// A key from the SSH key generator (OpenSSH form, with a passphrase) in a private key
+        /// credential: resolved onto an SSH entry, it signs that entry's user in to the local sshd.
+        /// </summary>
+        [Fact]
+        public void PrivateKeyCredentialSignsTheSshEntryIn()
+        {
+            var user = Environment.GetEnvironmentVariable("TEST_SESSION_USER");
+            var generator = new KeyConverter();
+            generator.Generate(SshKeyType.ED25519, 0);
+            generator.MakeOpenSshText(SecretStringUtils.FromString("k3y"), 16);
+            var key = generator.GetKeyText();
+            generator.MakePublicText();
+            var sshFolder = Path.Combine("/home", user, ".ssh");
+            Directory.CreateDirectory(sshFolder);
+            File.WriteAllText(Path.Combine(sshFolder, "authorized_keys"), generator.GetKeyText() + "\n");
+            Run("chown", "-R " + user + " " + sshFolder);
+            var owner = new Connection { ConnectionType = ConnectionType.SSHShell, Name = "ssh server" };
+            var credential = Credential(CredentialResolverConnectionType.PrivateKey, c =>
+            {
+                c.PrivateKeyType = PrivateKeyType.Data;
+                c.PrivateKeyData = key;
+                c.PrivateKeyPassPhrase = "k3y";
+            });
+
+            Assert.NotNull(TestProgram.Invoke(() => CredentialTypeManager.ResolveCredentials(credential, owner)));
+            var client = new SftpClient
+            {
+                Host = Environment.GetEnvironmentVariable("TEST_SSH_HOST"),
+                Port = int.Parse(Environment.GetEnvironmentVariable("TEST_SSH_PORT")),
+                User = user,
+                SshKeyData = owner.Terminal.PrivateKeyData,
+                SshKeyPassword = SecretStringUtils.FromString(owner.Terminal.PrivateKeyPassPhrase)
+            };
+            client.SshServerAuthentication += (sender, code, fingerprint) => SshServerAuthenticationResponse.AcceptOnce;
+            Assert.Equal(CompletionCode.Success, client.Connect());
+            client.Disconnect();
+        }
+
         [Fact]
         public void PasswordGeneratorKeepsEachModesSettings()
         {
