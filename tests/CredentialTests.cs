@@ -41,6 +41,23 @@ namespace Tests
             return TestProgram.Invoke(() => CredentialTypeManager.ResolveCredentials(credential, owner));
         }
 
+        /// <summary>
+        /// Answers each message or prompt the program shows, as a user would, with its OK button,
+        /// until the returned source is removed.
+        /// </summary>
+        private static uint AnswerDialogsWithOk()
+        {
+            return TestProgram.Invoke(() => GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
+                {
+                    dialog.Respond(Gtk.ResponseType.Ok);
+                }
+
+                return true;
+            }));
+        }
+
         private static string Run(string program, string arguments)
         {
             var process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
@@ -74,6 +91,32 @@ namespace Tests
             }));
 
             Assert.Equal(Run("oathtool", "--totp=sha256 -d 8 -b JBSWY3DPEHPK3PXP"), resolver.Password);
+        }
+
+        /// <summary>
+        /// The item of the owner's dynamic value; an expired item cancels the connection.
+        /// </summary>
+        [Fact]
+        public void PasswordListGivesItsItemAndRefusesAnExpiredOne()
+        {
+            var list = Credential(CredentialResolverConnectionType.PasswordList, c => c.PasswordList = new[]
+            {
+                new PasswordListItem { Id = "a", User = "admin", Domain = "lab", Password = "adminpass" },
+                new PasswordListItem { Id = "b", User = "old", Password = "oldpass", Expire = true, ExpirationDateTime = DateTime.Now.AddDays(-1) }
+            });
+
+            var resolver = Resolve(list, "a");
+
+            Assert.Equal(new[] { "admin", "lab", "adminpass" }, new[] { resolver.UserName, resolver.Domain, resolver.Password });
+            var answer = AnswerDialogsWithOk();
+            try
+            {
+                Assert.Throws<UserCancelConnectionException>(() => Resolve(list, "b"));
+            }
+            finally
+            {
+                TestProgram.Invoke(() => GLib.Source.Remove(answer));
+            }
         }
 
         [Fact]
@@ -150,15 +193,7 @@ namespace Tests
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
             }, null);
-            var answer = TestProgram.Invoke(() => GLib.Timeout.Add(100, () =>
-            {
-                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
-                {
-                    dialog.Respond(Gtk.ResponseType.Ok);
-                }
-
-                return true;
-            }));
+            var answer = AnswerDialogsWithOk();
             try
             {
                 var credential = Credential(CredentialResolverConnectionType.CyberArkAim, c =>
