@@ -41,7 +41,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string AllowDatasourceUsernameVariable { get; set; }
 
-        public bool AllowLocalPasswordTemplates { get; set; }
+        public bool AllowLocalPasswordTemplates { get; set; } = true;
 
         public bool AllowLocalSpecificSettings { get; set; }
 
