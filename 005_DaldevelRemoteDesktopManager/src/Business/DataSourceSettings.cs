@@ -303,7 +303,17 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public int SelectedDayOfWeek { get; set; }
 
+        [System.Xml.Serialization.XmlIgnore]
         public TimeZoneInfo SelectedTimeZone { get; set; }
+
+        /// <summary>
+        /// The time zone as the settings keep it: its ID.
+        /// </summary>
+        public string SelectedTimeZoneID
+        {
+            get => SelectedTimeZone?.Id;
+            set => SelectedTimeZone = string.IsNullOrEmpty(value) ? null : TimeZoneInfo.FindSystemTimeZoneById(value);
+        }
 
         public string Serial { get; set; }
 
