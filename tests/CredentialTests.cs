@@ -11,43 +11,16 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The program's services as its start registers them, with a HOME and vault stores of the
-    /// tests' own.
-    /// </summary>
-    public class CredentialServices
-    {
-        public CredentialServices()
-        {
-            Home = Path.Combine(Path.GetTempPath(), "credential-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Home);
-            Environment.SetEnvironmentVariable("HOME", Home);
-            Environment.SetEnvironmentVariable("PASSWORD_MANAGER_ACCESS_DIR", Home);
-            Environment.SetEnvironmentVariable("KEEPER_STORE", Path.Combine(Home, "keeper.json"));
-            Gtk.Application.Init();
-            Daldevel.RemoteDesktopManager.Services.Application.Initialise();
-            Daldevel.RemoteDesktopManager.ServiceInitializer.Initialize();
-            Daldevel.RemoteDesktopManager.Services.Application.PushClient(new Client.LinuxClient());
-            var application = Daldevel.RemoteDesktopManager.Kernel.Kernel.ApplicationService;
-            application.InitializePhaseOne(new string[0]);
-            Daldevel.RemoteDesktopManager.Services.ServiceMediator.Run();
-            application.InitializePhaseTwo(new string[0]);
-        }
-
-        public string Home { get; }
-    }
-
-    /// <summary>
     /// Credential entries resolved by their type's resolver, as a session that links them does;
     /// the password and SSH key generators.
     /// </summary>
     [Collection("Gtk")]
-    public class CredentialTests : IClassFixture<CredentialServices>
+    public class CredentialTests
     {
-        private readonly CredentialServices services;
-
-        public CredentialTests(CredentialServices services)
+        static CredentialTests()
         {
-            this.services = services;
+            Environment.SetEnvironmentVariable("PASSWORD_MANAGER_ACCESS_DIR", TestProgram.Home);
+            Environment.SetEnvironmentVariable("KEEPER_STORE", Path.Combine(TestProgram.Home, "keeper.json"));
         }
 
         private static Connection Credential(CredentialResolverConnectionType type, Action<CredentialsConnection> set)
@@ -65,7 +38,24 @@ namespace Tests
         private static CredentialResolver Resolve(Connection credential, string dynamicValue = null)
         {
             var owner = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = "server", CredentialConnectionID = credential.ID.ToString(), CredentialDynamicValue = dynamicValue };
-            return CredentialTypeManager.ResolveCredentials(credential, owner, CredentialRepositoryDestination.Self);
+            return TestProgram.Invoke(() => CredentialTypeManager.ResolveCredentials(credential, owner));
+        }
+
+        /// <summary>
+        /// Answers each message or prompt the program shows, as a user would, with its OK button,
+        /// until the returned source is removed.
+        /// </summary>
+        private static uint AnswerDialogsWithOk()
+        {
+            return TestProgram.Invoke(() => GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
+                {
+                    dialog.Respond(Gtk.ResponseType.Ok);
+                }
+
+                return true;
+            }));
         }
 
         private static string Run(string program, string arguments)
@@ -103,6 +93,32 @@ namespace Tests
             Assert.Equal(Run("oathtool", "--totp=sha256 -d 8 -b JBSWY3DPEHPK3PXP"), resolver.Password);
         }
 
+        /// <summary>
+        /// The item of the owner's dynamic value; an expired item cancels the connection.
+        /// </summary>
+        [Fact]
+        public void PasswordListGivesItsItemAndRefusesAnExpiredOne()
+        {
+            var list = Credential(CredentialResolverConnectionType.PasswordList, c => c.PasswordList = new[]
+            {
+                new PasswordListItem { Id = "a", User = "admin", Domain = "lab", Password = "adminpass" },
+                new PasswordListItem { Id = "b", User = "old", Password = "oldpass", Expire = true, ExpirationDateTime = DateTime.Now.AddDays(-1) }
+            });
+
+            var resolver = Resolve(list, "a");
+
+            Assert.Equal(new[] { "admin", "lab", "adminpass" }, new[] { resolver.UserName, resolver.Domain, resolver.Password });
+            var answer = AnswerDialogsWithOk();
+            try
+            {
+                Assert.Throws<UserCancelConnectionException>(() => Resolve(list, "b"));
+            }
+            finally
+            {
+                TestProgram.Invoke(() => GLib.Source.Remove(answer));
+            }
+        }
+
         [Fact]
         public void KeePassResolverReadsAnArgon2Database()
         {
@@ -125,7 +141,7 @@ namespace Tests
         [Fact]
         public void VaultResolverGivesItsItemAndNothingWithAWrongMasterPassword()
         {
-            File.WriteAllText(Path.Combine(services.Home, "stickypassword.json"), "[{ 'Username': 'me@lab', 'Password': 'master1', 'Accounts': ["
+            File.WriteAllText(Path.Combine(TestProgram.Home, "stickypassword.json"), "[{ 'Username': 'me@lab', 'Password': 'master1', 'Accounts': ["
                 + "{ 'Id': 7, 'Name': 'web', 'Credentials': [{ 'Username': 'admin', 'Password': 'webpass' }, { 'Username': 'guest', 'Password': 'guestpass' }] },"
                 + "{ 'Id': 8, 'Name': 'db', 'Credentials': [{ 'Username': 'dba', 'Password': 'dbpass' }] }] }]");
             Connection Sticky(string master) => Credential(CredentialResolverConnectionType.StickyPassword, c =>
@@ -144,7 +160,7 @@ namespace Tests
         [Fact]
         public void KeeperResolverGivesTheRecordOfItsVault()
         {
-            File.WriteAllText(Path.Combine(services.Home, "keeper.json"), "[{ 'Username': 'me@lab', 'Password': 'master1', 'Records': ["
+            File.WriteAllText(Path.Combine(TestProgram.Home, "keeper.json"), "[{ 'Username': 'me@lab', 'Password': 'master1', 'Records': ["
                 + "{ 'Uid': 'r1', 'Title': 'web', 'Login': 'admin', 'Password': 'webpass' }, { 'Uid': 'r2', 'Title': 'db', 'Login': 'dba', 'Password': 'dbpass' }] }]");
 
             var resolver = Resolve(Credential(CredentialResolverConnectionType.KeeperEnterprise, c =>
@@ -177,17 +193,7 @@ namespace Tests
                 context.Response.OutputStream.Write(body, 0, body.Length);
                 context.Response.Close();
             }, null);
-            var window = new Gtk.Window("main");
-            UIManager.RegisterModalWindow(window);
-            var answer = GLib.Timeout.Add(100, () =>
-            {
-                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
-                {
-                    dialog.Respond(Gtk.ResponseType.Ok);
-                }
-
-                return true;
-            });
+            var answer = AnswerDialogsWithOk();
             try
             {
                 var credential = Credential(CredentialResolverConnectionType.CyberArkAim, c =>
@@ -199,10 +205,10 @@ namespace Tests
                 });
                 Assert.Null(Resolve(credential));
 
-                var account = Daldevel.RemoteDesktopManager.Kernel.Kernel.CyberArkAimService.GetPassword(new CyberArkAimParameter
+                var account = TestProgram.Invoke(() => Daldevel.RemoteDesktopManager.Kernel.Kernel.CyberArkAimService.GetPassword(new CyberArkAimParameter
                 {
                     AimUrl = credential.Credentials.CyberArkAimUrl, AppID = "app1", Safe = "safe1", Object = "web account"
-                });
+                }));
 
                 Assert.Equal("?AppID=app1&Safe=safe1&Folder=Root&Object=web%20account", query);
                 Assert.Equal("svc-web", account.Username);
@@ -210,11 +216,67 @@ namespace Tests
             }
             finally
             {
-                GLib.Source.Remove(answer);
-                UIManager.UnregisterModalWindow();
-                window.Destroy();
+                TestProgram.Invoke(() => GLib.Source.Remove(answer));
                 listener.Stop();
             }
+        }
+
+        /// <summary>
+        /// The dashboard's password ages link opens the report of this id: one row an entry with
+        /// a password, with its strength.
+        /// </summary>
+        [Fact]
+        public void PasswordAnalyzerReportListsTheEntriesWithPasswords() => TestProgram.Invoke(() =>
+        {
+            var entry = new Connection { ID = Guid.NewGuid(), Name = "analyzed-web", ConnectionType = ConnectionType.SSHShell };
+            entry.HostPassword = "password";
+            ConnectionManager.DataSource.SaveConnection(entry);
+            ConnectionManager.LoadConnections(ConnectionManager.DataSource);
+            var report = ReportManager.GetReportDescriptor(new Guid(PasswordAnalyzerReportDescriptor.REPORT_ID));
+
+            Assert.True(report.Execute());
+            var content = report.Refresh(new ReportParameterInfo()).Content;
+            Assert.Contains("analyzed-web", content);
+            Assert.Contains(PasswordStrengthManager.GetQualityText(PasswordQualityHelper.EstimatePasswordWithZxcvbnMethod("password")), content);
+        });
+
+        /// <summary>
+        /// A key from the SSH key generator (OpenSSH form, with a passphrase) in a private key
+        /// credential: resolved onto an SSH entry, it signs that entry's user in to the local sshd.
+        /// </summary>
+        [Fact]
+        public void PrivateKeyCredentialSignsTheSshEntryIn()
+        {
+            var user = Environment.GetEnvironmentVariable("TEST_SESSION_USER");
+            var generator = new KeyConverter();
+            generator.Generate(SshKeyType.ED25519, 0);
+            generator.MakeOpenSshText(SecretStringUtils.FromString("k3y"), 16);
+            var key = generator.GetKeyText();
+            generator.MakePublicText();
+            var sshFolder = Path.Combine("/home", user, ".ssh");
+            Directory.CreateDirectory(sshFolder);
+            File.WriteAllText(Path.Combine(sshFolder, "authorized_keys"), generator.GetKeyText() + "\n");
+            Run("chown", "-R " + user + " " + sshFolder);
+            var owner = new Connection { ConnectionType = ConnectionType.SSHShell, Name = "ssh server" };
+            var credential = Credential(CredentialResolverConnectionType.PrivateKey, c =>
+            {
+                c.PrivateKeyType = PrivateKeyType.Data;
+                c.PrivateKeyData = key;
+                c.PrivateKeyPassPhrase = "k3y";
+            });
+
+            Assert.NotNull(TestProgram.Invoke(() => CredentialTypeManager.ResolveCredentials(credential, owner)));
+            var client = new SftpClient
+            {
+                Host = Environment.GetEnvironmentVariable("TEST_SSH_HOST"),
+                Port = int.Parse(Environment.GetEnvironmentVariable("TEST_SSH_PORT")),
+                User = user,
+                SshKeyData = owner.Terminal.PrivateKeyData,
+                SshKeyPassword = SecretStringUtils.FromString(owner.Terminal.PrivateKeyPassPhrase)
+            };
+            client.SshServerAuthentication += (sender, code, fingerprint) => SshServerAuthenticationResponse.AcceptOnce;
+            Assert.Equal(CompletionCode.Success, client.Connect());
+            client.Disconnect();
         }
 
         [Fact]
@@ -251,7 +313,7 @@ namespace Tests
                 Assert.Equal(CompletionCode.Success, generator.MakeOpenSshText(SecretStringUtils.FromString("s3cret"), 8));
                 var key = generator.GetKeyText();
                 generator.MakePublicText();
-                var file = Path.Combine(services.Home, "id_" + type);
+                var file = Path.Combine(TestProgram.Home, "id_" + type);
                 File.WriteAllText(file, key);
                 Run("chmod", "600 " + file);
 
