@@ -2111,6 +2111,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					{
 						string filenameFull = FileManager.GetFullPath(fileName);
 						var connection = new Connection();
+						connection.ConnectionType = ConnectionType.RDPConfigured;
 						connection.Group = currentGroup;
 						connection.Name = Path.GetFileNameWithoutExtension(filenameFull);
 						// The group and the extension-less name are set first, so
@@ -2342,8 +2343,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				{
 					toLink.Add(file);
 				}
-				else if (FileManager.IsRDMFile(file))
+				else
 				{
+					// .rdm files, and any other file, which GetConnectionFiles refuses with its message.
 					toImport.Add(file);
 				}
 			}

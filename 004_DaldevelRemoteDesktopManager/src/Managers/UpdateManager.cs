@@ -16,6 +16,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static Version NewVersion { get; private set; }
 
+        /// <summary>
+        /// Why the last check failed (the feed could not be read), or null.
+        /// </summary>
+        public static string CheckError { get; private set; }
+
         public static bool NewVersionFound
         {
             get { return NewVersion != null; }
@@ -60,7 +65,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
 
-            if (!NewVersionFound)
+            if (CheckError != null)
+            {
+                if (!silent)
+                {
+                    UIService.ShowErrorMessage(MsgResources.ConnectionFailed + "\r\n\r\n" + CheckError);
+                }
+            }
+            else if (!NewVersionFound)
             {
                 if (!silent)
                 {
@@ -89,10 +101,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 // Cleared first so a failed check never leaves a stale version reported as found.
                 NewVersion = null;
+                CheckError = null;
                 NewVersion = DoCheckForUpdate();
             }
             catch (Exception ex)
             {
+                CheckError = ex.Message;
                 LogManager.LogDebug(ex);
             }
             finally
@@ -108,8 +122,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             // product prefix followed by a version string.
             string currentProductVersion = string.Format(ApplicationManager.Descriptor.UpdateProgramVersion, "Web");
 
-            // check with web feed
-            var request = (HttpWebRequest)WebRequest.Create(new Uri(ApplicationManager.Descriptor.UpdateFeedUrl));
+            // check with web feed (the options' address; the maker's server is not reached from here)
+            var request = (HttpWebRequest)WebRequest.Create(new Uri(OptionManager.Options.UpdateRepositoryUri));
             request.KeepAlive = false;
 
             using (var response = (HttpWebResponse)request.GetResponse())

@@ -63,11 +63,14 @@ namespace Daldevel.RemoteDesktopManager.Services
         }
 
         /// <summary>
-        /// Second phase of the start: opens the default data source and loads its entries.
+        /// Second phase of the start: opens the data source that the command line or an rdm://
+        /// link named (AutoOpenManager), else the default one, loads its entries, then opens or
+        /// selects the entries they named and applies their filter.
         /// </summary>
         public void InitializePhaseTwo(string[] args)
         {
-            var dataSource = DataSourceManager.GetDefaultDataSource();
+            var dataSource = AutoOpenManager.DataSourceID.HasValue ? DataSourceManager.FindDataSource(AutoOpenManager.DataSourceID.Value) : null;
+            dataSource ??= DataSourceManager.GetDefaultDataSource();
             if (dataSource == null)
             {
                 return;
@@ -75,6 +78,30 @@ namespace Daldevel.RemoteDesktopManager.Services
 
             ConnectionManager.DataSource = dataSource;
             ConnectionManager.LoadConnections(dataSource);
+
+            foreach (var id in AutoOpenManager.ConnectionIDs ?? new System.Guid[0])
+            {
+                var connection = EngineCurrencyManager.DataSourceEngine.FindConnection(id);
+                if (connection == null)
+                {
+                    continue;
+                }
+
+                if (AutoOpenManager.Action == ProtocolHandlerAction.Open || AutoOpenManager.Action == ProtocolHandlerAction.OpenConnection)
+                {
+                    ConnectionManager.OpenConnection(connection);
+                }
+                else
+                {
+                    Kernel.Kernel.UIService.FrmMain.SelectConnection(connection);
+                }
+            }
+
+            if (!string.IsNullOrEmpty(AutoOpenManager.Filter))
+            {
+                Kernel.Kernel.UIService.FrmMain.Filter = AutoOpenManager.Filter;
+                Kernel.Kernel.UIService.FrmMain.ApplyFilter();
+            }
         }
 
         public bool IsProfileLevel(ProfilerLevel level)

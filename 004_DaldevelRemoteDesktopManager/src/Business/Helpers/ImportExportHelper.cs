@@ -17,7 +17,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Helpers
             {
                 var keyBytes = masterKey.DecodeFromBase64();
                 var data = keyBytes != null ? Managed.DecryptWithKeyAsUtf8String(content, keyBytes) : Managed.DecryptWithPasswordAsUtf8String(content, masterKey);
-                return (SaveResult.Success, data);
+                return data == null ? (SaveResult.Error, null) : (SaveResult.Success, data);
             }
             catch (DaldevelCryptoException)
             {

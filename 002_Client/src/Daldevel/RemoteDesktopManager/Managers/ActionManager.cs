@@ -535,9 +535,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static void ApplicationLogs()
         {
-            var fileName = FileManager.LogFileName;
-            var text = File.Exists(fileName) ? FileUtils.ReadAllText(fileName) : string.Empty;
-            RunDialog(new ViewLogWindow(text, fileName, true, true));
+            EmbeddedViewManager.OpenEmbeddedLogView();
         }
 
         public static void BeginRename(IConnectionSource source)
