@@ -29,7 +29,7 @@ namespace Tests
 
         private static Assembly Client => Assembly.Load("Client");
 
-        private static void InitGtk()
+        internal static void InitGtk()
         {
             lock (initLock)
             {
@@ -110,7 +110,7 @@ namespace Tests
         }
 
         [Fact]
-        public void EveryLayoutLoads()
+        public void EveryLayoutLoads() => TestProgram.Invoke(() =>
         {
             InitGtk();
             var layouts = Layouts();
@@ -130,14 +130,14 @@ namespace Tests
 
             Assert.NotEmpty(layouts);
             Assert.Empty(failures);
-        }
+        });
 
         /// <summary>
         /// A class finds its layout under its own name (a nested class under the class it sits in);
         /// a class that shares another class's file finds the layout that holds all its ids.
         /// </summary>
         [Fact]
-        public void EveryBoundFieldAndHandlerIsInItsLayout()
+        public void EveryBoundFieldAndHandlerIsInItsLayout() => TestProgram.Invoke(() =>
         {
             InitGtk();
             var layouts = Layouts();
@@ -206,6 +206,50 @@ namespace Tests
             }
 
             Assert.True(failures.Count == 0, string.Join("\n", failures));
+        });
+
+        private static IEnumerable<Widget> Descendants(Widget widget)
+        {
+            yield return widget;
+            if (widget is Container container)
+            {
+                foreach (var child in container.Children.SelectMany(Descendants))
+                {
+                    yield return child;
+                }
+            }
         }
+
+        /// <summary>
+        /// The main menu's popovers are reached only through the menu buttons on its pages: each
+        /// opens from one and holds buttons.
+        /// </summary>
+        [Fact]
+        public void EveryMainMenuPopoverOpensFromAPageAndHoldsButtons() => TestProgram.Invoke(() =>
+        {
+            InitGtk();
+            var layout = Layouts()["Client.Menus.MainMenu"];
+            var builder = Load(layout);
+            var menuButtons = Descendants((Widget)builder.GetObject("MainWidget")).OfType<MenuButton>().ToList();
+            var popoverIds = XDocument.Parse(layout).Root.Elements("object")
+                .Where(o => ((string)o.Attribute("class")).StartsWith("GtkPopover")).Select(o => (string)o.Attribute("id"));
+            var failures = new List<string>();
+
+            foreach (var id in popoverIds)
+            {
+                var popover = (Popover)builder.GetObject(id);
+                if (!menuButtons.Any(b => b.Popover == popover))
+                {
+                    failures.Add(id + ": no menu button opens it");
+                }
+
+                if (!Descendants(popover).OfType<Button>().Any())
+                {
+                    failures.Add(id + ": holds no button");
+                }
+            }
+
+            Assert.True(failures.Count == 0, string.Join("\n", failures));
+        });
     }
 }
