@@ -148,9 +148,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static Window GetCurrentModalWindow()
         {
-            // Peek throws InvalidOperationException when no window is registered, so every message
-            // dialog here needs at least one registered window.
-            return parents.Peek();
+            // Before the main window registers (the start's first phase, a command line), dialogs
+            // open without a parent.
+            return parents.Count == 0 ? null : parents.Peek();
         }
 
         public static void UnregisterModalWindow()
