@@ -74,9 +74,11 @@ namespace Daldevel.Rpc.Rpc {
                 definition.Flags |= InterfaceFlags.Implemented;
             }
 
-            Connection.Send(new RegisterMessage(new Interface[] { definition }));
-
+            // The answer is awaited before the message is sent, so a quick answer is not taken for
+            // an unexpected message.
             var interceptor = Connection.InterceptRegisterMessage(definition.Name);
+
+            Connection.Send(new RegisterMessage(new Interface[] { definition }));
 
             if (interceptor.Wait(1000000)) {
                 return interceptor.Result.Interfaces[0];
