@@ -259,6 +259,7 @@ namespace Tests
         /// </summary>
         private static object Argument(Type type, int depth = 0)
         {
+            type = Nullable.GetUnderlyingType(type) ?? type;
             if (type == typeof(string))
             {
                 return string.Empty;
