@@ -253,6 +253,23 @@ namespace Tests
         });
 
         /// <summary>
+        /// A refresh of the vault tree, as a rename or a favorite change from the menu runs it: the
+        /// tree keeps every entry, so the entry stays selectable.
+        /// </summary>
+        [Fact]
+        public void VaultTreeKeepsItsEntriesWhenItRefreshes() => TestProgram.Invoke(() =>
+        {
+            var entry = new Daldevel.RemoteDesktopManager.Business.Connection { ID = Guid.NewGuid(), Name = "layout-entry", ConnectionType = Daldevel.RemoteDesktopManager.ConnectionType.SSHShell };
+            Daldevel.RemoteDesktopManager.Managers.ConnectionManager.DataSource.SaveConnection(entry);
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (Client.Views.Controls.ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+
+            tree.RefreshView(false);
+            tree.SelectConnection(entry);
+            Assert.Equal(entry.ID, tree.CurrentConnection?.ID);
+        });
+
+        /// <summary>
         /// What a caller hands a constructor: an empty text, list or value, a new item of the
         /// parameter's class (or of its first concrete class) made with its shortest constructor
         /// and its texts filled, and no parent window or callback.

@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.Helpers;
+using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Services;
+using Daldevel.Utils;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Import and export and the update check, through the program's managers as the client calls
+    /// them, on the program's GTK thread.
+    /// </summary>
+    [Collection("Gtk")]
+    public class ImportExportTests
+    {
+        private static Connection Rdp(string name, string host)
+        {
+            var connection = new Connection { Name = name, Group = "Servers", ConnectionType = ConnectionType.RDPConfigured };
+            connection.Host = host;
+            connection.ID = Guid.NewGuid();
+            return connection;
+        }
+
+        [Fact]
+        public void RdmExportWithMasterKeyImportsBackAndRefusesAWrongKey() => TestProgram.Invoke(() =>
+        {
+            var file = Path.Combine(TestProgram.Home, "two.rdm");
+            var connections = new[] { Rdp("one", "127.0.0.1"), Rdp("two", "localhost") };
+
+            ImportExportManager.ExportToRDMFile(file, connections, true, false, false, "secret".ToSecureString());
+
+            var content = File.ReadAllText(file);
+            Assert.DoesNotContain("127.0.0.1", content);
+            var back = ImportExportManager.ReadConnectionsFromRDMFile(file, "secret");
+            Assert.Equal(new[] { "one", "two" }, back.Select(c => c.Name).OrderBy(n => n));
+            Assert.Equal("localhost", back.Single(c => c.Name == "two").Host);
+            Assert.NotEqual(SaveResult.Success, ImportExportHelper.Unprotect(content, "wrong").Result);
+        });
+
+        [Fact]
+        public void RdpExportImportsBackIntoAnEntry() => TestProgram.Invoke(() =>
+        {
+            var file = Path.Combine(TestProgram.Home, "one.rdp");
+            ImportExportManager.ExportToRDPFile(Rdp("one", "127.0.0.1"), file, OpenConnectionMode.External);
+
+            var imported = new Connection { ConnectionType = ConnectionType.RDPConfigured };
+            Assert.True(ImportExportManager.ImportFromRDPFile(imported, file));
+            Assert.Equal("127.0.0.1", imported.Host);
+        });
+
+        private static object UpdateManagerValue(string name)
+        {
+            var type = typeof(ImportExportManager).Assembly.GetType("Daldevel.RemoteDesktopManager.Managers.UpdateManager");
+            return type.GetProperty(name, BindingFlags.Static | BindingFlags.Public).GetValue(null);
+        }
+
+        [Fact]
+        public void UpdateCheckReadsTheFeedTheOptionsNameAndReportsAFailure()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var served = new Thread(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                using (var stream = client.GetStream())
+                {
+                    new StreamReader(stream).ReadLine();
+                    var body = string.Format(ApplicationManager.Descriptor.UpdateProgramVersion, "Web") + "0.0.0.0\r\n";
+                    var bytes = Encoding.ASCII.GetBytes($"HTTP/1.0 200 OK\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n{body}");
+                    stream.Write(bytes, 0, bytes.Length);
+                }
+            });
+            served.Start();
+
+            OptionManager.Options.UpdateRepositoryUri = $"http://127.0.0.1:{port}/products.htm";
+            TestProgram.Invoke(() => new UpdateService().CheckForUpdate());
+            served.Join();
+            listener.Stop();
+            Assert.Null(UpdateManagerValue("CheckError"));
+            Assert.Null(UpdateManagerValue("NewVersion"));
+
+            TestProgram.Invoke(() => new UpdateService().CheckForUpdate());
+            Assert.NotNull(UpdateManagerValue("CheckError"));
+            Assert.Null(UpdateManagerValue("NewVersion"));
+        }
+    }
+}
