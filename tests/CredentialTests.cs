@@ -66,18 +66,29 @@ namespace Tests
             return output.Trim();
         }
 
+        /// <summary>
+        /// A user name and password credential in the data source, linked from an SSH entry: the
+        /// entry prepared for its session holds those values.
+        /// </summary>
         [Fact]
-        public void UserNameAndPasswordCredentialGivesItsValues()
+        public void SessionOfAnEntryGetsItsLinkedCredentialsValues() => TestProgram.Invoke(() =>
         {
-            var resolver = Resolve(Credential(CredentialResolverConnectionType.Default, c =>
+            var credential = Credential(CredentialResolverConnectionType.Default, c =>
             {
                 c.UserName = "alice";
                 c.Domain = "lab";
                 c.Password = "pa55word";
-            }));
+            });
+            credential.ID = Guid.NewGuid();
+            var entry = new Connection { ID = Guid.NewGuid(), ConnectionType = ConnectionType.SSHShell, Name = "linked ssh", CredentialConnectionID = credential.ID.ToString() };
+            ConnectionManager.DataSource.SaveConnection(credential);
+            ConnectionManager.DataSource.SaveConnection(entry);
+            ConnectionManager.LoadConnections(ConnectionManager.DataSource);
 
-            Assert.Equal(new[] { "alice", "lab", "pa55word" }, new[] { resolver.UserName, resolver.Domain, resolver.Password });
-        }
+            var prepared = ConnectionManager.Prepare(ConnectionManager.DataSource.Engine.FindConnection(entry.ID.ToString()));
+
+            Assert.Equal(new[] { "alice", "pa55word" }, new[] { prepared.Terminal.Username, prepared.Terminal.Password });
+        });
 
         [Fact]
         public void OtpCredentialGivesTheCodeOfOathtool()

@@ -9,7 +9,6 @@ namespace Daldevel.RemoteDesktopManager
         Connection,
         ConnectionPrivateKey,
         ConnectionString,
-        Current,
         CurrentDataSource,
         DataEntry,
         DataEntrySendKeyPattern,
@@ -26,7 +25,6 @@ namespace Daldevel.RemoteDesktopManager
         PuttyProxy,
         RDPGateway,
         Resolver,
-        Self,
         SendKeys,
         StandardCredential,
         Temporary,
@@ -34,6 +32,8 @@ namespace Daldevel.RemoteDesktopManager
         Tool,
         Tools,
         Vpn,
-        VPN
+        VPN,
+        Current = Connection,
+        Self = Connection
     }
 }

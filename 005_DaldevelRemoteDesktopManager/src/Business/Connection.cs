@@ -48,7 +48,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool AlternalteHostVPNBefore { get; set; }
 
-        public string[] AlternateHostList { get; set; }
+        public string[] AlternateHostList { get; set; } = new string[0];
 
         public AlternateHostMode AlternateHostMode { get; set; }
 

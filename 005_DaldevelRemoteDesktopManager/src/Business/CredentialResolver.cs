@@ -123,7 +123,6 @@ namespace Daldevel.RemoteDesktopManager.Business
             switch (destination)
             {
                 case CredentialRepositoryDestination.Self:
-                case CredentialRepositoryDestination.Connection:
                     return owner.CredentialDynamicValue;
 
                 case CredentialRepositoryDestination.VPN:

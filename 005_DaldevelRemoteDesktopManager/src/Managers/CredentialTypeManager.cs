@@ -357,7 +357,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                             // if the resolver later fails or is skipped.
                             DataEntryConnectionTypeService.TouchCredentialUsed(linkedConnection, connection, destination);
 
-                            if (linkedConnection.ConnectionType == ConnectionType.CredentialEntry)
+                            if (linkedConnection.ConnectionType == ConnectionType.DataEntry)
                             {
                                 resolvedCredential.UserName = linkedConnection.DataEntry.UserName;
                                 resolvedCredential.Domain = linkedConnection.DataEntry.Domain;
