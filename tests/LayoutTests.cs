@@ -251,5 +251,165 @@ namespace Tests
 
             Assert.True(failures.Count == 0, string.Join("\n", failures));
         });
+
+        /// <summary>
+        /// A refresh of the vault tree, as a rename or a favorite change from the menu runs it: the
+        /// tree keeps every entry, so the entry stays selectable.
+        /// </summary>
+        [Fact]
+        public void VaultTreeKeepsItsEntriesWhenItRefreshes() => TestProgram.Invoke(() =>
+        {
+            var entry = new Daldevel.RemoteDesktopManager.Business.Connection { ID = Guid.NewGuid(), Name = "layout-entry", ConnectionType = Daldevel.RemoteDesktopManager.ConnectionType.SSHShell };
+            Daldevel.RemoteDesktopManager.Managers.ConnectionManager.DataSource.SaveConnection(entry);
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (Client.Views.Controls.ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+
+            tree.RefreshView(false);
+            tree.SelectConnection(entry);
+            Assert.Equal(entry.ID, tree.CurrentConnection?.ID);
+        });
+
+        /// <summary>
+        /// What a caller hands a constructor: an empty text, list or value, a new item of the
+        /// parameter's class (or of its first concrete class) made with its shortest constructor
+        /// and its texts filled, and no parent window or callback.
+        /// </summary>
+        private static object Argument(Type type, int depth = 0)
+        {
+            if (type == typeof(string))
+            {
+                return string.Empty;
+            }
+
+            if (type.IsValueType)
+            {
+                return Activator.CreateInstance(type);
+            }
+
+            if (type.IsArray)
+            {
+                return Array.CreateInstance(type.GetElementType(), 0);
+            }
+
+            if (type.IsGenericType && type.GetGenericArguments().Length == 1)
+            {
+                var list = typeof(List<>).MakeGenericType(type.GetGenericArguments());
+                if (type.IsAssignableFrom(list))
+                {
+                    return Activator.CreateInstance(list);
+                }
+            }
+
+            if (depth > 2 || typeof(Widget).IsAssignableFrom(type) || typeof(Delegate).IsAssignableFrom(type))
+            {
+                return null;
+            }
+
+            var concrete = type.IsAbstract || type.IsInterface
+                ? type.Assembly.GetTypes().FirstOrDefault(t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && !typeof(Widget).IsAssignableFrom(t) && t.GetConstructors().Any())
+                : type;
+            var constructor = concrete?.GetConstructors().OrderBy(c => c.GetParameters().Length).FirstOrDefault();
+            try
+            {
+                var parameters = constructor?.GetParameters() ?? new ParameterInfo[0];
+                var arguments = parameters.Select(p => Argument(p.ParameterType, depth + 1)).ToArray();
+                if (parameters.Where((p, i) => p.ParameterType.IsInterface && arguments[i] == null).Any())
+                {
+                    return null;
+                }
+
+                var value = constructor?.Invoke(arguments);
+                foreach (var text in concrete?.GetProperties().Where(p => p.PropertyType == typeof(string) && p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0) ?? Enumerable.Empty<PropertyInfo>())
+                {
+                    if (text.GetValue(value) == null)
+                    {
+                        text.SetValue(value, string.Empty);
+                    }
+                }
+
+                return value;
+            }
+            catch (TargetInvocationException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Each window and view class that binds a layout is created through its public
+        /// constructor with its callers' kind of arguments, shown and closed; neither its
+        /// constructor nor a handler that runs as it shows may throw.
+        /// </summary>
+        [Fact]
+        public void EveryWindowAndViewIsCreatedAndShown() => TestProgram.Invoke(() =>
+        {
+            InitGtk();
+            var failures = new List<string>();
+            var current = string.Empty;
+            Widget shown = null;
+            GLib.UnhandledExceptionHandler handler = args =>
+            {
+                args.ExitApplication = false;
+                failures.Add(current + ": " + args.ExceptionObject);
+            };
+            GLib.ExceptionManager.UnhandledException += handler;
+
+            // A message that a class runs as it opens is closed and counted.
+            var closer = GLib.Timeout.Add(300, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Dialog>().Where(d => d.Visible && d != shown))
+                {
+                    failures.Add(current + ": ran " + dialog.GetType().Name + " \"" + ((dialog as MessageDialog)?.Text ?? dialog.Title) + "\"");
+                    dialog.Respond(ResponseType.DeleteEvent);
+                }
+
+                return true;
+            });
+
+            try
+            {
+                foreach (var type in ClientTypes().Where(t => typeof(Widget).IsAssignableFrom(t) && t != typeof(global::Client.Windows.MainWindow) && !t.IsAbstract && !t.ContainsGenericParameters && BoundFields(t).Count > 0).OrderBy(t => t.FullName))
+                {
+                    current = type.FullName;
+                    var constructor = type.GetConstructors().OrderBy(c => c.GetParameters().Length).FirstOrDefault();
+                    if (constructor == null)
+                    {
+                        continue;
+                    }
+
+                    // A class whose caller hands it a live session view (an interface that only
+                    // views implement) is not created here.
+                    var arguments = constructor.GetParameters().Select(p => Argument(p.ParameterType)).ToArray();
+                    if (constructor.GetParameters().Where((p, i) => arguments[i] == null && !typeof(Widget).IsAssignableFrom(p.ParameterType) && !typeof(Delegate).IsAssignableFrom(p.ParameterType)).Any())
+                    {
+                        continue;
+                    }
+
+                    try
+                    {
+                        shown = null;
+                        var widget = shown = (Widget)constructor.Invoke(arguments);
+                        widget.Show();
+                        while (Gtk.Application.EventsPending())
+                        {
+                            Gtk.Application.RunIteration();
+                        }
+
+                        widget.Destroy();
+                    }
+                    catch (Exception e)
+                    {
+                        failures.Add(current + ": " + (e is TargetInvocationException ? e.InnerException : e));
+                    }
+                }
+            }
+            finally
+            {
+                GLib.ExceptionManager.UnhandledException -= handler;
+                GLib.Source.Remove(closer);
+            }
+
+            Assert.True(failures.Count == 0, failures.Count + " failed:\n" + string.Join("\n", failures));
+        });
     }
 }
