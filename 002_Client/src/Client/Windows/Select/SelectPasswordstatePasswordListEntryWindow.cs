@@ -45,7 +45,7 @@ namespace Client.Windows.Select
 		private readonly PasswordstateReader passwordstateReader;
 
 		public SelectPasswordstatePasswordListEntryWindow(CredentialsConnection connectionCredentials)
-			: this(connectionCredentials , BuilderHelper.CreateBuilder(@"/opt/daldevel/daldevel/Linux/RemoteDesktopManager/Core/Client/Windows/Select/SelectPasswordstateListEntryWindowcs.cs"))
+			: this(connectionCredentials , BuilderHelper.CreateBuilder(@"/opt/daldevel/daldevel/Linux/RemoteDesktopManager/Core/Client/Windows/Select/SelectPasswordstatePasswordListEntryWindow.cs"))
 		{
 		}
 
