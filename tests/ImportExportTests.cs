@@ -17,8 +17,9 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Import and export and the update check, through the program's managers as the client calls
-    /// them, on the program's GTK thread.
+    /// Import and export, the update check, the start's second phase, the options window, the
+    /// application lock and the log view, through the program's managers and windows as the client
+    /// calls them, on the program's GTK thread.
     /// </summary>
     [Collection("Gtk")]
     public class ImportExportTests
@@ -94,5 +95,78 @@ namespace Tests
             Assert.NotNull(UpdateManagerValue("CheckError"));
             Assert.Null(UpdateManagerValue("NewVersion"));
         }
+
+        [Fact]
+        public void CommandLineDataSourceIsOpenedByTheStartsSecondPhase() => TestProgram.Invoke(() =>
+        {
+            var dataSource = ConnectionManager.DataSource;
+            try
+            {
+                Assert.Null(ConsoleManager.Run(new[] { "/datasource:" + dataSource.ID }));
+                Assert.Equal(dataSource.ID, AutoOpenManager.DataSourceID);
+                ConnectionManager.DataSource = null;
+
+                Daldevel.RemoteDesktopManager.Kernel.Kernel.ApplicationService.InitializePhaseTwo(new string[0]);
+
+                Assert.Equal(dataSource.ID, ConnectionManager.DataSource.ID);
+                Assert.True(ConnectionManager.DataSource.Engine.HasRootConnection);
+            }
+            finally
+            {
+                AutoOpenManager.DataSourceID = null;
+                ConsoleManager.Reset();
+            }
+        });
+
+        [Fact]
+        public void OptionsWindowShowsEachCategoryWithItsPages() => TestProgram.Invoke(() =>
+        {
+            ActionStateManager.OptionsState.Command(null);
+
+            var window = Gtk.Window.ListToplevels().OfType<Client.Windows.PreferencesWindow>().Single();
+            try
+            {
+                Assert.True(window.Visible);
+                var categories = (Gtk.Stack)typeof(Client.Windows.PreferencesWindow).GetField("stkSettingsCategory", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
+                var pages = categories.Children.OfType<Client.Views.Preferences.PagedPreferencesView>().ToArray();
+                Assert.Equal(7, pages.Length);
+                Assert.All(pages, page => Assert.NotEmpty(((Gtk.Stack)typeof(Client.Views.Preferences.PagedPreferencesView).GetField("stkSettings", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page)).Children));
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        });
+
+        [Fact]
+        public void ApplicationPasswordLocksAndOnlyItUnlocks() => TestProgram.Invoke(() =>
+        {
+            var lockService = Daldevel.RemoteDesktopManager.Kernel.Kernel.LockService;
+            lockService.SaveApplicationLogon("pw123");
+            try
+            {
+                lockService.Lock(false);
+                Assert.True(lockService.IsLocked);
+
+                Assert.False(lockService.EnsureApplicationUnlocked("wrong"));
+                Assert.True(lockService.IsLocked);
+                Assert.True(lockService.EnsureApplicationUnlocked("pw123"));
+                Assert.False(lockService.IsLocked);
+            }
+            finally
+            {
+                Daldevel.RemoteDesktopManager.Kernel.Kernel.UIService.UnlockUI();
+                lockService.ClearApplicationLogon();
+            }
+        });
+
+        [Fact]
+        public void ViewLogOpensTheLogViewOnce() => TestProgram.Invoke(() =>
+        {
+            ActionStateManager.ViewLogState.Command(null);
+            ActionStateManager.ViewLogState.Command(null);
+
+            Assert.Single(EmbeddedViewManager.TabContainer.Children.OfType<Client.Views.Embedded.EmbeddedLogFileView>());
+        });
     }
 }
