@@ -1,0 +1,161 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using Client.Views.Controls;
+using Client.Windows;
+using Client.Windows.ConnectionSettings;
+using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Managers;
+using Gtk;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The entries of the local data source as the main window's jobs make them: the add window's
+    /// tiles, the entry editor, and the managers that save, clone and delete.
+    /// </summary>
+    [Collection("Gtk")]
+    public class EntryTests
+    {
+        private const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+
+        private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, Private).GetValue(owner);
+
+        private static Connection Stored(Guid id) => ConnectionManager.DataSource.GetConnections().FirstOrDefault(c => c.ID == id);
+
+        private static Connection NewSsh(string name)
+        {
+            var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.SSHShell);
+            entry.Name = name;
+            entry.Host = "127.0.0.1";
+            return entry;
+        }
+
+        /// <summary>
+        /// A template tile hands over a new entry made from the template: its own ID, the
+        /// template's fields.
+        /// </summary>
+        [Fact]
+        public void AddWindowMakesANewEntryFromATemplateTile() => TestProgram.Invoke(() =>
+        {
+            var template = NewSsh("template-entry");
+            template.Template.UseInAdd = true;
+            TemplateManager.LocalTemplates.Add(template);
+            var window = new AddConnectionWindow();
+            try
+            {
+                window.Show();
+                var tiles = Field<FlowBox>(window, "fbConnectionTypes");
+                var tile = tiles.Children.OfType<ConnectionTypeEntry>().Single(t => t.Connection == template);
+                tiles.SelectChild(tile);
+                Field<Button>(window, "butOk").Click();
+
+                Assert.NotEqual(template.ID, window.SelectedConnection.ID);
+                Assert.Equal("127.0.0.1", window.SelectedConnection.Host);
+                Assert.Equal(ConnectionType.SSHShell, window.SelectedConnection.ConnectionType);
+            }
+            finally
+            {
+                window.Destroy();
+                TemplateManager.LocalTemplates.Remove(template);
+            }
+        });
+
+        /// <summary>
+        /// The editor's Save runs every page into the entry and answers Accept, which is what
+        /// ShowConnectionEditor waits for; the entry is then added to the data source.
+        /// </summary>
+        [Fact]
+        public void EditorSaveAnswersAcceptAndTheEntryIsStored() => TestProgram.Invoke(() =>
+        {
+            var entry = NewSsh("editor-entry");
+            var editor = ConnectionEditorManager.GetEditor(entry, ConnectionEditMode.FullEdit, true);
+            var response = ResponseType.None;
+            editor.Response += (o, args) => response = args.ResponseId;
+            try
+            {
+                typeof(BaseConnectionSettingsWindow).GetMethod("Save", Private).Invoke(editor, null);
+            }
+            finally
+            {
+                editor.Destroy();
+            }
+
+            Assert.Equal(ResponseType.Accept, response);
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+            Assert.Equal("editor-entry", Stored(entry.ID)?.Name);
+        });
+
+        /// <summary>
+        /// Each entry type's editor opens on a new entry of that type.
+        /// </summary>
+        [Fact]
+        public void EditorOpensForEachEntryKind() => TestProgram.Invoke(() =>
+        {
+            foreach (var typeId in new[] { "GroupFolder", "RDPConfigured", "SSH", "Default", "DataEntrySecureNote", "PDF" })
+            {
+                var entry = TemplateManager.CreateDefaultTypeTemplate(typeId, null, false, null, true);
+                ConnectionEditorManager.GetEditor(entry, ConnectionEditMode.FullEdit, true).Destroy();
+            }
+        });
+
+        /// <summary>
+        /// An edit saved over the stored entry replaces its fields.
+        /// </summary>
+        [Fact]
+        public void EditedEntryIsSavedOverTheStoredOne() => TestProgram.Invoke(() =>
+        {
+            var entry = NewSsh("edit-entry");
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+
+            var edited = entry.Clone();
+            edited.Host = "localhost";
+            ConnectionManager.SaveConnection(ConnectionManager.DataSource, edited, entry);
+
+            Assert.Equal("localhost", Stored(entry.ID).Host);
+        });
+
+        /// <summary>
+        /// A clone, as the duplicate action makes it, is a second entry with a new ID and the same
+        /// fields.
+        /// </summary>
+        [Fact]
+        public void ClonedEntryHasANewIdAndTheSameFields() => TestProgram.Invoke(() =>
+        {
+            var entry = NewSsh("clone-entry");
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+
+            var copy = ConnectionManager.CloneConnection(entry, true);
+            Connection.ResetID(copy);
+            copy.Name = ConnectionManager.FormatDuplicateConnectionLabel(entry.Name);
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, copy);
+
+            Assert.NotEqual(entry.ID, copy.ID);
+            Assert.Equal("127.0.0.1", Stored(copy.ID).Host);
+            Assert.NotNull(Stored(entry.ID));
+        });
+
+        [Fact]
+        public void DeletedEntryIsGoneFromTheDataSource() => TestProgram.Invoke(() =>
+        {
+            var entry = NewSsh("delete-entry");
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+
+            Assert.True(ConnectionManager.DeleteConnection(ConnectionManager.DataSource, entry));
+            Assert.Null(Stored(entry.ID));
+        });
+
+        /// <summary>
+        /// Data entry kinds whose descriptor has no sub type are found by their kind alone, and
+        /// a data entry's editor compares the entry's own type by number.
+        /// </summary>
+        [Fact]
+        public void DataEntryKindIsFoundWithoutSubType()
+        {
+            Assert.NotNull(DataEntryConnectionTypeManager.Find(DataEntryConnectionType.SecureNote, null));
+            Assert.False(DataEntryConnectionTypeManager.Find(DataEntryConnectionType.SecureNote, null).IsOfType((object)ConnectionType.DataEntry, null));
+        }
+    }
+}
