@@ -280,11 +280,17 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// Edits the selected entry of the source.
+        /// Edits the selected entry of the source; the source then shows the saved entry.
         /// </summary>
         public static bool EditConnection(IConnectionSource source)
         {
-            return source?.CurrentConnection != null && EditConnection(source.CurrentConnection);
+            if (source?.CurrentConnection == null || !EditConnection(source.CurrentConnection))
+            {
+                return false;
+            }
+
+            source.RefreshView(false);
+            return true;
         }
 
         /// <summary>
