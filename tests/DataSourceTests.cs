@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
+using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.Utils;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 using Xunit;
@@ -18,21 +19,6 @@ namespace Tests
     [Collection("Gtk")]
     public class DataSourceTests
     {
-        private static readonly string home = Path.Combine(Path.GetTempPath(), "datasourcetests-" + Guid.NewGuid().ToString("N"));
-
-        /// <summary>
-        /// As the client starts, in a new HOME: its services, then translations and options.
-        /// </summary>
-        static DataSourceTests()
-        {
-            Directory.CreateDirectory(home);
-            Environment.SetEnvironmentVariable("HOME", home);
-            Daldevel.RemoteDesktopManager.Services.Application.Initialise();
-            Daldevel.RemoteDesktopManager.ServiceInitializer.Initialize();
-            Daldevel.RemoteDesktopManager.Services.Application.PushClient(new Client.LinuxClient());
-            Daldevel.RemoteDesktopManager.Kernel.Kernel.ApplicationService.InitializePhaseOne(new string[0]);
-        }
-
         private static Connection NewEntry(string name)
         {
             return new Connection { ID = Guid.NewGuid(), Name = name, ConnectionType = ConnectionType.SSHShell };
@@ -51,7 +37,7 @@ namespace Tests
         }
 
         [Fact]
-        public void MySQLSchemaIsCreatedAndEntriesAreReadBack()
+        public void MySQLSchemaIsCreatedAndEntriesAreReadBack() => TestProgram.Invoke(() =>
         {
             var database = "rdm" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var server = NewMySQL(string.Empty);
@@ -70,7 +56,7 @@ namespace Tests
             var names = NewMySQL(database).GetConnections().Select(c => c.Name).ToArray();
             Assert.Contains("first", names);
             Assert.Contains("second", names);
-        }
+        });
 
         [Fact]
         public void MySQLWrongPasswordIsReported()
@@ -79,9 +65,9 @@ namespace Tests
         }
 
         [Fact]
-        public void SQLiteNewFileKeepsItsEntries()
+        public void SQLiteNewFileKeepsItsEntries() => TestProgram.Invoke(() =>
         {
-            var file = Path.Combine(home, Guid.NewGuid().ToString("N") + ".db");
+            var file = Path.Combine(TestProgram.Home, Guid.NewGuid().ToString("N") + ".db");
             var dataSource = new SQLiteConnectionDataSource { Database = file };
             Assert.True(dataSource.Initialize());
             dataSource.SaveConnection(NewEntry("one"));
@@ -90,12 +76,12 @@ namespace Tests
             var names = new SQLiteConnectionDataSource { Database = file }.GetConnections().Select(c => c.Name).ToArray();
             Assert.Contains("one", names);
             Assert.Contains("two", names);
-        }
+        });
 
         [Fact]
-        public void XmlFileIsReadAgainUnderItsChangedMasterKey()
+        public void XmlFileIsReadAgainUnderItsChangedMasterKey() => TestProgram.Invoke(() =>
         {
-            var file = Path.Combine(home, Guid.NewGuid().ToString("N") + ".xml");
+            var file = Path.Combine(TestProgram.Home, Guid.NewGuid().ToString("N") + ".xml");
             var dataSource = new XmlConnectionDataSource { FileName = file, MasterKeyPassword = "first key", PromptForMasterKeyPassword = false };
             dataSource.SaveConnection(NewEntry("one"));
             dataSource.SaveConnection(NewEntry("two"));
@@ -109,7 +95,7 @@ namespace Tests
 
             var reopened = new XmlConnectionDataSource { FileName = file, MasterKeyPassword = "second key", PromptForMasterKeyPassword = false };
             Assert.Equal(new[] { "one", "two" }, reopened.GetConnections().Select(c => c.Name).OrderBy(n => n).ToArray());
-        }
+        });
 
         [Fact]
         public void SQLServerScriptParsesAsOneStatementPerBatch()
@@ -124,9 +110,8 @@ namespace Tests
         }
 
         [Fact]
-        public void SQLServerConnectionStringComesFromTheViewsFields()
+        public void SQLServerConnectionStringComesFromTheViewsFields() => TestProgram.Invoke(() =>
         {
-            LayoutTests.InitGtk();
             var dataSource = new SQLServerConnectionDataSource { Server = "127.0.0.1,1433", Database = "vault", LoginMode = SqlServerLoginMode.SQLSPI, User = "reader", Password = "secret" };
             var view = new Client.Views.DataSources.SQLServerConnectionView(dataSource, false);
 
@@ -135,6 +120,34 @@ namespace Tests
                 .Invoke(view, null);
             var builder = new System.Data.SqlClient.SqlConnectionStringBuilder(connectionString);
             Assert.Equal(new[] { "127.0.0.1,1433", "vault", "reader", "secret" }, new[] { builder.DataSource, builder.InitialCatalog, builder.UserID, builder.Password });
-        }
+        });
+    
+        [Fact]
+        public void DataSourcesWindowSavesWhatItEdits() => TestProgram.Invoke(() =>
+        {
+            var file = Path.Combine(TestProgram.Home, Guid.NewGuid().ToString("N") + ".xml");
+            var extra = new XmlConnectionDataSource { ID = Guid.NewGuid(), Name = "zz extra", FileName = file };
+            OptionManager.Options.DataSourceList.Add(extra);
+            Assert.Contains(DataSourceManager.DataSources, d => d.ID == extra.ID);
+
+            // The window lists the data sources; its extra row is removed, then OK is clicked.
+            GLib.Timeout.Add(200, () =>
+            {
+                var window = Gtk.Window.ListToplevels().OfType<Client.Windows.DataSourceOptionsWindow>().Single(w => w.Visible);
+                Assert.Equal(DataSourceManager.DataSources.Select(d => d.ID), window.DataSources.Select(d => d.ID));
+                var list = (Gtk.TreeView)typeof(Client.Windows.DataSourceOptionsWindow).GetField("dataSourceList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
+                var store = (Gtk.ListStore)list.Model;
+                store.IterNthChild(out var iter, Array.FindIndex(window.DataSources, d => d.ID == extra.ID));
+                store.Remove(ref iter);
+                window.Respond(Gtk.ResponseType.Accept);
+                return false;
+            });
+            ActionManager.EditDataSource();
+
+            Assert.DoesNotContain(DataSourceManager.DataSources, d => d.ID == extra.ID);
+            OptionManager.LoadOptions();
+            Assert.DoesNotContain(DataSourceManager.DataSources, d => d.ID == extra.ID);
+            Assert.NotEmpty(DataSourceManager.DataSources);
+        });
     }
 }
