@@ -1,15 +1,15 @@
 namespace Daldevel.RemoteDesktopManager
 {
     /// <summary>
-    /// The vpnmode values: AlwaysOn, ApplyFromSource, Custom, Default, ....
+    /// How a VPN is opened before an entry; Disabled, the default, opens none.
     /// </summary>
     public enum VPNMode
     {
+        Disabled,
         AlwaysOn,
         ApplyFromSource,
         Custom,
         Default,
-        Disabled,
         External,
         Extract,
         FirstConnectionIsOpening,
@@ -18,10 +18,8 @@ namespace Daldevel.RemoteDesktopManager
         Inherit,
         Inherited,
         InUse,
-        None,
         Normal,
         NotIfLocal,
-        NotSet,
         On,
         OpenCheckPointVPNBeforeStart,
         OpenCiscoAnyconnectSecureMobilityClientVPNBeforeStart,
@@ -33,6 +31,8 @@ namespace Daldevel.RemoteDesktopManager
         ProgramNotEnabledAndNotOpenedIfPingSuccess,
         RasphoneManual,
         VPNNotDetected,
-        WireGuard
+        WireGuard,
+        None = Disabled,
+        NotSet = Disabled
     }
 }

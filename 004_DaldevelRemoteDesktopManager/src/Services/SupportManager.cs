@@ -226,27 +226,24 @@ namespace Daldevel.RemoteDesktopManager.Services
             SupportManager.supportedDescriptor.Add(CredentialResolverConnectionType.ZohoVault, SupportedAction.AddEdit);
 
 
-            // Tools
-            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.AutoType, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.InsertLetter, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.VmWareWmks, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.ExternalTool, SupportedAction.AddEdit);
-
-
-            // Web Login
-            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.WebLoginSSOLink, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.WebLoginHtmlRecorder, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.WebLoginInternetExplorerNative, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.WebLoginJavaScript, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.WebLoginLegacyWebRecorder, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.WebLoginMacro, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.WebLoginRegex, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.WebLoginXml, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.WebLoginFieldAutoDiscover, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.WebLoginHtmlReplay, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.WebLoginFieldAttribute, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.WebLoginSSHTelnetScript, SupportedAction.AddEdit);
-            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.WebLoginWindowsIntegratedSecurity, SupportedAction.AddEdit);
+            // Data entries
+            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.Alarm, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.BankInfo, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.Credential, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.PaymentCreditCardAccount, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.Web, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.EmailAccount, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.Other, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.Passport, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.SafeDeposit, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.SecureNote, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.Software, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.DriverLicense, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.SocialSecurityNumber, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.Membership, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.Wifi, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.CryptocurrencyStorage, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(DataEntryConnectionType.DoorEntryCode, SupportedAction.AddEdit);
 
             #endregion
 
