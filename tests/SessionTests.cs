@@ -141,6 +141,19 @@ namespace Tests
             TestProgram.Invoke(result.Close);
         }
 
+        /// <summary>
+        /// The Wayk engine is not here: a Wayk session says that it cannot connect.
+        /// </summary>
+        [Fact]
+        public void WaykSessionShowsThatItCannotConnect()
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.WaykNow, Name = "wayk", OpenEmbedded = true, Host = Env("TEST_SSH_HOST") };
+            entry.Wayk.Password = "wayk";
+            entry.Wayk.DenAddress = "ws://" + Env("TEST_SSH_HOST") + ":" + Env("TEST_HTTP_PORT");
+            Open<EmbeddedWaykView>(entry);
+            Assert.NotNull(ErrorShown());
+        }
+
         private static Connection Document(DocumentConnectionType type, string fileName, string data)
         {
             var entry = new Connection { ConnectionType = ConnectionType.Document, Name = fileName, OpenEmbedded = true };
