@@ -78,6 +78,22 @@ namespace Tests
             TestProgram.Invoke(result.Close);
         }
 
+        /// <summary>
+        /// An entry that asks for a port knock knocks on its host before its session opens.
+        /// </summary>
+        [Fact]
+        public void PortKnockReachesTheHostBeforeTheSession()
+        {
+            var knocked = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            knocked.Start();
+            var entry = SshEntry(Env("TEST_SESSION_PASSWORD"));
+            entry.Events.BeforeConnectionPortKnocks = new[] { new PortKnock { Port = ((System.Net.IPEndPoint)knocked.LocalEndpoint).Port, ProtocolType = PortKnockProtocolType.TCP } };
+            var (result, _) = Open<EmbeddedSshTerminalView>(entry);
+            Assert.True(knocked.Pending());
+            knocked.Stop();
+            TestProgram.Invoke(result.Close);
+        }
+
         [Fact]
         public void SshShellWithAWrongPasswordShowsItsError()
         {
