@@ -78,6 +78,22 @@ namespace Tests
             TestProgram.Invoke(result.Close);
         }
 
+        /// <summary>
+        /// An entry that asks for a port knock knocks on its host before its session opens.
+        /// </summary>
+        [Fact]
+        public void PortKnockReachesTheHostBeforeTheSession()
+        {
+            var knocked = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            knocked.Start();
+            var entry = SshEntry(Env("TEST_SESSION_PASSWORD"));
+            entry.Events.BeforeConnectionPortKnocks = new[] { new PortKnock { Port = ((System.Net.IPEndPoint)knocked.LocalEndpoint).Port, ProtocolType = PortKnockProtocolType.TCP } };
+            var (result, _) = Open<EmbeddedSshTerminalView>(entry);
+            Assert.True(knocked.Pending());
+            knocked.Stop();
+            TestProgram.Invoke(result.Close);
+        }
+
         [Fact]
         public void SshShellWithAWrongPasswordShowsItsError()
         {
@@ -139,6 +155,19 @@ namespace Tests
                 return webView.GetJavaScriptRespond() ?? string.Empty;
             }).Contains("SessionTests.cs")));
             TestProgram.Invoke(result.Close);
+        }
+
+        /// <summary>
+        /// The Wayk engine is not here: a Wayk session says that it cannot connect.
+        /// </summary>
+        [Fact]
+        public void WaykSessionShowsThatItCannotConnect()
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.WaykNow, Name = "wayk", OpenEmbedded = true, Host = Env("TEST_SSH_HOST") };
+            entry.Wayk.Password = "wayk";
+            entry.Wayk.DenAddress = "ws://" + Env("TEST_SSH_HOST") + ":" + Env("TEST_HTTP_PORT");
+            Open<EmbeddedWaykView>(entry);
+            Assert.NotNull(ErrorShown());
         }
 
         private static Connection Document(DocumentConnectionType type, string fileName, string data)
