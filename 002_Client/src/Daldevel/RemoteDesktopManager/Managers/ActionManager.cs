@@ -280,11 +280,17 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// Edits the selected entry of the source.
+        /// Edits the selected entry of the source; the source then shows the saved entry.
         /// </summary>
         public static bool EditConnection(IConnectionSource source)
         {
-            return source?.CurrentConnection != null && EditConnection(source.CurrentConnection);
+            if (source?.CurrentConnection == null || !EditConnection(source.CurrentConnection))
+            {
+                return false;
+            }
+
+            source.RefreshView(false);
+            return true;
         }
 
         /// <summary>
@@ -535,9 +541,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static void ApplicationLogs()
         {
-            var fileName = FileManager.LogFileName;
-            var text = File.Exists(fileName) ? FileUtils.ReadAllText(fileName) : string.Empty;
-            RunDialog(new ViewLogWindow(text, fileName, true, true));
+            EmbeddedViewManager.OpenEmbeddedLogView();
         }
 
         public static void BeginRename(IConnectionSource source)
