@@ -331,7 +331,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool UseLegacySecurity { get; set; }
 
-        public UserInfoTemplate[] UserTemplatesArray { get; set; }
+        public UserInfoTemplate[] UserTemplatesArray { get; set; } = new UserInfoTemplate[0];
 
         public PermissionDataSourceSecurityRoleInfo GetPermissions(SecurityRoleDataSourceRight right)
         {
