@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace Tests
@@ -42,8 +43,17 @@ namespace Tests
             });
             runner.Start();
             Gtk.Application.Run();
+
+            // The runner's result is final here: the process ends without the runtime's shutdown,
+            // in which the native web views' finalizers may crash it.
+            Console.Out.Flush();
+            Console.Error.Flush();
+            _exit(exitCode);
             return exitCode;
         }
+
+        [DllImport("libc")]
+        private static extern void _exit(int status);
 
         public static void Invoke(Action action)
         {
