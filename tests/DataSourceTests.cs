@@ -156,5 +156,15 @@ namespace Tests
             Assert.DoesNotContain(DataSourceManager.DataSources, d => d.ID == extra.ID);
             Assert.NotEmpty(DataSourceManager.DataSources);
         });
+    
+        [Fact]
+        public void LocalBackupIsWrittenToTheFolderAndReadBack() => TestProgram.Invoke(() =>
+        {
+            var dataSource = new XmlConnectionDataSource { Name = "backup " + Guid.NewGuid().ToString("N"), BackupConnectionType = BackupConnectionType.PersonalFolder };
+            Assert.True(BackupManager.BackupForce(dataSource, new[] { NewEntry("one"), NewEntry("two") }, 2));
+
+            var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), dataSource.Name + FileExportBackupDescriptor.BackupExtension);
+            Assert.Equal(new[] { "one", "two" }, ImportExportManager.ReadConnectionsFromRDMFile(file).Select(c => c.Name).OrderBy(n => n).ToArray());
+        });
     }
 }
