@@ -148,6 +148,34 @@ namespace Tests
         });
 
         /// <summary>
+        /// An entry flagged as favorite is listed among the favorites, and no longer once unflagged.
+        /// </summary>
+        [Fact]
+        public void FlaggedEntryIsListedAmongFavorites() => TestProgram.Invoke(() =>
+        {
+            var entry = NewSsh("favorite-entry");
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+
+            FavoriteManager.AddToFavorite(entry, string.Empty);
+            Assert.Contains(FavoriteManager.GetFavorites(FavoriteView.All), c => c.ID == entry.ID);
+
+            FavoriteManager.RemoveFromFavorite(entry);
+            Assert.DoesNotContain(FavoriteManager.GetFavorites(FavoriteView.All), c => c.ID == entry.ID);
+        });
+
+        /// <summary>
+        /// The tree's search matches an entry by its name.
+        /// </summary>
+        [Fact]
+        public void SearchMatchesAnEntryByItsName()
+        {
+            var entry = NewSsh("search-entry");
+
+            Assert.True(FilterManager.IncludeFilter(entry, FilterManager.ToCaseInsensitiveFilter("Search")));
+            Assert.False(FilterManager.IncludeFilter(entry, FilterManager.ToCaseInsensitiveFilter("other")));
+        }
+
+        /// <summary>
         /// Data entry kinds whose descriptor has no sub type are found by their kind alone, and
         /// a data entry's editor compares the entry's own type by number.
         /// </summary>

@@ -36,6 +36,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         private string groupMain;
 
+        private string nameFormatted;
+
         private bool overrideApplied;
 
         public ActiveDirectoryConsoleConnection ActiveDirectoryConsole { get; set; } = new ActiveDirectoryConsoleConnection();
@@ -402,7 +404,14 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string NameExpanded { get; set; }
 
-        public string NameFormatted { get; set; }
+        /// <summary>
+        /// The name as the tree shows and filters it; the entry's name until a format sets it.
+        /// </summary>
+        public string NameFormatted
+        {
+            get => nameFormatted ?? Name;
+            set => nameFormatted = value;
+        }
 
         [XmlIgnore]
         [JsonIgnore]
