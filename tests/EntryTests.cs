@@ -164,6 +164,24 @@ namespace Tests
         });
 
         /// <summary>
+        /// The copy actions put the entry's user name and password on the clipboard.
+        /// </summary>
+        [Fact]
+        public void UserNameAndPasswordAreCopiedToTheClipboard() => TestProgram.Invoke(() =>
+        {
+            var entry = NewSsh("copy-entry");
+            entry.HostUserName = "tester";
+            entry.HostPassword = "Secr3t!";
+            var clipboard = Clipboard.Get(Gdk.Selection.Clipboard);
+
+            ActionManager.CopyUserName(entry);
+            Assert.Equal("tester", clipboard.WaitForText());
+
+            ActionManager.CopyPassword(entry);
+            Assert.Equal("Secr3t!", clipboard.WaitForText());
+        });
+
+        /// <summary>
         /// The tree's search matches an entry by its name.
         /// </summary>
         [Fact]
