@@ -182,6 +182,19 @@ namespace Tests
         });
 
         /// <summary>
+        /// My personal credentials, once saved, are read back for the next use.
+        /// </summary>
+        [Fact]
+        public void MyPersonalCredentialsAreSavedAndReadBack() => TestProgram.Invoke(() =>
+        {
+            var credentials = TemplateManager.CreateMyPersonalCredentials();
+            credentials.Credentials.UserName = "personal-user";
+            TemplateManager.SaveMyPersonalCredentialTypeTemplate(credentials);
+
+            Assert.Equal("personal-user", TemplateManager.CreateMyPersonalCredentials().Credentials.UserName);
+        });
+
+        /// <summary>
         /// The tree's search matches an entry by its name.
         /// </summary>
         [Fact]
