@@ -148,6 +148,65 @@ namespace Tests
         });
 
         /// <summary>
+        /// An entry flagged as favorite is listed among the favorites, and no longer once unflagged.
+        /// </summary>
+        [Fact]
+        public void FlaggedEntryIsListedAmongFavorites() => TestProgram.Invoke(() =>
+        {
+            var entry = NewSsh("favorite-entry");
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+
+            FavoriteManager.AddToFavorite(entry, string.Empty);
+            Assert.Contains(FavoriteManager.GetFavorites(FavoriteView.All), c => c.ID == entry.ID);
+
+            FavoriteManager.RemoveFromFavorite(entry);
+            Assert.DoesNotContain(FavoriteManager.GetFavorites(FavoriteView.All), c => c.ID == entry.ID);
+        });
+
+        /// <summary>
+        /// The copy actions put the entry's user name and password on the clipboard.
+        /// </summary>
+        [Fact]
+        public void UserNameAndPasswordAreCopiedToTheClipboard() => TestProgram.Invoke(() =>
+        {
+            var entry = NewSsh("copy-entry");
+            entry.HostUserName = "tester";
+            entry.HostPassword = "Secr3t!";
+            var clipboard = Clipboard.Get(Gdk.Selection.Clipboard);
+
+            ActionManager.CopyUserName(entry);
+            Assert.Equal("tester", clipboard.WaitForText());
+
+            ActionManager.CopyPassword(entry);
+            Assert.Equal("Secr3t!", clipboard.WaitForText());
+        });
+
+        /// <summary>
+        /// My personal credentials, once saved, are read back for the next use.
+        /// </summary>
+        [Fact]
+        public void MyPersonalCredentialsAreSavedAndReadBack() => TestProgram.Invoke(() =>
+        {
+            var credentials = TemplateManager.CreateMyPersonalCredentials();
+            credentials.Credentials.UserName = "personal-user";
+            TemplateManager.SaveMyPersonalCredentialTypeTemplate(credentials);
+
+            Assert.Equal("personal-user", TemplateManager.CreateMyPersonalCredentials().Credentials.UserName);
+        });
+
+        /// <summary>
+        /// The tree's search matches an entry by its name.
+        /// </summary>
+        [Fact]
+        public void SearchMatchesAnEntryByItsName()
+        {
+            var entry = NewSsh("search-entry");
+
+            Assert.True(FilterManager.IncludeFilter(entry, FilterManager.ToCaseInsensitiveFilter("Search")));
+            Assert.False(FilterManager.IncludeFilter(entry, FilterManager.ToCaseInsensitiveFilter("other")));
+        }
+
+        /// <summary>
         /// Data entry kinds whose descriptor has no sub type are found by their kind alone, and
         /// a data entry's editor compares the entry's own type by number.
         /// </summary>
