@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Reflection;
 using System.Threading;
+using Daldevel.NativeSessions;
 using Daldevel.Rpc.Attributes;
 using Daldevel.Rpc.Proxy;
 using Daldevel.Rpc.Rpc;
@@ -50,6 +51,27 @@ namespace Tests
 
                 Assert.Equal(5, proxy.Add(2, 3));
                 Assert.Equal("a-b-c", proxy.Join(new[] { "a", "b", "c" }, "-"));
+            }
+            finally
+            {
+                client.Close();
+            }
+        }
+
+        [Fact]
+        public void ServerCallsProcedureServedByCalleeTheClientRegistersLater()
+        {
+            // As the sandboxed RDP session: the server serves its own callee and takes its proxy
+            // of the child's interface before the child registers the callee behind it.
+            var server = new Server(new TcpServerSettings(IPAddress.Loopback, 0));
+            server.RegisterCallee(new RDPServerProxy());
+            var proxy = server.InstanciateProxy<CalculatorProxy>();
+            var client = new RpcClient(new TcpClientSettings("127.0.0.1", server.Port));
+            try
+            {
+                client.RegisterCallee(new Calculator());
+
+                Assert.Equal(5, proxy.Add(2, 3));
             }
             finally
             {

@@ -74,7 +74,10 @@ namespace Daldevel.Rpc.Rpc {
 
         private void HandleRegisterMessage(ConnectedClient client, RegisterMessage message) {
 
-            interfaces.AddRange(message.Interfaces);
+            // The response carries the IDs the server holds, also for a name it knew before.
+            foreach (var @interface in message.Interfaces) {
+                @interface.ID = interfaces.Add(@interface).ID;
+            }
 
             client.RegisteredInterfaces.SetRange(message.Interfaces.Where(i => i.Flags.HasFlag(InterfaceFlags.Implemented)).ToArray());
 
