@@ -69,6 +69,33 @@ namespace Tests
         }
 
         [Fact]
+        public void SandboxedRdpSessionDrawsTheServersDesktopIntoItsSharedBuffer()
+        {
+            // As RDPControl sets up a framed session: the child program serves the session over RPC.
+            var configuration = RdpSession(Environment.GetEnvironmentVariable("TEST_RDP_PASSWORD") ?? "rdp-pass").Configuration;
+            var session = new SandboxedRDPSession { Configuration = configuration, Height = 480, Width = 640 };
+            var drawn = new ManualResetEventSlim();
+            session.OnRegionUpdated = (x, y, width, height) =>
+            {
+                if (x <= 160 && 160 < x + width && y <= 120 && 120 < y + height)
+                {
+                    drawn.Set();
+                }
+            };
+            try
+            {
+                Assert.True(session.Connect().Succesful);
+                session.StartUpdateProcess();
+                Assert.True(drawn.Wait(TimeSpan.FromSeconds(20)));
+                Assert.Equal(Color, Marshal.ReadInt32(session.MemoryBuffer.Handle, (120 * 640 + 160) * 4) & 0xffffff);
+            }
+            finally
+            {
+                session.Disconnect();
+            }
+        }
+
+        [Fact]
         public void SharedBufferWrittenByItsCreatorIsReadUnderItsName()
         {
             var name = Guid.NewGuid().ToString("N");

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Net;
 using System.Security.Cryptography;
 using System.Threading;
@@ -16,8 +17,7 @@ namespace Daldevel.NativeSessions
         #region Constants
 
         /// <summary>
-        /// Bare file name, so File.Exists in ExternalProcess resolves it against the current
-        /// working directory.
+        /// File name of the sandboxed program, found beside this one.
         /// </summary>
         private const string DefaultExecutableName = "FreeRDPSandboxed";
 
@@ -52,7 +52,7 @@ namespace Daldevel.NativeSessions
         public RDPProcess()
         {
 
-            process = new ExternalProcess(DefaultExecutableName);
+            process = new ExternalProcess(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DefaultExecutableName));
         }
 
         #endregion
