@@ -141,8 +141,8 @@ public class ARDControl : EventBox
 
         var configuration = new VNCConfiguration
         {
-            Host = connection.VNC.Host,
-            Port = connection.VNC.Port <= 0 ? DEFAULT_PORT : connection.VNC.Port,
+            Host = connection.Host,
+            Port = connection.HostPort <= 0 ? DEFAULT_PORT : connection.HostPort,
             Username = DomainManager.GetUserFullName(connection.VNC.MsDomain, connection.VNC.MsUser),
             Password = (String.IsNullOrEmpty(connection.VNC.MsUser) ? connection.VNC.Password : connection.VNC.MsPassword).ToSecureString(),
             IsAppleRemoteDesktop = connection.ConnectionType == ConnectionType.ARD,

@@ -152,8 +152,8 @@ namespace Client.Views.Controls.Sessions
 
             var configuration = new VNCConfiguration
             {
-                Host = connection.VNC.Host,
-                Port = connection.VNC.Port > 0 ? connection.VNC.Port : DEFAULT_PORT,
+                Host = connection.Host,
+                Port = connection.HostPort > 0 ? connection.HostPort : DEFAULT_PORT,
                 Username = DomainManager.GetUserFullName(connection.VNC.MsDomain, connection.VNC.MsUser),
                 Password = StringUtils.ToSecureString(string.IsNullOrEmpty(connection.VNC.MsUser) ? connection.VNC.Password : connection.VNC.MsPassword),
                 Encoding = this.GetEncoding(connection.VNC.PreferredEncoding),
