@@ -10,7 +10,10 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public class RDPConnection
     {
-        public int AfterLoginDelay { get; set; }
+        /// <summary>
+        /// Milliseconds between the login and the after-login program; a session's timer takes no 0.
+        /// </summary>
+        public int AfterLoginDelay { get; set; } = 1000;
 
         public string AfterLoginProgram { get; set; }
 
