@@ -74,9 +74,10 @@ namespace Daldevel.Rpc.Rpc {
                 definition.Flags |= InterfaceFlags.Implemented;
             }
 
-            Connection.Send(new RegisterMessage(new Interface[] { definition }));
-
+            // Intercepted before sending, so that a quick response is not taken for an unknown message.
             var interceptor = Connection.InterceptRegisterMessage(definition.Name);
+
+            Connection.Send(new RegisterMessage(new Interface[] { definition }));
 
             if (interceptor.Wait(1000000)) {
                 return interceptor.Result.Interfaces[0];
