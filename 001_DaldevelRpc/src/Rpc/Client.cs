@@ -74,7 +74,8 @@ namespace Daldevel.Rpc.Rpc {
                 definition.Flags |= InterfaceFlags.Implemented;
             }
 
-            // Intercepted before sending, so that a quick response is not taken for an unknown message.
+            // The answer is awaited before the message is sent, so a quick answer is not taken for
+            // an unexpected message.
             var interceptor = Connection.InterceptRegisterMessage(definition.Name);
 
             Connection.Send(new RegisterMessage(new Interface[] { definition }));
