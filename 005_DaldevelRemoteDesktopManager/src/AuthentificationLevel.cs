@@ -18,8 +18,8 @@ namespace Daldevel.RemoteDesktopManager
         NotUsed,
         ConnectIfAuthUserFails,
         ConnectionWillNotConnectDieOnFail,
-        ConnectAndDontWarnMe,
         AskUser,
-        AlwaysConnect
+        ConnectAndDontWarnMe = NoAuthentification,
+        AlwaysConnect = NoAuthentification
     }
 }
