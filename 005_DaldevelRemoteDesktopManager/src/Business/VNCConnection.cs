@@ -14,7 +14,10 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public VNCKeySymbol AltKeySymbol { get; set; }
 
-        public VNCAuthentificationType AuthentificationType { get; set; }
+        /// <summary>
+        /// A new entry asks for the VNC password, as a session does for a type it does not name.
+        /// </summary>
+        public VNCAuthentificationType AuthentificationType { get; set; } = VNCAuthentificationType.None;
 
         public string ConfigFileName { get; set; }
 
