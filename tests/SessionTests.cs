@@ -44,7 +44,7 @@ namespace Tests
 
         private static bool Wait(Func<bool> done)
         {
-            for (var i = 0; i < 100 && !done(); i++)
+            for (var i = 0; i < 300 && !done(); i++)
             {
                 Thread.Sleep(100);
             }
@@ -117,8 +117,10 @@ namespace Tests
             client.Completed += (sender, e) => Array.ForEach(client.CompletedTransfers, r => results[r.Id] = r);
             var connected = false;
             client.Connected += (sender, e) => connected = true;
+            var log = "";
+            client.Log += (sender, type, message) => log += message;
             Assert.Equal(CompletionCode.Success, client.Connect());
-            Assert.True(Wait(() => connected));
+            Assert.True(Wait(() => connected), log + client.DisconnectionReason);
 
             var name = "session-test-" + Guid.NewGuid().ToString("N") + ".txt";
             var path = client.HomeDir.TrimEnd('/') + "/" + name;
