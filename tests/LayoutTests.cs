@@ -336,6 +336,51 @@ namespace Tests
             }
         }
 
+        private static readonly object[] NotHere = new object[0];
+
+        /// <summary>
+        /// What the callers of a class hand it where an empty value is refused before it opens;
+        /// NotHere for a class that no caller can open here; else null.
+        /// </summary>
+        private static object[] CallersArguments(Type type)
+        {
+            switch (type.Name)
+            {
+                // Their callers open them after a sign-in to the password server (DPSCredentialSettingsView)
+                // or the portal (PassPortalReader), which are not here.
+                case "SelectDPSCredentialEntryWindow":
+                case "SelectPassPortalPasswordEntryWindow":
+                // It pings the fixed network that its code names as it opens.
+                case "SelectComputerWindow":
+                    return NotHere;
+                // PreferencesWindow hands it one page or more.
+                case "PagedPreferencesView":
+                    return new object[] { string.Empty, new Client.Views.Preferences.BasePreferencesView[] { new Client.Views.Preferences.AdvancedPreferences.AdvancedPreferencesView() } };
+                // PasswordStateCredentialSettingsView opens them with a server URL only; nothing answers there.
+                case "SelectPasswordstatePasswordEntryWindow":
+                case "SelectPasswordstatePasswordListEntryWindow":
+                    return new object[] { new Daldevel.RemoteDesktopManager.Business.CredentialsConnection { PasswordstateWebUrl = "http://127.0.0.1" } };
+                // The browse and the resolvers open them with a login that signs in to the vault's stand-in.
+                case "SelectTrueKeyEntryWindow":
+                    File.WriteAllText(CreateFolder(PasswordManagerAccess.LocalStore.GetFileName("truekey")), "[{\"Username\":\"u\",\"Password\":\"p\",\"Accounts\":[{\"Id\":\"1\",\"Name\":\"a\"}]}]");
+                    return new object[] { new Daldevel.RemoteDesktopManager.Business.CredentialsConnection { TrueKeyEmail = "u", TrueKeyPassword = "p" } };
+                case "SelectZohoVaultEntryWindow":
+                    File.WriteAllText(CreateFolder(PasswordManagerAccess.LocalStore.GetFileName("zohovault")), "[{\"Username\":\"u\",\"Password\":\"p\",\"Accounts\":[{\"Id\":\"1\",\"Name\":\"a\"}]}]");
+                    return new object[] { "u", "p", string.Empty };
+                case "SelectTeamPassEntryWindow":
+                    File.WriteAllText(CreateFolder(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Stubs", "teampass.json")), "[{\"Uri\":\"h\",\"ApiKey\":\"k\",\"Folders\":[{\"ID\":\"1\",\"Title\":\"f\",\"Items\":[{\"ID\":\"2\",\"Label\":\"a\"}]}]}]");
+                    return new object[] { "h", "k", "u" };
+                default:
+                    return null;
+            }
+        }
+
+        private static string CreateFolder(string file)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            return file;
+        }
+
         /// <summary>
         /// Each window and view class that binds a layout is created through its public
         /// constructor with its callers' kind of arguments, shown and closed; neither its
@@ -379,9 +424,10 @@ namespace Tests
                     }
 
                     // A class whose caller hands it a live session view (an interface that only
-                    // views implement) is not created here.
-                    var arguments = constructor.GetParameters().Select(p => Argument(p.ParameterType)).ToArray();
-                    if (constructor.GetParameters().Where((p, i) => arguments[i] == null && !typeof(Widget).IsAssignableFrom(p.ParameterType) && !typeof(Delegate).IsAssignableFrom(p.ParameterType)).Any())
+                    // views implement), or only opens it after a sign-in to a server that is not
+                    // here (its stand-in refuses), is not created here.
+                    var arguments = CallersArguments(type) ?? constructor.GetParameters().Select(p => Argument(p.ParameterType)).ToArray();
+                    if (arguments == NotHere || constructor.GetParameters().Where((p, i) => arguments[i] == null && !typeof(Widget).IsAssignableFrom(p.ParameterType) && !typeof(Delegate).IsAssignableFrom(p.ParameterType)).Any())
                     {
                         continue;
                     }

@@ -536,9 +536,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 if (!groups.ContainsKey(gr))
                 {
-                    // No group connection exists for a bare path segment, so a null can be added.
-                    // The sort places nulls first.
-                    Connection grp = EngineCurrencyManager.DataSourceEngine.FindConnectionGroup(gr);
+                    // A path segment with no group entry of its own gets a virtual group.
+                    Connection grp = EngineCurrencyManager.DataSourceEngine.FindConnectionGroup(gr, false);
                     result.Add(grp);
                     groups.Add(gr, gr);
                 }
