@@ -56,6 +56,13 @@ namespace Tests
             var names = NewMySQL(database).GetConnections().Select(c => c.Name).ToArray();
             Assert.Contains("first", names);
             Assert.Contains("second", names);
+
+            // The settings page's values (its time zone among them) are stored and read back.
+            var settings = dataSource.GetDataSourceSettings();
+            settings.SystemMessage = "read me";
+            dataSource.SaveDataSourceSettings(settings);
+            var saved = NewMySQL(database).GetDataSourceSettings();
+            Assert.Equal(new[] { "read me", TimeZoneInfo.Local.Id }, new[] { saved.SystemMessage, saved.SelectedTimeZone.Id });
         });
 
         [Fact]
@@ -148,6 +155,16 @@ namespace Tests
             OptionManager.LoadOptions();
             Assert.DoesNotContain(DataSourceManager.DataSources, d => d.ID == extra.ID);
             Assert.NotEmpty(DataSourceManager.DataSources);
+        });
+    
+        [Fact]
+        public void LocalBackupIsWrittenToTheFolderAndReadBack() => TestProgram.Invoke(() =>
+        {
+            var dataSource = new XmlConnectionDataSource { Name = "backup " + Guid.NewGuid().ToString("N"), BackupConnectionType = BackupConnectionType.PersonalFolder };
+            Assert.True(BackupManager.BackupForce(dataSource, new[] { NewEntry("one"), NewEntry("two") }, 2));
+
+            var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), dataSource.Name + FileExportBackupDescriptor.BackupExtension);
+            Assert.Equal(new[] { "one", "two" }, ImportExportManager.ReadConnectionsFromRDMFile(file).Select(c => c.Name).OrderBy(n => n).ToArray());
         });
     }
 }

@@ -304,7 +304,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public int SelectedDayOfWeek { get; set; }
 
         [System.Xml.Serialization.XmlIgnore]
-        public TimeZoneInfo SelectedTimeZone { get; set; }
+        public TimeZoneInfo SelectedTimeZone { get; set; } = TimeZoneInfo.Local;
 
         /// <summary>
         /// The time zone as the settings keep it: its ID.
@@ -331,7 +331,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool UseLegacySecurity { get; set; }
 
-        public UserInfoTemplate[] UserTemplatesArray { get; set; }
+        public UserInfoTemplate[] UserTemplatesArray { get; set; } = new UserInfoTemplate[0];
 
         public PermissionDataSourceSecurityRoleInfo GetPermissions(SecurityRoleDataSourceRight right)
         {
