@@ -370,6 +370,16 @@ namespace Tests
                 case "SelectTeamPassEntryWindow":
                     File.WriteAllText(CreateFolder(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Stubs", "teampass.json")), "[{\"Uri\":\"h\",\"ApiKey\":\"k\",\"Folders\":[{\"ID\":\"1\",\"Title\":\"f\",\"Items\":[{\"ID\":\"2\",\"Label\":\"a\"}]}]}]");
                     return new object[] { "h", "k", "u" };
+                // DataSourceConnectionFactory hands each view a data source of its own kind.
+                case "MySQLConnectionView":
+                    return new object[] { new Daldevel.RemoteDesktopManager.Business.DataSources.MySQLConnectionDataSource(), false };
+                case "SQLServerConnectionView":
+                    return new object[] { new Daldevel.RemoteDesktopManager.Business.DataSources.SQLServerConnectionDataSource(), false };
+                case "RDMOConnectionView":
+                    return new object[] { new Daldevel.RemoteDesktopManager.Business.DataSources.RDMOConnectionDataSource(), false };
+                // An existing folder's Group is its own path.
+                case "GroupGeneralSettingsView":
+                    return new object[] { new Daldevel.RemoteDesktopManager.Business.Connection { ConnectionType = Daldevel.RemoteDesktopManager.ConnectionType.Group, Name = "folder", Group = "parent\\folder" }, false };
                 default:
                     return null;
             }

@@ -16,9 +16,12 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string ConnectionSubType { get; set; }
 
-        public byte[] Data { get; set; }
+        public byte[] Data { get; set; } = new byte[0];
 
-        public DocumentDataMode DocumentDataMode { get; set; }
+        /// <summary>
+        /// A new document holds its (empty) content in the entry until its editor says otherwise.
+        /// </summary>
+        public DocumentDataMode DocumentDataMode { get; set; } = DocumentDataMode.EmbeddedDataInConnection;
 
         public DocumentConnectionType DocumentType { get; set; }
 

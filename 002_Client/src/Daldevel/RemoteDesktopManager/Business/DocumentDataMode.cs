@@ -4,12 +4,13 @@ namespace Daldevel.RemoteDesktopManager.Business
     {
         LinkOnly,
         EmbeddedDataInAttachment,
-        EmbeddedData,
-        CustomData,
         Legacy,
         EmbeddedDataInConnection,
         Local,
         DataSource,
-        FromFile
+        FromFile,
+        // The editors' names for the two embedded modes that the document manager reads.
+        EmbeddedData = EmbeddedDataInAttachment,
+        CustomData = EmbeddedDataInConnection
     }
 }
