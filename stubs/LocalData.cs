@@ -1,9 +1,12 @@
 // Shared by the stand-ins of online services that are not here (PassMan.Client,
 // TeamPassManagement, Dropbox.Api, ...): each keeps its data in a local JSON file,
-// $STUBS_DATA_DIR/<name>.json, else ~/.local/share/Stubs/<name>.json.
+// $STUBS_DATA_DIR/<name>.json, else ~/.local/share/Stubs/<name>.json. The stand-ins in InClient/
+// (compiled into Client) use it too.
 using System;
 using System.IO;
 using Newtonsoft.Json.Linq;
+
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Client")]
 
 namespace Stubs
 {

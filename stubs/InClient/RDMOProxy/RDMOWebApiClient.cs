@@ -1,13 +1,19 @@
 // Stand-in for Daldevel.RemoteDesktopManager.RDMOProxy, the maker's client of its online service
 // (backups, custom installers, user licences, online drive, support messages). It is compiled
-// into the program because it takes the program's own types. The service is not here: every call
-// that would reach it fails with the WebException of an unreachable server; nothing is invented,
-// and so no licence is ever handed out.
+// into the program because it takes the program's own types. The service is not here: its users
+// are kept in the local "rdmo" data (see Stubs.LocalData: [{ "Email", "Password" }]), a sign-in
+// without a password asks for it in the program's login prompt and a wrong one is refused; the
+// online backups ("rdmo-backups") and the support messages sent ("rdmo-support") are kept in local
+// data too. Every other call fails with the WebException of an unreachable server; nothing is
+// invented, and so no licence is ever handed out.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using Daldevel.Cloud.ApiWrapper;
 using Daldevel.RemoteDesktopManager.Business.Entities;
+using Newtonsoft.Json.Linq;
+using Stubs;
 
 namespace Daldevel.RemoteDesktopManager.RDMOProxy
 {
@@ -106,12 +112,28 @@ namespace Daldevel.RemoteDesktopManager.RDMOProxy
         public CloudWebClient WebClient => webClient ?? (webClient = new CloudWebClient(dataSource?.Server, null));
 
         /// <summary>
-        /// Asks the service to sign in; it is not reachable.
+        /// Signs in a user of the local "rdmo" data; without a password it is asked for.
         /// </summary>
         public RDMOLoginEntity Login(string userName, string password, bool forcePrompt, string source, string applicationPassword = null)
         {
             Email = userName ?? InitialUserName;
-            throw Unreachable();
+            if (password == null)
+            {
+                var prompt = UIService.ShowRDMOLogin(Email, string.Empty, RDMOLoginMode.Default);
+                UserCanceled = prompt.Canceled;
+                if (prompt.Canceled)
+                {
+                    return null;
+                }
+                Email = prompt.Email;
+                password = prompt.Password;
+            }
+            var user = LocalData.Read("rdmo").OfType<JObject>().FirstOrDefault(u => string.Equals((string)u["Email"], Email, StringComparison.OrdinalIgnoreCase));
+            if (user == null || (string)user["Password"] != password)
+            {
+                return new RDMOLoginEntity { Result = RDMOLoginResult.UnknownUsername };
+            }
+            return new RDMOLoginEntity { Result = RDMOLoginResult.Success, DataSourceName = Email };
         }
 
         public void PersistHeader(RDMOLoginEntity loginInfo)
@@ -136,9 +158,9 @@ namespace Daldevel.RemoteDesktopManager.RDMOProxy
 
         public AccountInfoEntity GetAccountInfo() => throw Unreachable();
 
-        public string[] GetBackupDataSources() => throw Unreachable();
+        public string[] GetBackupDataSources() => Backups(null).Select(b => (string)b["DataSourceName"]).Distinct().ToArray();
 
-        public RDMOBackupHistory[] GetBackupHistory(string dataSourceName) => throw Unreachable();
+        public RDMOBackupHistory[] GetBackupHistory(string dataSourceName) => Backups(dataSourceName).Select(b => b.ToObject<RDMOBackupHistory>()).OrderByDescending(b => b.ID).ToArray();
 
         public RDMOCustomInstaller[] GetCustomInstallers() => throw Unreachable();
 
@@ -156,17 +178,39 @@ namespace Daldevel.RemoteDesktopManager.RDMOProxy
 
         public BaseResultEntity SaveUserLicense(RDMOUserLicense userLicense) => throw Unreachable();
 
-        public RDMOSaveBackupResult SaveBackupHistory(RDMOSaveBackupInfo backupInfo, byte[] data) => throw Unreachable();
+        public RDMOSaveBackupResult SaveBackupHistory(RDMOSaveBackupInfo backupInfo, byte[] data)
+        {
+            var backups = LocalData.Read("rdmo-backups");
+            var backup = JObject.FromObject(backupInfo);
+            backup["Email"] = Email;
+            backup["ID"] = backups.Count + 1;
+            backup["UtcDate"] = DateTime.UtcNow;
+            backup["Data"] = data;
+            backups.Add(backup);
+            LocalData.Write("rdmo-backups", backups);
+            return RDMOSaveBackupResult.Success;
+        }
 
-        public byte[] RestoreBackupHistory(string dataSourceName, int historyId) => throw Unreachable();
+        public byte[] RestoreBackupHistory(string dataSourceName, int historyId) => (byte[])Backups(dataSourceName).FirstOrDefault(b => (int)b["ID"] == historyId)?["Data"];
 
         public RDMOSaveBackupResult SaveBackupHistoryNote(string dataSourceName, int historyId, string note) => throw Unreachable();
 
         public RDMOSaveBackupResult StarBackupHistory(string dataSourceName, int historyId, bool star) => throw Unreachable();
 
-        public void SendSupportMessage(string companyName, string email, string subject, string message, string information, string application, List<RDMOEmailAttachment> attachments) => throw Unreachable();
+        public void SendSupportMessage(string companyName, string email, string subject, string message, string information, string application, List<RDMOEmailAttachment> attachments)
+        {
+            var messages = LocalData.Read("rdmo-support");
+            messages.Add(JObject.FromObject(new { companyName, email, subject, message, information, application, attachments }));
+            LocalData.Write("rdmo-support", messages);
+        }
 
         public void SendErrorMessage(string companyName, string email, string message, string details, string productInformation) => throw Unreachable();
+
+        private IEnumerable<JObject> Backups(string dataSourceName)
+        {
+            return LocalData.Read("rdmo-backups").OfType<JObject>().Where(b => string.Equals((string)b["Email"], Email, StringComparison.OrdinalIgnoreCase)
+                && (dataSourceName == null || (string)b["DataSourceName"] == dataSourceName));
+        }
 
         private WebException Unreachable()
         {
