@@ -3,9 +3,9 @@
 // into the program because it takes the program's own types. The service is not here: its users
 // are kept in the local "rdmo" data (see Stubs.LocalData: [{ "Email", "Password" }]), a sign-in
 // without a password asks for it in the program's login prompt and a wrong one is refused; the
-// online backups ("rdmo-backups") and the support messages sent ("rdmo-support") are kept in local
-// data too. Every other call fails with the WebException of an unreachable server; nothing is
-// invented, and so no licence is ever handed out.
+// account is the signed-in e-mail; the online backups ("rdmo-backups") and the support messages
+// sent ("rdmo-support") are kept in local data too. Every other call fails with the WebException
+// of an unreachable server; nothing is invented, and so no licence is ever handed out.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -156,7 +156,7 @@ namespace Daldevel.RemoteDesktopManager.RDMOProxy
 
         public string GetDriveConnectionsFileUrl(string fileName) => throw Unreachable();
 
-        public AccountInfoEntity GetAccountInfo() => throw Unreachable();
+        public AccountInfoEntity GetAccountInfo() => new AccountInfoEntity { Email = Email };
 
         public string[] GetBackupDataSources() => Backups(null).Select(b => (string)b["DataSourceName"]).Distinct().ToArray();
 

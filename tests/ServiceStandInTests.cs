@@ -1,0 +1,115 @@
+using System;
+using System.IO;
+using System.Linq;
+using Client.Views.Controls;
+using Client.Views.Login;
+using Client.Windows.RDMO;
+using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Managers;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The jobs over the maker's services, run through the program's own code over their stand-ins,
+    /// which keep their accounts and what they are sent in local data.
+    /// </summary>
+    [Collection("Gtk")]
+    public class ServiceStandInTests
+    {
+        private static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Stubs");
+
+        private static JArray Data(string name)
+        {
+            var file = Path.Combine(Folder, name + ".json");
+            return File.Exists(file) ? JArray.Parse(File.ReadAllText(file)) : new JArray();
+        }
+
+        private static void Keep(string name, object data)
+        {
+            Directory.CreateDirectory(Folder);
+            File.WriteAllText(Path.Combine(Folder, name + ".json"), JArray.FromObject(data).ToString());
+        }
+
+        private static T Field<T>(object window, string name)
+        {
+            return (T)window.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
+        }
+
+        /// <summary>
+        /// Answers the next login prompt as a user would.
+        /// </summary>
+        private static void AnswerLogin(string email, string password)
+        {
+            GLib.Timeout.Add(200, () =>
+            {
+                var window = Gtk.Window.ListToplevels().OfType<LoginUsernamePasswordView>().Single(w => w.Visible);
+                Field<Gtk.Entry>(window, "txtUsername").Text = email;
+                Field<PasswordEntry>(window, "txtPassword").Password = password;
+                typeof(LoginUsernamePasswordView).GetMethod("OnOk", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(window, new object[] { null, EventArgs.Empty });
+                return false;
+            });
+        }
+
+        [Fact]
+        public void SupportTicketIsSentWithWhatTheUserTyped() => TestProgram.Invoke(() =>
+        {
+            OptionManager.Options.ErrorEmail = "ann@example.com";
+            GLib.Timeout.Add(200, () =>
+            {
+                var window = Gtk.Window.ListToplevels().OfType<RDMOSendSupportMessageWindow>().Single(w => w.Visible);
+                Field<Gtk.Entry>(window, "txtSubject").Text = "Tree refresh";
+                Field<Gtk.TextView>(window, "tvDetails").Buffer.Text = "The tree does not refresh.";
+                Field<Gtk.Button>(window, "butOk").Click();
+                return false;
+            });
+
+            Assert.True(RDMOManager.OpenTicket("Ticket"));
+
+            var sent = Data("rdmo-support").Last;
+            Assert.Equal(new[] { "ann@example.com", "RDM Ticket - Tree refresh", "<br/>The tree does not refresh." }, new[] { (string)sent["email"], (string)sent["subject"], (string)sent["message"] });
+        });
+
+        [Fact]
+        public void OnlineBackupIsListedAndRestored() => TestProgram.Invoke(() =>
+        {
+            Keep("rdmo", new[] { new { Email = "ann@example.com", Password = "s3cret" } });
+            AnswerLogin("ann@example.com", "wrong");
+            Assert.False(RDMOManager.Login(false, false));
+            AnswerLogin("ann@example.com", "s3cret");
+            Assert.True(RDMOManager.Login(false, false));
+            var dataSource = ConnectionManager.DataSource;
+            dataSource.OnlineBackupDataSourceName = "office";
+            dataSource.BackupConnectionType = BackupConnectionType.Online;
+            var entries = new[] { new Connection { ID = Guid.NewGuid(), ConnectionType = ConnectionType.SSHShell, Name = "web01" }, new Connection { ID = Guid.NewGuid(), ConnectionType = ConnectionType.SSHShell, Name = "db01" } };
+
+            Assert.True(BackupManager.BackupForce(dataSource, entries, entries.Length));
+
+            var history = RDMOManager.GetBackupHistory("office");
+            Assert.Equal(2, history[0].EntryCount);
+            Assert.Equal(new[] { "web01", "db01" }, RDMOManager.Restore("office", history[0].ID).Select(c => c.Name));
+            RDMOManager.Logout(true);
+        });
+
+        [Fact]
+        public void PassportalCredentialResolvesItsItem() => TestProgram.Invoke(() =>
+        {
+            Keep("passportal", new[] { new { Url = "https://acme.passportalmsp.com", Username = "tech", Password = "pp-pass", Passwords = new[] { new { Id = "41", Username = "administrator", ClientName = "Acme", Password = "Adm1n!" } } } });
+            var credential = new Connection { ConnectionType = ConnectionType.Credentials, Name = "passportal" };
+            credential.Credentials.CredentialType = CredentialResolverConnectionType.PassPortal;
+            credential.Credentials.PassPortalHostMode = PassPortalHostMode.Endpoint;
+            credential.Credentials.PassPortalEndPoint = "acme";
+            credential.Credentials.PassPortalUsername = "tech";
+            credential.Credentials.PassPortalPassword = "pp-pass";
+            credential.Credentials.PassPortalPasswordID = "41";
+            credential.Credentials.PassPortalPasswordUserName = "administrator";
+            var owner = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = "server", CredentialConnectionID = credential.ID.ToString() };
+
+            var resolver = CredentialTypeManager.ResolveCredentials(credential, owner);
+
+            Assert.Equal(new[] { "administrator", "Adm1n!" }, new[] { resolver.UserName, resolver.Password });
+        });
+    }
+}
