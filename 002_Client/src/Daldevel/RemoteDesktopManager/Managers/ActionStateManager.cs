@@ -2288,7 +2288,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				{
 					backupState = new ActionState
 					{
-						Visible = (source, states) => BackupManager.IsSupported && (DataSourceService.DataSource.BackupConnectionType == BackupConnectionType.PersonalFolder || DataSourceService.DataSource.BackupConnectionType == BackupConnectionType.TemporaryFolder),
+						Visible = (source, states) => BackupManager.IsSupported && (DataSourceService.DataSource.BackupConnectionType == BackupConnectionType.PersonalFolder || DataSourceService.DataSource.BackupConnectionType == BackupConnectionType.TemporaryFolder || DataSourceService.DataSource.BackupConnectionType == BackupConnectionType.Online),
 
 					};
 				}
