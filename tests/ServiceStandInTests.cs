@@ -19,7 +19,7 @@ namespace Tests
     [Collection("Gtk")]
     public class ServiceStandInTests
     {
-        private static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Stubs");
+        private static readonly string Folder = Environment.GetEnvironmentVariable("STUBS_DATA_DIR") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Stubs");
 
         private static JArray Data(string name)
         {
