@@ -51,7 +51,7 @@ namespace Client.Windows
 
         public RDMOBackupHistoryWindow(BackupHistoryMode mode = BackupHistoryMode.Manage) : this(mode, BuilderHelper.CreateBuilder())
         {
-            LoadBackupHistory(ConnectionManager.DataSource.OnlineBackupDataSourceName);
+       
         }
 
         private RDMOBackupHistoryWindow(BackupHistoryMode mode, Builder builder) : base(builder.GetRawOwnedObject("MainWidget"))

@@ -437,7 +437,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static void ShowBackupHistory(RDMOBackupHistoryWindow.BackupHistoryMode mode)
         {
-            RunDialog(new RDMOBackupHistoryWindow(mode));
+            var window = new RDMOBackupHistoryWindow(mode);
+            window.LoadBackupHistory(ConnectionManager.DataSource.OnlineBackupDataSourceName);
+            RunDialog(window);
         }
 
         public static void ShowLogFile(string text, string fileName, bool scrollToEnd, bool canClear)
@@ -1001,6 +1003,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             var window = new RDMOBackupHistoryWindow(RDMOBackupHistoryWindow.BackupHistoryMode.Restore);
             try
             {
+                window.LoadBackupHistory(ConnectionManager.DataSource.OnlineBackupDataSourceName);
                 if ((ResponseType)window.Run() == ResponseType.Ok && window.SelectedBackupHistory.Length == 1)
                 {
                     history = window.SelectedBackupHistory[0];
