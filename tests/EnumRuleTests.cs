@@ -52,5 +52,13 @@ namespace Tests
             Assert.True(SupportManager.IsAddSupport(new PasswordListResolverConnectionTypeDescriptor()));
             Assert.False(SupportManager.IsAddSupport(new WindowsVaultCredentialResolverConnectionTypeDescriptor()));
         }
+
+        [Fact]
+        public void SessionsWithTheirOwnViewsAreOfferedForAdd()
+        {
+            Assert.True(SupportManager.IsAddSupport(new RDPConnectionTypeDescriptor()));
+            Assert.True(SupportManager.IsAddSupport(new VNCConnectionTypeDescriptor()));
+            Assert.False(SupportManager.IsAddSupport(new TeamViewerConnectionTypeDescriptor()));
+        }
     }
 }

@@ -49,7 +49,6 @@ namespace Daldevel.RemoteDesktopManager
         DataSource = 41,
         Database = 42,
         DeskRoll = 43,
-        DevToolsSystem = 44,
         Document = 45,
         DropBox = 46,
         DynamicCredentials = 47,
@@ -68,7 +67,6 @@ namespace Daldevel.RemoteDesktopManager
         FileTransfer = 60,
         Firefox = 61,
         Gateway = 62,
-        Generic = 63,
         GoogleCloud = 64,
         GoogleDrive = 65,
         GotoAssist = 66,
@@ -117,7 +115,6 @@ namespace Daldevel.RemoteDesktopManager
         PSCredentials = 109,
         PamDataSource = 110,
         PasswordList = 111,
-        PasswordOne = 112,
         PasswordVault = 113,
         PlayList = 114,
         PortForward = 115,
@@ -128,7 +125,6 @@ namespace Daldevel.RemoteDesktopManager
         ProxyTunnel = 120,
         Putty = 121,
         PuttyConfigured = 122,
-        PuttyTel = 123,
         PuttyTool = 124,
         QuickConnect = 125,
         RAASClassic = 126,
@@ -196,7 +192,6 @@ namespace Daldevel.RemoteDesktopManager
         VMwareVmrc = 188,
         VNC = 189,
         VPN = 190,
-        Variable = 191,
         Vault = 192,
         VaultEntry = 193,
         View = 194,
@@ -245,6 +240,13 @@ namespace Daldevel.RemoteDesktopManager
         VNCConnection = VNC,
         VPNConnection = VPN,
         WaykNow = Wayk,
-        Web = WebBrowser
+        Web = WebBrowser,
+        // The names that SupportManager's list of sessions gives the sessions this client opens in
+        // its own views: RDP, VNC, Apple Remote Desktop, FTP and Wayk.
+        Variable = RDPConfigured,
+        Generic = VNC,
+        DevToolsSystem = AppleRemoteDesktop,
+        PasswordOne = NativeFtp,
+        PuttyTel = Wayk
     }
 }
