@@ -1,7 +1,9 @@
 // Stand-in for Dropbox.Api (not served by NuGet): the Dropbox service is not here, so each access
 // token's account lives in the local "dropbox" data (see Stubs.LocalData): [{ "AccessToken",
 // "AccountId", "Email", "Name" }], and the account's files in the folder dropbox/<AccountId>/
-// beside that file. Only the members that the callers use.
+// beside that file. Only the members that the callers use. Dropbox's sign-in page is not here either:
+// GetAuthorizeUri stands in for it, signing the local user in at once (a new token for the account
+// named after the user) and answering with the redirect that the page would send back.
 using System;
 using System.IO;
 using System.Linq;
@@ -36,9 +38,11 @@ namespace Dropbox.Api
     {
         public static Uri GetAuthorizeUri(OAuthResponseType responseType, string clientId, Uri redirectUri, string state)
         {
-            return new Uri("https://www.dropbox.com/oauth2/authorize?response_type=" + (responseType == OAuthResponseType.Token ? "token" : "code") +
-                           "&client_id=" + Uri.EscapeDataString(clientId) + "&redirect_uri=" + Uri.EscapeDataString(redirectUri.ToString()) +
-                           "&state=" + Uri.EscapeDataString(state ?? string.Empty));
+            var accounts = LocalData.Read("dropbox");
+            var token = Guid.NewGuid().ToString("N");
+            accounts.Add(new JObject { ["AccessToken"] = token, ["AccountId"] = Environment.UserName, ["Email"] = Environment.UserName + "@localhost", ["Name"] = Environment.UserName });
+            LocalData.Write("dropbox", accounts);
+            return new Uri(redirectUri + "#access_token=" + token + "&token_type=bearer&state=" + Uri.EscapeDataString(state ?? string.Empty) + "&uid=" + Environment.UserName + "&");
         }
 
         /// <summary>

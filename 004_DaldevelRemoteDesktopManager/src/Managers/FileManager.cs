@@ -174,7 +174,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static string GetDataSourceDirectory(BaseConnectionDataSource dataSource)
         {
-            return Path.Combine(LocalApplicationDirectory, DataSourcesDirectoryName, dataSource.ID.ToString());
+            // The data source's own folder (cached and buffered files) exists once it is asked for.
+            return Directory.CreateDirectory(Path.Combine(LocalApplicationDirectory, DataSourcesDirectoryName, dataSource.ID.ToString())).FullName;
         }
 
         public static string GetDirectoryName(string path)

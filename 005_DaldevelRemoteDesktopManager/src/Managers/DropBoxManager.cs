@@ -31,7 +31,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
             OAuth2State = Guid.NewGuid().ToString("N");
 
             var uri = DropboxOAuth2Helper.GetAuthorizeUri(OAuthResponseType.Token, AppKey, RedirectUri, OAuth2State);
-            Process.Start(uri.ToString());
+            // A sign-in that answers at once hands back the rdm:// link itself, as the browser would.
+            if (uri.Scheme == RedirectUri.Scheme)
+                ProtocolHandlerManager.Process(uri.ToString());
+            else
+                Process.Start(uri.ToString());
 
             return UIService.ShowWaitingForDropBox() == DialogResult.OK ? DropboxAccessToken : null;
         }
