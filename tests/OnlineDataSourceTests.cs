@@ -44,5 +44,25 @@ namespace Tests
             Assert.Contains("two", names);
             Assert.False(DropBoxConnectionDataSource.ValidateAccessToken("not-a-token"));
         });
+
+        [Fact]
+        public void GoogleDriveSignInKeepsEntriesInTheDriveFile() => TestProgram.Invoke(() =>
+        {
+            var (refreshToken, authenticated) = GoogleDriveManager.DoGoogleDriveAuthentication();
+            Assert.True(authenticated);
+            var fileName = Guid.NewGuid().ToString("N") + ".xml";
+            var dataSource = new GoogleDriveConnectionDataSource { Filename = fileName, PromptForMasterKeyPassword = false };
+            dataSource.GoogleDriveConnection.RefreshToken = refreshToken;
+            Assert.True(dataSource.SaveConnection(NewEntry("one")));
+            Assert.True(dataSource.SaveConnection(NewEntry("two")));
+
+            var again = new GoogleDriveConnectionDataSource { Filename = fileName, PromptForMasterKeyPassword = false };
+            again.GoogleDriveConnection.RefreshToken = refreshToken;
+            var names = again.GetConnections().Select(c => c.Name).ToArray();
+            Assert.Contains("one", names);
+            Assert.Contains("two", names);
+            again.GoogleDriveConnection.RefreshToken = "not-a-token";
+            Assert.ThrowsAny<Exception>(() => again.GetConnections());
+        });
     }
 }

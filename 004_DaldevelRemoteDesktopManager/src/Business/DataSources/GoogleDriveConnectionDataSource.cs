@@ -130,7 +130,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 throw new InvalidOperationException(MsgResources.TheAccountNotValidatedYet);
             }
 
-            var flow = new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer
+            var flow = new GoogleAuthorizationCodeFlow(new Stubs.GoogleDrive.GoogleSignIn.Initializer
             {
                 ClientSecrets = new ClientSecrets { ClientId = ClientId, ClientSecret = ClientSecret },
                 Scopes = new[] { DriveService.Scope.Drive }
@@ -140,6 +140,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             return new DriveService(new BaseClientService.Initializer
             {
                 HttpClientInitializer = credential,
+                BaseUri = Stubs.GoogleDrive.GoogleDriveService.Uri + "drive/v3/",
                 ApplicationName = ApplicationManager.ApplicationName
             });
         }

@@ -28,12 +28,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
             GoogleDriveLoginCode = string.Empty;
             try
             {
-                var flow = new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer
+                var flow = new GoogleAuthorizationCodeFlow(new Stubs.GoogleDrive.GoogleSignIn.Initializer
                 {
                     ClientSecrets = new ClientSecrets { ClientId = GoogleDriveConnectionDataSource.ClientId, ClientSecret = GoogleDriveConnectionDataSource.ClientSecret },
                     Scopes = new[] { DriveService.Scope.Drive }
                 });
-                var receiver = new LocalServerCodeReceiver();
+                var receiver = new Stubs.GoogleDrive.GoogleSignIn();
                 var redirectUri = receiver.RedirectUri;
                 var response = receiver.ReceiveCodeAsync(flow.CreateAuthorizationCodeRequest(redirectUri), CancellationToken.None).Result;
                 if (string.IsNullOrEmpty(response.Code))
