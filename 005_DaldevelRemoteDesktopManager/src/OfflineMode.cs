@@ -28,7 +28,7 @@ namespace Daldevel.RemoteDesktopManager
         DataSourceUnavailable = OfflineMode,
         ApplicationAndDataSource = OfflineMode,
         PrivateVault = OfflineMode,
-        Edit = CreateAndModify,
+        Edit = All,
         Write = CreateAndModify,
 
         Disabled = None,
