@@ -118,6 +118,28 @@ namespace Tests
         });
 
         /// <summary>
+        /// The vault tree labels a folder's row with the folder's name, its entry below it.
+        /// </summary>
+        [Fact]
+        public void VaultTreeLabelsAFolderWithItsName() => TestProgram.Invoke(() =>
+        {
+            var folder = ConnectionManager.CreateConnectionInstance(ConnectionType.Group);
+            folder.Name = folder.Group = "tree-folder";
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, folder);
+            var entry = NewSsh("tree-entry");
+            entry.Group = "tree-folder";
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+            var row = tree.FindItem(folder.ID, "tree-folder", true);
+
+            Assert.Equal("tree-folder", tree.Model.GetValue(row, 1));
+            Assert.True(tree.Model.IterChildren(out var child, row));
+            Assert.Equal("tree-entry", tree.Model.GetValue(child, 1));
+        });
+
+        /// <summary>
         /// A clone, as the duplicate action makes it, is a second entry with a new ID and the same
         /// fields.
         /// </summary>

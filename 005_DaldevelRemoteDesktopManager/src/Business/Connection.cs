@@ -36,6 +36,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         private string groupMain;
 
+        private string groupNameFormatted;
+
         private string nameFormatted;
 
         private bool overrideApplied;
@@ -226,7 +228,14 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string GroupMainWithParent { get; set; }
 
-        public string GroupNameFormatted { get; set; }
+        /// <summary>
+        /// The group's name as the tree and the recent list show it; the main group until a format sets it.
+        /// </summary>
+        public string GroupNameFormatted
+        {
+            get => groupNameFormatted ?? GroupMain;
+            set => groupNameFormatted = value;
+        }
 
         [XmlIgnore]
         [JsonIgnore]
