@@ -261,6 +261,18 @@ namespace Daldevel.RemoteDesktopManager.Services
             SupportManager.supportedDescriptor.Add(GroupConnectionType.PowerShell, SupportedAction.AddEdit);
             SupportManager.supportedDescriptor.Add(GroupConnectionType.HashiCorpVaultFolder, SupportedAction.AddEdit);
             SupportManager.supportedDescriptor.Add(GroupConnectionType.BitwardenVaultFolder, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(GroupConnectionType.Folder, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(GroupConnectionType.Workstation, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(GroupConnectionType.Server, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(GroupConnectionType.Site, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(GroupConnectionType.Device, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(GroupConnectionType.Printer, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(GroupConnectionType.Customer, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(GroupConnectionType.Company, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(GroupConnectionType.Database, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(GroupConnectionType.Identity, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(GroupConnectionType.Domain, SupportedAction.AddEdit);
+            SupportManager.supportedDescriptor.Add(GroupConnectionType.Software, SupportedAction.AddEdit);
 
             #endregion Group
 
