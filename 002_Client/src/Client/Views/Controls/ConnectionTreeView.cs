@@ -2278,7 +2278,7 @@ namespace Client.Views.Controls
             }
 
             Connection selectedDropConnection = null;
-            GetPathAtPos(args.X, args.Y, out TreePath dropPath);
+            GetDestRowAtPos(args.X, args.Y, out TreePath dropPath, out _);
             // Dropping on no row or on the root means the root. That needs permission to add in
             // the root.
             if (dropPath != null && ConnectionModelFilter.GetIter(out TreeIter dropNode, dropPath) && !dropNode.Equals(FirstVisibleItem))
