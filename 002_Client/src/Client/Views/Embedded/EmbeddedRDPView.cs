@@ -189,6 +189,13 @@ namespace Client.Views.Embedded
         {
             if (this.status != 0)
             {
+                // The session's error callbacks are not taken while connecting: the connect's own
+                // error is shown before the tab closes.
+                if (this.control.ConnectionResult is { Succesful: false, ErrorCode: not 0 } result)
+                {
+                    UIManager.ShowErrorMessage(Marshal.PtrToStringAuto(NativeRDP.GetErrorInfoString(result.ErrorCode)));
+                }
+
                 return false;
             }
 

@@ -145,7 +145,10 @@ namespace Client.Views.Embedded
 		{
 			// A failed connect skips post-connect work and focus.
 			if (this.status != 0)
+			{
+				UIManager.ShowErrorMessage(string.Format(MsgResources.UnableToConnectToHostX, this.Connection.Host));
 				return false;
+			}
 
 			this.control.PerformAfterConnect();
 			this.FocusContent();

@@ -68,6 +68,8 @@ namespace Client.Views.Controls.Sessions
 
         public ErrorCodeReceived ErrorCodeReceived { get; set; }
 
+        public RDPConnectionResult ConnectionResult => this.result;
+
         public int AutoReconnectionAttemps { get; set; }
 
         public bool AttemptingToReconnect { get; set; }
