@@ -44,25 +44,34 @@ namespace Tests
             }
         };
 
+        /// <summary>
+        /// Sets drawn once the point a quarter of the desktop's width and height in, away from the
+        /// pointer in the middle, has been drawn.
+        /// </summary>
+        private static RegionUpdated SetWhenQuarterPointDrawn(ManualResetEventSlim drawn, Func<int> width, Func<int> height) => (x, y, w, h) =>
+        {
+            if (x <= width() / 4 && width() / 4 < x + w && y <= height() / 4 && height() / 4 < y + h)
+            {
+                drawn.Set();
+            }
+        };
+
+        private static int QuarterPointColor(IMemoryBuffer buffer, int width, int height) =>
+            Marshal.ReadInt32(buffer.Handle, (height / 4 * width + width / 4) * 4) & 0xffffff;
+
         [Fact]
         public void RdpSessionDrawsTheServersDesktopIntoItsBuffer()
         {
             var session = RdpSession(Environment.GetEnvironmentVariable("TEST_RDP_PASSWORD") ?? "rdp-pass");
             var drawn = new ManualResetEventSlim();
             var closed = new ManualResetEventSlim();
-            session.OnRegionUpdated = (x, y, width, height) =>
-            {
-                if (x <= session.Width / 4 && session.Width / 4 < x + width && y <= session.Height / 4 && session.Height / 4 < y + height)
-                {
-                    drawn.Set();
-                }
-            };
+            session.OnRegionUpdated = SetWhenQuarterPointDrawn(drawn, () => session.Width, () => session.Height);
             session.OnDisconnectionCompleted = () => closed.Set();
 
             Assert.True(session.Connect().Succesful);
             session.StartUpdateProcess();
             Assert.True(drawn.Wait(TimeSpan.FromSeconds(20)));
-            Assert.Equal(Color, Marshal.ReadInt32(session.MemoryBuffer.Handle, (session.Height / 4 * session.Width + session.Width / 4) * 4) & 0xffffff);
+            Assert.Equal(Color, QuarterPointColor(session.MemoryBuffer, session.Width, session.Height));
 
             session.Disconnect();
             Assert.True(closed.Wait(TimeSpan.FromSeconds(10)));
@@ -75,19 +84,13 @@ namespace Tests
             var configuration = RdpSession(Environment.GetEnvironmentVariable("TEST_RDP_PASSWORD") ?? "rdp-pass").Configuration;
             var session = new SandboxedRDPSession { Configuration = configuration, Height = 480, Width = 640 };
             var drawn = new ManualResetEventSlim();
-            session.OnRegionUpdated = (x, y, width, height) =>
-            {
-                if (x <= 160 && 160 < x + width && y <= 120 && 120 < y + height)
-                {
-                    drawn.Set();
-                }
-            };
+            session.OnRegionUpdated = SetWhenQuarterPointDrawn(drawn, () => 640, () => 480);
             try
             {
                 Assert.True(session.Connect().Succesful);
                 session.StartUpdateProcess();
                 Assert.True(drawn.Wait(TimeSpan.FromSeconds(20)));
-                Assert.Equal(Color, Marshal.ReadInt32(session.MemoryBuffer.Handle, (120 * 640 + 160) * 4) & 0xffffff);
+                Assert.Equal(Color, QuarterPointColor(session.MemoryBuffer, 640, 480));
             }
             finally
             {
@@ -122,14 +125,7 @@ namespace Tests
         {
             var session = new VNCSession { Configuration = VncConfiguration(Environment.GetEnvironmentVariable("TEST_VNC_PASSWORD") ?? "vnc-pass") };
             var drawn = new ManualResetEventSlim();
-            // Set once a point away from the pointer in the middle has been drawn.
-            session.RegionUpdated = (x, y, width, height) =>
-            {
-                if (x <= session.Width / 4 && session.Width / 4 < x + width && y <= session.Height / 4 && session.Height / 4 < y + height)
-                {
-                    drawn.Set();
-                }
-            };
+            session.RegionUpdated = SetWhenQuarterPointDrawn(drawn, () => session.Width, () => session.Height);
 
             Assert.Equal(0, session.Connect());
             session.StartUpdateProcess();
@@ -137,12 +133,12 @@ namespace Tests
             {
                 Assert.True(drawn.Wait(TimeSpan.FromSeconds(20)));
                 Assert.True(session.Width > 0 && session.Height > 0);
-                int pixel;
+                int color;
                 lock (session.MemoryBuffer.Lock)
                 {
-                    pixel = Marshal.ReadInt32(session.MemoryBuffer.Handle, (session.Height / 4 * session.Width + session.Width / 4) * 4);
+                    color = QuarterPointColor(session.MemoryBuffer, session.Width, session.Height);
                 }
-                Assert.Equal(Color, pixel & 0xffffff);
+                Assert.Equal(Color, color);
             }
             finally
             {

@@ -25,7 +25,7 @@ namespace Daldevel.NativeSessions
         public bool OnAuthentication(ref string username, ref string password, ref string domain)
         {
             object[] parameters = new object[] { username, password, domain };
-            var result = (bool)handler.HandleProxyCallback("IRDPServerProxy", "OnAuthentication", parameters, MethodBase.GetCurrentMethod());
+            var result = (bool)Call("OnAuthentication", MethodBase.GetCurrentMethod(), parameters);
             username = (string)parameters[0];
             password = (string)parameters[1];
             domain = (string)parameters[2];
