@@ -27,6 +27,14 @@ namespace Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, ".config"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Home, ".local", "share"));
             Gtk.Application.Init();
+            // The unregistered edition's registration prompt opens once the main window shows: the
+            // tests close it as its user does (Escape) and begin behind it.
+            GLib.Timeout.Add(100, () =>
+            {
+                var prompt = Gtk.Window.ListToplevels().OfType<Client.Windows.RegistrationOptionWindow>().FirstOrDefault();
+                prompt?.Respond(Gtk.ResponseType.DeleteEvent);
+                return prompt == null;
+            });
             new Client.LinuxClient().Initialize();
 
             var exitCode = 1;

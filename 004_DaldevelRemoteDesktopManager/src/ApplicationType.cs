@@ -7,6 +7,6 @@ namespace Daldevel.RemoteDesktopManager
     {
         Agent,
         Main,
-        RemoteDesktopManager
+        RemoteDesktopManager = Main
     }
 }

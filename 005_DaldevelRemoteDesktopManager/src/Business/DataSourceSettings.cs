@@ -13,15 +13,15 @@ namespace Daldevel.RemoteDesktopManager.Business
     {
         public AddEntryMode AddEntryMode { get; set; }
 
-        public bool AllowAccessAndroidRDM { get; set; }
+        public bool AllowAccessAndroidRDM { get; set; } = true;
 
-        public bool AllowAccessIOSRDM { get; set; }
+        public bool AllowAccessIOSRDM { get; set; } = true;
 
-        public bool AllowAccessLinuxRDM { get; set; }
+        public bool AllowAccessLinuxRDM { get; set; } = true;
 
-        public bool AllowAccessMacRDM { get; set; }
+        public bool AllowAccessMacRDM { get; set; } = true;
 
-        public bool AllowAccessWindowsRDM { get; set; }
+        public bool AllowAccessWindowsRDM { get; set; } = true;
 
         public bool AllowAttachments { get; set; }
 
