@@ -1,6 +1,7 @@
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors;
+using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services;
 using Xunit;
@@ -60,5 +61,19 @@ namespace Tests
             Assert.True(SupportManager.IsAddSupport(new VNCConnectionTypeDescriptor()));
             Assert.False(SupportManager.IsAddSupport(new TeamViewerConnectionTypeDescriptor()));
         }
+
+        [Fact]
+        public void MainMenuViewItemsShowInTheMainApplication() => TestProgram.Invoke(() =>
+        {
+            Assert.True(ActionStateManager.OpenedConnectionState.Visible(null, null));
+            Assert.True(ActionStateManager.FavoriteConnectionState.Visible(null, null));
+        });
+
+        [Fact]
+        public void DatabaseDataSourcesKeepAPersonalVault() => TestProgram.Invoke(() =>
+        {
+            Assert.True(PrivateConnectionManager.IsSupported(new MariaDBConnectionDataSource()));
+            Assert.False(PrivateConnectionManager.IsSupported(new SQLiteConnectionDataSource()));
+        });
     }
 }

@@ -8,24 +8,26 @@ namespace Daldevel.RemoteDesktopManager
         Team,
         File,
         OnlineStorage,
-        NewConnectionDataSource,
-        Cloud,
         Embedded,
         URL,
         LoginInfo,
         LocalOverrideRemote,
-        Xml,
-        DaldevelOnlineDrive,
         BackupJobServer,
         InMemory,
         Database,
         SecurityProvider_Soft,
         SecurityProvider_Hard,
-        SQLServer,
-        ConnectionSpecific,
-        SharedFile,
         Device,
         Custom,
-        OnDataSource
+        // Other names for the same kinds: the vault that is a data source of the parent's kind in
+        // its own database (the database data sources' defaults), and the one on the online drive.
+        Xml = Database,
+        NewConnectionDataSource = Database,
+        OnDataSource = Database,
+        SQLServer = Database,
+        SharedFile = Database,
+        ConnectionSpecific = Database,
+        Cloud = OnlineStorage,
+        DaldevelOnlineDrive = OnlineStorage
     }
 }

@@ -1,20 +1,20 @@
 namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>
-    /// The check out mode values: AutoCheckIn, AutoIn, Automatic, Disable, ....
+    /// The check out mode values: Inherit (an entry's default), Automatic, Disable, ....
     /// </summary>
     public enum CheckOutMode
     {
-        AutoCheckIn,
-        AutoIn,
+        Inherit,
         Automatic,
         Disable,
         DropClipboard,
-        Inherit,
         InheritFromParent,
         Manual,
         ManualWithAdminApproval,
-        None,
-        Recommended
+        Recommended,
+        AutoCheckIn = Automatic,
+        AutoIn = Automatic,
+        None = Disable
     }
 }

@@ -60,7 +60,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public OfflineMode OfflineMode { get; set; }
 
-        public DataSourceUserSettings UserSettings { get; set; }
+        public DataSourceUserSettings UserSettings { get; set; } = new DataSourceUserSettings();
 
         public string UserSettingsValue { get; set; }
 

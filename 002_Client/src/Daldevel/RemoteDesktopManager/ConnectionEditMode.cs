@@ -5,16 +5,16 @@ namespace Daldevel.RemoteDesktopManager
         FullEdit,
         UseTemplateEditor,
         View,
-        Full,
         Basic,
         Normal,
         NewConnection,
         Edit,
         Clone,
-        Create,
-        NEW,
         AuthenticationCredentialEntry,
         None,
-        Wizard
+        Wizard,
+        Full = FullEdit,
+        Create = NewConnection,
+        NEW = NewConnection
     }
 }

@@ -8,11 +8,11 @@ namespace Daldevel.RemoteDesktopManager.Business
         ARD_ASK,
         Ultra,
         None,
-        ARDAuthentification,
-        ARDAsk,
-        ARDObserve,
-        UltraVNC,
-        VNC,
-        MsLogon
+        ARDAuthentification = ARD,
+        ARDAsk = ARD_ASK,
+        ARDObserve = ARD_OBERSERVER,
+        UltraVNC = Ultra,
+        VNC = None,
+        MsLogon = MSLogon
     }
 }
