@@ -8,17 +8,17 @@ namespace Daldevel.RemoteDesktopManager
         None,
         Default,
         Custom,
-        Embed,
         Embedded,
         External,
         Fullscreen,
-        NewTab,
-        OpenEmbedded,
         OpenInTab,
-        OpenUndocked,
-        Tab,
         Undocked,
         UseProfile,
-        Window
+        Window,
+        Embed = Embedded,
+        OpenEmbedded = Embedded,
+        NewTab = OpenInTab,
+        Tab = OpenInTab,
+        OpenUndocked = Undocked
     }
 }

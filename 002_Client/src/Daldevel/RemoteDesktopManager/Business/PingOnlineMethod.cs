@@ -4,12 +4,12 @@ namespace Daldevel.RemoteDesktopManager.Business
     {
         Tcp,
         Ping,
-        Icmp,
         None,
         WaykNow,
-        Default,
-        Disabled,
         FromLastLoginStatus,
-        DoNotCheck
+        Icmp = Ping,
+        Default = Ping,
+        Disabled = None,
+        DoNotCheck = None
     }
 }

@@ -3,8 +3,6 @@ namespace Daldevel.RemoteDesktopManager.Business
     public enum SessionRecordingMode
     {
         Disabled,
-        StaticAndAskUser,
-        UserDecideStart,
         Enabled,
         StartPrompt,
         ConfirmOverwritePrompt,
@@ -13,6 +11,9 @@ namespace Daldevel.RemoteDesktopManager.Business
         RequiredAndLog,
         None,
         UseTopLevelConnection,
-        Disable
+        // The two modes that ask the user, under the names the recording's file name step uses.
+        StaticAndAskUser = ConfirmOverwritePrompt,
+        UserDecideStart = StartPrompt,
+        Disable = Disabled
     }
 }
