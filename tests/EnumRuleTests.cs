@@ -70,6 +70,18 @@ namespace Tests
         });
 
         [Fact]
+        public void RdpColorDepthSurvivesExportAndImport() => TestProgram.Invoke(() =>
+        {
+            var file = System.IO.Path.Combine(TestProgram.Home, "depth.rdp");
+            var entry = new Connection { Name = "depth", ConnectionType = ConnectionType.RDPConfigured, Host = "127.0.0.1", ScreenColor = ScreenColor.SixteenBitColor };
+            ImportExportManager.ExportToRDPFile(entry, file, OpenConnectionMode.External);
+
+            var imported = new Connection { ConnectionType = ConnectionType.RDPConfigured };
+            Assert.True(ImportExportManager.ImportFromRDPFile(imported, file));
+            Assert.Equal(16, Daldevel.RemoteDesktopManager.Kernel.Kernel.RDPService.GetColorIntValue(imported.ScreenColor));
+        });
+
+        [Fact]
         public void DatabaseDataSourcesKeepAPersonalVault() => TestProgram.Invoke(() =>
         {
             Assert.True(PrivateConnectionManager.IsSupported(new MariaDBConnectionDataSource()));
