@@ -32,8 +32,8 @@ namespace Daldevel.RemoteDesktopManager
         Tool,
         Tools,
         Vpn,
-        VPN,
         Current = Connection,
-        Self = Connection
+        Self = Connection,
+        VPN = Vpn
     }
 }

@@ -11,10 +11,7 @@ namespace Daldevel.RemoteDesktopManager
         ResizeMonitors,
         Custom,
         Fullscreen,
-        FullScreen,
         SmartSizing,
-        SmartSize,
-        Smart,
         SmartSizingNonProportional,
         Unlimited,
         NewSchoolLockBestArea,
@@ -24,6 +21,9 @@ namespace Daldevel.RemoteDesktopManager
         ActualSize,
         UpdateOnNewConnection,
         FitToConnectionWindow,
-        Dynamic
+        Dynamic,
+        FullScreen = Fullscreen,
+        SmartSize = SmartSizing,
+        Smart = SmartSizing
     }
 }

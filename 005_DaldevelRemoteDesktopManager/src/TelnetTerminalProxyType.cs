@@ -8,13 +8,13 @@ namespace Daldevel.RemoteDesktopManager
         Command,
         Default,
         Disabled,
-        HTTP,
         Http,
         None,
         Socks4,
         Socks5,
         SshPortForwardingProxy,
         Telnet,
-        UseGlobal
+        UseGlobal,
+        HTTP = Http
     }
 }

@@ -9,8 +9,6 @@ namespace Daldevel.RemoteDesktopManager
         Email,
         EmailGoogleAuth,
         Unknown,
-        YubiKey,
-        GoogleAuth,
         OneTouchApprove,
         Sms,
         AzureMFAPushNotification,
@@ -19,6 +17,8 @@ namespace Daldevel.RemoteDesktopManager
         AzureMFA,
         SafeNet,
         AuthAnvil,
-        Vasco
+        Vasco,
+        YubiKey = Yubikey,
+        GoogleAuth = GoogleAuthenticator
     }
 }

@@ -7,6 +7,6 @@ namespace Daldevel.RemoteDesktopManager.Business
         Custom,
         Greenqloud,
         HostEurope,
-        GreenQloud
+        GreenQloud = Greenqloud
     }
 }

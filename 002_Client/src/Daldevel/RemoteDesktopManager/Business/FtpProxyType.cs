@@ -5,13 +5,13 @@ namespace Daldevel.RemoteDesktopManager.Business
         Http,
         Socks5,
         Socks4,
-        HTTP,
-        SOCKS4,
         SOCKS4A,
         Wingate,
         Http10,
         Http11,
         Transparent,
-        Socks5WithResolving
+        Socks5WithResolving,
+        HTTP = Http,
+        SOCKS4 = Socks4
     }
 }

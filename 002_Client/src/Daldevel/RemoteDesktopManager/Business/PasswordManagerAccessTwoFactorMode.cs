@@ -8,8 +8,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         Email,
         LastPass,
         YubiKey,
-        Yubikey,
-        GoogleAuth,
-        DuoSecurity
+        Yubikey = YubiKey,
+        GoogleAuth = GoogleAuthenticator,
+        DuoSecurity = Duo
     }
 }

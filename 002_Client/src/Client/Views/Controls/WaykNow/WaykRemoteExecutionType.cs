@@ -6,13 +6,13 @@ namespace Client.Views.Controls.WaykNow
         BASH,
         Batch,
         CMD,
-        Cmd,
         Command,
         PowerShell,
         Process,
         Run,
         Shell,
         StartProcess,
-        Wayk
+        Wayk,
+        Cmd = CMD
     }
 }
