@@ -70,15 +70,15 @@ namespace Tests
         });
 
         [Fact]
-        public void RdpColorDepthSurvivesExportAndImport() => TestProgram.Invoke(() =>
+        public void ImportedRdpDepthAndSoundReachTheSession() => TestProgram.Invoke(() =>
         {
             var file = System.IO.Path.Combine(TestProgram.Home, "depth.rdp");
-            var entry = new Connection { Name = "depth", ConnectionType = ConnectionType.RDPConfigured, Host = "127.0.0.1", ScreenColor = ScreenColor.SixteenBitColor };
-            ImportExportManager.ExportToRDPFile(entry, file, OpenConnectionMode.External);
+            System.IO.File.WriteAllText(file, "full address:s:127.0.0.1\r\nsession bpp:i:16\r\naudiomode:i:0\r\n");
 
             var imported = new Connection { ConnectionType = ConnectionType.RDPConfigured };
             Assert.True(ImportExportManager.ImportFromRDPFile(imported, file));
-            Assert.Equal(16, Daldevel.RemoteDesktopManager.Kernel.Kernel.RDPService.GetColorIntValue(imported.ScreenColor));
+            var rdp = Daldevel.RemoteDesktopManager.Kernel.Kernel.RDPService;
+            Assert.Equal(new[] { 16, 2 }, new[] { rdp.GetColorIntValue(imported.ScreenColor), rdp.GetSoundHookIntValue(imported.SoundHook) });
         });
 
         [Fact]

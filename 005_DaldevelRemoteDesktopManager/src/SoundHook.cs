@@ -1,34 +1,35 @@
 namespace Daldevel.RemoteDesktopManager
 {
     /// <summary>
-    /// The sound hook values: Bring_to_this_computer, Client, Disable, Disabled, ....
+    /// The sound hook values: DoNotPlay (an entry's default), Foreground, Local, ....
     /// </summary>
     public enum SoundHook
     {
-        Bring_to_this_computer,
-        Client,
-        Disable,
-        Disabled,
         DoNotPlay,
-        DoNotUseHook,
-        Dont_play,
         Foreground,
+        Local,
+        DoNotUseHook,
         Leave_at_remote_computer,
         LeaveAtRemoteComputer,
         LeaveOnRemoteComputer,
-        Local,
-        LocalComputer,
         LocalSoundAndRealtimeMusic,
         LocalSoundOnly,
         None,
-        Not,
-        Off,
-        PlayOnClientComputer,
-        PlayOnLocalComputer,
         Remote,
         RemoteComputer,
         RemoteSound,
         Server,
-        UseHook
+        UseHook,
+        // Other names for playing the sound on this computer and for not playing it.
+        Bring_to_this_computer = Local,
+        Client = Local,
+        LocalComputer = Local,
+        PlayOnClientComputer = Local,
+        PlayOnLocalComputer = Local,
+        Disable = DoNotPlay,
+        Disabled = DoNotPlay,
+        Dont_play = DoNotPlay,
+        Not = DoNotPlay,
+        Off = DoNotPlay
     }
 }
