@@ -5,10 +5,10 @@ namespace Daldevel.RemoteDesktopManager.Business
         MarkDown,
         RTF,
         PlainText,
-        RichText,
         Note,
         RDMCustom,
-        Plain,
-        RDMRtf
+        RichText = RTF,
+        Plain = PlainText,
+        RDMRtf = RTF
     }
 }
