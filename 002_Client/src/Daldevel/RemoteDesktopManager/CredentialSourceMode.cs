@@ -38,7 +38,6 @@ namespace Daldevel.RemoteDesktopManager
         PromptAtEachLogin,
         MyCredential,
         Db,
-        DataSource,
         OnePassword,
         Console,
         Default,
@@ -64,6 +63,7 @@ namespace Daldevel.RemoteDesktopManager
         MyPersonalPreferred,
         PrivateVault,
         PasswordList,
-        MyPersonalExplicit
+        MyPersonalExplicit,
+        DataSource = Datasource
     }
 }
