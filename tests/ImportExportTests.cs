@@ -59,6 +59,60 @@ namespace Tests
             Assert.Equal("127.0.0.1", imported.Host);
         });
 
+        /// <summary>
+        /// Imports the files as the import window hands them on, answering the program's dialogs
+        /// with OK; returns the names that the import list showed.
+        /// </summary>
+        private static string[] ImportFiles(params string[] files)
+        {
+            var listed = new string[0];
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
+                {
+                    if (dialog is Client.Windows.ImportItemsWindow list)
+                        listed = list.SelectedImportItems.Select(item => item.Name).ToArray();
+                    dialog.Respond(Gtk.ResponseType.Ok);
+                }
+                return true;
+            });
+            try
+            {
+                ImportExportManager.ImportOrLinkFiles(files.Select(file => Path.Combine(TestProgram.Home, file)), string.Empty);
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+            }
+            return listed.OrderBy(name => name).ToArray();
+        }
+
+        [Fact]
+        public void CsvRdcmanJumpDesktopAndVisionappFilesImportIntoTheDataSource() => TestProgram.Invoke(() =>
+        {
+            File.WriteAllText(Path.Combine(TestProgram.Home, "s.csv"), "Name,Host,ConnectionType,Group\ncsv-one,127.0.0.1,RDP configured,Lab\n");
+            File.WriteAllText(Path.Combine(TestProgram.Home, "l.rdg"), "<RDCMan><file><properties><name>Lab</name></properties><server><name>localhost</name><displayName>rdg-one</displayName></server></file></RDCMan>");
+            File.WriteAllText(Path.Combine(TestProgram.Home, "o.vrd"), "<?xml version=\"1.0\"?><vRDConfigurationFile><Connection><Name>vrd-one</Name><ServerName>127.0.0.1</ServerName></Connection></vRDConfigurationFile>");
+            ZipHelper.CreateZipFileFromString(Path.Combine(TestProgram.Home, "j.zip"), "c.json", "{\"TypeCode\":1,\"DisplayName\":\"jump-one\",\"UniqueId\":\"c\",\"TcpHostName\":\"localhost\",\"TcpPort\":3390}");
+
+            Assert.Equal(new[] { "csv-one", "jump-one", "rdg-one", "vrd-one" }, ImportFiles("s.csv", "l.rdg", "o.vrd", "j.zip"));
+
+            var imported = ConnectionManager.Connections;
+            Assert.Equal("127.0.0.1", imported.Single(c => c.Name == "csv-one").Host);
+            Assert.Equal("Lab", imported.Single(c => c.Name == "rdg-one").Group);
+            Assert.Equal(ConnectionType.RDPConfigured, imported.Single(c => c.Name == "jump-one").ConnectionType);
+            Assert.Equal("127.0.0.1", imported.Single(c => c.Name == "vrd-one").Host);
+        });
+
+        [Fact]
+        public void CsvWithoutAHostColumnImportsNothing() => TestProgram.Invoke(() =>
+        {
+            File.WriteAllText(Path.Combine(TestProgram.Home, "nohost.csv"), "Name,Address\ncsv-bad,127.0.0.1\n");
+
+            Assert.Empty(ImportFiles("nohost.csv"));
+            Assert.DoesNotContain(ConnectionManager.Connections, c => c.Name == "csv-bad");
+        });
+
         private static object UpdateManagerValue(string name)
         {
             var type = typeof(ImportExportManager).Assembly.GetType("Daldevel.RemoteDesktopManager.Managers.UpdateManager");
@@ -115,6 +169,9 @@ namespace Tests
             {
                 AutoOpenManager.DataSourceID = null;
                 ConsoleManager.Reset();
+                ConnectionManager.DataSource = dataSource;
+                ConnectionManager.ClearLoadedDataSource();
+                ConnectionManager.LoadConnections(dataSource);
             }
         });
 

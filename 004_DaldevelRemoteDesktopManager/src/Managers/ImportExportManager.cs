@@ -2093,6 +2093,30 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			}
 		}
 
+		/// <summary>
+		/// The importers of the other formats, by file extension: generic CSV, RDCMan, a Jump Desktop
+		/// export archive and visionapp Remote Desktop files.
+		/// </summary>
+		private static readonly Dictionary<string, Func<string, Connection[]>> FileImporters = new Dictionary<string, Func<string, Connection[]>>
+		{
+			{ ".csv", ImportFromCsvFile },
+			{ ".rdg", Importers.RDCMImporter.Import },
+			{ ".zip", Importers.JumpDesktopImporter.Import },
+			{ ".vrd", Importers.VisionAppVrdImporter.Import },
+		};
+
+		private static Connection[] ImportFromCsvFile(string fileName)
+		{
+			var connections = new List<Connection>();
+			string errorMessage = null;
+			if (!Business.CsvFormat.CsvImport.ImportFromCsv(fileName, null, null, ref errorMessage, connections))
+			{
+				UIService.ShowValidationMessage(errorMessage);
+			}
+
+			return connections.ToArray();
+		}
+
 	    private static Connection[] GetConnectionFiles(string[] fileNames, string currentGroup)
 		{
 
@@ -2147,6 +2171,21 @@ namespace Daldevel.RemoteDesktopManager.Managers
 								c.ImportSource = Path.GetFileName(fileName);
 							}
 							connections.AddRange(connectionsFromFile);
+						}
+					}
+					else if (FileImporters.TryGetValue(Path.GetExtension(fileName).ToLowerInvariant(), out var importer))
+					{
+						// The other formats' importers; an entry not already placed in the current
+						// group by its importer is nested under it, as .rdm entries are.
+						foreach (Connection c in importer(fileName) ?? new Connection[0])
+						{
+							if (!string.IsNullOrEmpty(currentGroup) && c.Group != currentGroup)
+							{
+								c.Group = FileUtils.Combine(currentGroup, c.Group);
+							}
+
+							c.ImportSource = Path.GetFileName(fileName);
+							connections.Add(c);
 						}
 					}
 					else

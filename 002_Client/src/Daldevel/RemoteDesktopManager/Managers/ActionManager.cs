@@ -1169,12 +1169,22 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 window.Destroy();
             }
 
+            // Beside .rdm, the file's extension picks the HTML or the CSV export (a zip), both
+            // protected by the master key.
             var extension = xml ? "xml" : "rdm";
-            UIManager.ShowSavePanel(new[] { extension }, "Connections." + extension, fileName =>
+            UIManager.ShowSavePanel(xml ? new[] { extension } : new[] { extension, "html", "zip" }, "Connections." + extension, fileName =>
             {
                 if (xml)
                 {
                     ImportExportManager.ExportConnectionToXmlFile(connections, fileName, masterKey);
+                }
+                else if (fileName.EndsWith(".html", StringComparison.OrdinalIgnoreCase))
+                {
+                    ImportExportManager.ExportConnectionToHtmlFile(connections, fileName, masterKey, includeCredentials);
+                }
+                else if (fileName.EndsWith(".zip", StringComparison.OrdinalIgnoreCase))
+                {
+                    ImportExportManager.ExportConnectionToCsvFile(connections, fileName, masterKey);
                 }
                 else
                 {
