@@ -113,6 +113,22 @@ namespace Tests
             Assert.DoesNotContain(ConnectionManager.Connections, c => c.Name == "csv-bad");
         });
 
+        [Fact]
+        public void HtmlAndCsvExportsWriteTheEntriesUnderThePassword() => TestProgram.Invoke(() =>
+        {
+            var connections = new[] { Rdp("one", "127.0.0.1"), Rdp("two", "localhost") };
+            var html = Path.Combine(TestProgram.Home, "all.html");
+            var zip = Path.Combine(TestProgram.Home, "all.zip");
+
+            ImportExportManager.ExportConnectionToHtmlFile(connections, html, "pw1");
+            ImportExportManager.ExportConnectionToCsvFile(connections, zip, "pw1");
+
+            Assert.Contains("<span class=\"title-style\">two</span>\n\t\t                <small>RDP configured</small>", File.ReadAllText(html));
+            Assert.Contains("<div class=\"data-section--value Host\">localhost</div>", File.ReadAllText(html));
+            using (var archive = new ICSharpCode.SharpZipLib.Zip.ZipFile(zip) { Password = "pw1" })
+                Assert.Contains("two", new StreamReader(archive.GetInputStream(archive.GetEntry("all.csv"))).ReadToEnd());
+        });
+
         private static object UpdateManagerValue(string name)
         {
             var type = typeof(ImportExportManager).Assembly.GetType("Daldevel.RemoteDesktopManager.Managers.UpdateManager");

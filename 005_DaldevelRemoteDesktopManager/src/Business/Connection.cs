@@ -38,6 +38,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         private string groupNameFormatted;
 
+        private string nameExpanded;
+
         private string nameFormatted;
 
         private bool overrideApplied;
@@ -411,7 +413,14 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string Name { get; set; }
 
-        public string NameExpanded { get; set; }
+        /// <summary>
+        /// The name with its variables expanded; the entry's name until an expansion sets it.
+        /// </summary>
+        public string NameExpanded
+        {
+            get => nameExpanded ?? Name;
+            set => nameExpanded = value;
+        }
 
         /// <summary>
         /// The name as the tree shows and filters it; the entry's name until a format sets it.

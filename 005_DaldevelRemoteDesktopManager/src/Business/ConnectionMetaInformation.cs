@@ -125,7 +125,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool IsXenServer { get; set; }
 
-        public string Keywords { get; set; }
+        public string Keywords { get; set; } = string.Empty;
 
         public string LastName { get; set; }
 
