@@ -129,6 +129,23 @@ namespace Tests
                 Assert.Contains("two", new StreamReader(archive.GetInputStream(archive.GetEntry("all.csv"))).ReadToEnd());
         });
 
+        [Fact]
+        public void EachReportRunsThroughItsDescriptorBehindTheEditionGate() => TestProgram.Invoke(() =>
+        {
+            Assert.False(ReportManager.IsSupported);
+            var credential = new Connection { ID = Guid.NewGuid(), Name = "report-credential", ConnectionType = ConnectionType.Credential };
+            var server = Rdp("report-server", "127.0.0.1");
+            server.CredentialConnectionID = credential.ID.ToString();
+            server.HostPassword = "Secret-123";
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, credential);
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, server);
+
+            foreach (var report in ReportManager.Reports)
+                Assert.True(report.Execute(), report.Name);
+
+            Assert.Equal(ReportManager.Reports.Length, EmbeddedViewManager.TabContainer.Children.OfType<Client.Views.Controls.TabPage>().Count(page => page.EmbeddedView is Client.Views.Embedded.EmbeddedReportViewerView));
+        });
+
         private static object UpdateManagerValue(string name)
         {
             var type = typeof(ImportExportManager).Assembly.GetType("Daldevel.RemoteDesktopManager.Managers.UpdateManager");
