@@ -146,6 +146,43 @@ namespace Tests
             Assert.Equal(ReportManager.Reports.Length, EmbeddedViewManager.TabContainer.Children.OfType<Client.Views.Controls.TabPage>().Count(page => page.EmbeddedView is Client.Views.Embedded.EmbeddedReportViewerView));
         });
 
+        [Fact]
+        public void LicencesWindowShowsAndRefusesAnInvalidSerial() => TestProgram.Invoke(() =>
+        {
+            var shown = false;
+            var messages = new System.Collections.Generic.List<string>();
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
+                {
+                    shown |= dialog.ContentArea.Children.OfType<Client.Views.Management.LicensesView>().Any();
+                    if (dialog is Gtk.MessageDialog message)
+                        messages.Add(message.Text);
+                    dialog.Respond(Gtk.ResponseType.Close);
+                }
+                return true;
+            });
+            var license = new DataSourceLicense();
+            var window = new Client.Windows.Management.LicenseWindow(SecurityManager.DefaultManager, license, LicenseEditMethod.Manual);
+            try
+            {
+                ActionManager.ManageLicenses();
+
+                var general = typeof(Client.Windows.Management.LicenseWindow).GetField("licenseGeneralSettingsView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
+                ((Gtk.Entry)general.GetType().GetField("txtSerial", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(general)).Text = "ABCDE-FGHIJ-KLMNO-PQRST-UVWXY";
+                typeof(Client.Windows.Management.LicenseWindow).GetMethod("OnOk", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, new object[] { null, EventArgs.Empty });
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+                window.Destroy();
+            }
+
+            Assert.True(shown);
+            Assert.Equal(new[] { Daldevel.RemoteDesktopManager.Properties.MsgResources.LicenseIsNotValid }, messages);
+            Assert.Null(license.Serial);
+        });
+
         private static object UpdateManagerValue(string name)
         {
             var type = typeof(ImportExportManager).Assembly.GetType("Daldevel.RemoteDesktopManager.Managers.UpdateManager");
