@@ -95,13 +95,16 @@ namespace Tests
             File.WriteAllText(Path.Combine(TestProgram.Home, "o.vrd"), "<?xml version=\"1.0\"?><vRDConfigurationFile><Connection><Name>vrd-one</Name><ServerName>127.0.0.1</ServerName></Connection></vRDConfigurationFile>");
             ZipHelper.CreateZipFileFromString(Path.Combine(TestProgram.Home, "j.zip"), "c.json", "{\"TypeCode\":1,\"DisplayName\":\"jump-one\",\"UniqueId\":\"c\",\"TcpHostName\":\"localhost\",\"TcpPort\":3390}");
 
-            Assert.Equal(new[] { "csv-one", "jump-one", "rdg-one", "vrd-one" }, ImportFiles("s.csv", "l.rdg", "o.vrd", "j.zip"));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "branch.rde"), Path.Combine(TestProgram.Home, "branch.rde"), true);
+
+            Assert.Equal(new[] { "csv-one", "jump-one", "rde-rdp", "rde-vnc", "rdg-one", "vrd-one" }, ImportFiles("s.csv", "l.rdg", "o.vrd", "j.zip", "branch.rde"));
 
             var imported = ConnectionManager.Connections;
             Assert.Equal("127.0.0.1", imported.Single(c => c.Name == "csv-one").Host);
             Assert.Equal("Lab", imported.Single(c => c.Name == "rdg-one").Group);
             Assert.Equal(ConnectionType.RDPConfigured, imported.Single(c => c.Name == "jump-one").ConnectionType);
             Assert.Equal("127.0.0.1", imported.Single(c => c.Name == "vrd-one").Host);
+            Assert.Equal("Branch", imported.Single(c => c.Name == "rde-rdp").Group);
         });
 
         [Fact]
@@ -117,6 +120,7 @@ namespace Tests
         public void HtmlAndCsvExportsWriteTheEntriesUnderThePassword() => TestProgram.Invoke(() =>
         {
             var connections = new[] { Rdp("one", "127.0.0.1"), Rdp("two", "localhost") };
+            connections[1].HostPassword = "Secret-123";
             var html = Path.Combine(TestProgram.Home, "all.html");
             var zip = Path.Combine(TestProgram.Home, "all.zip");
 
@@ -125,6 +129,8 @@ namespace Tests
 
             Assert.Contains("<span class=\"title-style\">two</span>\n\t\t                <small>RDP configured</small>", File.ReadAllText(html));
             Assert.Contains("<div class=\"data-section--value Host\">localhost</div>", File.ReadAllText(html));
+            Assert.Contains("function decryptText(id)", File.ReadAllText(html));
+            Assert.DoesNotContain("Secret-123", File.ReadAllText(html));
             using (var archive = new ICSharpCode.SharpZipLib.Zip.ZipFile(zip) { Password = "pw1" })
                 Assert.Contains("two", new StreamReader(archive.GetInputStream(archive.GetEntry("all.csv"))).ReadToEnd());
         });
@@ -140,10 +146,12 @@ namespace Tests
             ConnectionManager.AddConnection(ConnectionManager.DataSource, credential);
             ConnectionManager.AddConnection(ConnectionManager.DataSource, server);
 
+            Func<int> viewers = () => EmbeddedViewManager.TabContainer.Children.OfType<Client.Views.Controls.TabPage>().Count(page => page.EmbeddedView is Client.Views.Embedded.EmbeddedReportViewerView);
+            var before = viewers();
             foreach (var report in ReportManager.Reports)
                 Assert.True(report.Execute(), report.Name);
 
-            Assert.Equal(ReportManager.Reports.Length, EmbeddedViewManager.TabContainer.Children.OfType<Client.Views.Controls.TabPage>().Count(page => page.EmbeddedView is Client.Views.Embedded.EmbeddedReportViewerView));
+            Assert.Equal(before + ReportManager.Reports.Length, viewers());
         });
 
         [Fact]

@@ -2095,13 +2095,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
 		/// <summary>
 		/// The importers of the other formats, by file extension: generic CSV, RDCMan, a Jump Desktop
-		/// export archive and visionapp Remote Desktop files.
+		/// export archive and visionapp files.
 		/// </summary>
 		private static readonly Dictionary<string, Func<string, Connection[]>> FileImporters = new Dictionary<string, Func<string, Connection[]>>
 		{
 			{ ".csv", ImportFromCsvFile },
 			{ ".rdg", Importers.RDCMImporter.Import },
 			{ ".zip", Importers.JumpDesktopImporter.Import },
+			{ ".rde", Importers.VisionAppRdeImporter.Import },
 			{ ".vrd", Importers.VisionAppVrdImporter.Import },
 		};
 
