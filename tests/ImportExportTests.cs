@@ -119,8 +119,9 @@ namespace Tests
         [Fact]
         public void HtmlAndCsvExportsWriteTheEntriesUnderThePassword() => TestProgram.Invoke(() =>
         {
-            var connections = new[] { Rdp("one", "127.0.0.1"), Rdp("two", "localhost") };
-            connections[1].HostPassword = "Secret-123";
+            var contact = new Connection { ID = Guid.NewGuid(), Name = "three", ConnectionType = ConnectionType.Contact };
+            contact.MetaInformation.ContactPassword = "Secret-123";
+            var connections = new[] { Rdp("one", "127.0.0.1"), Rdp("two", "localhost"), contact };
             var html = Path.Combine(TestProgram.Home, "all.html");
             var zip = Path.Combine(TestProgram.Home, "all.zip");
 
