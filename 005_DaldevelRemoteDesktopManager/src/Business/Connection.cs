@@ -93,7 +93,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public ConnectionType ConnectionType { get; set; }
 
-        public string ConnectionTypeName { get; set; }
+        [XmlIgnore]
+        [JsonIgnore]
+        public string ConnectionTypeName => ConnectionTypeManager.GetTypeName(this);
 
         public bool Console { get; set; }
 
