@@ -139,7 +139,7 @@ namespace Tests
         [Fact]
         public void EachReportRunsThroughItsDescriptorBehindTheEditionGate() => TestProgram.Invoke(() =>
         {
-            Assert.False(ReportManager.IsSupported);
+            Assert.False(ActionStateManager.ReportsState.Visible(null, null));
             var credential = new Connection { ID = Guid.NewGuid(), Name = "report-credential", ConnectionType = ConnectionType.Credential };
             var server = Rdp("report-server", "127.0.0.1");
             server.CredentialConnectionID = credential.ID.ToString();
@@ -153,6 +153,32 @@ namespace Tests
                 Assert.True(report.Execute(), report.Name);
 
             Assert.Equal(before + ReportManager.Reports.Length, viewers());
+        });
+
+        [Fact]
+        public void SecurityGroupsViewOpensWhileTheLocalDataSourceHidesIt() => TestProgram.Invoke(() =>
+        {
+            var shown = false;
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
+                {
+                    shown |= dialog.ContentArea.Children.OfType<Client.Views.Management.SecurityGroupsView>().Any();
+                    dialog.Respond(Gtk.ResponseType.Close);
+                }
+                return true;
+            });
+            try
+            {
+                Assert.False(ActionStateManager.SecurityGroupsState.Visible(null, null));
+                ActionManager.SecurityGroupsManagement();
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+            }
+
+            Assert.True(shown);
         });
 
         [Fact]
