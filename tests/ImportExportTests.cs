@@ -95,9 +95,11 @@ namespace Tests
             File.WriteAllText(Path.Combine(TestProgram.Home, "o.vrd"), "<?xml version=\"1.0\"?><vRDConfigurationFile><Connection><Name>vrd-one</Name><ServerName>127.0.0.1</ServerName></Connection></vRDConfigurationFile>");
             ZipHelper.CreateZipFileFromString(Path.Combine(TestProgram.Home, "j.zip"), "c.json", "{\"TypeCode\":1,\"DisplayName\":\"jump-one\",\"UniqueId\":\"c\",\"TcpHostName\":\"localhost\",\"TcpPort\":3390}");
 
+            File.WriteAllText(Path.Combine(TestProgram.Home, "o.vre"), "<?xml version=\"1.0\"?><vRDConfig><Connections><Connection><Id>2</Id><ConnectionName>vre-one</ConnectionName><DefaultProtocol>0</DefaultProtocol><ServerName>127.0.0.1</ServerName></Connection></Connections>"
+                + "<Folders><Folder><Id>1</Id><Name>Remote</Name></Folder></Folders><IndexTable><Item><Id>2</Id><ParentItemId>1</ParentItemId></Item></IndexTable></vRDConfig>");
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "branch.rde"), Path.Combine(TestProgram.Home, "branch.rde"), true);
 
-            Assert.Equal(new[] { "csv-one", "jump-one", "rde-rdp", "rde-vnc", "rdg-one", "vrd-one" }, ImportFiles("s.csv", "l.rdg", "o.vrd", "j.zip", "branch.rde"));
+            Assert.Equal(new[] { "csv-one", "jump-one", "rde-rdp", "rde-vnc", "rdg-one", "vrd-one", "vre-one" }, ImportFiles("s.csv", "l.rdg", "o.vrd", "o.vre", "j.zip", "branch.rde"));
 
             var imported = ConnectionManager.Connections;
             Assert.Equal("127.0.0.1", imported.Single(c => c.Name == "csv-one").Host);
@@ -105,6 +107,7 @@ namespace Tests
             Assert.Equal(ConnectionType.RDPConfigured, imported.Single(c => c.Name == "jump-one").ConnectionType);
             Assert.Equal("127.0.0.1", imported.Single(c => c.Name == "vrd-one").Host);
             Assert.Equal("Branch", imported.Single(c => c.Name == "rde-rdp").Group);
+            Assert.Equal("Remote", imported.Single(c => c.Name == "vre-one").Group);
         });
 
         [Fact]

@@ -35,7 +35,7 @@ namespace Daldevel.RemoteDesktopManager
         {
             get
             {
-                return new[] { "pvm", "rdm", "xml", "rdp", "vnc", "csv", "rdg", "zip", "rde", "vrd" };
+                return new[] { "pvm", "rdm", "xml", "rdp", "vnc", "csv", "rdg", "zip", "rde", "vrd", "vre" };
             }
         }
 

@@ -2104,6 +2104,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			{ ".zip", Importers.JumpDesktopImporter.Import },
 			{ ".rde", Importers.VisionAppRdeImporter.Import },
 			{ ".vrd", Importers.VisionAppVrdImporter.Import },
+			{ ".vre", fileName => Importers.VisionAppVreImporter.Import(fileName, null) },
 		};
 
 		private static Connection[] ImportFromCsvFile(string fileName)
