@@ -60,10 +60,10 @@ namespace Tests
         });
 
         /// <summary>
-        /// Imports the files as the import window hands them on, answering the program's dialogs
-        /// with OK; returns the names that the import list showed.
+        /// Runs an import, answering the program's dialogs with OK; returns the names that the
+        /// import list showed.
         /// </summary>
-        private static string[] ImportFiles(params string[] files)
+        private static string[] ListImported(Action import)
         {
             var listed = new string[0];
             var answer = GLib.Timeout.Add(100, () =>
@@ -78,7 +78,7 @@ namespace Tests
             });
             try
             {
-                ImportExportManager.ImportOrLinkFiles(files.Select(file => Path.Combine(TestProgram.Home, file)), string.Empty);
+                import();
             }
             finally
             {
@@ -86,6 +86,8 @@ namespace Tests
             }
             return listed.OrderBy(name => name).ToArray();
         }
+
+        private static string[] ImportFiles(params string[] files) => ListImported(() => ImportExportManager.ImportOrLinkFiles(files.Select(file => Path.Combine(TestProgram.Home, file)), string.Empty));
 
         [Fact]
         public void CsvRdcmanJumpDesktopAndVisionappFilesImportIntoTheDataSource() => TestProgram.Invoke(() =>
@@ -108,6 +110,19 @@ namespace Tests
             Assert.Equal("127.0.0.1", imported.Single(c => c.Name == "vrd-one").Host);
             Assert.Equal("Branch", imported.Single(c => c.Name == "rde-rdp").Group);
             Assert.Equal("Remote", imported.Single(c => c.Name == "vre-one").Group);
+        });
+
+        [Fact]
+        public void FilesDroppedOnTheWindowReachTheImportList() => TestProgram.Invoke(() =>
+        {
+            File.WriteAllText(Path.Combine(TestProgram.Home, "drop.rdg"), "<RDCMan><file><server><name>127.0.0.1</name><displayName>dropped-one</displayName></server></file></RDCMan>");
+            var uriList = Gdk.Atom.Intern("text/uri-list", false);
+            var clipboard = Gtk.Clipboard.Get(Gdk.Atom.Intern("DROP_TEST", false));
+            clipboard.SetWithData(new[] { new Gtk.TargetEntry("text/uri-list", 0, 0) }, (c, data, info) => data.Set(uriList, 8, Encoding.UTF8.GetBytes("file://" + Path.Combine(TestProgram.Home, "drop.rdg") + "\r\n")), c => { });
+            var args = new Gtk.DragDataReceivedArgs { Args = new object[] { null, 0, 0, clipboard.WaitForContents(uriList), 0u, 0u } };
+
+            Assert.Equal(new[] { "dropped-one" }, ListImported(() => ImportExportManager.ImportDropppedFiles(null, args)));
+            Assert.Contains(ConnectionManager.Connections, c => c.Name == "dropped-one");
         });
 
         [Fact]
