@@ -168,6 +168,40 @@ namespace Tests
             Assert.Null(Resolve(Sticky("wrong"), "7||guest"));
         }
 
+        /// <summary>
+        /// 1Password in web mode (as its settings page saves it): the account of the owner's
+        /// dynamic value, in any vault of the signed-in user; nothing with a wrong master password.
+        /// </summary>
+        [Fact]
+        public void OnePasswordWebResolverGivesTheAccountOfItsVaultsAndNothingWithAWrongMasterPassword()
+        {
+            File.WriteAllText(Path.Combine(TestProgram.Home, "onepassword.json"), "[{ 'Username': 'me@lab', 'Password': 'master1', 'AccountKey': 'A3-KEY', 'Vaults': ["
+                + "{ 'Id': 'v1', 'Name': 'Private', 'Accounts': [{ 'Id': 'a1', 'Name': 'web', 'Username': 'admin', 'Password': 'webpass' }] },"
+                + "{ 'Id': 'v2', 'Name': 'Shared', 'Accounts': [{ 'Id': 'b1', 'Name': 'db', 'Username': 'dba', 'Password': 'dbpass' }] }] }]");
+            Connection OnePassword(string master) => Credential(CredentialResolverConnectionType.OnePassword, c =>
+            {
+                c.OnePasswordMode = OnePasswordModeType.Web;
+                c.OnePasswordWebHostMode = OnePasswordWebHostMode.CustomWeb;
+                c.OnePasswordWebUrl = "https://lab.example.test";
+                c.OnePasswordUsername = "me@lab";
+                c.OnePasswordDatabasePassword = master;
+                c.OnePasswordSecretKey = "A3-KEY";
+            });
+
+            var resolver = Resolve(OnePassword("master1"), "b1");
+
+            Assert.Equal(new[] { "dba", "dbpass" }, new[] { resolver.UserName, resolver.Password });
+            var answer = AnswerDialogsWithOk();
+            try
+            {
+                Assert.Null(Resolve(OnePassword("wrong"), "b1"));
+            }
+            finally
+            {
+                TestProgram.Invoke(() => GLib.Source.Remove(answer));
+            }
+        }
+
         [Fact]
         public void KeeperResolverGivesTheRecordOfItsVault()
         {

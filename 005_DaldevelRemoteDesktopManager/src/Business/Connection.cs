@@ -1184,6 +1184,14 @@ namespace Daldevel.RemoteDesktopManager.Business
                     continue;
                 }
 
+                // Other values stay shared from MemberwiseClone, unread: a getter such as
+                // HostPassword resolves the entry's credential (and may prompt for it).
+                var type = property.PropertyType;
+                if (!Connection.IsSettings(type) && type != typeof(byte[]) && !(type.IsGenericType && Connection.IsSettings(type.GetGenericArguments()[0])))
+                {
+                    continue;
+                }
+
                 var value = property.GetValue(source, null);
                 if (value == null)
                 {

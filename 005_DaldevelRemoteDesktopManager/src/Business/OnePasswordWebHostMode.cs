@@ -1,13 +1,14 @@
 namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>
-    /// The one password web host mode values: CustomUrl, CustomWeb, DefaultAccountRegion, UrlIntegration.
+    /// The 1Password web host: the account's default region, or a URL of its own (the settings
+    /// page names it CustomWeb, the resolver CustomUrl, the browse UrlIntegration).
     /// </summary>
     public enum OnePasswordWebHostMode
     {
         CustomUrl,
-        CustomWeb,
         DefaultAccountRegion,
-        UrlIntegration
+        CustomWeb = CustomUrl,
+        UrlIntegration = CustomUrl
     }
 }

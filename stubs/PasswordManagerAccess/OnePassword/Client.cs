@@ -10,7 +10,8 @@ using PasswordManagerAccess.OnePassword.Ui;
 
 namespace PasswordManagerAccess.OnePassword
 {
-    public class Field
+    // A value, as its callers read the Value of a field that no account holds.
+    public struct Field
     {
         public string Name { get; set; }
 
