@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -42,16 +43,31 @@ namespace Tests
         }
 
         /// <summary>
-        /// Answers each message or prompt the program shows, as a user would, with its OK button,
-        /// until the returned source is removed.
+        /// Answers each message or prompt the program shows, as a user would, with its OK button
+        /// (a prompt's fields typed in first when a text is given), until the returned source is
+        /// removed.
         /// </summary>
-        private static uint AnswerDialogsWithOk()
+        private static uint AnswerDialogsWithOk(string text = null)
         {
+            IEnumerable<Gtk.Widget> Widgets(Gtk.Widget widget) => new[] { widget }.Concat((widget as Gtk.Container)?.Children.SelectMany(Widgets) ?? new Gtk.Widget[0]);
             return TestProgram.Invoke(() => GLib.Timeout.Add(100, () =>
             {
                 foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
                 {
-                    dialog.Respond(Gtk.ResponseType.Ok);
+                    foreach (var entry in Widgets(dialog).OfType<Gtk.Entry>().Where(e => text != null))
+                    {
+                        entry.Text = text;
+                    }
+
+                    var ok = Widgets(dialog).OfType<Gtk.Button>().FirstOrDefault(b => b.Name == "butOk");
+                    if (ok != null)
+                    {
+                        ok.Click();
+                    }
+                    else
+                    {
+                        dialog.Respond(Gtk.ResponseType.Ok);
+                    }
                 }
 
                 return true;
@@ -195,6 +211,33 @@ namespace Tests
             try
             {
                 Assert.Null(Resolve(OnePassword("wrong"), "b1"));
+            }
+            finally
+            {
+                TestProgram.Invoke(() => GLib.Source.Remove(answer));
+            }
+        }
+
+        /// <summary>
+        /// A Password Safe database made by pwsafe (safe combination "safe-combo1"; Lab\lab:
+        /// ci-session, Lab.Db\db: dba): with a wrong combination the database reads empty and no
+        /// entry is found; once the right one is typed, the entry of the owner's dynamic value.
+        /// </summary>
+        [Fact]
+        public void PasswordSafeResolverReadsTheEntryOfAPwsafeDatabase()
+        {
+            var database = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "lab.psafe3");
+            Connection PasswordSafe() => Credential(CredentialResolverConnectionType.PasswordSafe, c => c.PasswordSafeDatabase = database);
+            var answer = AnswerDialogsWithOk("wrong");
+            try
+            {
+                Assert.Null(Resolve(PasswordSafe(), "0"));
+                TestProgram.Invoke(() => GLib.Source.Remove(answer));
+                answer = AnswerDialogsWithOk("safe-combo1");
+                var uuid = TestProgram.Invoke(() => new PasswordSafeReader(database).GetEntries().Single(e => e.Value == "Lab\\Db\\db").Key);
+                var resolver = Resolve(PasswordSafe(), uuid);
+
+                Assert.Equal(new[] { "dba", "dbpass-9" }, new[] { resolver.UserName, resolver.Password });
             }
             finally
             {

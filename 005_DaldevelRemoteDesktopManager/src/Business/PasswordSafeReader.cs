@@ -12,8 +12,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>
     /// Reads the entries of a Password Safe database (.psafe3: Twofish with a stretched SHA-256 key,
-    /// HMAC-SHA-256 checked). The safe combination is asked for on first use; a wrong one or a
-    /// damaged file leaves the reader empty, with LastError set.
+    /// HMAC-SHA-256 checked). The safe combination is asked for on first use of a database and kept
+    /// for the program's run once it opens it; a wrong one or a damaged file leaves the reader
+    /// empty, with LastError set.
     /// </summary>
     public class PasswordSafeReader : IDisposable
     {
@@ -23,6 +24,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         private const int FIELD_USERNAME = 0x04;
         private const int FIELD_PASSWORD = 0x06;
         private const int FIELD_END = 0xFF;
+
+        private static readonly Dictionary<string, string> Combinations = new Dictionary<string, string>();
 
         private readonly string database;
         private List<Dictionary<int, byte[]>> entries;
@@ -104,7 +107,11 @@ namespace Daldevel.RemoteDesktopManager.Business
                     throw new InvalidDataException("Not a Password Safe 3 database.");
                 }
 
-                var combination = UIService.ShowLoginPassword(Path.GetFileName(database));
+                if (!Combinations.TryGetValue(database, out var combination))
+                {
+                    combination = UIService.ShowLoginPassword(Path.GetFileName(database));
+                }
+
                 if (combination == null)
                 {
                     return result;
@@ -123,8 +130,11 @@ namespace Daldevel.RemoteDesktopManager.Business
 
                     if (!sha.ComputeHash(stretched).SequenceEqual(file.Skip(40).Take(32)))
                     {
+                        Combinations.Remove(database);
                         throw new CryptographicException("The safe combination is wrong.");
                     }
+
+                    Combinations[database] = combination;
                 }
 
                 var key = Decrypt(stretched, null, file.Skip(72).Take(32).ToArray(), false);

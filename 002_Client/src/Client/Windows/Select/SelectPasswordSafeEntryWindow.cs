@@ -95,8 +95,9 @@ namespace Client.Windows.Select
 
             foreach (KeyValuePair<string, string> item in itemKeyValuePairs)
             {
-                string name = FileManager.GetFileName(item.Value);
-                string directory = FileManager.GetDirectoryName(item.Value);
+                // The reader separates the group's levels and the title with backslashes.
+                string name = item.Value.Substring(item.Value.LastIndexOf('\\') + 1);
+                string directory = item.Value.Substring(0, item.Value.Length - name.Length);
                 string uuid = item.Key;
 
                 if (!name.ToUpper().Contains(txtSearch.Text.ToUpper()))
