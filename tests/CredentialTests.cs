@@ -6,6 +6,7 @@ using System.Linq;
 using Daldevel.Protocols;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer;
 using Daldevel.RemoteDesktopManager.Managers;
 using Xunit;
 
@@ -238,6 +239,46 @@ namespace Tests
                 var resolver = Resolve(PasswordSafe(), uuid);
 
                 Assert.Equal(new[] { "dba", "dbpass-9" }, new[] { resolver.UserName, resolver.Password });
+            }
+            finally
+            {
+                TestProgram.Invoke(() => GLib.Source.Remove(answer));
+            }
+        }
+
+        /// <summary>
+        /// Secret Server over its web service (its stand-in on loopback), signed in with the account
+        /// given at its prompt: the secret that the entry's name filter finds gives its user name and
+        /// password; a wrong password is refused at each of the three sign-ins, and nothing resolves.
+        /// </summary>
+        [Fact]
+        public void SecretServerResolverSignsInAndGivesTheSecretOfItsName()
+        {
+            var folder = Environment.GetEnvironmentVariable("STUBS_DATA_DIR") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Stubs");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "secretserver.json"), "[{ 'Username': 'me@lab', 'Password': 'ss-pass1', 'Secrets': ["
+                + "{ 'Id': 11, 'Name': 'lab shell', 'Items': [{ 'FieldName': 'Username', 'Value': 'admin' }, { 'FieldName': 'Password', 'Value': 'webpass', 'IsPassword': true }] },"
+                + "{ 'Id': 12, 'Name': 'db admin', 'Items': [{ 'FieldName': 'Username', 'Value': 'dba' }, { 'FieldName': 'Password', 'Value': 'dbpass', 'IsPassword': true }] }] }]");
+            var url = Stubs.SecretServer.SecretServerService.Start(0);
+            Connection SecretServer(string user, string password)
+            {
+                var credential = Credential(CredentialResolverConnectionType.SecretServer, c =>
+                {
+                    c.SecretServerWebUrl = url;
+                    c.SecretServerUsername = user;
+                    c.SecretServerFilter = "db admin";
+                });
+                PasswordSecretServerResolver.AddDatabase(credential.Credentials, new SecretServerCredential(string.Empty, string.Empty, user, password, string.Empty));
+                return credential;
+            }
+
+            var resolver = Resolve(SecretServer("me@lab", "ss-pass1"));
+
+            Assert.Equal(new[] { "dba", "dbpass" }, new[] { resolver.UserName, resolver.Password });
+            var answer = AnswerDialogsWithOk();
+            try
+            {
+                Assert.Null(Resolve(SecretServer("other@lab", "wrong")));
             }
             finally
             {
