@@ -25,6 +25,16 @@ namespace Tests
             Environment.SetEnvironmentVariable("KEEPER_STORE", Path.Combine(TestProgram.Home, "keeper.json"));
         }
 
+        /// <summary>
+        /// The local data file of a stand-in server (see Stubs.LocalData).
+        /// </summary>
+        private static string StubsData(string name)
+        {
+            var folder = Environment.GetEnvironmentVariable("STUBS_DATA_DIR") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Stubs");
+            Directory.CreateDirectory(folder);
+            return Path.Combine(folder, name + ".json");
+        }
+
         private static Connection Credential(CredentialResolverConnectionType type, Action<CredentialsConnection> set)
         {
             var credential = new Connection { ConnectionType = ConnectionType.Credentials, Name = type.ToString() };
@@ -254,9 +264,7 @@ namespace Tests
         [Fact]
         public void SecretServerResolverSignsInAndGivesTheSecretOfItsName()
         {
-            var folder = Environment.GetEnvironmentVariable("STUBS_DATA_DIR") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Stubs");
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "secretserver.json"), "[{ 'Username': 'me@lab', 'Password': 'ss-pass1', 'Secrets': ["
+            File.WriteAllText(StubsData("secretserver"), "[{ 'Username': 'me@lab', 'Password': 'ss-pass1', 'Secrets': ["
                 + "{ 'Id': 11, 'Name': 'lab shell', 'Items': [{ 'FieldName': 'Username', 'Value': 'admin' }, { 'FieldName': 'Password', 'Value': 'webpass', 'IsPassword': true }] },"
                 + "{ 'Id': 12, 'Name': 'db admin', 'Items': [{ 'FieldName': 'Username', 'Value': 'dba' }, { 'FieldName': 'Password', 'Value': 'dbpass', 'IsPassword': true }] }] }]");
             var url = Stubs.SecretServer.SecretServerService.Start(0);
@@ -279,6 +287,41 @@ namespace Tests
             try
             {
                 Assert.Null(Resolve(SecretServer("other@lab", "wrong")));
+            }
+            finally
+            {
+                TestProgram.Invoke(() => GLib.Source.Remove(answer));
+            }
+        }
+
+        /// <summary>
+        /// Password Manager Pro over its REST API (its stand-in on loopback), with the auth token
+        /// that the user's account settings hold for this workstation: the account of the owner's
+        /// dynamic value ("resource.account"); a token that the server does not know gives nothing.
+        /// </summary>
+        [Fact]
+        public void PMProResolverGivesTheAccountOfItsResource()
+        {
+            File.WriteAllText(StubsData("pmpro"), "[{ 'Token': 'tok-1', 'Resources': [{ 'ResourceID': '1', 'ResourceName': 'lab', 'Accounts': ["
+                + "{ 'AccountID': '11', 'AccountName': 'admin', 'Password': 'webpass' }, { 'AccountID': '12', 'AccountName': 'dba', 'Password': 'dbpass' }] }] }]");
+            var url = Stubs.PMPro.PMProService.Start(0);
+            Connection PMPro(string token)
+            {
+                TestProgram.Invoke(() => Daldevel.RemoteDesktopManager.Kernel.Kernel.DataSourceService.UserSettings.PMProTokenList.Add(new PMProToken { Token = token, UserName = token, Workstation = Environment.MachineName }));
+                return Credential(CredentialResolverConnectionType.PMPro, c =>
+                {
+                    c.PMProWebUrl = url;
+                    c.PMProAuthToken = token;
+                });
+            }
+
+            var resolver = Resolve(PMPro("tok-1"), "1.12");
+
+            Assert.Equal(new[] { "dba", "dbpass" }, new[] { resolver.UserName, resolver.Password });
+            var answer = AnswerDialogsWithOk();
+            try
+            {
+                Assert.Null(Resolve(PMPro("tok-old"), "1.12"));
             }
             finally
             {
