@@ -315,17 +315,18 @@ namespace Tests
                 });
             }
 
-            var resolver = Resolve(PMPro("tok-1"), "1.12");
-
-            Assert.Equal(new[] { "dba", "dbpass" }, new[] { resolver.UserName, resolver.Password });
             var answer = AnswerDialogsWithOk();
             try
             {
+                var resolver = Resolve(PMPro("tok-1"), "1.12");
+
+                Assert.Equal(new[] { "dba", "dbpass" }, new[] { resolver.UserName, resolver.Password });
                 Assert.Null(Resolve(PMPro("tok-old"), "1.12"));
             }
             finally
             {
                 TestProgram.Invoke(() => GLib.Source.Remove(answer));
+                TestProgram.Invoke(() => Daldevel.RemoteDesktopManager.Kernel.Kernel.DataSourceService.UserSettings.PMProTokenList.Clear());
             }
         }
 

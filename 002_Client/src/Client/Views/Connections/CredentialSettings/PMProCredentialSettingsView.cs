@@ -163,7 +163,7 @@ namespace Client.Views.Connections.CredentialSettings
 
                     // The token match is case-insensitive. If several rows match, the last one
                     // stays selected.
-                    if (entry.Token.ToUpper() == currentToken.ToUpper())
+                    if (entry.Token.ToUpper() == currentToken?.ToUpper())
                     {
                         tokenFound = true;
 
