@@ -38,6 +38,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         private string groupNameFormatted;
 
+        private string nameExpanded;
+
         private string nameFormatted;
 
         private bool overrideApplied;
@@ -91,7 +93,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public ConnectionType ConnectionType { get; set; }
 
-        public string ConnectionTypeName { get; set; }
+        [XmlIgnore]
+        [JsonIgnore]
+        public string ConnectionTypeName => ConnectionTypeManager.GetTypeName(this);
 
         public bool Console { get; set; }
 
@@ -411,7 +415,14 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string Name { get; set; }
 
-        public string NameExpanded { get; set; }
+        /// <summary>
+        /// The name with its variables expanded; the entry's name until an expansion sets it.
+        /// </summary>
+        public string NameExpanded
+        {
+            get => nameExpanded ?? Name;
+            set => nameExpanded = value;
+        }
 
         /// <summary>
         /// The name as the tree shows and filters it; the entry's name until a format sets it.
@@ -1180,6 +1191,14 @@ namespace Daldevel.RemoteDesktopManager.Business
             foreach (var property in source.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 if (!property.CanRead || !property.CanWrite || property.GetIndexParameters().Length > 0 || property.PropertyType == typeof(Connection))
+                {
+                    continue;
+                }
+
+                // Other values stay shared from MemberwiseClone, unread: a getter such as
+                // HostPassword resolves the entry's credential (and may prompt for it).
+                var type = property.PropertyType;
+                if (!Connection.IsSettings(type) && type != typeof(byte[]) && !(type.IsGenericType && Connection.IsSettings(type.GetGenericArguments()[0])))
                 {
                     continue;
                 }
