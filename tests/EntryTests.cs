@@ -140,6 +140,24 @@ namespace Tests
         });
 
         /// <summary>
+        /// A data entry (secure note) made as the add data entry tile makes it is stored and shown
+        /// in the vault tree.
+        /// </summary>
+        [Fact]
+        public void DataEntryIsStoredAndShownInTheTree() => TestProgram.Invoke(() =>
+        {
+            var note = TemplateManager.CreateDefaultTypeTemplate("DataEntrySecureNote", null, false, null, true);
+            note.Name = "tree-note";
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, note);
+
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+
+            Assert.Equal(ConnectionType.DataEntry, Stored(note.ID).ConnectionType);
+            Assert.Equal("tree-note", tree.Model.GetValue(tree.FindItem(note.ID, note.GroupMain), 1));
+        });
+
+        /// <summary>
         /// A clone, as the duplicate action makes it, is a second entry with a new ID and the same
         /// fields.
         /// </summary>

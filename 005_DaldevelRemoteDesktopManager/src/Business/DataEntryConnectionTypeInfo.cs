@@ -15,12 +15,12 @@ namespace Daldevel.RemoteDesktopManager.Business
         public DataEntryConnectionTypeInfo(DataEntryConnectionType dataEntryConnectionType, string subConnectionType = null)
         {
             DataEntryConnectionType = dataEntryConnectionType;
-            SubConnectionType = subConnectionType;
+            SubConnectionType = subConnectionType ?? string.Empty;
         }
 
         public DataEntryConnectionType DataEntryConnectionType { get; set; }
 
-        public string SubConnectionType { get; set; }
+        public string SubConnectionType { get; set; } = string.Empty;
 
         public string Data { get; set; }
 
