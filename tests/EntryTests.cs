@@ -158,6 +158,38 @@ namespace Tests
         });
 
         /// <summary>
+        /// A folder saved from its editor as open to new entries is offered in a data entry's
+        /// folder field; the edit saved with it chosen files the entry in that folder.
+        /// </summary>
+        [Fact]
+        public void EditorFolderFieldMovesAnEntryIntoAFolder() => TestProgram.Invoke(() =>
+        {
+            var folder = TemplateManager.CreateDefaultTypeTemplate("GroupFolder", null, false, null, true);
+            var folderView = new Client.Views.Connections.GroupSettings.GroupGeneralSettingsView(folder, true);
+            Field<Entry>(folderView, "txtName").Text = "move-folder";
+            Field<CheckButton>(folderView, "chkAllowAddEntryInGroup").Active = true;
+            Assert.True(folderView.Save());
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, folder);
+            var note = TemplateManager.CreateDefaultTypeTemplate("DataEntrySecureNote", null, false, null, true);
+            note.Name = "move-note";
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, note);
+
+            var edited = note.Clone();
+            var view = new Client.Views.Connections.DataEntrySettings.DataEntryGeneralSettingsView(edited, edited.Group);
+            var folders = Field<ComboBox>(view, "cbFolderList");
+            folders.Model.Foreach((model, path, iter) =>
+            {
+                if ((string)model.GetValue(iter, 0) == "move-folder")
+                    folders.SetActiveIter(iter);
+                return false;
+            });
+            Assert.True(view.Save());
+            ConnectionManager.SaveConnection(ConnectionManager.DataSource, edited, note);
+
+            Assert.Equal("move-folder", Stored(note.ID).GroupMain);
+        });
+
+        /// <summary>
         /// A clone, as the duplicate action makes it, is a second entry with a new ID and the same
         /// fields.
         /// </summary>

@@ -34,6 +34,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             "56EDBCA3-E76A-457B-8F6A-6B78F3D084CE"  // PAM
         };
 
+        private string group;
         private string groupMain;
 
         private string groupNameFormatted;
@@ -205,18 +206,29 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public GotoAssistConnection GotoAssist { get; set; } = new GotoAssistConnection();
 
-        public string Group { get; set; }
+        /// <summary>
+        /// The groups the entry is filed in; a change makes the main group follow it.
+        /// </summary>
+        public string Group
+        {
+            get => group;
+            set
+            {
+                group = value;
+                groupMain = null;
+            }
+        }
 
         public GroupConnection GroupDetails { get; set; } = new GroupConnection();
 
         /// <summary>
-        /// The first of the groups the entry is filed in; taken from Group until set.
+        /// The first of the groups the entry is filed in; taken from Group until set to another one.
         /// </summary>
         public string GroupMain
         {
             get
             {
-                if (groupMain == null)
+                if (string.IsNullOrEmpty(groupMain))
                 {
                     groupMain = Connection.SplitGroup(Group).FirstOrDefault() ?? string.Empty;
                 }

@@ -280,11 +280,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// Edits the selected entry of the source; the source then shows the saved entry.
+        /// Edits the selected entry (or folder) of the source; the source then shows the saved entry.
         /// </summary>
         public static bool EditConnection(IConnectionSource source)
         {
-            if (source?.CurrentConnection == null || !EditConnection(source.CurrentConnection))
+            var connection = source?.IsGroupSelected == true ? source.CurrentGroupConnection : source?.CurrentConnection;
+            if (connection == null || !EditConnection(connection))
             {
                 return false;
             }

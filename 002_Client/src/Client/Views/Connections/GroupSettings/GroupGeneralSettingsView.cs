@@ -289,6 +289,7 @@ namespace Client.Views.Connections.GroupSettings
             // what its own mode uses. Modes with no case, such as Inline or Default, save with all
             // of these fields empty.
             Connection.Name = TrimName(txtName.Text);
+            Connection.GroupDetails.AllowAddEntryInGroup = chkAllowAddEntryInGroup.Active;
             Connection.PersonalConnectionID = string.Empty;
             Connection.CredentialConnectionSavedPath = String.Empty;
 
