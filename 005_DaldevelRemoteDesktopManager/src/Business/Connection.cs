@@ -243,6 +243,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// <summary>
         /// The group's name as the tree and the recent list show it; the main group until a format sets it.
         /// </summary>
+        [XmlIgnore]
+        [JsonIgnore]
         public string GroupNameFormatted
         {
             get => groupNameFormatted ?? GroupMain;
@@ -428,6 +430,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// <summary>
         /// The name as the tree shows and filters it; the entry's name until a format sets it.
         /// </summary>
+        [XmlIgnore]
+        [JsonIgnore]
         public string NameFormatted
         {
             get => nameFormatted ?? Name;
