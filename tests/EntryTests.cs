@@ -254,6 +254,25 @@ namespace Tests
         });
 
         /// <summary>
+        /// View password and copy password are offered for a selected session entry that keeps a
+        /// password.
+        /// </summary>
+        [Fact]
+        public void ViewPasswordIsOfferedForASelectedEntryWithAPassword() => TestProgram.Invoke(() =>
+        {
+            var entry = NewSsh("view-password-entry");
+            entry.HostPassword = "Secr3t!";
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+            tree.SelectConnections(new[] { entry });
+
+            var states = new ConnectionControlStates(tree);
+            Assert.True(ActionStateManager.ViewPasswordState.Visible(tree, states));
+            Assert.True(ActionStateManager.ClipboardPasswordState.Visible(tree, states));
+        });
+
+        /// <summary>
         /// My personal credentials, once saved, are read back for the next use.
         /// </summary>
         [Fact]

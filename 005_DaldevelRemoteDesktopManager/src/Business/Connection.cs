@@ -423,7 +423,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public ConnectionMetaInformation MetaInformation { get; set; } = new ConnectionMetaInformation();
 
-        public string Name { get; set; }
+        public string Name { get; set; } = string.Empty;
 
         public string NameExpanded { get; set; }
 

@@ -19,6 +19,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
             InstallationPathInfoList = new List<InstallationPathInfo>();
             SupportOpen = true;
+            SupportCredentials = true;
         }
 
         protected ConnectionTypeDescriptor(string name, ConnectionType connectionType, Image smallImage, Image largeImage)
@@ -26,6 +27,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
             InstallationPathInfoList = new List<InstallationPathInfo>();
             SupportOpen = true;
+            SupportCredentials = true;
         }
 
         public ConnectionCategory ConnectionCategory { get; protected set; }
