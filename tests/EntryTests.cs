@@ -236,6 +236,27 @@ namespace Tests
         });
 
         /// <summary>
+        /// Batch edit's favorite action flags every entry selected in the vault tree.
+        /// </summary>
+        [Fact]
+        public void BatchEditFlagsEverySelectedEntryAsFavorite() => TestProgram.Invoke(() =>
+        {
+            var first = NewSsh("batch-first");
+            var second = NewSsh("batch-second");
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, first);
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, second);
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+            tree.SelectConnections(new[] { first, second });
+
+            ActionManager.AddToLocalFavorite(tree);
+
+            var favorites = FavoriteManager.GetFavorites(FavoriteView.All);
+            Assert.Contains(favorites, c => c.ID == first.ID);
+            Assert.Contains(favorites, c => c.ID == second.ID);
+        });
+
+        /// <summary>
         /// The copy actions put the entry's user name and password on the clipboard.
         /// </summary>
         [Fact]
