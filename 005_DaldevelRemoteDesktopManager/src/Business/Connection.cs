@@ -39,6 +39,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         private string groupNameFormatted;
 
+        private string nameExpanded;
+
         private string nameFormatted;
 
         private bool overrideApplied;
@@ -92,7 +94,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public ConnectionType ConnectionType { get; set; }
 
-        public string ConnectionTypeName { get; set; }
+        [XmlIgnore]
+        [JsonIgnore]
+        public string ConnectionTypeName => ConnectionTypeManager.GetTypeName(this);
 
         public bool Console { get; set; }
 
@@ -425,7 +429,14 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string Name { get; set; } = string.Empty;
 
-        public string NameExpanded { get; set; }
+        /// <summary>
+        /// The name with its variables expanded; the entry's name until an expansion sets it.
+        /// </summary>
+        public string NameExpanded
+        {
+            get => nameExpanded ?? Name;
+            set => nameExpanded = value;
+        }
 
         /// <summary>
         /// The name as the tree shows and filters it; the entry's name until a format sets it.
