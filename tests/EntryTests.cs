@@ -158,6 +158,25 @@ namespace Tests
         });
 
         /// <summary>
+        /// A new PDF document's editor page has a viewer chosen, and the stored document is shown
+        /// in the vault tree.
+        /// </summary>
+        [Fact]
+        public void DocumentEntryGetsAViewerAndIsShownInTheTree() => TestProgram.Invoke(() =>
+        {
+            var document = TemplateManager.CreateDefaultTypeTemplate("PDF", null, false, null, true);
+            document.Name = "tree-document";
+            var page = new Client.Views.Connections.DocumentSettings.PDFDocumentSettingsView(document);
+            Assert.True(Field<ComboBox>(page, "cbMode").Active >= 0);
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, document);
+
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+
+            Assert.Equal("tree-document", tree.Model.GetValue(tree.FindItem(document.ID, document.GroupMain), 1));
+        });
+
+        /// <summary>
         /// A folder saved from its editor as open to new entries is offered in a data entry's
         /// folder field; the edit saved with it chosen files the entry in that folder.
         /// </summary>
