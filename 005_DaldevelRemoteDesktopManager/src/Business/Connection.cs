@@ -34,6 +34,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             "56EDBCA3-E76A-457B-8F6A-6B78F3D084CE"  // PAM
         };
 
+        private string group;
         private string groupMain;
 
         private string groupNameFormatted;
@@ -209,18 +210,29 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public GotoAssistConnection GotoAssist { get; set; } = new GotoAssistConnection();
 
-        public string Group { get; set; }
+        /// <summary>
+        /// The groups the entry is filed in; a change makes the main group follow it.
+        /// </summary>
+        public string Group
+        {
+            get => group;
+            set
+            {
+                group = value;
+                groupMain = null;
+            }
+        }
 
         public GroupConnection GroupDetails { get; set; } = new GroupConnection();
 
         /// <summary>
-        /// The first of the groups the entry is filed in; taken from Group until set.
+        /// The first of the groups the entry is filed in; taken from Group until set to another one.
         /// </summary>
         public string GroupMain
         {
             get
             {
-                if (groupMain == null)
+                if (string.IsNullOrEmpty(groupMain))
                 {
                     groupMain = Connection.SplitGroup(Group).FirstOrDefault() ?? string.Empty;
                 }
@@ -235,6 +247,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// <summary>
         /// The group's name as the tree and the recent list show it; the main group until a format sets it.
         /// </summary>
+        [XmlIgnore]
+        [JsonIgnore]
         public string GroupNameFormatted
         {
             get => groupNameFormatted ?? GroupMain;
@@ -413,7 +427,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public ConnectionMetaInformation MetaInformation { get; set; } = new ConnectionMetaInformation();
 
-        public string Name { get; set; }
+        public string Name { get; set; } = string.Empty;
 
         /// <summary>
         /// The name with its variables expanded; the entry's name until an expansion sets it.
@@ -427,6 +441,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// <summary>
         /// The name as the tree shows and filters it; the entry's name until a format sets it.
         /// </summary>
+        [XmlIgnore]
+        [JsonIgnore]
         public string NameFormatted
         {
             get => nameFormatted ?? Name;
