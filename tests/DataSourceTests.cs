@@ -166,5 +166,33 @@ namespace Tests
             var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), dataSource.Name + FileExportBackupDescriptor.BackupExtension);
             Assert.Equal(new[] { "one", "two" }, ImportExportManager.ReadConnectionsFromRDMFile(file).Select(c => c.Name).OrderBy(n => n).ToArray());
         });
+        [Fact]
+        public void OfflineCacheServesTheEntriesWhileOffline() => TestProgram.Invoke(() =>
+        {
+            // A Dropbox data source (over its stand-in) as its view adds it: offline mode allowed.
+            var dataSource = new DropBoxConnectionDataSource { Name = "offline", UserToken = DropBoxManager.GetAccessToken(), FileName = Guid.NewGuid().ToString("N") + ".xml", PromptForMasterKeyPassword = false, OfflineMode = OfflineMode.Download };
+            OptionManager.Options.DataSourceList.Add(dataSource);
+            var previous = ConnectionManager.DataSource;
+            ConnectionManager.ClearLoadedDataSource();
+            ConnectionManager.DataSource = dataSource;
+            try
+            {
+                ConnectionManager.AddConnection(dataSource, NewEntry("one"));
+                ConnectionManager.AddConnection(dataSource, NewEntry("two"));
+                Assert.True(ActionStateManager.GoOfflineState.Visible(null, null));
+
+                OfflineManager.GoOffline(dataSource, true);
+                Assert.True(OfflineManager.IsOffline);
+                Assert.Equal(new[] { "one", "two" }, OfflineManager.PreloadConnections(dataSource).Select(c => c.Name).Where(n => n != "Root").OrderBy(n => n).ToArray());
+
+                OfflineManager.GoOnline(null);
+                Assert.False(OfflineManager.IsOffline);
+            }
+            finally
+            {
+                ConnectionManager.DataSource = previous;
+                OptionManager.Options.DataSourceList.Remove(dataSource);
+            }
+        });
     }
 }

@@ -46,6 +46,15 @@ namespace Tests
         });
 
         [Fact]
+        public void DropboxAccountModeIsKeptWhenTheSettingsAreReadAgain()
+        {
+            // A new data source keeps its file in the account; the options, read again after a
+            // restart, still point there rather than at a local folder.
+            var saved = SerializationManager.SaveObjectToString(new DropBoxConnectionDataSource { FileName = "connections.xml" });
+            Assert.Equal(DropboxMode.Online, SerializationManager.LoadObjectFromString<DropBoxConnectionDataSource>(saved, false).Mode);
+        }
+
+        [Fact]
         public void GoogleDriveSignInKeepsEntriesInTheDriveFile() => TestProgram.Invoke(() =>
         {
             var (refreshToken, authenticated) = GoogleDriveManager.DoGoogleDriveAuthentication();

@@ -1,14 +1,15 @@
 namespace Daldevel.RemoteDesktopManager
 {
     /// <summary>
-    /// The dropbox mode values: Offline, Online, None, LocalPath, ....
+    /// Where a Dropbox data source keeps its file: Offline (the settings view's LocalPath) in the
+    /// local Dropbox folder, Online (the view's Personal) in the account that its token opens.
     /// </summary>
     public enum DropboxMode
     {
         Offline,
         Online,
         None,
-        LocalPath,
-        Personal
+        LocalPath = Offline,
+        Personal = Online
     }
 }

@@ -41,12 +41,13 @@ namespace OpenMcdf
         }
 
         /// <summary>
-        /// Opens a file; in Update mode the changes reach the file on Commit.
+        /// Opens a file; in Update mode the changes reach the file on Commit. In ReadOnly mode the
+        /// file is read into memory, where it may be changed (as OpenMcdf 2 allows) but never saved.
         /// </summary>
         public CompoundFile(string fileName, CFSUpdateMode updateMode, CFSConfiguration configuration)
         {
             root = updateMode == CFSUpdateMode.ReadOnly
-                ? OpenMcdf.RootStorage.OpenRead(fileName, StorageModeFlags.None)
+                ? OpenMcdf.RootStorage.Open(ReadIntoMemory(fileName), StorageModeFlags.None)
                 : OpenMcdf.RootStorage.Open(fileName, FileMode.Open, FileAccess.ReadWrite, StorageModeFlags.Transacted);
         }
 
@@ -69,6 +70,16 @@ namespace OpenMcdf
         {
             root?.Dispose();
             root = null;
+        }
+
+        private static Stream ReadIntoMemory(string fileName)
+        {
+            var memory = new MemoryStream();
+            using (var file = File.OpenRead(fileName))
+            {
+                file.CopyTo(memory);
+            }
+            return memory;
         }
     }
 

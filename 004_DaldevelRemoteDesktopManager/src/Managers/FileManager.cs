@@ -234,11 +234,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// The offline copy of a data source, named by its ID; the meta file holds its settings.
+        /// The offline copy of a data source, named by its ID, in the data source's own directory
+        /// (the offline data directory holds only the records that are replayed once online); the
+        /// meta file holds its settings.
         /// </summary>
         public static string GetOfflineFileName(BaseConnectionDataSource connectionDataSource, string extension = null, bool isMeta = false)
         {
-            return Path.Combine(OfflineDataDirectory, connectionDataSource.ID + (isMeta ? ".meta" : string.Empty) + (extension ?? ".db"));
+            return Path.Combine(GetDataSourceDirectory(connectionDataSource), connectionDataSource.ID + (isMeta ? ".meta" : string.Empty) + (extension ?? ".db"));
         }
 
         public static string GetOfflineUserInfoFileName(BaseConnectionDataSource connectionDataSource)

@@ -249,7 +249,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string MinimalVersionMessage { get; set; }
 
-        public OfflineMode OfflineMode { get; set; }
+        public OfflineMode OfflineMode { get; set; } = OfflineMode.All;
 
         public int OfflineModeExpiration { get; set; }
 

@@ -37,6 +37,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             UserSecret = string.Empty;
             AutoRefreshInterval = 300;
             UseCurrentDropBoxSession = true;
+            Mode = DropboxMode.Online;
             ManualAuthentication = false;
             UseExpect100Continue = false;
             ForceSsl3 = false;
