@@ -94,6 +94,38 @@ namespace Tests
         });
 
         [Fact]
+        public void BackUpNowAfterAnEditAndRestoreToANewDataSource() => TestProgram.Invoke(() =>
+        {
+            Keep("rdmo", new[] { new { Email = "ann@example.com", Password = "s3cret" } });
+            AnswerLogin("ann@example.com", "s3cret");
+            Assert.True(RDMOManager.Login(false, false));
+            var original = ConnectionManager.DataSource;
+            // The data sources window hands back an edited copy, which becomes the current one.
+            var edited = original.Clone();
+            edited.BackupConnectionType = BackupConnectionType.Online;
+            edited.OnlineBackupDataSourceName = "branch";
+            try
+            {
+                ConnectionManager.DataSource = edited;
+                ConnectionManager.AddConnections(edited, new[] { new Connection { ConnectionType = ConnectionType.SSHShell, Name = "branch-web", Host = "127.0.0.1" }, new Connection { ConnectionType = ConnectionType.SSHShell, Name = "branch-db", Host = "127.0.0.1" } }.ToList());
+
+                ActionManager.ExecuteBackup();
+
+                var history = RDMOManager.GetBackupHistory("branch");
+                Assert.True(history[0].ManualBackup);
+                var name = "restored " + Guid.NewGuid().ToString("N");
+                BackupManager.RestoreToNewDatasource("branch", history[0].ID.ToString(), name);
+                var restored = DataSourceManager.DataSources.Single(d => d.Name == name);
+                Assert.Equal(new[] { "branch-db", "branch-web" }, restored.GetConnections().Select(c => c.Name).Where(n => n.StartsWith("branch")).OrderBy(n => n));
+            }
+            finally
+            {
+                ConnectionManager.DataSource = original;
+                RDMOManager.Logout(true);
+            }
+        });
+
+        [Fact]
         public void PassportalCredentialResolvesItsItem() => TestProgram.Invoke(() =>
         {
             Keep("passportal", new[] { new { Url = "https://acme.passportalmsp.com", Username = "tech", Password = "pp-pass", Passwords = new[] { new { Id = "41", Username = "administrator", ClientName = "Acme", Password = "Adm1n!" } } } });

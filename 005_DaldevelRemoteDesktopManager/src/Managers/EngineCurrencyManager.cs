@@ -30,7 +30,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         /// <summary>
         /// The engine of the data source in its current vault, created on first use. An engine
-        /// whose data source object has been collected is given this one.
+        /// whose data source object has been collected or replaced (an edit saves a copy) is
+        /// given this one.
         /// </summary>
         public static ConnectionEngine Engine(BaseConnectionDataSource dataSource)
         {
@@ -44,7 +45,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 if (engines.TryGetValue(key, out var engine))
                 {
-                    if (engine.DataSource == null)
+                    if (engine.DataSource != dataSource)
                     {
                         engine.SetDataSource(dataSource);
                     }

@@ -2370,14 +2370,19 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 return false;
             }
 
+            // Each saved entry is listed with whether it changed, for the callers that log it.
+            ConnectionsResult = new List<Tuple<Connection, bool>>();
             foreach (Connection connection in connections)
             {
                 // Stops at the first save that returns null. Connections already saved stay saved,
                 // while false results do not stop the loop.
-                if (SaveConnection(connection) == null)
+                var saved = SaveConnection(connection);
+                if (saved == null)
                 {
                     return false;
                 }
+
+                ConnectionsResult.Add(Tuple.Create(connection, saved.Value));
             }
 
             return true;

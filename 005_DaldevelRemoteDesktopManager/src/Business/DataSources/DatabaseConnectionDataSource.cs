@@ -1526,6 +1526,7 @@ WHERE ID = @ID;";
                     {
                         this.SaveConnections(connections, dbTransaction, this.Engine.SecurityProvider);
                         dbTransaction.Commit();
+                        this.ConnectionsResult = connections.Select(c => Tuple.Create(c, true)).ToList();
                         return true;
                     }
                     catch (Exception ex)

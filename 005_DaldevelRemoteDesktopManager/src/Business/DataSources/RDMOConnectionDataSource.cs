@@ -1133,6 +1133,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                         RdmManagers.RDMOManager.ShowSaveResultError(resultInfo.Result, resultInfo.ErrorMessage);
                     return false;
                 }
+                ConnectionsResult = connections.Select(c => Tuple.Create(c, true)).ToList();
                 // Succeeds only with an Ok result and an Exists value that is explicitly true.
                 return resultInfo.Exists.HasValue && resultInfo.Exists.Value;
             }

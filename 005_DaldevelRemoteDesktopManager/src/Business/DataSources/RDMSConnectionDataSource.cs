@@ -1942,6 +1942,10 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             {
                 RDMOManager.ShowSaveResultError(result.Result, result.ErrorMessage);
             }
+            else
+            {
+                ConnectionsResult = connections.Select(c => Tuple.Create(c, true)).ToList();
+            }
 
             return result.Result == SaveResult.Success;
         }

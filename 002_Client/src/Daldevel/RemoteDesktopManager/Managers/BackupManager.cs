@@ -139,9 +139,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 Database = Path.Combine(FileManager.LocalApplicationDirectory, name + ".db"),
                 Name = name
             };
+            dataSource.Initialize();
             OptionManager.Options.DataSourceList.Add(dataSource);
             OptionManager.SaveOptions();
             ConnectionManager.AddConnections(dataSource, connections.ToList());
+            UIManager.FrmMain.RefreshDataSources();
         }
 
         /// <summary>
