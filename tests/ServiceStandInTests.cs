@@ -6,6 +6,7 @@ using Client.Views.Login;
 using Client.Windows.RDMO;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -123,6 +124,26 @@ namespace Tests
                 ConnectionManager.DataSource = original;
                 RDMOManager.Logout(true);
             }
+        });
+
+        [Fact]
+        public void OnlineDriveEntriesAreReadBackFromTheDrive() => TestProgram.Invoke(() =>
+        {
+            Keep("rdmo", new[] { new { Email = "ann@example.com", Password = "s3cret" } });
+            var id = Guid.NewGuid();
+            var fileName = id.ToString("N") + ".dod";
+            DaldevelOnlineDriveConnectionDataSource Drive() => new DaldevelOnlineDriveConnectionDataSource { ID = id, UserName = "ann@example.com", FileName = fileName, MasterKeyPassword = "drive key", PromptForMasterKeyPassword = false };
+            var dataSource = Drive();
+            AnswerLogin("ann@example.com", "s3cret");
+            dataSource.SaveConnection(new Connection { ConnectionType = ConnectionType.SSHShell, Name = "web01", Host = "127.0.0.1" });
+            dataSource.SaveConnection(new Connection { ConnectionType = ConnectionType.SSHShell, Name = "db01", Host = "127.0.0.1" });
+            // Another computer: no local copy, the same account.
+            File.Delete(dataSource.GetDataSourceFileName());
+
+            var other = Drive();
+            AnswerLogin("ann@example.com", "s3cret");
+            Assert.Equal(new[] { "db01", "web01" }, other.GetConnections().Select(c => c.Name).OrderBy(n => n));
+            Assert.Contains(fileName, other.Client.GetDriveDataSources().Select(d => d.Name));
         });
 
         [Fact]

@@ -9,7 +9,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
     {
         Unavailable,
         Success,
-        Ok,
+        Ok = Success,
         OkInGracePeriod,
         AccessInGracePeriod,
         DataSourceError,

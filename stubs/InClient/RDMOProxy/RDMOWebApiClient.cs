@@ -4,10 +4,12 @@
 // are kept in the local "rdmo" data (see Stubs.LocalData: [{ "Email", "Password" }]), a sign-in
 // without a password asks for it in the program's login prompt and a wrong one is refused; the
 // account is the signed-in e-mail; the online backups ("rdmo-backups") and the support messages
-// sent ("rdmo-support") are kept in local data too. Every other call fails with the WebException
-// of an unreachable server; nothing is invented, and so no licence is ever handed out.
+// sent ("rdmo-support") are kept in local data too, the online drive's files by OnlineDriveFiles.
+// Every other call fails with the WebException of an unreachable server; nothing is invented, and
+// so no licence is ever handed out.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using Daldevel.Cloud.ApiWrapper;
@@ -152,9 +154,13 @@ namespace Daldevel.RemoteDesktopManager.RDMOProxy
             Database = null;
         }
 
-        public RDMODriveDataSourceInfo[] GetDriveDataSources() => throw Unreachable();
+        public RDMODriveDataSourceInfo[] GetDriveDataSources()
+        {
+            var folder = OnlineDriveFiles.Folder(SignedIn());
+            return Directory.Exists(folder) ? Directory.GetFiles(folder).Select(f => new RDMODriveDataSourceInfo { Name = Uri.EscapeDataString(Path.GetFileName(f)) }).ToArray() : new RDMODriveDataSourceInfo[0];
+        }
 
-        public string GetDriveConnectionsFileUrl(string fileName) => throw Unreachable();
+        public string GetDriveConnectionsFileUrl(string fileName) => OnlineDriveFiles.Uri + Uri.EscapeDataString(SignedIn()) + "/" + Uri.EscapeDataString(fileName);
 
         public AccountInfoEntity GetAccountInfo() => new AccountInfoEntity { Email = Email };
 
@@ -210,6 +216,14 @@ namespace Daldevel.RemoteDesktopManager.RDMOProxy
         {
             return LocalData.Read("rdmo-backups").OfType<JObject>().Where(b => string.Equals((string)b["Email"], Email, StringComparison.OrdinalIgnoreCase)
                 && (dataSourceName == null || (string)b["DataSourceName"] == dataSourceName));
+        }
+
+        /// <summary>
+        /// The signed-in account; the service refuses the calls of a client that has not signed in.
+        /// </summary>
+        private string SignedIn()
+        {
+            return Database ?? throw new WebException("401 Unauthorized", WebExceptionStatus.ProtocolError);
         }
 
         private WebException Unreachable()
