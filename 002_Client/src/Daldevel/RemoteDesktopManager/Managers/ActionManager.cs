@@ -437,9 +437,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static void ShowBackupHistory(RDMOBackupHistoryWindow.BackupHistoryMode mode)
         {
-            var window = new RDMOBackupHistoryWindow(mode);
-            window.LoadBackupHistory(ConnectionManager.DataSource.OnlineBackupDataSourceName);
-            RunDialog(window);
+            ShowBackupRestoreWizard(mode);
         }
 
         public static void ShowLogFile(string text, string fileName, bool scrollToEnd, bool canClear)
@@ -995,12 +993,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// The backup is chosen in the history, then restored by the wizard.
+        /// The backup is chosen in the history, then restored by the wizard; the history that
+        /// manages the backups restores the one its Restore picks the same way.
         /// </summary>
-        public static void ShowBackupRestoreWizard()
+        public static void ShowBackupRestoreWizard(RDMOBackupHistoryWindow.BackupHistoryMode mode = RDMOBackupHistoryWindow.BackupHistoryMode.Restore)
         {
             Business.Entities.RDMOBackupHistory history = null;
-            var window = new RDMOBackupHistoryWindow(RDMOBackupHistoryWindow.BackupHistoryMode.Restore);
+            var window = new RDMOBackupHistoryWindow(mode);
             try
             {
                 window.LoadBackupHistory(ConnectionManager.DataSource.OnlineBackupDataSourceName);
