@@ -11,9 +11,7 @@ namespace Daldevel.RemoteDesktopManager
         Certificate = 3,
         Credential = 4,
         CredentialEntry = 5,
-        Document = 6,
         DocumentBitwardenV4 = 7,
-        DocumentImage = 8,
         DocumentImagePasswordOne = 9,
         DocumentKeePassV4 = 10,
         DocumentPasswordOne = 11,
@@ -27,7 +25,6 @@ namespace Daldevel.RemoteDesktopManager
         Image = 19,
         Macro = 20,
         MacroPasswordOne = 21,
-        Note = 22,
         OneNote = 23,
         OnePasswordManager = 24,
         PDF = 25,
@@ -42,10 +39,15 @@ namespace Daldevel.RemoteDesktopManager
         Ticket = 34,
         Video = 35,
         Visio = 36,
-        WebPage = 37,
         Word = 38,
 
         // Other names for the same types.
-        Pdf = PDF
+        Pdf = PDF,
+        // The names that SupportManager's list of documents gives the document, image, web page
+        // and note types that the descriptors carry.
+        Document = Default,
+        DocumentImage = Image,
+        WebPage = Html,
+        Note = RichTextEditor
     }
 }

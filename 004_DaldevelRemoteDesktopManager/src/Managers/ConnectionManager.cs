@@ -3590,8 +3590,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return;
             }
 
-            // Folder documents store the file bytes inline and are saved straight away.
-            if (connection.Document.DocumentType == DocumentConnectionType.Folder)
+            // Folder documents, and documents that keep their content in the entry, store the file
+            // bytes inline and are saved straight away.
+            if (connection.Document.DocumentType == DocumentConnectionType.Folder || connection.Document.DocumentDataMode == DocumentDataMode.EmbeddedDataInConnection)
             {
                 connection.Document.Data = FileUtils.ReadAllBytes(path);
                 connection.Document.Filename = System.IO.Path.GetFileName(path);

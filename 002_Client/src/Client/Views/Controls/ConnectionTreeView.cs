@@ -1443,12 +1443,6 @@ namespace Client.Views.Controls
 
         private TreeIter CreateConnectionNode(TreeIter parent, Connection connection)
         {
-            // Documents are never shown in the tree.
-            if (connection.ConnectionType == ConnectionType.Document)
-            {
-                return TreeIter.Zero;
-            }
-
             return ConnectionStore.AppendValues(parent, ConnectionToValues(connection));
         }
 
@@ -2071,11 +2065,6 @@ namespace Client.Views.Controls
         private void LoadConnectionInTreeNode(TreeIter root, TreeIter parent, Connection connection)
         {
             TreeStore store = ConnectionStore;
-
-            if (connection.ConnectionType == ConnectionType.Document)
-            {
-                return;
-            }
 
             TreeIter node;
             Pixbuf image = GetEntryImage(connection, connection.SmallImage.ToPixbuf());

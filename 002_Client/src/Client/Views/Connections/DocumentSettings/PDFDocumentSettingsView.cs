@@ -46,7 +46,7 @@ namespace Client.Views.Connections.DocumentSettings
 
             // Only Native and WebClient are offered; the entry equal to the stored viewer is
             // preselected.
-            EnumHelper.PopulateLocalized(cbMode, value => value == this.documentConnection.Document.PDFViewer, PDFViewerType.Native, PDFViewerType.WebClient);
+            EnumHelper.PopulateLocalizedFromList(cbMode, new[] { PDFViewerType.Native, PDFViewerType.WebClient }, value => value == this.documentConnection.Document.PDFViewer);
         }
 
         public override bool Save()
