@@ -194,6 +194,54 @@ namespace Tests
         }
 
         /// <summary>
+        /// An image document added as its editor saves it (its file's content kept in the entry)
+        /// shows in the vault tree, and opening it writes that content for the desktop's
+        /// application.
+        /// </summary>
+        [Fact]
+        public void DocumentSavedFromItsEditorShowsInTheTreeAndOpensItsContent() => TestProgram.Invoke(() =>
+        {
+            var file = Path.Combine(Path.GetTempPath(), "tree-document-" + Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllBytes(file, new byte[] { 0x89, 0x50, 0x4e, 0x47 });
+            var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.Document);
+            entry.Name = "tree-document";
+            entry.Document.DocumentType = DocumentConnectionType.Image;
+            ConnectionManager.UpdateDocument(entry, file);
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+
+            UIManager.FrmMain.RefreshView(false);
+            var tree = (Client.Views.Controls.ConnectionTreeView)UIManager.FrmMain.TreeSource;
+            Assert.NotEqual(Gtk.TreeIter.Zero, tree.FindItem(entry.ID, entry.GroupMain));
+
+            var stored = ConnectionManager.DataSource.GetConnections().Single(c => c.ID == entry.ID);
+            DocumentConnector.PrepareProcessStartInfo(stored, out var opened);
+            Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(opened));
+        });
+
+        [Fact]
+        public void ImageAndWebPageDocumentsAreOfferedForAdd()
+        {
+            Assert.True(Daldevel.RemoteDesktopManager.Services.SupportManager.IsAddSupport(new ImageDocumentTypeDescriptor()));
+            Assert.True(Daldevel.RemoteDesktopManager.Services.SupportManager.IsAddSupport(new HtmlDocumentTypeDescriptor()));
+        }
+
+        /// <summary>
+        /// The PDF editor offers its viewers, so its page saves.
+        /// </summary>
+        [Fact]
+        public void PdfDocumentEditorSaves() => TestProgram.Invoke(() =>
+        {
+            var file = Path.Combine(Path.GetTempPath(), "editor-document-" + Guid.NewGuid().ToString("N") + ".pdf");
+            File.WriteAllText(file, "%PDF-1.4");
+            var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.Document);
+            entry.Name = "pdf-document";
+            entry.Document.DocumentType = DocumentConnectionType.PDF;
+            entry.Document.Filename = file;
+            Assert.True(new Client.Views.Connections.DocumentSettings.PDFDocumentSettingsView(entry).Save());
+            Assert.Equal("%PDF-1.4", System.Text.Encoding.ASCII.GetString(entry.Document.Data));
+        });
+
+        /// <summary>
         /// An HTML or image document is written to a file that the desktop's application opens.
         /// </summary>
         [Fact]
