@@ -3,9 +3,10 @@ namespace Daldevel.RemoteDesktopManager.Business
     public enum HostSourceMode
     {
         Direct,
-        Empty,
-        CurrentSession,
+        CurrentSession = 2,
         Session,
-        Inherited
+        Inherited,
+        // The entry editor's name for the entry that holds its own host.
+        Empty = Direct
     }
 }

@@ -5,8 +5,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 {
     /// <summary>
     /// Resolves the host of an entry that does not hold its own: one taken from another entry
-    /// (Session), from the nearest folder that has one (Inherited), or none (Empty,
-    /// CurrentSession).
+    /// (Session), from the nearest folder that has one (Inherited), or none (CurrentSession).
     /// </summary>
     public static class HostTypeManager
     {
