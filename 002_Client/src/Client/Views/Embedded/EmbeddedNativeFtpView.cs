@@ -68,7 +68,6 @@ namespace Client.Views.Embedded
         {
             // Logs are only visible when verbose output or command/reply logging is turned on.
             ShowLogs = Connection.Ftp.VerboseLevel != VerboseLevels.Disable || Connection.Ftp.CommandReplyLogEnabled;
-            LoadSettings();
         }
 
         #endregion Public Constructors
@@ -186,6 +185,7 @@ namespace Client.Views.Embedded
             ShowLocalFiles = Connection.Ftp.ShowLocalFiles;
             SetStartingLocalPath = Connection.Ftp.LocalPath;
             ShowFileInTreeView = Connection.Ftp.ShowFilesInTreeView;
+            LoadSettings();
 
             client.VerboseLevel = (short)Connection.Ftp.VerboseLevel;
             client.IsCommandReplyLogEnabled = Connection.Ftp.CommandReplyLogEnabled;
