@@ -141,6 +141,68 @@ namespace Tests
         }
 
         /// <summary>
+        /// A private member of the view or of the view it derives from.
+        /// </summary>
+        private static System.Reflection.MemberInfo Member(object owner, string name)
+        {
+            for (var type = owner.GetType(); ; type = type.BaseType)
+            {
+                var member = type.GetMember(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly).FirstOrDefault();
+                if (member != null)
+                {
+                    return member;
+                }
+            }
+        }
+
+        private static T Get<T>(object owner, string name) => (T)(Member(owner, name) is System.Reflection.PropertyInfo property ? property.GetValue(owner) : ((System.Reflection.FieldInfo)Member(owner, name)).GetValue(owner));
+
+        /// <summary>
+        /// The FTP view lists the entry's local folder; a file dragged from that list onto the
+        /// remote list is uploaded to the local vsftpd and shows in the remote list.
+        /// </summary>
+        [Fact]
+        public void FtpViewUploadsAFileDraggedFromItsLocalFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "ftp-upload-" + Guid.NewGuid().ToString("N"));
+            var name = Path.GetFileName(folder) + ".txt";
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, name), "dragged");
+            var entry = new Connection { ConnectionType = ConnectionType.NativeFtp, Name = "ftp", OpenEmbedded = true };
+            entry.Ftp.Host = Env("TEST_SSH_HOST");
+            entry.Ftp.Port = int.Parse(Env("TEST_FTP_PORT"));
+            entry.Ftp.UserName = Env("TEST_SESSION_USER");
+            entry.Ftp.Password = Env("TEST_SESSION_PASSWORD");
+            entry.Ftp.PassiveMode = true;
+            entry.Ftp.LocalPath = folder;
+            entry.Ftp.ShowLocalFiles = true;
+            var (result, view) = Open<EmbeddedNativeFtpView>(entry);
+            Assert.True(Wait(() => TestProgram.Invoke(() => Get<bool>(view, "IsConnected"))));
+
+            TestProgram.Invoke(() =>
+            {
+                var local = Get<Gtk.TreeView>(view, "tvLocalFiles");
+                local.ExpandAll();
+                local.Selection.SelectPath(new Gtk.TreePath("0:0"));
+                ((System.Reflection.MethodInfo)Member(view, "OnDragBegin")).Invoke(view, new object[] { local, null });
+                ((System.Reflection.MethodInfo)Member(view, "OnDragDataReceived")).Invoke(view, new object[] { Get<Gtk.TreeView>(view, "tvExternFiles"), null });
+            });
+            var remote = TestProgram.Invoke(() => Get<Gtk.TreeStore>(view, "storeExternFiles"));
+            Assert.True(Wait(() => TestProgram.Invoke(() =>
+            {
+                var found = false;
+                remote.Foreach((model, path, iter) => found |= (string)model.GetValue(iter, 1) == name);
+                return found;
+            })));
+            TestProgram.Invoke(() =>
+            {
+                var client = Get<FtpClient>(view, "client");
+                client.Delete(new[] { client.HomeDir.TrimEnd('/') + "/" + name });
+                result.Close();
+            });
+        }
+
+        /// <summary>
         /// A web entry opens in the embedded web view, which shows the page of the local HTTP
         /// server (the listing of the tests' folder, which it serves).
         /// </summary>
