@@ -200,10 +200,15 @@ namespace Client.Views.Navigation
 		private void OnDoubleClick(IConnectionSource source)
 		{
 			Connection currentConnection = source.CurrentConnection;
-			// Entries that are already open are not opened a second time.
+			// Entries that are already open are not opened a second time; with the option set,
+			// they reconnect.
 			if (currentConnection != null && !OpenedConnectionManager.IsOpened(currentConnection, false))
 			{
 				ActionManager.OpenConnection(currentConnection);
+			}
+			else if (currentConnection != null && OptionManager.Options.ReconnectOnDoubleClick && ConnectionManager.CanCloseConnection(currentConnection))
+			{
+				ActionManager.Reconnect(currentConnection);
 			}
 		}
 
