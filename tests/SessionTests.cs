@@ -79,6 +79,41 @@ namespace Tests
         }
 
         /// <summary>
+        /// A double click in the vault tree opens an entry; on an open entry it reconnects it
+        /// (a new session in place of the old one) when the option asks for that.
+        /// </summary>
+        [Fact]
+        public void DoubleClickOnAnOpenEntryReconnectsItWithTheOption()
+        {
+            var entry = SshEntry(Env("TEST_SESSION_PASSWORD"));
+            entry.Name = "reconnect-ssh";
+            var tree = TestProgram.Invoke(() =>
+            {
+                ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+                UIManager.FrmMain.RefreshView(false);
+                var view = (Client.Views.Controls.ConnectionTreeView)UIManager.FrmMain.TreeSource;
+                view.Selection.SelectIter(view.FindItem(entry.ID, entry.GroupMain));
+                view.OnDoubleClick(view);
+                return view;
+            });
+            var first = TestProgram.Invoke(() => OpenedConnectionManager.Find(entry.ID)?.ConnectionResult);
+            Assert.NotNull(first);
+
+            OptionManager.Options.ReconnectOnDoubleClick = true;
+            try
+            {
+                TestProgram.Invoke(() => tree.OnDoubleClick(tree));
+                Assert.True(Wait(() => TestProgram.Invoke(() => OpenedConnectionManager.Find(entry.ID)?.ConnectionResult is ConnectionResult second && second != first)));
+                Assert.Single(TestProgram.Invoke(() => OpenedConnectionManager.OpenedConnections), opened => opened.ConnectionID == entry.ID);
+            }
+            finally
+            {
+                OptionManager.Options.ReconnectOnDoubleClick = false;
+                TestProgram.Invoke(() => OpenedConnectionManager.Find(entry.ID)?.ConnectionResult.Close());
+            }
+        }
+
+        /// <summary>
         /// An entry that asks for a port knock knocks on its host before its session opens.
         /// </summary>
         [Fact]
