@@ -59,6 +59,183 @@ namespace Tests
             Assert.Equal("127.0.0.1", imported.Host);
         });
 
+        /// <summary>
+        /// Runs an import, answering the program's dialogs with OK; returns the names that the
+        /// import list showed.
+        /// </summary>
+        private static string[] ListImported(Action import)
+        {
+            var listed = new string[0];
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
+                {
+                    if (dialog is Client.Windows.ImportItemsWindow list)
+                        listed = list.SelectedImportItems.Select(item => item.Name).ToArray();
+                    dialog.Respond(Gtk.ResponseType.Ok);
+                }
+                return true;
+            });
+            try
+            {
+                import();
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+            }
+            return listed.OrderBy(name => name).ToArray();
+        }
+
+        private static string[] ImportFiles(params string[] files) => ListImported(() => ImportExportManager.ImportOrLinkFiles(files.Select(file => Path.Combine(TestProgram.Home, file)), string.Empty));
+
+        [Fact]
+        public void CsvRdcmanJumpDesktopAndVisionappFilesImportIntoTheDataSource() => TestProgram.Invoke(() =>
+        {
+            File.WriteAllText(Path.Combine(TestProgram.Home, "s.csv"), "Name,Host,ConnectionType,Group\ncsv-one,127.0.0.1,RDP configured,Lab\n");
+            File.WriteAllText(Path.Combine(TestProgram.Home, "l.rdg"), "<RDCMan><file><properties><name>Lab</name></properties><server><name>localhost</name><displayName>rdg-one</displayName></server></file></RDCMan>");
+            File.WriteAllText(Path.Combine(TestProgram.Home, "o.vrd"), "<?xml version=\"1.0\"?><vRDConfigurationFile><Connection><Name>vrd-one</Name><ServerName>127.0.0.1</ServerName></Connection></vRDConfigurationFile>");
+            ZipHelper.CreateZipFileFromString(Path.Combine(TestProgram.Home, "j.zip"), "c.json", "{\"TypeCode\":1,\"DisplayName\":\"jump-one\",\"UniqueId\":\"c\",\"TcpHostName\":\"localhost\",\"TcpPort\":3390}");
+
+            File.WriteAllText(Path.Combine(TestProgram.Home, "o.vre"), "<?xml version=\"1.0\"?><vRDConfig><Connections><Connection><Id>2</Id><ConnectionName>vre-one</ConnectionName><DefaultProtocol>0</DefaultProtocol><ServerName>127.0.0.1</ServerName></Connection></Connections>"
+                + "<Folders><Folder><Id>1</Id><Name>Remote</Name></Folder></Folders><IndexTable><Item><Id>2</Id><ParentItemId>1</ParentItemId></Item></IndexTable></vRDConfig>");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "branch.rde"), Path.Combine(TestProgram.Home, "branch.rde"), true);
+
+            Assert.Equal(new[] { "csv-one", "jump-one", "rde-rdp", "rde-vnc", "rdg-one", "vrd-one", "vre-one" }, ImportFiles("s.csv", "l.rdg", "o.vrd", "o.vre", "j.zip", "branch.rde"));
+
+            var imported = ConnectionManager.Connections;
+            Assert.Equal("127.0.0.1", imported.Single(c => c.Name == "csv-one").Host);
+            Assert.Equal("Lab", imported.Single(c => c.Name == "rdg-one").Group);
+            Assert.Equal(ConnectionType.RDPConfigured, imported.Single(c => c.Name == "jump-one").ConnectionType);
+            Assert.Equal("127.0.0.1", imported.Single(c => c.Name == "vrd-one").Host);
+            Assert.Equal("Branch", imported.Single(c => c.Name == "rde-rdp").Group);
+            Assert.Equal("Remote", imported.Single(c => c.Name == "vre-one").Group);
+        });
+
+        [Fact]
+        public void FilesDroppedOnTheWindowReachTheImportList() => TestProgram.Invoke(() =>
+        {
+            File.WriteAllText(Path.Combine(TestProgram.Home, "drop.rdg"), "<RDCMan><file><server><name>127.0.0.1</name><displayName>dropped-one</displayName></server></file></RDCMan>");
+            var uriList = Gdk.Atom.Intern("text/uri-list", false);
+            var clipboard = Gtk.Clipboard.Get(Gdk.Atom.Intern("DROP_TEST", false));
+            clipboard.SetWithData(new[] { new Gtk.TargetEntry("text/uri-list", 0, 0) }, (c, data, info) => data.Set(uriList, 8, Encoding.UTF8.GetBytes("file://" + Path.Combine(TestProgram.Home, "drop.rdg") + "\r\n")), c => { });
+            var args = new Gtk.DragDataReceivedArgs { Args = new object[] { null, 0, 0, clipboard.WaitForContents(uriList), 0u, 0u } };
+
+            Assert.Equal(new[] { "dropped-one" }, ListImported(() => ImportExportManager.ImportDropppedFiles(null, args)));
+            Assert.Contains(ConnectionManager.Connections, c => c.Name == "dropped-one");
+        });
+
+        [Fact]
+        public void CsvWithoutAHostColumnImportsNothing() => TestProgram.Invoke(() =>
+        {
+            File.WriteAllText(Path.Combine(TestProgram.Home, "nohost.csv"), "Name,Address\ncsv-bad,127.0.0.1\n");
+
+            Assert.Empty(ImportFiles("nohost.csv"));
+            Assert.DoesNotContain(ConnectionManager.Connections, c => c.Name == "csv-bad");
+        });
+
+        [Fact]
+        public void HtmlAndCsvExportsWriteTheEntriesUnderThePassword() => TestProgram.Invoke(() =>
+        {
+            var contact = new Connection { ID = Guid.NewGuid(), Name = "three", ConnectionType = ConnectionType.Contact };
+            contact.MetaInformation.ContactPassword = "Secret-123";
+            var connections = new[] { Rdp("one", "127.0.0.1"), Rdp("two", "localhost"), contact };
+            var html = Path.Combine(TestProgram.Home, "all.html");
+            var zip = Path.Combine(TestProgram.Home, "all.zip");
+
+            ImportExportManager.ExportConnectionToHtmlFile(connections, html, "pw1");
+            ImportExportManager.ExportConnectionToCsvFile(connections, zip, "pw1");
+
+            Assert.Contains("<span class=\"title-style\">two</span>\n\t\t                <small>RDP configured</small>", File.ReadAllText(html));
+            Assert.Contains("<div class=\"data-section--value Host\">localhost</div>", File.ReadAllText(html));
+            Assert.Contains("function decryptText(id)", File.ReadAllText(html));
+            Assert.DoesNotContain("Secret-123", File.ReadAllText(html));
+            using (var archive = new ICSharpCode.SharpZipLib.Zip.ZipFile(zip) { Password = "pw1" })
+                Assert.Contains("two", new StreamReader(archive.GetInputStream(archive.GetEntry("all.csv"))).ReadToEnd());
+        });
+
+        [Fact]
+        public void EachReportRunsThroughItsDescriptorBehindTheEditionGate() => TestProgram.Invoke(() =>
+        {
+            Assert.False(ActionStateManager.ReportsState.Visible(null, null));
+            var credential = new Connection { ID = Guid.NewGuid(), Name = "report-credential", ConnectionType = ConnectionType.Credential };
+            var server = Rdp("report-server", "127.0.0.1");
+            server.CredentialConnectionID = credential.ID.ToString();
+            server.HostPassword = "Secret-123";
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, credential);
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, server);
+
+            Func<int> viewers = () => EmbeddedViewManager.TabContainer.Children.OfType<Client.Views.Controls.TabPage>().Count(page => page.EmbeddedView is Client.Views.Embedded.EmbeddedReportViewerView);
+            var before = viewers();
+            foreach (var report in ReportManager.Reports)
+                Assert.True(report.Execute(), report.Name);
+
+            Assert.Equal(before + ReportManager.Reports.Length, viewers());
+        });
+
+        [Fact]
+        public void SecurityGroupsViewOpensWhileTheLocalDataSourceHidesIt() => TestProgram.Invoke(() =>
+        {
+            var shown = false;
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
+                {
+                    shown |= dialog.ContentArea.Children.OfType<Client.Views.Management.SecurityGroupsView>().Any();
+                    dialog.Respond(Gtk.ResponseType.Close);
+                }
+                return true;
+            });
+            try
+            {
+                Assert.False(ActionStateManager.SecurityGroupsState.Visible(null, null));
+                ActionManager.SecurityGroupsManagement();
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+            }
+
+            Assert.True(shown);
+        });
+
+        [Fact]
+        public void LicencesWindowShowsAndRefusesAnInvalidSerial() => TestProgram.Invoke(() =>
+        {
+            var shown = false;
+            var messages = new System.Collections.Generic.List<string>();
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
+                {
+                    shown |= dialog.ContentArea.Children.OfType<Client.Views.Management.LicensesView>().Any();
+                    if (dialog is Gtk.MessageDialog message)
+                        messages.Add(message.Text);
+                    dialog.Respond(Gtk.ResponseType.Close);
+                }
+                return true;
+            });
+            var license = new DataSourceLicense();
+            var window = new Client.Windows.Management.LicenseWindow(SecurityManager.DefaultManager, license, LicenseEditMethod.Manual);
+            try
+            {
+                ActionManager.ManageLicenses();
+
+                var general = typeof(Client.Windows.Management.LicenseWindow).GetField("licenseGeneralSettingsView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window);
+                ((Gtk.Entry)general.GetType().GetField("txtSerial", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(general)).Text = "ABCDE-FGHIJ-KLMNO-PQRST-UVWXY";
+                typeof(Client.Windows.Management.LicenseWindow).GetMethod("OnOk", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(window, new object[] { null, EventArgs.Empty });
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+                window.Destroy();
+            }
+
+            Assert.True(shown);
+            Assert.Equal(new[] { Daldevel.RemoteDesktopManager.Properties.MsgResources.LicenseIsNotValid }, messages);
+            Assert.Null(license.Serial);
+        });
+
         private static object UpdateManagerValue(string name)
         {
             var type = typeof(ImportExportManager).Assembly.GetType("Daldevel.RemoteDesktopManager.Managers.UpdateManager");
@@ -115,6 +292,9 @@ namespace Tests
             {
                 AutoOpenManager.DataSourceID = null;
                 ConsoleManager.Reset();
+                ConnectionManager.DataSource = dataSource;
+                ConnectionManager.ClearLoadedDataSource();
+                ConnectionManager.LoadConnections(dataSource);
             }
         });
 
