@@ -237,6 +237,19 @@ namespace Tests
             });
         }
 
+        [Fact]
+        public void FtpViewWithAWrongPasswordShowsItsError()
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.NativeFtp, Name = "ftp", OpenEmbedded = true };
+            entry.Ftp.Host = Env("TEST_SSH_HOST");
+            entry.Ftp.Port = int.Parse(Env("TEST_FTP_PORT"));
+            entry.Ftp.UserName = Env("TEST_SESSION_USER");
+            entry.Ftp.Password = "wrong";
+            var (result, _) = Open<EmbeddedNativeFtpView>(entry);
+            Assert.NotNull(ErrorShown());
+            TestProgram.Invoke(result.Close);
+        }
+
         /// <summary>
         /// A web entry opens in the embedded web view, which shows the page of the local HTTP
         /// server (the listing of the tests' folder, which it serves).

@@ -670,6 +670,8 @@ namespace Client.Views.Embedded
             if (String.IsNullOrWhiteSpace(message))
                 return;
 
+            lastLogMessage = message;
+
             if (Connection != null)
             {
                 if (Connection.Ftp.LogToFile && !String.IsNullOrEmpty(Connection.Ftp.LogPath))
