@@ -229,12 +229,10 @@ namespace Tests
                 remote.Foreach((model, path, iter) => found |= (string)model.GetValue(iter, 1) == name);
                 return found;
             })));
-            TestProgram.Invoke(() =>
-            {
-                var client = Get<FtpClient>(view, "client");
-                client.Delete(new[] { client.HomeDir.TrimEnd('/') + "/" + name });
-                result.Close();
-            });
+            var client = TestProgram.Invoke(() => Get<FtpClient>(view, "client"));
+            client.Delete(new[] { client.HomeDir.TrimEnd('/') + "/" + name });
+            Assert.True(Wait(() => Get<System.Collections.ICollection>(client, "pending").Count == 0));
+            TestProgram.Invoke(result.Close);
         }
 
         [Fact]
