@@ -150,6 +150,7 @@ namespace Tests
             Assert.Contains("<div class=\"data-section--value Host\">localhost</div>", File.ReadAllText(html));
             Assert.Contains("function decryptText(id)", File.ReadAllText(html));
             Assert.DoesNotContain("Secret-123", File.ReadAllText(html));
+            Assert.Contains("<button onclick=\"javascript:decryptText(", File.ReadAllText(html));
             using (var archive = new ICSharpCode.SharpZipLib.Zip.ZipFile(zip) { Password = "pw1" })
                 Assert.Contains("two", new StreamReader(archive.GetInputStream(archive.GetEntry("all.csv"))).ReadToEnd());
         });

@@ -2,8 +2,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 {
     public enum HtmlExportMode
     {
-        AdHoc,
         Legacy,
+        AdHoc,
         Docks,
         Enterprise,
         Overview
