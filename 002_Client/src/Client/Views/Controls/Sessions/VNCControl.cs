@@ -173,7 +173,7 @@ namespace Client.Views.Controls.Sessions
 
             // An empty password opens a prompt, and the entered domain, user and password replace
             // the configured ones.
-            if (configuration.Password.Length <= 0)
+            if (configuration.Password.IsNullOrEmpty())
             {
                 var form = new VNCCredentialsPromptWindow(connection);
                 if (form.Run() == (int)Gtk.ResponseType.Cancel)
