@@ -183,12 +183,13 @@ int freevnc_connect(freevnc_context *context)
 	client->GotXCutText = got_cut_text;
 	client->canHandleNewFBSize = TRUE;
 
-	/* The security type asked for, and no authentication where the server offers none. */
-	uint32_t schemes[2] = { context->security_type == 31 || context->security_type == 32 ? 30 : context->security_type, rfbNoAuth };
+	/* The security type asked for, and no authentication where the server offers none; an Apple
+	   Remote Desktop server also takes the plain VNC password. */
+	uint32_t schemes[3] = { context->security_type == 31 || context->security_type == 32 ? 30 : context->security_type, rfbNoAuth, rfbVncAuth };
 	if (context->mode == 2)
 		schemes[0] = rfbARD;
 	if (schemes[0] != 0)
-		SetClientAuthSchemes(client, schemes, 2);
+		SetClientAuthSchemes(client, schemes, context->mode == 2 ? 3 : 2);
 
 	if (context->quality <= 9)
 		client->appData.qualityLevel = (int)context->quality;

@@ -4,6 +4,7 @@ using Gdk;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
+using Daldevel.RemoteDesktopManager.Properties;
 
 using Client.Views.Controls.Sessions;
 using Client.Views.Embedded;
@@ -130,6 +131,7 @@ namespace Client.Views.Embedded
         {
             if (status != (int)ArdSessionStatus.Connected)
             {
+                UIManager.ShowErrorMessage(string.Format(MsgResources.UnableToConnectToHostX, Connection.Host));
                 return false;
             }
 

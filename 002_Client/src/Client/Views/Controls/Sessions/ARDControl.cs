@@ -155,7 +155,7 @@ public class ARDControl : EventBox
             SelectDisplayIndex = connection.VNC.SelectDisplayIndex,
         };
 
-        if (configuration.Password.Length <= 0)
+        if (configuration.Password.IsNullOrEmpty())
         {
             var promptWindow = new VNCCredentialsPromptWindow(connection);
 
