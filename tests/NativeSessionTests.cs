@@ -1,8 +1,11 @@
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Client.Windows;
 using Daldevel.NativeSessions;
 using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Services.Managers;
 using Daldevel.Utils;
 using Xunit;
 
@@ -13,6 +16,7 @@ namespace Tests
     /// with one colour (TEST_VNC_COLOR): x11vnc (TEST_VNC_PORT, TEST_VNC_PASSWORD) and FreeRDP's
     /// shadow server with NLA (TEST_RDP_PORT, TEST_RDP_USER, TEST_RDP_PASSWORD).
     /// </summary>
+    [Collection("Gtk")]
     public class NativeSessionTests
     {
         private static VNCConfiguration VncConfiguration(string password) => new VNCConfiguration
@@ -152,6 +156,41 @@ namespace Tests
             var session = new VNCSession { Configuration = VncConfiguration("wrong") };
 
             Assert.Equal(-1, session.Connect());
+        }
+
+        [Fact]
+        public void ArdSessionConnectsWithThePlainVncPasswordThatTheServerOffers()
+        {
+            var configuration = VncConfiguration(Environment.GetEnvironmentVariable("TEST_VNC_PASSWORD") ?? "vnc-pass");
+            configuration.IsAppleRemoteDesktop = true;
+            var session = new VNCSession { Configuration = configuration };
+
+            Assert.Equal(0, session.Connect());
+            session.StartUpdateProcess();
+            Assert.True(session.Width > 0 && session.Height > 0);
+            session.Disconnect();
+        }
+
+        /// <summary>
+        /// Quick connect to a VNC host with an empty password asks for the credentials (cancelled
+        /// here) instead of failing in its handler.
+        /// </summary>
+        [Fact]
+        public void VncQuickConnectWithAnEmptyPasswordAsksForCredentials()
+        {
+            Gtk.Application.Invoke(delegate
+            {
+                QuickConnectManager.QuickConnect(new QuickConnectParameter { HostName = "127.0.0.1", QuickConnectType = "VNC", ConnectionMode = OpenConnectionMode.Tab });
+            });
+            VNCCredentialsPromptWindow prompt = null;
+            for (var i = 0; i < 100 && prompt == null; i++)
+            {
+                Thread.Sleep(100);
+                prompt = TestProgram.Invoke(() => Gtk.Window.ListToplevels().OfType<VNCCredentialsPromptWindow>().FirstOrDefault(w => w.Visible));
+            }
+
+            Assert.NotNull(prompt);
+            TestProgram.Invoke(() => prompt.OnCancel(null, EventArgs.Empty));
         }
     }
 }
