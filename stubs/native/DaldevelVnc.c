@@ -3,9 +3,9 @@
  * only the entry points that VNCSession calls, handing the protocol on to Debian's libvncclient.
  * The server's frames are copied into the display buffer that the session hands in, as 32-bit
  * pixels (0x00RRGGBB, Cairo's RGB24), and each updated region is reported back. Apple Remote
- * Desktop connects through libvncclient's ARD authentication; its display selection, session
- * selection and certificate messages are not spoken by libvncclient, so their callbacks are kept
- * but never called.
+ * Desktop connects through libvncclient's ARD authentication or the plain VNC password; its display
+ * selection, session selection and certificate messages are not spoken by libvncclient, so their
+ * callbacks are kept but never called.
  */
 #include <pthread.h>
 #include <stdint.h>
