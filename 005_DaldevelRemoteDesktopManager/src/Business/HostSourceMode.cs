@@ -3,9 +3,9 @@ namespace Daldevel.RemoteDesktopManager.Business
     public enum HostSourceMode
     {
         Direct,
-        Empty,
         CurrentSession,
         Session,
-        Inherited
+        Inherited,
+        Empty = Direct
     }
 }
