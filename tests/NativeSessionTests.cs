@@ -1,10 +1,13 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Client.Windows;
 using Daldevel.NativeSessions;
 using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services.Managers;
 using Daldevel.Utils;
 using Xunit;
@@ -100,6 +103,53 @@ namespace Tests
             {
                 session.Disconnect();
             }
+        }
+
+        /// <summary>
+        /// Whether a child program of this process runs (its parent's ID is field 4 of its stat).
+        /// </summary>
+        private static bool ChildProgramRuns() => Directory.GetDirectories("/proc").Any(d =>
+        {
+            try
+            {
+                return File.ReadAllText(d + "/cmdline").Contains("FreeRDPSandboxed") && File.ReadAllText(d + "/stat").Split(' ')[3] == System.Diagnostics.Process.GetCurrentProcess().Id.ToString();
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+        });
+
+        /// <summary>
+        /// An RDP entry set to run sandboxed opens, through the program's own open, connected in
+        /// the child program (after the retry with NLA turned on, which the server needs), and
+        /// the child ends when the session closes.
+        /// </summary>
+        [Fact]
+        public void RdpEntrySetToSandboxedConnectsInTheChildProgram()
+        {
+            var configuration = RdpSession(Environment.GetEnvironmentVariable("TEST_RDP_PASSWORD") ?? "rdp-pass").Configuration;
+            var entry = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = "rdp", OpenEmbedded = true, ApplicationIntegrationMode = ApplicationIntegrationMode.Disabled };
+            entry.Url = configuration.Host + ":" + configuration.Port;
+            entry.RDP.UserName = configuration.Username;
+            entry.RDP.Password = configuration.Password;
+
+            var result = TestProgram.Invoke(() => ConnectionManager.OpenConnection(entry, OpenConnectionMode.Default));
+            var view = TestProgram.Invoke(() => (Client.Views.Embedded.EmbeddedRDPView)((Client.Interfaces.IFormConnectionContainer)((Daldevel.RemoteDesktopManager.Business.Connectors.Results.EmbeddedConnectionResult)result).EmbeddedContainer).EmbeddedView);
+            for (var i = 0; i < 200 && !TestProgram.Invoke(() => view.Connected); i++)
+            {
+                Thread.Sleep(100);
+            }
+
+            Assert.True(TestProgram.Invoke(() => view.Connected));
+            Assert.True(ChildProgramRuns());
+            TestProgram.Invoke(result.Close);
+            for (var i = 0; i < 100 && ChildProgramRuns(); i++)
+            {
+                Thread.Sleep(100);
+            }
+
+            Assert.False(ChildProgramRuns());
         }
 
         [Fact]

@@ -159,7 +159,8 @@ namespace Client.Views.Controls.Sessions
                 {
                     // Only a security-class error triggers this single retry with NLA flipped; the
                     // flipped value is kept in Configuration for later connects.
-                    this.session.Configuration.UseNLA = this.Configuration.UseNLA = !this.Configuration.UseNLA;
+                    this.Configuration.UseNLA = !this.Configuration.UseNLA;
+                    this.session.Configuration = this.Configuration;
                     this.result = this.session.Connect();
                 }
 
