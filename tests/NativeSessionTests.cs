@@ -121,15 +121,15 @@ namespace Tests
         });
 
         /// <summary>
-        /// An RDP entry set to run sandboxed opens, through the program's own open, connected in
-        /// the child program (after the retry with NLA turned on, which the server needs), and
-        /// the child ends when the session closes.
+        /// An RDP entry set to run sandboxed, at a fixed screen size, opens through the program's
+        /// own open connected in the child program (after the retry with NLA turned on, which the
+        /// server needs), and the child ends when the session closes.
         /// </summary>
         [Fact]
         public void RdpEntrySetToSandboxedConnectsInTheChildProgram()
         {
             var configuration = RdpSession(Environment.GetEnvironmentVariable("TEST_RDP_PASSWORD") ?? "rdp-pass").Configuration;
-            var entry = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = "rdp", OpenEmbedded = true, ApplicationIntegrationMode = ApplicationIntegrationMode.Disabled };
+            var entry = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = "rdp", OpenEmbedded = true, ApplicationIntegrationMode = ApplicationIntegrationMode.Disabled, ScreenSize = ScreenSize.S_1024x768 };
             entry.Url = configuration.Host + ":" + configuration.Port;
             entry.RDP.UserName = configuration.Username;
             entry.RDP.Password = configuration.Password;

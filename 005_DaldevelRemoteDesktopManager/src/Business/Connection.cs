@@ -468,9 +468,23 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public RadminConnection Radmin { get; set; } = new RadminConnection();
 
-        public int RdpScreenHeight { get; set; }
+        /// <summary>
+        /// The height of a fixed screen size, read from the end of its name (S_1280x1024 gives
+        /// 1024); 0 for a size whose name gives none.
+        /// </summary>
+        [XmlIgnore]
+        [JsonIgnore]
+        public int RdpScreenHeight => this.ScreenSizePart(2);
 
-        public int RdpScreenWidth { get; set; }
+        [XmlIgnore]
+        [JsonIgnore]
+        public int RdpScreenWidth => this.ScreenSizePart(1);
+
+        private int ScreenSizePart(int group)
+        {
+            var match = System.Text.RegularExpressions.Regex.Match(this.ScreenSize.ToString(), @"(\d+)x(\d+)$");
+            return match.Success ? int.Parse(match.Groups[group].Value) : 0;
+        }
 
         public ReconnectMode ReconnectMode { get; set; }
 
