@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Daldevel.Protocols;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer;
 using Daldevel.RemoteDesktopManager.Managers;
 using Xunit;
 
@@ -21,6 +23,16 @@ namespace Tests
         {
             Environment.SetEnvironmentVariable("PASSWORD_MANAGER_ACCESS_DIR", TestProgram.Home);
             Environment.SetEnvironmentVariable("KEEPER_STORE", Path.Combine(TestProgram.Home, "keeper.json"));
+        }
+
+        /// <summary>
+        /// The local data file of a stand-in server (see Stubs.LocalData).
+        /// </summary>
+        private static string StubsData(string name)
+        {
+            var folder = Environment.GetEnvironmentVariable("STUBS_DATA_DIR") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Stubs");
+            Directory.CreateDirectory(folder);
+            return Path.Combine(folder, name + ".json");
         }
 
         private static Connection Credential(CredentialResolverConnectionType type, Action<CredentialsConnection> set)
@@ -42,16 +54,31 @@ namespace Tests
         }
 
         /// <summary>
-        /// Answers each message or prompt the program shows, as a user would, with its OK button,
-        /// until the returned source is removed.
+        /// Answers each message or prompt the program shows, as a user would, with its OK button
+        /// (a prompt's fields typed in first when a text is given), until the returned source is
+        /// removed.
         /// </summary>
-        private static uint AnswerDialogsWithOk()
+        private static uint AnswerDialogsWithOk(string text = null)
         {
+            IEnumerable<Gtk.Widget> Widgets(Gtk.Widget widget) => new[] { widget }.Concat((widget as Gtk.Container)?.Children.SelectMany(Widgets) ?? new Gtk.Widget[0]);
             return TestProgram.Invoke(() => GLib.Timeout.Add(100, () =>
             {
                 foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
                 {
-                    dialog.Respond(Gtk.ResponseType.Ok);
+                    foreach (var entry in Widgets(dialog).OfType<Gtk.Entry>().Where(e => text != null))
+                    {
+                        entry.Text = text;
+                    }
+
+                    var ok = Widgets(dialog).OfType<Gtk.Button>().FirstOrDefault(b => b.Name == "butOk");
+                    if (ok != null)
+                    {
+                        ok.Click();
+                    }
+                    else
+                    {
+                        dialog.Respond(Gtk.ResponseType.Ok);
+                    }
                 }
 
                 return true;
@@ -166,6 +193,141 @@ namespace Tests
             Assert.Equal("guest", resolver.UserName);
             Assert.Equal("guestpass", resolver.Password);
             Assert.Null(Resolve(Sticky("wrong"), "7||guest"));
+        }
+
+        /// <summary>
+        /// 1Password in web mode (as its settings page saves it): the account of the owner's
+        /// dynamic value, in any vault of the signed-in user; nothing with a wrong master password.
+        /// </summary>
+        [Fact]
+        public void OnePasswordWebResolverGivesTheAccountOfItsVaultsAndNothingWithAWrongMasterPassword()
+        {
+            File.WriteAllText(Path.Combine(TestProgram.Home, "onepassword.json"), "[{ 'Username': 'me@lab', 'Password': 'master1', 'AccountKey': 'A3-KEY', 'Vaults': ["
+                + "{ 'Id': 'v1', 'Name': 'Private', 'Accounts': [{ 'Id': 'a1', 'Name': 'web', 'Username': 'admin', 'Password': 'webpass' }] },"
+                + "{ 'Id': 'v2', 'Name': 'Shared', 'Accounts': [{ 'Id': 'b1', 'Name': 'db', 'Username': 'dba', 'Password': 'dbpass' }] }] }]");
+            Connection OnePassword(string master) => Credential(CredentialResolverConnectionType.OnePassword, c =>
+            {
+                c.OnePasswordMode = OnePasswordModeType.Web;
+                c.OnePasswordWebHostMode = OnePasswordWebHostMode.CustomWeb;
+                c.OnePasswordWebUrl = "https://lab.example.test";
+                c.OnePasswordUsername = "me@lab";
+                c.OnePasswordDatabasePassword = master;
+                c.OnePasswordSecretKey = "A3-KEY";
+            });
+
+            var resolver = Resolve(OnePassword("master1"), "b1");
+
+            Assert.Equal(new[] { "dba", "dbpass" }, new[] { resolver.UserName, resolver.Password });
+            var answer = AnswerDialogsWithOk();
+            try
+            {
+                Assert.Null(Resolve(OnePassword("wrong"), "b1"));
+            }
+            finally
+            {
+                TestProgram.Invoke(() => GLib.Source.Remove(answer));
+            }
+        }
+
+        /// <summary>
+        /// A Password Safe database made by pwsafe (safe combination "safe-combo1"; Lab\lab:
+        /// ci-session, Lab.Db\db: dba): with a wrong combination the database reads empty and no
+        /// entry is found; once the right one is typed, the entry of the owner's dynamic value.
+        /// </summary>
+        [Fact]
+        public void PasswordSafeResolverReadsTheEntryOfAPwsafeDatabase()
+        {
+            var database = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "lab.psafe3");
+            Connection PasswordSafe() => Credential(CredentialResolverConnectionType.PasswordSafe, c => c.PasswordSafeDatabase = database);
+            var answer = AnswerDialogsWithOk("wrong");
+            try
+            {
+                Assert.Null(Resolve(PasswordSafe(), "0"));
+                TestProgram.Invoke(() => GLib.Source.Remove(answer));
+                answer = AnswerDialogsWithOk("safe-combo1");
+                var uuid = TestProgram.Invoke(() => new PasswordSafeReader(database).GetEntries().Single(e => e.Value == "Lab\\Db\\db").Key);
+                var resolver = Resolve(PasswordSafe(), uuid);
+
+                Assert.Equal(new[] { "dba", "dbpass-9" }, new[] { resolver.UserName, resolver.Password });
+            }
+            finally
+            {
+                TestProgram.Invoke(() => GLib.Source.Remove(answer));
+            }
+        }
+
+        /// <summary>
+        /// Secret Server over its web service (its stand-in on loopback), signed in with the account
+        /// given at its prompt: the secret that the entry's name filter finds gives its user name and
+        /// password; a wrong password is refused at each of the three sign-ins, and nothing resolves.
+        /// </summary>
+        [Fact]
+        public void SecretServerResolverSignsInAndGivesTheSecretOfItsName()
+        {
+            File.WriteAllText(StubsData("secretserver"), "[{ 'Username': 'me@lab', 'Password': 'ss-pass1', 'Secrets': ["
+                + "{ 'Id': 11, 'Name': 'lab shell', 'Items': [{ 'FieldName': 'Username', 'Value': 'admin' }, { 'FieldName': 'Password', 'Value': 'webpass', 'IsPassword': true }] },"
+                + "{ 'Id': 12, 'Name': 'db admin', 'Items': [{ 'FieldName': 'Username', 'Value': 'dba' }, { 'FieldName': 'Password', 'Value': 'dbpass', 'IsPassword': true }] }] }]");
+            var url = Stubs.SecretServer.SecretServerService.Start(0);
+            Connection SecretServer(string user, string password)
+            {
+                var credential = Credential(CredentialResolverConnectionType.SecretServer, c =>
+                {
+                    c.SecretServerWebUrl = url;
+                    c.SecretServerUsername = user;
+                    c.SecretServerFilter = "db admin";
+                });
+                PasswordSecretServerResolver.AddDatabase(credential.Credentials, new SecretServerCredential(string.Empty, string.Empty, user, password, string.Empty));
+                return credential;
+            }
+
+            var resolver = Resolve(SecretServer("me@lab", "ss-pass1"));
+
+            Assert.Equal(new[] { "dba", "dbpass" }, new[] { resolver.UserName, resolver.Password });
+            var answer = AnswerDialogsWithOk();
+            try
+            {
+                Assert.Null(Resolve(SecretServer("other@lab", "wrong")));
+            }
+            finally
+            {
+                TestProgram.Invoke(() => GLib.Source.Remove(answer));
+            }
+        }
+
+        /// <summary>
+        /// Password Manager Pro over its REST API (its stand-in on loopback), with the auth token
+        /// that the user's account settings hold for this workstation: the account of the owner's
+        /// dynamic value ("resource.account"); a token that the server does not know gives nothing.
+        /// </summary>
+        [Fact]
+        public void PMProResolverGivesTheAccountOfItsResource()
+        {
+            File.WriteAllText(StubsData("pmpro"), "[{ 'Token': 'tok-1', 'Resources': [{ 'ResourceID': '1', 'ResourceName': 'lab', 'Accounts': ["
+                + "{ 'AccountID': '11', 'AccountName': 'admin', 'Password': 'webpass' }, { 'AccountID': '12', 'AccountName': 'dba', 'Password': 'dbpass' }] }] }]");
+            var url = Stubs.PMPro.PMProService.Start(0);
+            Connection PMPro(string token)
+            {
+                TestProgram.Invoke(() => Daldevel.RemoteDesktopManager.Kernel.Kernel.DataSourceService.UserSettings.PMProTokenList.Add(new PMProToken { Token = token, UserName = token, Workstation = Environment.MachineName }));
+                return Credential(CredentialResolverConnectionType.PMPro, c =>
+                {
+                    c.PMProWebUrl = url;
+                    c.PMProAuthToken = token;
+                });
+            }
+
+            var answer = AnswerDialogsWithOk();
+            try
+            {
+                var resolver = Resolve(PMPro("tok-1"), "1.12");
+
+                Assert.Equal(new[] { "dba", "dbpass" }, new[] { resolver.UserName, resolver.Password });
+                Assert.Null(Resolve(PMPro("tok-old"), "1.12"));
+            }
+            finally
+            {
+                TestProgram.Invoke(() => GLib.Source.Remove(answer));
+                TestProgram.Invoke(() => Daldevel.RemoteDesktopManager.Kernel.Kernel.DataSourceService.UserSettings.PMProTokenList.Clear());
+            }
         }
 
         [Fact]
