@@ -134,6 +134,11 @@ namespace Tests
             entry.RDP.UserName = configuration.Username;
             entry.RDP.Password = configuration.Password;
 
+            for (var i = 0; i < 100 && ChildProgramRuns(); i++)
+            {
+                Thread.Sleep(100);
+            }
+
             var result = TestProgram.Invoke(() => ConnectionManager.OpenConnection(entry, OpenConnectionMode.Default));
             var view = TestProgram.Invoke(() => (Client.Views.Embedded.EmbeddedRDPView)((Client.Interfaces.IFormConnectionContainer)((Daldevel.RemoteDesktopManager.Business.Connectors.Results.EmbeddedConnectionResult)result).EmbeddedContainer).EmbeddedView);
             for (var i = 0; i < 200 && !TestProgram.Invoke(() => view.Connected); i++)
