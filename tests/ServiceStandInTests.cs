@@ -81,7 +81,8 @@ namespace Tests
             Assert.False(RDMOManager.Login(false, false));
             AnswerLogin("ann@example.com", "s3cret");
             Assert.True(RDMOManager.Login(false, false));
-            var dataSource = ConnectionManager.DataSource;
+            // A copy: the current data source must not back up online in the tests that follow.
+            var dataSource = ConnectionManager.DataSource.Clone();
             dataSource.OnlineBackupDataSourceName = "office";
             dataSource.BackupConnectionType = BackupConnectionType.Online;
             var entries = new[] { new Connection { ID = Guid.NewGuid(), ConnectionType = ConnectionType.SSHShell, Name = "web01" }, new Connection { ID = Guid.NewGuid(), ConnectionType = ConnectionType.SSHShell, Name = "db01" } };
