@@ -102,6 +102,34 @@ namespace Tests
         });
 
         /// <summary>
+        /// Save as template keeps a copy of the selected entry, with its own ID, as a local
+        /// template that the templates list shows.
+        /// </summary>
+        [Fact]
+        public void SavedTemplateIsListedAmongLocalTemplates() => TestProgram.Invoke(() =>
+        {
+            var entry = NewSsh("template-source");
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+            tree.SelectConnections(new[] { entry });
+
+            ActionManager.SaveAsTemplate(tree);
+            var template = TemplateManager.LocalTemplates.Single(t => t.Name == "template-source");
+            try
+            {
+                Assert.NotEqual(entry.ID, template.ID);
+                var view = new Client.Views.TemplatesView();
+                view.RefreshTemplates();
+                Assert.Equal(1, Field<TreeStore>(view, "storeTemplateLocal").IterNChildren());
+            }
+            finally
+            {
+                TemplateManager.RemoveLocalTemplate(template);
+            }
+        });
+
+        /// <summary>
         /// An edit saved over the stored entry replaces its fields.
         /// </summary>
         [Fact]

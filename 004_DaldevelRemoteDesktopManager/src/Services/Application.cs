@@ -25,6 +25,8 @@ namespace Daldevel.RemoteDesktopManager.Services
         /// </summary>
         public static void Initialise()
         {
+            // The program runs outside any designer from here on.
+            ApplicationManager.DesignMode = false;
             ServiceInitializer.Initialize();
             ServiceMediator.DefaultInitialise();
             Daldevel.RemoteManagement.RemoteCommandDispatcherInitializer.Initialize();

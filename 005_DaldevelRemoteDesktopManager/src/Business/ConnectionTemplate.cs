@@ -14,7 +14,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// </summary>
         public ConnectionPermission[] Permissions { get; set; }
 
-        public string Description { get; set; }
+        public string Description { get; set; } = string.Empty;
 
         public string Folder { get; set; }
 

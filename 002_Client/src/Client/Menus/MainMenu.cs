@@ -567,6 +567,14 @@ namespace Client.Menus
         }
 
         /// <summary>
+        /// The layout connects this handler: the selected entry is kept as a local template.
+        /// </summary>
+        private void OnSaveAsTemplate(object sender, EventArgs args)
+        {
+            ActionManager.SaveAsTemplate(UIManager.FrmMain.TreeSource);
+        }
+
+        /// <summary>
         /// Nothing in this class subscribes this handler either. The sender must be a ToggleButton,
         /// and its new Active state decides whether the thumbnail overview opens or closes.
         /// </summary>

@@ -547,6 +547,24 @@ namespace Daldevel.RemoteDesktopManager.Managers
             EmbeddedViewManager.OpenEmbeddedLogView();
         }
 
+        /// <summary>
+        /// A copy of the selected entry, with its own ID, becomes a local template that Add entry
+        /// and Open from template offer.
+        /// </summary>
+        public static void SaveAsTemplate(IConnectionSource source)
+        {
+            if (source?.CurrentConnection == null)
+            {
+                return;
+            }
+
+            var template = source.CurrentConnection.Clone();
+            Connection.ResetID(template);
+            template.LocalTemplate = true;
+            template.Template.UseInAdd = true;
+            TemplateManager.AddTemplate(template);
+        }
+
         public static void BeginRename(IConnectionSource source)
         {
             (UIManager.FrmMain as MainWindow)?.BeginRename();
