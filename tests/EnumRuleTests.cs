@@ -1,6 +1,7 @@
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors;
+using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services;
 using Xunit;
@@ -60,5 +61,31 @@ namespace Tests
             Assert.True(SupportManager.IsAddSupport(new VNCConnectionTypeDescriptor()));
             Assert.False(SupportManager.IsAddSupport(new TeamViewerConnectionTypeDescriptor()));
         }
+
+        [Fact]
+        public void MainMenuViewItemsShowInTheMainApplication() => TestProgram.Invoke(() =>
+        {
+            Assert.True(ActionStateManager.OpenedConnectionState.Visible(null, null));
+            Assert.True(ActionStateManager.FavoriteConnectionState.Visible(null, null));
+        });
+
+        [Fact]
+        public void ImportedRdpDepthAndSoundReachTheSession() => TestProgram.Invoke(() =>
+        {
+            var file = System.IO.Path.Combine(TestProgram.Home, "depth.rdp");
+            System.IO.File.WriteAllText(file, "full address:s:127.0.0.1\r\nsession bpp:i:16\r\naudiomode:i:0\r\n");
+
+            var imported = new Connection { ConnectionType = ConnectionType.RDPConfigured };
+            Assert.True(ImportExportManager.ImportFromRDPFile(imported, file));
+            var rdp = Daldevel.RemoteDesktopManager.Kernel.Kernel.RDPService;
+            Assert.Equal(new[] { 16, 2 }, new[] { rdp.GetColorIntValue(imported.ScreenColor), rdp.GetSoundHookIntValue(imported.SoundHook) });
+        });
+
+        [Fact]
+        public void DatabaseDataSourcesKeepAPersonalVault() => TestProgram.Invoke(() =>
+        {
+            Assert.True(PrivateConnectionManager.IsSupported(new MariaDBConnectionDataSource()));
+            Assert.False(PrivateConnectionManager.IsSupported(new SQLiteConnectionDataSource()));
+        });
     }
 }

@@ -79,6 +79,41 @@ namespace Tests
         }
 
         /// <summary>
+        /// A double click in the vault tree opens an entry; on an open entry it reconnects it
+        /// (a new session in place of the old one) when the option asks for that.
+        /// </summary>
+        [Fact]
+        public void DoubleClickOnAnOpenEntryReconnectsItWithTheOption()
+        {
+            var entry = SshEntry(Env("TEST_SESSION_PASSWORD"));
+            entry.Name = "reconnect-ssh";
+            var tree = TestProgram.Invoke(() =>
+            {
+                ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+                UIManager.FrmMain.RefreshView(false);
+                var view = (Client.Views.Controls.ConnectionTreeView)UIManager.FrmMain.TreeSource;
+                view.Selection.SelectIter(view.FindItem(entry.ID, entry.GroupMain));
+                view.OnDoubleClick(view);
+                return view;
+            });
+            var first = TestProgram.Invoke(() => OpenedConnectionManager.Find(entry.ID)?.ConnectionResult);
+            Assert.NotNull(first);
+
+            OptionManager.Options.ReconnectOnDoubleClick = true;
+            try
+            {
+                TestProgram.Invoke(() => tree.OnDoubleClick(tree));
+                Assert.True(Wait(() => TestProgram.Invoke(() => OpenedConnectionManager.Find(entry.ID)?.ConnectionResult is ConnectionResult second && second != first)));
+                Assert.Single(TestProgram.Invoke(() => OpenedConnectionManager.OpenedConnections), opened => opened.ConnectionID == entry.ID);
+            }
+            finally
+            {
+                OptionManager.Options.ReconnectOnDoubleClick = false;
+                TestProgram.Invoke(() => OpenedConnectionManager.Find(entry.ID)?.ConnectionResult.Close());
+            }
+        }
+
+        /// <summary>
         /// An entry that asks for a port knock knocks on its host before its session opens.
         /// </summary>
         [Fact]
@@ -141,6 +176,79 @@ namespace Tests
         }
 
         /// <summary>
+        /// A private member of the view or of the view it derives from.
+        /// </summary>
+        private static System.Reflection.MemberInfo Member(object owner, string name)
+        {
+            for (var type = owner.GetType(); ; type = type.BaseType)
+            {
+                var member = type.GetMember(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly).FirstOrDefault();
+                if (member != null)
+                {
+                    return member;
+                }
+            }
+        }
+
+        private static T Get<T>(object owner, string name) => (T)(Member(owner, name) is System.Reflection.PropertyInfo property ? property.GetValue(owner) : ((System.Reflection.FieldInfo)Member(owner, name)).GetValue(owner));
+
+        /// <summary>
+        /// The FTP view lists the entry's local folder; a file dragged from that list onto the
+        /// remote list is uploaded to the local vsftpd and shows in the remote list.
+        /// </summary>
+        [Fact]
+        public void FtpViewUploadsAFileDraggedFromItsLocalFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "ftp-upload-" + Guid.NewGuid().ToString("N"));
+            var name = Path.GetFileName(folder) + ".txt";
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, name), "dragged");
+            var entry = new Connection { ConnectionType = ConnectionType.NativeFtp, Name = "ftp", OpenEmbedded = true };
+            entry.Ftp.Host = Env("TEST_SSH_HOST");
+            entry.Ftp.Port = int.Parse(Env("TEST_FTP_PORT"));
+            entry.Ftp.UserName = Env("TEST_SESSION_USER");
+            entry.Ftp.Password = Env("TEST_SESSION_PASSWORD");
+            entry.Ftp.PassiveMode = true;
+            entry.Ftp.LocalPath = folder;
+            entry.Ftp.ShowLocalFiles = true;
+            var (result, view) = Open<EmbeddedNativeFtpView>(entry);
+            Assert.True(Wait(() => TestProgram.Invoke(() => Get<bool>(view, "IsConnected"))));
+
+            TestProgram.Invoke(() =>
+            {
+                var local = Get<Gtk.TreeView>(view, "tvLocalFiles");
+                local.ExpandAll();
+                local.Selection.SelectPath(new Gtk.TreePath("0:0"));
+                ((System.Reflection.MethodInfo)Member(view, "OnDragBegin")).Invoke(view, new object[] { local, null });
+                ((System.Reflection.MethodInfo)Member(view, "OnDragDataReceived")).Invoke(view, new object[] { Get<Gtk.TreeView>(view, "tvExternFiles"), null });
+            });
+            var remote = TestProgram.Invoke(() => Get<Gtk.TreeStore>(view, "storeExternFiles"));
+            Assert.True(Wait(() => TestProgram.Invoke(() =>
+            {
+                var found = false;
+                remote.Foreach((model, path, iter) => found |= (string)model.GetValue(iter, 1) == name);
+                return found;
+            })));
+            var client = TestProgram.Invoke(() => Get<FtpClient>(view, "client"));
+            client.Delete(new[] { client.HomeDir.TrimEnd('/') + "/" + name });
+            Assert.True(Wait(() => Get<System.Collections.ICollection>(client, "pending").Count == 0));
+            TestProgram.Invoke(result.Close);
+        }
+
+        [Fact]
+        public void FtpViewWithAWrongPasswordShowsItsError()
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.NativeFtp, Name = "ftp", OpenEmbedded = true };
+            entry.Ftp.Host = Env("TEST_SSH_HOST");
+            entry.Ftp.Port = int.Parse(Env("TEST_FTP_PORT"));
+            entry.Ftp.UserName = Env("TEST_SESSION_USER");
+            entry.Ftp.Password = "wrong";
+            var (result, _) = Open<EmbeddedNativeFtpView>(entry);
+            Assert.NotNull(ErrorShown());
+            TestProgram.Invoke(result.Close);
+        }
+
+        /// <summary>
         /// A web entry opens in the embedded web view, which shows the page of the local HTTP
         /// server (the listing of the tests' folder, which it serves).
         /// </summary>
@@ -192,6 +300,54 @@ namespace Tests
             Assert.Equal("first line" + Environment.NewLine + "second line", TestProgram.Invoke(() => ((Gtk.TextView)((Gtk.ScrolledWindow)view.Child).Child).Buffer.Text));
             TestProgram.Invoke(result.Close);
         }
+
+        /// <summary>
+        /// An image document added as its editor saves it (its file's content kept in the entry)
+        /// shows in the vault tree, and opening it writes that content for the desktop's
+        /// application.
+        /// </summary>
+        [Fact]
+        public void DocumentSavedFromItsEditorShowsInTheTreeAndOpensItsContent() => TestProgram.Invoke(() =>
+        {
+            var file = Path.Combine(Path.GetTempPath(), "tree-document-" + Guid.NewGuid().ToString("N") + ".png");
+            File.WriteAllBytes(file, new byte[] { 0x89, 0x50, 0x4e, 0x47 });
+            var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.Document);
+            entry.Name = "tree-document";
+            entry.Document.DocumentType = DocumentConnectionType.Image;
+            ConnectionManager.UpdateDocument(entry, file);
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+
+            UIManager.FrmMain.RefreshView(false);
+            var tree = (Client.Views.Controls.ConnectionTreeView)UIManager.FrmMain.TreeSource;
+            Assert.NotEqual(Gtk.TreeIter.Zero, tree.FindItem(entry.ID, entry.GroupMain));
+
+            var stored = ConnectionManager.DataSource.GetConnections().Single(c => c.ID == entry.ID);
+            DocumentConnector.PrepareProcessStartInfo(stored, out var opened);
+            Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(opened));
+        });
+
+        [Fact]
+        public void ImageAndWebPageDocumentsAreOfferedForAdd()
+        {
+            Assert.True(Daldevel.RemoteDesktopManager.Services.SupportManager.IsAddSupport(new ImageDocumentTypeDescriptor()));
+            Assert.True(Daldevel.RemoteDesktopManager.Services.SupportManager.IsAddSupport(new HtmlDocumentTypeDescriptor()));
+        }
+
+        /// <summary>
+        /// The PDF editor offers its viewers, so its page saves.
+        /// </summary>
+        [Fact]
+        public void PdfDocumentEditorSaves() => TestProgram.Invoke(() =>
+        {
+            var file = Path.Combine(Path.GetTempPath(), "editor-document-" + Guid.NewGuid().ToString("N") + ".pdf");
+            File.WriteAllText(file, "%PDF-1.4");
+            var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.Document);
+            entry.Name = "pdf-document";
+            entry.Document.DocumentType = DocumentConnectionType.PDF;
+            entry.Document.Filename = file;
+            Assert.True(new Client.Views.Connections.DocumentSettings.PDFDocumentSettingsView(entry).Save());
+            Assert.Equal("%PDF-1.4", System.Text.Encoding.ASCII.GetString(entry.Document.Data));
+        });
 
         /// <summary>
         /// An HTML or image document is written to a file that the desktop's application opens.

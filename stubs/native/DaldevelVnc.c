@@ -3,9 +3,9 @@
  * only the entry points that VNCSession calls, handing the protocol on to Debian's libvncclient.
  * The server's frames are copied into the display buffer that the session hands in, as 32-bit
  * pixels (0x00RRGGBB, Cairo's RGB24), and each updated region is reported back. Apple Remote
- * Desktop connects through libvncclient's ARD authentication; its display selection, session
- * selection and certificate messages are not spoken by libvncclient, so their callbacks are kept
- * but never called.
+ * Desktop connects through libvncclient's ARD authentication or the plain VNC password; its display
+ * selection, session selection and certificate messages are not spoken by libvncclient, so their
+ * callbacks are kept but never called.
  */
 #include <pthread.h>
 #include <stdint.h>
@@ -183,12 +183,13 @@ int freevnc_connect(freevnc_context *context)
 	client->GotXCutText = got_cut_text;
 	client->canHandleNewFBSize = TRUE;
 
-	/* The security type asked for, and no authentication where the server offers none. */
-	uint32_t schemes[2] = { context->security_type == 31 || context->security_type == 32 ? 30 : context->security_type, rfbNoAuth };
+	/* The security type asked for, and no authentication where the server offers none; an Apple
+	   Remote Desktop server also takes the plain VNC password. */
+	uint32_t schemes[3] = { context->security_type == 31 || context->security_type == 32 ? 30 : context->security_type, rfbNoAuth, rfbVncAuth };
 	if (context->mode == 2)
 		schemes[0] = rfbARD;
 	if (schemes[0] != 0)
-		SetClientAuthSchemes(client, schemes, 2);
+		SetClientAuthSchemes(client, schemes, context->mode == 2 ? 3 : 2);
 
 	if (context->quality <= 9)
 		client->appData.qualityLevel = (int)context->quality;
