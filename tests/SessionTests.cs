@@ -92,6 +92,7 @@ namespace Tests
                 ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
                 UIManager.FrmMain.RefreshView(false);
                 var view = (Client.Views.Controls.ConnectionTreeView)UIManager.FrmMain.TreeSource;
+                view.Selection.UnselectAll();
                 view.Selection.SelectIter(view.FindItem(entry.ID, entry.GroupMain));
                 view.OnDoubleClick(view);
                 return view;

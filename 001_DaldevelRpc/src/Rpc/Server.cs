@@ -45,8 +45,6 @@ namespace Daldevel.Rpc.Rpc {
 
             client.OnMessage += Client_OnMessage;
 
-            client.Connection.Start();
-
             if (!client.Connection.DoServerHandshake()) {
                 HandleError("Handshake failed");
             }

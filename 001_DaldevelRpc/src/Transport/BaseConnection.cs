@@ -51,6 +51,9 @@ namespace Daldevel.Rpc.Transport
 		{
 			MessageInterceptor<HandshakeMessage> interceptor = InterceptHandshakeMessage();
 
+			// Reading starts once the handshake is awaited, so a quick one is not taken for an unexpected message.
+			Start();
+
 			if (!interceptor.Wait())
 			{
 				Logger.Error("Handshake failed");
