@@ -36,19 +36,28 @@ namespace Tests
             };
         }
 
-        [Fact]
-        public void MySQLSchemaIsCreatedAndEntriesAreReadBack() => TestProgram.Invoke(() =>
+        /// <summary>
+        /// As the data source view creates a schema: the database, then the creation script in it.
+        /// </summary>
+        private static MySQLConnectionDataSource NewMySQLSchema()
         {
             var database = "rdm" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var server = NewMySQL(string.Empty);
             Assert.Equal(string.Empty, server.TestConnection());
 
-            // As the data source view creates a schema: the database, then the creation script in it.
             MySQLHelper.CreateSchema(database, server.MySqlConnectionString);
             var dataSource = NewMySQL(database);
             MySQLHelper.ExecuteNonQuery(dataSource.Upgrader.DBScriptInit, dataSource.MySqlConnectionString);
             Assert.Equal(string.Empty, MySQLHelper.TestSchemaConnection(dataSource));
             Assert.True(dataSource.Upgrader.Upgrade(true));
+            return dataSource;
+        }
+
+        [Fact]
+        public void MySQLSchemaIsCreatedAndEntriesAreReadBack() => TestProgram.Invoke(() =>
+        {
+            var dataSource = NewMySQLSchema();
+            var database = dataSource.Database;
 
             dataSource.SaveConnection(NewEntry("first"));
             dataSource.SaveConnection(NewEntry("second"));
@@ -63,6 +72,30 @@ namespace Tests
             dataSource.SaveDataSourceSettings(settings);
             var saved = NewMySQL(database).GetDataSourceSettings();
             Assert.Equal(new[] { "read me", TimeZoneInfo.Local.Id }, new[] { saved.SystemMessage, saved.SelectedTimeZone.Id });
+        });
+
+        [Fact]
+        public void DataSourceVariableIsResolvedWhenTheEntryIsPrepared() => TestProgram.Invoke(() =>
+        {
+            // Set in the data source settings (their custom variables page), used in an entry's host.
+            var dataSource = NewMySQLSchema();
+            var settings = dataSource.GetDataSourceSettings();
+            settings.DataSourceVariables = new[] { new DataSourceVariable { Name = "$CI_HOST$", Value = "127.0.0.1" } };
+            dataSource.SaveDataSourceSettings(settings);
+            var entry = NewEntry("variables");
+            entry.Terminal.Host = "$CI_HOST$";
+
+            var previous = ConnectionManager.DataSource;
+            ConnectionManager.ClearLoadedDataSource();
+            ConnectionManager.DataSource = dataSource;
+            try
+            {
+                Assert.Equal("127.0.0.1", ConnectionManager.Prepare(new[] { entry }, false, false, false, false).Single().Terminal.Host);
+            }
+            finally
+            {
+                ConnectionManager.DataSource = previous;
+            }
         });
 
         [Fact]
