@@ -216,7 +216,9 @@ namespace Tests
 
                 OfflineManager.GoOffline(dataSource, true);
                 Assert.True(OfflineManager.IsOffline);
-                Assert.Equal(new[] { "one", "two" }, OfflineManager.PreloadConnections(dataSource).Select(c => c.Name).Where(n => n != "Root").OrderBy(n => n).ToArray());
+                // As the tree is filled while offline: from the cache alone.
+                Assert.True(ConnectionManager.LoadConnectionsFromOffline(dataSource.Engine, true));
+                Assert.Equal(new[] { "one", "two" }, ConnectionManager.Connections.Select(c => c.Name).OrderBy(n => n).ToArray());
 
                 OfflineManager.GoOnline(null);
                 Assert.False(OfflineManager.IsOffline);

@@ -4478,6 +4478,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
                             {
                                 dataSource.Engine.RootConnection = connection;
                             }
+
+                            // The offline cache keeps the root too, as the merge does: a cache
+                            // without one is not loaded offline.
+                            OfflineManager.Merge(dataSource, connection);
                         }
                         else
                         {
