@@ -1510,13 +1510,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
                             ConnectionService.DeleteConnection(offlineEngine.DataSource, connection);
                             break;
 
-                        // The connection was added offline
+                        // The connection was added offline; once online it is no longer pending.
                         case OfflineAction.New:
+                            connection.OfflineAction = OfflineAction.None;
                             ConnectionService.AddConnection(offlineEngine.DataSource, connection, false, false, true);
                             break;
 
                         // The connection was edited offline
                         case OfflineAction.Changed:
+                            connection.OfflineAction = OfflineAction.None;
                             ConnectionService.SaveConnection(offlineEngine.DataSource, connection, null, ConnectionDataSourceDestination.Online);
                             break;
                     }
