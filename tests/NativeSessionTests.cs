@@ -1,8 +1,14 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Client.Windows;
 using Daldevel.NativeSessions;
 using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Services.Managers;
 using Daldevel.Utils;
 using Xunit;
 
@@ -13,6 +19,7 @@ namespace Tests
     /// with one colour (TEST_VNC_COLOR): x11vnc (TEST_VNC_PORT, TEST_VNC_PASSWORD) and FreeRDP's
     /// shadow server with NLA (TEST_RDP_PORT, TEST_RDP_USER, TEST_RDP_PASSWORD).
     /// </summary>
+    [Collection("Gtk")]
     public class NativeSessionTests
     {
         private static VNCConfiguration VncConfiguration(string password) => new VNCConfiguration
@@ -98,6 +105,58 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// Whether a child program of this process runs (its parent's ID is field 4 of its stat).
+        /// </summary>
+        private static bool ChildProgramRuns() => Directory.GetDirectories("/proc").Any(d =>
+        {
+            try
+            {
+                return File.ReadAllText(d + "/cmdline").Contains("FreeRDPSandboxed") && File.ReadAllText(d + "/stat").Split(' ')[3] == System.Diagnostics.Process.GetCurrentProcess().Id.ToString();
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+        });
+
+        /// <summary>
+        /// An RDP entry set to run sandboxed, at a fixed screen size, opens through the program's
+        /// own open connected in the child program (after the retry with NLA turned on, which the
+        /// server needs), and the child ends when the session closes.
+        /// </summary>
+        [Fact]
+        public void RdpEntrySetToSandboxedConnectsInTheChildProgram()
+        {
+            var configuration = RdpSession(Environment.GetEnvironmentVariable("TEST_RDP_PASSWORD") ?? "rdp-pass").Configuration;
+            var entry = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = "rdp", OpenEmbedded = true, ApplicationIntegrationMode = ApplicationIntegrationMode.Disabled, ScreenSize = ScreenSize.S_1024x768 };
+            entry.Url = configuration.Host + ":" + configuration.Port;
+            entry.RDP.UserName = configuration.Username;
+            entry.RDP.Password = configuration.Password;
+
+            for (var i = 0; i < 100 && ChildProgramRuns(); i++)
+            {
+                Thread.Sleep(100);
+            }
+
+            var result = TestProgram.Invoke(() => ConnectionManager.OpenConnection(entry, OpenConnectionMode.Default));
+            var view = TestProgram.Invoke(() => (Client.Views.Embedded.EmbeddedRDPView)((Client.Interfaces.IFormConnectionContainer)((Daldevel.RemoteDesktopManager.Business.Connectors.Results.EmbeddedConnectionResult)result).EmbeddedContainer).EmbeddedView);
+            for (var i = 0; i < 200 && !TestProgram.Invoke(() => view.Connected); i++)
+            {
+                Thread.Sleep(100);
+            }
+
+            Assert.True(TestProgram.Invoke(() => view.Connected));
+            Assert.True(ChildProgramRuns());
+            TestProgram.Invoke(result.Close);
+            for (var i = 0; i < 100 && ChildProgramRuns(); i++)
+            {
+                Thread.Sleep(100);
+            }
+
+            Assert.False(ChildProgramRuns());
+        }
+
         [Fact]
         public void SharedBufferWrittenByItsCreatorIsReadUnderItsName()
         {
@@ -152,6 +211,41 @@ namespace Tests
             var session = new VNCSession { Configuration = VncConfiguration("wrong") };
 
             Assert.Equal(-1, session.Connect());
+        }
+
+        [Fact]
+        public void ArdSessionConnectsWithThePlainVncPasswordThatTheServerOffers()
+        {
+            var configuration = VncConfiguration(Environment.GetEnvironmentVariable("TEST_VNC_PASSWORD") ?? "vnc-pass");
+            configuration.IsAppleRemoteDesktop = true;
+            var session = new VNCSession { Configuration = configuration };
+
+            Assert.Equal(0, session.Connect());
+            session.StartUpdateProcess();
+            Assert.True(session.Width > 0 && session.Height > 0);
+            session.Disconnect();
+        }
+
+        /// <summary>
+        /// Quick connect to a VNC host with an empty password asks for the credentials (cancelled
+        /// here) instead of failing in its handler.
+        /// </summary>
+        [Fact]
+        public void VncQuickConnectWithAnEmptyPasswordAsksForCredentials()
+        {
+            Gtk.Application.Invoke(delegate
+            {
+                QuickConnectManager.QuickConnect(new QuickConnectParameter { HostName = "127.0.0.1", QuickConnectType = "VNC", ConnectionMode = OpenConnectionMode.Tab });
+            });
+            VNCCredentialsPromptWindow prompt = null;
+            for (var i = 0; i < 100 && prompt == null; i++)
+            {
+                Thread.Sleep(100);
+                prompt = TestProgram.Invoke(() => Gtk.Window.ListToplevels().OfType<VNCCredentialsPromptWindow>().FirstOrDefault(w => w.Visible));
+            }
+
+            Assert.NotNull(prompt);
+            TestProgram.Invoke(() => prompt.OnCancel(null, EventArgs.Empty));
         }
     }
 }

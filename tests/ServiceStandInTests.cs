@@ -6,6 +6,7 @@ using Client.Views.Login;
 using Client.Windows.RDMO;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -91,6 +92,58 @@ namespace Tests
             Assert.Equal(2, history[0].EntryCount);
             Assert.Equal(new[] { "web01", "db01" }, RDMOManager.Restore("office", history[0].ID).Select(c => c.Name));
             RDMOManager.Logout(true);
+        });
+
+        [Fact]
+        public void BackUpNowAfterAnEditAndRestoreToANewDataSource() => TestProgram.Invoke(() =>
+        {
+            Keep("rdmo", new[] { new { Email = "ann@example.com", Password = "s3cret" } });
+            AnswerLogin("ann@example.com", "s3cret");
+            Assert.True(RDMOManager.Login(false, false));
+            var original = ConnectionManager.DataSource;
+            // The data sources window hands back an edited copy, which becomes the current one.
+            var edited = original.Clone();
+            edited.BackupConnectionType = BackupConnectionType.Online;
+            edited.OnlineBackupDataSourceName = "branch";
+            try
+            {
+                ConnectionManager.DataSource = edited;
+                ConnectionManager.AddConnections(edited, new[] { new Connection { ConnectionType = ConnectionType.SSHShell, Name = "branch-web", Host = "127.0.0.1" }, new Connection { ConnectionType = ConnectionType.SSHShell, Name = "branch-db", Host = "127.0.0.1" } }.ToList());
+
+                ActionManager.ExecuteBackup();
+
+                var history = RDMOManager.GetBackupHistory("branch");
+                Assert.True(history[0].ManualBackup);
+                var name = "restored " + Guid.NewGuid().ToString("N");
+                BackupManager.RestoreToNewDatasource("branch", history[0].ID.ToString(), name);
+                var restored = DataSourceManager.DataSources.Single(d => d.Name == name);
+                Assert.Equal(new[] { "branch-db", "branch-web" }, restored.GetConnections().Select(c => c.Name).Where(n => n.StartsWith("branch")).OrderBy(n => n));
+            }
+            finally
+            {
+                ConnectionManager.DataSource = original;
+                RDMOManager.Logout(true);
+            }
+        });
+
+        [Fact]
+        public void OnlineDriveEntriesAreReadBackFromTheDrive() => TestProgram.Invoke(() =>
+        {
+            Keep("rdmo", new[] { new { Email = "ann@example.com", Password = "s3cret" } });
+            var id = Guid.NewGuid();
+            var fileName = id.ToString("N") + ".dod";
+            DaldevelOnlineDriveConnectionDataSource Drive() => new DaldevelOnlineDriveConnectionDataSource { ID = id, UserName = "ann@example.com", FileName = fileName, MasterKeyPassword = "drive key", PromptForMasterKeyPassword = false };
+            var dataSource = Drive();
+            AnswerLogin("ann@example.com", "s3cret");
+            dataSource.SaveConnection(new Connection { ConnectionType = ConnectionType.SSHShell, Name = "web01", Host = "127.0.0.1" });
+            dataSource.SaveConnection(new Connection { ConnectionType = ConnectionType.SSHShell, Name = "db01", Host = "127.0.0.1" });
+            // Another computer: no local copy, the same account.
+            File.Delete(dataSource.GetDataSourceFileName());
+
+            var other = Drive();
+            AnswerLogin("ann@example.com", "s3cret");
+            Assert.Equal(new[] { "db01", "web01" }, other.GetConnections().Select(c => c.Name).OrderBy(n => n));
+            Assert.Contains(fileName, other.Client.GetDriveDataSources().Select(d => d.Name));
         });
 
         [Fact]

@@ -34,9 +34,12 @@ namespace Daldevel.RemoteDesktopManager.Business
             "56EDBCA3-E76A-457B-8F6A-6B78F3D084CE"  // PAM
         };
 
+        private string group;
         private string groupMain;
 
         private string groupNameFormatted;
+
+        private string nameExpanded;
 
         private string nameFormatted;
 
@@ -91,7 +94,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public ConnectionType ConnectionType { get; set; }
 
-        public string ConnectionTypeName { get; set; }
+        [XmlIgnore]
+        [JsonIgnore]
+        public string ConnectionTypeName => ConnectionTypeManager.GetTypeName(this);
 
         public bool Console { get; set; }
 
@@ -205,18 +210,29 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public GotoAssistConnection GotoAssist { get; set; } = new GotoAssistConnection();
 
-        public string Group { get; set; }
+        /// <summary>
+        /// The groups the entry is filed in; a change makes the main group follow it.
+        /// </summary>
+        public string Group
+        {
+            get => group;
+            set
+            {
+                group = value;
+                groupMain = null;
+            }
+        }
 
         public GroupConnection GroupDetails { get; set; } = new GroupConnection();
 
         /// <summary>
-        /// The first of the groups the entry is filed in; taken from Group until set.
+        /// The first of the groups the entry is filed in; taken from Group until set to another one.
         /// </summary>
         public string GroupMain
         {
             get
             {
-                if (groupMain == null)
+                if (string.IsNullOrEmpty(groupMain))
                 {
                     groupMain = Connection.SplitGroup(Group).FirstOrDefault() ?? string.Empty;
                 }
@@ -231,6 +247,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// <summary>
         /// The group's name as the tree and the recent list show it; the main group until a format sets it.
         /// </summary>
+        [XmlIgnore]
+        [JsonIgnore]
         public string GroupNameFormatted
         {
             get => groupNameFormatted ?? GroupMain;
@@ -409,13 +427,22 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public ConnectionMetaInformation MetaInformation { get; set; } = new ConnectionMetaInformation();
 
-        public string Name { get; set; }
+        public string Name { get; set; } = string.Empty;
 
-        public string NameExpanded { get; set; }
+        /// <summary>
+        /// The name with its variables expanded; the entry's name until an expansion sets it.
+        /// </summary>
+        public string NameExpanded
+        {
+            get => nameExpanded ?? Name;
+            set => nameExpanded = value;
+        }
 
         /// <summary>
         /// The name as the tree shows and filters it; the entry's name until a format sets it.
         /// </summary>
+        [XmlIgnore]
+        [JsonIgnore]
         public string NameFormatted
         {
             get => nameFormatted ?? Name;
@@ -468,9 +495,23 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public RadminConnection Radmin { get; set; } = new RadminConnection();
 
-        public int RdpScreenHeight { get; set; }
+        /// <summary>
+        /// The height of a fixed screen size, read from the end of its name (S_1280x1024 gives
+        /// 1024); 0 for a size whose name gives none.
+        /// </summary>
+        [XmlIgnore]
+        [JsonIgnore]
+        public int RdpScreenHeight => this.ScreenSizePart(2);
 
-        public int RdpScreenWidth { get; set; }
+        [XmlIgnore]
+        [JsonIgnore]
+        public int RdpScreenWidth => this.ScreenSizePart(1);
+
+        private int ScreenSizePart(int group)
+        {
+            var match = System.Text.RegularExpressions.Regex.Match(this.ScreenSize.ToString(), @"(\d+)x(\d+)$");
+            return match.Success ? int.Parse(match.Groups[group].Value) : 0;
+        }
 
         public ReconnectMode ReconnectMode { get; set; }
 
@@ -1180,6 +1221,14 @@ namespace Daldevel.RemoteDesktopManager.Business
             foreach (var property in source.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 if (!property.CanRead || !property.CanWrite || property.GetIndexParameters().Length > 0 || property.PropertyType == typeof(Connection))
+                {
+                    continue;
+                }
+
+                // Other values stay shared from MemberwiseClone, unread: a getter such as
+                // HostPassword resolves the entry's credential (and may prompt for it).
+                var type = property.PropertyType;
+                if (!Connection.IsSettings(type) && type != typeof(byte[]) && !(type.IsGenericType && Connection.IsSettings(type.GetGenericArguments()[0])))
                 {
                     continue;
                 }

@@ -280,11 +280,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// Edits the selected entry of the source; the source then shows the saved entry.
+        /// Edits the selected entry (or folder) of the source; the source then shows the saved entry.
         /// </summary>
         public static bool EditConnection(IConnectionSource source)
         {
-            if (source?.CurrentConnection == null || !EditConnection(source.CurrentConnection))
+            var connection = source?.IsGroupSelected == true ? source.CurrentGroupConnection : source?.CurrentConnection;
+            if (connection == null || !EditConnection(connection))
             {
                 return false;
             }
@@ -437,9 +438,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static void ShowBackupHistory(RDMOBackupHistoryWindow.BackupHistoryMode mode)
         {
-            var window = new RDMOBackupHistoryWindow(mode);
-            window.LoadBackupHistory(ConnectionManager.DataSource.OnlineBackupDataSourceName);
-            RunDialog(window);
+            ShowBackupRestoreWizard(mode);
         }
 
         public static void ShowLogFile(string text, string fileName, bool scrollToEnd, bool canClear)
@@ -995,12 +994,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// The backup is chosen in the history, then restored by the wizard.
+        /// The backup is chosen in the history, then restored by the wizard; the history that
+        /// manages the backups restores the one its Restore picks the same way.
         /// </summary>
-        public static void ShowBackupRestoreWizard()
+        public static void ShowBackupRestoreWizard(RDMOBackupHistoryWindow.BackupHistoryMode mode = RDMOBackupHistoryWindow.BackupHistoryMode.Restore)
         {
             Business.Entities.RDMOBackupHistory history = null;
-            var window = new RDMOBackupHistoryWindow(RDMOBackupHistoryWindow.BackupHistoryMode.Restore);
+            var window = new RDMOBackupHistoryWindow(mode);
             try
             {
                 window.LoadBackupHistory(ConnectionManager.DataSource.OnlineBackupDataSourceName);
@@ -1169,12 +1169,22 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 window.Destroy();
             }
 
+            // Beside .rdm, the file's extension picks the HTML or the CSV export (a zip), both
+            // protected by the master key.
             var extension = xml ? "xml" : "rdm";
-            UIManager.ShowSavePanel(new[] { extension }, "Connections." + extension, fileName =>
+            UIManager.ShowSavePanel(xml ? new[] { extension } : new[] { extension, "html", "zip" }, "Connections." + extension, fileName =>
             {
                 if (xml)
                 {
                     ImportExportManager.ExportConnectionToXmlFile(connections, fileName, masterKey);
+                }
+                else if (fileName.EndsWith(".html", StringComparison.OrdinalIgnoreCase))
+                {
+                    ImportExportManager.ExportConnectionToHtmlFile(connections, fileName, masterKey, includeCredentials);
+                }
+                else if (fileName.EndsWith(".zip", StringComparison.OrdinalIgnoreCase))
+                {
+                    ImportExportManager.ExportConnectionToCsvFile(connections, fileName, masterKey);
                 }
                 else
                 {
