@@ -53,6 +53,10 @@ namespace Client
 
                 if (UIManager.FrmMain != null)
                 {
+                    // The main window may have been shown before the lock was known: it shows
+                    // the lock screen now.
+                    if (LockService.IsLocked)
+                        UIService.LockUI();
                     UIManager.FrmMain.ResetFirstLoadedConnections();
                 }
 
