@@ -140,6 +140,75 @@ namespace Tests
         });
 
         /// <summary>
+        /// A data entry (secure note) made as the add data entry tile makes it is stored and shown
+        /// in the vault tree.
+        /// </summary>
+        [Fact]
+        public void DataEntryIsStoredAndShownInTheTree() => TestProgram.Invoke(() =>
+        {
+            var note = TemplateManager.CreateDefaultTypeTemplate("DataEntrySecureNote", null, false, null, true);
+            note.Name = "tree-note";
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, note);
+
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+
+            Assert.Equal(ConnectionType.DataEntry, Stored(note.ID).ConnectionType);
+            Assert.Equal("tree-note", tree.Model.GetValue(tree.FindItem(note.ID, note.GroupMain), 1));
+        });
+
+        /// <summary>
+        /// A new PDF document's editor page has a viewer chosen, and the stored document is shown
+        /// in the vault tree.
+        /// </summary>
+        [Fact]
+        public void DocumentEntryGetsAViewerAndIsShownInTheTree() => TestProgram.Invoke(() =>
+        {
+            var document = TemplateManager.CreateDefaultTypeTemplate("PDF", null, false, null, true);
+            document.Name = "tree-document";
+            var page = new Client.Views.Connections.DocumentSettings.PDFDocumentSettingsView(document);
+            Assert.True(Field<ComboBox>(page, "cbMode").Active >= 0);
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, document);
+
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+
+            Assert.Equal("tree-document", tree.Model.GetValue(tree.FindItem(document.ID, document.GroupMain), 1));
+        });
+
+        /// <summary>
+        /// A folder saved from its editor as open to new entries is offered in a data entry's
+        /// folder field; the edit saved with it chosen files the entry in that folder.
+        /// </summary>
+        [Fact]
+        public void EditorFolderFieldMovesAnEntryIntoAFolder() => TestProgram.Invoke(() =>
+        {
+            var folder = TemplateManager.CreateDefaultTypeTemplate("GroupFolder", null, false, null, true);
+            var folderView = new Client.Views.Connections.GroupSettings.GroupGeneralSettingsView(folder, true);
+            Field<Entry>(folderView, "txtName").Text = "move-folder";
+            Field<CheckButton>(folderView, "chkAllowAddEntryInGroup").Active = true;
+            Assert.True(folderView.Save());
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, folder);
+            var note = TemplateManager.CreateDefaultTypeTemplate("DataEntrySecureNote", null, false, null, true);
+            note.Name = "move-note";
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, note);
+
+            var edited = note.Clone();
+            var view = new Client.Views.Connections.DataEntrySettings.DataEntryGeneralSettingsView(edited, edited.Group);
+            var folders = Field<ComboBox>(view, "cbFolderList");
+            folders.Model.Foreach((model, path, iter) =>
+            {
+                if ((string)model.GetValue(iter, 0) == "move-folder")
+                    folders.SetActiveIter(iter);
+                return false;
+            });
+            Assert.True(view.Save());
+            ConnectionManager.SaveConnection(ConnectionManager.DataSource, edited, note);
+
+            Assert.Equal("move-folder", Stored(note.ID).GroupMain);
+        });
+
+        /// <summary>
         /// A clone, as the duplicate action makes it, is a second entry with a new ID and the same
         /// fields.
         /// </summary>
@@ -186,6 +255,27 @@ namespace Tests
         });
 
         /// <summary>
+        /// Batch edit's favorite action flags every entry selected in the vault tree.
+        /// </summary>
+        [Fact]
+        public void BatchEditFlagsEverySelectedEntryAsFavorite() => TestProgram.Invoke(() =>
+        {
+            var first = NewSsh("batch-first");
+            var second = NewSsh("batch-second");
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, first);
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, second);
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+            tree.SelectConnections(new[] { first, second });
+
+            ActionManager.AddToLocalFavorite(tree);
+
+            var favorites = FavoriteManager.GetFavorites(FavoriteView.All);
+            Assert.Contains(favorites, c => c.ID == first.ID);
+            Assert.Contains(favorites, c => c.ID == second.ID);
+        });
+
+        /// <summary>
         /// The copy actions put the entry's user name and password on the clipboard.
         /// </summary>
         [Fact]
@@ -201,6 +291,25 @@ namespace Tests
 
             ActionManager.CopyPassword(entry);
             Assert.Equal("Secr3t!", clipboard.WaitForText());
+        });
+
+        /// <summary>
+        /// View password and copy password are offered for a selected session entry that keeps a
+        /// password.
+        /// </summary>
+        [Fact]
+        public void ViewPasswordIsOfferedForASelectedEntryWithAPassword() => TestProgram.Invoke(() =>
+        {
+            var entry = NewSsh("view-password-entry");
+            entry.HostPassword = "Secr3t!";
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+            tree.SelectConnections(new[] { entry });
+
+            var states = new ConnectionControlStates(tree);
+            Assert.True(ActionStateManager.ViewPasswordState.Visible(tree, states));
+            Assert.True(ActionStateManager.ClipboardPasswordState.Visible(tree, states));
         });
 
         /// <summary>
