@@ -164,5 +164,43 @@ namespace Tests
 
             Assert.Equal(new[] { "administrator", "Adm1n!" }, new[] { resolver.UserName, resolver.Password });
         });
+
+        [Fact]
+        public void ServerDataSourceSignsInAndKeepsItsEntries() => TestProgram.Invoke(() =>
+        {
+            Keep("rdms", new[] { new { UserName = "ann", Password = "s3cret" } });
+            var messages = new System.Collections.Generic.List<string>();
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
+                {
+                    messages.Add((dialog as Gtk.MessageDialog)?.Text ?? dialog.Title);
+                    dialog.Respond(Gtk.ResponseType.Close);
+                }
+                return true;
+            });
+            var id = Guid.NewGuid();
+            RDMSConnectionDataSource Server(string password) => new RDMSConnectionDataSource { ID = id, Server = "http://127.0.0.1:18555", UserName = "ann", Password = password };
+            try
+            {
+                Assert.Throws<RDMSLoginException>(() => Server("wrong").Login(true));
+                var dataSource = Server("s3cret");
+                dataSource.Login(true);
+                var web = new Connection { ConnectionType = ConnectionType.SSHShell, Name = "web01", Host = "127.0.0.1" };
+                dataSource.SaveConnection(web);
+                dataSource.SaveConnection(new Connection { ConnectionType = ConnectionType.SSHShell, Name = "db01", Host = "127.0.0.1" });
+                dataSource.DeleteConnection(web);
+
+                var other = Server("s3cret");
+                other.Login(true);
+                other.GetDataSourceSettings();
+                Assert.Equal(new[] { "db01" }, other.GetConnections().Select(c => c.Name));
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+            }
+            Assert.Equal(new[] { Daldevel.RemoteDesktopManager.Properties.MsgResources.InvalidUserNameOrPasswordPleaseVerifyYourCredentials }, messages);
+        });
     }
 }

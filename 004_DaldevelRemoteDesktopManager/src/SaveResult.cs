@@ -17,11 +17,11 @@ namespace Daldevel.RemoteDesktopManager
         Overwritten,
         Save,
         Saved,
-        Succeed,
         Success,
 
         // Other names for the same values.
         Ok = OK,
+        Succeed = Success,
         Sucess = Success
     }
 }

@@ -40,6 +40,8 @@ namespace Daldevel.Server.ApiWrapper.Models
 
         public WebServerInfo ServerInfo { get; set; }
 
+        public string ServerVersion { get; set; }
+
         public string SessionKey { get; set; }
 
         public TwoFactorEntity TwoFactorEntity { get; set; }

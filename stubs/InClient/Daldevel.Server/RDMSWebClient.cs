@@ -1,12 +1,16 @@
 // Stand-in for RDMSWebClient of Daldevel.Server.ApiWrapper, the maker's REST client of its own
 // server (the DVLS web API). It is compiled into the program because it takes and returns the
-// program's own entities. The server is not here: every call that would reach it fails with the
+// program's own entities. The server is not here: the calls of signing in and of the entries are
+// answered in-process from local data (see Stubs.LocalData): the users in "rdms"
+// ([{ "UserName", "Password" }], a wrong password is refused) and the entries of the server at the
+// data source's address (its port) in "rdms-entries-<port>". Every other call fails with the
 // WebException of an unreachable server, which RDMSWebApiClient handles like any lost connection;
-// nothing is invented, no sign-in or licence ever succeeds. Only the members the callers use.
+// no licence call ever succeeds. Only the members the callers use.
 using System;
 using System.Net;
 using System.Net.Http;
 using System.Security.Cryptography.X509Certificates;
+using System.Linq;
 using System.Threading;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
@@ -21,17 +25,25 @@ using Daldevel.Server.ApiWrapper.Models.Gateway;
 using Daldevel.Server.ApiWrapper.Models.Pam.Dto;
 using Daldevel.Server.Models;
 using Daldevel.Server.Pam.Dto;
+using Newtonsoft.Json.Linq;
+using Stubs;
 
 namespace Daldevel.Server.ApiWrapper
 {
     public class RDMSWebClient
     {
+        private const string Name = "rdms";
+
         private readonly string baseAddress;
 
         public RDMSWebClient(string baseAddress, int timeout, string application, string version, string platform)
         {
             this.baseAddress = baseAddress;
         }
+
+        private static RepositoryEntity Repository => new RepositoryEntity { Name = "Default" };
+
+        private string EntriesName => Name + "-entries-" + new Uri(baseAddress).Port;
 
         public string BearerToken { get; set; }
 
@@ -112,7 +124,10 @@ namespace Daldevel.Server.ApiWrapper
 
         public DeleteInfoEntity DeleteConnection(string connectionID)
         {
-            throw Unreachable();
+            var entries = LocalData.Read(EntriesName);
+            entries.Where(e => (string)e["ID"] == connectionID).ToList().ForEach(e => e.Remove());
+            LocalData.Write(EntriesName, entries);
+            return new DeleteInfoEntity { Result = SaveResult.Success };
         }
 
         public DeleteInfoEntity DeleteConnectionHandbookHistory(string historyID)
@@ -337,7 +352,8 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoDataEntity<DataSourceSettingsEntity> GetData(DataOptionsEntity options)
         {
-            throw Unreachable();
+            var connections = LocalData.Read(EntriesName).Select(e => e.ToObject<ConnectionInfoEntity>()).ToArray();
+            return new InfoDataEntity<DataSourceSettingsEntity> { Result = SaveResult.Success, Data = new DataSourceSettingsEntity { Connections = connections, IncludeConnections = true, Repository = Repository } };
         }
 
         public InfoDataEntity<DataSourceInfoEntity> GetDataSourceInfo()
@@ -392,7 +408,7 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoDataEntity<bool> GetForcePublicIPValidation()
         {
-            throw Unreachable();
+            return new InfoDataEntity<bool> { Result = SaveResult.Success };
         }
 
         public InfoMultipleDataEntity<GroupInfoHistoryEntity> GetGroupInfoHistories(Guid groupInfoID)
@@ -512,7 +528,7 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoMultipleDataEntity<RepositoryEntity> GetRepositories()
         {
-            throw Unreachable();
+            return new InfoMultipleDataEntity<RepositoryEntity> { Result = SaveResult.Success, Data = new[] { Repository } };
         }
 
         public InfoDataEntity<RepositoryEntity> GetRepository(Guid repositoryID)
@@ -562,7 +578,7 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoDataEntity<WebServerInfo> GetServerInformation()
         {
-            throw Unreachable();
+            return new InfoDataEntity<WebServerInfo> { Result = SaveResult.Success, Data = new WebServerInfo() };
         }
 
         public InfoDataEntity<string> GetServerTime(Guid check)
@@ -667,12 +683,17 @@ namespace Daldevel.Server.ApiWrapper
 
         public void LogOut()
         {
-            throw Unreachable();
+            // The stand-in keeps no session.
         }
 
         public InfoDataEntity<LoginEntity> LoginWithPartial(string userName, LoginParameters parameters, CancellationToken? cancellationToken = default)
         {
-            throw Unreachable();
+            var user = LocalData.Read(Name).OfType<JObject>().FirstOrDefault(u => string.Equals((string)u["UserName"], userName, StringComparison.OrdinalIgnoreCase) && (string)u["Password"] == parameters.Password);
+            if (user == null)
+            {
+                return new InfoDataEntity<LoginEntity> { Result = SaveResult.Error, Data = new LoginEntity { Result = ServerLoginResult.InvalidUserNameOrPassword } };
+            }
+            return new InfoDataEntity<LoginEntity> { Result = SaveResult.Success, Data = new LoginEntity { Result = ServerLoginResult.Success, SessionKey = Guid.NewGuid().ToString("N"), ServerInfo = new WebServerInfo(), ServerVersion = "2024.1.0.0" } };
         }
 
         public BaseResultEntity MarkAsClosed(Guid connectionID)
@@ -727,7 +748,12 @@ namespace Daldevel.Server.ApiWrapper
 
         public BaseResultEntity SaveConnection(ConnectionInfoEntity connection)
         {
-            throw Unreachable();
+            var entries = LocalData.Read(EntriesName);
+            var exists = entries.Any(e => (Guid)e["ID"] == connection.ID);
+            entries.Where(e => (Guid)e["ID"] == connection.ID).ToList().ForEach(e => e.Remove());
+            entries.Add(JObject.FromObject(connection));
+            LocalData.Write(EntriesName, entries);
+            return new BaseResultEntity { Result = SaveResult.Success, Exists = exists };
         }
 
         public BaseResultEntity SaveConnectionOverride(ConnectionOverrideInfoEntity connectionOverride)

@@ -27,7 +27,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     /// <summary>
     /// Remote Desktop Manager Server
     /// </summary>
-    [XmlSerializerAssemblyAttribute("RemoteDesktopManager.Core.XmlSerializers")]
     [XmlType("RDMSConnectionDataSource")]
     [Serializable()]
     public class RDMSConnectionDataSource : BaseConnectionDataSource, IRDMSConnectionDataSource

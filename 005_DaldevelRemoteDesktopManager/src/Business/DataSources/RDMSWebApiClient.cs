@@ -237,6 +237,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 				NeedToChangePasswordID = source.NeedToChangePasswordID,
 				TwoFactorEntity = source.TwoFactorEntity,
 				ErrorMessage = source.Message,
+				ServerVersion = source.ServerVersion,
 				UserLicenseType = source.UserLicenceType
 			};
 		}

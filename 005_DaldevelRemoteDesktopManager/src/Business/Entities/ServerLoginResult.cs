@@ -21,8 +21,10 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
         UserTwoFactorForbidden,
         DataSourceError,
         Failed,
-        Succeed,
         NeedToChangePassword,
-        Need2FA
+        Need2FA,
+
+        // Another name for the same value.
+        Succeed = Success
     }
 }
