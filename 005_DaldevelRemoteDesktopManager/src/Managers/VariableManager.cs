@@ -61,7 +61,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return value;
             }
 
-            var variables = DataSourceService.DataSource?.GetDataSourceSettings()?.DataSourceVariables;
+            var variables = value.Contains("$") ? DataSourceService.DataSource?.GetDataSourceSettings()?.DataSourceVariables : null;
             if (variables != null)
             {
                 foreach (var variable in variables.Where(v => !string.IsNullOrEmpty(v.Name)))

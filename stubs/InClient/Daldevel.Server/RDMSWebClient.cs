@@ -2,7 +2,7 @@
 // server (the DVLS web API). It is compiled into the program because it takes and returns the
 // program's own entities. The server is not here: the calls of signing in and of the entries are
 // answered in-process from local data (see Stubs.LocalData): the users in "rdms"
-// ([{ "UserName", "Password" }], a wrong password is refused) and the entries of the server at the
+// ([{ "ID", "UserName", "Password", "IsAdministrator" }], a wrong password is refused) and the entries of the server at the
 // data source's address (its port) in "rdms-entries-<port>". Every other call fails with the
 // WebException of an unreachable server, which RDMSWebApiClient handles like any lost connection;
 // no licence call ever succeeds. Only the members the callers use.
@@ -42,6 +42,8 @@ namespace Daldevel.Server.ApiWrapper
         }
 
         private static RepositoryEntity Repository => new RepositoryEntity { Name = "Default" };
+
+        private JObject signedIn;
 
         private string EntriesName => Name + "-entries-" + new Uri(baseAddress).Port;
 
@@ -312,7 +314,8 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoDataEntity<string> GetConnectionOverridesHash()
         {
-            throw Unreachable();
+            // No entry overrides are kept.
+            return new InfoDataEntity<string> { Result = SaveResult.Success, Data = string.Empty };
         }
 
         public InfoMultipleDataEntity<ConnectionType> GetConnectionTypes(Guid[] repositoryIDs)
@@ -337,7 +340,7 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoDataEntity<UserEntity> GetCurrentUser(LoginParameters parameters)
         {
-            throw Unreachable();
+            return new InfoDataEntity<UserEntity> { Result = SaveResult.Success, Data = SignedInUser() };
         }
 
         public InfoDataEntity<CustomUserPasswordPolicy> GetCustomUserPasswordPolicy()
@@ -633,7 +636,8 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoDataEntity<UserRoamingSettingModel> GetUserRoamingSettings(UserRoamingSettingType settingType, string cacheId)
         {
-            throw Unreachable();
+            // No user settings are kept.
+            return new InfoDataEntity<UserRoamingSettingModel> { Result = SaveResult.Success };
         }
 
         public InfoMultipleDataEntity<UserInfoTemplate> GetUserTemplates()
@@ -693,7 +697,8 @@ namespace Daldevel.Server.ApiWrapper
             {
                 return new InfoDataEntity<LoginEntity> { Result = SaveResult.Error, Data = new LoginEntity { Result = ServerLoginResult.InvalidUserNameOrPassword } };
             }
-            return new InfoDataEntity<LoginEntity> { Result = SaveResult.Success, Data = new LoginEntity { Result = ServerLoginResult.Success, SessionKey = Guid.NewGuid().ToString("N"), ServerInfo = new WebServerInfo(), ServerVersion = "2024.1.0.0" } };
+            signedIn = user;
+            return new InfoDataEntity<LoginEntity> { Result = SaveResult.Success, Data = new LoginEntity { Result = ServerLoginResult.Success, SessionKey = Guid.NewGuid().ToString("N"), ServerInfo = new WebServerInfo(), ServerVersion = "2024.1.0.0", UserEntity = SignedInUser() } };
         }
 
         public BaseResultEntity MarkAsClosed(Guid connectionID)
@@ -954,6 +959,12 @@ namespace Daldevel.Server.ApiWrapper
         public InfoDataEntity<bool> ValidateToken()
         {
             throw Unreachable();
+        }
+
+        private UserEntity SignedInUser()
+        {
+            var id = Guid.Parse((string)signedIn["ID"] ?? Guid.Empty.ToString());
+            return new UserEntity(new UserAccountEntity { ID = id }, new UserSecurityEntity { ID = id, Name = (string)signedIn["UserName"], IsAdministrator = (bool?)signedIn["IsAdministrator"] ?? false }, new UserProfileEntity { ID = id });
         }
 
         private WebException Unreachable()
