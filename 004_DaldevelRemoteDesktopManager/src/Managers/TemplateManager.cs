@@ -477,6 +477,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 var credentials = ConnectionManager.CreateConnectionInstance(ConnectionType.Credential, false);
                 credentials.Security.RoleOverride = SecurityRoleOverride.UseTemplateSecurity;
                 credentials.Name = BusinessResources.CredentialSourceMode_MyDefault;
+                credentials.Credentials.CredentialType = CredentialResolverConnectionType.Unknown;
                 return credentials;
             }
 
