@@ -168,6 +168,30 @@ namespace Tests
         });
 
         /// <summary>
+        /// Expand all opens a folder's row; collapse all folds it again and keeps the root open.
+        /// </summary>
+        [Fact]
+        public void ExpandAllAndCollapseAllFoldTheTreesFolders() => TestProgram.Invoke(() =>
+        {
+            var folder = ConnectionManager.CreateConnectionInstance(ConnectionType.Group);
+            folder.Name = folder.Group = "fold-folder";
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, folder);
+            var entry = NewSsh("fold-entry");
+            entry.Group = "fold-folder";
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+            var path = tree.Model.GetPath(tree.FindItem(folder.ID, "fold-folder", true));
+
+            ActionManager.ExpandAll(tree);
+            Assert.True(tree.GetRowExpanded(path));
+
+            ActionManager.CollapseAll(tree);
+            Assert.False(tree.GetRowExpanded(path));
+            Assert.True(tree.GetRowExpanded(new TreePath("0")));
+        });
+
+        /// <summary>
         /// A data entry (secure note) made as the add data entry tile makes it is stored and shown
         /// in the vault tree.
         /// </summary>
