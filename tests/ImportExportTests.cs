@@ -8,6 +8,7 @@ using System.Text;
 using System.Threading;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Business.Helpers;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services;
@@ -110,6 +111,24 @@ namespace Tests
             Assert.Equal("127.0.0.1", imported.Single(c => c.Name == "vrd-one").Host);
             Assert.Equal("Branch", imported.Single(c => c.Name == "rde-rdp").Group);
             Assert.Equal("Remote", imported.Single(c => c.Name == "vre-one").Group);
+        });
+
+        [Fact]
+        public void XmlDataSourceOnARoyalTSFileReadsItsEntriesInTheirFolder() => TestProgram.Invoke(() =>
+        {
+            var dataSource = new XmlConnectionDataSource { FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "lab.rtsz") };
+            var entries = dataSource.GetConnections();
+
+            var rdp = entries.Single(c => c.Name == "Lab desktop");
+            Assert.Equal(ConnectionType.RDPConfigured, rdp.ConnectionType);
+            Assert.Equal("Servers", rdp.Group);
+            Assert.Equal("127.0.0.1:3390", rdp.Url);
+            var ssh = entries.Single(c => c.Name == "Lab shell");
+            Assert.Equal(ConnectionType.SSHShell, ssh.ConnectionType);
+            Assert.Equal(2222, ssh.Terminal.HostPort);
+            Assert.Equal("ci-session-pw", ssh.HostPassword);
+            Assert.Contains(entries, c => c.ConnectionType == ConnectionType.Group && c.Name == "Servers" && c.Group == "Servers");
+            Assert.True(dataSource.IsReadOnly);
         });
 
         [Fact]

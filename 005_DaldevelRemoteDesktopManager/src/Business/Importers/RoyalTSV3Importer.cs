@@ -567,7 +567,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
 
             if (isGroupConnection)
             {
-                result = result + "\\" + royalBase.Name;
+                result = string.IsNullOrEmpty(result) ? royalBase.Name : result + "\\" + royalBase.Name;
             }
 
             return result;
