@@ -222,7 +222,22 @@ namespace Daldevel.Protocols
                 }
 
                 shell = client.CreateShellStream(string.IsNullOrEmpty(TerminalControl.TerminalType) ? "xterm" : TerminalControl.TerminalType, 80, 24, 800, 600, 4096);
-                shell.DataReceived += (sender, e) => TerminalControl.Write(escapes.Replace(Encoding.UTF8.GetString(e.Data), string.Empty));
+                var stream = shell;
+                void ShowOutput()
+                {
+                    // Takes what the stream holds, so the output that came before the handler is shown too.
+                    lock (stream)
+                    {
+                        var text = stream.Read();
+                        if (text.Length > 0)
+                        {
+                            TerminalControl.Write(escapes.Replace(text, string.Empty));
+                        }
+                    }
+                }
+
+                stream.DataReceived += (sender, e) => ShowOutput();
+                ShowOutput();
                 shell.Closed += (sender, e) => Disconnect();
                 if (!string.IsNullOrEmpty(RemoteCommand))
                 {
