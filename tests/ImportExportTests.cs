@@ -60,6 +60,19 @@ namespace Tests
             Assert.Equal("127.0.0.1", imported.Host);
         });
 
+        [Fact]
+        public void LinkedRdpAndVncFilesBecomeEntriesThatTheSessionsOpen() => TestProgram.Invoke(() =>
+        {
+            File.WriteAllText(Path.Combine(TestProgram.Home, "linked.rdp"), "full address:s:127.0.0.1:3390\n");
+            File.WriteAllText(Path.Combine(TestProgram.Home, "linked.vnc"), "[connection]\nhost=127.0.0.1\nport=5970\n");
+            ListImported(() => ImportExportManager.ImportOrLinkFiles(new[] { "linked.rdp", "linked.vnc" }.Select(file => Path.Combine(TestProgram.Home, file)), string.Empty, true));
+
+            var linked = ConnectionManager.Connections.Where(c => c.Name == "linked").ToArray();
+            Assert.Equal(2, linked.Length);
+            Assert.All(linked, c => Assert.NotNull(ConnectionTypeManager.FindConnector(c.ConnectionType, c.ConnectionSubType)));
+            Assert.EndsWith("linked.vnc", linked.Single(c => c.ConnectionType == ConnectionType.VNC).VNC.ConfigFileName);
+        });
+
         /// <summary>
         /// Runs an import, answering the program's dialogs with OK; returns the names that the
         /// import list showed.

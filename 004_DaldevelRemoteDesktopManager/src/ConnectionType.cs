@@ -88,8 +88,6 @@ namespace Daldevel.RemoteDesktopManager
         JumpDesktop = 82,
         KerberosCredential = 83,
         KubernetesShell = 84,
-        LinkedRDP = 85,
-        LinkedVNC = 86,
         LogMeIn = 87,
         Macro = 88,
         MacroScript = 89,
@@ -224,6 +222,9 @@ namespace Daldevel.RemoteDesktopManager
         Ftp = FTP,
         GroupConnection = Group,
         Ilo = ILO,
+        // A linked .rdp or .vnc file: the RDP and VNC sessions open the file that the entry names.
+        LinkedRDP = RDPConfigured,
+        LinkedVNC = VNC,
         NativeFTP = NativeFtp,
         PuTTY = Putty,
         RDP = RDPConfigured,
