@@ -114,11 +114,42 @@ namespace Tests
         });
 
         [Fact]
-        public void XmlDataSourceOnARoyalTSFileReadsItsEntriesInTheirFolder() => TestProgram.Invoke(() =>
+        public void XmlDataSourceOnARoyalTSFileReadsItsEntriesInTheirFolderAndKeepsTheFile() => TestProgram.Invoke(() =>
         {
-            var dataSource = new XmlConnectionDataSource { FileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "lab.rtsz") };
-            var entries = dataSource.GetConnections();
+            // As the data sources window adds it and the main window's list opens it: its master
+            // key is asked for at the open, answered with "no master key".
+            var file = Path.Combine(TestProgram.Home, "lab.rtsz");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "lab.rtsz"), file, true);
+            var original = File.ReadAllBytes(file);
+            var dataSource = new XmlConnectionDataSource { Name = "royal", FileName = file };
+            var asked = false;
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var window in Gtk.Window.ListToplevels().OfType<Client.Windows.ChangeMasterKeyWindow>().Where(w => w.Visible))
+                {
+                    asked = true;
+                    window.Respond(Gtk.ResponseType.Reject);
+                }
+                return true;
+            });
+            var previous = ConnectionManager.DataSource;
+            ConnectionManager.ClearLoadedDataSource();
+            ConnectionManager.DataSource = dataSource;
+            try
+            {
+                Assert.True(asked);
+                Assert.Equal(original, File.ReadAllBytes(file));
+                Assert.Contains(ConnectionManager.Connections, c => c.Name == "Lab desktop");
+                Assert.True(dataSource.IsReadOnly);
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+                ConnectionManager.DataSource = previous;
+                OptionManager.Options.DataSourceList.Remove(dataSource);
+            }
 
+            var entries = new XmlConnectionDataSource { FileName = file }.GetConnections();
             var rdp = entries.Single(c => c.Name == "Lab desktop");
             Assert.Equal(ConnectionType.RDPConfigured, rdp.ConnectionType);
             Assert.Equal("Servers", rdp.Group);
@@ -128,7 +159,6 @@ namespace Tests
             Assert.Equal(2222, ssh.Terminal.HostPort);
             Assert.Equal("ci-session-pw", ssh.HostPassword);
             Assert.Contains(entries, c => c.ConnectionType == ConnectionType.Group && c.Name == "Servers" && c.Group == "Servers");
-            Assert.True(dataSource.IsReadOnly);
         });
 
         [Fact]

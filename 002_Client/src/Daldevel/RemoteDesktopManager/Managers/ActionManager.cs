@@ -604,7 +604,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         /// <summary>
         /// The key typed in the window (none for "no master key") becomes the master key of the
-        /// current XML data source, whose file is written again under it; false when canceled.
+        /// current XML data source, whose file is written again under it unless the data source is
+        /// read-only (a Royal TS file is read, never written); false when canceled.
         /// </summary>
         public static bool ChangeMasterKey()
         {
@@ -630,7 +631,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 var connections = xmlDataSource.GetConnections();
                 xmlDataSource.MasterKey = masterKey.ToSecureString();
                 xmlDataSource.MasterKeyPassword = masterKey;
-                xmlDataSource.RestoreConnections(connections);
+                if (!xmlDataSource.IsReadOnly)
+                {
+                    xmlDataSource.RestoreConnections(connections);
+                }
                 OptionManager.SaveOptions();
             }
 
