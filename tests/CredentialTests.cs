@@ -330,6 +330,51 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// The password server (its stand-in keeps the entries of the server at the data source's
+        /// port): the user name and password entry that a signed-in user saved there is what a DPS
+        /// credential naming it resolves to; with a wrong password the sign-in is refused and the
+        /// session is cancelled.
+        /// </summary>
+        [Fact]
+        public void DPSResolverGivesTheServersCredentialEntryAndNothingWithAWrongPassword()
+        {
+            File.WriteAllText(StubsData("rdms"), "[{ 'UserName': 'ann', 'Password': 's3cret' }]");
+            File.Delete(StubsData("rdms-entries-18556"));
+            var item = Credential(CredentialResolverConnectionType.Default, c =>
+            {
+                c.UserName = "dba";
+                c.Password = "dbpass";
+            });
+            TestProgram.Invoke(() =>
+            {
+                var server = new Daldevel.RemoteDesktopManager.Business.DataSources.RDMSConnectionDataSource { Server = "http://127.0.0.1:18556", UserName = "ann", Password = "s3cret" };
+                server.Login(true);
+                server.SaveConnection(item);
+            });
+            Connection DPS(string password) => Credential(CredentialResolverConnectionType.DPS, c =>
+            {
+                c.DPSServer = "http://127.0.0.1:18556";
+                c.DPSUsername = "ann";
+                c.DPSPassword = password;
+                c.DPSRepositoryID = Guid.Empty.ToString();
+                c.DPSCredentialId = item.ID.ToString();
+            });
+
+            var resolver = Resolve(DPS("s3cret"));
+
+            Assert.Equal(new[] { "dba", "dbpass" }, new[] { resolver.UserName, resolver.Password });
+            var answer = AnswerDialogsWithOk();
+            try
+            {
+                Assert.Throws<UserCancelConnectionException>(() => Resolve(DPS("wrong")));
+            }
+            finally
+            {
+                TestProgram.Invoke(() => GLib.Source.Remove(answer));
+            }
+        }
+
         [Fact]
         public void KeeperResolverGivesTheRecordOfItsVault()
         {

@@ -3,7 +3,8 @@
 // program's own entities. The server is not here: the calls of signing in and of the entries are
 // answered in-process from local data (see Stubs.LocalData): the users in "rdms"
 // ([{ "ID", "UserName", "Password", "IsAdministrator" }], a wrong password is refused) and the entries of the server at the
-// data source's address (its port) in "rdms-entries-<port>". Every other call fails with the
+// data source's address (its port) in "rdms-entries-<port>", whose credential entries the password
+// server's calls (credential tree, credential details) read. Every other call fails with the
 // WebException of an unreachable server, which RDMSWebApiClient handles like any lost connection;
 // no licence call ever succeeds. Only the members the callers use.
 using System;
@@ -20,6 +21,7 @@ using Daldevel.RemoteDesktopManager.Business.Models;
 using Daldevel.RemoteDesktopManager.Business.Models.DPS;
 using Daldevel.RemoteDesktopManager.Business.Results;
 using Daldevel.RemoteDesktopManager.Business.Twilio.Model;
+using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.Server.ApiWrapper.Models;
 using Daldevel.Server.ApiWrapper.Models.Gateway;
 using Daldevel.Server.ApiWrapper.Models.Pam.Dto;
@@ -330,12 +332,31 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoDataEntity<byte[]> GetCredentialEntryDetails(Guid connectionId)
         {
-            throw Unreachable();
+            var connection = Entries().FirstOrDefault(c => c.ID == connectionId);
+            if (connection == null)
+            {
+                return new InfoDataEntity<byte[]> { Result = SaveResult.Error };
+            }
+            var details = new CredentialEntryDetails { UserName = connection.Credentials.UserName, Domain = connection.Credentials.Domain, Password = connection.Credentials.Password };
+            return new InfoDataEntity<byte[]> { Result = SaveResult.Success, Data = SerializationManager.SaveObjectToBytes(details) };
         }
 
+        /// <summary>
+        /// The repository's credential entries under its root: a user name and password entry's type
+        /// is named "Credential", others by their credential type.
+        /// </summary>
         public InfoDataEntity<EntrySummary> GetCredentialTree(Guid repositoryId)
         {
-            throw Unreachable();
+            var credentials = Entries().Where(c => c.ConnectionType == ConnectionType.Credential).Select(c => new EntrySummary
+            {
+                Id = c.ID,
+                Name = c.Name,
+                ConnectionType = c.ConnectionType,
+                ConnectionSubType = string.Empty,
+                MasterSubType = c.Credentials.CredentialType == CredentialResolverConnectionType.Default ? nameof(CredentialResolverConnectionType.Credential) : c.Credentials.CredentialType.ToString()
+            });
+            var root = new EntrySummary { Id = repositoryId, Name = Repository.Name, ConnectionType = ConnectionType.Group, Children = credentials.OrderBy(c => c.Name).ToArray() };
+            return new InfoDataEntity<EntrySummary> { Result = SaveResult.Success, Data = root };
         }
 
         public InfoDataEntity<UserEntity> GetCurrentUser(LoginParameters parameters)
@@ -959,6 +980,15 @@ namespace Daldevel.Server.ApiWrapper
         public InfoDataEntity<bool> ValidateToken()
         {
             throw Unreachable();
+        }
+
+        /// <summary>
+        /// The server's entries, read from their data as the program stores it (entries are not
+        /// encrypted by the data source's default provider).
+        /// </summary>
+        private Connection[] Entries()
+        {
+            return LocalData.Read(EntriesName).Select(e => SerializationManager.LoadObjectFromString<Connection>((string)e["Data"])).Where(c => c != null).ToArray();
         }
 
         private UserEntity SignedInUser()
