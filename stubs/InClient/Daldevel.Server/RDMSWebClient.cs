@@ -45,6 +45,11 @@ namespace Daldevel.Server.ApiWrapper
 
         private static RepositoryEntity Repository => new RepositoryEntity { Name = "Default" };
 
+        /// <summary>
+        /// A server whose vault list holds the default vault itself (database version 318 on).
+        /// </summary>
+        private static WebServerInfo ServerInformation => new WebServerInfo { DatabaseVersion = 318 };
+
         private JObject signedIn;
 
         private string EntriesName => Name + "-entries-" + new Uri(baseAddress).Port;
@@ -582,7 +587,8 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoMultipleDataEntity<RoleEntity> GetRoles()
         {
-            throw Unreachable();
+            // The stand-in keeps no roles: its users are given the vault themselves.
+            return new InfoMultipleDataEntity<RoleEntity> { Result = SaveResult.Success, Data = new RoleEntity[0] };
         }
 
         public InfoMultipleDataEntity<RoleBaseReference> GetRolesBasic()
@@ -602,7 +608,7 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoDataEntity<WebServerInfo> GetServerInformation()
         {
-            return new InfoDataEntity<WebServerInfo> { Result = SaveResult.Success, Data = new WebServerInfo() };
+            return new InfoDataEntity<WebServerInfo> { Result = SaveResult.Success, Data = ServerInformation };
         }
 
         public InfoDataEntity<string> GetServerTime(Guid check)
@@ -719,7 +725,7 @@ namespace Daldevel.Server.ApiWrapper
                 return new InfoDataEntity<LoginEntity> { Result = SaveResult.Error, Data = new LoginEntity { Result = ServerLoginResult.InvalidUserNameOrPassword } };
             }
             signedIn = user;
-            return new InfoDataEntity<LoginEntity> { Result = SaveResult.Success, Data = new LoginEntity { Result = ServerLoginResult.Success, SessionKey = Guid.NewGuid().ToString("N"), ServerInfo = new WebServerInfo(), ServerVersion = "2024.1.0.0", UserEntity = SignedInUser() } };
+            return new InfoDataEntity<LoginEntity> { Result = SaveResult.Success, Data = new LoginEntity { Result = ServerLoginResult.Success, SessionKey = Guid.NewGuid().ToString("N"), ServerInfo = ServerInformation, ServerVersion = "2024.1.0.0", UserEntity = SignedInUser() } };
         }
 
         public BaseResultEntity MarkAsClosed(Guid connectionID)
@@ -994,7 +1000,9 @@ namespace Daldevel.Server.ApiWrapper
         private UserEntity SignedInUser()
         {
             var id = Guid.Parse((string)signedIn["ID"] ?? Guid.Empty.ToString());
-            return new UserEntity(new UserAccountEntity { ID = id }, new UserSecurityEntity { ID = id, Name = (string)signedIn["UserName"], IsAdministrator = (bool?)signedIn["IsAdministrator"] ?? false }, new UserProfileEntity { ID = id });
+            var security = new UserSecurityEntity { ID = id, Name = (string)signedIn["UserName"], IsAdministrator = (bool?)signedIn["IsAdministrator"] ?? false };
+            security.SaveRepositories(new[] { new Daldevel.RemoteDesktopManager.Business.Repository(Repository.ID) });
+            return new UserEntity(new UserAccountEntity { ID = id }, security, new UserProfileEntity { ID = id });
         }
 
         private WebException Unreachable()

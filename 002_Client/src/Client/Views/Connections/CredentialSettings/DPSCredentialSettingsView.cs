@@ -110,6 +110,8 @@ namespace Client.Views.Connections.CredentialSettings
             this.credentialsConnection.Credentials.DPSUseAzureADAuthentication = this.chkUseOffice365Auth.Active;
 
             this.credentialsConnection.Credentials.DPSAlwaysPromptWithList = this.chkAlwaysPromptWithList.Active;
+            this.credentialsConnection.Credentials.DPSRepositoryName = this.txtVault.Text;
+            this.credentialsConnection.Credentials.DPSCredentialName = this.txtCredentials.Text;
 
             return true;
         }
