@@ -3,7 +3,8 @@
 // program's own entities. The server is not here: the calls of signing in and of the entries are
 // answered in-process from local data (see Stubs.LocalData): the users in "rdms"
 // ([{ "ID", "UserName", "Password", "IsAdministrator" }], a wrong password is refused) and the entries of the server at the
-// data source's address (its port) in "rdms-entries-<port>". Every other call fails with the
+// data source's address (its port) in "rdms-entries-<port>", whose credential entries the password
+// server's calls (credential tree, credential details) read. Every other call fails with the
 // WebException of an unreachable server, which RDMSWebApiClient handles like any lost connection;
 // no licence call ever succeeds. Only the members the callers use.
 using System;
@@ -20,6 +21,7 @@ using Daldevel.RemoteDesktopManager.Business.Models;
 using Daldevel.RemoteDesktopManager.Business.Models.DPS;
 using Daldevel.RemoteDesktopManager.Business.Results;
 using Daldevel.RemoteDesktopManager.Business.Twilio.Model;
+using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.Server.ApiWrapper.Models;
 using Daldevel.Server.ApiWrapper.Models.Gateway;
 using Daldevel.Server.ApiWrapper.Models.Pam.Dto;
@@ -42,6 +44,11 @@ namespace Daldevel.Server.ApiWrapper
         }
 
         private static RepositoryEntity Repository => new RepositoryEntity { Name = "Default" };
+
+        /// <summary>
+        /// A server whose vault list holds the default vault itself (database version 318 on).
+        /// </summary>
+        private static WebServerInfo ServerInformation => new WebServerInfo { DatabaseVersion = 318 };
 
         private JObject signedIn;
 
@@ -330,12 +337,31 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoDataEntity<byte[]> GetCredentialEntryDetails(Guid connectionId)
         {
-            throw Unreachable();
+            var connection = Entries().FirstOrDefault(c => c.ID == connectionId);
+            if (connection == null)
+            {
+                return new InfoDataEntity<byte[]> { Result = SaveResult.Error };
+            }
+            var details = new CredentialEntryDetails { UserName = connection.Credentials.UserName, Domain = connection.Credentials.Domain, Password = connection.Credentials.Password };
+            return new InfoDataEntity<byte[]> { Result = SaveResult.Success, Data = SerializationManager.SaveObjectToBytes(details) };
         }
 
+        /// <summary>
+        /// The repository's credential entries under its root: a user name and password entry's type
+        /// is named "Credential", others by their credential type.
+        /// </summary>
         public InfoDataEntity<EntrySummary> GetCredentialTree(Guid repositoryId)
         {
-            throw Unreachable();
+            var credentials = Entries().Where(c => c.ConnectionType == ConnectionType.Credential).Select(c => new EntrySummary
+            {
+                Id = c.ID,
+                Name = c.Name,
+                ConnectionType = c.ConnectionType,
+                ConnectionSubType = string.Empty,
+                MasterSubType = c.Credentials.CredentialType == CredentialResolverConnectionType.Default ? nameof(CredentialResolverConnectionType.Credential) : c.Credentials.CredentialType.ToString()
+            });
+            var root = new EntrySummary { Id = repositoryId, Name = Repository.Name, ConnectionType = ConnectionType.Group, Children = credentials.OrderBy(c => c.Name).ToArray() };
+            return new InfoDataEntity<EntrySummary> { Result = SaveResult.Success, Data = root };
         }
 
         public InfoDataEntity<UserEntity> GetCurrentUser(LoginParameters parameters)
@@ -561,7 +587,8 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoMultipleDataEntity<RoleEntity> GetRoles()
         {
-            throw Unreachable();
+            // The stand-in keeps no roles: its users are given the vault themselves.
+            return new InfoMultipleDataEntity<RoleEntity> { Result = SaveResult.Success, Data = new RoleEntity[0] };
         }
 
         public InfoMultipleDataEntity<RoleBaseReference> GetRolesBasic()
@@ -581,7 +608,7 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoDataEntity<WebServerInfo> GetServerInformation()
         {
-            return new InfoDataEntity<WebServerInfo> { Result = SaveResult.Success, Data = new WebServerInfo() };
+            return new InfoDataEntity<WebServerInfo> { Result = SaveResult.Success, Data = ServerInformation };
         }
 
         public InfoDataEntity<string> GetServerTime(Guid check)
@@ -698,7 +725,7 @@ namespace Daldevel.Server.ApiWrapper
                 return new InfoDataEntity<LoginEntity> { Result = SaveResult.Error, Data = new LoginEntity { Result = ServerLoginResult.InvalidUserNameOrPassword } };
             }
             signedIn = user;
-            return new InfoDataEntity<LoginEntity> { Result = SaveResult.Success, Data = new LoginEntity { Result = ServerLoginResult.Success, SessionKey = Guid.NewGuid().ToString("N"), ServerInfo = new WebServerInfo(), ServerVersion = "2024.1.0.0", UserEntity = SignedInUser() } };
+            return new InfoDataEntity<LoginEntity> { Result = SaveResult.Success, Data = new LoginEntity { Result = ServerLoginResult.Success, SessionKey = Guid.NewGuid().ToString("N"), ServerInfo = ServerInformation, ServerVersion = "2024.1.0.0", UserEntity = SignedInUser() } };
         }
 
         public BaseResultEntity MarkAsClosed(Guid connectionID)
@@ -961,10 +988,21 @@ namespace Daldevel.Server.ApiWrapper
             throw Unreachable();
         }
 
+        /// <summary>
+        /// The server's entries, read from their data as the program stores it (entries are not
+        /// encrypted by the data source's default provider).
+        /// </summary>
+        private Connection[] Entries()
+        {
+            return LocalData.Read(EntriesName).Select(e => SerializationManager.LoadObjectFromString<Connection>((string)e["Data"])).Where(c => c != null).ToArray();
+        }
+
         private UserEntity SignedInUser()
         {
             var id = Guid.Parse((string)signedIn["ID"] ?? Guid.Empty.ToString());
-            return new UserEntity(new UserAccountEntity { ID = id }, new UserSecurityEntity { ID = id, Name = (string)signedIn["UserName"], IsAdministrator = (bool?)signedIn["IsAdministrator"] ?? false }, new UserProfileEntity { ID = id });
+            var security = new UserSecurityEntity { ID = id, Name = (string)signedIn["UserName"], IsAdministrator = (bool?)signedIn["IsAdministrator"] ?? false };
+            security.SaveRepositories(new[] { new Daldevel.RemoteDesktopManager.Business.Repository(Repository.ID) });
+            return new UserEntity(new UserAccountEntity { ID = id }, security, new UserProfileEntity { ID = id });
         }
 
         private WebException Unreachable()
