@@ -80,7 +80,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		private static DaldevelLoginAuthenticationParameters CreateDaldevelLoginProductionParameters()
 		{
 			var parameters = new DaldevelLoginAuthenticationParameters();
-			parameters.Authority = "https://login.vendor.example";
+			parameters.Authority = OptionManager.Options.DaldevelAccountUrl;
 			parameters.ClientID = "PRODUCTION_CLIENT_ID";
 			parameters.RedirectUri = "https://login.vendor.example/op/success";
 			// "offline_access" asks the login service for a refresh token so sessions can outlive

@@ -612,6 +612,12 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         [DefaultValue(10)]
         public int DaldevelAccountConnectionTimeout { get; set; } = 10;
 
+        /// <summary>
+        /// The account sign-in server (the authority of the web sign-in).
+        /// </summary>
+        [DefaultValue("https://login.vendor.example")]
+        public string DaldevelAccountUrl { get; set; } = "https://login.vendor.example";
+
         [DefaultValue(false)]
         public bool ApplicationPasswordEncrypt { get; set; }
 
