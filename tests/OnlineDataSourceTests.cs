@@ -1,16 +1,23 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// The online data sources over their stand-ins in stubs/ (Dropbox, Google Drive, Hub): sign in,
-    /// save entries, and read them back through a new data source as after a restart.
+    /// The online data sources over their stand-ins in stubs/ (Dropbox, Google Drive, Hub, Hub
+    /// Personal): sign in, save entries, and read them back through a new data source as after a
+    /// restart.
     /// </summary>
     [Collection("Gtk")]
     public class OnlineDataSourceTests
@@ -72,6 +79,108 @@ namespace Tests
             Assert.Contains("two", names);
             again.GoogleDriveConnection.RefreshToken = "not-a-token";
             Assert.ThrowsAny<Exception>(() => again.GetConnections());
+        });
+
+        private static readonly Lazy<string> signInService = new Lazy<string>(() => Stubs.SignIn.SignInService.Start(0));
+
+        /// <summary>
+        /// Runs the web sign-in of a new account of the sign-in stand-in (the option points at it):
+        /// the "browser" that xdg-open starts first sends a wrong password, whose page is given
+        /// back, then the right one.
+        /// </summary>
+        private static string SignIn(string userName, Action login)
+        {
+            var folder = Environment.GetEnvironmentVariable("STUBS_DATA_DIR") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Stubs");
+            Directory.CreateDirectory(folder);
+            var users = File.Exists(Path.Combine(folder, "signin.json")) ? JArray.Parse(File.ReadAllText(Path.Combine(folder, "signin.json"))) : new JArray();
+            users.Add(new JObject { ["UserName"] = userName, ["Password"] = "secret" });
+            File.WriteAllText(Path.Combine(folder, "signin.json"), users.ToString());
+
+            var bin = Path.Combine(TestProgram.Home, "bin");
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" > \"" + bin + "/url\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "xdg-open")).WaitForExit();
+            File.Delete(Path.Combine(bin, "url"));
+            var path = Environment.GetEnvironmentVariable("PATH");
+            var authority = OptionManager.Options.DaldevelAccountUrl;
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            OptionManager.Options.DaldevelAccountUrl = signInService.Value;
+            var browser = Task.Run(() =>
+            {
+                while (!File.Exists(Path.Combine(bin, "url")))
+                {
+                    Thread.Sleep(100);
+                }
+                var client = new HttpClient();
+                var url = File.ReadAllText(Path.Combine(bin, "url")).Trim();
+                var code = new Dictionary<string, string> { ["user_code"] = url.Split('=').Last(), ["username"] = userName };
+                var refused = client.PostAsync(url, new FormUrlEncodedContent(new Dictionary<string, string>(code) { ["password"] = "wrong" })).Result.Content.ReadAsStringAsync().Result;
+                client.PostAsync(url, new FormUrlEncodedContent(new Dictionary<string, string>(code) { ["password"] = "secret" })).Wait();
+                return refused;
+            });
+            try
+            {
+                login();
+                return browser.Result;
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                OptionManager.Options.DaldevelAccountUrl = authority;
+                OptionManager.Options.RemoveLucidRefreshToken(userName);
+            }
+        }
+
+        [Fact]
+        public void HubSignInOpensTheHubKeyAndKeepsEntriesInItsVaults() => TestProgram.Invoke(() =>
+        {
+            var userName = "hub-" + Guid.NewGuid().ToString("N");
+            var dataSource = new HubConnectionDataSource { UserName = userName, HubHost = "https://" + userName + ".hub.example" };
+            var refused = SignIn(userName, () => dataSource.WebAuthentication.Login());
+            Assert.Contains("wrong", refused);
+            Assert.True(dataSource.IsLogged);
+            try
+            {
+                var vault = DaldevelHubDataSourceManager.GetDefaultRepository(dataSource.ID).ID;
+                var entry = NewEntry("one");
+                Assert.True(DaldevelHubDataSourceManager.SaveConnection(dataSource.ID, vault, entry));
+                Assert.True(DaldevelHubDataSourceManager.SaveConnection(dataSource.ID, vault, NewEntry("two")));
+                entry.Name = "one renamed";
+                Assert.True(DaldevelHubDataSourceManager.SaveConnection(dataSource.ID, vault, entry));
+
+                var names = DaldevelHubDataSourceManager.GetConnections(dataSource.ID, vault).Select(c => c.Name).ToArray();
+                Assert.Contains("one renamed", names);
+                Assert.Contains("two", names);
+                Assert.Single(DaldevelHubDataSourceManager.GetConnectionHistories(dataSource.ID, vault, entry.ID));
+                // The hub is kept on disk.
+                var hubFile = Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("STUBS_DATA_DIR") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Stubs"), "hub"), userName + "*").Single();
+                Assert.Contains(entry.ID.ToString(), File.ReadAllText(hubFile));
+            }
+            finally
+            {
+                DaldevelHubDataSourceManager.Disconnect(dataSource.ID);
+            }
+        });
+
+        [Fact]
+        public void HubPersonalSignInOpensTheVaultKeyAndKeepsEntries() => TestProgram.Invoke(() =>
+        {
+            var userName = "personal-" + Guid.NewGuid().ToString("N");
+            var dataSource = new HubPersonalConnectionDataSource { UserName = userName, Server = "https://" + userName + ".personal.example" };
+            var refused = SignIn(userName, () => dataSource.WebAuthentication.Login());
+            Assert.Contains("wrong", refused);
+            try
+            {
+                Assert.True(DaldevelHubPersonalDataSourceManager.SaveConnection(dataSource.ID, NewEntry("one")));
+                Assert.True(DaldevelHubPersonalDataSourceManager.SaveConnection(dataSource.ID, NewEntry("two")));
+                var names = DaldevelHubPersonalDataSourceManager.GetConnections(dataSource.ID).Select(c => c.Name).ToArray();
+                Assert.Contains("one", names);
+                Assert.Contains("two", names);
+            }
+            finally
+            {
+                DaldevelHubPersonalDataSourceManager.Disconnect(dataSource.ID);
+            }
         });
     }
 }

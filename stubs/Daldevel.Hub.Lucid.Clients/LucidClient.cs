@@ -3,6 +3,7 @@
 // handler signs the request in), with its JSON reply read into EncryptionContext.
 using System;
 using System.Net.Http;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 
 namespace Daldevel.Hub.Lucid.Clients
@@ -29,7 +30,8 @@ namespace Daldevel.Hub.Lucid.Clients
 
         public EncryptionContext ApiV1AccountEncryptionContext()
         {
-            var response = httpClient.GetAsync(new Uri(new Uri(baseUrl.TrimEnd('/') + "/"), "api/v1/account/encryption-context")).GetAwaiter().GetResult();
+            // Off the caller's thread: the client's handler awaits on the caller's context.
+            var response = Task.Run(() => httpClient.GetAsync(new Uri(new Uri(baseUrl.TrimEnd('/') + "/"), "api/v1/account/encryption-context"))).GetAwaiter().GetResult();
             var body = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
             if (!response.IsSuccessStatusCode)
             {

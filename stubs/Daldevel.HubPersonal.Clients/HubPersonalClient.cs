@@ -1,7 +1,8 @@
 // Stand-in for HubPersonalClient of Daldevel.HubPersonal.Clients, the maker's REST client of a
 // personal Hub server that is not here. It answers from the state of that server kept in the local
-// "hubpersonal" data (see Stubs.LocalData), one record per BaseUrl: the user (whose DkPrivateKey
-// only the Hub web site sets), entries with their histories, deleted entries, recently used
+// "hubpersonal" data (see Stubs.LocalData), one record per BaseUrl: the user (the first one that
+// the sign-in stand-in signs in there; as the Hub web site does on a vault's first use, its data
+// key is made then and sealed to the user's public key as DkPrivateKey), entries with their histories, deleted entries, recently used
 // entries, favorites, handbook pages with their histories, and attachments. The data it is given
 // is kept as given (the program encrypts it). A missing entry ends in a 404, as on the server.
 using System;
@@ -18,15 +19,38 @@ namespace Daldevel.HubPersonal.Clients
         private const string DataName = "hubpersonal";
         private static readonly object StoreLock = new object();
 
+        private readonly HttpClient httpClient;
+
         public HubPersonalClient(HttpClient httpClient)
         {
+            this.httpClient = httpClient;
         }
 
         public string BaseUrl { get; set; }
 
+        /// <summary>
+        /// The user that the sign-in stand-in knows by the client's bearer token, when it is this
+        /// server's user; null otherwise.
+        /// </summary>
         public User GetUser()
         {
-            return Read(hub => hub["User"].ToObject<User>());
+            var signedIn = Stubs.SignIn.SignInService.GetUserInfo(httpClient);
+            if (signedIn == null)
+            {
+                return null;
+            }
+            User user = null;
+            Change(hub =>
+            {
+                if (string.IsNullOrEmpty((string)hub["User"]["DkPrivateKey"]))
+                {
+                    var dataKey = new byte[32];
+                    System.Security.Cryptography.RandomNumberGenerator.Create().GetBytes(dataKey);
+                    hub["User"] = JObject.FromObject(new User { Id = (Guid)signedIn["sub"], Email = (string)signedIn["email"], DkPrivateKey = Convert.ToBase64String(Stubs.SignIn.KeySealing.Seal(dataKey, Convert.FromBase64String((string)signedIn["public_key"]))) });
+                }
+                user = (Guid)hub["User"]["Id"] == (Guid)signedIn["sub"] ? hub["User"].ToObject<User>() : null;
+            });
+            return user;
         }
 
         public IEnumerable<Entry> GetEntries()

@@ -1,5 +1,5 @@
 // Stand-in for HubClient of the Daldevel Hub client library (Daldevel.Hub.Clients), the maker's
-// REST client of a Hub server that is not here. It answers from the hub kept in memory for its
+// REST client of a Hub server that is not here. It answers from the hub kept on disk for its
 // host (HubStore): vaults, groups, entries with their versions, deleted entries, templates,
 // attachments, documentation pages, recent entries, overrides and activity logs. Only the calls
 // the program makes are here. A missing vault or entry ends in ApiException 404, as on a server.
@@ -18,21 +18,28 @@ namespace Daldevel.Hub.Clients
         private const string ServerVersion = "2024.1.0.0";
 
         private readonly HubStore hub;
+        private readonly HttpClient httpClient;
 
         public HubClient(string baseUrl, HttpClient httpClient)
         {
             hub = HubStore.For(baseUrl);
+            this.httpClient = httpClient;
         }
 
         #region Account
 
         public Healthz GetHealthz() => new Healthz { Version = ServerVersion };
 
+        /// <summary>
+        /// The hub key sealed to the user that the sign-in stand-in knows by the client's bearer
+        /// token; none for a user it refuses or one not a member.
+        /// </summary>
         public AuthenticationResult PreLogin()
         {
+            var user = Stubs.SignIn.SignInService.GetUserInfo(httpClient);
             lock (hub.Lock)
             {
-                return new AuthenticationResult { AuthenticatedUser = hub.CurrentUser, EncryptedHubKey = hub.EncryptedHubKey };
+                return new AuthenticationResult { AuthenticatedUser = hub.CurrentUser, EncryptedHubKey = user == null ? null : hub.EncryptedHubKeyFor(user) };
             }
         }
 
@@ -130,6 +137,7 @@ namespace Daldevel.Hub.Clients
 
                 entries[entryId] = entry;
                 hub.AddLog(vaultId, entryId, previous == null ? "EntryAdded" : "EntryModified", entry.Metadata.Name);
+                hub.Save();
             }
         }
 
@@ -142,6 +150,7 @@ namespace Daldevel.Hub.Clients
                 var audit = new Audit { CreatedBy = entry.Audit.CreatedBy, CreatedDate = entry.Audit.CreatedDate, ModifiedBy = hub.CurrentUser.Id, ModifiedDate = DateTime.UtcNow };
                 hub.Deleted[(vaultId, entryId)] = (new DeletedEntry { EntryId = entryId, Name = entry.Metadata.Name, Audit = audit }, entry);
                 hub.AddLog(vaultId, entryId, "EntryDeleted", entry.Metadata.Name);
+                hub.Save();
             }
         }
 
@@ -165,6 +174,7 @@ namespace Daldevel.Hub.Clients
                 hub.Deleted.Remove((vaultId, entryId));
                 VaultEntries(vaultId)[entryId] = deleted.Item2;
                 hub.AddLog(vaultId, entryId, "EntryRestored", deleted.Item1.Name);
+                hub.Save();
                 return new SwaggerResponse(200);
             }
         }
@@ -223,6 +233,7 @@ namespace Daldevel.Hub.Clients
             lock (hub.Lock)
             {
                 History(vaultId, entryId).Clear();
+                hub.Save();
                 return new SwaggerResponse(200);
             }
         }
@@ -262,6 +273,7 @@ namespace Daldevel.Hub.Clients
                 template.Id = templateId;
                 template.Audit = template.Audit ?? HubStore.NewAudit(hub.CurrentUser.Id, DateTime.UtcNow);
                 hub.EntryTemplates[templateId] = template;
+                hub.Save();
             }
         }
 
@@ -273,6 +285,7 @@ namespace Daldevel.Hub.Clients
                 {
                     throw NotFound();
                 }
+                hub.Save();
             }
         }
 
@@ -290,6 +303,7 @@ namespace Daldevel.Hub.Clients
             {
                 template.Id = templateId;
                 hub.PasswordTemplates[templateId] = template;
+                hub.Save();
             }
         }
 
@@ -298,6 +312,7 @@ namespace Daldevel.Hub.Clients
             lock (hub.Lock)
             {
                 hub.PasswordTemplates.Remove(templateId);
+                hub.Save();
             }
         }
 
@@ -319,6 +334,7 @@ namespace Daldevel.Hub.Clients
             {
                 attachment.Id = attachmentId;
                 hub.Attachments[(vaultId, entryId, attachmentId)] = (attachment, data ?? new byte[0]);
+                hub.Save();
             }
         }
 
@@ -351,6 +367,7 @@ namespace Daldevel.Hub.Clients
             lock (hub.Lock)
             {
                 hub.Attachments.Remove((vaultId, entryId, attachmentId));
+                hub.Save();
             }
         }
 
@@ -383,6 +400,7 @@ namespace Daldevel.Hub.Clients
                 }
 
                 versions.Add(new HandbookPageHistory { Id = pageId, Name = page.Name, Data = page.Data, Version = versions.Count == 0 ? 1 : versions.Last().Version + 1, Audit = HubStore.NewAudit(hub.CurrentUser.Id, DateTime.UtcNow) });
+                hub.Save();
             }
         }
 
@@ -391,6 +409,7 @@ namespace Daldevel.Hub.Clients
             lock (hub.Lock)
             {
                 hub.HandbookPages.Remove((vaultId, entryId, pageId));
+                hub.Save();
             }
         }
 
@@ -402,6 +421,7 @@ namespace Daldevel.Hub.Clients
                 {
                     versions.RemoveAll(v => v.Version == version);
                 }
+                hub.Save();
             }
         }
 
@@ -429,6 +449,7 @@ namespace Daldevel.Hub.Clients
 
                 recent.RemoveAll(r => r.VaultId == recentEntry.VaultId && r.EntryId == recentEntry.EntryId);
                 recent.Add(recentEntry);
+                hub.Save();
             }
         }
 
@@ -437,6 +458,7 @@ namespace Daldevel.Hub.Clients
             lock (hub.Lock)
             {
                 hub.RecentEntries.Remove(userId);
+                hub.Save();
             }
         }
 
@@ -458,6 +480,7 @@ namespace Daldevel.Hub.Clients
                 }
 
                 overrides[(vaultId, entryId)] = entryOverride;
+                hub.Save();
             }
         }
 
@@ -469,6 +492,7 @@ namespace Daldevel.Hub.Clients
                 {
                     overrides.Remove((vaultId, entryId));
                 }
+                hub.Save();
             }
         }
 
