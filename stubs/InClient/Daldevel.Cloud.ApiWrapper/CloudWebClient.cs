@@ -1,14 +1,17 @@
 // Stand-in for CloudWebClient of Daldevel.Cloud.ApiWrapper, the maker's REST client of its cloud
 // service, compiled into the program because it takes and returns the program's own entities. The
-// service is not here: each call fails with the WebException of an unreachable server (which the
-// cloud data source's HandleWebException passes on); nothing is invented and no licence is ever
-// applied. Only the members the callers use.
+// service is not here: the Hubs of the account signed in by the online service's stand-in
+// (RDMOProxy) come from its local "rdmo" data; each other call fails with the WebException of an
+// unreachable server (which the cloud data source's HandleWebException passes on); nothing is
+// invented and no licence is ever applied. Only the members the callers use.
 using System;
+using System.Linq;
 using System.Net;
 using Daldevel.Cloud.ApiWrapper.Models;
 using Daldevel.IdentityModel;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Entities;
+using Newtonsoft.Json.Linq;
 
 namespace Daldevel.Cloud.ApiWrapper
 {
@@ -270,9 +273,14 @@ namespace Daldevel.Cloud.ApiWrapper
             throw Unreachable();
         }
 
+        /// <summary>
+        /// The Hubs of the signed-in account: the "Hubs" ([{ "Name", "Url" }]) of its user in the
+        /// local "rdmo" data.
+        /// </summary>
         public InfoMultipleDataEntity<UserService> GetHubs()
         {
-            throw Unreachable();
+            var user = Stubs.LocalData.Read("rdmo").OfType<JObject>().FirstOrDefault(u => string.Equals((string)u["Email"], DaldevelLoginCredentials?.Email, StringComparison.OrdinalIgnoreCase)) ?? throw Unreachable();
+            return new InfoMultipleDataEntity<UserService> { Data = user["Hubs"]?.ToObject<UserService[]>() ?? new UserService[0] };
         }
 
         public void Logout()

@@ -135,6 +135,7 @@ namespace Daldevel.RemoteDesktopManager.RDMOProxy
             {
                 return new RDMOLoginEntity { Result = RDMOLoginResult.UnknownUsername };
             }
+            WebClient.DaldevelLoginCredentials.Email = Email;
             return new RDMOLoginEntity { Result = RDMOLoginResult.Success, DataSourceName = Email };
         }
 

@@ -19,7 +19,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     /// the service logs the user off instead of showing an error.
     /// </summary>
     [Serializable]
-    [XmlSerializerAssemblyAttribute("RemoteDesktopManager.Core.XmlSerializers")]
     public class HubConnectionDataSource : BaseConnectionDataSource, ICloudDataSource, IHubApiExceptionHandler
     {
         #region Constants

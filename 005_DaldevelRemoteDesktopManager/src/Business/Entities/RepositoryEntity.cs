@@ -42,8 +42,10 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
         public Image SmallImage => GetImage(16) ?? ImageResources.GetSvgSmallImage(SvgNames.Vault, ImagePaletteType.Neutral);
 
         /// <summary>
-        /// The object the vault was read from, when it came from another kind of store.
+        /// The object the vault was read from, when it came from another kind of store (not kept
+        /// with the vaults saved for offline use).
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public object Tag { get; set; }
 
         /// <summary>
