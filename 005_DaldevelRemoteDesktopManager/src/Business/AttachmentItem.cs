@@ -26,7 +26,10 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string HistoryID { get; set; }
 
-        public Guid ID { get; set; }
+        /// <summary>
+        /// A new attachment has its own id at once: the data sources store it under that id.
+        /// </summary>
+        public Guid ID { get; set; } = Guid.NewGuid();
 
         public bool IsPrivate { get; set; }
 
