@@ -570,7 +570,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
             try
             {
-                var hubVaultId = Guid.Parse(connection.RepositoryID);
+                // A new entry saved before it is added (a document's content) has no vault yet:
+                // it goes to the data source's vault, as its attachment does.
+                var hubVaultId = Guid.Parse(string.IsNullOrEmpty(connection.RepositoryID) ? this.RepositoryID : connection.RepositoryID);
 
                 // The placeholder vault cannot hold entries, so saves into it are refused.
                 if (hubVaultId == RepositoryManager.NoneRepositoryID)
