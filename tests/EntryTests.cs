@@ -365,6 +365,31 @@ namespace Tests
         });
 
         /// <summary>
+        /// Copy URL and copy domain are offered for a selected web login and copy its own fields.
+        /// </summary>
+        [Fact]
+        public void UrlAndDomainAreCopiedFromAWebLogin() => TestProgram.Invoke(() =>
+        {
+            var entry = TemplateManager.CreateDefaultTypeTemplate("DataEntry" + DataEntryConnectionType.Web, null, false, null, true);
+            entry.Name = "copy-web-login";
+            entry.DataEntry.Url = "http://127.0.0.1:8081/";
+            entry.DataEntry.WebDomain = "WEBDOM";
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+            tree.SelectConnections(new[] { entry });
+            var states = new ConnectionControlStates(tree);
+            Assert.True(ActionStateManager.ClipboardUrlState.Visible(tree, states));
+            Assert.True(ActionStateManager.ClipboardDomainState.Visible(tree, states));
+
+            var clipboard = Clipboard.Get(Gdk.Selection.Clipboard);
+            ActionManager.CopyUrl(entry);
+            Assert.Equal("http://127.0.0.1:8081/", clipboard.WaitForText());
+            ActionManager.CopyDomain(entry);
+            Assert.Equal("WEBDOM", clipboard.WaitForText());
+        });
+
+        /// <summary>
         /// My personal credentials, once saved, are read back for the next use.
         /// </summary>
         [Fact]
@@ -378,14 +403,16 @@ namespace Tests
         });
 
         /// <summary>
-        /// The tree's search matches an entry by its name.
+        /// The tree's search matches an entry by its name and by its keywords.
         /// </summary>
         [Fact]
         public void SearchMatchesAnEntryByItsName()
         {
             var entry = NewSsh("search-entry");
+            entry.MetaInformation.Keywords = "acmeportal";
 
             Assert.True(FilterManager.IncludeFilter(entry, FilterManager.ToCaseInsensitiveFilter("Search")));
+            Assert.True(FilterManager.IncludeFilter(entry, FilterManager.ToCaseInsensitiveFilter("acmeportal")));
             Assert.False(FilterManager.IncludeFilter(entry, FilterManager.ToCaseInsensitiveFilter("other")));
         }
 

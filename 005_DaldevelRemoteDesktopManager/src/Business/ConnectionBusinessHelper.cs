@@ -29,17 +29,31 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public static string GetDataEntryHostDomain(Connection connection)
         {
-            return ConnectionTypeManager.Find(connection)?.GetHostDomain(connection);
+            return IsWebLogin(connection) ? connection.DataEntry.WebDomain : ConnectionTypeManager.Find(connection)?.GetHostDomain(connection);
         }
 
         public static string GetDataEntryHostPassword(Connection connection)
         {
+            if (IsWebLogin(connection))
+            {
+                return connection.DataEntry.WebPasswordForAdministrator && !SecurityManager.IsAdministrator ? null : connection.DataEntry.WebPassword;
+            }
+
             return ConnectionTypeManager.Find(connection)?.GetHostPassword(connection);
         }
 
         public static string GetDataEntryHostUserName(Connection connection)
         {
-            return ConnectionTypeManager.Find(connection)?.GetHostUserName(connection);
+            return IsWebLogin(connection) ? connection.DataEntry.WebUserName : ConnectionTypeManager.Find(connection)?.GetHostUserName(connection);
+        }
+
+        /// <summary>
+        /// A web login keeps its credentials in its web fields, as its editor and the credential
+        /// resolvers write them; an entry that also has the credentials type keeps the plain ones.
+        /// </summary>
+        private static bool IsWebLogin(Connection connection)
+        {
+            return connection?.DataEntry != null && connection.DataEntry.HasType(DataEntryConnectionType.Web) && !connection.DataEntry.HasType(DataEntryConnectionType.Credentials);
         }
     }
 }

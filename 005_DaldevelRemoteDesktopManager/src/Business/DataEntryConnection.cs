@@ -267,7 +267,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string Url { get; set; }
 
-        public string UrlMain { get; set; }
+        public string UrlMain => Url;
 
         public string UserName { get; set; }
 
