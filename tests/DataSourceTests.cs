@@ -98,6 +98,35 @@ namespace Tests
             }
         });
 
+        /// <summary>
+        /// The custom variables page's dialog: OK waits for a name, then answers with the name
+        /// wrapped as $NAME$.
+        /// </summary>
+        [Fact]
+        public void DataSourceVariableDialogAcceptsANamedVariable() => TestProgram.Invoke(() =>
+        {
+            var window = new Client.Windows.EditDataSourceVariablesWindow(new[] { new DataSourceVariable { Name = "$CI_USER$", Value = "ci-session" } });
+            T Field<T>(string name) => (T)window.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
+            var response = Gtk.ResponseType.None;
+            window.Response += (sender, args) => response = args.ResponseId;
+            try
+            {
+                window.Show();
+                Field<Gtk.Entry>("txtValue").Text = "127.0.0.1";
+                Assert.False(Field<Gtk.Button>("butOk").Sensitive);
+                Field<Gtk.Entry>("txtName").Text = "CI_HOST";
+                Field<Gtk.Button>("butOk").Click();
+
+                Assert.Equal(Gtk.ResponseType.Ok, response);
+                Assert.Equal("$CI_HOST$", window.DataSourceVariable.Name);
+            }
+            finally
+            {
+                window.Hide();
+                window.Destroy();
+            }
+        });
+
         [Fact]
         public void MySQLWrongPasswordIsReported()
         {

@@ -30,10 +30,19 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private const string PortVariable = "$PORT$";
         private const string UserNameVariable = "$USERNAME$";
 
+        private static VariableDefinition[] variables;
+
         /// <summary>
-        /// The variables that folders give to their entries.
+        /// The variables that folders give to their entries, defined on first use.
         /// </summary>
-        public static VariableDefinition[] Variables { get; private set; }
+        public static VariableDefinition[] Variables
+        {
+            get
+            {
+                Initialize();
+                return variables;
+            }
+        }
 
         /// <summary>
         /// Entries built from another source (an ad hoc entry) have no folder above them, so only
@@ -116,13 +125,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static void Initialize()
         {
-            if (Variables != null)
+            if (variables != null)
             {
                 return;
             }
 
             var modes = Enum.GetValues(typeof(VariableMode)).Cast<VariableMode>().Where(m => m != VariableMode.None).ToArray();
-            Variables = new[]
+            variables = new[]
             {
                 new VariableDefinition("NAME", folder => folder.Name, modes),
                 new VariableDefinition("DESCRIPTION", folder => folder.Description, modes),
