@@ -127,6 +127,21 @@ namespace Tests
             }
         });
 
+        /// <summary>
+        /// Refresh shows an entry that another client saved into the data source since the load.
+        /// </summary>
+        [Fact]
+        public void RefreshShowsAnEntrySavedByAnotherClient() => TestProgram.Invoke(() =>
+        {
+            var entry = NewEntry("saved-elsewhere");
+            ConnectionManager.DataSource.SaveConnection(entry);
+
+            ActionManager.RefreshConnections(false, false, true);
+
+            var tree = (Client.Views.Controls.ConnectionTreeView)UIManager.FrmMain.TreeSource;
+            Assert.False(tree.FindItem(entry.ID, entry.GroupMain).Equals(Gtk.TreeIter.Zero));
+        });
+
         [Fact]
         public void MySQLWrongPasswordIsReported()
         {

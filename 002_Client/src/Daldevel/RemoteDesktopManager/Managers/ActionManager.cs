@@ -910,7 +910,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// Force, or resetCache, reloads from the data source instead of the cache.
+        /// Force, or resetCache, reloads from the data source instead of the cache; the main
+        /// window then shows what was loaded.
         /// </summary>
         public static void RefreshConnections(bool resetCache = false, bool resetUserInfo = false, bool goonline = true, bool changingRepository = false, ConnectionEngine engine = null, RefreshConnectionsMode mode = RefreshConnectionsMode.Normal)
         {
@@ -937,7 +938,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 OfflineManager.GoOnline(dataSource);
             }
 
-            ConnectionManager.RefreshConnections(engine);
+            // The main window loads the entries of its data source again and shows them; another
+            // engine is only loaded.
+            if (engine == null && UIManager.FrmMain != null)
+            {
+                UIManager.FrmMain.RefreshAllConnectionView(true, false);
+            }
+            else
+            {
+                ConnectionManager.RefreshConnections(engine);
+            }
         }
 
         public static void RemoveFromLocalFavorite(IConnectionSource source)
