@@ -196,6 +196,8 @@ namespace Tests
                 other.Login(true);
                 other.GetDataSourceSettings();
                 Assert.Equal(new[] { "db01" }, other.GetConnections().Select(c => c.Name));
+                // The data source's information (read before each save through the program's subscription check) answers.
+                Assert.Equal(1, other.Client.GetDataSourceInfo().ConnectionCount);
             }
             finally
             {

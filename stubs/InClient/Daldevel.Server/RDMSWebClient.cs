@@ -3,7 +3,8 @@
 // program's own entities. The server is not here: the calls of signing in and of the entries are
 // answered in-process from local data (see Stubs.LocalData): the users in "rdms"
 // ([{ "ID", "UserName", "Password", "IsAdministrator" }], a wrong password is refused) and the entries of the server at the
-// data source's address (its port) in "rdms-entries-<port>". Every other call fails with the
+// data source's address (its port) in "rdms-entries-<port>", and the data source's information
+// (name and entry count, no licence) and their cache version from them. Every other call fails with the
 // WebException of an unreachable server, which RDMSWebApiClient handles like any lost connection;
 // no licence call ever succeeds. Only the members the callers use.
 using System;
@@ -244,7 +245,8 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoMultipleDataEntity<PamCheckout> GetActivePendingPamCheckouts()
         {
-            throw Unreachable();
+            // No checkout is kept: checking one out stays unreachable.
+            return new InfoMultipleDataEntity<PamCheckout> { Result = SaveResult.Success, Data = new PamCheckout[0] };
         }
 
         public InfoMultipleDataEntity<ConnectionLogEntity> GetAdministrationLogs(LogAdministrationFilter logFilter)
@@ -254,7 +256,8 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoMultipleDataEntity<AccessRequestEntity> GetAllAccessRequests()
         {
-            throw Unreachable();
+            // No access request is kept: asking for one stays unreachable.
+            return new InfoMultipleDataEntity<AccessRequestEntity> { Result = SaveResult.Success, Data = new AccessRequestEntity[0] };
         }
 
         public InfoMultipleDataEntity<ConnectionStateInformation> GetAllConnectionStates()
@@ -284,7 +287,7 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoDataEntity<CacheValues> GetCacheValues(string repositoryID)
         {
-            throw Unreachable();
+            return new InfoDataEntity<CacheValues> { Result = SaveResult.Success, Data = new CacheValues { ConnectionCacheID = EntriesName, IntelligentCacheID = EntriesName, Version = EntriesVersion() } };
         }
 
         public InfoDataEntity<ConnectionStateInformationDetail> GetCheckOut(Guid connectionID)
@@ -356,12 +359,16 @@ namespace Daldevel.Server.ApiWrapper
         public InfoDataEntity<DataSourceSettingsEntity> GetData(DataOptionsEntity options)
         {
             var connections = LocalData.Read(EntriesName).Select(e => e.ToObject<ConnectionInfoEntity>()).ToArray();
-            return new InfoDataEntity<DataSourceSettingsEntity> { Result = SaveResult.Success, Data = new DataSourceSettingsEntity { Connections = connections, IncludeConnections = true, Repository = Repository } };
+            return new InfoDataEntity<DataSourceSettingsEntity> { Result = SaveResult.Success, Data = new DataSourceSettingsEntity { Connections = connections, IncludeConnections = true, Repository = Repository, ConnectionCacheID = EntriesName, IntelligentCacheID = EntriesName, Version = EntriesVersion() } };
         }
 
+        /// <summary>
+        /// The data source's name (the server's address) and its entry count; the stand-in holds
+        /// no licence, so no licence, trial or expiration is told.
+        /// </summary>
         public InfoDataEntity<DataSourceInfoEntity> GetDataSourceInfo()
         {
-            throw Unreachable();
+            return new InfoDataEntity<DataSourceInfoEntity> { Result = SaveResult.Success, Data = new DataSourceInfoEntity { Name = new Uri(baseAddress).Authority, ConnectionCount = LocalData.Read(EntriesName).Count } };
         }
 
         public InfoDataEntity<DataSourcePermissionModel> GetDataSourcePermissions()
@@ -486,7 +493,7 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoDataEntity<byte[]> GetMaxSessionVersion(string repositoryID)
         {
-            throw Unreachable();
+            return new InfoDataEntity<byte[]> { Result = SaveResult.Success, Data = EntriesVersion() };
         }
 
         public InfoMultipleDataEntity<ConnectionLogEntity> GetOpenedConnectionInfo(Guid connectionID)
@@ -959,6 +966,15 @@ namespace Daldevel.Server.ApiWrapper
         public InfoDataEntity<bool> ValidateToken()
         {
             throw Unreachable();
+        }
+
+        /// <summary>
+        /// The entries' version: the time their data was last written.
+        /// </summary>
+        private byte[] EntriesVersion()
+        {
+            var file = LocalData.GetFileName(EntriesName);
+            return BitConverter.GetBytes(System.IO.File.Exists(file) ? System.IO.File.GetLastWriteTimeUtc(file).Ticks : 0L);
         }
 
         private UserEntity SignedInUser()
