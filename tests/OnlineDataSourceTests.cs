@@ -88,7 +88,7 @@ namespace Tests
         /// the "browser" that xdg-open starts first sends a wrong password, whose page is given
         /// back, then the right one.
         /// </summary>
-        private static string SignIn(string userName, Action login)
+        internal static string SignIn(string userName, Action login)
         {
             var folder = Environment.GetEnvironmentVariable("STUBS_DATA_DIR") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Stubs");
             Directory.CreateDirectory(folder);

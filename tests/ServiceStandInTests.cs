@@ -167,6 +167,33 @@ namespace Tests
         });
 
         [Fact]
+        public void OnlineServiceDataSourceSignsInAndKeepsItsEntries() => TestProgram.Invoke(() =>
+        {
+            var userName = "rdmo-" + Guid.NewGuid().ToString("N");
+            var id = Guid.NewGuid();
+            Keep("rdmo-datasources", new[] { new { ID = id, Name = "office", Description = "Office vault", Owner = userName } });
+            RDMOConnectionDataSource Online() => new RDMOConnectionDataSource { UserName = userName, DataSourceID = id.ToString() };
+            string[] names = null;
+            var refused = OnlineDataSourceTests.SignIn(userName, () =>
+            {
+                var dataSource = Online();
+                Assert.Equal(new[] { "office" }, dataSource.GetDataSources(dataSource.Server, userName).Rows.Cast<System.Data.DataRow>().Select(r => (string)r["DataSourceName"]));
+                var web = new Connection { ConnectionType = ConnectionType.SSHShell, Name = "web01", Host = "127.0.0.1" };
+                dataSource.SaveConnection(web);
+                dataSource.SaveConnection(new Connection { ConnectionType = ConnectionType.SSHShell, Name = "db01", Host = "127.0.0.1" });
+                dataSource.SaveConnection(new Connection { ConnectionType = ConnectionType.SSHShell, Name = "old", Host = "127.0.0.1" });
+                dataSource.DeleteConnection(dataSource.GetConnections().Single(c => c.Name == "old"));
+
+                // Another start: the kept sign-in opens the data source again.
+                var other = Online();
+                other.GetDataSourceSettings();
+                names = other.GetConnections().Select(c => c.Name).OrderBy(n => n).ToArray();
+            });
+            Assert.Contains("wrong", refused);
+            Assert.Equal(new[] { "db01", "web01" }, names);
+        });
+
+        [Fact]
         public void ServerDataSourceSignsInAndKeepsItsEntries() => TestProgram.Invoke(() =>
         {
             Keep("rdms", new[] { new { UserName = "ann", Password = "s3cret" } });

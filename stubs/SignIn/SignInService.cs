@@ -232,7 +232,9 @@ namespace Stubs.SignIn
             stored["RefreshTokens"] = refreshTokens;
             LocalData.Write(DataName, users);
 
-            var accessToken = Guid.NewGuid().ToString("N");
+            var key = new RsaSecurityKey(SigningKey) { KeyId = "signin" };
+            // The access token is a signed token too: the clients read the user's name ("usr") from it.
+            var accessToken = new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(issuer, clientId, new[] { new Claim("sub", (string)user["Id"]), new Claim("usr", (string)user["UserName"]), new Claim("jti", Guid.NewGuid().ToString("N")) }, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddHours(1), new SigningCredentials(key, SecurityAlgorithms.RsaSha256)));
             accessTokens[accessToken] = (string)user["Id"];
 
             var claims = new List<Claim> { new Claim("sub", (string)user["Id"]), new Claim("username", (string)user["UserName"]), new Claim("name", (string)user["UserName"]) };
@@ -241,7 +243,6 @@ namespace Stubs.SignIn
                 var sealedKey = KeySealing.Seal(Convert.FromBase64String((string)user["PrivateKey"]), Base64UrlEncoder.DecodeBytes(publicKey));
                 claims.Add(new Claim("private_key", Base64UrlEncoder.Encode(sealedKey)));
             }
-            var key = new RsaSecurityKey(SigningKey) { KeyId = "signin" };
             var idToken = new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(issuer, clientId, claims, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddHours(1), new SigningCredentials(key, SecurityAlgorithms.RsaSha256)));
             return new JObject { ["access_token"] = accessToken, ["refresh_token"] = refreshToken, ["id_token"] = idToken, ["expires_in"] = 3600, ["token_type"] = "Bearer" };
         }

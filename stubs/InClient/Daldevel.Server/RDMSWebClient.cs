@@ -48,6 +48,9 @@ namespace Daldevel.Server.ApiWrapper
 
         private string EntriesName => Name + "-entries-" + new Uri(baseAddress).Port;
 
+        // The cache of the entries is named by an id drawn from their data's name.
+        private string EntriesCacheID => new Guid(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(EntriesName))).ToString();
+
         public string BearerToken { get; set; }
 
         public X509Certificate2 ClientCertificate { get; set; }
@@ -287,7 +290,7 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoDataEntity<CacheValues> GetCacheValues(string repositoryID)
         {
-            return new InfoDataEntity<CacheValues> { Result = SaveResult.Success, Data = new CacheValues { ConnectionCacheID = EntriesName, IntelligentCacheID = EntriesName, Version = EntriesVersion() } };
+            return new InfoDataEntity<CacheValues> { Result = SaveResult.Success, Data = new CacheValues { ConnectionCacheID = EntriesCacheID, IntelligentCacheID = EntriesCacheID, Version = EntriesVersion() } };
         }
 
         public InfoDataEntity<ConnectionStateInformationDetail> GetCheckOut(Guid connectionID)
@@ -359,7 +362,7 @@ namespace Daldevel.Server.ApiWrapper
         public InfoDataEntity<DataSourceSettingsEntity> GetData(DataOptionsEntity options)
         {
             var connections = LocalData.Read(EntriesName).Select(e => e.ToObject<ConnectionInfoEntity>()).ToArray();
-            return new InfoDataEntity<DataSourceSettingsEntity> { Result = SaveResult.Success, Data = new DataSourceSettingsEntity { Connections = connections, IncludeConnections = true, Repository = Repository, ConnectionCacheID = EntriesName, IntelligentCacheID = EntriesName, Version = EntriesVersion() } };
+            return new InfoDataEntity<DataSourceSettingsEntity> { Result = SaveResult.Success, Data = new DataSourceSettingsEntity { Connections = connections, IncludeConnections = true, Repository = Repository, ConnectionCacheID = EntriesCacheID, IntelligentCacheID = EntriesCacheID, Version = EntriesVersion() } };
         }
 
         /// <summary>

@@ -725,15 +725,19 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public DialogResult ShowWaitingForLucid()
         {
-            var window = new Client.Windows.WaitingForLucidWindow();
-            try
+            // A sign-in may be started off the GTK thread (the offline cache's save asks for the user).
+            return ThreadManager.InvokeAndReturn(() =>
             {
-                return window.Run() == (int)Gtk.ResponseType.Ok ? DialogResult.OK : DialogResult.Cancel;
-            }
-            finally
-            {
-                window.Destroy();
-            }
+                var window = new Client.Windows.WaitingForLucidWindow();
+                try
+                {
+                    return window.Run() == (int)Gtk.ResponseType.Ok ? DialogResult.OK : DialogResult.Cancel;
+                }
+                finally
+                {
+                    window.Destroy();
+                }
+            });
         }
 
         public bool ShowDPSMyAccountSettings()
