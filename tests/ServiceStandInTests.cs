@@ -194,6 +194,45 @@ namespace Tests
         });
 
         [Fact]
+        public void WaykDenSignsInAndListsItsMachines() => TestProgram.Invoke(() =>
+        {
+            var userName = "den-" + Guid.NewGuid().ToString("N");
+            var den = "https://" + userName + ".den.example";
+            var servers = Guid.NewGuid();
+            var entry = new Connection { ConnectionType = ConnectionType.WaykDen, Name = "den", OpenEmbedded = true };
+            entry.WaykDen.Host = den;
+            Daldevel.RemoteDesktopManager.Business.Connectors.Results.ConnectionResult result = null;
+            string[] machines = null;
+            var refused = OnlineDataSourceTests.SignIn(userName, () =>
+            {
+                Keep("waykden", new[] { new { Url = den, Authority = OptionManager.Options.DaldevelAccountUrl, ClientId = "wayk-den", Scope = new[] { "openid", "offline_access" }, MachineGroups = new[] { new { Id = servers, Name = "Servers" } },
+                    Servers = new[] { new { Id = Guid.NewGuid(), MachineName = "web01", DisplayName = "Web 01", UserAgent = "WaykNow/2020.3.0 (Linux)", DenId = "101", GroupId = servers }, new { Id = Guid.NewGuid(), MachineName = "db01", DisplayName = "DB 01", UserAgent = "WaykNow/2020.3.0 (Linux)", DenId = "102", GroupId = servers } } } });
+                result = ConnectionManager.OpenConnection(entry, OpenConnectionMode.Default);
+            });
+            try
+            {
+                var view = ((Client.Interfaces.IFormConnectionContainer)((Daldevel.RemoteDesktopManager.Business.Connectors.Results.EmbeddedConnectionResult)result).EmbeddedContainer).EmbeddedView;
+                var store = Field<Gtk.ListStore>(view, "storeMachines");
+                // The rows are added on the GTK thread once both lists have come.
+                for (var i = 0; i < 100 && store.IterNChildren() == 0; i++)
+                {
+                    System.Threading.Thread.Sleep(50);
+                    while (Gtk.Application.EventsPending())
+                    {
+                        Gtk.Application.RunIteration();
+                    }
+                }
+                machines = Enumerable.Range(0, store.IterNChildren()).Select(i => { store.IterNthChild(out var iter, i); return (string)store.GetValue(iter, 1) + "/" + store.GetValue(iter, 2); }).OrderBy(m => m).ToArray();
+            }
+            finally
+            {
+                result?.Close();
+            }
+            Assert.Contains("wrong", refused);
+            Assert.Equal(new[] { "DB 01/Servers", "Web 01/Servers" }, machines);
+        });
+
+        [Fact]
         public void ServerDataSourceSignsInAndKeepsItsEntries() => TestProgram.Invoke(() =>
         {
             Keep("rdms", new[] { new { UserName = "ann", Password = "s3cret" } });

@@ -176,7 +176,9 @@ namespace Daldevel.Cloud.ApiWrapper
 
         public InfoDataEntity<LogEntriesEntity> GetLogEntries(LogFilterEntity filter)
         {
-            throw Unreachable();
+            // No log is kept: adding one stays unreachable.
+            SignedIn();
+            return new InfoDataEntity<LogEntriesEntity> { Result = SaveResult.Ok, Data = new LogEntriesEntity() };
         }
 
         public InfoMultipleDataEntity<string> GetMachineNames()
