@@ -4,9 +4,10 @@
 // Stubs.LocalData: [{ "ID", "Name", "Description", "Owner", "Users": [user names] }]), each one's
 // entries kept in "rdmo-entries-<ID>" and its settings in its record. The user is the one that the
 // sign-in stand-in (Stubs.SignIn) tells for the client's bearer token; a data source opens to its
-// owner and its users. No data source has a subscription. Every other call fails with the
-// WebException of an unreachable server (which the cloud data source's HandleWebException passes
-// on); no licence is ever applied. Only the members the callers use.
+// owner and its users. No data source has a subscription. The Hubs of the account signed in by the
+// online service's stand-in (RDMOProxy) come from its local "rdmo" data. Every other call fails
+// with the WebException of an unreachable server (which the cloud data source's HandleWebException
+// passes on); no licence is ever applied. Only the members the callers use.
 using System;
 using System.Linq;
 using System.Net;
@@ -329,9 +330,14 @@ namespace Daldevel.Cloud.ApiWrapper
             throw Unreachable();
         }
 
+        /// <summary>
+        /// The Hubs of the signed-in account: the "Hubs" ([{ "Name", "Url" }]) of its user in the
+        /// local "rdmo" data.
+        /// </summary>
         public InfoMultipleDataEntity<UserService> GetHubs()
         {
-            throw Unreachable();
+            var user = Stubs.LocalData.Read("rdmo").OfType<JObject>().FirstOrDefault(u => string.Equals((string)u["Email"], DaldevelLoginCredentials?.Email, StringComparison.OrdinalIgnoreCase)) ?? throw Unreachable();
+            return new InfoMultipleDataEntity<UserService> { Data = user["Hubs"]?.ToObject<UserService[]>() ?? new UserService[0] };
         }
 
         public void Logout()
