@@ -167,6 +167,72 @@ namespace Tests
         });
 
         [Fact]
+        public void OnlineServiceDataSourceSignsInAndKeepsItsEntries() => TestProgram.Invoke(() =>
+        {
+            var userName = "rdmo-" + Guid.NewGuid().ToString("N");
+            var id = Guid.NewGuid();
+            Keep("rdmo-datasources", new[] { new { ID = id, Name = "office", Description = "Office vault", Owner = userName } });
+            RDMOConnectionDataSource Online() => new RDMOConnectionDataSource { UserName = userName, DataSourceID = id.ToString() };
+            string[] names = null;
+            var refused = OnlineDataSourceTests.SignIn(userName, () =>
+            {
+                var dataSource = Online();
+                Assert.Equal(new[] { "office" }, dataSource.GetDataSources(dataSource.Server, userName).Rows.Cast<System.Data.DataRow>().Select(r => (string)r["DataSourceName"]));
+                var web = new Connection { ConnectionType = ConnectionType.SSHShell, Name = "web01", Host = "127.0.0.1" };
+                dataSource.SaveConnection(web);
+                dataSource.SaveConnection(new Connection { ConnectionType = ConnectionType.SSHShell, Name = "db01", Host = "127.0.0.1" });
+                dataSource.SaveConnection(new Connection { ConnectionType = ConnectionType.SSHShell, Name = "old", Host = "127.0.0.1" });
+                dataSource.DeleteConnection(dataSource.GetConnections().Single(c => c.Name == "old"));
+
+                // Another start: the kept sign-in opens the data source again.
+                var other = Online();
+                other.GetDataSourceSettings();
+                names = other.GetConnections().Select(c => c.Name).OrderBy(n => n).ToArray();
+            });
+            Assert.Contains("wrong", refused);
+            Assert.Equal(new[] { "db01", "web01" }, names);
+        });
+
+        [Fact]
+        public void WaykDenSignsInAndListsItsMachines() => TestProgram.Invoke(() =>
+        {
+            var userName = "den-" + Guid.NewGuid().ToString("N");
+            var den = "https://" + userName + ".den.example";
+            var servers = Guid.NewGuid();
+            var entry = new Connection { ConnectionType = ConnectionType.WaykDen, Name = "den", OpenEmbedded = true };
+            entry.WaykDen.Host = den;
+            Daldevel.RemoteDesktopManager.Business.Connectors.Results.ConnectionResult result = null;
+            string[] machines = null;
+            var refused = OnlineDataSourceTests.SignIn(userName, () =>
+            {
+                Keep("waykden", new[] { new { Url = den, Authority = OptionManager.Options.DaldevelAccountUrl, ClientId = "wayk-den", Scope = new[] { "openid", "offline_access" }, MachineGroups = new[] { new { Id = servers, Name = "Servers" } },
+                    Servers = new[] { new { Id = Guid.NewGuid(), MachineName = "web01", DisplayName = "Web 01", UserAgent = "WaykNow/2020.3.0 (Linux)", DenId = "101", GroupId = servers }, new { Id = Guid.NewGuid(), MachineName = "db01", DisplayName = "DB 01", UserAgent = "WaykNow/2020.3.0 (Linux)", DenId = "102", GroupId = servers } } } });
+                result = ConnectionManager.OpenConnection(entry, OpenConnectionMode.Default);
+            });
+            try
+            {
+                var view = ((Client.Interfaces.IFormConnectionContainer)((Daldevel.RemoteDesktopManager.Business.Connectors.Results.EmbeddedConnectionResult)result).EmbeddedContainer).EmbeddedView;
+                var store = Field<Gtk.ListStore>(view, "storeMachines");
+                // The rows are added on the GTK thread once both lists have come.
+                for (var i = 0; i < 100 && store.IterNChildren() == 0; i++)
+                {
+                    System.Threading.Thread.Sleep(50);
+                    while (Gtk.Application.EventsPending())
+                    {
+                        Gtk.Application.RunIteration();
+                    }
+                }
+                machines = Enumerable.Range(0, store.IterNChildren()).Select(i => { store.IterNthChild(out var iter, i); return (string)store.GetValue(iter, 1) + "/" + store.GetValue(iter, 2); }).OrderBy(m => m).ToArray();
+            }
+            finally
+            {
+                result?.Close();
+            }
+            Assert.Contains("wrong", refused);
+            Assert.Equal(new[] { "DB 01/Servers", "Web 01/Servers" }, machines);
+        });
+
+        [Fact]
         public void ServerDataSourceSignsInAndKeepsItsEntries() => TestProgram.Invoke(() =>
         {
             Keep("rdms", new[] { new { UserName = "ann", Password = "s3cret" } });
@@ -196,6 +262,8 @@ namespace Tests
                 other.Login(true);
                 other.GetDataSourceSettings();
                 Assert.Equal(new[] { "db01" }, other.GetConnections().Select(c => c.Name));
+                // The data source's information (read before each save through the program's subscription check) answers.
+                Assert.Equal(1, other.Client.GetDataSourceInfo().ConnectionCount);
             }
             finally
             {

@@ -4,7 +4,8 @@
 // answered in-process from local data (see Stubs.LocalData): the users in "rdms"
 // ([{ "ID", "UserName", "Password", "IsAdministrator" }], a wrong password is refused) and the entries of the server at the
 // data source's address (its port) in "rdms-entries-<port>", whose credential entries the password
-// server's calls (credential tree, credential details) read. Every other call fails with the
+// server's calls (credential tree, credential details) read, and the data source's information
+// (name and entry count, no licence) and their cache version from them. Every other call fails with the
 // WebException of an unreachable server, which RDMSWebApiClient handles like any lost connection;
 // no licence call ever succeeds. Only the members the callers use.
 using System;
@@ -53,6 +54,9 @@ namespace Daldevel.Server.ApiWrapper
         private JObject signedIn;
 
         private string EntriesName => Name + "-entries-" + new Uri(baseAddress).Port;
+
+        // The cache of the entries is named by an id drawn from their data's name.
+        private string EntriesCacheID => new Guid(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(EntriesName))).ToString();
 
         public string BearerToken { get; set; }
 
@@ -251,7 +255,8 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoMultipleDataEntity<PamCheckout> GetActivePendingPamCheckouts()
         {
-            throw Unreachable();
+            // No checkout is kept: checking one out stays unreachable.
+            return new InfoMultipleDataEntity<PamCheckout> { Result = SaveResult.Success, Data = new PamCheckout[0] };
         }
 
         public InfoMultipleDataEntity<ConnectionLogEntity> GetAdministrationLogs(LogAdministrationFilter logFilter)
@@ -261,7 +266,8 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoMultipleDataEntity<AccessRequestEntity> GetAllAccessRequests()
         {
-            throw Unreachable();
+            // No access request is kept: asking for one stays unreachable.
+            return new InfoMultipleDataEntity<AccessRequestEntity> { Result = SaveResult.Success, Data = new AccessRequestEntity[0] };
         }
 
         public InfoMultipleDataEntity<ConnectionStateInformation> GetAllConnectionStates()
@@ -291,7 +297,7 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoDataEntity<CacheValues> GetCacheValues(string repositoryID)
         {
-            throw Unreachable();
+            return new InfoDataEntity<CacheValues> { Result = SaveResult.Success, Data = new CacheValues { ConnectionCacheID = EntriesCacheID, IntelligentCacheID = EntriesCacheID, Version = EntriesVersion() } };
         }
 
         public InfoDataEntity<ConnectionStateInformationDetail> GetCheckOut(Guid connectionID)
@@ -382,12 +388,16 @@ namespace Daldevel.Server.ApiWrapper
         public InfoDataEntity<DataSourceSettingsEntity> GetData(DataOptionsEntity options)
         {
             var connections = LocalData.Read(EntriesName).Select(e => e.ToObject<ConnectionInfoEntity>()).ToArray();
-            return new InfoDataEntity<DataSourceSettingsEntity> { Result = SaveResult.Success, Data = new DataSourceSettingsEntity { Connections = connections, IncludeConnections = true, Repository = Repository } };
+            return new InfoDataEntity<DataSourceSettingsEntity> { Result = SaveResult.Success, Data = new DataSourceSettingsEntity { Connections = connections, IncludeConnections = true, Repository = Repository, ConnectionCacheID = EntriesCacheID, IntelligentCacheID = EntriesCacheID, Version = EntriesVersion() } };
         }
 
+        /// <summary>
+        /// The data source's name (the server's address) and its entry count; the stand-in holds
+        /// no licence, so no licence, trial or expiration is told.
+        /// </summary>
         public InfoDataEntity<DataSourceInfoEntity> GetDataSourceInfo()
         {
-            throw Unreachable();
+            return new InfoDataEntity<DataSourceInfoEntity> { Result = SaveResult.Success, Data = new DataSourceInfoEntity { Name = new Uri(baseAddress).Authority, ConnectionCount = LocalData.Read(EntriesName).Count } };
         }
 
         public InfoDataEntity<DataSourcePermissionModel> GetDataSourcePermissions()
@@ -512,7 +522,7 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoDataEntity<byte[]> GetMaxSessionVersion(string repositoryID)
         {
-            throw Unreachable();
+            return new InfoDataEntity<byte[]> { Result = SaveResult.Success, Data = EntriesVersion() };
         }
 
         public InfoMultipleDataEntity<ConnectionLogEntity> GetOpenedConnectionInfo(Guid connectionID)
@@ -995,6 +1005,15 @@ namespace Daldevel.Server.ApiWrapper
         private Connection[] Entries()
         {
             return LocalData.Read(EntriesName).Select(e => SerializationManager.LoadObjectFromString<Connection>((string)e["Data"])).Where(c => c != null).ToArray();
+        }
+
+        /// <summary>
+        /// The entries' version: the time their data was last written.
+        /// </summary>
+        private byte[] EntriesVersion()
+        {
+            var file = LocalData.GetFileName(EntriesName);
+            return BitConverter.GetBytes(System.IO.File.Exists(file) ? System.IO.File.GetLastWriteTimeUtc(file).Ticks : 0L);
         }
 
         private UserEntity SignedInUser()
