@@ -155,6 +155,23 @@ namespace Tests
                 // The hub is kept on disk.
                 var hubFile = Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("STUBS_DATA_DIR") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Stubs"), "hub"), userName + "*").Single();
                 Assert.Contains(entry.ID.ToString(), File.ReadAllText(hubFile));
+
+                // Loaded again and again, the hub keeps its one root: the loaded root is the
+                // engine's root, and no new one is made and saved.
+                var previous = ConnectionManager.DataSource;
+                ConnectionManager.DataSource = dataSource;
+                try
+                {
+                    Assert.True(ConnectionManager.LoadConnections(dataSource));
+                    Assert.True(ConnectionManager.LoadConnections(dataSource));
+                    Assert.Single(DaldevelHubDataSourceManager.GetConnections(dataSource.ID, vault), c => c.ConnectionType == ConnectionType.Root);
+                }
+                finally
+                {
+                    ConnectionManager.DataSource = previous;
+                    ConnectionManager.ClearLoadedDataSource();
+                    ConnectionManager.LoadConnections(previous);
+                }
             }
             finally
             {

@@ -2,13 +2,13 @@ namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>
     /// What the cache does with an entry received from the data source; Delete is the offline
-    /// engine's name for Remove.
+    /// engine's name for Remove,
+    /// Noop the merge's name for None (an entry the cache leaves as it is).
     /// </summary>
     public enum IntelligentCacheAction
     {
         None,
         AlwaysAskToCache,
-        Noop,
         Remove,
         SharedCredentialsTemplate,
         Cache,
@@ -17,6 +17,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         DeleteLocalOnly,
         ReplaceVisibleConnection,
 
-        Delete = Remove
+        Delete = Remove,
+        Noop = None
     }
 }

@@ -29,12 +29,13 @@ namespace Daldevel.RemoteDesktopManager.Business.WebAuthentication
 
         /// <summary>
         /// Static state is shared by every instance, so only one device-code sign-in may run at a
-        /// time. A second Authenticate resets these flags under the first one.
+        /// time: one asked for while another waits (from the waiting dialog's loop) gives no user.
         /// </summary>
         public static bool AuthenticationComplete { get; set; }
         public static bool DeviceTimeoutHit { get; set; }
         public DaldevelAuthenticationContext AuthenticationContext { get; }
         private static bool AuthenticationCancelled { get; set; }
+        private static bool AuthenticationRunning { get; set; }
         /// <summary>
         /// Cache from account username to user id (the "sub" claim). It is process-wide and never
         /// evicted.
@@ -82,17 +83,21 @@ namespace Daldevel.RemoteDesktopManager.Business.WebAuthentication
 
         /// <summary>
         /// Device-code sign-in. Opens the verification page, polls the token endpoint in the
-        /// background, and blocks on a wait dialog. Returns null if the dialog is cancelled or an
-        /// exception is thrown, and TempUserStore otherwise, which stays null if polling timed out.
+        /// background, and blocks on a wait dialog. Returns null if the dialog is cancelled, an
+        /// exception is thrown or another sign-in still waits, and TempUserStore otherwise, which
+        /// stays null if polling timed out.
         /// </summary>
         public WebAuthenticationUser Authenticate(string defaultUser, bool persistToken = true, Dictionary<string, string> extraAuthenticationParameters = null)
         {
+            if (AuthenticationRunning) return null;
+
             var endpoint = GetEndpoints();
             var client = GetClient();
             var request = GetRequestMessage(endpoint, defaultUser, extraAuthenticationParameters);
 
             try
             {
+                AuthenticationRunning = true;
                 var response = client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
                 var result = JsonConvert.DeserializeObject<DeviceAuthenticationResult>(response);
                 // The flags are reset only after the device request succeeds, so a failure there
@@ -202,6 +207,10 @@ namespace Daldevel.RemoteDesktopManager.Business.WebAuthentication
             catch (Exception ex)
             {
                 LogManager.LogSilentError(ex.Message, true);
+            }
+            finally
+            {
+                AuthenticationRunning = false;
             }
 
             return null;
