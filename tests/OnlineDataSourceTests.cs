@@ -136,8 +136,13 @@ namespace Tests
         {
             var userName = "hub-" + Guid.NewGuid().ToString("N");
             var dataSource = new HubConnectionDataSource { UserName = userName, HubHost = "https://" + userName + ".hub.example" };
+            // A sign-in asked for from the first one's waiting dialog (as the start's view refresh
+            // is) gives no user, and the first one still opens the hub with its own key.
+            Exception nested = null;
+            GLib.Timeout.Add(100, () => { nested = Record.Exception(() => dataSource.WebAuthentication.Login()); return false; });
             var refused = SignIn(userName, () => dataSource.WebAuthentication.Login());
             Assert.Contains("wrong", refused);
+            Assert.IsType<UserCancelConnectionException>(nested);
             Assert.True(dataSource.IsLogged);
             try
             {
