@@ -136,8 +136,13 @@ namespace Tests
         {
             var userName = "hub-" + Guid.NewGuid().ToString("N");
             var dataSource = new HubConnectionDataSource { UserName = userName, HubHost = "https://" + userName + ".hub.example" };
+            // A sign-in asked for from the first one's waiting dialog (as the start's view refresh
+            // is) gives no user, and the first one still opens the hub with its own key.
+            Exception nested = null;
+            GLib.Timeout.Add(100, () => { nested = Record.Exception(() => dataSource.WebAuthentication.Login()); return false; });
             var refused = SignIn(userName, () => dataSource.WebAuthentication.Login());
             Assert.Contains("wrong", refused);
+            Assert.IsType<UserCancelConnectionException>(nested);
             Assert.True(dataSource.IsLogged);
             try
             {
@@ -155,6 +160,23 @@ namespace Tests
                 // The hub is kept on disk.
                 var hubFile = Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("STUBS_DATA_DIR") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Stubs"), "hub"), userName + "*").Single();
                 Assert.Contains(entry.ID.ToString(), File.ReadAllText(hubFile));
+
+                // Loaded again and again, the hub keeps its one root: the loaded root is the
+                // engine's root, and no new one is made and saved.
+                var previous = ConnectionManager.DataSource;
+                ConnectionManager.DataSource = dataSource;
+                try
+                {
+                    Assert.True(ConnectionManager.LoadConnections(dataSource));
+                    Assert.True(ConnectionManager.LoadConnections(dataSource));
+                    Assert.Single(DaldevelHubDataSourceManager.GetConnections(dataSource.ID, vault), c => c.ConnectionType == ConnectionType.Root);
+                }
+                finally
+                {
+                    ConnectionManager.DataSource = previous;
+                    ConnectionManager.ClearLoadedDataSource();
+                    ConnectionManager.LoadConnections(previous);
+                }
             }
             finally
             {
