@@ -204,11 +204,11 @@ namespace Client.Views.Connections.ConnectionSettings.
             {
                 if (option is CredentialSourceMode)
                 {
-                    // Only UseConnectionCredentialID enables the user name and password widgets;
-                    // every other source mode disables them.
+                    // Only the entry's own credentials (the General page's Empty) enable the user
+                    // name and password widgets; every other source mode disables them.
                     CredentialSourceMode usecredentialRepository = (CredentialSourceMode) option;
                     bool useDefaultCredential = usecredentialRepository ==
-                        CredentialSourceMode.UseConnectionCredentialID;
+                        CredentialSourceMode.Empty;
 
                     txtUsername.Sensitive = useDefaultCredential;
                     txtPassword.Sensitive = useDefaultCredential;

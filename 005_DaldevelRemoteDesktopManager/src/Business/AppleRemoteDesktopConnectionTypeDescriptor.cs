@@ -71,7 +71,13 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public override int GetHostPort(Connection connection)
         {
-            // Gives -1 when the stored host has no port.
+            // The port chosen on the ARD page is VNC.Port; without one, the port of a
+            // "host:port" text is read, and -1 when the stored host has no port.
+            if (connection.VNC.Port > 0)
+            {
+                return connection.VNC.Port;
+            }
+
             return BusinessManager.HelperService.ExtractPort(connection.VNC.Host, -1);
         }
 

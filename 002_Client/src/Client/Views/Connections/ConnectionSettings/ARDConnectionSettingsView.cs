@@ -114,13 +114,13 @@ namespace Client.Views.Connections.ConnectionSettings
 		{
 			switch (optionName)
 			{
-				// A credential source of None means this connection holds its own credentials, so
+				// The General page's Empty means this connection holds its own credentials, so
 				// only then are the credential fields and their buttons editable.
 				case "CredentialConnectionID":
                     if (option is CredentialSourceMode)
 					{
                         CredentialSourceMode type = (CredentialSourceMode)option;
-						bool credentialEnabled = (type == CredentialSourceMode.None);
+						bool credentialEnabled = (type == CredentialSourceMode.Empty);
 						txtUsername.Sensitive = credentialEnabled;
 						txtPassword.Sensitive = credentialEnabled;
 

@@ -56,6 +56,17 @@ namespace Client.Views.Connections.ConnectionSettings
 		private Connection Connection { get; }
 
 		/// <summary>
+		/// The modes that CredentialConnectionID saves and GetCredentialSource reads back.
+		/// </summary>
+		private static readonly CredentialSourceMode[] CredentialSourceModes =
+		{
+			CredentialSourceMode.Empty, CredentialSourceMode.Embedded, CredentialSourceMode.Datasource,
+			CredentialSourceMode.PrivateVaultRoot, CredentialSourceMode.Personal, CredentialSourceMode.SessionOwner,
+			CredentialSourceMode.PersonalSelected, CredentialSourceMode.Dynamic,
+			CredentialSourceMode.PrivateVaultUserSearch, CredentialSourceMode.PamZeroTrustCredential
+		};
+
+		/// <summary>
 		/// The credential source is stored on the entry as a single ID string. Each non-entry mode
 		/// writes one of these fixed marker IDs, and GetCredentialSource maps them back to the
 		/// mode, so the two tables must stay in step. Personal and SessionOwner share one marker,
@@ -520,10 +531,10 @@ namespace Client.Views.Connections.ConnectionSettings
 		{
 			var modes = new List<CredentialSourceMode>();
 
-			// The modes are offered conditionally. SessionOwner is offered only for top-level
-			// entries, and Personal only for folders. Datasource is added only inside the private
-			// vault and only when the data source setting is off. PersonalSelected is offered only
-			// outside the private vault.
+			// The modes left out: SessionOwner for top-level entries, Personal for folders, the
+			// private vault search inside the private vault or where there is none, Datasource
+			// inside the private vault when the data source setting is off, PersonalSelected
+			// outside the private vault, and PAM unless the data source offers it to this type.
 			if (this.Connection.Parent == null)
 			{
                 modes.Add(CredentialSourceMode.SessionOwner);
@@ -569,10 +580,10 @@ namespace Client.Views.Connections.ConnectionSettings
             modes.Add(CredentialSourceMode.UserVault);
 
 
-            // The combo preselects the mode decoded from the stored ID. If that mode is not in the
-            // list built above, nothing matches the predicate.
+            // The combo offers the modes that this page saves and reads back, less those left out
+            // above, and preselects the mode decoded from the stored ID.
             var credMode = this.GetCredentialSource(this.Connection.CredentialConnectionID);
-            EnumHelper.PopulateLocalized(cbCredentialSource, value => value == credMode, modes.ToArray());
+            EnumHelper.PopulateLocalizedFromList(cbCredentialSource, CredentialSourceModes, value => value == credMode, modes.ToArray());
 		}
 		
 		private void FillHostSource()

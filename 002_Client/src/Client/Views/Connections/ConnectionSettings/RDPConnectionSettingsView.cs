@@ -534,9 +534,9 @@ namespace Client.Views.Connections.ConnectionSettings
         {
             if (optionName == "CredentialConnectionID" && option is CredentialSourceMode mode)
             {
-                // Credential fields are editable only when credentials come from this connection.
-                // Save blanks them when they are insensitive.
-                var rbState = mode == CredentialSourceMode.Connection;
+                // Credential fields are editable only when credentials come from this connection
+                // (the General page's Empty). Save blanks them when they are insensitive.
+                var rbState = mode == CredentialSourceMode.Empty;
                 this.txtDomain.Sensitive = rbState;
                 this.txtUsername.Sensitive = rbState;
                 this.txtPassword.Sensitive = rbState;

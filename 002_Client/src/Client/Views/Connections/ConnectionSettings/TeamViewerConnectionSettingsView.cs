@@ -63,9 +63,9 @@ namespace Client.Views.Connections.ConnectionSettings
                         break;
                     }
 
-                    // Password controls are enabled only for embedded credentials; any other
-                    // source mode disables them.
-                    var embedded = type == CredentialSourceMode.EmbeddedCredential;
+                    // Password controls are enabled only for the entry's own credentials (the
+                    // General page's Empty); any other source mode disables them.
+                    var embedded = type == CredentialSourceMode.Empty;
 
                     txtPassword.Sensitive = embedded;
                     butPasswordGen.Sensitive = embedded;

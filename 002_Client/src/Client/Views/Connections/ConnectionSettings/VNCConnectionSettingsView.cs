@@ -82,7 +82,7 @@ namespace Client.Views.Connections.ConnectionSettings
                         break;
                     }
 
-                    var embedded = type == CredentialSourceMode.EmbeddedCredential;
+                    var embedded = type == CredentialSourceMode.Empty;
 
                     // Every widget registered in the credential size group follows the credential
                     // source mode, so adding a credential control to that group in the layout is

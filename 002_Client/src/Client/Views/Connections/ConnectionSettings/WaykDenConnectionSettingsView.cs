@@ -61,7 +61,7 @@ namespace Client.Views.Connections.ConnectionSettings
                         break;
                     }
 
-                    var embedded = type == CredentialSourceMode.EmbeddedCredential;
+                    var embedded = type == CredentialSourceMode.Empty;
 
                     txtUsername.Sensitive = embedded;
                     break;
