@@ -144,7 +144,9 @@ public class ARDControl : EventBox
             Host = connection.Host,
             Port = connection.HostPort <= 0 ? DEFAULT_PORT : connection.HostPort,
             Username = DomainManager.GetUserFullName(connection.VNC.MsDomain, connection.VNC.MsUser),
-            Password = (String.IsNullOrEmpty(connection.VNC.MsUser) ? connection.VNC.Password : connection.VNC.MsPassword).ToSecureString(),
+            // The ARD page keeps its one password in MsPassword, with or without a user name; the
+            // VNC password is the fallback, as the ARD descriptor reads it.
+            Password = (String.IsNullOrEmpty(connection.VNC.MsPassword) ? connection.VNC.Password : connection.VNC.MsPassword).ToSecureString(),
             IsAppleRemoteDesktop = connection.ConnectionType == ConnectionType.ARD,
             Encoding = GetEncoding(connection.VNC.PreferredEncoding),
             Quality = GetQuality(connection.VNC.PreferredEncoding),

@@ -167,7 +167,8 @@ namespace Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings
             PortSelectionWindow window = new PortSelectionWindow(DEFAULT_PORT, this.port);
             string translation = LocalizationManager.Source.GetTranslationWithNull(butPort.Name, LocalizationManager.UICulture);
             int response = window.Run();
-            // -10 is Accept and -3 is Apply; any other response changes nothing.
+            // -10 is Apply (Save: the port typed) and -3 is Accept (Use default); any other
+            // response changes nothing.
             if (response == -10)
             {
                 port = window.Port;
