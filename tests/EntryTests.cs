@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using Client.Views.Connections.ConnectionSettings;
 using Client.Views.Controls;
 using Client.Windows;
 using Client.Windows.ConnectionSettings;
@@ -143,6 +144,56 @@ namespace Tests
             ConnectionManager.SaveConnection(ConnectionManager.DataSource, edited, entry);
 
             Assert.Equal("localhost", Stored(entry.ID).Host);
+        });
+
+        /// <summary>
+        /// An RDP entry that keeps its own user name, domain and password keeps them when its
+        /// editor saves it again: the RDP page enables its fields for the mode that the General
+        /// page sends for the entry's own credentials.
+        /// </summary>
+        [Fact]
+        public void EditorResaveKeepsTheEntrysOwnUserNameDomainAndPassword() => TestProgram.Invoke(() =>
+        {
+            var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.RDPConfigured);
+            entry.Name = "rdp-own-credentials";
+            entry.Host = "127.0.0.1";
+            entry.RDP.UserName = "ci-rdp";
+            entry.RDP.Domain = "WORKGRP";
+            entry.RDP.Password = "ci-rdp-pw";
+            var editor = ConnectionEditorManager.GetEditor(entry, ConnectionEditMode.Edit, false);
+            try
+            {
+                typeof(BaseConnectionSettingsWindow).GetMethod("Save", Private).Invoke(editor, null);
+            }
+            finally
+            {
+                editor.Destroy();
+            }
+
+            Assert.Equal("ci-rdp", entry.RDP.UserName);
+            Assert.Equal("WORKGRP", entry.RDP.Domain);
+            Assert.Equal("ci-rdp-pw", entry.RDP.Password);
+        });
+
+        /// <summary>
+        /// Each credential source that the General page offers is the one its stored ID reads
+        /// back as.
+        /// </summary>
+        [Fact]
+        public void CredentialSourceOffersTheModesThatItSavesAndReadsBack() => TestProgram.Invoke(() =>
+        {
+            var view = new ConnectionGeneralSettingsView(NewSsh("credential-modes"), ConnectionEditMode.Edit);
+            var combo = Field<ComboBox>(view, "cbCredentialSource");
+            var storedId = typeof(ConnectionGeneralSettingsView).GetProperty("CredentialConnectionID", Private);
+            var readBack = typeof(ConnectionGeneralSettingsView).GetMethod("GetCredentialSource", Private);
+
+            Assert.True(combo.Model.IterNChildren() > 1);
+            combo.Model.Foreach((model, path, iter) =>
+            {
+                combo.SetActiveIter(iter);
+                Assert.Equal(model.GetValue(iter, 1), readBack.Invoke(view, new[] { storedId.GetValue(view) }));
+                return false;
+            });
         });
 
         /// <summary>

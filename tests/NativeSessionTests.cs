@@ -227,6 +227,29 @@ namespace Tests
         }
 
         /// <summary>
+        /// An ARD entry as its page saves it (the port in VNC.Port, a password and no user name)
+        /// connects to that port with that password; a credentials prompt would be cancelled.
+        /// </summary>
+        [Fact]
+        public void ArdEntryConnectsToThePortAndWithThePasswordThatItsPageSaves() => TestProgram.Invoke(() =>
+        {
+            var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.AppleRemoteDesktop);
+            entry.VNC.Host = "127.0.0.1";
+            entry.VNC.Port = int.Parse(Environment.GetEnvironmentVariable("TEST_VNC_PORT") ?? "5970");
+            entry.VNC.MsPassword = Environment.GetEnvironmentVariable("TEST_VNC_PASSWORD") ?? "vnc-pass";
+            GLib.Timeout.Add(2000, () =>
+            {
+                Gtk.Window.ListToplevels().OfType<VNCCredentialsPromptWindow>().ToList().ForEach(w => w.OnCancel(null, EventArgs.Empty));
+                return false;
+            });
+
+            var control = new Client.Views.Controls.Sessions.ARDControl();
+            Assert.True(control.Setup(entry));
+            Assert.Equal(0, control.Connect());
+            control.Disconnect();
+        });
+
+        /// <summary>
         /// Quick connect to a VNC host with an empty password asks for the credentials (cancelled
         /// here) instead of failing in its handler.
         /// </summary>
