@@ -187,13 +187,18 @@ namespace Tests
             var storedId = typeof(ConnectionGeneralSettingsView).GetProperty("CredentialConnectionID", Private);
             var readBack = typeof(ConnectionGeneralSettingsView).GetMethod("GetCredentialSource", Private);
 
-            Assert.True(combo.Model.IterNChildren() > 1);
+            var offered = new System.Collections.Generic.List<object>();
+            var readBackModes = new System.Collections.Generic.List<object>();
             combo.Model.Foreach((model, path, iter) =>
             {
                 combo.SetActiveIter(iter);
-                Assert.Equal(model.GetValue(iter, 1), readBack.Invoke(view, new[] { storedId.GetValue(view) }));
+                offered.Add(model.GetValue(iter, 1));
+                readBackModes.Add(readBack.Invoke(view, new[] { storedId.GetValue(view) }));
                 return false;
             });
+
+            Assert.True(offered.Count > 1);
+            Assert.Equal(offered, readBackModes);
         });
 
         /// <summary>
