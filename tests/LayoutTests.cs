@@ -410,6 +410,16 @@ namespace Tests
             };
             GLib.ExceptionManager.UnhandledException += handler;
 
+            // A value that its model's column or its renderer cannot hold is only logged.
+            GLib.LogFunc mismatch = (domain, level, message) =>
+            {
+                if (message.Contains("Unable to convert") || message.Contains("unable to set property"))
+                {
+                    failures.Add(current + ": " + message);
+                }
+            };
+            var logHandlers = new[] { "Gtk", "GLib-GObject" }.ToDictionary(d => d, d => GLib.Log.SetLogHandler(d, GLib.LogLevelFlags.Warning | GLib.LogLevelFlags.Critical, mismatch));
+
             // A message that a class runs as it opens is closed and counted.
             var closer = GLib.Timeout.Add(300, () =>
             {
@@ -426,7 +436,7 @@ namespace Tests
             {
                 foreach (var type in ClientTypes().Where(t => typeof(Widget).IsAssignableFrom(t) && t != typeof(global::Client.Windows.MainWindow) && !t.IsAbstract && !t.ContainsGenericParameters && BoundFields(t).Count > 0).OrderBy(t => t.FullName))
                 {
-                    current = type.FullName;
+                    current = type.FullName; Console.Error.WriteLine("@@ " + current);
                     var constructor = type.GetConstructors().OrderBy(c => c.GetParameters().Length).FirstOrDefault();
                     if (constructor == null)
                     {
@@ -464,6 +474,10 @@ namespace Tests
             {
                 GLib.ExceptionManager.UnhandledException -= handler;
                 GLib.Source.Remove(closer);
+                foreach (var logHandler in logHandlers)
+                {
+                    GLib.Log.RemoveLogHandler(logHandler.Key, logHandler.Value);
+                }
             }
 
             Assert.True(failures.Count == 0, failures.Count + " failed:\n" + string.Join("\n", failures));

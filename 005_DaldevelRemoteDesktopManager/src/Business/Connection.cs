@@ -39,9 +39,13 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         private string groupNameFormatted;
 
+        private Daldevel.Drawing.Image largeImage;
+
         private string nameExpanded;
 
         private string nameFormatted;
+
+        private Daldevel.Drawing.Image smallImage;
 
         private bool overrideApplied;
 
@@ -417,9 +421,16 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public KeyboardHook KeyboardHook { get; set; }
 
+        /// <summary>
+        /// The image of the entry's kind (its custom image, else its type's) until one is set.
+        /// </summary>
         [XmlIgnore]
         [JsonIgnore]
-        public Daldevel.Drawing.Image LargeImage { get; set; }
+        public Daldevel.Drawing.Image LargeImage
+        {
+            get => largeImage ?? Daldevel.Drawing.Image.FromIImage(ImageManager.GetLargeImage(this));
+            set => largeImage = value;
+        }
 
         public bool LocalTemplate { get; set; }
 
@@ -557,9 +568,16 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public SkyDriveConnection SkyDrive { get; set; } = new SkyDriveConnection();
 
+        /// <summary>
+        /// The image of the entry's kind (its custom image, else its type's) until one is set.
+        /// </summary>
         [XmlIgnore]
         [JsonIgnore]
-        public Daldevel.Drawing.Image SmallImage { get; set; }
+        public Daldevel.Drawing.Image SmallImage
+        {
+            get => smallImage ?? Daldevel.Drawing.Image.FromIImage(ImageManager.GetSmallImage(this));
+            set => smallImage = value;
+        }
 
         public int SortPriority { get; set; }
 
