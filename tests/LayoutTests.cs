@@ -436,7 +436,7 @@ namespace Tests
             {
                 foreach (var type in ClientTypes().Where(t => typeof(Widget).IsAssignableFrom(t) && t != typeof(global::Client.Windows.MainWindow) && !t.IsAbstract && !t.ContainsGenericParameters && BoundFields(t).Count > 0).OrderBy(t => t.FullName))
                 {
-                    current = type.FullName; Console.Error.WriteLine("@@ " + current);
+                    current = type.FullName;
                     var constructor = type.GetConstructors().OrderBy(c => c.GetParameters().Length).FirstOrDefault();
                     if (constructor == null)
                     {

@@ -484,6 +484,17 @@ namespace Client.Menus
                 ActionState = ActionStateManager.CheckOutState
             });
 
+            // The Status button is shown and enabled when one of its four items is.
+            var statusStates = new[] { ActionStateManager.CheckInState, ActionStateManager.CheckOutState, ActionStateManager.GoOfflineState, ActionStateManager.GoOnlineState };
+            actionButtons.Add(new ActionButton((Button) builder.GetObject("mnuStatus"), false)
+            {
+                ActionState = new ActionState
+                {
+                    Visible = (source, states) => Array.Exists(statusStates, state => state.Visible(source, states)),
+                    Enabled = (source, states) => Array.Exists(statusStates, state => state.Visible(source, states) && state.Enabled(source, states))
+                }
+            });
+
             // The button's state is set from the saved option before the Toggled handler is
             // attached, so this first assignment does not fire OnToggleNavigation. That keeps the
             // option from being flipped and saved during construction.
