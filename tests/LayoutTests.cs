@@ -208,6 +208,154 @@ namespace Tests
             Assert.True(failures.Count == 0, string.Join("\n", failures));
         });
 
+        /// <summary>
+        /// The column types that a renderer's attribute can show.
+        /// </summary>
+        private static readonly Dictionary<string, string[]> AttributeTypes = new Dictionary<string, string[]>
+        {
+            ["text"] = new[] { "gchararray", "gint", "guint", "gint64", "gdouble", "gboolean" },
+            ["markup"] = new[] { "gchararray" },
+            ["pixbuf"] = new[] { "GdkPixbuf" },
+            ["active"] = new[] { "gboolean" },
+            ["visible"] = new[] { "gboolean" },
+            ["sensitive"] = new[] { "gboolean" },
+        };
+
+        /// <summary>
+        /// Each tree view's and combo's renderers show columns that their model (through its
+        /// filters and sorts) has, of a type that the shown property takes.
+        /// </summary>
+        [Fact]
+        public void EveryRendererShowsAModelColumnOfItsType()
+        {
+            var failures = new List<string>();
+            foreach (var layout in Layouts())
+            {
+                var objects = XDocument.Parse(layout.Value).Descendants("object").Where(o => o.Attribute("id") != null).ToDictionary(o => (string)o.Attribute("id"));
+                List<string> Columns(string id)
+                {
+                    if (!objects.TryGetValue(id, out var model))
+                    {
+                        return null;
+                    }
+
+                    var child = model.Elements("property").FirstOrDefault(p => (string)p.Attribute("name") == "child_model" || (string)p.Attribute("name") == "model");
+                    return child != null ? Columns(child.Value) : model.Descendants("column").Select(c => (string)c.Attribute("type")).ToList();
+                }
+
+                foreach (var view in objects.Values)
+                {
+                    var model = view.Elements("property").FirstOrDefault(p => (string)p.Attribute("name") == "model");
+                    var columns = model == null ? null : Columns(model.Value);
+                    if (columns == null || columns.Count == 0)
+                    {
+                        continue;
+                    }
+
+                    foreach (var attribute in view.Descendants("attribute").Where(a => AttributeTypes.ContainsKey((string)a.Attribute("name"))))
+                    {
+                        var index = int.Parse(attribute.Value);
+                        if (index >= columns.Count || !AttributeTypes[(string)attribute.Attribute("name")].Contains(columns[index]))
+                        {
+                            failures.Add(layout.Key + ": " + view.Attribute("id").Value + " shows column " + index + " as " + attribute.Attribute("name").Value);
+                        }
+                    }
+                }
+            }
+
+            Assert.True(failures.Count == 0, string.Join("\n", failures));
+        }
+
+        /// <summary>
+        /// The methods that a class's code (its own and its nested and generated types') calls or
+        /// takes as a delegate.
+        /// </summary>
+        private static HashSet<MethodBase> Referenced(Type type)
+        {
+            var found = new HashSet<MethodBase>();
+            foreach (var t in new[] { type }.Concat(type.GetNestedTypes(AllMembers)))
+            {
+                foreach (var method in t.GetMethods(AllMembers).Cast<MethodBase>().Concat(t.GetConstructors(AllMembers)))
+                {
+                    var il = method.GetMethodBody()?.GetILAsByteArray() ?? new byte[0];
+                    for (var i = 0; i + 4 < il.Length; i++)
+                    {
+                        // call, callvirt, newobj, ldftn, ldvirtftn: a method token follows.
+                        var at = il[i] == 0x28 || il[i] == 0x6F || il[i] == 0x73 ? i + 1 : il[i] == 0xFE && (il[i + 1] == 0x06 || il[i + 1] == 0x07) && i + 5 < il.Length ? i + 2 : -1;
+                        var token = at < 0 ? 0 : BitConverter.ToInt32(il, at);
+                        if (token >> 24 != 0x06 && token >> 24 != 0x0A && token >> 24 != 0x2B)
+                        {
+                            continue;
+                        }
+
+                        try
+                        {
+                            found.Add(t.Module.ResolveMethod(token, t.IsGenericType ? t.GetGenericArguments() : null, method.IsGenericMethod ? method.GetGenericArguments() : null));
+                        }
+                        catch (ArgumentException)
+                        {
+                        }
+                    }
+                }
+            }
+
+            return found;
+        }
+
+        /// <summary>
+        /// A stack's pages are reached through a switcher or sidebar in its layout, or by its
+        /// class choosing the page.
+        /// </summary>
+        [Fact]
+        public void EveryStackHasAWayToItsPages()
+        {
+            var failures = new List<string>();
+            var choose = typeof(Stack).GetMethods().Where(m => m.Name.StartsWith("SetVisibleChild") || m.Name.StartsWith("set_VisibleChild")).ToList();
+            foreach (var layout in Layouts())
+            {
+                var document = XDocument.Parse(layout.Value);
+                var switched = document.Descendants("property").Where(p => (string)p.Attribute("name") == "stack").Select(p => p.Value).ToList();
+                var type = ClientTypes().FirstOrDefault(t => t.FullName == layout.Key);
+                foreach (var stack in document.Descendants("object").Where(o => (string)o.Attribute("class") == "GtkStack" && o.Attribute("id") != null))
+                {
+                    if (!switched.Contains((string)stack.Attribute("id")) && !(type != null && Referenced(type).Intersect(choose).Any()))
+                    {
+                        failures.Add(layout.Key + ": " + stack.Attribute("id").Value);
+                    }
+                }
+            }
+
+            Assert.True(failures.Count == 0, string.Join("\n", failures));
+        }
+
+        /// <summary>
+        /// Each handler method of a class that binds a layout (a method taking a sender and
+        /// event arguments) is connected: its layout names it in a signal, or its code hands it
+        /// to an event or calls it.
+        /// </summary>
+        [Fact]
+        public void EveryHandlerMethodIsConnected() => TestProgram.Invoke(() =>
+        {
+            var layouts = Layouts();
+            var failures = new List<string>();
+            foreach (var type in ClientTypes().Where(t => layouts.ContainsKey(t.FullName) && BoundFields(t).Count > 0))
+            {
+                var signals = XDocument.Parse(layouts[type.FullName]).Descendants("signal").Select(x => (string)x.Attribute("handler")).ToList();
+                var referenced = Referenced(type);
+                foreach (var method in type.GetMethods(AllMembers).Where(m => !m.IsVirtual && !m.Name.Contains("<")))
+                {
+                    var parameters = method.GetParameters();
+                    if (parameters.Length == 2 && parameters[0].ParameterType == typeof(object) && typeof(EventArgs).IsAssignableFrom(parameters[1].ParameterType)
+                        && !signals.Contains(method.Name) && !referenced.Contains(method))
+                    {
+                        failures.Add(type.FullName + "." + method.Name);
+                    }
+                }
+            }
+
+            Assert.True(failures.Count == 0, failures.Count + " not connected:\n" + string.Join("\n", failures));
+        });
+
         private static IEnumerable<Widget> Descendants(Widget widget)
         {
             yield return widget;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Daldevel.Protocols;
 using Daldevel.RemoteDesktopManager;
@@ -111,6 +112,39 @@ namespace Tests
             {
                 OptionManager.Options.ReconnectOnDoubleClick = false;
                 TestProgram.Invoke(() => OpenedConnectionManager.Find(entry.ID)?.ConnectionResult.Close());
+            }
+        }
+
+        /// <summary>
+        /// A session opened from the vault shows in the opened sessions list while it runs, and
+        /// leaves it when it closes.
+        /// </summary>
+        [Fact]
+        public void ClosedSessionLeavesTheOpenedSessionsList()
+        {
+            var entry = SshEntry(Env("TEST_SESSION_PASSWORD"));
+            entry.Name = "opened-ssh";
+            Func<int> listed = () => TestProgram.Invoke(() =>
+            {
+                var view = typeof(Client.Windows.MainWindow).GetField("openedSessionsView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UIManager.FrmMain);
+                var list = (Gtk.TreeView)view.GetType().GetField("connectionList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
+                return list.Model.IterNChildren();
+            });
+            var result = TestProgram.Invoke(() =>
+            {
+                ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+                UIManager.ViewMode = ViewMode.OpenedSessions;
+                return ConnectionManager.OpenConnection(entry, OpenConnectionMode.Default);
+            });
+            try
+            {
+                Assert.True(Wait(() => listed() == 1));
+                TestProgram.Invoke(result.Close);
+                Assert.True(Wait(() => listed() == 0));
+            }
+            finally
+            {
+                TestProgram.Invoke(() => UIManager.ViewMode = ViewMode.All);
             }
         }
 
