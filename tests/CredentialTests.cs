@@ -157,6 +157,47 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// A password list linked with no item chosen asks with its picker: the picker lists the
+        /// list's items, its OK waits for a choice, and the chosen item is given.
+        /// </summary>
+        [Fact]
+        public void PasswordListPickerListsItsItemsAndGivesTheChosenOne()
+        {
+            var list = Credential(CredentialResolverConnectionType.PasswordList, c => c.PasswordList = new[]
+            {
+                new PasswordListItem { Id = "a", Host = "h", User = "admin", Password = "adminpass", Description = "first" },
+                new PasswordListItem { Id = "b", Host = "h", User = "other", Password = "otherpass", Description = "second" }
+            });
+            var seen = new List<string>();
+            TestProgram.Invoke(() => GLib.Timeout.Add(100, () =>
+            {
+                var picker = Gtk.Window.ListToplevels().OfType<Client.Windows.Select.SelectPasswordListEntryWindow>().FirstOrDefault(w => w.Visible);
+                if (picker == null)
+                {
+                    return true;
+                }
+
+                var tree = (Gtk.TreeView)typeof(Client.Windows.Select.SelectPasswordListEntryWindow).GetField("treeView", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(picker);
+                var ok = (Gtk.Button)typeof(Client.Windows.Select.SelectPasswordListEntryWindow).GetField("butOk", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(picker);
+                tree.Model.Foreach((model, path, iter) =>
+                {
+                    seen.Add((string)model.GetValue(iter, 1));
+                    return false;
+                });
+                tree.Selection.UnselectAll();
+                seen.Add(ok.Sensitive.ToString());
+                tree.Selection.SelectPath(new Gtk.TreePath("1"));
+                ok.Click();
+                return false;
+            }));
+
+            var resolver = Resolve(list);
+
+            Assert.Equal(new[] { "admin", "other", "False" }, seen);
+            Assert.Equal("otherpass", resolver.Password);
+        }
+
         [Fact]
         public void KeePassResolverReadsAnArgon2Database()
         {

@@ -356,6 +356,74 @@ namespace Tests
             Assert.True(failures.Count == 0, failures.Count + " not connected:\n" + string.Join("\n", failures));
         });
 
+        private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+
+        /// <summary>
+        /// The locked screen's password and the data source editors' password and master key
+        /// start hidden.
+        /// </summary>
+        [Fact]
+        public void PasswordsStartHidden() => TestProgram.Invoke(() =>
+        {
+            var locked = new Client.Views.LockedScreenView();
+            var xml = new Client.Views.DataSources.XmlConnectionView(new Daldevel.RemoteDesktopManager.Business.DataSources.XmlConnectionDataSource(), false);
+            var server = new Client.Views.DataSources.RDMSConnectionView(new Daldevel.RemoteDesktopManager.Business.DataSources.RDMSConnectionDataSource(), false);
+
+            Assert.False(Field<Entry>(locked, "txtPassword").Visibility);
+            Assert.False(Field<Entry>(xml, "txtMasterKey").Visibility);
+            Assert.False(Field<Entry>(server, "txtPassword").Visibility);
+        });
+
+        /// <summary>
+        /// The main menu's Status button shows only when one of its items does: with the root
+        /// of a local data source chosen, none applies.
+        /// </summary>
+        [Fact]
+        public void MainMenuStatusShowsOnlyWithAnItemOfIt() => TestProgram.Invoke(() =>
+        {
+            var menu = Field<Client.Menus.MainMenu>(Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain, "mainMenu");
+            menu.SetControlStates();
+
+            var status = Descendants(menu).OfType<MenuButton>().Single(b => b.Popover == Field<Popover>(menu, "statusSubmenu"));
+            Assert.Equal(Descendants(status.Popover).OfType<Button>().Any(b => b.Visible), status.Visible);
+        });
+
+        /// <summary>
+        /// A pattern typed under the pattern generator's Pattern label is the pattern saved.
+        /// </summary>
+        [Fact]
+        public void PatternTypedIsThePatternSaved() => TestProgram.Invoke(() =>
+        {
+            var view = new Client.Views.PasswordGenerator.PasswordGeneratorPatternView(new Daldevel.RemoteDesktopManager.Business.PasswordConfiguration());
+            Field<Entry>(view, "txtPattern").Text = "ULLdd";
+            var saved = new Daldevel.RemoteDesktopManager.Business.PasswordConfiguration();
+
+            view.SaveToPasswordConfiguration(saved);
+
+            Assert.Equal("ULLdd", saved.Pattern);
+        });
+
+        /// <summary>
+        /// The preferences window shows one page at a time: choosing a page clears the others.
+        /// </summary>
+        [Fact]
+        public void PreferencesPagesAreChosenOneAtATime() => TestProgram.Invoke(() =>
+        {
+            var window = new Client.Windows.PreferencesWindow();
+            var pages = Descendants(window).OfType<ToggleButton>().Where(b => b.Parent == Field<Stack>(window, "stkSettingsCategory").Parent).ToList();
+            try
+            {
+                pages.Last().Active = true;
+
+                Assert.Single(pages, b => b.Active);
+                Assert.Equal("advancedPreferences", Field<Stack>(window, "stkSettingsCategory").VisibleChildName);
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        });
+
         private static IEnumerable<Widget> Descendants(Widget widget)
         {
             yield return widget;
