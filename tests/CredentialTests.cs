@@ -132,6 +132,24 @@ namespace Tests
         }
 
         /// <summary>
+        /// A selected OTP credential offers View password and Copy password, as its code is what
+        /// they show.
+        /// </summary>
+        [Fact]
+        public void OtpCredentialOffersViewAndCopyPassword() => TestProgram.Invoke(() =>
+        {
+            var credential = Credential(CredentialResolverConnectionType.OTP, c => c.OTPKey = "JBSWY3DPEHPK3PXP");
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, credential);
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (Client.Views.Controls.ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+            tree.SelectConnections(new[] { credential });
+
+            var states = new ConnectionControlStates(tree);
+            Assert.True(ActionStateManager.ViewPasswordState.Visible(tree, states));
+            Assert.True(ActionStateManager.ClipboardPasswordState.Visible(tree, states));
+        });
+
+        /// <summary>
         /// The item of the owner's dynamic value; an expired item cancels the connection.
         /// </summary>
         [Fact]

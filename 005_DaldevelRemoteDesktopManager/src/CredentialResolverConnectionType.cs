@@ -1,10 +1,12 @@
 namespace Daldevel.RemoteDesktopManager
 {
     /// <summary>
-    /// The credential resolver connection type values: AccessManaged, AdvancedAuthenticationManagement, ApiKey, AppleKeychain, ....
+    /// The credential resolver connection type values: Default (an entry's own user name and password,
+    /// no credential resolver; the value an entry starts with), AccessManaged, ....
     /// </summary>
     public enum CredentialResolverConnectionType
     {
+        Default,
         AccessManaged,
         AdvancedAuthenticationManagement,
         ApiKey,
@@ -27,7 +29,6 @@ namespace Daldevel.RemoteDesktopManager
         DaldevelHub,
         Dashlane,
         DatabasePassword,
-        Default,
         Delinea,
         DelineaSecretServerLoader,
         DPS,

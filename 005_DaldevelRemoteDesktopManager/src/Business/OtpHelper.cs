@@ -171,6 +171,8 @@ namespace Daldevel.RemoteDesktopManager.Business
                 else if (codeSize == OTPCodeSize.Eight_digit)
                 { size = 8; }
 
+                // A step of 0 or less (a new entry's) uses 30 seconds, as GoogleAuthenticatorManager does.
+                step = step > 0 ? step : 30;
                 Totp base32Totp = null;
                 // Base32 is tried first. Text such as "ABCD" passes both checks, so it is always
                 // decoded as Base32.

@@ -84,9 +84,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return connections != null && connections.Any(CanCopyHostName);
         }
 
+        /// <summary>
+        /// A credential entry is asked resolved, as View password and Copy show it.
+        /// </summary>
         public static bool CanCopyPassword(Connection connection)
         {
-            return CanViewPassword(connection) && !string.IsNullOrEmpty(ConnectionTypeManager.GetHostPassword(connection, false));
+            return CanViewPassword(connection) && !string.IsNullOrEmpty(ConnectionTypeManager.GetHostPassword(connection, connection.ConnectionType == ConnectionType.CredentialEntry));
         }
 
         public static bool CanCopyUrl(Connection connection)
@@ -96,7 +99,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static bool CanCopyUserName(Connection connection)
         {
-            return connection != null && !string.IsNullOrEmpty(ConnectionTypeManager.GetHostUserName(connection, false));
+            return connection != null && !string.IsNullOrEmpty(ConnectionTypeManager.GetHostUserName(connection, connection.ConnectionType == ConnectionType.CredentialEntry));
         }
 
         public static bool CanViewPassword(Connection connection)

@@ -343,6 +343,16 @@ namespace Client.Views.Connections.ConnectionSettings
 				}
 				
 				this.Connection.DisplayMode = this.DisplayMode;
+				// The open path reads OpenEmbedded: it follows the display mode picked here, Default
+				// taking the options' default as a new entry does.
+				if (this.DisplayMode == ConnectionDisplayMode.Embedded || this.DisplayMode == ConnectionDisplayMode.External)
+				{
+					this.Connection.OpenEmbedded = this.DisplayMode == ConnectionDisplayMode.Embedded;
+				}
+				else if (this.DisplayMode == ConnectionDisplayMode.Default)
+				{
+					this.Connection.OpenEmbedded = OptionManager.Options.DefaultOpenEmbedded;
+				}
 				
 				if (this.cbDisplayMonitor.GetActiveIter(out iter))
 				{
