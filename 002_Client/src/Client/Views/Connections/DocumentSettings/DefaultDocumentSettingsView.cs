@@ -86,10 +86,12 @@ namespace Client.Views.Connections.DocumentSettings
                 UIManager.ShowErrorMessage(MsgResources.TheFilenameIsRequired);
                 return false;
             }
+            // A file was chosen when the field no longer holds the stored name.
+            var fileChosen = this.txtURI.Text != this.documentConnection.Document.Filename;
             this.documentConnection.Document.Filename = this.txtURI.Text;
-            // The file content is stored only for modes other than LinkOnly; a link keeps just its
-            // path.
-            if (documentDataMode != DocumentDataMode.LinkOnly)
+            // The file content is stored only for modes other than LinkOnly, and only from a file
+            // that was chosen; a link keeps just its path.
+            if (documentDataMode != DocumentDataMode.LinkOnly && fileChosen)
                 ConnectionManager.UpdateDocument(this.documentConnection, this.txtURI.Text);
             return true;
         }
