@@ -117,6 +117,30 @@ namespace Tests
             Assert.Equal(new[] { "alice", "pa55word" }, new[] { prepared.Terminal.Username, prepared.Terminal.Password });
         });
 
+        /// <summary>
+        /// A private key credential with no override user name, linked from an SSH entry: the
+        /// entry prepared for its session keeps its own user name and gets the key.
+        /// </summary>
+        [Fact]
+        public void SessionOfAnEntryWithAPrivateKeyCredentialKeepsItsUserName() => TestProgram.Invoke(() =>
+        {
+            var credential = Credential(CredentialResolverConnectionType.PrivateKey, c =>
+            {
+                c.PrivateKeyType = PrivateKeyType.File;
+                c.PrivateKeyFileName = "/tmp/key";
+            });
+            credential.ID = Guid.NewGuid();
+            var entry = new Connection { ID = Guid.NewGuid(), ConnectionType = ConnectionType.SSHShell, Name = "key ssh", CredentialConnectionID = credential.ID.ToString() };
+            entry.Terminal.Username = "bob";
+            ConnectionManager.DataSource.SaveConnection(credential);
+            ConnectionManager.DataSource.SaveConnection(entry);
+            ConnectionManager.LoadConnections(ConnectionManager.DataSource);
+
+            var prepared = ConnectionManager.Prepare(ConnectionManager.DataSource.Engine.FindConnection(entry.ID.ToString()));
+
+            Assert.Equal(new[] { "bob", "/tmp/key" }, new[] { prepared.Terminal.Username, prepared.Terminal.PrivateKeyFileName });
+        });
+
         [Fact]
         public void OtpCredentialGivesTheCodeOfOathtool()
         {

@@ -19,8 +19,9 @@ namespace Daldevel.RemoteDesktopManager.Business
             }
 
             CredentialsConnection credentialConnection = credConnection.Credentials;
-            // Override user name and password are used as they stand, even when empty.
-            this.UserName = credentialConnection.PrivateKeyOverrideUsername;
+            // The override password is used as it stands, even when empty; an empty override user
+            // name keeps the entry's own user name.
+            this.UserName = string.IsNullOrEmpty(credentialConnection.PrivateKeyOverrideUsername) ? owner?.HostUserName : credentialConnection.PrivateKeyOverrideUsername;
             this.Password = credentialConnection.PrivateKeyOverridePassword;
             // The key is applied only when the connection type supports private keys and is one of
             // the listed types; for any other type Execute still returns true with only the
