@@ -229,6 +229,80 @@ namespace Tests
         });
 
         /// <summary>
+        /// A MarkDown note (the default type) shows its markdown editor and saves the text typed in
+        /// it.
+        /// </summary>
+        [Fact]
+        public void MarkDownNoteSavesTheTextOfItsShownEditor() => TestProgram.Invoke(() =>
+        {
+            var note = TemplateManager.CreateDefaultTypeTemplate("DataEntrySecureNote", null, false, null, true);
+            var page = new Client.Views.Connections.DataEntrySettings.SecureNoteDataEntrySettingsView(note);
+            var editor = Field<Client.Views.TextEditor.Markdown.MarkDownEditorView>(page, "markdownEditor");
+            Assert.Equal(editor.Handle, Field<Stack>(page, "stack").VisibleChild.Handle);
+
+            editor.Text = "# door codes";
+            Assert.True(page.Save());
+
+            Assert.Equal("# door codes", note.DataEntry.SecureNoteRtf);
+        });
+
+        /// <summary>
+        /// A document entry saved a second time with no file chosen keeps the document it has.
+        /// </summary>
+        [Fact]
+        public void DocumentEntrySavedTwiceKeepsItsDocument() => TestProgram.Invoke(() =>
+        {
+            var file = System.IO.Path.Combine(TestProgram.Home, "saved-twice.txt");
+            System.IO.File.WriteAllText(file, "saved twice");
+            var document = TemplateManager.CreateDefaultTypeTemplate(DocumentConnectionType.Default, null, false, null);
+            document.Name = "saved-twice";
+            var page = new Client.Views.Connections.DocumentSettings.DefaultDocumentSettingsView(document);
+            Field<Entry>(page, "txtURI").Text = file;
+            Assert.True(page.Save());
+
+            Assert.True(new Client.Views.Connections.DocumentSettings.DefaultDocumentSettingsView(document).Save());
+
+            Assert.Equal("saved twice", System.Text.Encoding.UTF8.GetString(document.Document.Data));
+        });
+
+        /// <summary>
+        /// A web entry set to open External on its General page opens in the outside browser.
+        /// </summary>
+        [Fact]
+        public void DisplayModeExternalOpensAWebEntryOutside() => TestProgram.Invoke(() =>
+        {
+            var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.WebBrowser);
+            entry.Name = "external-web";
+            var page = new Client.Views.Connections.ConnectionSettings.ConnectionGeneralSettingsView(entry, ConnectionEditMode.FullEdit);
+            var modes = Field<ComboBox>(page, "cbDisplayMode");
+            modes.Model.Foreach((model, path, iter) =>
+            {
+                if ((ConnectionDisplayMode)model.GetValue(iter, 1) == ConnectionDisplayMode.External)
+                    modes.SetActiveIter(iter);
+                return false;
+            });
+            Assert.True(page.Save());
+
+            var descriptor = new WebBrowserConnectionConnectorDescriptor { Descriptor = new WebBrowserConnectionTypeDescriptor() };
+            Assert.IsType<Daldevel.RemoteDesktopManager.Business.Connectors.WebBrowserConnector>(descriptor.CreateConnector(entry, OpenConnectionMode.Default));
+        });
+
+        /// <summary>
+        /// A web data entry's overview shows its user name.
+        /// </summary>
+        [Fact]
+        public void WebDataEntryOverviewShowsItsUserName() => TestProgram.Invoke(() =>
+        {
+            var web = TemplateManager.CreateDefaultTypeTemplate(DataEntryConnectionType.Web, null, false, null);
+            web.Name = "overview-web";
+            web.DataEntry.WebUserName = "webuser";
+
+            var html = HtmlExportManager.Export(new System.Collections.Generic.List<Connection> { web }, web.Name, new HtmlExportParameters { Mode = HtmlExportMode.Overview });
+
+            Assert.Contains("webuser", html);
+        });
+
+        /// <summary>
         /// A folder saved from its editor as open to new entries is offered in a data entry's
         /// folder field; the edit saved with it chosen files the entry in that folder.
         /// </summary>
