@@ -345,8 +345,12 @@ namespace Tests
             var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.Document);
             entry.Name = "pdf-document";
             entry.Document.DocumentType = DocumentConnectionType.PDF;
-            entry.Document.Filename = file;
-            Assert.True(new Client.Views.Connections.DocumentSettings.PDFDocumentSettingsView(entry).Save());
+            var page = new Client.Views.Connections.DocumentSettings.PDFDocumentSettingsView(entry);
+            // The file chosen as the page's browse button puts it in the general page's field.
+            var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            var general = page.GetType().GetField("defaultDocumentSettingsView", flags).GetValue(page);
+            ((Gtk.Entry)general.GetType().GetField("txtURI", flags).GetValue(general)).Text = file;
+            Assert.True(page.Save());
             Assert.Equal("%PDF-1.4", System.Text.Encoding.ASCII.GetString(entry.Document.Data));
         });
 
