@@ -117,6 +117,30 @@ namespace Tests
             Assert.Equal(new[] { "alice", "pa55word" }, new[] { prepared.Terminal.Username, prepared.Terminal.Password });
         });
 
+        /// <summary>
+        /// A private key credential with no override user name, linked from an SSH entry: the
+        /// entry prepared for its session keeps its own user name and gets the key.
+        /// </summary>
+        [Fact]
+        public void SessionOfAnEntryWithAPrivateKeyCredentialKeepsItsUserName() => TestProgram.Invoke(() =>
+        {
+            var credential = Credential(CredentialResolverConnectionType.PrivateKey, c =>
+            {
+                c.PrivateKeyType = PrivateKeyType.File;
+                c.PrivateKeyFileName = "/tmp/key";
+            });
+            credential.ID = Guid.NewGuid();
+            var entry = new Connection { ID = Guid.NewGuid(), ConnectionType = ConnectionType.SSHShell, Name = "key ssh", CredentialConnectionID = credential.ID.ToString() };
+            entry.Terminal.Username = "bob";
+            ConnectionManager.DataSource.SaveConnection(credential);
+            ConnectionManager.DataSource.SaveConnection(entry);
+            ConnectionManager.LoadConnections(ConnectionManager.DataSource);
+
+            var prepared = ConnectionManager.Prepare(ConnectionManager.DataSource.Engine.FindConnection(entry.ID.ToString()));
+
+            Assert.Equal(new[] { "bob", "/tmp/key" }, new[] { prepared.Terminal.Username, prepared.Terminal.PrivateKeyFileName });
+        });
+
         [Fact]
         public void OtpCredentialGivesTheCodeOfOathtool()
         {
@@ -130,6 +154,24 @@ namespace Tests
 
             Assert.Equal(Run("oathtool", "--totp=sha256 -d 8 -b JBSWY3DPEHPK3PXP"), resolver.Password);
         }
+
+        /// <summary>
+        /// A selected OTP credential offers View password and Copy password, as its code is what
+        /// they show.
+        /// </summary>
+        [Fact]
+        public void OtpCredentialOffersViewAndCopyPassword() => TestProgram.Invoke(() =>
+        {
+            var credential = Credential(CredentialResolverConnectionType.OTP, c => c.OTPKey = "JBSWY3DPEHPK3PXP");
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, credential);
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (Client.Views.Controls.ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+            tree.SelectConnections(new[] { credential });
+
+            var states = new ConnectionControlStates(tree);
+            Assert.True(ActionStateManager.ViewPasswordState.Visible(tree, states));
+            Assert.True(ActionStateManager.ClipboardPasswordState.Visible(tree, states));
+        });
 
         /// <summary>
         /// The item of the owner's dynamic value; an expired item cancels the connection.
