@@ -269,7 +269,7 @@ namespace Tests
             {
                 GLib.Source.Remove(answer);
             }
-            Assert.Equal(new[] { Daldevel.RemoteDesktopManager.Properties.MsgResources.InvalidUserNameOrPasswordPleaseVerifyYourCredentials }, messages);
+            Assert.Equal(new[] { "Invalid user name or password please verify your credentials" }, messages);
         });
     }
 }

@@ -103,7 +103,7 @@ namespace Daldevel.RemoteDesktopManager.Services
                 }
                 else
                 {
-                    // Edit-only types such as Web fail this test while still passing IsSupported.
+                    // Edit-only types fail this test while still passing IsSupported.
                     return (SupportManager.SupportedDescriptor[typeValue] & SupportedAction.Add) == SupportedAction.Add;
                 }
             }
@@ -176,8 +176,7 @@ namespace Daldevel.RemoteDesktopManager.Services
             SupportManager.supportedDescriptor.Add(ConnectionType.Variable, SupportedAction.AddEdit);
             SupportManager.supportedDescriptor.Add(ConnectionType.Generic, SupportedAction.AddEdit);
             SupportManager.supportedDescriptor.Add(ConnectionType.Script, SupportedAction.AddEdit);
-            // Existing Web entries can be opened for editing, but new ones are not offered.
-            SupportManager.supportedDescriptor.Add(ConnectionType.Web, SupportedAction.Edit);
+            SupportManager.supportedDescriptor.Add(ConnectionType.WebBrowser, SupportedAction.AddEdit);
             SupportManager.supportedDescriptor.Add(ConnectionType.DevToolsSystem, SupportedAction.AddEdit);
             SupportManager.supportedDescriptor.Add(ConnectionType.PasswordOne, SupportedAction.AddEdit);
             SupportManager.supportedDescriptor.Add(ConnectionType.SSHShell, SupportedAction.AddEdit);

@@ -983,7 +983,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to I drac.
+        ///   Looks up a localized string similar to iDRAC.
         /// </summary>
         public static string ConnectionType_IDrac {
             get {
@@ -1325,7 +1325,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to T ftp.
+        ///   Looks up a localized string similar to TFTP.
         /// </summary>
         public static string ConnectionType_TFtp {
             get {
@@ -4007,7 +4007,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to RSA secur ID.
+        ///   Looks up a localized string similar to RSA SecurID.
         /// </summary>
         public static string CredentialResolverConnectionType_RSASecurID {
             get {

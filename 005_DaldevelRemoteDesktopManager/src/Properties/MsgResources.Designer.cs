@@ -587,7 +587,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Changing connection I ds.
+        ///   Looks up a localized string similar to Changing connection IDs.
         /// </summary>
         public static string ChangingConnectionIDs {
             get {
@@ -1883,7 +1883,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Import RD pcontent.
+        ///   Looks up a localized string similar to Import RDP content.
         /// </summary>
         public static string ImportRDPcontent {
             get {
@@ -2036,7 +2036,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Invalid user name or password please verify your credentials {0}.
+        ///   Looks up a localized string similar to Invalid user name or password please verify your credentials.
         /// </summary>
         public static string InvalidUserNameOrPasswordPleaseVerifyYourCredentials {
             get {
@@ -2144,7 +2144,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Link to RD pfile.
+        ///   Looks up a localized string similar to Link to RDP file.
         /// </summary>
         public static string LinkToRDPfile {
             get {
@@ -4205,7 +4205,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The RSA secur ID credential is required.
+        ///   Looks up a localized string similar to The RSA SecurID credential is required.
         /// </summary>
         public static string TheRSASecurIDCredentialIsRequired {
             get {
@@ -6699,7 +6699,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to You must select a valid 2 FA device.
+        ///   Looks up a localized string similar to You must select a valid 2FA device.
         /// </summary>
         public static string YouMustSelectAValid2FADevice {
             get {

@@ -1901,7 +1901,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to 2 FA required message.
+        ///   Looks up a localized string similar to 2FA required message.
         /// </summary>
         public static string lbl2FARequiredMessage {
             get {
@@ -3233,7 +3233,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Equivalent UR ls.
+        ///   Looks up a localized string similar to Equivalent URLs.
         /// </summary>
         public static string lblEquivalentURLs {
             get {

@@ -681,7 +681,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static void DeleteOnlineDriveFile(BaseConnectionDataSource dataSource)
         {
-            if (UIManager.ShowConfirmationMessage(MsgResources.AreYouSureYouWantToDeleteTheCacheFile))
+            if (UIManager.ShowConfirmationMessage(string.Format(MsgResources.AreYouSureYouWantToDeleteTheCacheFile, dataSource.OfflineEngine?.OfflineFileName)))
             {
                 ClearOfflineCache(dataSource, null);
             }

@@ -110,12 +110,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 				process.StandardInput.WriteLine(password);
 
 
-				// Short pause before the temporary RDP file is deleted; only a file this method
-				// created is deleted, never the user's own file.
-				System.Threading.Thread.Sleep(60);
+				// The temporary RDP file is deleted once the client has exited; only a file this
+				// method created is deleted, never the user's own file.
 				if (rdpFileName != connection.RDPFileName)
 				{
-					File.Delete(rdpFileName);
+					process.Exited += (sender, e) => File.Delete(rdpFileName);
 				}
 
 				return new ConnectionResult(ConnectionType.RemoteDesktop, connection, openConnectionMode, process);
