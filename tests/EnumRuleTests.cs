@@ -59,6 +59,9 @@ namespace Tests
         {
             Assert.True(SupportManager.IsAddSupport(new RDPConnectionTypeDescriptor()));
             Assert.True(SupportManager.IsAddSupport(new VNCConnectionTypeDescriptor()));
+            Assert.True(SupportManager.IsAddSupport(new WaykConnectionTypeDescriptor()));
+            // The Open action of a web entry asks the same.
+            Assert.True(SupportManager.IsAddSupport(new WebBrowserConnectionTypeDescriptor()));
             Assert.False(SupportManager.IsAddSupport(new TeamViewerConnectionTypeDescriptor()));
         }
 

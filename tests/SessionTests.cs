@@ -269,14 +269,13 @@ namespace Tests
         }
 
         /// <summary>
-        /// The Wayk engine is not here: a Wayk session says that it cannot connect.
+        /// The Wayk engine is not here: a Wayk session, as Add entry makes it, says that it cannot connect.
         /// </summary>
         [Fact]
         public void WaykSessionShowsThatItCannotConnect()
         {
             var entry = new Connection { ConnectionType = ConnectionType.WaykNow, Name = "wayk", OpenEmbedded = true, Host = Env("TEST_SSH_HOST") };
             entry.Wayk.Password = "wayk";
-            entry.Wayk.DenAddress = "ws://" + Env("TEST_SSH_HOST") + ":" + Env("TEST_HTTP_PORT");
             Open<EmbeddedWaykView>(entry);
             Assert.NotNull(ErrorShown());
         }

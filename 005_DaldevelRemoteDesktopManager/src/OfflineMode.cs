@@ -31,10 +31,6 @@ namespace Daldevel.RemoteDesktopManager
         Edit = All,
         Write = CreateAndModify,
 
-        Disabled = None,
-        Off = None,
-        Nothing = None,
-        Never = None,
         On = All,
         Enabled = ReadOnly | OfflineMode,
         Download = All,

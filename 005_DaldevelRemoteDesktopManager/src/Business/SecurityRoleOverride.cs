@@ -1,39 +1,41 @@
 namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>
-    /// The security role override values: Allow, AllUsersAllowed, AllUsersProhibited, Authorized, ....
+    /// The security role override values. Inherit (0) takes the default or the parent's value;
+    /// EnableOverride grants the roles and users listed; AllUsersAllowed and AllUsersProhibited
+    /// grant everyone or no one. The other names are the views' and data sources' names for these.
     /// </summary>
     public enum SecurityRoleOverride
     {
-        Allow,
+        Inherit,
         AllUsersAllowed,
         AllUsersProhibited,
-        Authorized,
-        Custom,
-        Deny,
         DenyAdministrators,
         Disabled,
-        Enabled,
         EnableOverride,
         EveryoneAndRenamed,
-        Forbidden,
         Hide,
-        Inherit,
-        Inherited,
         LockDown,
         LockedDown,
-        Never,
         None,
         NoOverride,
         Override,
         Public,
         RootDefined,
-        Select,
         SelectedUserAndGroup,
         Show,
         TemplateMaker,
         UseSpecificSecurity,
         UseTemplateSecurity,
-        Yes
+        Yes,
+        Inherited = Inherit,
+        Select = EnableOverride,
+        Custom = EnableOverride,
+        Enabled = EnableOverride,
+        Authorized = EnableOverride,
+        Allow = AllUsersAllowed,
+        Deny = AllUsersProhibited,
+        Forbidden = AllUsersProhibited,
+        Never = AllUsersProhibited
     }
 }

@@ -16,7 +16,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool Connected { get; set; }
 
-        public string DenAddress { get; set; }
+        public string DenAddress { get; set; } = "wss://den.wayk.net";
 
         public bool DisableFullWindowDrag { get; set; }
 

@@ -1305,7 +1305,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     CanDelete = true,
                     CustomSecurityEntity = new CustomSecurity
                     {
-                        OfflineMode = userToConvert.CanAccessOffline ? OfflineMode.Permanent : OfflineMode.Never
+                        OfflineMode = userToConvert.CanAccessOffline ? OfflineMode.Permanent : OfflineMode.None
                     }
                 }
             };

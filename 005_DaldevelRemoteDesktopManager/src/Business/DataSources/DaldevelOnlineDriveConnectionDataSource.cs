@@ -355,7 +355,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         public override DataSourceSettings GetDataSourceSettings()
         {
-            if (!Managers.BusinessManager.ApplicationService.IsInternetConnected && OfflineMode == OfflineMode.Disabled)
+            if (!Managers.BusinessManager.ApplicationService.IsInternetConnected && OfflineMode == OfflineMode.None)
             {
                 throw new NoInternetException();
             }

@@ -135,7 +135,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             {
                 // Offline mode is forced to Disabled here even though SupportOfflineMode is true
                 // and Login can still go offline.
-                return OfflineMode.Disabled;
+                return OfflineMode.None;
             }
         }
 

@@ -158,7 +158,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             DataSourceInformationManager.AddRow(sb, prefix + UIResources.lblUserSettings, prefix + LocalizationManager.GetEnumText(SecurityManager.CustomSecurity.OfflineMode));
             // For Disabled or SessionWithPasswords, the row shows the caching type instead of the
             // offline mode.
-            if (Parent.OfflineMode == OfflineMode.Disabled || Parent.OfflineMode == OfflineMode.SessionWithPasswords)
+            if (Parent.OfflineMode == OfflineMode.None || Parent.OfflineMode == OfflineMode.SessionWithPasswords)
             {
                 DataSourceInformationManager.AddRow(sb, prefix + UIResources.lblDataSourceConfig, prefix + LocalizationManager.GetEnumText(Parent.SessionCachingType));
             }

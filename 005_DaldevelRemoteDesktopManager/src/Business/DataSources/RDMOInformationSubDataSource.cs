@@ -107,7 +107,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
             // When offline use is off or online only, the effective configuration is the session
             // caching type; otherwise the offline mode itself is shown.
-            if (Parent.OfflineMode == OfflineMode.Disabled || Parent.OfflineMode == OfflineMode.Online)
+            if (Parent.OfflineMode == OfflineMode.None || Parent.OfflineMode == OfflineMode.Online)
             {
                 DataSourceInformationManager.AddRow(sb, indentationSpace + UIResources.lblDataSourceConfig, indentationSpace + LocalizationManager.GetEnumText(Parent.SessionCachingType));
             }

@@ -284,7 +284,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         {
             SilentUpdate = true;
             CommandTimeout = 60;
-            OfflineMode = OfflineMode.Off;
+            OfflineMode = OfflineMode.None;
         }
 
         /// <summary>
@@ -493,9 +493,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
             // Offline mode is never supported for this source, so migrated settings are forced
             // off.
-            if (OfflineMode != OfflineMode.Off)
+            if (OfflineMode != OfflineMode.None)
             {
-                OfflineMode = OfflineMode.Off;
+                OfflineMode = OfflineMode.None;
             }
         }
         public override bool MigrateStandardEdition()

@@ -318,23 +318,11 @@ namespace Client.Views.Connections
 
 		private void LoadSettings(Connection connection)
 		{
-			// RootDefined is always offered. None is offered only on the root entry.
-			var supportedOverrideValues = new List<SecurityRoleOverride>
-			{
-				SecurityRoleOverride.RootDefined
-			};
-
-			if (isRoot)
-			{
-				supportedOverrideValues.Add(SecurityRoleOverride.None);
-			}
-
-
-			cbSecurityRole.PopulateLocalized(value => value == connection.Security.RoleOverride, supportedOverrideValues.ToArray());
+			// The values the entry's rights are checked against, one row each.
+			cbSecurityRole.PopulateLocalizedFromList(new[] { SecurityRoleOverride.Inherit, SecurityRoleOverride.Enabled, SecurityRoleOverride.AllUsersAllowed, SecurityRoleOverride.AllUsersProhibited }, value => value == connection.Security.RoleOverride);
 			var text = isRoot ? LocalizationManager.GetEnumText(SecurityRoleOverride.Inherited) : UIResources.lblInherited;
-			// The first row is the RootDefined value, because it is the first item in
-			// supportedOverrideValues. Only its display text in column 0 is replaced with the
-			// "inherited" label; the stored value in column 1 stays RootDefined.
+			// Only the first row's display text in column 0 is replaced with the "inherited"
+			// label; the stored value in column 1 stays Inherit.
 			cbSecurityRole.Model.GetIterFirst(out var iterator);
 			cbSecurityRole.Model.SetValue(iterator, 0, text);
 		}
@@ -364,7 +352,7 @@ namespace Client.Views.Connections
 		private void OnSecurityRoleChanged(object sender, EventArgs args)
 		{
 			// Inherited and RootDefined show the rights but lock every box, because the values
-			// come from elsewhere. Enabled unlocks them, and Disabled or None hides the notebook
+			// come from elsewhere. Enabled unlocks them; Disabled, None and the all-users values hide the notebook
 			// entirely.
 			if (GetCurrentOverride() == SecurityRoleOverride.Inherited ||
 				 GetCurrentOverride() == SecurityRoleOverride.RootDefined)
@@ -388,7 +376,9 @@ namespace Client.Views.Connections
 				this.moreBox.Sensitive = true;
 			}
 			else if (GetCurrentOverride() == SecurityRoleOverride.Disabled ||
-					 GetCurrentOverride() == SecurityRoleOverride.None)
+					 GetCurrentOverride() == SecurityRoleOverride.None ||
+					 GetCurrentOverride() == SecurityRoleOverride.AllUsersAllowed ||
+					 GetCurrentOverride() == SecurityRoleOverride.AllUsersProhibited)
 			{
 				this.notebookRole.Visible = false;
 			}

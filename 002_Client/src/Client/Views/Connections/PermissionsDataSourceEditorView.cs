@@ -172,11 +172,6 @@ namespace Client.Views.Connections
         
         private void LoadPermission()
         {
-            // Inherited is never offered here. Its wording is shown on the first row by
-            // SetDefaultLabel instead.
-            List<SecurityRoleOverride> excludedValues = new List<SecurityRoleOverride>();
-            excludedValues.Add(SecurityRoleOverride.Inherited);
-
             PermissionDataSourceSecurityRoleInfo permission = this.isConnectionSettings ? this.connection.Root.GetPermissions(this.RoleRight) : this.GetCurrentPermissionsProvider().GetPermissions(this.RoleRight);
 
             // The roles are shown before the combo is filled, so the label is already correct when
@@ -184,7 +179,9 @@ namespace Client.Views.Connections
             this.roles = permission.Roles;
             this.RefreshRoleLabel();
 
-            EnumHelper.PopulateLocalized<SecurityRoleOverride>(this.cbSecurityRoleOverride, value => value == permission.Override, excludedValues.ToArray());
+            // The values the rights are checked against, one row each; the first row (Inherit) is
+            // named by SetDefaultLabel.
+            EnumHelper.PopulateLocalizedFromList(this.cbSecurityRoleOverride, new[] { SecurityRoleOverride.Inherit, SecurityRoleOverride.AllUsersAllowed, SecurityRoleOverride.AllUsersProhibited, SecurityRoleOverride.Select }, value => value == permission.Override);
             this.SetDefaultLabel();
         }
         

@@ -138,17 +138,14 @@ namespace Client.Views.Connections
 
         private void LoadPermission(Connection connection)
         {
-            List<SecurityRoleOverride> excludedValues = new List<SecurityRoleOverride>();
-            // Inherited is excluded from the listed values, and the first row is relabelled by
-            // SetDefaultLabel instead.
-            excludedValues.Add(SecurityRoleOverride.Inherited);
-
             PermissionSecurityRoleInfo permission = connection.Security.GetPermissions(this.RoleRight);
 
             this.roles = permission.Roles;
             this.RefreshRoleLabel();
 
-            EnumHelper.PopulateLocalized<SecurityRoleOverride>(this.cbSecurityRoleOverride, value => value == permission.Override, excludedValues.ToArray());
+            // The values the rights are checked against, one row each; the first row (Inherit) is
+            // named by SetDefaultLabel.
+            EnumHelper.PopulateLocalizedFromList(this.cbSecurityRoleOverride, new[] { SecurityRoleOverride.Inherit, SecurityRoleOverride.AllUsersAllowed, SecurityRoleOverride.AllUsersProhibited, SecurityRoleOverride.Select }, value => value == permission.Override);
             this.SetDefaultLabel();
         }
         

@@ -160,7 +160,7 @@ namespace Client.Views.DataSources
                 connectionMode == RDMOConnectionMode.Demo && chkPromptForCredentials.Active;
             daldevelOnlineDriveConnectionDataSource.OfflineMode = chkAllowOfflineMode.Active
                         ? OfflineMode.On
-                        : OfflineMode.Off;
+                        : OfflineMode.None;
             daldevelOnlineDriveConnectionDataSource.DisableRevealPassword = chkDisableRevealPassword.Active;
             daldevelOnlineDriveConnectionDataSource.UseDefaultDaldevelOnlineCredentials = true;
             daldevelOnlineDriveConnectionDataSource.AllowCustomImage = chkAllowCustomImages.Active ? DefaultBoolean.True : DefaultBoolean.False;

@@ -246,7 +246,7 @@ namespace Client.Views.DataSources
             // Offline mode follows the caching mode. False gives Disabled, and every other value,
             // Default included, gives ReadWrite.
             mySqlDataSource.OfflineMode = SessionCachingType == SessionCachingType.False
-                ? OfflineMode.Disabled
+                ? OfflineMode.None
                 : OfflineMode.ReadWrite;
 
             return mySqlDataSource;

@@ -182,7 +182,7 @@ namespace Client.Views.DataSources
             // OfflineMode is not chosen separately here: any caching mode other than Nothing turns
             // on offline use in both directions, so the offline flags follow the combo box on
             // every save.
-            rdmoConnectionDataSource.OfflineMode = (this.CurrentCachingMode == SessionCachingType.Nothing) ? OfflineMode.Nothing : OfflineMode.Both;
+            rdmoConnectionDataSource.OfflineMode = (this.CurrentCachingMode == SessionCachingType.Nothing) ? OfflineMode.None : OfflineMode.Both;
             rdmoConnectionDataSource.AutoGoOffline = this.chkAutoOffline.Active;
             rdmoConnectionDataSource.PingOnlineMethod = this.CurrentPingMethod;
             // A prompt checkbox that SetControlStates greyed out (caching set to Nothing) saves as

@@ -364,7 +364,7 @@ namespace Client.Views.DataSources
             dataSource.SessionCachingType = CurrentCachingMode;
             // Offline mode follows caching: disabled caching means offline disabled, anything else
             // starts online.
-            dataSource.OfflineMode = CurrentCachingMode == SessionCachingType.Disabled ? OfflineMode.Disabled : OfflineMode.Online;
+            dataSource.OfflineMode = CurrentCachingMode == SessionCachingType.Disabled ? OfflineMode.None : OfflineMode.Online;
             dataSource.PromptForOfflineMode = ckbPromptOfflineMode.Active;
 
             dataSource.PingOnlineMethod = CurrentPingMethod;

@@ -62,8 +62,9 @@ namespace Client.Views.DataSourceSettings.ApplicationDataSourceSettings
             // itself.
             twoFactorWarning.Visible = !this.dataSource.Security.IsTwoFactorServerSideSupported;
             chkPromptRefreshAllVaultsOnStartup.Visible = this.dataSource.Security.IsPromptRefreshAllVaultsOnStartupSupported;
-            // Selects the entry equal to the saved mode, with OfflineMode.Default as the fallback.
-            cbOfflineMode.PopulateLocalized(value => value == settings.OfflineMode, OfflineMode.Default);
+            // One row for each setting the offline rights are masked with: none, read-only and
+            // read-write; the saved mode is selected.
+            cbOfflineMode.PopulateLocalizedFromList(new[] { OfflineMode.None, OfflineMode.Enabled, OfflineMode.All }, value => value == settings.OfflineMode);
             sbExpiration.Value = settings.OfflineModeExpiration;
             chkPromptRefreshAllVaultsOnStartup.Active = settings.PromptRefreshAllVaultsOnStartup;
             chkPromptForCredentialsBeforeGoingOffline.Active = settings.PromptForOfflinePassword == PromptForOfflinePassword.True;
@@ -94,7 +95,7 @@ namespace Client.Views.DataSourceSettings.ApplicationDataSourceSettings
             if (!cbOfflineMode.GetActiveIter(out TreeIter iter))
                 return;
             // Expiration is shown for every mode except Never.
-            boxExpiration.Visible = (OfflineMode)storeOfflineMode.GetValue(iter, COMBO_BOX_VALUE) != OfflineMode.Never;
+            boxExpiration.Visible = (OfflineMode)storeOfflineMode.GetValue(iter, COMBO_BOX_VALUE) != OfflineMode.None;
         }
     }
 }

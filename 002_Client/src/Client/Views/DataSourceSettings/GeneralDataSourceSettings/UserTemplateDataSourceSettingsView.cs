@@ -193,12 +193,12 @@ namespace Client.Views.DataSourceSettings.GeneralDataSourceSettings
 
             bool isAdmin = template.UserType == UserType.Administrator;
 
-            // UserType.Vault is left out of the user type choices, and OptionalMode is left out of
-            // offline mode below.
+            // UserType.Vault is left out of the user type choices; offline mode offers none,
+            // read-only and read-write.
             EnumHelper.PopulateLocalized<UserType>(cbUserType, value => value == template.UserType, new[] { UserType.Vault });
             EnumHelper.PopulateLocalized<UserLicenceTypeMode>(cbUserLicenseType, value => value == template.UserLicenceType);
             OfflineMode offlineMode = template.CustomSecurity.OfflineMode;
-            EnumHelper.PopulateLocalized<OfflineMode>(cbOfflineMode, value => value == offlineMode, new[] { OfflineMode.Optional });
+            EnumHelper.PopulateLocalizedFromList(cbOfflineMode, new[] { OfflineMode.None, OfflineMode.Enabled, OfflineMode.All }, value => value == offlineMode);
 
             chkAllowDragAndDrop.Active = template.CustomSecurity.AllowDragAndDrop;
             chkCanViewInformation.Active = template.CustomSecurity.CanViewInformations;
