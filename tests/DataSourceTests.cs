@@ -74,6 +74,21 @@ namespace Tests
             Assert.Equal(new[] { "read me", TimeZoneInfo.Local.Id }, new[] { saved.SystemMessage, saved.SelectedTimeZone.Id });
         });
 
+        /// <summary>
+        /// The permissions page saved as it opens keeps each right at its default (Inherit, the
+        /// first row), and the offline mode reads with one name.
+        /// </summary>
+        [Fact]
+        public void DataSourcePermissionsAndOfflineModeKeepTheirDefaults() => TestProgram.Invoke(() =>
+        {
+            var dataSource = NewMySQLSchema();
+            Assert.True(new Client.Views.Connections.PermissionsDataSourceEditorView(dataSource, SecurityRoleDataSourceRight.Deletion).Save());
+
+            var saved = NewMySQL(dataSource.Database).GetPermissionsProvider().GetPermissions(SecurityRoleDataSourceRight.Deletion);
+            Assert.Equal(SecurityRoleOverride.Inherit, saved.Override);
+            Assert.DoesNotContain(",", LocalizationManager.GetEnumText(dataSource.GetDataSourceSettings().OfflineMode));
+        });
+
         [Fact]
         public void DataSourceVariableIsResolvedWhenTheEntryIsPrepared() => TestProgram.Invoke(() =>
         {

@@ -53,11 +53,17 @@ namespace Tests
         public void RdpExportImportsBackIntoAnEntry() => TestProgram.Invoke(() =>
         {
             var file = Path.Combine(TestProgram.Home, "one.rdp");
-            ImportExportManager.ExportToRDPFile(Rdp("one", "127.0.0.1"), file, OpenConnectionMode.External);
+            var entry = Rdp("one", "127.0.0.1");
+            // Written with the .rdp file's numbers (the external client reads the same file).
+            entry.RDP.ConnectionType = RDPNetworkConnectionType.LAN;
+            entry.RDP.GatewayUsageMethod = RDPGatewayUsageMethod.Detect;
+            ImportExportManager.ExportToRDPFile(entry, file, OpenConnectionMode.External);
 
             var imported = new Connection { ConnectionType = ConnectionType.RDPConfigured };
             Assert.True(ImportExportManager.ImportFromRDPFile(imported, file));
             Assert.Equal("127.0.0.1", imported.Host);
+            Assert.Equal(RDPNetworkConnectionType.LAN, imported.RDP.ConnectionType);
+            Assert.Equal(RDPGatewayUsageMethod.Detect, imported.RDP.GatewayUsageMethod);
         });
 
         [Fact]
