@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
+using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Gtk;
 using Xunit;
 
@@ -467,6 +468,44 @@ namespace Tests
             }
 
             Assert.True(failures.Count == 0, failures.Count + " failed:\n" + string.Join("\n", failures));
+        });
+
+        /// <summary>
+        /// The data source options window, the key generator and the data source window with each
+        /// kind of data source (as the options window's Add opens it) fit the 1600x1000 screen at
+        /// their natural size: a long page scrolls instead of growing its window.
+        /// </summary>
+        [Fact]
+        public void DataSourceWindowsFitTheScreen() => TestProgram.Invoke(() =>
+        {
+            InitGtk();
+            var kinds = new[] { typeof(SQLiteConnectionDataSource), typeof(XmlConnectionDataSource), typeof(MySQLConnectionDataSource), typeof(MariaDBConnectionDataSource), typeof(SQLServerConnectionDataSource), typeof(HubConnectionDataSource), typeof(HubPersonalConnectionDataSource), typeof(RDMSConnectionDataSource), typeof(RDMOConnectionDataSource), typeof(DaldevelOnlineDriveConnectionDataSource), typeof(DropBoxConnectionDataSource), typeof(GoogleDriveConnectionDataSource) };
+            var windows = kinds.Select(kind =>
+            {
+                var dataSource = (BaseConnectionDataSource)Activator.CreateInstance(kind);
+                if (dataSource.DefaultSettingsRequired)
+                {
+                    dataSource.SetDefaultSettings();
+                }
+
+                return (Gtk.Window)new global::Client.Windows.DataSourceWindow(dataSource);
+            }).Concat(new Gtk.Window[] { new global::Client.Windows.DataSourceOptionsWindow(), new global::Client.Windows.SSHKeyGeneratorWindow(new Daldevel.RemoteDesktopManager.Business.Connection()) });
+            var failures = new List<string>();
+
+            foreach (var window in windows)
+            {
+                window.Show();
+                window.GetPreferredWidth(out _, out var width);
+                window.GetPreferredHeight(out _, out var height);
+                if (width > 1600 || height > 1000)
+                {
+                    failures.Add(window.GetType().Name + " " + window.Title + ": " + width + "x" + height);
+                }
+
+                window.Destroy();
+            }
+
+            Assert.True(failures.Count == 0, string.Join("\n", failures));
         });
     }
 }
