@@ -1220,10 +1220,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			connection.CreationDateTime = DateTime.UtcNow;
 
 			// In a private vault that is not of the favorites type, the entry is saved but never
-			// added to the in-memory list here. Shared templates are never added to the list.
+			// added to the in-memory list here. Shared templates and the root entry (the engine
+			// keeps it, as a load does) are never added to the list.
 			if (!PrivateConnectionManager.IsCurrent || dsEngine.DataSource.PrivateVaultConnectionTypeResolved == PrivateVaultConnectionType.Favorites)
 			{
-				if (!isSharedTemplate) dsEngine.InternalConnectionList.Add(connection);
+				if (!isSharedTemplate && connection.ConnectionType != ConnectionType.Root) dsEngine.InternalConnectionList.Add(connection);
 				OfflineManager.Merge(dataSource, connection);
 			}
 

@@ -707,7 +707,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             return new Connection
             {
                 ConnectionType = ConnectionType.ConnectionRoot,
-                Name = ConnectionType.ConnectionRoot.ToString()
+                Name = RootConnectionManager.DEFAULT_ROOT_NAME
             };
         }
 
