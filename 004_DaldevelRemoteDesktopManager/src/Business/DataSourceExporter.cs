@@ -18,6 +18,9 @@ namespace Daldevel.RemoteDesktopManager.Business
         private readonly SortableBindingList<BaseConnectionDataSource> dataSourceList = new SortableBindingList<BaseConnectionDataSource>();
 
         [XmlArrayItem(typeof(MySQLConnectionDataSource))]
+        [XmlArrayItem(typeof(MariaDBConnectionDataSource))]
+        [XmlArrayItem(typeof(HubConnectionDataSource))]
+        [XmlArrayItem(typeof(HubPersonalConnectionDataSource))]
         [XmlArrayItem(typeof(SQLServerConnectionDataSource))]
         [XmlArrayItem(typeof(SQLiteConnectionDataSource))]
         [XmlArrayItem(typeof(XmlConnectionDataSource))]

@@ -559,8 +559,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             using (var window = new ErrorDetailWindow(exception))
             {
-                // Show does not block, so the window is destroyed right after it is displayed.
-                window.Show();
+                window.Run();
                 window.Destroy();
             }
 
