@@ -332,11 +332,11 @@ namespace Daldevel.Cloud.ApiWrapper
 
         /// <summary>
         /// The Hubs of the signed-in account: the "Hubs" ([{ "Name", "Url" }]) of its user in the
-        /// local "rdmo" data.
+        /// local "rdmo" data; a call with no account signed in is refused as the other calls are.
         /// </summary>
         public InfoMultipleDataEntity<UserService> GetHubs()
         {
-            var user = Stubs.LocalData.Read("rdmo").OfType<JObject>().FirstOrDefault(u => string.Equals((string)u["Email"], DaldevelLoginCredentials?.Email, StringComparison.OrdinalIgnoreCase)) ?? throw Unreachable();
+            var user = Stubs.LocalData.Read("rdmo").OfType<JObject>().FirstOrDefault(u => string.Equals((string)u["Email"], DaldevelLoginCredentials?.Email, StringComparison.OrdinalIgnoreCase)) ?? throw new WebException("401 Unauthorized", WebExceptionStatus.ProtocolError);
             return new InfoMultipleDataEntity<UserService> { Data = user["Hubs"]?.ToObject<UserService[]>() ?? new UserService[0] };
         }
 

@@ -176,8 +176,8 @@ namespace Client.Views.DataSources
             try
             {
                 var webApiClient = new RDMOWebApiClient(new RDMOManager.CloudManagerWrapper());
-                // Only a user cancel is caught here; any other failure leaves the wait progress
-                // shown and propagates.
+                // A user cancel ends the browse quietly; any other failure (a refused sign-in)
+                // closes the wait progress and propagates to the error handling.
                 webApiClient.Login(txtUsername.Text, null, true, UIResources.lblApplication);
 
                 var userHubsResult = webApiClient.WebClient.GetHubs();
@@ -190,6 +190,11 @@ namespace Client.Views.DataSources
                 LogManager.LogSilentError(exception);
                 UIManager.HideWaitProgress();
                 return;
+            }
+            catch
+            {
+                UIManager.HideWaitProgress();
+                throw;
             }
 
             var dialog = new SelectHubDataSourceWindow(hubs);
