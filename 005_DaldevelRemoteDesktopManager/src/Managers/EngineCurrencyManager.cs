@@ -60,11 +60,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// The engine of the data source's private vault; null when it has none.
+        /// The engine of the data source's private vault (the one PrivateConnectionManager keeps
+        /// for a signed-in user when the data source records none); null when it has none.
         /// </summary>
         public static ConnectionEngine GetPrivateVaultEngineFromDataSource(BaseConnectionDataSource dataSource)
         {
-            return Engine(dataSource?.PrivateVaultDataSource);
+            return Engine(dataSource?.PrivateVaultDataSource ?? (SecurityManager.UserInfoID.HasValue ? PrivateConnectionManager.GetPrivateDataSource(dataSource) : null));
         }
 
         public static void SetSecurityProvider(ConnectionEngine engine, ISecurityProvider securityProvider)
