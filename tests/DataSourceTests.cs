@@ -143,6 +143,18 @@ namespace Tests
         });
 
         [Fact]
+        public void MariaDBDataSourceIsExportedAndImportedBack() => TestProgram.Invoke(() =>
+        {
+            // As the data sources window's Export and Import do.
+            var file = Path.Combine(TestProgram.Home, Guid.NewGuid().ToString("N") + ".rdd");
+            var dataSource = NewMySQL("exported");
+            ImportExportManager.ExportDataSource(file, dataSource.Clone());
+
+            var imported = Assert.IsType<MariaDBConnectionDataSource>(Assert.Single(ImportExportManager.ImportDataSource(file)));
+            Assert.Equal(new object[] { dataSource.Host, dataSource.Port, dataSource.User, dataSource.Password, "exported" }, new object[] { imported.Host, imported.Port, imported.User, imported.Password, imported.Database });
+        });
+
+        [Fact]
         public void MySQLWrongPasswordIsReported()
         {
             Assert.Contains("Access denied", NewMySQL(string.Empty, "wrong-password").TestConnection());

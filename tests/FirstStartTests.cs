@@ -1,5 +1,8 @@
+using System;
+using System.IO;
 using System.Linq;
 using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
 using Xunit;
 
@@ -24,6 +27,29 @@ namespace Tests
             Assert.Equal(rootId, ConnectionManager.DataSource.Engine.RootConnection.ID);
             var roots = ConnectionManager.DataSource.GetConnections().Where(c => c.ConnectionType == ConnectionType.Root);
             Assert.Single(roots);
+        });
+
+        [Fact]
+        public void NewDataSourceShowsItsNameOnItsOneRoot() => TestProgram.Invoke(() =>
+        {
+            // A new local file opened as the program opens it: its root is made and first saved.
+            var dataSource = new SQLiteConnectionDataSource { Name = "new file", Database = Path.Combine(TestProgram.Home, Guid.NewGuid().ToString("N") + ".db") };
+            var previous = ConnectionManager.DataSource;
+            ConnectionManager.ClearLoadedDataSource();
+            ConnectionManager.DataSource = dataSource;
+            try
+            {
+                Assert.True(ConnectionManager.RefreshConnections(dataSource.Engine));
+
+                Assert.Equal(RootConnectionManager.DEFAULT_ROOT_NAME, dataSource.Engine.RootConnection.Name);
+                Assert.DoesNotContain(ConnectionManager.Connections, c => c.ConnectionType == ConnectionType.Root);
+            }
+            finally
+            {
+                ConnectionManager.DataSource = previous;
+                ConnectionManager.ClearLoadedDataSource();
+                ConnectionManager.LoadConnections(previous);
+            }
         });
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Daldevel.RemoteDesktopManager;
@@ -180,6 +181,83 @@ namespace Tests
             }
             finally
             {
+                DaldevelHubDataSourceManager.Disconnect(dataSource.ID);
+            }
+        });
+
+        [Fact]
+        public void HubBrowseHostShowsARefusedSignInAndListsTheHubsAfterTheRightOne() => TestProgram.Invoke(() =>
+        {
+            // An online-service account with one Hub, as its stand-in keeps it.
+            var email = "rdmo-" + Guid.NewGuid().ToString("N") + "@example.com";
+            var file = Path.Combine(Environment.GetEnvironmentVariable("STUBS_DATA_DIR") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Stubs"), "rdmo.json");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            var users = File.Exists(file) ? JArray.Parse(File.ReadAllText(file)) : new JArray();
+            users.Add(new JObject { ["Email"] = email, ["Password"] = "secret", ["Hubs"] = new JArray(new JObject { ["Name"] = "Team", ["Url"] = "https://team.hub.example" }) });
+            File.WriteAllText(file, users.ToString());
+
+            var flags = BindingFlags.Instance | BindingFlags.NonPublic;
+            var view = new Client.Views.DataSources.HubConnectionView(new HubConnectionDataSource(), false);
+            ((Gtk.Entry)view.GetType().GetField("txtUsername", flags).GetValue(view)).Text = email;
+            // The sign-in prompt is answered as its user does.
+            void Answer(string password) => GLib.Timeout.Add(100, () =>
+            {
+                var prompt = Gtk.Window.ListToplevels().OfType<Client.Views.Login.LoginUsernamePasswordView>().FirstOrDefault(w => w.Visible);
+                if (prompt == null)
+                {
+                    return true;
+                }
+                ((Gtk.Entry)prompt.GetType().GetField("txtUsername", flags).GetValue(prompt)).Text = email;
+                ((Client.Views.Controls.PasswordEntry)prompt.GetType().GetField("txtPassword", flags).GetValue(prompt)).Password = password;
+                prompt.GetType().GetMethod("OnOk", flags).Invoke(prompt, new object[] { null, EventArgs.Empty });
+                return false;
+            });
+            var browse = view.GetType().GetMethod("OnBrowseHost", flags);
+
+            Answer("wrong");
+            var refused = Assert.Throws<TargetInvocationException>(() => browse.Invoke(view, new object[] { null, EventArgs.Empty }));
+            Assert.Contains("401", refused.InnerException.Message);
+            Assert.Null(typeof(UIManager).GetField("waitProgressWindow", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
+
+            Answer("secret");
+            GLib.Timeout.Add(100, () =>
+            {
+                var select = Gtk.Window.ListToplevels().OfType<Client.Windows.Select.SelectHubDataSourceWindow>().FirstOrDefault(w => w.Visible);
+                if (select == null)
+                {
+                    return true;
+                }
+                ((Gtk.TreeView)select.GetType().GetField("listHub", flags).GetValue(select)).Selection.SelectPath(new Gtk.TreePath("0"));
+                select.Respond(Gtk.ResponseType.Ok);
+                return false;
+            });
+            browse.Invoke(view, new object[] { null, EventArgs.Empty });
+            Assert.Equal("https://team.hub.example", ((Gtk.Entry)view.GetType().GetField("txtHost", flags).GetValue(view)).Text);
+        });
+
+        [Fact]
+        public void HubMyVaultListsItsEntries() => TestProgram.Invoke(() =>
+        {
+            var userName = "vault-" + Guid.NewGuid().ToString("N");
+            var dataSource = new HubConnectionDataSource { UserName = userName, HubHost = "https://" + userName + ".hub.example" };
+            SignIn(userName, () => dataSource.WebAuthentication.Login());
+            var previous = ConnectionManager.DataSource;
+            ConnectionManager.DataSource = dataSource;
+            try
+            {
+                Assert.True(ConnectionManager.LoadConnections(dataSource));
+                var mine = NewEntry("mine");
+                Assert.True(PrivateConnectionManager.PrivateDataSource.SaveConnection(mine));
+
+                // As the My vault tab fills its tree, refreshed.
+                PrivateConnectionManager.Refresh();
+                Assert.Contains(PrivateConnectionManager.Connections, c => c.ID == mine.ID);
+            }
+            finally
+            {
+                ConnectionManager.DataSource = previous;
+                ConnectionManager.ClearLoadedDataSource();
+                ConnectionManager.LoadConnections(previous);
                 DaldevelHubDataSourceManager.Disconnect(dataSource.ID);
             }
         });
