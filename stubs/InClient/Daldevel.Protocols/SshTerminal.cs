@@ -296,7 +296,7 @@ namespace Daldevel.Protocols
 
         /// <summary>
         /// The key (file or data) when one is set, then the password (asked with NeedPassword when
-        /// missing) and the keyboard-interactive prompts (SshInteractive).
+        /// there is neither) and the keyboard-interactive prompts (SshInteractive).
         /// </summary>
         private ConnectionInfo CreateConnectionInfo(string host, int port, string user, SecretString password, string keyPath, string keyData, SecretString keyPassword, bool withProxy)
         {
@@ -307,7 +307,7 @@ namespace Daldevel.Protocols
                 methods.Add(new PrivateKeyAuthenticationMethod(user, new PrivateKeyFile(new MemoryStream(Encoding.UTF8.GetBytes(data)), keyPassword?.Reveal())));
             }
 
-            var secret = (password ?? NeedPassword?.Invoke(this))?.Reveal();
+            var secret = (password ?? (methods.Count == 0 ? NeedPassword?.Invoke(this) : null))?.Reveal();
             if (secret != null)
             {
                 methods.Add(new PasswordAuthenticationMethod(user, secret));

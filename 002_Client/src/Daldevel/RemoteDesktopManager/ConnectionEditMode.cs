@@ -7,13 +7,13 @@ namespace Daldevel.RemoteDesktopManager
         View,
         Basic,
         Normal,
-        NewConnection,
         Edit,
         Clone,
         AuthenticationCredentialEntry,
         None,
         Wizard,
         Full = FullEdit,
+        NewConnection = FullEdit,
         Create = NewConnection,
         NEW = NewConnection
     }

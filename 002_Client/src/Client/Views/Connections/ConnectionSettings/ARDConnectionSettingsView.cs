@@ -147,7 +147,7 @@ namespace Client.Views.Connections.ConnectionSettings
 		#region implement abstract methods
 
 		/// <summary>
-		/// Returns false without changing the connection when a new connection has no host and no
+		/// Returns false without changing the connection when the full editor's connection has no host and no
 		/// host repository; otherwise writes every control back into connection.VNC and returns
 		/// true.
 		/// </summary>
@@ -309,7 +309,7 @@ namespace Client.Views.Connections.ConnectionSettings
 		void SelectPort(object sender, EventArgs args)
 		{
 			var frm = new PortSelectionWindow(DEFAULT_PORT, port);
-			string label = LocalizationManager.Source.GetTranslationWithNull(btnPort.Name, LocalizationManager.UICulture);
+			string label = LocalizationManager.Source.GetTranslationWithNull(btnPort.Name, LocalizationManager.UICulture) ?? DEFAULT_PORT.ToString();
 			int response = frm.Run();
 
 			// Apply takes the port chosen in the window; Accept resets to the default port. Any

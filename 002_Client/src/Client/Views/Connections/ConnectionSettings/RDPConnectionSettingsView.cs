@@ -1014,7 +1014,7 @@ namespace Client.Views.Connections.ConnectionSettings
         private void SelectPort(object sender, EventArgs args)
         {
             var window = new PortSelectionWindow(DEFAULT_PORT, this.port);
-            var portDefault = LocalizationManager.Source.GetTranslationWithNull(this.btnPort.Name, LocalizationManager.UICulture);
+            var portDefault = LocalizationManager.Source.GetTranslationWithNull(this.btnPort.Name, LocalizationManager.UICulture) ?? DEFAULT_PORT.ToString();
 
             var response = (ResponseType)window.Run();
 

@@ -110,8 +110,8 @@ namespace Client.Views.Connections.ConnectionSettings
 
         public override bool Save()
         {
-            // A host is required only when creating a new entry and only when the host repository
-            // is not supplying it; existing entries may save with an empty host.
+            // A host is required in the full editor (new entries open in it, as NewConnection) when
+            // the host repository is not supplying it.
             if (this.ConnectionEditMode == ConnectionEditMode.NewConnection && string.IsNullOrEmpty(txtHost.Text) && !UseHostRepository)
             {
                 UIManager.ShowErrorMessage(MsgResources.TheHostIsRequired);
@@ -294,7 +294,7 @@ namespace Client.Views.Connections.ConnectionSettings
         void SelectPort(object sender, System.EventArgs args)
         {
             var portSelectionWindow = new PortSelectionWindow(DEFAULT_PORT, port);
-            var message = LocalizationManager.Source.GetTranslationWithNull(btnPort.Name, LocalizationManager.UICulture);
+            var message = LocalizationManager.Source.GetTranslationWithNull(btnPort.Name, LocalizationManager.UICulture) ?? DEFAULT_PORT.ToString();
             var result = portSelectionWindow.Run();
 
             // Apply takes the entered port; Accept resets to the default port. Any other response,

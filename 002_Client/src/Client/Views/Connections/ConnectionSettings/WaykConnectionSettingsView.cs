@@ -163,8 +163,8 @@ namespace Client.Views.Connections.ConnectionSettings
                 return true;
             }
 
-            // A host is required only when a connection is being created and the host repository
-            // is not used.
+            // A host is required in the full editor (new entries open in it, as Create) when the
+            // host repository is not used.
             if (ConnectionEditMode == ConnectionEditMode.Create && string.IsNullOrWhiteSpace(txtHost.Text) && !UseHostRepository)
             {
                 UIManager.ShowValidationMessage(MsgResources.TheHostIsRequired);

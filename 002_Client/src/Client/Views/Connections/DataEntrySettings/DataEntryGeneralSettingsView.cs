@@ -150,8 +150,10 @@ namespace Client.Views.Connections.DataEntrySettings
 
 			if (!supportExternalView) ignoredModes.Add(ConnectionDisplayMode.External);
 
-			EnumHelper.PopulateLocalized(
+			// The open path tells Embedded and External apart and opens any other mode embedded.
+			EnumHelper.PopulateLocalizedFromList(
 					cbDisplayMode,
+					new[] { ConnectionDisplayMode.Default, ConnectionDisplayMode.Embedded, ConnectionDisplayMode.External },
 					(ConnectionDisplayMode value) => value == Connection.DisplayMode,
 					ignoredModes.ToArray()
 			);

@@ -63,8 +63,8 @@ namespace Client.Views.Connections.DataEntrySettings
                 ActionManager.ResolveSensitives(this.dataEntryConnection);
             }
 
-            // RichText is left out of the choices, so only plain text or markdown can be picked.
-            EnumHelper.PopulateLocalized(this.cbType, foo => foo == dataEntryConnection.DataEntry.SecureNoteType, new[] { SecureNoteType.RichText });
+            // RichText, Note and RDMCustom are left out of the choices (Save keeps plain text or markdown).
+            EnumHelper.PopulateLocalized(this.cbType, foo => foo == dataEntryConnection.DataEntry.SecureNoteType, new[] { SecureNoteType.RichText, SecureNoteType.Note, SecureNoteType.RDMCustom });
             // isViewing is still false here, so the constructor always loads the real text;
             // masking only starts once IsViewing is set.
             this.LoadData(this.SelectedNoteType, dataEntryConnection.DataEntry.SecureNoteIsProtected && this.isViewing ? this.GetHideString() : this.dataEntryConnection.DataEntry.SecureNoteRtf);

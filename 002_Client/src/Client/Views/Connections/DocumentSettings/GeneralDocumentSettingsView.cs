@@ -148,7 +148,7 @@ namespace Client.Views.Connections.DocumentSettings
                 connectionDisplayModeList.Add(ConnectionDisplayMode.Embed);
             // Only the modes in the list are offered, so a stored mode outside it is not
             // preselected.
-            Client.Helpers.EnumHelper.PopulateLocalized<ConnectionDisplayMode>(this.cbDisplayMode, value => value == this.Connection.DisplayMode, connectionDisplayModeList.ToArray());
+            Client.Helpers.EnumHelper.PopulateLocalizedFromList<ConnectionDisplayMode>(this.cbDisplayMode, connectionDisplayModeList.ToArray(), value => value == this.Connection.DisplayMode);
         }
 
         private void OnBrowseFolder(object sender, EventArgs args)

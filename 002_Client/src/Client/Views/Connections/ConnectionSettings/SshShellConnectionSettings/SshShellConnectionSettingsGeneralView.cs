@@ -165,7 +165,7 @@ namespace Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings
         private void OnSelectPort(object sender, EventArgs args)
         {
             PortSelectionWindow window = new PortSelectionWindow(DEFAULT_PORT, this.port);
-            string translation = LocalizationManager.Source.GetTranslationWithNull(butPort.Name, LocalizationManager.UICulture);
+            string translation = LocalizationManager.Source.GetTranslationWithNull(butPort.Name, LocalizationManager.UICulture) ?? DEFAULT_PORT.ToString();
             int response = window.Run();
             // -10 is Apply (Save: the port typed) and -3 is Accept (Use default); any other
             // response changes nothing.
