@@ -303,6 +303,91 @@ namespace Tests
         });
 
         /// <summary>
+        /// A secure note offers the types that its Save keeps.
+        /// </summary>
+        [Fact]
+        public void SecureNoteOffersTheTypesThatItSaves() => TestProgram.Invoke(() =>
+        {
+            var note = TemplateManager.CreateDefaultTypeTemplate("DataEntrySecureNote", null, false, null, true);
+            var page = new Client.Views.Connections.DataEntrySettings.SecureNoteDataEntrySettingsView(note);
+
+            Assert.Equal(new object[] { SecureNoteType.MarkDown, SecureNoteType.PlainText }, Offered(Field<ComboBox>(page, "cbType")));
+        });
+
+        /// <summary>
+        /// The General pages of a web data entry and of a document offer the display modes that
+        /// their open paths tell apart, and a new entry starts at the first.
+        /// </summary>
+        [Fact]
+        public void DataEntryAndDocumentGeneralPagesOfferTheirDisplayModes() => TestProgram.Invoke(() =>
+        {
+            var web = TemplateManager.CreateDefaultTypeTemplate(DataEntryConnectionType.Web, null, false, null);
+            var webPage = new Client.Views.Connections.DataEntrySettings.DataEntryGeneralSettingsView(web);
+            var document = TemplateManager.CreateDefaultTypeTemplate("PDF", null, false, null, true);
+            var documentPage = new Client.Views.Connections.DocumentSettings.GeneralDocumentSettingsView(document);
+
+            Assert.Equal(new object[] { ConnectionDisplayMode.Default, ConnectionDisplayMode.External }, Offered(Field<ComboBox>(webPage, "cbDisplayMode")));
+            Assert.Equal(new object[] { ConnectionDisplayMode.External, ConnectionDisplayMode.Fullscreen, ConnectionDisplayMode.Embedded }, Offered(Field<ComboBox>(documentPage, "cbDisplayMode")));
+            Assert.Equal(0, Field<ComboBox>(documentPage, "cbDisplayMode").Active);
+        });
+
+        private static System.Collections.Generic.List<object> Offered(ComboBox combo)
+        {
+            var values = new System.Collections.Generic.List<object>();
+            combo.Model.Foreach((model, path, iter) => { values.Add(model.GetValue(iter, 1)); return false; });
+            return values;
+        }
+
+        /// <summary>
+        /// An ARD entry without a host is refused with "The host is required", as the other types'
+        /// pages refuse it.
+        /// </summary>
+        [Fact]
+        public void ArdEntryWithoutAHostIsRefused() => TestProgram.Invoke(() =>
+        {
+            var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.AppleRemoteDesktop);
+            var page = new ARDConnectionSettingsView(entry);
+            string shown = null;
+            GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Window.ListToplevels().OfType<MessageDialog>().Where(d => d.Visible))
+                {
+                    shown = dialog.Text;
+                    dialog.Respond(ResponseType.Ok);
+                }
+                return shown == null;
+            });
+
+            Assert.False(page.Save());
+            Assert.Equal(Daldevel.RemoteDesktopManager.Properties.MsgResources.TheHostIsRequired, shown);
+        });
+
+        /// <summary>
+        /// Use default in the port window sets the ARD page's port and shows it on the port
+        /// button.
+        /// </summary>
+        [Fact]
+        public void PortWindowUseDefaultShowsTheDefaultPort() => TestProgram.Invoke(() =>
+        {
+            var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.AppleRemoteDesktop);
+            entry.VNC.Host = "127.0.0.1";
+            entry.VNC.Port = 5970;
+            var page = new ARDConnectionSettingsView(entry);
+            GLib.Timeout.Add(100, () =>
+            {
+                var window = Window.ListToplevels().OfType<Client.Windows.Select.PortSelectionWindow>().FirstOrDefault(w => w.Visible);
+                window?.Respond(ResponseType.Accept);
+                return window == null;
+            });
+
+            page.GetType().GetMethod("SelectPort", Private).Invoke(page, new object[] { null, EventArgs.Empty });
+
+            Assert.True(page.Save());
+            Assert.Equal("5900", Field<Button>(page, "btnPort").Label);
+            Assert.Equal(5900, entry.VNC.Port);
+        });
+
+        /// <summary>
         /// A document entry saved a second time with no file chosen keeps the document it has.
         /// </summary>
         [Fact]
