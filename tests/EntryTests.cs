@@ -388,6 +388,32 @@ namespace Tests
         });
 
         /// <summary>
+        /// The Wayk page keeps the port saved in the port window (it answers Save with Apply).
+        /// </summary>
+        [Fact]
+        public void WaykPortWindowSaveKeepsThePortTyped() => TestProgram.Invoke(() =>
+        {
+            var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.Wayk);
+            entry.Wayk.Host = "127.0.0.1";
+            var page = new WaykConnectionSettingsView(entry);
+            GLib.Timeout.Add(100, () =>
+            {
+                var window = Window.ListToplevels().OfType<Client.Windows.Select.PortSelectionWindow>().FirstOrDefault(w => w.Visible);
+                if (window != null)
+                {
+                    Field<SpinButton>(window, "sbPort").Value = 4489;
+                    window.Save(null, EventArgs.Empty);
+                }
+                return window == null;
+            });
+
+            page.GetType().GetMethod("OnSelectPort", Private).Invoke(page, new object[] { null, EventArgs.Empty });
+
+            Assert.True(page.Save());
+            Assert.Equal(4489, entry.Wayk.Port);
+        });
+
+        /// <summary>
         /// A document entry saved a second time with no file chosen keeps the document it has.
         /// </summary>
         [Fact]

@@ -234,19 +234,19 @@ namespace Client.Views.Connections.ConnectionSettings
         private void OnSelectPort(object sender, System.EventArgs args)
         {
             // This is the button's localized default label, shown whenever the port is 0.
-            var defaultName = LocalizationManager.Source.GetTranslationWithNull(butPort.Name, LocalizationManager.UICulture);
+            var defaultName = LocalizationManager.Source.GetTranslationWithNull(butPort.Name, LocalizationManager.UICulture) ?? DEFAULT_PORT.ToString();
             var portWindow = new PortSelectionWindow(DEFAULT_PORT, port);
             var response = portWindow.Run();
             switch (response)
             {
-                // Ok takes the chosen port, and Reject restores the window's default. Any other
+                // Apply (Save) takes the chosen port, and Accept (Use default) restores the window's default. Any other
                 // response leaves the port as it was. Either way the window is destroyed.
-                case (int)ResponseType.Ok:
+                case (int)ResponseType.Apply:
                     this.port = portWindow.Port;
                     butPort.Label = port == DEFAULT_PORT ? defaultName : port.ToString();
                     break;
 
-                case (int)ResponseType.Reject:
+                case (int)ResponseType.Accept:
                     port = portWindow.DefaultPort;
                     butPort.Label = defaultName;
                     break;
