@@ -7,7 +7,7 @@ namespace Tests
 {
     /// <summary>
     /// The first start on a new local data source: one root, found again on each load; options
-    /// written and read back.
+    /// written and read back; the log written under the Database log record, listed by the log view.
     /// </summary>
     [Collection("Gtk")]
     public class FirstStartTests
@@ -36,6 +36,24 @@ namespace Tests
             OptionManager.LoadOptions();
 
             Assert.Equal(expected, OptionManager.Options.ConfirmExit);
+        });
+
+        [Fact]
+        public void LogRecordDatabaseListsWrittenEntriesInTheLogView() => TestProgram.Invoke(() =>
+        {
+            var record = OptionManager.Options.LocalLogRecord;
+            OptionManager.Options.LocalLogRecord = LocalLogRecordType.Database;
+            LogManager.LogInfo("log view test info");
+            LogManager.LogSilentError("log view test silent", false);
+            OptionManager.Options.LocalLogRecord = record;
+
+            ActionManager.ApplicationLogs();
+            var view = (Client.Views.Embedded.EmbeddedLogFileView)EmbeddedViewManager.TabContainer.CurrentPageWidget;
+            var store = (Gtk.ListStore)typeof(Client.Views.Embedded.EmbeddedLogFileView).GetField("storeLogs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(view);
+            var messages = new System.Collections.Generic.List<string>();
+            store.Foreach((model, path, iter) => { messages.Add((string)model.GetValue(iter, 3)); return false; });
+            Assert.Contains("log view test info", messages);
+            Assert.Contains("log view test silent", messages);
         });
     }
 }
