@@ -263,6 +263,28 @@ namespace Tests
         });
 
         [Fact]
+        public void HubAndHubPersonalDataSourcesAreListedAgainAfterARestart() => TestProgram.Invoke(() =>
+        {
+            // Added as Data sources > Add saves them, then the options read again as the start does.
+            var hub = new HubConnectionDataSource { Name = "hub " + Guid.NewGuid().ToString("N"), UserName = "ann", HubHost = "https://team.hub.example" };
+            var personal = new HubPersonalConnectionDataSource { Name = "personal " + Guid.NewGuid().ToString("N"), UserName = "ann" };
+            OptionManager.Options.DataSourceList.Add(hub);
+            OptionManager.Options.DataSourceList.Add(personal);
+            OptionManager.SaveOptions(true);
+            try
+            {
+                OptionManager.LoadOptions();
+                Assert.Equal("https://team.hub.example", Assert.IsType<HubConnectionDataSource>(DataSourceManager.DataSources.Single(d => d.ID == hub.ID)).HubHost);
+                Assert.Equal(personal.Server, Assert.IsType<HubPersonalConnectionDataSource>(DataSourceManager.DataSources.Single(d => d.ID == personal.ID)).Server);
+            }
+            finally
+            {
+                OptionManager.Options.DataSourceList.Where(d => d.ID == hub.ID || d.ID == personal.ID).ToList().ForEach(d => OptionManager.Options.DataSourceList.Remove(d));
+                OptionManager.SaveOptions(true);
+            }
+        });
+
+        [Fact]
         public void HubPersonalSignInOpensTheVaultKeyAndKeepsEntries() => TestProgram.Invoke(() =>
         {
             var userName = "personal-" + Guid.NewGuid().ToString("N");
