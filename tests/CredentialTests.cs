@@ -152,7 +152,10 @@ namespace Tests
                 c.OTPCodeSize = OTPCodeSize.Eight_digit;
             }));
 
-            Assert.Equal(Run("oathtool", "--totp=sha256 -d 8 -b JBSWY3DPEHPK3PXP"), resolver.Password);
+            // oathtool runs before and after the code is read, in case a time step ends between them.
+            var before = Run("oathtool", "--totp=sha256 -d 8 -b JBSWY3DPEHPK3PXP");
+            var code = resolver.Password;
+            Assert.Contains(code, new[] { before, Run("oathtool", "--totp=sha256 -d 8 -b JBSWY3DPEHPK3PXP") });
         }
 
         /// <summary>
