@@ -84,6 +84,27 @@ namespace Tests
             Assert.True(closed.Wait(TimeSpan.FromSeconds(10)));
         }
 
+        /// <summary>
+        /// The shadow server keeps its own 640x480 whatever size the session asks: the buffer is
+        /// made for the server's size and the bottom right corner is drawn too.
+        /// </summary>
+        [Fact]
+        public void RdpSessionAskingAnotherSizeDrawsTheServersWholeDesktop()
+        {
+            var session = RdpSession(Environment.GetEnvironmentVariable("TEST_RDP_PASSWORD") ?? "rdp-pass");
+            session.Width = 600;
+            session.Height = 400;
+            var drawn = new ManualResetEventSlim();
+            session.OnRegionUpdated = (x, y, w, h) => { if (x + w >= 640 && y + h >= 480) drawn.Set(); };
+
+            Assert.True(session.Connect().Succesful);
+            session.StartUpdateProcess();
+            Assert.True(drawn.Wait(TimeSpan.FromSeconds(20)));
+            Assert.Equal((640, 480), (session.Width, session.Height));
+            Assert.Equal(Color, Marshal.ReadInt32(session.MemoryBuffer.Handle, (480 * 640 - 1) * 4) & 0xffffff);
+            session.Disconnect();
+        }
+
         [Fact]
         public void SandboxedRdpSessionDrawsTheServersDesktopIntoItsSharedBuffer()
         {

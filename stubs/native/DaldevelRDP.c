@@ -99,6 +99,10 @@ static BOOL post_connect(freerdp *instance)
 {
 	csharp_context *ctx = CONTEXT(instance);
 	UINT32 width = freerdp_settings_get_uint32(instance->settings, FreeRDP_DesktopWidth);
+	UINT32 height = freerdp_settings_get_uint32(instance->settings, FreeRDP_DesktopHeight);
+	/* The server may have answered with a desktop size of its own: the buffer is made for it. */
+	if (ctx->on_desktop_size_changed)
+		ctx->buffer = ctx->on_desktop_size_changed(instance, (int)width, (int)height);
 	if (!gdi_init_ex(instance, PIXEL_FORMAT_BGRX32, width * 4, ctx->buffer, NULL))
 		return FALSE;
 
