@@ -90,5 +90,34 @@ namespace Tests
             Assert.True(PrivateConnectionManager.IsSupported(new MariaDBConnectionDataSource()));
             Assert.False(PrivateConnectionManager.IsSupported(new SQLiteConnectionDataSource()));
         });
+    
+
+        [Fact]
+        public void PagesListEachMeaningOnceAndSaveWhatTheCallersRead() => TestProgram.Invoke(() =>
+        {
+            string[] Rows(object view, string name)
+            {
+                var rows = new System.Collections.Generic.List<string>();
+                var combo = (Gtk.ComboBox)view.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(view);
+                combo.Model.Foreach((model, path, iter) => { rows.Add((string)model.GetValue(iter, 0)); return false; });
+                return rows.ToArray();
+            }
+
+            var dataSource = new MySQLConnectionDataSource();
+            var mysql = new Client.Views.DataSources.MySQLConnectionView(dataSource, false);
+            Assert.Equal(new[] { "Ping", "None", "WaykNow", "FromLastLoginStatus" }, Rows(mysql, "cbPingMethod"));
+            Assert.Equal(new[] { "Cache", "Disabled", "IntelligentCache" }, Rows(mysql, "cbCachingMode"));
+            mysql.SaveDataSourceObject(dataSource);
+            // As the options keep a data source over a restart.
+            var read = (MySQLConnectionDataSource)SerializationManager.LoadObjectFromString(SerializationManager.SaveObjectToString(dataSource), typeof(MySQLConnectionDataSource));
+            Assert.Equal(PingOnlineMethod.Ping, read.PingOnlineMethod);
+            Assert.True(read.CachingEnabled);
+
+            var rdp = new Client.Views.Connections.ConnectionSettings.RDPConnectionSettingsView(new Connection { ConnectionType = ConnectionType.RDPConfigured });
+            Assert.Equal(new[] { "Default", "True", "False" }, Rows(rdp, "cbAutoLogoff"));
+            Assert.Equal(new[] { "Default", "True", "False" }, Rows(rdp, "cbSandboxing"));
+            // The embedded session logs off on Yes, the name it reads for True.
+            Assert.Equal(DefaultBoolean.True, DefaultBoolean.Yes);
+        });
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.IO;
 using System.Resources;
 using System.Text;
@@ -386,11 +387,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static string GetEnumText<T>(T enumValue)
         {
-            string value = enumValue.ToString().Replace("-", "_");
+            // A value with several names reads as the first one declared (ToString may give any).
+            string name = typeof(T).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)
+                .FirstOrDefault(f => Equals(f.GetValue(null), enumValue))?.Name ?? enumValue.ToString();
+            string value = name.Replace("-", "_");
             string text = Source.GetTranslationWithNull(string.Format("{0}_{1}", typeof(T).Name, value));
             if (string.IsNullOrEmpty(text))
             {
-                text = enumValue.ToString();
+                text = name;
             }
             return text;
         }

@@ -1115,7 +1115,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         public PasswordHistorySubDataSource PasswordHistory { get; private set; }
 
         [System.ComponentModel.DefaultValue(PingOnlineMethod.Ping)]
-        public PingOnlineMethod PingOnlineMethod { get; set; }
+        public PingOnlineMethod PingOnlineMethod { get; set; } = PingOnlineMethod.Ping;
 
         [System.ComponentModel.DefaultValue(PrivateVaultConnectionType.Default)]
         public PrivateVaultConnectionType PrivateVaultConnectionType { get; set; }

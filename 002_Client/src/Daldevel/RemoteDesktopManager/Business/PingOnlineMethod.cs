@@ -7,8 +7,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         None,
         WaykNow,
         FromLastLoginStatus,
+        Default,
         Icmp = Ping,
-        Default = Ping,
         Disabled = None,
         DoNotCheck = None
     }

@@ -163,7 +163,7 @@ namespace Client.Views.Preferences.SessionTypePreferences
                     var iter = unicodeStore.AppendValues(value, inputAsUnicode);
                     if (inputAsUnicode == OptionManager.Options.RDPSendInputAsUnicode)
                         cbUnicode.SetActiveIter(iter);
-                }, new[] { DefaultBoolean.NotDefined });
+                });
         }
 
         /// <summary>
