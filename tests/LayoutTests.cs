@@ -308,6 +308,23 @@ namespace Tests
         /// class choosing the page.
         /// </summary>
         [Fact]
+        public void ShownCombosOfferChoices() => TestProgram.Invoke(() =>
+        {
+            var views = new object[]
+            {
+                new Client.Views.Connections.ConnectionSettings.ARDConnectionSettingsView(new Daldevel.RemoteDesktopManager.Business.Connection { ConnectionType = Daldevel.RemoteDesktopManager.ConnectionType.ARD }),
+                new Client.Views.Connections.ConnectionSettings.RDPConnectionSettingsView(new Daldevel.RemoteDesktopManager.Business.Connection { ConnectionType = Daldevel.RemoteDesktopManager.ConnectionType.RDPConfigured }),
+                new Client.Views.DataSources.MySQLConnectionView(new MySQLConnectionDataSource(), false)
+            };
+            foreach (var view in views)
+                foreach (var field in view.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(ComboBox)))
+                {
+                    var combo = (ComboBox)field.GetValue(view);
+                    Assert.True(!combo.Visible || combo.Model.IterNChildren() > 0, view.GetType().Name + "." + field.Name);
+                }
+        });
+
+        [Fact]
         public void EveryStackHasAWayToItsPages()
         {
             var failures = new List<string>();

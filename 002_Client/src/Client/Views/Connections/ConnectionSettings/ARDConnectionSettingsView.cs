@@ -63,7 +63,6 @@ namespace Client.Views.Connections.ConnectionSettings
 		#endregion
 
 		readonly VNCKeySymbol[] availableVNCKeys;
-        readonly VNCAuthentificationType[] rejectListAuthTypes;
 
 		readonly Connection connection;
 
@@ -73,7 +72,7 @@ namespace Client.Views.Connections.ConnectionSettings
 
         /// <summary>
         /// The combos offer the authentication types the ARD session knows (its own three, MS
-        /// logon, UltraVNC and plain VNC); the names the VNC session uses for them are left out.
+        /// logon, UltraVNC and plain VNC), each once: the names the VNC session uses are the same values.
         /// </summary>
         private ARDConnectionSettingsView(Connection connection, Builder builder) : base(builder.GetRawOwnedObject("MainWidget"))
         {
@@ -93,16 +92,6 @@ namespace Client.Views.Connections.ConnectionSettings
                 VNCKeySymbol.Shift,
                 VNCKeySymbol.Windows
             };
-            this.rejectListAuthTypes = new[]
-            {
-                VNCAuthentificationType.ARD,
-                VNCAuthentificationType.ARD_ASK,
-                VNCAuthentificationType.ARD_OBERSERVER,
-                VNCAuthentificationType.MsLogon,
-                VNCAuthentificationType.None,
-                VNCAuthentificationType.Ultra
-            };
-
             LoadSettings(connection);
         }
 
@@ -254,8 +243,7 @@ namespace Client.Views.Connections.ConnectionSettings
 
             EnumHelper.PopulateLocalized<VNCCursorMode>(cbMouseCursor, value => value == connection.VNC.MouseCursorMode);
 			EnumHelper.PopulateLocalized<VNCEncoding>(cbPreferredEncoding, value => value == connection.VNC.PreferredEncoding);
-			// Authentication types in rejectListAuthTypes are left out of the combo.
-			EnumHelper.PopulateLocalized<VNCAuthentificationType>(cbAuthenticationType, value => value == connection.VNC.AuthentificationType, rejectListAuthTypes);
+			EnumHelper.PopulateLocalized<VNCAuthentificationType>(cbAuthenticationType, value => value == connection.VNC.AuthentificationType);
 			EnumHelper.PopulateLocalizedFromList(cbAlt, availableVNCKeys, value => value == connection.VNC.AltKeySymbol);
 			EnumHelper.PopulateLocalizedFromList(cbControl, availableVNCKeys, value => value == connection.VNC.CtrlKeySymbol);
 			EnumHelper.PopulateLocalizedFromList(cbShift, availableVNCKeys, value => value == connection.VNC.ShiftKeySymbol);
