@@ -121,9 +121,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return false;
             }
 
-            ClipboardData.Clear();
-            values.ForEach(value => ClipboardData.Enqueue(ActionService.ResolvePassword(value)));
-
             var clipboard = Gtk.Clipboard.Get(Gdk.Atom.Intern ("CLIPBOARD", false));
             // Each paste request dequeues the next value, so N values serve N pastes in order;
             // once the queue is empty a further request clears the clipboard.
@@ -144,6 +141,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 // Losing clipboard ownership discards values not yet pasted.
                 ClipboardData.Clear();
             });
+
+            // Filled after SetWithData, which runs the previous owner's clear callback above.
+            ClipboardData.Clear();
+            values.ForEach(value => ClipboardData.Enqueue(ActionService.ResolvePassword(value)));
 
             return true;
         }
