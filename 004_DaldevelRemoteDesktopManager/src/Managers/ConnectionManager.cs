@@ -584,7 +584,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
                                     }
                                     else
                                     {
-                                        xmlDataSource.MasterKeyPassword = xmlDataSource.MasterKey.FromSecureString();
+                                        if (!xmlDataSource.PromptForMasterKeyPassword)
+                                            xmlDataSource.MasterKeyPassword = xmlDataSource.MasterKey.FromSecureString();
                                         DataSource.HasPromptedForMasterKey = true;
                                     }
 

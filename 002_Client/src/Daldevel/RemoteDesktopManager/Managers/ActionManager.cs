@@ -608,7 +608,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// <summary>
         /// The key typed in the window (none for "no master key") becomes the master key of the
         /// current XML data source, whose file is written again under it unless the data source is
-        /// read-only (a Royal TS file is read, never written); false when canceled.
+        /// read-only (a Royal TS file is read, never written); it is kept in the options only when
+        /// the data source does not always ask for it; false when canceled.
         /// </summary>
         public static bool ChangeMasterKey()
         {
@@ -633,7 +634,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 var connections = xmlDataSource.GetConnections();
                 xmlDataSource.MasterKey = masterKey.ToSecureString();
-                xmlDataSource.MasterKeyPassword = masterKey;
+                xmlDataSource.MasterKeyPassword = xmlDataSource.PromptForMasterKeyPassword ? string.Empty : masterKey;
                 if (!xmlDataSource.IsReadOnly)
                 {
                     xmlDataSource.RestoreConnections(connections);
