@@ -814,6 +814,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             connection.SharedTemplate = false;
+            connection.LocalTemplate = false;
             connection.RepositoryID = RepositoryManager.RepositoryID;
 
             // A new GUID is assigned after SetTemplateSourceID has already reset the ID.
