@@ -441,8 +441,11 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string Name { get; set; } = string.Empty;
 
         /// <summary>
-        /// The name with its variables expanded; the entry's name until an expansion sets it.
+        /// The name with its variables expanded; the entry's name until an expansion sets it. Not
+        /// saved, so a renamed entry and its copies show their own name.
         /// </summary>
+        [XmlIgnore]
+        [JsonIgnore]
         public string NameExpanded
         {
             get => nameExpanded ?? Name;
