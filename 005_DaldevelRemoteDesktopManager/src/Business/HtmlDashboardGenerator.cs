@@ -141,6 +141,33 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
             using (writer.PushTag("style", "type=\"text/css\""))
             {
+                // The cards' layout, as the dashboard stylesheet (not shipped) would give it: each
+                // card a box that holds its title and its count, the cards of a row side by side.
+                using (writer.PushIndent(".p-grid {", "}"))
+                {
+                    writer.WriteLine("display: flex; flex-wrap: wrap;");
+                }
+
+                using (writer.PushIndent(".p-dir-col {", "}"))
+                {
+                    writer.WriteLine("flex-direction: column;");
+                }
+
+                using (writer.PushIndent(".dashboard-card {", "}"))
+                {
+                    writer.WriteLine("margin: 4px; padding: 8px; min-width: 10em; border: 1px solid #d2d2d2; border-radius: 4px;");
+                }
+
+                using (writer.PushIndent(".title-container, .page-header .ui-toolbar {", "}"))
+                {
+                    writer.WriteLine("display: flex; justify-content: space-between; align-items: center;");
+                }
+
+                using (writer.PushIndent(".count {", "}"))
+                {
+                    writer.WriteLine("font-size: 2em;");
+                }
+
                 using (writer.PushIndent(".pie-chart {", "}"))
                 {
                     writer.WriteLine("width: 100%; height: 100%;");
