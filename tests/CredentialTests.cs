@@ -174,6 +174,20 @@ namespace Tests
         });
 
         /// <summary>
+        /// Each copy of a password pastes once, a copy after a copy included.
+        /// </summary>
+        [Fact]
+        public void EachSecureCopyPastesItsValue() => TestProgram.Invoke(() =>
+        {
+            var clipboard = Gtk.Clipboard.Get(Gdk.Atom.Intern("CLIPBOARD", false));
+            foreach (var value in new[] { "first-copy", "second-copy" })
+            {
+                Assert.True(ClipboardManager.CopySecure(new[] { value }, true));
+                Assert.Equal(value, clipboard.WaitForText());
+            }
+        });
+
+        /// <summary>
         /// The item of the owner's dynamic value; an expired item cancels the connection.
         /// </summary>
         [Fact]

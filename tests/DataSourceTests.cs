@@ -208,6 +208,41 @@ namespace Tests
             Assert.Equal(new[] { "one", "two" }, reopened.GetConnections().Select(c => c.Name).OrderBy(n => n).ToArray());
         });
 
+        /// <summary>
+        /// A data source that always asks for its master key asks again at the next start: the key
+        /// typed at the open is not kept in the options.
+        /// </summary>
+        [Fact]
+        public void MasterKeyTypedAtTheOpenIsNotKeptWhenAlwaysAsked() => TestProgram.Invoke(() =>
+        {
+            var file = Path.Combine(TestProgram.Home, Guid.NewGuid().ToString("N") + ".xml");
+            new XmlConnectionDataSource { FileName = file, MasterKeyPassword = "typed key", PromptForMasterKeyPassword = false }.SaveConnection(NewEntry("asked"));
+            var dataSource = new XmlConnectionDataSource { ID = Guid.NewGuid(), Name = "always asks", FileName = file };
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var window in Gtk.Window.ListToplevels().OfType<Client.Windows.AskMasterKeyWindow>().Where(w => w.Visible))
+                {
+                    window.MasterKey = "typed key";
+                    window.Respond(Gtk.ResponseType.Ok);
+                }
+                return true;
+            });
+            var previous = ConnectionManager.DataSource;
+            ConnectionManager.ClearLoadedDataSource();
+            ConnectionManager.DataSource = dataSource;
+            try
+            {
+                Assert.Contains(ConnectionManager.Connections, c => c.Name == "asked");
+                Assert.Equal(string.Empty, dataSource.MasterKeyPassword);
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+                ConnectionManager.DataSource = previous;
+                OptionManager.Options.DataSourceList.Remove(dataSource);
+            }
+        });
+
         [Fact]
         public void SQLServerScriptParsesAsOneStatementPerBatch()
         {

@@ -43,6 +43,7 @@ namespace Tests
         {
             var template = NewSsh("template-entry");
             template.Template.UseInAdd = true;
+            template.LocalTemplate = true;
             TemplateManager.LocalTemplates.Add(template);
             var window = new AddConnectionWindow();
             try
@@ -56,6 +57,7 @@ namespace Tests
                 Assert.NotEqual(template.ID, window.SelectedConnection.ID);
                 Assert.Equal("127.0.0.1", window.SelectedConnection.Host);
                 Assert.Equal(ConnectionType.SSHShell, window.SelectedConnection.ConnectionType);
+                Assert.False(window.SelectedConnection.LocalTemplate);
             }
             finally
             {
@@ -128,6 +130,36 @@ namespace Tests
             {
                 TemplateManager.RemoveLocalTemplate(template);
             }
+        });
+
+        /// <summary>
+        /// A renamed entry, read back, shows its new name where the overview shows it.
+        /// </summary>
+        [Fact]
+        public void RenamedEntryShowsItsNewName() => TestProgram.Invoke(() =>
+        {
+            var entry = NewSsh("before-rename");
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+            var renamed = Stored(entry.ID);
+            renamed.Name = "after-rename";
+            ConnectionManager.SaveConnection(ConnectionManager.DataSource, renamed, entry);
+
+            Assert.Equal("after-rename", Stored(entry.ID).NameExpanded);
+        });
+
+        /// <summary>
+        /// The overview's cards are laid out as boxes, each holding its title and its count.
+        /// </summary>
+        [Fact]
+        public void OverviewCardsHoldTheirTitleAndCount() => TestProgram.Invoke(() =>
+        {
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, NewSsh("counted"));
+            var html = RootDashboardOverviewManager.GenerateHtml();
+            var card = html.Substring(html.IndexOf(">" + Daldevel.RemoteDesktopManager.Properties.UIResources.lblEntries + "<"));
+            card = card.Substring(0, card.IndexOf("dashboard-card"));
+
+            Assert.Contains(">" + EngineCurrencyManager.CurrentUIEngine.Stats.EntryCount + "</span>", card);
+            Assert.Matches(@"\.dashboard-card \{\s*margin[^}]*border", html);
         });
 
         /// <summary>
