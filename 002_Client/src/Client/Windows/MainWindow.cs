@@ -682,7 +682,9 @@ namespace Client.Windows
 
         public void RefreshAllConnectionView(bool saveState, bool checkOnline, bool forced = true)
         {
-            if (DisableRefresh)
+            // A refresh asked for while a load waits on its prompt (a master key asked at the
+            // start) would load and ask again under it: the load under way refreshes the view.
+            if (DisableRefresh || ConnectionManager.Loading)
                 return;
 
             // A silent refresh skips the wait indicator; the same flag is checked again in the
