@@ -115,6 +115,13 @@ namespace Tests
             }
         }
 
+        private static int Listed() => TestProgram.Invoke(() =>
+        {
+            var view = typeof(Client.Windows.MainWindow).GetField("openedSessionsView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UIManager.FrmMain);
+            var list = (Gtk.TreeView)view.GetType().GetField("connectionList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
+            return list.Model.IterNChildren();
+        });
+
         /// <summary>
         /// A session opened from the vault shows in the opened sessions list while it runs, and
         /// leaves it when it closes.
@@ -124,12 +131,7 @@ namespace Tests
         {
             var entry = SshEntry(Env("TEST_SESSION_PASSWORD"));
             entry.Name = "opened-ssh";
-            Func<int> listed = () => TestProgram.Invoke(() =>
-            {
-                var view = typeof(Client.Windows.MainWindow).GetField("openedSessionsView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(UIManager.FrmMain);
-                var list = (Gtk.TreeView)view.GetType().GetField("connectionList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
-                return list.Model.IterNChildren();
-            });
+            Func<int> listed = Listed;
             var result = TestProgram.Invoke(() =>
             {
                 ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
@@ -146,6 +148,51 @@ namespace Tests
             {
                 TestProgram.Invoke(() => UIManager.ViewMode = ViewMode.All);
             }
+        }
+
+        /// <summary>
+        /// A quick-connect SSH session, whose entry no data source holds, is listed in the opened
+        /// sessions while they are shown.
+        /// </summary>
+        [Fact]
+        public void QuickConnectSessionIsListedInTheOpenedSessions()
+        {
+            try
+            {
+                TestProgram.Invoke(() =>
+                {
+                    UIManager.ViewMode = ViewMode.OpenedSessions;
+                    Assert.True(Daldevel.RemoteDesktopManager.Services.Managers.QuickConnectManager.QuickConnect(new Daldevel.RemoteDesktopManager.Services.Managers.QuickConnectParameter
+                    {
+                        HostName = Env("TEST_SSH_HOST") + ":" + Env("TEST_SSH_PORT"), UserName = Env("TEST_SESSION_USER"), Password = Daldevel.Utils.StringUtils.ToSecureString(Env("TEST_SESSION_PASSWORD")),
+                        QuickConnectType = "SSH", ConnectionMode = OpenConnectionMode.Tab
+                    }));
+                });
+                Assert.True(Wait(() => Listed() == 1));
+            }
+            finally
+            {
+                TestProgram.Invoke(() =>
+                {
+                    OpenedConnectionManager.OpenedConnections.ToList().ForEach(opened => opened.Close());
+                    UIManager.ViewMode = ViewMode.All;
+                });
+            }
+        }
+
+        /// <summary>
+        /// Quick connect with no host says that a host is needed and stays open for another try.
+        /// </summary>
+        [Fact]
+        public void QuickConnectWithNoHostSaysSoAndStaysOpen()
+        {
+            Gtk.Application.Invoke(delegate { ActionManager.ShowQuickConnect(); });
+            Client.Windows.QuickConnectWindow window = null;
+            Assert.True(Wait(() => (window = TestProgram.Invoke(() => Gtk.Window.ListToplevels().OfType<Client.Windows.QuickConnectWindow>().FirstOrDefault(w => w.Visible))) != null));
+            Gtk.Application.Invoke(delegate { ((Gtk.Button)typeof(Client.Windows.QuickConnectWindow).GetField("butOk", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window)).Click(); });
+            Assert.Equal(Daldevel.RemoteDesktopManager.Properties.MsgResources.TheHostIsRequired, ErrorShown());
+            Assert.True(TestProgram.Invoke(() => window.Visible));
+            TestProgram.Invoke(() => window.Respond(Gtk.ResponseType.Cancel));
         }
 
         /// <summary>

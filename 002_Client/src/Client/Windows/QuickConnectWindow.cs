@@ -119,8 +119,8 @@ namespace Client.Windows
         }
 
         /// <summary>
-        /// Returns false without connecting when the host is empty. The connection opens in a tab
-        /// or a window according to the DefaultOpenEmbedded option.
+        /// Returns false without connecting when the host is empty, after saying so. The connection
+        /// opens in a tab or a window according to the DefaultOpenEmbedded option.
         /// </summary>
         private bool OnConnect()
         {
@@ -128,7 +128,11 @@ namespace Client.Windows
             var username = this.txtUsername.Text;
             var password = this.txtPassword.Password;
 
-            if (string.IsNullOrEmpty(hostName)) return false;
+            if (string.IsNullOrEmpty(hostName))
+            {
+                UIManager.ShowErrorMessage(MsgResources.TheHostIsRequired);
+                return false;
+            }
 
             if (!QuickConnectManager.QuickConnect(new QuickConnectParameter
             {

@@ -98,9 +98,9 @@ namespace Client.Views.Navigation
 			OpenedConnection[] openedConnections = OpenedConnectionManager.OpenedConnections;
 			foreach (OpenedConnection openedConnection in openedConnections)
 			{
-				// Assumes every opened session maps to a connection the current engine can find,
-				// because LargeImage is read without checking.
-				Connection connection = EngineCurrencyManager.CurrentUIEngine.FindConnection(openedConnection.ConnectionID, null);
+				// The entry is the one its tab holds, so a quick-connect session, which no data source
+				// has, is listed too.
+				Connection connection = ((OpenedConnectionEmbedded)openedConnection).EmbeddedContainer.Connection;
 				// Values follow the column order of the list, ending with the OpenedConnection in
 				// column 5.
 				listStore.AppendValues(connection.LargeImage.ToPixbuf(), openedConnection.Title, openedConnection.StartTime.ToString(System.Globalization.CultureInfo.InvariantCulture), ImageResources.StatusEmbeddedSmall.ToPixbuf(), 10, openedConnection);

@@ -449,9 +449,23 @@ namespace Daldevel.RemoteDesktopManager.Managers
             UIManager.ShowLogFile(text, fileName, scrollToEnd, canClear);
         }
 
+        /// <summary>
+        /// The window answers Help for a rejected attempt (an empty host): it stays open for
+        /// another try.
+        /// </summary>
         public static void ShowQuickConnect()
         {
-            RunDialog(new QuickConnectWindow());
+            var window = new QuickConnectWindow();
+            try
+            {
+                while ((ResponseType)window.Run() == ResponseType.Help)
+                {
+                }
+            }
+            finally
+            {
+                window.Destroy();
+            }
         }
 
         /// <summary>
