@@ -341,11 +341,27 @@ namespace Tests
             Assert.Equal(Env("TEST_SSH_HOST"), TestProgram.Invoke(() => entry.Host));
             var (result, view) = Open<EmbeddedWebBrowserView>(entry);
             var webView = TestProgram.Invoke(() => ((Gtk.Box)view.Child).Children.OfType<Client.Controls.WebView>().Single());
-            Assert.True(Wait(() => TestProgram.Invoke(() =>
-            {
-                webView.EvaluateJavaScript("document.body.innerText");
-                return webView.GetJavaScriptRespond() ?? string.Empty;
-            }).Contains("SessionTests.cs")));
+            Assert.True(Shows(webView, "document.body.innerText", "SessionTests.cs"));
+            TestProgram.Invoke(result.Close);
+        }
+
+        private static bool Shows(Client.Controls.WebView webView, string script, string text) => Wait(() => TestProgram.Invoke(() =>
+        {
+            webView.EvaluateJavaScript(script);
+            return webView.GetJavaScriptRespond() ?? string.Empty;
+        }).Contains(text));
+
+        /// <summary>
+        /// A web data entry shown embedded opens its URL in a tab, as its "Open url" asks.
+        /// </summary>
+        [Fact]
+        public void WebDataEntryOpensItsUrlInATab()
+        {
+            var entry = DataEntryConnectionTypeManager.CreateConnection(DataEntryConnectionType.Web);
+            entry.DataEntry.Url = "http://" + Env("TEST_SSH_HOST") + ":" + Env("TEST_HTTP_PORT") + "/";
+            var result = TestProgram.Invoke(() => ActionManager.OpenConnection(entry, OpenConnectionMode.OpenEmbedded));
+            var webView = TestProgram.Invoke(() => ((Gtk.Box)((EmbeddedWebBrowserView)((Client.Interfaces.IFormConnectionContainer)((EmbeddedConnectionResult)result).EmbeddedContainer).EmbeddedView).Child).Children.OfType<Client.Controls.WebView>().Single());
+            Assert.True(Shows(webView, "document.body.innerText", "SessionTests.cs"));
             TestProgram.Invoke(result.Close);
         }
 

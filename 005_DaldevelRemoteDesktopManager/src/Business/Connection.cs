@@ -976,7 +976,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public IWebConnection AsWebConnection()
         {
-            return new WebConnectionInfo(this);
+            // A data entry keeps its address and login in its own part.
+            return ConnectionType == ConnectionType.DataEntry ? DataEntry : new WebConnectionInfo(this);
         }
 
         public void ClearPasswordHistory()

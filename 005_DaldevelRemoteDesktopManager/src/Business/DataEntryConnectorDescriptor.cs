@@ -7,9 +7,13 @@ using Daldevel.RemoteDesktopManager.Properties;
 namespace Daldevel.RemoteDesktopManager.Business
 {
 	/// <summary>
-	/// Uses the base connector behaviour, with no overrides of its own.
+	/// A data entry opens its URL: in a tab when asked for embedded, in the browser otherwise.
 	/// </summary>
 	public class DataEntryConnectorDescriptor : ConnectionConnectorDescriptor
 	{
+		protected override BaseConnector CreateConnector(Core.IConnectorFactory connectorFactory, Connection connection, OpenConnectionMode openConnectionMode)
+		{
+			return connectorFactory.ConnectorForConnectionTypeDescriptor(Descriptor, openConnectionMode == OpenConnectionMode.Embedded);
+		}
 	}
 }

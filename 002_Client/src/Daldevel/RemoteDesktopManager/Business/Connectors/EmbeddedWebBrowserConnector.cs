@@ -13,6 +13,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 {
     [Obfuscation]
 	[ConnectorForConnectionTypeDescriptor(typeof(WebBrowserConnectionTypeDescriptor), true)]
+	[ConnectorForConnectionTypeDescriptor(typeof(DataEntryDescriptor), true)]
 	public class EmbeddedWebBrowserConnector : EmbeddedConnector
 	{
         /// <summary>

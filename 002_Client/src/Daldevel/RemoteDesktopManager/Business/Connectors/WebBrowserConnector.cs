@@ -16,6 +16,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 {
 	[Obfuscation]
 	[ConnectorForConnectionTypeDescriptor(typeof(WebBrowserConnectionTypeDescriptor), false)]
+	[ConnectorForConnectionTypeDescriptor(typeof(DataEntryDescriptor), false)]
 	public class WebBrowserConnector : BaseConnector
 	{
 		public static ConnectionResult OpenEmbeddedBrowser(string url, string title)
@@ -59,7 +60,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 			// external browser yields a process.
 			var connectionResult = WebBrowserService.OpenBrowser(connection,
 				connection.Web,
-				connection.WebBrowserUrl,
+				connection.AsWebConnection().WebBrowserUrl,
 				connection.WebBrowserApplication, 
 				openConnectionMode);
 
