@@ -366,6 +366,17 @@ namespace Tests
         }
 
         /// <summary>
+        /// The View of a MarkDown note's editor shows its text formatted.
+        /// </summary>
+        [Fact]
+        public void MarkDownNoteViewShowsItsTextFormatted()
+        {
+            var editor = TestProgram.Invoke(() => new Client.Views.TextEditor.Markdown.MarkDownEditorView { Text = "# door codes" });
+            var webView = (Client.Controls.WebView)editor.GetType().GetField("webView", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(editor);
+            Assert.True(Shows(webView, "document.querySelector('h1') ? document.querySelector('h1').innerText : ''", "door codes"));
+        }
+
+        /// <summary>
         /// The Wayk engine is not here: a Wayk session, as Add entry makes it, says that it cannot connect.
         /// </summary>
         [Fact]

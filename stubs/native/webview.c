@@ -82,6 +82,9 @@ NativeWebView *webview_new (void)
     NativeWebView *obj = g_new0 (NativeWebView, 1);
 
     obj->view = WEBKIT_WEB_VIEW (webkit_web_view_new ());
+    /* Drawn without GL compositing, which leaves a view blank inside a scrolled page (the
+     * markdown editor's View in the entry editor). */
+    webkit_settings_set_hardware_acceleration_policy (webkit_web_view_get_settings (obj->view), WEBKIT_HARDWARE_ACCELERATION_POLICY_NEVER);
     g_signal_connect (obj->view, "decide-policy", G_CALLBACK (on_decide_policy), obj);
     g_signal_connect (obj->view, "load-changed", G_CALLBACK (on_load_changed), obj);
     g_signal_connect (obj->view, "load-failed", G_CALLBACK (on_load_failed), obj);
