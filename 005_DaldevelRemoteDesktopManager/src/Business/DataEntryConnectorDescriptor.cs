@@ -7,13 +7,20 @@ using Daldevel.RemoteDesktopManager.Properties;
 namespace Daldevel.RemoteDesktopManager.Business
 {
 	/// <summary>
-	/// A data entry opens its URL: in a tab when asked for embedded, in the browser otherwise.
+	/// A data entry with a URL opens it in a tab or in the browser: as the mode asks, else (a
+	/// double click) as the entry's display mode says. One with no URL opens nothing.
 	/// </summary>
 	public class DataEntryConnectorDescriptor : ConnectionConnectorDescriptor
 	{
 		protected override BaseConnector CreateConnector(Core.IConnectorFactory connectorFactory, Connection connection, OpenConnectionMode openConnectionMode)
 		{
-			return connectorFactory.ConnectorForConnectionTypeDescriptor(Descriptor, openConnectionMode == OpenConnectionMode.Embedded);
+			if (string.IsNullOrEmpty(connection.DataEntry.Url))
+			{
+				return null;
+			}
+
+			var embedded = openConnectionMode == OpenConnectionMode.Embedded || (openConnectionMode != OpenConnectionMode.External && DataEntryConnectionTypeManager.GetDataEntryDisplayMode(connection.DisplayMode) == ConnectionDisplayMode.Embedded);
+			return connectorFactory.ConnectorForConnectionTypeDescriptor(Descriptor, embedded);
 		}
 	}
 }
