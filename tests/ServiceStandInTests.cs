@@ -194,6 +194,39 @@ namespace Tests
         });
 
         [Fact]
+        public void OnlineServiceEntriesShowOnceAdded() => TestProgram.Invoke(() =>
+        {
+            var userName = "rdmo-" + Guid.NewGuid().ToString("N");
+            var id = Guid.NewGuid();
+            Keep("rdmo-datasources", new[] { new { ID = id, Name = "office", Description = "Office vault", Owner = userName } });
+            var previous = ConnectionManager.DataSource;
+            var shown = new System.Collections.Generic.List<string>();
+            OnlineDataSourceTests.SignIn(userName, () =>
+            {
+                var dataSource = new RDMOConnectionDataSource { UserName = userName, DataSourceID = id.ToString(), PingOnlineMethod = PingOnlineMethod.FromLastLoginStatus };
+                ConnectionManager.DataSource = dataSource;
+                try
+                {
+                    ConnectionManager.RefreshConnections(dataSource.Engine);
+                    foreach (var name in new[] { "web01", "db01", "app01" })
+                    {
+                        ConnectionManager.AddConnection(dataSource, new Connection { ConnectionType = ConnectionType.SSHShell, Name = name, Host = "127.0.0.1" });
+                        // The tree is drawn again only when the refresh tells a change.
+                        Assert.True(ConnectionManager.RefreshConnections(dataSource.Engine));
+                        shown.Add(string.Join(",", ConnectionManager.Connections.Where(c => c.ConnectionType == ConnectionType.SSHShell).Select(c => c.Name).OrderBy(n => n)));
+                    }
+                }
+                finally
+                {
+                    ConnectionManager.DataSource = previous;
+                    ConnectionManager.ClearLoadedDataSource();
+                    ConnectionManager.LoadConnections(previous);
+                }
+            });
+            Assert.Equal(new[] { "web01", "db01,web01", "app01,db01,web01" }, shown);
+        });
+
+        [Fact]
         public void WaykDenSignsInAndListsItsMachines() => TestProgram.Invoke(() =>
         {
             var userName = "den-" + Guid.NewGuid().ToString("N");

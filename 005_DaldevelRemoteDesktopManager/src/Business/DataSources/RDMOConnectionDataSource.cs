@@ -966,7 +966,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         public override bool HasSessionChanged()
         {
             DoLogin();
-            if (SessionCachingType == SessionCachingType.Intelligent && SupportIntelligentCaching)
+            // Cached entries (the default mode) are merged by version too, so a change, the
+            // user's own saves included, is told by the server's version as in intelligent mode.
+            if ((SessionCachingType == SessionCachingType.Intelligent || CachingEnabled) && SupportIntelligentCaching)
             {
 
                 // An all-zero 8-byte version counts as unknown, so the server is asked for the
