@@ -199,7 +199,7 @@ namespace Tests
             var flags = BindingFlags.Instance | BindingFlags.NonPublic;
             var view = new Client.Views.DataSources.HubConnectionView(new HubConnectionDataSource(), false);
             ((Gtk.Entry)view.GetType().GetField("txtUsername", flags).GetValue(view)).Text = email;
-            // The sign-in prompt is answered as its user does.
+            // The sign-in prompt, which shows the data source's user name, is answered as its user does.
             void Answer(string password) => GLib.Timeout.Add(100, () =>
             {
                 var prompt = Gtk.Window.ListToplevels().OfType<Client.Views.Login.LoginUsernamePasswordView>().FirstOrDefault(w => w.Visible);
@@ -207,7 +207,6 @@ namespace Tests
                 {
                     return true;
                 }
-                ((Gtk.Entry)prompt.GetType().GetField("txtUsername", flags).GetValue(prompt)).Text = email;
                 ((Client.Views.Controls.PasswordEntry)prompt.GetType().GetField("txtPassword", flags).GetValue(prompt)).Password = password;
                 prompt.GetType().GetMethod("OnOk", flags).Invoke(prompt, new object[] { null, EventArgs.Empty });
                 return false;

@@ -22,8 +22,10 @@ namespace Client.Views.Login
         [Builder.Object] readonly Entry txtUsername;
         private readonly PasswordEntry txtPassword;
 
-        public LoginUsernamePasswordView (string title, IImage icon) : this (title, icon, BuilderHelper.CreateBuilder ())
+        public LoginUsernamePasswordView (string title, IImage icon, string username = null, string password = null) : this (title, icon, BuilderHelper.CreateBuilder ())
         {
+            txtUsername.Text = username ?? string.Empty;
+            txtPassword.Password = password;
         }
 
         private LoginUsernamePasswordView (string title, IImage icon, Builder builder) : base (builder.GetRawOwnedObject ("LoginUsernamePasswordWindow"))

@@ -2445,9 +2445,13 @@ namespace Daldevel.RemoteDesktopManager.Services
             return ShowTextField(title, icon, null, null, false);
         }
 
+        /// <summary>
+        /// The prompt opens with the user name and password given; it has no clear button, which
+        /// every caller hides.
+        /// </summary>
         public IUserLoginResult ShowLoginUsernamePassword(string username = null, string password = null, string title = null, Core.Graphics.IImage icon = null, bool hideClearButton = true)
         {
-            using (var window = new Client.Views.Login.LoginUsernamePasswordView(title, icon))
+            using (var window = new Client.Views.Login.LoginUsernamePasswordView(title, icon, username, password))
             {
                 var canceled = window.Run() != (int)Gtk.ResponseType.Ok;
                 var result = new UserLoginResult { Cancel = canceled, UserName = canceled ? null : window.Username, Password = canceled ? null : window.Password };
