@@ -179,6 +179,10 @@ namespace Client.Views.DataSources
                 // A user cancel ends the browse quietly; any other failure (a refused sign-in)
                 // closes the wait progress and propagates to the error handling.
                 webApiClient.Login(txtUsername.Text, null, true, UIResources.lblApplication);
+                if (webApiClient.UserCanceled)
+                {
+                    throw new UserCancelConnectionException();
+                }
 
                 var userHubsResult = webApiClient.WebClient.GetHubs();
 
