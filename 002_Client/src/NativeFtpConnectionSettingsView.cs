@@ -24,8 +24,8 @@ namespace Client.Views.Connections.ConnectionSettings.
         #region Constant
 
         /// <summary>
-        /// The port buttons keep their translated default text while the value equals these
-        /// defaults, and show the number otherwise.
+        /// The proxy and SSH port buttons keep their translated default text while the value equals
+        /// these defaults, and show the number otherwise; the port button always shows its number.
         /// </summary>
         private const int DEFAULT_PORT = 21;
         private const int DEFAULT_PROXY_PORT = 0;
@@ -418,12 +418,8 @@ namespace Client.Views.Connections.ConnectionSettings.
             txtHost.Text = connection.Ftp.Host;
             port = connection.Ftp.Port;
 
-            // At the default port the label is left as the builder set it, the translated default
-            // text.
-            if (port != DEFAULT_PORT)
-            {
-                butPort.Label = connection.Ftp.Port.ToString();
-            }
+            // A new entry keeps 0, which stands for the default port: the label shows that port.
+            butPort.Label = (port > 0 ? port : DEFAULT_PORT).ToString();
 
             txtUsername.Text = connection.Ftp.UserName;
             txtPassword.Password = connection.Ftp.Password;

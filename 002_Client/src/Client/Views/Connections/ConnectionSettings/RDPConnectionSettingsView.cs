@@ -633,9 +633,9 @@ namespace Client.Views.Connections.ConnectionSettings
 
             this.txtHost.Text = connection.Host;
             this.port = connection.HostPort;
-            // The standard port 3389 shows the button's translated default label instead of the
-            // number.
-            this.btnPort.Label = port == DEFAULT_PORT ? LocalizationManager.Source.GetTranslationWithNull(btnPort.Name, LocalizationManager.UICulture) : port.ToString();
+            // A URL without a port gives -1, which stands for the default port: the label shows
+            // that port.
+            this.btnPort.Label = (port > 0 ? port : DEFAULT_PORT).ToString();
 
             this.txtUsername.Text = connection.RDP.UserName;
             this.txtDomain.Text = connection.RDP.Domain;

@@ -253,12 +253,8 @@ namespace Client.Views.Connections.ConnectionSettings
 
             txtHost.Text = connection.VNC.Host;
 
-            // A non-default port is shown as its number; for 5900 the designer label is left in
-            // place.
-            if (connection.VNC.Port != DEFAULT_PORT)
-            {
-                btnPort.Label = connection.VNC.Port.ToString();
-            }
+            // A new entry keeps 0, which stands for the default port: the label shows that port.
+            btnPort.Label = (connection.VNC.Port > 0 ? connection.VNC.Port : DEFAULT_PORT).ToString();
 
             port = connection.VNC.Port;
 

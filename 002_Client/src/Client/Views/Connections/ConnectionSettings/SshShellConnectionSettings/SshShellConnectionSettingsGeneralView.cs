@@ -132,12 +132,8 @@ namespace Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings
         {
             txtHost.Text = connection.Terminal.Host;
             port = connection.Terminal.HostPort;
-            // The default port keeps the button's translated label; any other port shows its
-            // number.
-            if (port != DEFAULT_PORT)
-            {
-                butPort.Label = connection.Terminal.HostPort.ToString();
-            }
+            // A new entry keeps 0, which stands for the default port: the label shows that port.
+            butPort.Label = (port > 0 ? port : DEFAULT_PORT).ToString();
             txtUsername.Text = connection.Terminal.Username;
             txtPassword.Password = connection.Terminal.Password;
             ckbAlwaysAskPassword.Active = connection.Terminal.AlwaysAskForPassword;
