@@ -388,6 +388,36 @@ namespace Tests
         });
 
         /// <summary>
+        /// A new entry keeps no port (0, or -1 for RDP), which stands for its type's default: the
+        /// port button shows that default.
+        /// </summary>
+        [Fact]
+        public void NewEntryPortButtonShowsTheDefaultPort() => TestProgram.Invoke(() =>
+        {
+            string Label(ConnectionType type, Func<Connection, object> page, string button) => Field<Button>(page(ConnectionManager.CreateConnectionInstance(type)), button).Label;
+
+            Assert.Equal("22", Label(ConnectionType.SSHShell, c => new Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings.SshShellConnectionSettingsGeneralView(c), "butPort"));
+            Assert.Equal("21", Label(ConnectionType.NativeFtp, c => new Client.Views.Connections.ConnectionSettings.FileBrowser.NativeFtpConnectionSettingsView(c), "butPort"));
+            Assert.Equal("5900", Label(ConnectionType.VNC, c => new VNCConnectionSettingsView(c), "btnPort"));
+            Assert.Equal("3389", Label(ConnectionType.RDPConfigured, c => new RDPConnectionSettingsView(c), "btnPort"));
+        });
+
+        /// <summary>
+        /// The Description page selects the entry's description kind (the alternate host choices
+        /// are a group of their own).
+        /// </summary>
+        [Fact]
+        public void DescriptionPageSelectsTheEntrysKind() => TestProgram.Invoke(() =>
+        {
+            foreach (var (mode, radio) in new[] { (DescriptionMode.Text, "radText"), (DescriptionMode.Url, "radUrl") })
+            {
+                var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.SSHShell);
+                entry.DescriptionMode = mode;
+                Assert.True(Field<RadioButton>(new Client.Views.Connections.ConnectionMoreInformationSettingsView(entry), radio).Active);
+            }
+        });
+
+        /// <summary>
         /// The Wayk page keeps the port saved in the port window (it answers Save with Apply).
         /// </summary>
         [Fact]

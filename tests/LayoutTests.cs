@@ -363,6 +363,28 @@ namespace Tests
         /// The locked screen's password and the data source editors' password and master key
         /// start hidden.
         /// </summary>
+        /// <summary>
+        /// The Backup tab of the file data sources reads its title from its resource key.
+        /// </summary>
+        [Fact]
+        public void BackupTabShowsItsTitle() => TestProgram.Invoke(() =>
+        {
+            var view = new Client.Views.DataSources.SQLiteConnectionView(new SQLiteConnectionDataSource(), false);
+            Assert.Equal("Backup", ((Label)Field<Notebook>(view, "notebook").GetTabLabel(Field<Widget>(view, "backupView"))).Text);
+        });
+
+        /// <summary>
+        /// The yes/no/cancel dialog shows its informative line only when it is given one.
+        /// </summary>
+        [Fact]
+        public void YesNoCancelDialogShowsNoEmptyInformativeLine() => TestProgram.Invoke(() =>
+        {
+            var dialog = new Client.Windows.YesNoCancelMessageDialog(null, "Save the changes?");
+            dialog.Show();
+            Assert.False(Field<Label>(dialog, "lblInformative").Visible);
+            dialog.Destroy();
+        });
+
         [Fact]
         public void PasswordsStartHidden() => TestProgram.Invoke(() =>
         {
