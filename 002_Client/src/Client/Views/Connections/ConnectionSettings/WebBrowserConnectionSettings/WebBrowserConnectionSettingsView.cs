@@ -89,9 +89,9 @@ namespace Client.Views.Connections.ConnectionSettings.WebBrowserConnectionSettin
 
             chkEnableDWL.Active = connection.Web.EnableWebBrowserExtension;
 
-            var labelSettingsTabs = LocalizationManager.Source.GetTranslationWithNull("tpSettings", LocalizationManager.UICulture);
-            var labelHtmlTabs = LocalizationManager.Source.GetTranslationWithNull("tpHtmlControlID", LocalizationManager.UICulture);
-            var labelCustomTabs = LocalizationManager.Source.GetTranslationWithNull("tpCustom", LocalizationManager.UICulture);
+            var labelSettingsTabs = LocalizationManager.Source.GetTranslationWithNull("tpSettings", LocalizationManager.UICulture) ?? "Settings";
+            var labelHtmlTabs = LocalizationManager.Source.GetTranslationWithNull("tpHtmlControlID", LocalizationManager.UICulture) ?? "HTML control ID";
+            var labelCustomTabs = LocalizationManager.Source.GetTranslationWithNull("tpCustom", LocalizationManager.UICulture) ?? "Custom";
 
             authSettings = new WebBrowserAuthenticationSettingsView(connection);
             authControl = new WebBrowserAuthenticationControlIDView(connection);
