@@ -329,6 +329,60 @@ namespace Tests
             Assert.True(failures.Count == 0, string.Join("\n", failures));
         }
 
+        private static string Property(XElement element, string name) => element?.Elements("property").FirstOrDefault(p => (string)p.Attribute("name") == name)?.Value;
+
+        private static bool IsLabel(XElement widget) => (string)widget?.Attribute("class") == "GtkLabel"
+            || new[] { "GtkCheckButton", "GtkRadioButton" }.Contains((string)widget?.Attribute("class")) && Property(widget, "label") != null;
+
+        private static int Attach(XElement child, string name) => int.TryParse(Property(child.Element("packing"), name), out var value) ? value : 0;
+
+        /// <summary>
+        /// A label stands before the widget in its box, left of it in its grid row or above it in
+        /// its column; or the widget is its frame's content or its notebook's or stack's titled
+        /// page; or, first in its container, its container is labelled so.
+        /// </summary>
+        private static bool Labelled(XElement widget)
+        {
+            var child = widget.Parent;
+            var container = child?.Parent;
+            if (child?.Name != "child" || container?.Name != "object")
+            {
+                return false;
+            }
+
+            var siblings = container.Elements("child").Where(c => c.Attribute("type") == null).ToList();
+            var index = siblings.IndexOf(child);
+            var left = Attach(child, "left_attach");
+            var top = Attach(child, "top_attach");
+            var grid = (string)container.Attribute("class") == "GtkGrid";
+            return container.Elements("child").Any(c => (string)c.Attribute("type") == "label" && IsLabel(c.Element("object")))
+                || (string)container.Attribute("class") == "GtkNotebook" || Property(child.Element("packing"), "title") != null
+                || (grid ? siblings.Any(c => IsLabel(c.Element("object")) && (Attach(c, "top_attach") == top && Attach(c, "left_attach") < left || Attach(c, "left_attach") == left && Attach(c, "top_attach") == top - 1))
+                    : index > 0 && IsLabel(siblings[index - 1].Element("object")))
+                || index == 0 && Labelled(container);
+        }
+
+        /// <summary>
+        /// Every visible field that a user types in or chooses from has a label near it (a
+        /// placeholder is no label).
+        /// </summary>
+        [Fact]
+        public void EveryFieldHasALabel()
+        {
+            var fields = new[] { "GtkEntry", "GtkSpinButton", "GtkComboBox", "GtkComboBoxText", "GtkTextView", "GtkFileChooserButton", "GtkColorButton", "GtkFontButton" };
+            var failures = new List<string>();
+            foreach (var layout in Layouts())
+            {
+                var objects = XDocument.Parse(layout.Value, LoadOptions.SetLineInfo).Descendants("object").ToList();
+                var named = objects.Select(o => Property(o, "mnemonic_widget")).Where(n => n != null).ToList();
+                failures.AddRange(objects.Where(o => fields.Contains((string)o.Attribute("class")) && Property(o, "visible") == "True" && Property(o, "editable") != "False"
+                        && o.Parent.Attribute("internal-child") == null && !named.Contains((string)o.Attribute("id")) && !Labelled(o))
+                    .Select(o => layout.Key + ":" + ((System.Xml.IXmlLineInfo)o).LineNumber + " " + ((string)o.Attribute("id") ?? (string)o.Attribute("class"))));
+            }
+
+            Assert.True(failures.Count == 0, failures.Count + " fields with no label:\n" + string.Join("\n", failures));
+        }
+
         /// <summary>
         /// Each handler method of a class that binds a layout (a method taking a sender and
         /// event arguments) is connected: its layout names it in a signal, or its code hands it
