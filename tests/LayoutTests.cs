@@ -339,7 +339,7 @@ namespace Tests
         /// <summary>
         /// A label stands before the widget in its box, left of it in its grid row or above it in
         /// its column; or the widget is its frame's content or its notebook's or stack's titled
-        /// page; or, first in its container, its container is labelled so.
+        /// page; or, first in its container or a page of a stack, its container is labelled so.
         /// </summary>
         private static bool Labelled(XElement widget)
         {
@@ -359,7 +359,7 @@ namespace Tests
                 || (string)container.Attribute("class") == "GtkNotebook" || Property(child.Element("packing"), "title") != null
                 || (grid ? siblings.Any(c => IsLabel(c.Element("object")) && (Attach(c, "top_attach") == top && Attach(c, "left_attach") < left || Attach(c, "left_attach") == left && Attach(c, "top_attach") == top - 1))
                     : index > 0 && IsLabel(siblings[index - 1].Element("object")))
-                || index == 0 && Labelled(container);
+                || (index == 0 || (string)container.Attribute("class") == "GtkStack") && Labelled(container);
         }
 
         /// <summary>
