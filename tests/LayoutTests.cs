@@ -331,8 +331,11 @@ namespace Tests
 
         private static string Property(XElement element, string name) => element?.Elements("property").FirstOrDefault(p => (string)p.Attribute("name") == name)?.Value;
 
-        private static bool IsLabel(XElement widget) => (string)widget?.Attribute("class") == "GtkLabel"
-            || new[] { "GtkCheckButton", "GtkRadioButton" }.Contains((string)widget?.Attribute("class")) && Property(widget, "label") != null;
+        /// <summary>
+        /// A label, or beside the field (not above it) a check or radio button's own text.
+        /// </summary>
+        private static bool IsLabel(XElement widget, bool beside) => (string)widget?.Attribute("class") == "GtkLabel"
+            || beside && new[] { "GtkCheckButton", "GtkRadioButton" }.Contains((string)widget?.Attribute("class")) && Property(widget, "label") != null;
 
         private static int Attach(XElement child, string name) => int.TryParse(Property(child.Element("packing"), name), out var value) ? value : 0;
 
@@ -355,10 +358,10 @@ namespace Tests
             var left = Attach(child, "left_attach");
             var top = Attach(child, "top_attach");
             var grid = (string)container.Attribute("class") == "GtkGrid";
-            return container.Elements("child").Any(c => (string)c.Attribute("type") == "label" && IsLabel(c.Element("object")))
+            return container.Elements("child").Any(c => (string)c.Attribute("type") == "label" && IsLabel(c.Element("object"), true))
                 || (string)container.Attribute("class") == "GtkNotebook" || Property(child.Element("packing"), "title") != null
-                || (grid ? siblings.Any(c => IsLabel(c.Element("object")) && (Attach(c, "top_attach") == top && Attach(c, "left_attach") < left || Attach(c, "left_attach") == left && Attach(c, "top_attach") == top - 1))
-                    : index > 0 && IsLabel(siblings[index - 1].Element("object")))
+                || (grid ? siblings.Any(c => IsLabel(c.Element("object"), Attach(c, "top_attach") == top) && (Attach(c, "top_attach") == top && Attach(c, "left_attach") < left || Attach(c, "left_attach") == left && Attach(c, "top_attach") == top - 1))
+                    : index > 0 && IsLabel(siblings[index - 1].Element("object"), Property(container, "orientation") != "vertical"))
                 || (index == 0 || (string)container.Attribute("class") == "GtkStack") && Labelled(container);
         }
 
