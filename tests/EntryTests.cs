@@ -331,6 +331,34 @@ namespace Tests
             Assert.Equal(0, Field<ComboBox>(documentPage, "cbDisplayMode").Active);
         });
 
+        /// <summary>
+        /// Choosing a VPN type on an entry's VPN page shows that type's settings page beside it.
+        /// </summary>
+        [Fact]
+        public void ChoosingAVPNTypeShowsItsSettingsPage() => TestProgram.Invoke(() =>
+        {
+            var page = new Client.Views.Connections.ConnectionVPNSettingsView(TemplateManager.CreateDefaultTypeTemplate("PDF", null, false, null, true));
+            var combo = Field<ComboBox>(page, "cbVPNType");
+            combo.Model.Foreach((model, path, iter) => { if ((string)model.GetValue(iter, 1) == "Wayk bastion") combo.SetActiveIter(iter); return false; });
+
+            var notebook = Field<Notebook>(page, "notebook");
+            Assert.Contains("Wayk bastion", notebook.GetTabLabelText(notebook.Children.Single(p => p is Client.Views.Connections.VPNSettings.BaseVPNSettingsView)));
+        });
+
+        /// <summary>
+        /// Choosing basic authentication on a web browser entry's page hides its HTML control ID
+        /// page, which only browser auto-fill reads.
+        /// </summary>
+        [Fact]
+        public void WebBrowserBasicAuthenticationHidesTheControlIDPage() => TestProgram.Invoke(() =>
+        {
+            var page = new Client.Views.Connections.ConnectionSettings.WebBrowserConnectionSettings.WebBrowserConnectionSettingsView(TemplateManager.CreateDefaultTypeTemplate(ConnectionType.WebBrowser, null, false, null));
+            var combo = Field<ComboBox>(page, "cbAuthMode");
+            combo.Model.Foreach((model, path, iter) => { if ((WebBrowserAuthenticationMode)model.GetValue(iter, 1) == WebBrowserAuthenticationMode.HTTPBasicAuthentication) combo.SetActiveIter(iter); return false; });
+
+            Assert.False(Field<Widget>(page, "authControl").Visible);
+        });
+
         private static System.Collections.Generic.List<object> Offered(ComboBox combo)
         {
             var values = new System.Collections.Generic.List<object>();
