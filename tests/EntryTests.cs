@@ -414,6 +414,35 @@ namespace Tests
         });
 
         /// <summary>
+        /// A new FTP entry keeps the port typed in the port window when Save is pressed before the
+        /// spin button has taken the text (no Enter, no focus-out).
+        /// </summary>
+        [Fact]
+        public void FtpPortWindowSaveKeepsTheTextTyped() => TestProgram.Invoke(() =>
+        {
+            var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.NativeFtp);
+            entry.Ftp.Host = "127.0.0.1";
+            entry.Ftp.UserName = "ci-session";
+            var page = new Client.Views.Connections.ConnectionSettings.FileBrowser.NativeFtpConnectionSettingsView(entry);
+            GLib.Timeout.Add(100, () =>
+            {
+                var window = Window.ListToplevels().OfType<Client.Windows.Select.PortSelectionWindow>().FirstOrDefault(w => w.Visible);
+                if (window != null)
+                {
+                    Field<SpinButton>(window, "sbPort").Text = "2121";
+                    window.Save(null, EventArgs.Empty);
+                }
+                return window == null;
+            });
+
+            page.GetType().GetMethod("OnSelectPort", Private).Invoke(page, new object[] { Field<Button>(page, "butPort"), EventArgs.Empty });
+
+            Assert.True(page.Save());
+            Assert.Equal("2121", Field<Button>(page, "butPort").Label);
+            Assert.Equal(2121, entry.Ftp.Port);
+        });
+
+        /// <summary>
         /// A document entry saved a second time with no file chosen keeps the document it has.
         /// </summary>
         [Fact]

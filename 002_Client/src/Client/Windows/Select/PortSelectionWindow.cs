@@ -56,6 +56,8 @@ namespace Client.Windows.Select
 
         public void Save(object sender, EventArgs args)
         {
+            // A port typed but not yet committed (no Enter, no focus-out) is taken too.
+            sbPort.Update();
             Respond(ResponseType.Apply);
             Hide();
         }
