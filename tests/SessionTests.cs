@@ -284,6 +284,46 @@ namespace Tests
         }
 
         /// <summary>
+        /// The FTP view fits the screen (its panes scroll), its Refresh lists a file added on the
+        /// server since it opened, and each row carries its icon.
+        /// </summary>
+        [Fact]
+        public void FtpViewRefreshListsAFileAddedOnTheServerWithItsIcon()
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.NativeFtp, Name = "ftp", OpenEmbedded = true };
+            entry.Ftp.Host = Env("TEST_SSH_HOST");
+            entry.Ftp.Port = int.Parse(Env("TEST_FTP_PORT"));
+            entry.Ftp.UserName = Env("TEST_SESSION_USER");
+            entry.Ftp.Password = Env("TEST_SESSION_PASSWORD");
+            entry.Ftp.PassiveMode = true;
+            var (result, view) = Open<EmbeddedNativeFtpView>(entry);
+            var store = TestProgram.Invoke(() => Get<Gtk.TreeStore>(view, "storeExternFiles"));
+            Func<string, Gdk.Pixbuf> icon = name => TestProgram.Invoke(() =>
+            {
+                Gdk.Pixbuf found = null;
+                store.Foreach((model, path, iter) => (found = (string)model.GetValue(iter, 1) == name ? model.GetValue(iter, 0) as Gdk.Pixbuf : null) != null);
+                return found;
+            });
+            Assert.True(Wait(() => icon("..") != null));
+            var file = Path.Combine(TestProgram.Invoke(() => Get<FtpClient>(view, "client")).HomeDir, "refresh-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(file, "added");
+            try
+            {
+                TestProgram.Invoke(() => Get<Gtk.Button>(view, "butRefresh").Click());
+                Assert.True(Wait(() => icon(Path.GetFileName(file)) != null));
+                var pixels = new byte[icon(Path.GetFileName(file)).Rowstride * 16];
+                System.Runtime.InteropServices.Marshal.Copy(icon(Path.GetFileName(file)).Pixels, pixels, 0, pixels.Length);
+                Assert.Contains(pixels, b => b != 0);
+                Assert.InRange(TestProgram.Invoke(() => { view.GetPreferredHeight(out var min, out _); return min; }), 0, 400);
+            }
+            finally
+            {
+                File.Delete(file);
+                TestProgram.Invoke(result.Close);
+            }
+        }
+
+        /// <summary>
         /// A web entry opens in the embedded web view, which shows the page of the local HTTP
         /// server (the listing of the tests' folder, which it serves).
         /// </summary>

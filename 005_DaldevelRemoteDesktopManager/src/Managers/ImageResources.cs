@@ -6,9 +6,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
     /// <summary>
     /// The program's images by name, in three sizes. The image files are not shipped: every name
-    /// resolves to a blank (transparent) placeholder of the asked size, made once and cached. Svg
-    /// images are blank svg documents of the asked size, turned into images by SvgConverterService
-    /// when one is set.
+    /// but the few that the icon theme draws resolves to a blank (transparent) placeholder of the
+    /// asked size, made once and cached. Svg images are blank svg documents of the asked size,
+    /// turned into images by SvgConverterService when one is set.
     /// </summary>
     public static class ImageResources
     {
@@ -17,6 +17,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public const int LargeSize = 32;
 
         private static readonly Dictionary<string, Image> images = new Dictionary<string, Image>();
+
+        // The few names that the GTK icon theme draws (the file explorer's folders and files).
+        private static readonly Dictionary<string, string> themeIcons = new Dictionary<string, string> { ["GroupFolder"] = "folder", ["RibbonDocument"] = "text-x-generic" };
 
         public static ISvgConverterService SvgConverterService { get; set; }
 
@@ -358,8 +361,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 Image image;
                 if (!images.TryGetValue(key, out image))
                 {
-                    Gdk.Pixbuf pixbuf = new Gdk.Pixbuf(Gdk.Colorspace.Rgb, true, 8, size, size);
-                    pixbuf.Fill(0);
+                    Gdk.Pixbuf pixbuf = themeIcons.TryGetValue(name, out var icon) && Gtk.IconTheme.Default.HasIcon(icon) ? Gtk.IconTheme.Default.LoadIcon(icon, size, Gtk.IconLookupFlags.ForceSize) : null;
+                    if (pixbuf == null)
+                    {
+                        pixbuf = new Gdk.Pixbuf(Gdk.Colorspace.Rgb, true, 8, size, size);
+                        pixbuf.Fill(0);
+                    }
+
                     image = (Image)pixbuf;
                     images[key] = image;
                 }
