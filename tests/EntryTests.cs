@@ -443,6 +443,32 @@ namespace Tests
         });
 
         /// <summary>
+        /// The Events page before open adds a port knock through the Add popover, which holds the
+        /// knock's fields; the list shows its protocol and port, and Save keeps it.
+        /// </summary>
+        [Fact]
+        public void PortKnockAddedInItsPopoverIsListedAndSaved() => TestProgram.Invoke(() =>
+        {
+            var entry = NewSsh("knock");
+            var page = new Client.Views.Connections.EventsSettings.ConnectionEventsSettingsBeforeOpenView(entry);
+            var knocks = Field<Client.Views.Connections.PortKnocksView>(page, "portKnocksView");
+            knocks.GetType().GetMethod("OnAdd", Private).Invoke(knocks, new object[] { knocks, EventArgs.Empty });
+            Assert.True(Field<SpinButton>(knocks, "sbPort").IsAncestor(Field<Popover>(knocks, "popAddEdit")));
+            Field<SpinButton>(knocks, "sbPort").Value = 7000;
+            knocks.GetType().GetMethod("OnOk", Private).Invoke(knocks, new object[] { null, EventArgs.Empty });
+
+            var tree = Field<TreeView>(knocks, "tvPortKnocks");
+            tree.Model.GetIterFirst(out var iter);
+            Assert.Equal(new[] { "TCP", "7000" }, tree.Columns.Select(c =>
+            {
+                c.CellSetCellData(tree.Model, iter, false, false);
+                return ((CellRendererText)c.Cells[0]).Text;
+            }));
+            Assert.True(page.Save());
+            Assert.Equal(7000, entry.Events.BeforeConnectionPortKnocks.Single().Port);
+        });
+
+        /// <summary>
         /// A document entry saved a second time with no file chosen keeps the document it has.
         /// </summary>
         [Fact]
