@@ -425,7 +425,7 @@ namespace Tests
             }
         });
 
-        private static IEnumerable<Widget> Descendants(Widget widget)
+        internal static IEnumerable<Widget> Descendants(Widget widget)
         {
             yield return widget;
             if (widget is Container container)

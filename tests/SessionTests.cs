@@ -324,6 +324,39 @@ namespace Tests
         }
 
         /// <summary>
+        /// The FTP view's Local create folder button asks for the new folder's name once.
+        /// </summary>
+        [Fact]
+        public void FtpViewLocalCreateFolderAsksOnce()
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.NativeFtp, Name = "ftp", OpenEmbedded = true };
+            entry.Ftp.Host = Env("TEST_SSH_HOST");
+            entry.Ftp.Port = int.Parse(Env("TEST_FTP_PORT"));
+            entry.Ftp.UserName = Env("TEST_SESSION_USER");
+            entry.Ftp.Password = Env("TEST_SESSION_PASSWORD");
+            entry.Ftp.LocalPath = Path.GetTempPath();
+            entry.Ftp.ShowLocalFiles = true;
+            var (result, view) = Open<EmbeddedNativeFtpView>(entry);
+            Assert.True(Wait(() => TestProgram.Invoke(() => Get<bool>(view, "IsConnected"))));
+            var prompts = new System.Collections.Generic.List<Gtk.Window>();
+            TestProgram.Invoke(() =>
+            {
+                Get<Gtk.TreeView>(view, "tvLocalFiles").Selection.SelectPath(new Gtk.TreePath("0"));
+                var timer = GLib.Timeout.Add(100, () =>
+                {
+                    var prompt = Gtk.Window.ListToplevels().OfType<Client.Windows.NewNameWindow>().FirstOrDefault(w => w.Visible && !prompts.Contains(w));
+                    prompts.Add(prompt);
+                    prompt?.Respond(Gtk.ResponseType.Cancel);
+                    return true;
+                });
+                LayoutTests.Descendants(view).OfType<Gtk.Button>().Single(b => b.Label == "Local create folder").Click();
+                GLib.Source.Remove(timer);
+            });
+            Assert.Single(prompts.Where(p => p != null));
+            TestProgram.Invoke(result.Close);
+        }
+
+        /// <summary>
         /// A web entry opens in the embedded web view, which shows the page of the local HTTP
         /// server (the listing of the tests' folder, which it serves).
         /// </summary>
