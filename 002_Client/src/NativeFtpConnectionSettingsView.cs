@@ -764,7 +764,7 @@ namespace Client.Views.Connections.ConnectionSettings.
             if (sender == butPort)
                 {
                     string  defaultPortText = 
-                        LocalizationManager.Source.GetTranslationWithNull(butPort.Name, LocalizationManager.UICulture);
+                        LocalizationManager.Source.GetTranslationWithNull(butPort.Name, LocalizationManager.UICulture) ?? DEFAULT_PORT.ToString();
 
                     var portSelectionWindow = new PortSelectionWindow(DEFAULT_PORT, port);
                     var response = portSelectionWindow.Run();
