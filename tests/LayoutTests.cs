@@ -267,6 +267,35 @@ namespace Tests
             Assert.True(failures.Count == 0, string.Join("\n", failures));
         }
 
+        [Fact]
+        public void OnlineDriveSelectorShowsTheDrivesAndCreatesOnlyANamedOne() => TestProgram.Invoke(() =>
+        {
+            var window = new Client.Windows.Select.OnlineDriveSelectorWindow(new[] { "Ops.dod", "Team vault.dod" });
+            var tree = Field<TreeView>(window, "treeView");
+            var shown = new List<string>();
+            tree.Model.Foreach((model, path, iter) =>
+            {
+                tree.Columns[0].CellSetCellData(model, iter, false, false);
+                shown.Add(((CellRendererText)tree.Columns[0].Cells[0]).Text);
+                return false;
+            });
+            tree.Selection.SelectPath(new TreePath("1"));
+
+            Assert.Equal(new[] { "Ops.dod", "Team vault.dod" }, shown);
+            Assert.False(Field<Button>(window, "butCreate").Sensitive);
+            Assert.Equal("Team vault.dod", window.DataSourceInfoName);
+            window.Destroy();
+        });
+
+        [Fact]
+        public void ExternalClientListIsTitled() => TestProgram.Invoke(() =>
+        {
+            var window = new Client.Windows.Select.SelectExternalClientWindow<Daldevel.RemoteDesktopManager.RDPType>(Daldevel.RemoteDesktopManager.RDPType.None, new Daldevel.RemoteDesktopManager.Business.Connection());
+
+            Assert.Equal("Client", Field<TreeView>(window, "treeView").Columns[0].Title);
+            window.Destroy();
+        });
+
         /// <summary>
         /// The methods that a class's code (its own and its nested and generated types') calls or
         /// takes as a delegate.
