@@ -737,5 +737,15 @@ namespace Tests
 
             Assert.True(failures.Count == 0, string.Join("\n", failures));
         });
+
+        /// <summary>
+        /// The web browser's toolbar is one row above the page, not a column of its buttons.
+        /// </summary>
+        [Fact]
+        public void WebBrowserToolbarIsOneRow() => TestProgram.Invoke(() =>
+        {
+            new global::Client.Views.Controls.WebBrowserToolbar().GetPreferredHeight(out _, out var height);
+            Assert.True(height < 100, "toolbar height " + height);
+        });
     }
 }
