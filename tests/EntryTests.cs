@@ -105,6 +105,30 @@ namespace Tests
         });
 
         /// <summary>
+        /// The dashboard's View on a secure note shows the note in its editor, in view mode.
+        /// </summary>
+        [Fact]
+        public void ViewOnANoteShowsItInViewMode() => TestProgram.Invoke(() =>
+        {
+            var note = TemplateManager.CreateDefaultTypeTemplate("DataEntrySecureNote", null, false, null, true);
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, note);
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+            tree.SelectConnections(new[] { note });
+            BaseConnectionSettingsWindow shown = null;
+            GLib.Timeout.Add(100, () =>
+            {
+                shown = Window.ListToplevels().OfType<BaseConnectionSettingsWindow>().FirstOrDefault(w => w.Visible);
+                shown?.Respond(ResponseType.Cancel);
+                return shown == null;
+            });
+
+            ActionStateManager.ViewState.Command(tree);
+
+            Assert.True(shown?.IsViewMode);
+        });
+
+        /// <summary>
         /// Save as template keeps a copy of the selected entry, with its own ID, as a local
         /// template that the templates list shows.
         /// </summary>

@@ -319,6 +319,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static void ExecuteEntry(Connection connection, OpenConnectionMode mode)
         {
+            if (mode == OpenConnectionMode.ViewEntry && connection?.ConnectionType == ConnectionType.DataEntry)
+            {
+                ShowConnectionEditor(new ConnectionEditorParameters { Connection = connection.Clone(), ConnectionEditMode = ConnectionEditMode.View, ShowGeneralTab = false });
+                return;
+            }
+
             OpenConnection(connection, mode);
         }
 
