@@ -243,6 +243,42 @@ namespace Tests
             }
         });
 
+        /// <summary>
+        /// A wrong master key typed at the prompt is answered with the program's own message alone
+        /// (no text of the decryption's error), and the prompt asks again.
+        /// </summary>
+        [Fact]
+        public void WrongMasterKeyIsAnsweredWithTheProgramsMessage() => TestProgram.Invoke(() =>
+        {
+            var file = Path.Combine(TestProgram.Home, Guid.NewGuid().ToString("N") + ".xml");
+            new XmlConnectionDataSource { FileName = file, MasterKeyPassword = "right key", PromptForMasterKeyPassword = false }.SaveConnection(NewEntry("kept"));
+            var keys = new System.Collections.Generic.Queue<string>(new[] { "wrong key", "right key" });
+            string shown = null;
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.MessageDialog>().Where(d => d.Visible))
+                {
+                    shown = dialog.Text;
+                    dialog.Respond(Gtk.ResponseType.Ok);
+                }
+                foreach (var window in Gtk.Window.ListToplevels().OfType<Client.Windows.AskMasterKeyWindow>().Where(w => w.Visible && keys.Count > 0))
+                {
+                    window.MasterKey = keys.Dequeue();
+                    window.Respond(Gtk.ResponseType.Ok);
+                }
+                return true;
+            });
+            try
+            {
+                Assert.Equal("kept", new XmlConnectionDataSource { FileName = file }.GetConnections().Single().Name);
+                Assert.Equal(Daldevel.RemoteDesktopManager.Properties.MsgResources.TheEnteredMasterkeyIsInvalid, shown);
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+            }
+        });
+
         [Fact]
         public void SQLServerScriptParsesAsOneStatementPerBatch()
         {

@@ -336,7 +336,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                         throw new UserCancelConnectionException();
                     }
 
-                    Managers.UIManager.ShowErrorMessage(MsgResources.TheEnteredMasterkeyIsInvalid + "\r\n\r\n" + ex.Message);
+                    Managers.UIManager.ShowErrorMessage(MsgResources.TheEnteredMasterkeyIsInvalid);
                 }
             }
 
