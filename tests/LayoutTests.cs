@@ -314,7 +314,8 @@ namespace Tests
             {
                 new Client.Views.Connections.ConnectionSettings.ARDConnectionSettingsView(new Daldevel.RemoteDesktopManager.Business.Connection { ConnectionType = Daldevel.RemoteDesktopManager.ConnectionType.ARD }),
                 new Client.Views.Connections.ConnectionSettings.RDPConnectionSettingsView(new Daldevel.RemoteDesktopManager.Business.Connection { ConnectionType = Daldevel.RemoteDesktopManager.ConnectionType.RDPConfigured }),
-                new Client.Views.DataSources.MySQLConnectionView(new MySQLConnectionDataSource(), false)
+                new Client.Views.DataSources.MySQLConnectionView(new MySQLConnectionDataSource(), false),
+                new Client.Views.Connections.ConnectionSettings.VNCConnectionSettingsView(new Daldevel.RemoteDesktopManager.Business.Connection { ConnectionType = Daldevel.RemoteDesktopManager.ConnectionType.VNC })
             };
             foreach (var view in views)
                 foreach (var field in view.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(ComboBox)))
@@ -322,6 +323,33 @@ namespace Tests
                     var combo = (ComboBox)field.GetValue(view);
                     Assert.True(!combo.Visible || combo.Model.IterNChildren() > 0, view.GetType().Name + "." + field.Name);
                 }
+        });
+
+        /// <summary>
+        /// Choosing in a bound field runs the handler that reads it: the Dropbox mode shows its
+        /// fields, the PMPro account editor's OK waits for a token, the Keeper picker's OK for a record.
+        /// </summary>
+        [Fact]
+        public void ChoosingInAFieldRunsItsHandler() => TestProgram.Invoke(() =>
+        {
+            var dropbox = new Client.Views.DataSources.DropboxConnectionView(new DropBoxConnectionDataSource { Mode = Daldevel.RemoteDesktopManager.DropboxMode.Personal }, false);
+            Field<ComboBox>(dropbox, "cbDropBoxMode").Active = 0;
+            Assert.True(Field<ComboBox>(dropbox, "cbLocalPath").Visible && !Field<Entry>(dropbox, "txtEmail").Visible);
+
+            var pmPro = new Client.Windows.PMPro.PMProAccountEditorWindow(null, new Daldevel.RemoteDesktopManager.Business.PMProToken { UserName = "ann", Workstation = "ws1", Token = "t1" }, false, true);
+            Assert.False(Field<Button>(pmPro, "butOk").Sensitive);
+            Field<Entry>(pmPro, "txtToken").Text = "t2";
+            Assert.True(Field<Button>(pmPro, "butOk").Sensitive);
+            pmPro.Destroy();
+
+            Environment.SetEnvironmentVariable("KEEPER_STORE", Path.Combine(TestProgram.Home, "keeper.json"));
+            File.WriteAllText(Path.Combine(TestProgram.Home, "keeper.json"), "[{ 'Username': 'me@lab', 'Password': 'master1', 'Records': [{ 'Uid': 'r1', 'Title': 'web' }] }]");
+            var (vault, records) = Daldevel.RemoteDesktopManager.Managers.KeeperManager.GetAccounts("me@lab", "master1");
+            var keeper = new Client.Windows.Select.SelectKeeperCredentialsWindow(vault, records, "me@lab", "master1");
+            Assert.False(Field<Button>(keeper, "butOk").Sensitive);
+            Field<TreeView>(keeper, "tvCredTree").Selection.SelectPath(new TreePath("0:0"));
+            Assert.True(Field<Button>(keeper, "butOk").Sensitive);
+            keeper.Destroy();
         });
 
         [Fact]

@@ -48,6 +48,8 @@ namespace Client.Windows.PMPro
 
             var passwordVisibilityButton = new PasswordVisibilityButton(builder.GetRawOwnedObject("butPasswordVisibility"));
             this.txtToken = new PasswordEntry(builder.GetRawOwnedObject("txtToken"), builder.GetObject("butPasswordVisibility") as Button);
+            // Connected after the entry's own handler, so the token read here includes the last key typed.
+            this.txtToken.Changed += OnValueChanged;
 
             // With no current token the fields stay blank, and neither the user name list nor the
             // defaults below are loaded.

@@ -249,6 +249,7 @@ namespace Client.Windows.Select
             try
             {
                 (this.vault, this.records) = KeeperManager.GetAccounts(this.email, this.password);
+                this.folders = this.vault.Folders.ToArray();
             }
             catch (System.Exception ex)
             {
