@@ -404,6 +404,43 @@ namespace Tests
         }
 
         /// <summary>
+        /// The FTP view's Local delete button deletes the selected local file, not the item last
+        /// right-clicked (none here).
+        /// </summary>
+        [Fact]
+        public void FtpViewLocalDeleteDeletesTheSelectedFile()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "ftp-delete-" + Guid.NewGuid().ToString("N"));
+            var file = Path.Combine(folder, "selected.txt");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(file, "selected");
+            var entry = new Connection { ConnectionType = ConnectionType.NativeFtp, Name = "ftp", OpenEmbedded = true };
+            entry.Ftp.Host = Env("TEST_SSH_HOST");
+            entry.Ftp.Port = int.Parse(Env("TEST_FTP_PORT"));
+            entry.Ftp.UserName = Env("TEST_SESSION_USER");
+            entry.Ftp.Password = Env("TEST_SESSION_PASSWORD");
+            entry.Ftp.LocalPath = folder;
+            entry.Ftp.ShowLocalFiles = true;
+            var (result, view) = Open<EmbeddedNativeFtpView>(entry);
+            Assert.True(Wait(() => TestProgram.Invoke(() => Get<bool>(view, "IsConnected"))));
+            TestProgram.Invoke(() =>
+            {
+                var local = Get<Gtk.TreeView>(view, "tvLocalFiles");
+                local.ExpandAll();
+                local.Selection.SelectPath(new Gtk.TreePath("0:0"));
+                var timer = GLib.Timeout.Add(100, () =>
+                {
+                    Gtk.Window.ListToplevels().OfType<Gtk.MessageDialog>().FirstOrDefault(w => w.Visible)?.Respond(Gtk.ResponseType.Yes);
+                    return true;
+                });
+                LayoutTests.Descendants(view).OfType<Gtk.Button>().Single(b => b.Label == "Local delete").Click();
+                GLib.Source.Remove(timer);
+            });
+            Assert.False(File.Exists(file));
+            TestProgram.Invoke(result.Close);
+        }
+
+        /// <summary>
         /// A web entry opens in the embedded web view, which shows the page of the local HTTP
         /// server (the listing of the tests' folder, which it serves).
         /// </summary>

@@ -1566,7 +1566,7 @@ namespace Client.Views.Embedded
 
 		private void OnMnuLocalOpen(object sender, EventArgs args)
 		{
-			var currentLocalItem = this.menuAttachLocalFile;
+			var currentLocalItem = sender is Button ? this.GetCurrentLocalSelection() : this.menuAttachLocalFile;
 			this.SelectLocalItem(currentLocalItem);
 
 			try
@@ -1584,7 +1584,7 @@ namespace Client.Views.Embedded
 
 		private void OnMnuLocalRename(object sender, EventArgs args)
 		{
-			var currentLocalItem = this.menuAttachLocalFile;
+			var currentLocalItem = sender is Button ? this.GetCurrentLocalSelection() : this.menuAttachLocalFile;
 			DirectoryInfo lastDirectoryInfo = null;
 
 			TreeIter iterFirst = default(TreeIter);
@@ -1648,7 +1648,7 @@ namespace Client.Views.Embedded
 
 		private void OnMnuLocalDelete(object sender, EventArgs args)
 		{
-			var currentLocalItem = this.menuAttachLocalFile;
+			var currentLocalItem = sender is Button ? this.GetCurrentLocalSelection() : this.menuAttachLocalFile;
 			DirectoryInfo lastDirectoryInfo = null;
 
 			try
