@@ -459,6 +459,18 @@ namespace Tests
             dialog.Destroy();
         });
 
+        /// <summary>
+        /// The user name and password prompt's window is titled with the title its caller gives.
+        /// </summary>
+        [Fact]
+        public void LoginPromptWindowShowsItsTitle() => TestProgram.Invoke(() =>
+        {
+            var prompt = new Client.Views.Login.LoginUsernamePasswordView("VMware login", null);
+            prompt.Show();
+            Assert.Equal("VMware login", prompt.Title);
+            prompt.Destroy();
+        });
+
         [Fact]
         public void PasswordsStartHidden() => TestProgram.Invoke(() =>
         {

@@ -40,6 +40,7 @@ namespace Client.Views.Login
             {
                 lblTitle.Text = title;
             }
+            Title = lblTitle.Text;
 
             if (icon is { })
             {
