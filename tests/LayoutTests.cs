@@ -471,6 +471,20 @@ namespace Tests
             prompt.Destroy();
         });
 
+        /// <summary>
+        /// A password field's reveal button says what its next click does.
+        /// </summary>
+        [Fact]
+        public void PasswordRevealButtonTooltipFollowsTheField() => TestProgram.Invoke(() =>
+        {
+            var prompt = new Client.Views.Login.LoginUsernamePasswordView(null, null);
+            prompt.Show();
+            var reveal = Descendants(prompt).OfType<Client.Views.Controls.PasswordVisibilityButton>().Single();
+            reveal.Click();
+            Assert.Equal(Daldevel.RemoteDesktopManager.Properties.UIResources.lblHidePassword, reveal.TooltipText);
+            prompt.Destroy();
+        });
+
         [Fact]
         public void PasswordsStartHidden() => TestProgram.Invoke(() =>
         {

@@ -68,12 +68,12 @@ namespace Client.Views.Controls
                 if (entry.Visibility)
                 {
                     ((Image)button.Image).Pixbuf = ImageResources.RibbonViewPasswordSmall;
-                    TooltipText = UIResources.lblHidePassword;
+                    button.TooltipText = UIResources.lblHidePassword;
                 }
                 else
                 {
                     ((Image)button.Image).Pixbuf = ImageResources.RibbonViewSmall;
-                    TooltipText = UIResources.lblRevealPassword;
+                    button.TooltipText = UIResources.lblRevealPassword;
                 }
             };
         }
