@@ -516,6 +516,32 @@ namespace Tests
             dialog.Destroy();
         });
 
+        /// <summary>
+        /// The user name and password prompt's window is titled with the title its caller gives.
+        /// </summary>
+        [Fact]
+        public void LoginPromptWindowShowsItsTitle() => TestProgram.Invoke(() =>
+        {
+            var prompt = new Client.Views.Login.LoginUsernamePasswordView("VMware login", null);
+            prompt.Show();
+            Assert.Equal("VMware login", prompt.Title);
+            prompt.Destroy();
+        });
+
+        /// <summary>
+        /// A password field's reveal button says what its next click does.
+        /// </summary>
+        [Fact]
+        public void PasswordRevealButtonTooltipFollowsTheField() => TestProgram.Invoke(() =>
+        {
+            var prompt = new Client.Views.Login.LoginUsernamePasswordView(null, null);
+            prompt.Show();
+            var reveal = Descendants(prompt).OfType<Client.Views.Controls.PasswordVisibilityButton>().Single();
+            reveal.Click();
+            Assert.Equal(Daldevel.RemoteDesktopManager.Properties.UIResources.lblHidePassword, reveal.TooltipText);
+            prompt.Destroy();
+        });
+
         [Fact]
         public void PasswordsStartHidden() => TestProgram.Invoke(() =>
         {
