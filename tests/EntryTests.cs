@@ -528,6 +528,23 @@ namespace Tests
         });
 
         /// <summary>
+        /// The FTP page's private key types are the ones its key editor loads and saves; the local
+        /// data source has no private vault, so an entry saved with that type still opens its page.
+        /// </summary>
+        [Fact]
+        public void FtpPrivateKeyTypesAreTheOnesTheKeyEditorKeeps() => TestProgram.Invoke(() =>
+        {
+            var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.NativeFtp);
+            entry.Ftp.PrivateKeyType = PrivateKeyType.PrivateVaultRepositoryLink;
+            var page = new Client.Views.Connections.ConnectionSettings.FileBrowser.NativeFtpConnectionSettingsView(entry);
+            var combo = Field<ComboBox>(Field<object>(page, "privateKeySettingsView"), "cbPrivateKeyType");
+            var offered = new System.Collections.Generic.List<PrivateKeyType>();
+            combo.Model.Foreach((model, path, iter) => { offered.Add((PrivateKeyType)model.GetValue(iter, 1)); return false; });
+
+            Assert.Equal(new[] { PrivateKeyType.None, PrivateKeyType.File, PrivateKeyType.Data, PrivateKeyType.Link, PrivateKeyType.MyPersonalPrivateKey }, offered.OrderBy(type => type).ToArray());
+        });
+
+        /// <summary>
         /// A new FTP entry keeps the port typed in the port window when Save is pressed before the
         /// spin button has taken the text (no Enter, no focus-out).
         /// </summary>

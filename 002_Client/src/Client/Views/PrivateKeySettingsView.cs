@@ -592,10 +592,16 @@ namespace Client.Views
                 hideValue.Add(PrivateKeyType.MyPersonalPrivateKey);
             }
 
-            if (!ShowPrivateVault)
+            // A private vault's repositories are listed from its engine, which a data source without
+            // a private vault does not have.
+            if (!ShowPrivateVault || PrivateConnectionManager.Engine == null)
             {
                 hideValue.Add(PrivateKeyType.PrivateVaultRepositoryLink);
             }
+
+            // The types after the first six are those of other editors, which this one neither
+            // loads nor saves.
+            hideValue.AddRange(((PrivateKeyType[])Enum.GetValues(typeof(PrivateKeyType))).Where(value => value > PrivateKeyType.PrivateVaultRepositoryLink));
 
             // The predicate marks None, so it presumably serves as the default entry.
             cbPrivateKeyType.PopulateLocalized<PrivateKeyType>(value => value == PrivateKeyType.None, hideValue.ToArray());
