@@ -517,7 +517,8 @@ namespace Tests
         });
 
         /// <summary>
-        /// The user name and password prompt's window is titled with the title its caller gives.
+        /// The user name and password prompt's and the password prompt's windows are titled with the
+        /// title their caller gives.
         /// </summary>
         [Fact]
         public void LoginPromptWindowShowsItsTitle() => TestProgram.Invoke(() =>
@@ -526,6 +527,9 @@ namespace Tests
             prompt.Show();
             Assert.Equal("VMware login", prompt.Title);
             prompt.Destroy();
+            var passwordPrompt = new Client.Views.Login.LoginPasswordView("SSH login", null);
+            Assert.Equal("SSH login", passwordPrompt.Title);
+            passwordPrompt.Destroy();
         });
 
         /// <summary>

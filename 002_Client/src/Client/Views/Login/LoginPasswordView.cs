@@ -38,6 +38,7 @@ namespace Client.Views.Login
             {
                 lblTitle.Text = title;
             }
+            Title = lblTitle.Text;
 
             if (icon is { })
             {
