@@ -416,10 +416,10 @@ namespace Client.Views.Connections.ConnectionSettings.
         private void LoadSettings()
         {
             txtHost.Text = connection.Ftp.Host;
-            port = connection.Ftp.Port;
+            // A new entry keeps 0, which stands for the default port: the page starts from that port.
+            port = connection.Ftp.Port > 0 ? connection.Ftp.Port : DEFAULT_PORT;
 
-            // A new entry keeps 0, which stands for the default port: the label shows that port.
-            butPort.Label = (port > 0 ? port : DEFAULT_PORT).ToString();
+            butPort.Label = port.ToString();
 
             txtUsername.Text = connection.Ftp.UserName;
             txtPassword.Password = connection.Ftp.Password;

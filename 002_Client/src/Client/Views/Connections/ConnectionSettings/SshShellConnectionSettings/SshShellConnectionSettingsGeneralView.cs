@@ -131,9 +131,9 @@ namespace Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings
         private void LoadSettings(Connection connection)
         {
             txtHost.Text = connection.Terminal.Host;
-            port = connection.Terminal.HostPort;
-            // A new entry keeps 0, which stands for the default port: the label shows that port.
-            butPort.Label = (port > 0 ? port : DEFAULT_PORT).ToString();
+            // A new entry keeps 0, which stands for the default port: the page starts from that port.
+            port = connection.Terminal.HostPort > 0 ? connection.Terminal.HostPort : DEFAULT_PORT;
+            butPort.Label = port.ToString();
             txtUsername.Text = connection.Terminal.Username;
             txtPassword.Password = connection.Terminal.Password;
             ckbAlwaysAskPassword.Active = connection.Terminal.AlwaysAskForPassword;
