@@ -483,6 +483,7 @@ namespace Tests
             Assert.Equal("22", Label(ConnectionType.SSHShell, c => new Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings.SshShellConnectionSettingsGeneralView(c), "butPort"));
             Assert.Equal("21", Label(ConnectionType.NativeFtp, c => new Client.Views.Connections.ConnectionSettings.FileBrowser.NativeFtpConnectionSettingsView(c), "butPort"));
             Assert.Equal("5900", Label(ConnectionType.VNC, c => new VNCConnectionSettingsView(c), "btnPort"));
+            Assert.Equal("5900", Label(ConnectionType.AppleRemoteDesktop, c => new ARDConnectionSettingsView(c), "btnPort"));
             Assert.Equal("3389", Label(ConnectionType.RDPConfigured, c => new RDPConnectionSettingsView(c), "btnPort"));
         });
 

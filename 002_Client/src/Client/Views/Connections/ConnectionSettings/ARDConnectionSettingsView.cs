@@ -250,11 +250,10 @@ namespace Client.Views.Connections.ConnectionSettings
 			EnumHelper.PopulateLocalizedFromList(cbWindows, availableVNCKeys, value => value == connection.VNC.WindowskeySymbol);
             
 			txtHost.Text = connection.VNC.Host;
-			// The button keeps its localized default label for port 5900 and shows the number only
-			// for other ports, e.g. 5901.
-			if (connection.VNC.Port != DEFAULT_PORT) btnPort.Label = connection.VNC.Port.ToString();
-			// The port lives in this field, not in a control; Save writes it back as is.
-			port = connection.VNC.Port;
+			// The port lives in this field, not in a control; Save writes it back as is. A new entry
+			// keeps 0, which stands for the default port: the page starts from that port.
+			port = connection.VNC.Port > 0 ? connection.VNC.Port : DEFAULT_PORT;
+			btnPort.Label = port.ToString();
 			txtUsername.Text = connection.VNC.MsUser;
 			txtPassword.Password = connection.VNC.MsPassword;
 			chkScaled.Active = connection.VNC.Scaled;
