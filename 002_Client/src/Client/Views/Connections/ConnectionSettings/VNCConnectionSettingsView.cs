@@ -253,10 +253,9 @@ namespace Client.Views.Connections.ConnectionSettings
 
             txtHost.Text = connection.VNC.Host;
 
-            // A new entry keeps 0, which stands for the default port: the label shows that port.
-            btnPort.Label = (connection.VNC.Port > 0 ? connection.VNC.Port : DEFAULT_PORT).ToString();
-
-            port = connection.VNC.Port;
+            // A new entry keeps 0, which stands for the default port: the page starts from that port.
+            port = connection.VNC.Port > 0 ? connection.VNC.Port : DEFAULT_PORT;
+            btnPort.Label = port.ToString();
 
             txtVNCPassword.Password = connection.VNC.Password;
             txtUsername.Text = connection.VNC.MsUser;
