@@ -143,29 +143,19 @@ namespace Daldevel.RemoteDesktopManager.Business
             {
                 // The cards' layout, as the dashboard stylesheet (not shipped) would give it: each
                 // card a box that holds its title and its count, the cards of a row side by side.
-                using (writer.PushIndent(".p-grid {", "}"))
+                foreach (var (selector, rules) in new[]
                 {
-                    writer.WriteLine("display: flex; flex-wrap: wrap;");
-                }
-
-                using (writer.PushIndent(".p-dir-col {", "}"))
+                    (".p-grid", "display: flex; flex-wrap: wrap;"),
+                    (".p-dir-col", "flex-direction: column;"),
+                    (".dashboard-card", "margin: 4px; padding: 8px; min-width: 10em; border: 1px solid #d2d2d2; border-radius: 4px;"),
+                    (".title-container, .page-header .ui-toolbar", "display: flex; justify-content: space-between; align-items: center;"),
+                    (".count", "font-size: 2em;")
+                })
                 {
-                    writer.WriteLine("flex-direction: column;");
-                }
-
-                using (writer.PushIndent(".dashboard-card {", "}"))
-                {
-                    writer.WriteLine("margin: 4px; padding: 8px; min-width: 10em; border: 1px solid #d2d2d2; border-radius: 4px;");
-                }
-
-                using (writer.PushIndent(".title-container, .page-header .ui-toolbar {", "}"))
-                {
-                    writer.WriteLine("display: flex; justify-content: space-between; align-items: center;");
-                }
-
-                using (writer.PushIndent(".count {", "}"))
-                {
-                    writer.WriteLine("font-size: 2em;");
+                    using (writer.PushIndent(selector + " {", "}"))
+                    {
+                        writer.WriteLine(rules);
+                    }
                 }
 
                 using (writer.PushIndent(".pie-chart {", "}"))
