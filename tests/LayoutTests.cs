@@ -288,11 +288,17 @@ namespace Tests
         });
 
         [Fact]
-        public void ExternalClientListIsTitled() => TestProgram.Invoke(() =>
+        public void ExternalClientListIsTitledAndItsCustomRowTakesATypedCommand() => TestProgram.Invoke(() =>
         {
             var window = new Client.Windows.Select.SelectExternalClientWindow<Daldevel.RemoteDesktopManager.RDPType>(Daldevel.RemoteDesktopManager.RDPType.None, new Daldevel.RemoteDesktopManager.Business.Connection());
+            var tree = Field<TreeView>(window, "treeView");
+            tree.Selection.SelectPath(new TreePath((tree.Model.IterNChildren() - 1).ToString()));
+            Assert.False(Field<Button>(window, "butOk").Sensitive);
+            Field<Entry>(window, "txtCustom").Text = "/usr/bin/client";
+            Field<Entry>(window, "txtArguments").Text = "$HOST$";
 
-            Assert.Equal("Client", Field<TreeView>(window, "treeView").Columns[0].Title);
+            Assert.Equal("Client", tree.Columns[0].Title);
+            Assert.True(Field<Button>(window, "butOk").Sensitive && window.IsCustom);
             window.Destroy();
         });
 

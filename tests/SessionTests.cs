@@ -404,8 +404,9 @@ namespace Tests
         }
 
         /// <summary>
-        /// The FTP view's Local delete button deletes the selected local file, not the item last
-        /// right-clicked (none here).
+        /// The FTP view's Local delete button deletes the file selected among the local tiles, not
+        /// the folder selected in the tree above them nor the item last right-clicked (none here);
+        /// a tile opens on a double click only.
         /// </summary>
         [Fact]
         public void FtpViewLocalDeleteDeletesTheSelectedFile()
@@ -414,6 +415,7 @@ namespace Tests
             var file = Path.Combine(folder, "selected.txt");
             Directory.CreateDirectory(folder);
             File.WriteAllText(file, "selected");
+            File.WriteAllText(Path.Combine(folder, "other.txt"), "other");
             var entry = new Connection { ConnectionType = ConnectionType.NativeFtp, Name = "ftp", OpenEmbedded = true };
             entry.Ftp.Host = Env("TEST_SSH_HOST");
             entry.Ftp.Port = int.Parse(Env("TEST_FTP_PORT"));
@@ -427,7 +429,10 @@ namespace Tests
             {
                 var local = Get<Gtk.TreeView>(view, "tvLocalFiles");
                 local.ExpandAll();
-                local.Selection.SelectPath(new Gtk.TreePath("0:0"));
+                local.Selection.SelectPath(new Gtk.TreePath("0"));
+                var tiles = Get<Gtk.FlowBox>(view, "fbFiles");
+                Assert.False(tiles.ActivateOnSingleClick);
+                tiles.SelectChild(tiles.Children.OfType<Client.Views.Controls.FileEntry>().Single(t => t.File is FileInfo f && f.FullName == file));
                 var timer = GLib.Timeout.Add(100, () =>
                 {
                     Gtk.Window.ListToplevels().OfType<Gtk.MessageDialog>().FirstOrDefault(w => w.Visible)?.Respond(Gtk.ResponseType.Yes);
@@ -436,7 +441,7 @@ namespace Tests
                 LayoutTests.Descendants(view).OfType<Gtk.Button>().Single(b => b.Label == "Local delete").Click();
                 GLib.Source.Remove(timer);
             });
-            Assert.False(File.Exists(file));
+            Assert.Equal(new[] { "other.txt" }, Directory.GetFiles(folder).Select(Path.GetFileName));
             TestProgram.Invoke(result.Close);
         }
 

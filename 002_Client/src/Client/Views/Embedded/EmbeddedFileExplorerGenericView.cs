@@ -1566,7 +1566,7 @@ namespace Client.Views.Embedded
 
 		private void OnMnuLocalOpen(object sender, EventArgs args)
 		{
-			var currentLocalItem = sender is Button ? this.GetCurrentLocalSelection() : this.menuAttachLocalFile;
+			var currentLocalItem = sender is Button ? (this.fbFiles.SelectedChildren.FirstOrDefault() as FileEntry)?.File : this.menuAttachLocalFile;
 			this.SelectLocalItem(currentLocalItem);
 
 			try
@@ -1584,7 +1584,7 @@ namespace Client.Views.Embedded
 
 		private void OnMnuLocalRename(object sender, EventArgs args)
 		{
-			var currentLocalItem = sender is Button ? this.GetCurrentLocalSelection() : this.menuAttachLocalFile;
+			var currentLocalItem = sender is Button ? (this.fbFiles.SelectedChildren.FirstOrDefault() as FileEntry)?.File : this.menuAttachLocalFile;
 			DirectoryInfo lastDirectoryInfo = null;
 
 			TreeIter iterFirst = default(TreeIter);
@@ -1648,7 +1648,7 @@ namespace Client.Views.Embedded
 
 		private void OnMnuLocalDelete(object sender, EventArgs args)
 		{
-			var currentLocalItem = sender is Button ? this.GetCurrentLocalSelection() : this.menuAttachLocalFile;
+			var currentLocalItem = sender is Button ? (this.fbFiles.SelectedChildren.FirstOrDefault() as FileEntry)?.File : this.menuAttachLocalFile;
 			DirectoryInfo lastDirectoryInfo = null;
 
 			try

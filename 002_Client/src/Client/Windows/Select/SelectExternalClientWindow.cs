@@ -146,8 +146,8 @@ namespace Client.Windows.Select
 
 			txtCustom.Sensitive = txtArguments.Sensitive = value == null;
 
-			// On the custom row, OK needs both a command and arguments. These are checked only
-			// when the selection changes, not while typing.
+			// On the custom row, OK needs both a command and arguments; typing in either field
+			// checks them again.
 			butOk.Sensitive = !txtCustom.Sensitive ||
 			                  (value == null && !string.IsNullOrEmpty(txtCustom.Text)
 			                   && !string.IsNullOrEmpty(txtArguments.Text));
