@@ -359,6 +359,29 @@ namespace Tests
         });
 
         /// <summary>
+        /// The SSH shell editor's side list reaches its eight pages, and a proxy host and a
+        /// post-login command typed on theirs are saved.
+        /// </summary>
+        [Fact]
+        public void SshShellEditorReachesEachPageAndSavesIt() => TestProgram.Invoke(() =>
+        {
+            var entry = NewSsh("paged");
+            var view = new Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings.SshShellConnectionSettingsView(entry);
+            var stack = Field<Stack>(view, "stack");
+            Assert.Same(stack, view.Children.OfType<StackSidebar>().Single().Stack);
+            Assert.Equal(8, stack.Children.Count(c => c.Visible));
+
+            Field<Entry>(stack.GetChildByName("proxy"), "txtHost").Text = "proxy-one.lan";
+            var commands = stack.GetChildByName("afterLoginCommands");
+            Field<Entry>(commands, "txtCommand").Text = "whoami";
+            commands.GetType().GetMethod("OnAddCommand", Private).Invoke(commands, new object[] { null, EventArgs.Empty });
+            Assert.True(view.Save());
+
+            Assert.Equal("proxy-one.lan", entry.Terminal.ProxyHost);
+            Assert.Equal(new[] { "whoami" }, entry.Terminal.AfterConnectMacros);
+        });
+
+        /// <summary>
         /// A secure note offers the types that its Save keeps.
         /// </summary>
         [Fact]

@@ -391,9 +391,11 @@ namespace Tests
                 var document = XDocument.Parse(layout.Value);
                 var switched = document.Descendants("property").Where(p => (string)p.Attribute("name") == "stack").Select(p => p.Value).ToList();
                 var type = ClientTypes().FirstOrDefault(t => t.FullName == layout.Key);
+                var referenced = type == null ? new HashSet<MethodBase>() : Referenced(type);
                 foreach (var stack in document.Descendants("object").Where(o => (string)o.Attribute("class") == "GtkStack" && o.Attribute("id") != null))
                 {
-                    if (!switched.Contains((string)stack.Attribute("id")) && !(type != null && Referenced(type).Intersect(choose).Any()))
+                    // Pages added with a title are there to be chosen by it.
+                    if (!switched.Contains((string)stack.Attribute("id")) && !(referenced.Intersect(choose).Any() && !referenced.Any(m => m.Name == "AddTitled")))
                     {
                         failures.Add(layout.Key + ": " + stack.Attribute("id").Value);
                     }
@@ -433,7 +435,7 @@ namespace Tests
             var top = Attach(child, "top_attach");
             var grid = (string)container.Attribute("class") == "GtkGrid";
             return container.Elements("child").Any(c => (string)c.Attribute("type") == "label" && IsLabel(c.Element("object"), true))
-                || (string)container.Attribute("class") == "GtkNotebook" || Property(child.Element("packing"), "title") != null
+                || (string)container.Attribute("class") == "GtkNotebook" || Property(child.Element("packing"), "title") != null && container.Document.Descendants("property").Any(p => (string)p.Attribute("name") == "stack" && p.Value == (string)container.Attribute("id"))
                 || (grid ? siblings.Any(c => IsLabel(c.Element("object"), Attach(c, "top_attach") == top) && (Attach(c, "top_attach") == top && Attach(c, "left_attach") < left || Attach(c, "left_attach") == left && Attach(c, "top_attach") == top - 1))
                     : index > 0 && IsLabel(siblings[index - 1].Element("object"), Property(container, "orientation") != "vertical"))
                 || (index == 0 || (string)container.Attribute("class") == "GtkStack") && Labelled(container);
