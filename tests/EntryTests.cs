@@ -359,17 +359,20 @@ namespace Tests
         });
 
         /// <summary>
-        /// The SSH shell editor's side list reaches its eight pages, and a proxy host and a
-        /// post-login command typed on theirs are saved.
+        /// The SSH shell editor's side list reaches its eight pages, the Terminal page shows the
+        /// entry's colour mode's page, and a proxy host and a post-login command typed on theirs
+        /// are saved.
         /// </summary>
         [Fact]
         public void SshShellEditorReachesEachPageAndSavesIt() => TestProgram.Invoke(() =>
         {
             var entry = NewSsh("paged");
+            entry.Terminal.ColorMode = TerminalColorMode.Custom;
             var view = new Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings.SshShellConnectionSettingsView(entry);
             var stack = Field<Stack>(view, "stack");
             Assert.Same(stack, view.Children.OfType<StackSidebar>().Single().Stack);
             Assert.Equal(8, stack.Children.Count(c => c.Visible));
+            Assert.Equal("custom", Field<Stack>(stack.GetChildByName("terminal"), "stkColors").VisibleChildName);
 
             Field<Entry>(stack.GetChildByName("proxy"), "txtHost").Text = "proxy-one.lan";
             var commands = stack.GetChildByName("afterLoginCommands");
