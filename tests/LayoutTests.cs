@@ -417,8 +417,9 @@ namespace Tests
 
         /// <summary>
         /// A label stands before the widget in its box, left of it in its grid row or above it in
-        /// its column; or the widget is its frame's content or its notebook's or stack's titled
-        /// page; or, first in its container or a page of a stack, its container is labelled so.
+        /// its column; or the widget is its frame's content, its notebook's page or the titled page
+        /// of a stack that a switcher shows; or, first in its container or a page of a stack, its
+        /// container is labelled so.
         /// </summary>
         private static bool Labelled(XElement widget)
         {
