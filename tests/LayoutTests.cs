@@ -381,6 +381,31 @@ namespace Tests
             keeper.Destroy();
         });
 
+        /// <summary>
+        /// Ticking a data source's saved box runs its state method: MySQL's always ask password greys
+        /// the password and frees the user name change, the server's Office 365 shows the Azure mode,
+        /// the private vault's always ask master key greys the master key and is saved with the
+        /// online drive type, which its type combo offers.
+        /// </summary>
+        [Fact]
+        public void TickingADataSourceBoxSetsItsFields() => TestProgram.Invoke(() =>
+        {
+            var mySql = new Client.Views.DataSources.MySQLConnectionView(new MySQLConnectionDataSource(), false);
+            Field<CheckButton>(mySql, "chkAlwaysAskPassword").Active = true;
+            Assert.True(!Field<Entry>(mySql, "txtPassword").Sensitive && Field<CheckButton>(mySql, "chkAllowChangeUserName").Sensitive);
+
+            var server = new Client.Views.DataSources.RDMSConnectionView(new RDMSConnectionDataSource { PrivateVaultPromptForMasterKeyPassword = false }, false);
+            var vault = Field<Client.Views.DataSources.PrivateVaultDataSourceView>(server, "privateVaultView");
+            var type = Field<ComboBox>(vault, "cbConnectionType");
+            type.Model.Foreach((model, path, iter) => { if ((Daldevel.RemoteDesktopManager.PrivateVaultConnectionType)model.GetValue(iter, 1) == Daldevel.RemoteDesktopManager.PrivateVaultConnectionType.OnlineStorage) type.SetActiveIter(iter); return false; });
+            Field<CheckButton>(server, "ckbOffice365").Active = true;
+            Field<CheckButton>(vault, "ckbAlwaysAskMasterKey").Active = true;
+            var saved = new RDMSConnectionDataSource();
+            vault.SaveDataSource(saved);
+            Assert.True(Field<ComboBox>(server, "cbAzureInteractiveMode").Visible && !Field<Entry>(server, "txtPassword").Sensitive && !Field<Entry>(vault, "txtMasterKey").Sensitive);
+            Assert.True(saved.PrivateVaultPromptForMasterKeyPassword);
+        });
+
         [Fact]
         public void EveryStackHasAWayToItsPages()
         {
