@@ -19,6 +19,7 @@ namespace Daldevel.RemoteDesktopManager
         SecurityProvider_Hard,
         Device,
         Custom,
+        Cloud,
         // Other names for the same kinds: the vault that is a data source of the parent's kind in
         // its own database (the database data sources' defaults), and the one on the online drive.
         Xml = Database,
@@ -27,7 +28,6 @@ namespace Daldevel.RemoteDesktopManager
         SQLServer = Database,
         SharedFile = Database,
         ConnectionSpecific = Database,
-        Cloud = OnlineStorage,
         DaldevelOnlineDrive = OnlineStorage
     }
 }

@@ -85,11 +85,11 @@ namespace Client.Views.DataSources
             {
                 // Only a data source of type PrivateVault offers None. Every other type must
                 // choose Cloud or NewConnectionDataSource.
-                Helpers.EnumHelper.PopulateLocalized(cbConnectionType, t => t == connectionDataSource.PrivateVaultConnectionType, PrivateVaultConnectionType.None, PrivateVaultConnectionType.NewConnectionDataSource);
+                Helpers.EnumHelper.PopulateLocalized(cbConnectionType, t => t == connectionDataSource.PrivateVaultConnectionType, PrivateVaultConnectionType.None, PrivateVaultConnectionType.Cloud, PrivateVaultConnectionType.NewConnectionDataSource);
             }
             else
             {
-                Helpers.EnumHelper.PopulateLocalized(cbConnectionType, t => t == connectionDataSource.PrivateVaultConnectionType, PrivateVaultConnectionType.NewConnectionDataSource);
+                Helpers.EnumHelper.PopulateLocalized(cbConnectionType, t => t == connectionDataSource.PrivateVaultConnectionType, PrivateVaultConnectionType.Cloud, PrivateVaultConnectionType.NewConnectionDataSource);
             }
 
             // This runs after the combo is populated, because visibility depends on the active row
