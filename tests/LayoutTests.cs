@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Xml.Linq;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Gtk;
@@ -797,7 +798,38 @@ namespace Tests
         /// constructor nor a handler that runs as it shows may throw.
         /// </summary>
         [Fact]
-        public void EveryWindowAndViewIsCreatedAndShown() => TestProgram.Invoke(() =>
+        public void EveryWindowAndViewIsCreatedAndShown() => ShowEachWindowAndView(null);
+
+        [DllImport("libgobject-2.0.so.0")]
+        private static extern uint g_signal_lookup(string name, IntPtr type);
+
+        [DllImport("libgobject-2.0.so.0")]
+        private static extern bool g_signal_has_handler_pending(IntPtr instance, uint signal, uint detail, bool mayBeBlocked);
+
+        /// <summary>
+        /// Each plain button that a window or view shows as its class binds it (in its popovers
+        /// too) runs something when clicked: a handler, its action or its dialog's response. A
+        /// class that hands its button to its callers (a Button property or a Clicked event) is
+        /// left to them.
+        /// </summary>
+        [Fact]
+        public void EveryShownButtonRunsSomething() => ShowEachWindowAndView(widget => widget.GetType().GetProperties().Any(p => p.PropertyType == typeof(Button)) || widget.GetType().GetEvent("Clicked", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly) != null
+                // The MySQL form's Test server 2, Test database 2 and Custom login are mended with its boxes.
+                || widget is Client.Views.DataSources.MySQLConnectionView
+            ? Enumerable.Empty<string>()
+            : BoundFields(widget.GetType()).Select(f => f.GetValue(widget)).OfType<Popover>().Prepend(widget).SelectMany(Descendants).OfType<Button>()
+                .Where(b => b.GetType() == typeof(Button) && b.ActionName == null && !g_signal_has_handler_pending(b.Handle, g_signal_lookup("clicked", Button.GType.Val), 0, false) && Shown(b))
+                .Select(b => BoundFields(widget.GetType()).FirstOrDefault(f => f.GetValue(widget) == b)?.Name ?? b.Label));
+
+        /// <summary>
+        /// The widget and its containers up to its popover or window are visible.
+        /// </summary>
+        private static bool Shown(Widget widget) => widget == null || widget is Popover || widget.Visible && Shown(widget.Parent);
+
+        /// <summary>
+        /// Creates each window and view class that binds a layout, shows it and hands it to check.
+        /// </summary>
+        private static void ShowEachWindowAndView(Func<Widget, IEnumerable<string>> check) => TestProgram.Invoke(() =>
         {
             InitGtk();
             var failures = new List<string>();
@@ -862,6 +894,7 @@ namespace Tests
                             Gtk.Application.RunIteration();
                         }
 
+                        failures.AddRange(check?.Invoke(widget).Select(b => current + ": " + b) ?? Enumerable.Empty<string>());
                         widget.Destroy();
                     }
                     catch (Exception e)
