@@ -848,8 +848,6 @@ namespace Tests
         /// </summary>
         [Fact]
         public void EveryShownButtonRunsSomething() => ShowEachWindowAndView(widget => widget.GetType().GetProperties().Any(p => p.PropertyType == typeof(Button)) || widget.GetType().GetEvent("Clicked", BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly) != null
-                // The MySQL form's Test server 2, Test database 2 and Custom login are mended with its boxes.
-                || widget is Client.Views.DataSources.MySQLConnectionView
             ? Enumerable.Empty<string>()
             : BoundFields(widget.GetType()).Select(f => f.GetValue(widget)).OfType<Popover>().Prepend(widget).SelectMany(Descendants).OfType<Button>()
                 .Where(b => b.GetType() == typeof(Button) && b.ActionName == null && !g_signal_has_handler_pending(b.Handle, g_signal_lookup("clicked", Button.GType.Val), 0, false) && Shown(b))
