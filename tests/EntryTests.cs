@@ -232,6 +232,37 @@ namespace Tests
         });
 
         /// <summary>
+        /// Credential settings on the Embedded source opens the credential editor; what is saved
+        /// there becomes the entry's embedded credentials.
+        /// </summary>
+        [Fact]
+        public void EmbeddedCredentialSettingsEditTheEntrysCredentials() => TestProgram.Invoke(() =>
+        {
+            var entry = NewSsh("embedded-credentials");
+            var view = new ConnectionGeneralSettingsView(entry, ConnectionEditMode.Edit);
+            var sources = Field<ComboBox>(view, "cbCredentialSource");
+            sources.Model.Foreach((model, path, iter) =>
+            {
+                if ((CredentialSourceMode)model.GetValue(iter, 1) == CredentialSourceMode.Embedded)
+                    sources.SetActiveIter(iter);
+                return false;
+            });
+            GLib.Timeout.Add(100, () =>
+            {
+                var editor = Window.ListToplevels().OfType<ConnectionCredentialsSettingsWindow>().FirstOrDefault(w => w.Visible);
+                if (editor == null)
+                    return true;
+                Field<Entry>(typeof(BaseConnectionSettingsWindow).GetField("customizedView", Private).GetValue(editor), "txtUsername").Text = "ci-session";
+                typeof(BaseConnectionSettingsWindow).GetMethod("Save", Private).Invoke(editor, null);
+                return false;
+            });
+
+            typeof(ConnectionGeneralSettingsView).GetMethod("OnCredentialSettings", Private).Invoke(view, new object[] { null, EventArgs.Empty });
+
+            Assert.Equal("ci-session", entry.Credentials.UserName);
+        });
+
+        /// <summary>
         /// Each credential source that the General page offers is the one its stored ID reads
         /// back as.
         /// </summary>
