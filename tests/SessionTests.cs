@@ -220,6 +220,21 @@ namespace Tests
         }
 
         /// <summary>
+        /// The session's own message (an entry with no user name) shows in the terminal as its
+        /// output, without the warning that a paste of several lines asks.
+        /// </summary>
+        [Fact]
+        public void SshShellShowsItsOwnMessageAsOutput()
+        {
+            var entry = SshEntry(Env("TEST_SESSION_PASSWORD"));
+            entry.Terminal.Username = null;
+            var shown = System.Threading.Tasks.Task.Run(ErrorShown);
+            var (_, view) = Open<EmbeddedSshTerminalView>(entry);
+            Assert.NotNull(shown.Result);
+            Assert.True(Wait(() => TestProgram.Invoke(() => view.Terminal.TerminalControl.Buffer.Text).Contains("username")));
+        }
+
+        /// <summary>
         /// The FTP entry opens in the FTP view, whose client (set up as the view sets it up) lists,
         /// uploads and downloads on the local vsftpd.
         /// </summary>

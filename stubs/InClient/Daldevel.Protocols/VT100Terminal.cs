@@ -136,7 +136,7 @@ namespace Daldevel.Protocols
 
         internal void WriteLine(string text)
         {
-            Send(text + "\n");
+            Write(text + "\n");
         }
 
         [GLib.ConnectBefore]
