@@ -304,5 +304,55 @@ namespace Tests
             }
             Assert.Equal(new[] { "Invalid user name or password please verify your credentials" }, messages);
         });
+
+        /// <summary>
+        /// The server data source opened as the current one, as choosing it does: it opens with no
+        /// message for an administrator, who adds two entries and finds them when it is opened
+        /// again, and for a user.
+        /// </summary>
+        [Fact]
+        public void ServerDataSourceOpensAsTheCurrentOneAndKeepsTwoEntries() => TestProgram.Invoke(() =>
+        {
+            Keep("rdms", new object[] { new { ID = Guid.NewGuid(), UserName = "ann", Password = "s3cret", IsAdministrator = true }, new { ID = Guid.NewGuid(), UserName = "bob", Password = "b0b" } });
+            Keep("rdms-entries-18557", new object[0]);
+            var messages = new System.Collections.Generic.List<string>();
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible && !(d is Client.Windows.WaitProgressWindow)))
+                {
+                    messages.Add((dialog as Gtk.MessageDialog)?.Text ?? dialog.Title);
+                    dialog.Respond(Gtk.ResponseType.Close);
+                }
+                return true;
+            });
+            var previous = ConnectionManager.DataSource;
+            var opened = new System.Collections.Generic.List<BaseConnectionDataSource>();
+            void Open(string user, string password)
+            {
+                opened.Add(new RDMSConnectionDataSource { ID = Guid.NewGuid(), Name = user, Server = "http://127.0.0.1:18557", UserName = user, Password = password });
+                OptionManager.Options.DataSourceList.Add(opened.Last());
+                ConnectionManager.ClearLoadedDataSource();
+                ConnectionManager.DataSource = opened.Last();
+            }
+            try
+            {
+                Open("ann", "s3cret");
+                Assert.True(RootConnectionManager.CanAddInRoot);
+                ConnectionManager.AddConnection(opened.Last(), new Connection { ConnectionType = ConnectionType.SSHShell, Name = "web01", Host = "127.0.0.1" });
+                ConnectionManager.AddConnection(opened.Last(), new Connection { ConnectionType = ConnectionType.SSHShell, Name = "db01", Host = "127.0.0.1" });
+
+                // A user's security reads the server's groups.
+                Open("bob", "b0b");
+                Open("ann", "s3cret");
+                Assert.Equal(new[] { "db01", "web01" }, ConnectionManager.Connections.Where(c => c.ConnectionType == ConnectionType.SSHShell).Select(c => c.Name).OrderBy(n => n));
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+                ConnectionManager.DataSource = previous;
+                opened.ForEach(d => OptionManager.Options.DataSourceList.Remove(d));
+            }
+            Assert.Empty(messages);
+        });
     }
 }

@@ -4,7 +4,8 @@
 // answered in-process from local data (see Stubs.LocalData): the users in "rdms"
 // ([{ "ID", "UserName", "Password", "IsAdministrator" }], a wrong password is refused) and the entries of the server at the
 // data source's address (its port) in "rdms-entries-<port>", whose credential entries the password
-// server's calls (credential tree, credential details) read, and the data source's information
+// server's calls (credential tree, credential details) read, its session log in "rdms-logs-<port>",
+// the user groups in "rdms-groups" ([{ "ID", "Name", "Users": [user IDs] }]), and the data source's information
 // (name and entry count, no licence) and their cache version from them. Every other call fails with the
 // WebException of an unreachable server, which RDMSWebApiClient handles like any lost connection;
 // no licence call ever succeeds. Only the members the callers use.
@@ -53,6 +54,10 @@ namespace Daldevel.Server.ApiWrapper
 
         private JObject signedIn;
 
+        private const string GroupsName = Name + "-groups";
+
+        private string LogsName => Name + "-logs-" + new Uri(baseAddress).Port;
+
         private string EntriesName => Name + "-entries-" + new Uri(baseAddress).Port;
 
         // The cache of the entries is named by an id drawn from their data's name.
@@ -72,7 +77,11 @@ namespace Daldevel.Server.ApiWrapper
 
         public BaseResultEntity AddLogEntry(ConnectionLogEntity logEntry)
         {
-            throw Unreachable();
+            var logs = LocalData.Read(LogsName);
+            logEntry.LoggedUserName = (string)signedIn["UserName"];
+            logs.Add(JObject.FromObject(logEntry));
+            LocalData.Write(LogsName, logs);
+            return new BaseResultEntity { Result = SaveResult.Success };
         }
 
         public BaseResultEntity AddUser(UserEntity user, string password)
@@ -462,12 +471,16 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoMultipleDataEntity<GroupInfoEntity> GetGroupInfos()
         {
-            throw Unreachable();
+            return new InfoMultipleDataEntity<GroupInfoEntity> { Result = SaveResult.Success, Data = LocalData.Read(GroupsName).Select(g => g.ToObject<GroupInfoEntity>()).ToArray() };
         }
 
+        /// <summary>
+        /// The groups whose "Users" name the user's ID.
+        /// </summary>
         public InfoMultipleDataEntity<GroupInfoEntity> GetGroupInfos(Guid userInfoId)
         {
-            throw Unreachable();
+            var groups = LocalData.Read(GroupsName).Where(g => g["Users"] != null && g["Users"].Any(u => (Guid)u == userInfoId));
+            return new InfoMultipleDataEntity<GroupInfoEntity> { Result = SaveResult.Success, Data = groups.Select(g => g.ToObject<GroupInfoEntity>()).ToArray() };
         }
 
         public InfoMultipleDataEntity<string> GetGroupNames()
@@ -495,9 +508,14 @@ namespace Daldevel.Server.ApiWrapper
             throw Unreachable();
         }
 
+        /// <summary>
+        /// The log of the server's sessions, of the entry and the time frame (by their start) that the filter names.
+        /// </summary>
         public InfoMultipleDataEntity<ConnectionLogEntity> GetLogEntries(LogFilterEntity logFilter)
         {
-            throw Unreachable();
+            var logs = LocalData.Read(LogsName).Select(l => l.ToObject<ConnectionLogEntity>()).Where(l => (logFilter.ConnectionId == null || l.ConnectionID == logFilter.ConnectionId)
+                && (logFilter.StartDate == null || l.StartDateTime >= logFilter.StartDate) && (logFilter.EndDate == null || l.StartDateTime <= logFilter.EndDate));
+            return new InfoMultipleDataEntity<ConnectionLogEntity> { Result = SaveResult.Success, Data = logs.OrderByDescending(l => l.StartDateTime).ToArray() };
         }
 
         public InfoMultipleDataEntity<LogMessageEntity> GetLogMessages(LogServerFilter filter)
@@ -970,7 +988,15 @@ namespace Daldevel.Server.ApiWrapper
 
         public BaseResultEntity UpdateLogEntryEnd(UpdateLogEntryEntity logEntry)
         {
-            throw Unreachable();
+            var logs = LocalData.Read(LogsName);
+            foreach (var log in logs.Where(l => string.Equals((string)l["ID"], logEntry.ResultID, StringComparison.OrdinalIgnoreCase)))
+            {
+                log["EndDateTime"] = logEntry.DateTime;
+                log["CloseMode"] = logEntry.CloseMode;
+                log["ClosePrompt"] = logEntry.ClosePrompt;
+            }
+            LocalData.Write(LogsName, logs);
+            return new BaseResultEntity { Result = SaveResult.Success };
         }
 
         public BaseResultEntity UpdatePasswordConfiguration(PasswordConfiguration passwordConfiguration)
