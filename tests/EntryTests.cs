@@ -232,6 +232,34 @@ namespace Tests
         });
 
         /// <summary>
+        /// The type tile lists the type's sub-modes and selects the entry's, so a save keeps an RDP
+        /// file link (SubMode 1, its file); a type without sub-modes keeps the entry's own, and
+        /// Display mode Default stays Default.
+        /// </summary>
+        [Fact]
+        public void EditorSaveKeepsTheSubModeAndDisplayMode() => TestProgram.Invoke(() =>
+        {
+            var rdp = ConnectionManager.CreateConnectionInstance(ConnectionType.RDPConfigured);
+            rdp.Name = "rdp-file-link";
+            rdp.Host = "127.0.0.1";
+            rdp.SubMode = 1;
+            rdp.RDPFileName = System.IO.Path.GetTempFileName();
+            var ssh = NewSsh("ssh-default-display");
+            ssh.DisplayMode = ConnectionDisplayMode.Default;
+            foreach (var entry in new[] { rdp, ssh })
+            {
+                var editor = ConnectionEditorManager.GetEditor(entry, ConnectionEditMode.Edit, false);
+                typeof(BaseConnectionSettingsWindow).GetMethod("Save", Private).Invoke(editor, null);
+                editor.Destroy();
+            }
+
+            Assert.Equal(1, rdp.SubMode);
+            Assert.NotEmpty(rdp.RDPFileName);
+            Assert.Equal(0, ssh.SubMode);
+            Assert.Equal(ConnectionDisplayMode.Default, ssh.DisplayMode);
+        });
+
+        /// <summary>
         /// Each credential source that the General page offers is the one its stored ID reads
         /// back as.
         /// </summary>

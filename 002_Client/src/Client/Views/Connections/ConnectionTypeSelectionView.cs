@@ -83,7 +83,14 @@ namespace Client.Views.Connections
         public ITypeDescriptor TypeDescriptor
         {
             get => this.connectionTypeDescriptor;
-            set => this.connectionTypeDescriptor = value;
+            set
+            {
+                this.connectionTypeDescriptor = value;
+                // The combo lists the type's sub-modes; a type without any shows neither it nor its label.
+                foreach (var subMode in (value as ConnectionTypeDescriptor)?.GetSubModes() ?? new string[0])
+                    this.AddSubMode(subMode);
+                this.cbSubMode.Visible = this.storeSubMode.IterNChildren() > 0;
+            }
         }
 
         public bool DisableChangeTypes

@@ -368,11 +368,13 @@ namespace Client.Windows.ConnectionSettings
         }
 
         /// <summary>
-        /// Saves the subtype chosen in the type tile first, then each page in stack order.
+        /// Saves the sub-mode chosen in the type tile first (a type without sub-modes keeps the
+        /// entry's), then each page in stack order.
         /// </summary>
         protected virtual void Save()
         {
-            this.Connection.SubMode = this.typeSelectionView.SubMode;
+            if (this.typeSelectionView.SubMode != -1)
+                this.Connection.SubMode = this.typeSelectionView.SubMode;
             
             var hasFail = false;
 

@@ -549,11 +549,11 @@ namespace Client.Views.Connections.ConnectionSettings
                         this.SubMode = 0;
                         this.stack.SetVisibleChildFull("configured", StackTransitionType.None);
                         break;
-                    case "RDP File Link":
+                    case "RDP file link":
                         this.SubMode = 1;
                         this.stack.SetVisibleChildFull("filename", StackTransitionType.None);
                         break;
-                    case "Embedded RDP File":
+                    case "Embedded RDP file":
                         this.SubMode = 2;
                         this.stack.SetVisibleChildFull("embedded", StackTransitionType.None);
                         break;
