@@ -116,6 +116,7 @@ namespace Tests
             var rdp = new Client.Views.Connections.ConnectionSettings.RDPConnectionSettingsView(new Connection { ConnectionType = ConnectionType.RDPConfigured });
             Assert.Equal(new[] { "Default", "True", "False" }, Rows(rdp, "cbAutoLogoff"));
             Assert.Equal(new[] { "Default", "True", "False" }, Rows(rdp, "cbSandboxing"));
+            Assert.Equal(new[] { "Database", "File", "Both", "Nothing" }, Rows(new Client.Views.Preferences.AdvancedPreferences.AdvancedPreferencesView(), "cbLogTypes"));
             // The embedded session logs off on Yes, the name it reads for True.
             Assert.Equal(DefaultBoolean.True, DefaultBoolean.Yes);
         });

@@ -65,10 +65,10 @@ namespace Tests
         });
 
         [Fact]
-        public void LogRecordDatabaseListsWrittenEntriesInTheLogView() => TestProgram.Invoke(() =>
+        public void DefaultLogRecordListsWrittenEntriesInTheLogView() => TestProgram.Invoke(() =>
         {
             var record = OptionManager.Options.LocalLogRecord;
-            OptionManager.Options.LocalLogRecord = LocalLogRecordType.Database;
+            OptionManager.Options.LocalLogRecord = new Daldevel.RemoteDesktopManager.Business.Options.Option().LocalLogRecord;
             LogManager.LogInfo("log view test info");
             LogManager.LogSilentError("log view test silent", false);
             OptionManager.Options.LocalLogRecord = record;

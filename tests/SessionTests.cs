@@ -217,6 +217,9 @@ namespace Tests
             var (_, view) = Open<EmbeddedSshTerminalView>(SshEntry("wrong"));
             Assert.NotNull(ErrorShown());
             Assert.Equal(CompletionCode.Error, view.Terminal.DisconnectionReason);
+            // With the default options the error is in the local log that View log lists.
+            var logged = TestProgram.Invoke(() => LocalLogManager.SelectLog(new Daldevel.RemoteDesktopManager.Business.DataSources.Filters.LocalLogFilter()));
+            Assert.Contains(logged.Rows.Cast<System.Data.DataRow>(), row => $"{row["Message"]}".Contains("Permission denied"));
         }
 
         /// <summary>

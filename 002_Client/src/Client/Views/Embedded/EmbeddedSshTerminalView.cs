@@ -290,6 +290,12 @@ namespace Client.Views.Embedded
                 return;
             }
 
+            // An error (the session refused or its sign-in failed) also goes to the local log.
+            if (type == LogType.Error)
+            {
+                LogManager.LogError(message);
+            }
+
             if (this.loggingEnabled)
             {
                 this.SendLogToPath(this.logFile, message, type);
