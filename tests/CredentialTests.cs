@@ -616,6 +616,19 @@ namespace Tests
             Assert.Matches(@"^([A-Z][a-z]){3}[0-9]{2}[^A-Za-z0-9]$", readable);
         }
 
+        [Fact]
+        public void PasswordGeneratorShowsTheStrengthOfStrongPasswords() => TestProgram.Invoke(() =>
+        {
+            var window = new Client.Windows.PasswordGenerator.PasswordGeneratorWindow(false, null);
+            var strength = (Client.Views.Controls.PasswordStrengthEntry)typeof(Client.Windows.PasswordGenerator.PasswordGeneratorWindow).GetField("passwordStrengthEntry", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
+            foreach (var password in new[] { "kT9#vQ2!mZ7$pL4@wX8&nB3%r", "Qw7!zR2@eT9#yU4$iO6%pA1^s" })
+            {
+                strength.SetPasswordStrength(password);
+                Assert.Equal("Perfect", strength.Text);
+            }
+            window.Destroy();
+        });
+
         /// <summary>
         /// Each key type in the OpenSSH form with a passphrase (and its rounds): ssh-keygen reads
         /// it back; the generator reads it back, not with a wrong passphrase.

@@ -33,6 +33,13 @@ namespace Tests
         }
 
         [Fact]
+        public void LineBreakTextsHoldLineBreaks()
+        {
+            foreach (System.Collections.DictionaryEntry text in MsgResources.ResourceManager.GetResourceSet(CultureInfo.InvariantCulture, true, true))
+                Assert.DoesNotContain(" cr lf", (string)text.Value);
+        }
+
+        [Fact]
         public void PlaceholderIsFormattedAsItsCallerDoes()
         {
             // As FileExistsWindow shows it.

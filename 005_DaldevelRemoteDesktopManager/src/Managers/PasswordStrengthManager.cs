@@ -51,8 +51,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return BusinessResources.PasswordQualityEstimator_VeryStrong;
             }
 
-            // There is no resource of its own for 100 ("Perfect") in the business resources; the
-            // views translate the key PasswordQualityEstimator_Perfect themselves.
+            // 100 reads PasswordQualityEstimator_Perfect, looked up by its key as the views do.
             return LocalizationManager.Source?.GetTranslationWithNull("PasswordQualityEstimator_Perfect", LocalizationManager.UICulture)
                 ?? BusinessResources.PasswordQualityEstimator_VeryStrong;
         }

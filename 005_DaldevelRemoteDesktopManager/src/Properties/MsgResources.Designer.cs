@@ -3134,7 +3134,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Schema does not exist cr lf cr lf create it now.
+        ///   Looks up a localized string similar to Schema does not exist.
+        ///
+        ///Create it now?.
         /// </summary>
         public static string SchemaDoesNotExistCrLfCrLfCreateItNow {
             get {
@@ -4592,7 +4594,7 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to This feature is only available in XY edition {0} {1}.
+        ///   Looks up a localized string similar to This feature is only available in {0} {1} edition..
         /// </summary>
         public static string ThisFeatureIsOnlyAvailableInXYEdition {
             get {
@@ -4916,7 +4918,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to connect to schema cr lf cr lf.
+        ///   Looks up a localized string similar to Unable to connect to schema
+        ///
+        ///.
         /// </summary>
         public static string UnableToConnectToSchemaCrLfCrLf {
             get {
@@ -4925,7 +4929,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to connect to the database cr lf cr lf.
+        ///   Looks up a localized string similar to Unable to connect to the database
+        ///
+        ///.
         /// </summary>
         public static string UnableToConnectToTheDatabaseCrLfCrLf {
             get {
@@ -4943,7 +4949,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to connect to the server cr lf cr lf.
+        ///   Looks up a localized string similar to Unable to connect to the server
+        ///
+        ///.
         /// </summary>
         public static string UnableToConnectToTheServerCrLfCrLf {
             get {
@@ -5015,7 +5023,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to create database cr lf cr lf.
+        ///   Looks up a localized string similar to Unable to create database
+        ///
+        ///.
         /// </summary>
         public static string UnableToCreateDatabaseCrLfCrLf {
             get {
@@ -5033,7 +5043,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to create {0} cr lf cr lf.
+        ///   Looks up a localized string similar to Unable to create {0}
+        ///
+        ///.
         /// </summary>
         public static string UnableToCreateXCrLfCrLf {
             get {
@@ -5060,7 +5072,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to delete the role cr lf cr lf.
+        ///   Looks up a localized string similar to Unable to delete the role
+        ///
+        ///.
         /// </summary>
         public static string UnableToDeleteTheRoleCrLfCrLf {
             get {
@@ -5069,7 +5083,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to delete the user cr lf cr lf.
+        ///   Looks up a localized string similar to Unable to delete the user
+        ///
+        ///.
         /// </summary>
         public static string UnableToDeleteTheUserCrLfCrLf {
             get {
@@ -5151,7 +5167,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to execute the command line {0} cr lf cr lf {1}.
+        ///   Looks up a localized string similar to Unable to execute the command line {0}
+        ///
+        ///{1}.
         /// </summary>
         public static string UnableToExecuteTheCommandLineXCrLfCrLfY {
             get {
@@ -5160,7 +5178,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to execute the command line {0} with argument {1} cr lf cr lf {2}.
+        ///   Looks up a localized string similar to Unable to execute the command line {0} with argument {1}
+        ///
+        ///{2}.
         /// </summary>
         public static string UnableToExecuteTheCommandLineXWithArgumentYCrLfCrLfZ {
             get {
@@ -5169,7 +5189,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to execute the macro cr lf cr lf.
+        ///   Looks up a localized string similar to Unable to execute the macro
+        ///
+        ///.
         /// </summary>
         public static string UnableToExecuteTheMacroCrLfCrLf {
             get {
@@ -5394,7 +5416,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to find the root in the xml file cr lf cr lf {0}.
+        ///   Looks up a localized string similar to Unable to find the root in the xml file
+        ///
+        ///{0}.
         /// </summary>
         public static string UnableToFindTheRootInTheXmlFileCrLfCrLfX {
             get {
@@ -5538,7 +5562,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to load the session from the xml file cr lf cr lf {0}.
+        ///   Looks up a localized string similar to Unable to load the session from the xml file
+        ///
+        ///{0}.
         /// </summary>
         public static string UnableToLoadTheSessionFromTheXmlFileCrLfCrLfX {
             get {
@@ -5817,7 +5843,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to save connection overrides cr lf cr lf.
+        ///   Looks up a localized string similar to Unable to save connection overrides
+        ///
+        ///.
         /// </summary>
         public static string UnableToSaveConnectionOverridesCrLfCrLf {
             get {
@@ -5898,7 +5926,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to save personal connections cr lf cr lf.
+        ///   Looks up a localized string similar to Unable to save personal connections
+        ///
+        ///.
         /// </summary>
         public static string UnableToSavePersonalConnectionsCrLfCrLf {
             get {
@@ -5943,7 +5973,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to save the file directory does not exist cr lf cr lf.
+        ///   Looks up a localized string similar to Unable to save the file, the directory does not exist.
+        ///
+        ///.
         /// </summary>
         public static string UnableToSaveTheFileDirectoryDoesNotExistCrLfCrLf {
             get {
@@ -5952,7 +5984,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to save the group cr lf cr lf.
+        ///   Looks up a localized string similar to Unable to save the group
+        ///
+        ///.
         /// </summary>
         public static string UnableToSaveTheGroupCrLfCrLf {
             get {
@@ -5970,7 +6004,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to save the user in the database cr lf cr lf.
+        ///   Looks up a localized string similar to Unable to save the user in the database
+        ///
+        ///.
         /// </summary>
         public static string UnableToSaveTheUserInTheDatabaseCrLfCrLf {
             get {
@@ -6033,7 +6069,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to update database cr lf cr lf.
+        ///   Looks up a localized string similar to Unable to update database
+        ///
+        ///.
         /// </summary>
         public static string UnableToUpdateDatabaseCrLfCrLf {
             get {
@@ -6051,7 +6089,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to update {0} cr lf cr lf.
+        ///   Looks up a localized string similar to Unable to update {0}
+        ///
+        ///.
         /// </summary>
         public static string UnableToUpdateXCrLfCrLf {
             get {
