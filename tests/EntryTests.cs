@@ -488,6 +488,35 @@ namespace Tests
         });
 
         /// <summary>
+        /// The port generator giving the type's default port shows that port on the button.
+        /// </summary>
+        [Fact]
+        public void PortGeneratorsDefaultPortIsShownOnThePortButton() => TestProgram.Invoke(() =>
+        {
+            string Generated(object page, string handler, int port)
+            {
+                Field<Button>(page, "btnPort").Label = "old";
+                GLib.Timeout.Add(100, () =>
+                {
+                    var window = Window.ListToplevels().OfType<PortGeneratorWindow>().FirstOrDefault(w => w.Visible);
+                    if (window == null) return true;
+                    Field<CheckButton>(window, "chkBoundaries").Active = Field<CheckButton>(window, "chkIncludeRegisteredPorts").Active = Field<CheckButton>(window, "chkIncludePortsUsedByOthersSessions").Active = true;
+                    Field<SpinButton>(window, "sbMax").Value = Field<SpinButton>(window, "sbMin").Value = port;
+                    window.GetType().GetMethod("OnGenerate", Private).Invoke(window, new object[] { null, EventArgs.Empty });
+                    window.Respond(ResponseType.Accept);
+                    return false;
+                });
+                page.GetType().GetMethod(handler, Private).Invoke(page, new object[] { null, EventArgs.Empty });
+                return Field<Button>(page, "btnPort").Label;
+            }
+
+            Connection Entry(ConnectionType type) { var entry = ConnectionManager.CreateConnectionInstance(type); entry.HostPort = entry.VNC.Port = 5970; return entry; }
+            Assert.Equal("3389", Generated(new RDPConnectionSettingsView(Entry(ConnectionType.RDPConfigured)), "OnShowPortGenerator", 3389));
+            Assert.Equal("5900", Generated(new VNCConnectionSettingsView(Entry(ConnectionType.VNC)), "PortGenerator", 5900));
+            Assert.Equal("5900", Generated(new ARDConnectionSettingsView(Entry(ConnectionType.AppleRemoteDesktop)), "PortGenerator", 5900));
+        });
+
+        /// <summary>
         /// The Description page selects the entry's description kind (the alternate host choices
         /// are a group of their own).
         /// </summary>

@@ -277,9 +277,9 @@ namespace Client.Views.Connections.ConnectionSettings
 			// current port is passed in the array.
 			var p = UIService.GeneratePort(new[] {port});
 			port = p == -1 ? port : p;
-			// The same label rule as in LoadSettings: port 5900 gets the translated button text,
-			// any other port its number.
-			btnPort.Label = port == DEFAULT_PORT ? LocalizationManager.Source.GetTranslationWithNull(btnPort.Name, LocalizationManager.UICulture) : port.ToString();
+			// The same label rule as in SelectPort: port 5900 gets the translated button text (or its
+			// number without one), any other port its number.
+			btnPort.Label = port == DEFAULT_PORT ? LocalizationManager.Source.GetTranslationWithNull(btnPort.Name, LocalizationManager.UICulture) ?? DEFAULT_PORT.ToString() : port.ToString();
 		}
 
         void OnScreenChoiceChange(object sender, EventArgs args)

@@ -1045,7 +1045,7 @@ namespace Client.Views.Connections.ConnectionSettings
             this.port = newPort == -1 ? this.port : newPort;
 
             this.btnPort.Label = port == DEFAULT_PORT
-                ? LocalizationManager.Source.GetTranslationWithNull(this.btnPort.Name, LocalizationManager.UICulture)
+                ? LocalizationManager.Source.GetTranslationWithNull(this.btnPort.Name, LocalizationManager.UICulture) ?? DEFAULT_PORT.ToString()
                 : this.port.ToString();
         }
 

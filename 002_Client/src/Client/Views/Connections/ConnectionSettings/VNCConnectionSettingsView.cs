@@ -281,9 +281,9 @@ namespace Client.Views.Connections.ConnectionSettings
 
             port = selectedPort == -1 ? port : selectedPort;
 
-            // Example: generating 5900 restores the translated default label, while 5901 shows
-            // "5901".
-            btnPort.Label = port == DEFAULT_PORT ? LocalizationManager.Source.GetTranslationWithNull(btnPort.Name, LocalizationManager.UICulture) : port.ToString();
+            // Example: generating 5900 restores the translated default label (or "5900" without
+            // one), while 5901 shows "5901".
+            btnPort.Label = port == DEFAULT_PORT ? LocalizationManager.Source.GetTranslationWithNull(btnPort.Name, LocalizationManager.UICulture) ?? DEFAULT_PORT.ToString() : port.ToString();
         }
 
         void SelectPort(object sender, System.EventArgs args)

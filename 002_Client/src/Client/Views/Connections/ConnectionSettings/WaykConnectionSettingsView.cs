@@ -260,7 +260,7 @@ namespace Client.Views.Connections.ConnectionSettings
             var generatedPort = UIManager.GeneratePort(port);
             // A result of -1 keeps the current port unchanged.
             port = generatedPort == -1 ? port : generatedPort;
-            butPort.Label = port == DEFAULT_PORT ? LocalizationManager.Source.GetTranslationWithNull(butPort.Name, LocalizationManager.UICulture) : port.ToString();
+            butPort.Label = port == DEFAULT_PORT ? LocalizationManager.Source.GetTranslationWithNull(butPort.Name, LocalizationManager.UICulture) ?? DEFAULT_PORT.ToString() : port.ToString();
         }
 
         private void OnPreferredAuthTypeChange(object sender, System.EventArgs args)

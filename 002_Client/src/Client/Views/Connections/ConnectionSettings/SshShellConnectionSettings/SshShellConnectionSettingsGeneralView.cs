@@ -155,7 +155,7 @@ namespace Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings
             int port = UIManager.GeneratePort(this.port);
             // -1 from GeneratePort means no port was produced, so the current one stays.
             this.port = port == -1 ? this.port : port;
-            butPort.Label = this.port == DEFAULT_PORT ? LocalizationManager.Source.GetTranslationWithNull(butPort.Name, LocalizationManager.UICulture) : this.port.ToString();
+            butPort.Label = this.port == DEFAULT_PORT ? LocalizationManager.Source.GetTranslationWithNull(butPort.Name, LocalizationManager.UICulture) ?? DEFAULT_PORT.ToString() : this.port.ToString();
         }
 
         private void OnSelectPort(object sender, EventArgs args)
