@@ -95,10 +95,11 @@ namespace Tests
         [Fact]
         public void PagesListEachMeaningOnceAndSaveWhatTheCallersRead() => TestProgram.Invoke(() =>
         {
+            T Field<T>(object view, string name) => (T)view.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(view);
             string[] Rows(object view, string name)
             {
                 var rows = new System.Collections.Generic.List<string>();
-                var combo = (Gtk.ComboBox)view.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(view);
+                var combo = Field<Gtk.ComboBox>(view, name);
                 combo.Model.Foreach((model, path, iter) => { rows.Add((string)model.GetValue(iter, 0)); return false; });
                 return rows.ToArray();
             }
@@ -118,6 +119,17 @@ namespace Tests
             Assert.Equal(new[] { "Default", "True", "False" }, Rows(rdp, "cbSandboxing"));
             // The embedded session logs off on Yes, the name it reads for True.
             Assert.Equal(DefaultBoolean.True, DefaultBoolean.Yes);
+
+            // A new SQL Server form set to the custom login, its user given in Settings.
+            var sql = new SQLServerConnectionDataSource();
+            var sqlView = new Client.Views.DataSources.SQLServerConnectionView(sql, false);
+            Assert.Equal(new[] { "SQLServerAuthentication", "Integrated", "Credential", "AzureActiveDirectoryInteractive", "CustomLogin", "ActiveDirectoryPassword" }, Rows(sqlView, "cbLoginMode"));
+            Field<Gtk.ComboBox>(sqlView, "cbLoginMode").Active = 4;
+            Field<Gtk.Entry>(sqlView, "txtCustomUsername").Text = "custom";
+            Field<Gtk.Button>(sqlView, "butCustomLoginConnect").Click();
+            sqlView.SaveDataSourceObject(sql);
+            var readSql = (SQLServerConnectionDataSource)SerializationManager.LoadObjectFromString(SerializationManager.SaveObjectToString(sql), typeof(SQLServerConnectionDataSource));
+            Assert.Equal("custom", new System.Data.SqlClient.SqlConnectionStringBuilder(readSql.SqlServerConnectionString).UserID);
         });
     }
 }
