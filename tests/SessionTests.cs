@@ -79,6 +79,19 @@ namespace Tests
             TestProgram.Invoke(result.Close);
         }
 
+        [Fact]
+        public void SshShellTypesItsPostLoginCommandsAndCommandLine()
+        {
+            var entry = SshEntry(Env("TEST_SESSION_PASSWORD"));
+            entry.Terminal.AfterConnectMacros = new[] { "echo one-$((40+2))" };
+            entry.Terminal.AfterConnectMacroEnterAfterCommand = true;
+            entry.CommandLine = "echo two-$((40+3))";
+            var (result, view) = Open<EmbeddedSshTerminalView>(entry);
+            Assert.True(Wait(() => TestProgram.Invoke(() => view.Terminal.TerminalControl.Buffer.Text).Contains("two-43")));
+            Assert.Contains("one-42", TestProgram.Invoke(() => view.Terminal.TerminalControl.Buffer.Text));
+            TestProgram.Invoke(result.Close);
+        }
+
         /// <summary>
         /// A double click in the vault tree opens an entry; on an open entry it reconnects it
         /// (a new session in place of the old one) when the option asks for that.

@@ -379,6 +379,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             // A null connection is never supported. Terminal entries qualify only in SSHv2 mode.
             return connection != null && (connection.ConnectionType == ConnectionType.PuTTY ||
+                                          connection.ConnectionType == ConnectionType.SSHShell ||
                                           connection.ConnectionType == ConnectionType.ITerm ||
                                           (connection.ConnectionType == ConnectionType.Terminal && connection.SubMode == (int)TerminalConnectionMode.SSHv2));
         }

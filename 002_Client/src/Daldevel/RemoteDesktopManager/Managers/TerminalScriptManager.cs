@@ -12,9 +12,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		{
 			if (connection == null) { return null; }
 
-			// Only Telnet, SSH shell, and Kubernetes shells using the KubectlPluginWsl sub-mode
-			// can have an embedded terminal.
-			if (connection.ConnectionType != ConnectionType.Telnet && connection.ConnectionType != ConnectionType.SSHShell) {
+			// Only Telnet, SSH shell, PuTTY, and Kubernetes shells using the KubectlPluginWsl
+			// sub-mode can have an embedded terminal.
+			if (connection.ConnectionType != ConnectionType.Telnet && connection.ConnectionType != ConnectionType.SSHShell && connection.ConnectionType != ConnectionType.Putty) {
 				if (connection.ConnectionType != ConnectionType.KubernetesShell || connection.SubMode != (int)KubernetesShellConnectionSubMode.KubectlPluginWsl) {
 					return null;
 				}
