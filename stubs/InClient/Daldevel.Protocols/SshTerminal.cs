@@ -280,7 +280,12 @@ namespace Daldevel.Protocols
                 return;
             }
 
-            shell.Write(text);
+            // A script's commands come from several workers at once, and the stream's writes are
+            // not safe across threads: one at a time, as the output is read.
+            lock (shell)
+            {
+                shell.Write(text);
+            }
         }
 
         private void Close()
