@@ -432,9 +432,45 @@ namespace Tests
                         failures.Add(layout.Key + ": " + stack.Attribute("id").Value);
                     }
                 }
+
+                // Each page name that the class switches to is a page of the layout's stacks or one that it adds.
+                var pages = document.Descendants("child").Where(c => (string)c.Parent.Attribute("class") == "GtkStack").Select(c => Property(c.Element("packing"), "name"))
+                    .Concat(type == null ? new List<string>() : NamesPassedTo(type, typeof(Stack).GetMethods().Where(m => m.Name.StartsWith("Add")).ToList<MethodBase>()));
+                failures.AddRange((type == null ? new List<string>() : NamesPassedTo(type, choose.ToList<MethodBase>())).Except(pages).Select(name => layout.Key + ": no page " + name));
             }
 
             Assert.True(failures.Count == 0, string.Join("\n", failures));
+        }
+
+        /// <summary>
+        /// The strings that a class's code loads just before it calls one of the given methods.
+        /// </summary>
+        private static List<string> NamesPassedTo(Type type, ICollection<MethodBase> methods)
+        {
+            var names = new List<string>();
+            foreach (var t in new[] { type }.Concat(type.GetNestedTypes(AllMembers)))
+            {
+                foreach (var method in t.GetMethods(AllMembers).Cast<MethodBase>().Concat(t.GetConstructors(AllMembers)))
+                {
+                    var il = method.GetMethodBody()?.GetILAsByteArray() ?? new byte[0];
+                    for (var i = 0; i + 4 < il.Length; i++)
+                    {
+                        try
+                        {
+                            // call or callvirt of one of the methods; ldstr before it.
+                            if ((il[i] == 0x28 || il[i] == 0x6F) && methods.Contains(t.Module.ResolveMethod(BitConverter.ToInt32(il, i + 1))))
+                            {
+                                names.AddRange(Enumerable.Range(Math.Max(0, i - 16), Math.Min(i, 16)).Where(j => j + 5 <= i && il[j] == 0x72 && il[j + 4] == 0x70).Select(j => t.Module.ResolveString(BitConverter.ToInt32(il, j + 1))));
+                            }
+                        }
+                        catch (ArgumentException)
+                        {
+                        }
+                    }
+                }
+            }
+
+            return names;
         }
 
         private static string Property(XElement element, string name) => element?.Elements("property").FirstOrDefault(p => (string)p.Attribute("name") == name)?.Value;
