@@ -313,8 +313,9 @@ namespace Tests
         [Fact]
         public void ServerDataSourceOpensAsTheCurrentOneAndKeepsTwoEntries() => TestProgram.Invoke(() =>
         {
-            Keep("rdms", new object[] { new { ID = Guid.NewGuid(), UserName = "ann", Password = "s3cret", IsAdministrator = true }, new { ID = Guid.NewGuid(), UserName = "bob", Password = "b0b" } });
+            Keep("rdms", new object[] { new { ID = Guid.NewGuid(), UserName = "ann", Password = "s3cret", IsAdministrator = true }, new { ID = Guid.NewGuid(), UserName = "bob", Password = "b0b", CanAdd = true }, new { ID = Guid.NewGuid(), UserName = "carl", Password = "c4rl" } });
             Keep("rdms-entries-18557", new object[0]);
+            Keep("rdms-settings-18557", new[] { new { Permissions = new[] { new { Right = "DataSourceRootAddConnection", Override = "AllUsersAllowed" } } } });
             var messages = new System.Collections.Generic.List<string>();
             var answer = GLib.Timeout.Add(100, () =>
             {
@@ -341,10 +342,16 @@ namespace Tests
                 ConnectionManager.AddConnection(opened.Last(), new Connection { ConnectionType = ConnectionType.SSHShell, Name = "web01", Host = "127.0.0.1" });
                 ConnectionManager.AddConnection(opened.Last(), new Connection { ConnectionType = ConnectionType.SSHShell, Name = "db01", Host = "127.0.0.1" });
 
-                // A user's security reads the server's groups.
+                // A user's security reads the server's groups; a user sees the root's entries from the first load, and
+                // adds in the root with the add right of its record and the root's add permission of the data source.
                 Open("bob", "b0b");
+                Assert.Equal(new[] { "db01", "web01" }, ConnectionManager.Connections.Select(c => c.Name).OrderBy(n => n));
+                Assert.True(RootConnectionManager.CanAddInRoot);
+                ConnectionManager.AddConnection(opened.Last(), new Connection { ConnectionType = ConnectionType.SSHShell, Name = "app01", Host = "127.0.0.1" });
+                Open("carl", "c4rl");
+                Assert.False(RootConnectionManager.CanAddInRoot);
                 Open("ann", "s3cret");
-                Assert.Equal(new[] { "db01", "web01" }, ConnectionManager.Connections.Where(c => c.ConnectionType == ConnectionType.SSHShell).Select(c => c.Name).OrderBy(n => n));
+                Assert.Equal(new[] { "app01", "db01", "web01" }, ConnectionManager.Connections.Where(c => c.ConnectionType == ConnectionType.SSHShell).Select(c => c.Name).OrderBy(n => n));
             }
             finally
             {

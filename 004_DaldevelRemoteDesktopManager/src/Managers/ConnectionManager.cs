@@ -607,7 +607,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         {
                             // We need to retrieve this data before we do the event connection otherwise customFields from RootConnection won't be available and the autologon condition may fail on the first load.
                             // We pass mode equal offlineMode or null(DataSourceTable)
-                            var rootConnection = connections.FirstOrDefault(c => c.ConnectionType == ConnectionType.Root && (c.OfflineAction == OfflineAction.PendingUpdate || c.OfflineAction == OfflineAction.PendingView || c.OfflineAction == OfflineAction.Update));
+                            var rootConnection = connections.FirstOrDefault(c => c.ConnectionType == ConnectionType.Root && (c.OfflineAction == OfflineAction.None || c.OfflineAction == OfflineAction.PendingUpdate || c.OfflineAction == OfflineAction.PendingView || c.OfflineAction == OfflineAction.Update));
                             if (rootConnection != null)
                             {
                                 engine.DataSource.Engine.RootConnection = rootConnection;

@@ -2,11 +2,13 @@
 // server (the DVLS web API). It is compiled into the program because it takes and returns the
 // program's own entities. The server is not here: the calls of signing in and of the entries are
 // answered in-process from local data (see Stubs.LocalData): the users in "rdms"
-// ([{ "ID", "UserName", "Password", "IsAdministrator" }], a wrong password is refused) and the entries of the server at the
+// ([{ "ID", "UserName", "Password", "IsAdministrator", and the rights of a user's security as
+// "CanAdd", "CanEdit", "CanDelete"... }], a wrong password is refused) and the entries of the server at the
 // data source's address (its port) in "rdms-entries-<port>", whose credential entries the password
 // server's calls (credential tree, credential details) read, its session log in "rdms-logs-<port>",
-// the user groups in "rdms-groups" ([{ "ID", "Name", "Users": [user IDs] }]), and the data source's information
-// (name and entry count, no licence) and their cache version from them. Every other call fails with the
+// the user groups in "rdms-groups" ([{ "ID", "Name", "Users": [user IDs] }]), the data source's settings
+// that GetData hands with the entries (its permissions: [{ "Permissions": [{ "Right", "Override", "Roles" }] }])
+// in "rdms-settings-<port>", and the data source's information (name and entry count, no licence) and their cache version from them. Every other call fails with the
 // WebException of an unreachable server, which RDMSWebApiClient handles like any lost connection;
 // no licence call ever succeeds. Only the members the callers use.
 using System;
@@ -59,6 +61,8 @@ namespace Daldevel.Server.ApiWrapper
         private string LogsName => Name + "-logs-" + new Uri(baseAddress).Port;
 
         private string EntriesName => Name + "-entries-" + new Uri(baseAddress).Port;
+
+        private string SettingsName => Name + "-settings-" + new Uri(baseAddress).Port;
 
         // The cache of the entries is named by an id drawn from their data's name.
         private string EntriesCacheID => new Guid(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(EntriesName))).ToString();
@@ -397,7 +401,8 @@ namespace Daldevel.Server.ApiWrapper
         public InfoDataEntity<DataSourceSettingsEntity> GetData(DataOptionsEntity options)
         {
             var connections = LocalData.Read(EntriesName).Select(e => e.ToObject<ConnectionInfoEntity>()).ToArray();
-            return new InfoDataEntity<DataSourceSettingsEntity> { Result = SaveResult.Success, Data = new DataSourceSettingsEntity { Connections = connections, IncludeConnections = true, Repository = Repository, ConnectionCacheID = EntriesCacheID, IntelligentCacheID = EntriesCacheID, Version = EntriesVersion() } };
+            var settings = LocalData.Read(SettingsName).Select(d => SerializationManager.SaveObjectToString(d.ToObject<DataSourceSettings>())).FirstOrDefault();
+            return new InfoDataEntity<DataSourceSettingsEntity> { Result = SaveResult.Success, Data = new DataSourceSettingsEntity { Connections = connections, IncludeConnections = true, Repository = Repository, Settings = settings, ConnectionCacheID = EntriesCacheID, IntelligentCacheID = EntriesCacheID, Version = EntriesVersion() } };
         }
 
         /// <summary>
@@ -1045,7 +1050,8 @@ namespace Daldevel.Server.ApiWrapper
         private UserEntity SignedInUser()
         {
             var id = Guid.Parse((string)signedIn["ID"] ?? Guid.Empty.ToString());
-            var security = new UserSecurityEntity { ID = id, Name = (string)signedIn["UserName"], IsAdministrator = (bool?)signedIn["IsAdministrator"] ?? false };
+            var security = signedIn.ToObject<UserSecurityEntity>();
+            security.Name = (string)signedIn["UserName"];
             security.SaveRepositories(new[] { new Daldevel.RemoteDesktopManager.Business.Repository(Repository.ID) });
             return new UserEntity(new UserAccountEntity { ID = id }, security, new UserProfileEntity { ID = id });
         }
