@@ -235,6 +235,58 @@ namespace Tests
         });
 
         [Fact]
+        public void PrivateVaultBrowseFillsTheFileNameOnlyFromAChosenDrive() => TestProgram.Invoke(() =>
+        {
+            // An online-service account with one drive file, as its stand-in keeps it.
+            var email = "drive-" + Guid.NewGuid().ToString("N") + "@example.com";
+            var file = Path.Combine(Environment.GetEnvironmentVariable("STUBS_DATA_DIR") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Stubs"), "rdmo.json");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            var users = File.Exists(file) ? JArray.Parse(File.ReadAllText(file)) : new JArray();
+            users.Add(new JObject { ["Email"] = email, ["Password"] = "secret" });
+            File.WriteAllText(file, users.ToString());
+            Directory.CreateDirectory(Daldevel.RemoteDesktopManager.RDMOProxy.OnlineDriveFiles.Folder(email));
+            File.WriteAllText(Path.Combine(Daldevel.RemoteDesktopManager.RDMOProxy.OnlineDriveFiles.Folder(email), "Team vault.dod"), string.Empty);
+            RDMOManager.Logout(true);
+
+            var flags = BindingFlags.Instance | BindingFlags.NonPublic;
+            var view = new Client.Views.DataSources.PrivateVaultDataSourceView(new MariaDBConnectionDataSource());
+            var filename = (Gtk.Entry)view.GetType().GetField("txtFilename", flags).GetValue(view);
+            filename.Text = "Kept.dod";
+            // The sign-in prompt, then the drive selector, are answered as their user does: Select
+            // with no row chosen, then with the drive's row.
+            void Select(string row) => GLib.Timeout.Add(100, () =>
+            {
+                var prompt = Gtk.Window.ListToplevels().OfType<Client.Views.Login.LoginUsernamePasswordView>().FirstOrDefault(w => w.Visible);
+                if (prompt != null)
+                {
+                    ((Gtk.Entry)prompt.GetType().GetField("txtUsername", flags).GetValue(prompt)).Text = email;
+                    ((Client.Views.Controls.PasswordEntry)prompt.GetType().GetField("txtPassword", flags).GetValue(prompt)).Password = "secret";
+                    prompt.GetType().GetMethod("OnOk", flags).Invoke(prompt, new object[] { null, EventArgs.Empty });
+                }
+                var selector = Gtk.Window.ListToplevels().OfType<Client.Windows.Select.OnlineDriveSelectorWindow>().FirstOrDefault(w => w.Visible);
+                if (selector == null)
+                {
+                    return true;
+                }
+                if (row != null)
+                {
+                    ((Gtk.TreeView)selector.GetType().GetField("treeView", flags).GetValue(selector)).Selection.SelectPath(new Gtk.TreePath(row));
+                }
+                ((Gtk.Button)selector.GetType().GetField("butSelect", flags).GetValue(selector)).Click();
+                return false;
+            });
+            var browse = view.GetType().GetMethod("OnFilenameBrowse", flags);
+
+            Select(null);
+            browse.Invoke(view, new object[] { null, EventArgs.Empty });
+            Assert.Equal("Kept.dod", filename.Text);
+
+            Select("0");
+            browse.Invoke(view, new object[] { null, EventArgs.Empty });
+            Assert.Equal("Team vault.dod", filename.Text);
+        });
+
+        [Fact]
         public void HubMyVaultListsItsEntries() => TestProgram.Invoke(() =>
         {
             var userName = "vault-" + Guid.NewGuid().ToString("N");

@@ -172,7 +172,8 @@ namespace Client.Views.DataSources
             OnlineDriveSelectorWindow window = new OnlineDriveSelectorWindow(names.ToArray());
             try
             {
-                if (window.Run() != (int)ResponseType.Accept)
+                // Select with no row chosen gives no name: the file name is then left as it is.
+                if (window.Run() != (int)ResponseType.Accept || window.DataSourceInfoName == null)
                 {
                     return;
                 }
