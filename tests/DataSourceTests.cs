@@ -342,6 +342,28 @@ namespace Tests
             Assert.Equal(new[] { "one", "two" }, ImportExportManager.ReadConnectionsFromRDMFile(file).Select(c => c.Name).OrderBy(n => n).ToArray());
         });
         [Fact]
+        public void SecurityPreferencesKeepTheOfflinePassword() => TestProgram.Invoke(() =>
+        {
+            var view = new Client.Views.Preferences.SecurityPreferences.SecurityPreferencesView();
+            T Field<T>(string name) => (T)view.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(view);
+            Field<Gtk.RadioButton>("rbEnhancedSecurity").Active = true;
+            Field<Gtk.Entry>("txtOfflineNewPassword").Text = "offline-pw";
+            Field<Gtk.Entry>("txtOfflineConfirmPassword").Text = "offline-pw";
+            Field<Gtk.CheckButton>("chkPromptForOfflineAccess").Active = true;
+            try
+            {
+                Assert.True(view.Save());
+                Assert.Equal(OfflineSecurity.Enhanced, OptionManager.Options.OfflineSecurity);
+                Assert.True(OptionManager.Options.PromptForOfflineAccess);
+                Assert.True(OfflineManager.CompareAndMigrateOfflinePassword("offline-pw".ToSecureString()));
+            }
+            finally
+            {
+                OfflineManager.ChangeOfflineSecurity(OfflineSecurity.Default, string.Empty, false);
+            }
+        });
+
+        [Fact]
         public void OfflineCacheServesTheEntriesWhileOffline() => TestProgram.Invoke(() =>
         {
             // A Dropbox data source (over its stand-in) as its view adds it: offline mode allowed.

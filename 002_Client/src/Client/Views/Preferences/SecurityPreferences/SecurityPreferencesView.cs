@@ -146,6 +146,14 @@ namespace Client.Views.Preferences.SecurityPreferences
                 LockService.ClearApplicationLogon();
             }
 
+            // The offline security and its password are written only when changed here: the
+            // stored password is a hash that the fields never show.
+            if (OfflineSecurityChanged)
+            {
+                OfflineManager.ChangeOfflineSecurity(CurrentSecurityMode, txtOfflineNewPassword.Text, chkPromptForOfflineAccess.Active);
+            }
+
+            OptionManager.Options.PromptForOfflineAccess = chkPromptForOfflineAccess.Active;
             OptionManager.Options.AutoLockOnMinimize = chkLockWhenMinimized.Active;
             OptionManager.Options.AutoLockOnIdle = chkLockWhenIdle.Active;
             OptionManager.Options.AutoLockTimeOut = sbIdleDelay.ValueAsInt;
@@ -206,6 +214,12 @@ namespace Client.Views.Preferences.SecurityPreferences
                 && txtConfirmPassword.Text != txtNewPassword.Text)
             {
                 UIManager.ShowErrorMessage(MsgResources.TheApplicationMasterPasswordDoesNotMatch);
+                return false;
+            }
+
+            if (OfflineSecurityChanged && rbEnhancedSecurity.Active && txtOfflineConfirmPassword.Text != txtOfflineNewPassword.Text)
+            {
+                UIManager.ShowErrorMessage(MsgResources.YourPasswordsDonTMatch);
                 return false;
             }
 
