@@ -315,7 +315,7 @@ namespace Tests
         {
             Keep("rdms", new object[] { new { ID = Guid.NewGuid(), UserName = "ann", Password = "s3cret", IsAdministrator = true }, new { ID = Guid.NewGuid(), UserName = "bob", Password = "b0b", CanAdd = true }, new { ID = Guid.NewGuid(), UserName = "carl", Password = "c4rl" } });
             Keep("rdms-entries-18557", new object[0]);
-            Keep("rdms-settings-18557", new[] { new { Permissions = new[] { new { Right = "DataSourceRootAddConnection", Override = "AllUsersAllowed" } } } });
+            Keep("rdms-settings-18557", new object[0]);
             var messages = new System.Collections.Generic.List<string>();
             var answer = GLib.Timeout.Add(100, () =>
             {
@@ -330,7 +330,7 @@ namespace Tests
             var opened = new System.Collections.Generic.List<BaseConnectionDataSource>();
             void Open(string user, string password)
             {
-                opened.Add(new RDMSConnectionDataSource { ID = Guid.NewGuid(), Name = user, Server = "http://127.0.0.1:18557", UserName = user, Password = password });
+                opened.Add(new RDMSConnectionDataSource { ID = Guid.NewGuid(), Name = user, Server = "http://127.0.0.1:18557", UserName = user, Password = password, PingOnlineMethod = PingOnlineMethod.Disabled });
                 OptionManager.Options.DataSourceList.Add(opened.Last());
                 ConnectionManager.ClearLoadedDataSource();
                 ConnectionManager.DataSource = opened.Last();
@@ -339,6 +339,10 @@ namespace Tests
             {
                 Open("ann", "s3cret");
                 Assert.True(RootConnectionManager.CanAddInRoot);
+                // The administrator grants the batch window's "Add in root" to bob on the permission window's entries page.
+                var addInRoot = new Client.Views.DataSourcesPermissions.DataSourcePermissionsView(opened.Last(), SecurityManager.DefaultManager, "entries").FindPermissionEditor(SecurityRoleDataSourceRight.Connection_Root_AddIn);
+                addInRoot.BatchEdit(new[] { "bob|u" });
+                Assert.True(addInRoot.Save());
                 ConnectionManager.AddConnection(opened.Last(), new Connection { ConnectionType = ConnectionType.SSHShell, Name = "web01", Host = "127.0.0.1" });
                 ConnectionManager.AddConnection(opened.Last(), new Connection { ConnectionType = ConnectionType.SSHShell, Name = "db01", Host = "127.0.0.1" });
 

@@ -444,7 +444,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                 // Only a 200 response counts as online; redirects followed to another status,
                 // errors and the 2 second timeout all give false.
-                if (((HttpWebResponse)http.GetResponse()).StatusCode == HttpStatusCode.OK)
+                // The response is closed, or the host's two connections stay taken and the next pings time out.
+                using (var response = (HttpWebResponse)http.GetResponse())
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
                     return true;
                 }

@@ -57,6 +57,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             
             root.Root.Permissions = ((IEnumerable)Enum.GetValues(typeof(SecurityRoleDataSourceRight)))
                 .Cast<SecurityRoleDataSourceRight>()
+                .Distinct()
                 .Select(roleRight => new DataSourcePermission
                 {
                     Right = roleRight,

@@ -8,7 +8,7 @@
 // server's calls (credential tree, credential details) read, its session log in "rdms-logs-<port>",
 // the user groups in "rdms-groups" ([{ "ID", "Name", "Users": [user IDs] }]), the data source's settings
 // that GetData hands with the entries (its permissions: [{ "Permissions": [{ "Right", "Override", "Roles" }] }])
-// in "rdms-settings-<port>", and the data source's information (name and entry count, no licence) and their cache version from them. Every other call fails with the
+// in "rdms-settings-<port>" (SaveDataSourceSettings writes them there), the user list from "rdms", and the data source's information (name and entry count, no licence) and their cache version from them. Every other call fails with the
 // WebException of an unreachable server, which RDMSWebApiClient handles like any lost connection;
 // no licence call ever succeeds. Only the members the callers use.
 using System;
@@ -707,7 +707,7 @@ namespace Daldevel.Server.ApiWrapper
 
         public InfoMultipleDataEntity<UserEntity> GetUsers()
         {
-            throw Unreachable();
+            return new InfoMultipleDataEntity<UserEntity> { Result = SaveResult.Success, Data = LocalData.Read(Name).OfType<JObject>().Select(ToUser).ToArray() };
         }
 
         public InfoMultipleDataEntity<UserListItem> GetUsersList()
@@ -838,7 +838,8 @@ namespace Daldevel.Server.ApiWrapper
 
         public BaseResultEntity SaveDataSourceSettings(DataSourceSettingsEntity dataSourceSettings)
         {
-            throw Unreachable();
+            LocalData.Write(SettingsName, new JArray(JObject.FromObject(SerializationManager.LoadObjectFromString<DataSourceSettings>(dataSourceSettings.Settings))));
+            return new BaseResultEntity { Result = SaveResult.Success };
         }
 
         public BaseResultEntity SaveGroupInfo(string originalName, GroupInfoEntity groupInfo)
@@ -1047,11 +1048,13 @@ namespace Daldevel.Server.ApiWrapper
             return BitConverter.GetBytes(System.IO.File.Exists(file) ? System.IO.File.GetLastWriteTimeUtc(file).Ticks : 0L);
         }
 
-        private UserEntity SignedInUser()
+        private UserEntity SignedInUser() => ToUser(signedIn);
+
+        private static UserEntity ToUser(JObject user)
         {
-            var id = Guid.Parse((string)signedIn["ID"] ?? Guid.Empty.ToString());
-            var security = signedIn.ToObject<UserSecurityEntity>();
-            security.Name = (string)signedIn["UserName"];
+            var id = Guid.Parse((string)user["ID"] ?? Guid.Empty.ToString());
+            var security = user.ToObject<UserSecurityEntity>();
+            security.Name = (string)user["UserName"];
             security.SaveRepositories(new[] { new Daldevel.RemoteDesktopManager.Business.Repository(Repository.ID) });
             return new UserEntity(new UserAccountEntity { ID = id }, security, new UserProfileEntity { ID = id });
         }

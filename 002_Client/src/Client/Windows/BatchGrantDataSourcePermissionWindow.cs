@@ -433,6 +433,7 @@ namespace Client.Windows
         private void RegisterCheckButton(CheckButton chkButton, SecurityRoleDataSourceRight right)
         {
             chkButton.Label = LocalizationManager.GetEnumText(right);
+            chkButton.Toggled += OnCheckButton;
             this.checkButtons.Add(chkButton, right);
         }
 
