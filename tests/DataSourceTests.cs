@@ -143,6 +143,15 @@ namespace Tests
         });
 
         /// <summary>
+        /// The cache ID that opening the data source compares is read from MySQL's CHAR(36) column.
+        /// </summary>
+        [Fact]
+        public void MySQLConnectionCacheIDIsRead() => TestProgram.Invoke(() =>
+        {
+            Assert.True(Guid.TryParse(NewMySQLSchema().GetConnectionCacheID(), out _));
+        });
+
+        /// <summary>
         /// Refresh shows an entry that another client saved into the data source since the load.
         /// </summary>
         [Fact]

@@ -585,7 +585,7 @@ WHERE ID = @ID;";
 
             var sql = $"SELECT {this.CacheFieldName} AS ConnectionCacheID FROM {this.SQLTablePrefix}DatabaseInfo;";
 
-            return this.ExecuteScalar<string>(sql);
+            return this.ExecuteScalar<object>(sql)?.ToString();
         }
 
         /// <summary>
