@@ -2,6 +2,7 @@ using Client.Helpers;
 using Daldevel.Drawing;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Services;
+using Daldevel.Utils;
 using System;
 
 
@@ -87,7 +88,7 @@ namespace Client.Views.Connections
             {
                 this.connectionTypeDescriptor = value;
                 // The combo lists the type's sub-modes; a type without any shows neither it nor its label.
-                foreach (var subMode in (value as ConnectionTypeDescriptor)?.GetSubModes() ?? new string[0])
+                foreach (var subMode in (value as ConnectionTypeDescriptor)?.GetSubModes() ?? ArrayUtils.Empty)
                     this.AddSubMode(subMode);
                 this.cbSubMode.Visible = this.storeSubMode.IterNChildren() > 0;
             }
