@@ -1112,6 +1112,11 @@ namespace Client.Views.Embedded
 			return null;
 		}
 
+		/// <summary>
+		/// The file or folder selected among the local tiles, or null.
+		/// </summary>
+		private object GetSelectedLocalFile() => (this.fbFiles.SelectedChildren.FirstOrDefault() as FileEntry)?.File;
+
 		private Widget GetSourceControlFromContextMenu(object sender)
 		{
 			// Only the remote menu has a remembered source widget. Other menus give null.
@@ -1566,7 +1571,7 @@ namespace Client.Views.Embedded
 
 		private void OnMnuLocalOpen(object sender, EventArgs args)
 		{
-			var currentLocalItem = sender is Button ? (this.fbFiles.SelectedChildren.FirstOrDefault() as FileEntry)?.File : this.menuAttachLocalFile;
+			var currentLocalItem = sender is Button ? this.GetSelectedLocalFile() : this.menuAttachLocalFile;
 			this.SelectLocalItem(currentLocalItem);
 
 			try
@@ -1584,7 +1589,7 @@ namespace Client.Views.Embedded
 
 		private void OnMnuLocalRename(object sender, EventArgs args)
 		{
-			var currentLocalItem = sender is Button ? (this.fbFiles.SelectedChildren.FirstOrDefault() as FileEntry)?.File : this.menuAttachLocalFile;
+			var currentLocalItem = sender is Button ? this.GetSelectedLocalFile() : this.menuAttachLocalFile;
 			DirectoryInfo lastDirectoryInfo = null;
 
 			TreeIter iterFirst = default(TreeIter);
@@ -1648,7 +1653,7 @@ namespace Client.Views.Embedded
 
 		private void OnMnuLocalDelete(object sender, EventArgs args)
 		{
-			var currentLocalItem = sender is Button ? (this.fbFiles.SelectedChildren.FirstOrDefault() as FileEntry)?.File : this.menuAttachLocalFile;
+			var currentLocalItem = sender is Button ? this.GetSelectedLocalFile() : this.menuAttachLocalFile;
 			DirectoryInfo lastDirectoryInfo = null;
 
 			try
