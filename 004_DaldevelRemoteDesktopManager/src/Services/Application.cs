@@ -85,6 +85,7 @@ namespace Daldevel.RemoteDesktopManager.Services
             }
 
             ServiceMediator.Shutdown();
+            HttpBrowserLinkerManager.Stop();
             Gtk.Application.Quit();
         }
     }
