@@ -304,6 +304,36 @@ namespace Tests
         });
 
         /// <summary>
+        /// In the external client chooser a double click on the client list accepts its client;
+        /// one in the Arguments text, which the modal dialog takes itself while a listed client
+        /// greys the text, does not.
+        /// </summary>
+        [Fact]
+        public void ExternalClientListAcceptsADoubleClickThatTheArgumentsTextDoesNot() => TestProgram.Invoke(() =>
+        {
+            var window = new Client.Windows.Select.SelectExternalClientWindow<Daldevel.RemoteDesktopManager.RDPType>(Daldevel.RemoteDesktopManager.RDPType.None, new Daldevel.RemoteDesktopManager.Business.Connection());
+            var tree = Field<TreeView>(window, "treeView");
+            window.Show();
+            tree.Selection.SelectPath(new TreePath("1"));
+            Gtk.Main.DoEvent(DoubleClick(window.Window.Children.First(w => w.UserData == Field<Entry>(window, "txtArguments").Handle)));
+            var shownAfterTextClick = window.Visible;
+            Gtk.Main.DoEvent(DoubleClick(tree.BinWindow));
+
+            Assert.True(shownAfterTextClick);
+            Assert.False(window.Visible || window.IsCustom);
+            window.Destroy();
+
+            Gdk.Event DoubleClick(Gdk.Window on)
+            {
+                var press = (Gdk.EventButton)Gdk.EventHelper.New(Gdk.EventType.TwoButtonPress);
+                press.Button = 1;
+                press.Window = on;
+                Gdk.EventHelper.SetDevice(press, Gdk.Display.Default.DefaultSeat.Pointer);
+                return press;
+            }
+        });
+
+        /// <summary>
         /// The methods that a class's code (its own and its nested and generated types') calls or
         /// takes as a delegate.
         /// </summary>
