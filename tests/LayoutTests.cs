@@ -576,6 +576,26 @@ namespace Tests
         });
 
         /// <summary>
+        /// The Backup tab shows only the fields of the chosen mode.
+        /// </summary>
+        [Fact]
+        public void BackupTabShowsTheFieldsOfItsMode() => TestProgram.Invoke(() =>
+        {
+            string[] Shown(Daldevel.RemoteDesktopManager.Business.BackupConnectionType mode)
+            {
+                var dataSource = new XmlConnectionDataSource { BackupConnectionType = mode, BackupDirectory = "/tmp", BackupFileName = "nightly", OnlineBackupDataSourceName = "office" };
+                var view = new Client.Views.DataSources.BackupDataSourceView(dataSource);
+                view.LoadDataSource(dataSource);
+                var stack = Field<Stack>(view, "stackBackup");
+                return new[] { "txtFolder", "txtFilename", "txtMasterKey", "txtBackupName" }.Where(f => stack.Visible && Field<Widget>(view, f).IsAncestor(stack.VisibleChild)).ToArray();
+            }
+
+            Assert.Empty(Shown(Daldevel.RemoteDesktopManager.Business.BackupConnectionType.None));
+            Assert.Equal(new[] { "txtFolder", "txtFilename", "txtMasterKey" }, Shown(Daldevel.RemoteDesktopManager.Business.BackupConnectionType.File));
+            Assert.Equal(new[] { "txtBackupName" }, Shown(Daldevel.RemoteDesktopManager.Business.BackupConnectionType.Online));
+        });
+
+        /// <summary>
         /// The yes/no/cancel dialog shows its informative line only when it is given one.
         /// </summary>
         [Fact]
