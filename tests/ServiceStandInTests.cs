@@ -127,6 +127,74 @@ namespace Tests
             }
         });
 
+        private static BaseConnectionDataSource OnlineBackup(string name)
+        {
+            var dataSource = ConnectionManager.DataSource.Clone();
+            dataSource.BackupConnectionType = BackupConnectionType.Online;
+            dataSource.OnlineBackupDataSourceName = name;
+            Assert.True(BackupManager.BackupForce(dataSource, new[] { new Connection { ID = Guid.NewGuid(), ConnectionType = ConnectionType.SSHShell, Name = "web01" } }, 1));
+            return dataSource;
+        }
+
+        /// <summary>
+        /// The Backup tab's Backup name lists the account's online backups; Select fills the chosen one.
+        /// </summary>
+        [Fact]
+        public void BackupNameIsChosenFromTheAccountsBackups() => TestProgram.Invoke(() =>
+        {
+            var email = "backup-" + Guid.NewGuid().ToString("N") + "@example.com";
+            Keep("rdmo", new[] { new { Email = email, Password = "s3cret" } });
+            AnswerLogin(email, "s3cret");
+            Assert.True(RDMOManager.Login(false, false));
+            OnlineBackup("office");
+            var dataSource = OnlineBackup("branch");
+            var listed = new System.Collections.Generic.List<string>();
+            GLib.Timeout.Add(200, () =>
+            {
+                var selector = Gtk.Window.ListToplevels().OfType<Client.Windows.Select.OnlineBackupSelectorWindow>().Single(w => w.Visible);
+                var tree = Field<Gtk.TreeView>(selector, "treeView");
+                tree.Model.Foreach((model, path, iter) => { listed.Add((string)model.GetValue(iter, 0)); return false; });
+                tree.Selection.SelectPath(new Gtk.TreePath("0"));
+                Field<Gtk.Button>(selector, "butSelect").Click();
+                return false;
+            });
+
+            var view = new Client.Views.DataSources.BackupDataSourceView(dataSource);
+            typeof(Client.Views.DataSources.BackupDataSourceView).GetMethod("OnBackupName", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(view, new object[] { null, EventArgs.Empty });
+            Assert.Equal(new[] { "office", "branch" }, listed);
+            Assert.Equal("office", Field<Gtk.Entry>(view, "txtBackupName").Text);
+            RDMOManager.Logout(true);
+        });
+
+        /// <summary>
+        /// A backup's star and note are kept, a deleted backup is gone, and the next backup takes a new number.
+        /// </summary>
+        [Fact]
+        public void BackupHistoryKeepsStarAndNoteAndDropsADeletedBackup() => TestProgram.Invoke(() =>
+        {
+            Keep("rdmo", new[] { new { Email = "ann@example.com", Password = "s3cret" } });
+            AnswerLogin("ann@example.com", "s3cret");
+            Assert.True(RDMOManager.Login(false, false));
+            var name = "history " + Guid.NewGuid().ToString("N");
+            for (var i = 0; i < 3; i++)
+            {
+                OnlineBackup(name);
+            }
+            var ids = RDMOManager.GetBackupHistory(name).Select(b => b.ID).ToArray();
+
+            Assert.Equal(RDMOSaveBackupResult.Success, RDMOManager.StarBackupHistory(name, ids[0], true));
+            Assert.Equal(RDMOSaveBackupResult.Success, RDMOManager.SaveBackupHistoryNote(name, ids[1], "before upgrade"));
+            Assert.Equal(RDMODeleteResult.Success, RDMOManager.DeleteBackupHistory(name, ids[2]));
+            OnlineBackup(name);
+
+            var history = RDMOManager.GetBackupHistory(name);
+            Assert.Equal(new[] { ids[0], ids[1] }, history.Skip(1).Select(b => b.ID));
+            Assert.True(history[0].ID > ids[0]);
+            Assert.True(history[1].Star);
+            Assert.Equal("before upgrade", history[2].Note);
+            RDMOManager.Logout(true);
+        });
+
         [Fact]
         public void OnlineDriveEntriesAreReadBackFromTheDrive() => TestProgram.Invoke(() =>
         {

@@ -179,7 +179,7 @@ namespace Daldevel.RemoteDesktopManager.RDMOProxy
 
         public BaseResultEntity DeleteBackup(string dataSourceName) => throw Unreachable();
 
-        public BaseResultEntity DeleteBackupHistory(string dataSourceName, int historyId) => throw Unreachable();
+        public BaseResultEntity DeleteBackupHistory(string dataSourceName, int historyId) => new BaseResultEntity { Result = ChangeBackup(dataSourceName, historyId, b => b.Remove()) ? SaveResult.OK : SaveResult.Error };
 
         public BaseResultEntity DeleteCustomInstaller(string customInstallerId) => throw Unreachable();
 
@@ -190,7 +190,7 @@ namespace Daldevel.RemoteDesktopManager.RDMOProxy
             var backups = LocalData.Read("rdmo-backups");
             var backup = JObject.FromObject(backupInfo);
             backup["Email"] = Email;
-            backup["ID"] = backups.Count + 1;
+            backup["ID"] = backups.Select(b => (int)b["ID"]).DefaultIfEmpty().Max() + 1;
             backup["UtcDate"] = DateTime.UtcNow;
             backup["Data"] = data;
             backups.Add(backup);
@@ -200,9 +200,9 @@ namespace Daldevel.RemoteDesktopManager.RDMOProxy
 
         public byte[] RestoreBackupHistory(string dataSourceName, int historyId) => (byte[])Backups(dataSourceName).FirstOrDefault(b => (int)b["ID"] == historyId)?["Data"];
 
-        public RDMOSaveBackupResult SaveBackupHistoryNote(string dataSourceName, int historyId, string note) => throw Unreachable();
+        public RDMOSaveBackupResult SaveBackupHistoryNote(string dataSourceName, int historyId, string note) => ChangeBackup(dataSourceName, historyId, b => b["Note"] = note) ? RDMOSaveBackupResult.Success : RDMOSaveBackupResult.Error;
 
-        public RDMOSaveBackupResult StarBackupHistory(string dataSourceName, int historyId, bool star) => throw Unreachable();
+        public RDMOSaveBackupResult StarBackupHistory(string dataSourceName, int historyId, bool star) => ChangeBackup(dataSourceName, historyId, b => b["Star"] = star) ? RDMOSaveBackupResult.Success : RDMOSaveBackupResult.Error;
 
         public void SendSupportMessage(string companyName, string email, string subject, string message, string information, string application, List<RDMOEmailAttachment> attachments)
         {
@@ -213,10 +213,26 @@ namespace Daldevel.RemoteDesktopManager.RDMOProxy
 
         public void SendErrorMessage(string companyName, string email, string message, string details, string productInformation) => throw Unreachable();
 
-        private IEnumerable<JObject> Backups(string dataSourceName)
+        private IEnumerable<JObject> Backups(string dataSourceName, JArray backups = null)
         {
-            return LocalData.Read("rdmo-backups").OfType<JObject>().Where(b => string.Equals((string)b["Email"], Email, StringComparison.OrdinalIgnoreCase)
+            return (backups ?? LocalData.Read("rdmo-backups")).OfType<JObject>().Where(b => string.Equals((string)b["Email"], Email, StringComparison.OrdinalIgnoreCase)
                 && (dataSourceName == null || (string)b["DataSourceName"] == dataSourceName));
+        }
+
+        /// <summary>
+        /// Changes one of the account's backups in the local data and keeps it; false when there is no such backup.
+        /// </summary>
+        private bool ChangeBackup(string dataSourceName, int historyId, Action<JObject> change)
+        {
+            var backups = LocalData.Read("rdmo-backups");
+            var backup = Backups(dataSourceName, backups).FirstOrDefault(b => (int)b["ID"] == historyId);
+            if (backup == null)
+            {
+                return false;
+            }
+            change(backup);
+            LocalData.Write("rdmo-backups", backups);
+            return true;
         }
 
         /// <summary>
