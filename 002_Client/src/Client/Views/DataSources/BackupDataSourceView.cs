@@ -197,13 +197,13 @@ namespace Client.Views.DataSources
 
         /// <summary>
         /// Shows the file or online page of the stack for the selected mode and hides the stack for
-        /// None. Legacy and any other type leave the stack as it is.
+        /// every other mode, which has no fields of its own.
         /// </summary>
         public void SetControlStates()
         {
             switch (this.BackupConnectionType)
             {
-                case BackupConnectionType.None:
+                default:
                     this.stackBackup.Visible = false;
                     break;
 
