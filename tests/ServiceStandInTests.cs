@@ -365,5 +365,69 @@ namespace Tests
             }
             Assert.Empty(messages);
         });
+
+        /// <summary>
+        /// The batch grant from the root's Permissions page, as an administrator picks a user and ticks View and Add:
+        /// OK waits for the tick boxes, the page's Read and Add editors take the user, and after a save only that
+        /// user may add in the root.
+        /// </summary>
+        [Fact]
+        public void BatchGrantOfViewAndAddOnTheRootLetsOnlyThatUserAdd() => TestProgram.Invoke(() =>
+        {
+            Keep("rdms", new object[] { new { ID = Guid.NewGuid(), UserName = "ann", Password = "s3cret", IsAdministrator = true }, new { ID = Guid.NewGuid(), UserName = "bob", Password = "b0b", CanAdd = true }, new { ID = Guid.NewGuid(), UserName = "carl", Password = "c4rl", CanAdd = true } });
+            Keep("rdms-entries-18558", new object[0]);
+            Keep("rdms-settings-18558", new[] { new { Permissions = new[] { new { Right = "Creation", Override = "AllUsersAllowed" } } } });
+            var okStates = new System.Collections.Generic.List<bool>();
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var window in Gtk.Window.ListToplevels().OfType<Client.Windows.BatchGrantPermissionWindow>().Where(w => w.Visible))
+                {
+                    var roles = Field<Gtk.TreeView>(window, "tvRolesList");
+                    roles.Model.Foreach((model, path, iter) =>
+                    {
+                        if ((string)model.GetValue(iter, 1) == "bob")
+                            roles.Selection.SelectIter(iter);
+                        return false;
+                    });
+                    roles.ActivateRow(roles.Selection.GetSelectedRows()[0], roles.Columns[0]);
+                    okStates.Add(Field<Gtk.Button>(window, "butOk").Sensitive);
+                    Field<Gtk.CheckButton>(window, "chkView").Active = true;
+                    Field<Gtk.CheckButton>(window, "chkAdd").Active = true;
+                    okStates.Add(Field<Gtk.Button>(window, "butOk").Sensitive);
+                    window.Respond(Gtk.ResponseType.Ok);
+                }
+                return true;
+            });
+            var previous = ConnectionManager.DataSource;
+            var opened = new System.Collections.Generic.List<BaseConnectionDataSource>();
+            void Open(string user, string password)
+            {
+                opened.Add(new RDMSConnectionDataSource { ID = Guid.NewGuid(), Name = user, Server = "http://127.0.0.1:18558", UserName = user, Password = password, PingOnlineMethod = PingOnlineMethod.Disabled });
+                OptionManager.Options.DataSourceList.Add(opened.Last());
+                ConnectionManager.ClearLoadedDataSource();
+                ConnectionManager.DataSource = opened.Last();
+            }
+            try
+            {
+                Open("ann", "s3cret");
+                var root = RootConnectionManager.CreateNoneRootConnection();
+                var page = new Client.Views.Connections.ConnectionPermissionsSettingsView(root);
+                page.GetType().GetMethod("OnBatchGrantPermission", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(page, new object[] { null, EventArgs.Empty });
+                Assert.True(page.Save());
+                ConnectionManager.AddConnection(opened.Last(), root);
+                Open("bob", "b0b");
+                Assert.True(RootConnectionManager.CanAddInRoot);
+                Open("carl", "c4rl");
+                Assert.False(RootConnectionManager.CanAddInRoot);
+                Assert.Equal(new[] { "bob|u" }, RootConnectionManager.RootConnection.Security.GetPermissions(SecurityRoleRight.View).Roles);
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+                ConnectionManager.DataSource = previous;
+                opened.ForEach(d => OptionManager.Options.DataSourceList.Remove(d));
+            }
+            Assert.Equal(new[] { false, true }, okStates);
+        });
     }
 }

@@ -411,6 +411,7 @@ namespace Client.Windows
         private void RegisterCheckButton(CheckButton chkButton, SecurityRoleRight right)
         {
             chkButton.Label = LocalizationManager.GetEnumText(right);
+            chkButton.Toggled += OnCheckButton;
             checkButtons.Add(chkButton, right);
         }
 

@@ -104,6 +104,14 @@ namespace Client.Views.Connections
 				permissionEditors.Add(permissionEdit);
 			}
 			{
+				var permissionEdit = new PermissionsEditorView(connection, SecurityRoleRight.Add);
+				permissionEdit.Sensitive = canEdit;
+				// Entries are added in groups and the root only.
+				permissionEdit.Visible = isGroup || isRoot;
+				generalBox.Add(permissionEdit);
+				permissionEditors.Add(permissionEdit);
+			}
+			{
 				var permissionEdit = new PermissionsEditorView(connection, SecurityRoleRight.Edit);
 				permissionEdit.Sensitive = canEdit;
 				generalBox.Add(permissionEdit);
