@@ -141,6 +141,41 @@ namespace Tests
             Assert.Equal(new[] { "bob", "/tmp/key" }, new[] { prepared.Terminal.Username, prepared.Terminal.PrivateKeyFileName });
         });
 
+        /// <summary>
+        /// An SSH entry whose credential is picked at connection, answered on the picker's Custom
+        /// page: the entry prepared for its session holds the typed values.
+        /// </summary>
+        [Fact]
+        public void SessionOfAnEntryGetsTheCustomCredentialPickedAtConnection() => TestProgram.Invoke(() =>
+        {
+            IEnumerable<Gtk.Widget> Widgets(Gtk.Widget widget) => new[] { widget }.Concat((widget as Gtk.Container)?.Children.SelectMany(Widgets) ?? new Gtk.Widget[0]);
+            var entry = new Connection { ConnectionType = ConnectionType.SSHShell, Name = "picked ssh", CredentialConnectionID = Guid.Empty.ToString(), CredentialConnectionGroup = string.Empty };
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
+                {
+                    T Field<T>(string name) => (T)dialog.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(dialog);
+                    if (!(dialog is Client.Windows.Select.SelectCredentialWindow))
+                    {
+                        dialog.Respond(Gtk.ResponseType.Ok);
+                        continue;
+                    }
+
+                    Widgets(dialog).OfType<Gtk.Notebook>().First().CurrentPage = 2;
+                    Field<Gtk.Entry>("txtUsername").Text = "carol";
+                    Field<Gtk.Entry>("txtPassword").Text = "typed-pw";
+                    Field<Gtk.Button>("butOk").Click();
+                }
+
+                return true;
+            });
+
+            var prepared = ConnectionManager.Prepare(entry);
+            GLib.Source.Remove(answer);
+
+            Assert.Equal(new[] { "carol", "typed-pw" }, new[] { prepared.Terminal.Username, prepared.Terminal.Password });
+        });
+
         [Fact]
         public void OtpCredentialGivesTheCodeOfOathtool()
         {

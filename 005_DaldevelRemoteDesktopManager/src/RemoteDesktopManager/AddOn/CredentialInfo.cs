@@ -11,11 +11,11 @@ namespace RemoteDesktopManager.AddOn
     {
         public string AssociatedEmail { get; set; }
 
-        public bool CanUseInsecure { get; set; }
+        public bool CanUseInsecure { get; set; } = true;
 
-        public bool CanUsePassword { get; set; }
+        public bool CanUsePassword { get; set; } = true;
 
-        public bool CanViewPassword { get; set; }
+        public bool CanViewPassword { get; set; } = true;
 
         public string Description { get; set; }
 
