@@ -178,6 +178,29 @@ namespace Tests
             Assert.False(ChildProgramRuns());
         }
 
+        /// <summary>
+        /// An embedded RDP entry at a size that names no resolution (FullScreen) opens connected.
+        /// </summary>
+        [Fact]
+        public void RdpEntryAtFullScreenConnects()
+        {
+            var configuration = RdpSession(Environment.GetEnvironmentVariable("TEST_RDP_PASSWORD") ?? "rdp-pass").Configuration;
+            var entry = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = "rdp", OpenEmbedded = true, ScreenSize = ScreenSize.FullScreen };
+            entry.Url = configuration.Host + ":" + configuration.Port;
+            entry.RDP.UserName = configuration.Username;
+            entry.RDP.Password = configuration.Password;
+
+            var result = TestProgram.Invoke(() => ConnectionManager.OpenConnection(entry, OpenConnectionMode.Default));
+            var view = TestProgram.Invoke(() => (Client.Views.Embedded.EmbeddedRDPView)((Client.Interfaces.IFormConnectionContainer)((Daldevel.RemoteDesktopManager.Business.Connectors.Results.EmbeddedConnectionResult)result).EmbeddedContainer).EmbeddedView);
+            for (var i = 0; i < 200 && !TestProgram.Invoke(() => view.Connected); i++)
+            {
+                Thread.Sleep(100);
+            }
+
+            Assert.True(TestProgram.Invoke(() => view.Connected));
+            TestProgram.Invoke(result.Close);
+        }
+
         [Fact]
         public void SharedBufferWrittenByItsCreatorIsReadUnderItsName()
         {

@@ -511,7 +511,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         /// <summary>
         /// The height of a fixed screen size, read from the end of its name (S_1280x1024 gives
-        /// 1024); 0 for a size whose name gives none.
+        /// 1024) or from the resolution the importers give its standard name (UXGA gives 1200);
+        /// the bounds of its screen for a size that names none, as a full-screen entry opens
+        /// maximized.
         /// </summary>
         [XmlIgnore]
         [JsonIgnore]
@@ -521,10 +523,17 @@ namespace Daldevel.RemoteDesktopManager.Business
         [JsonIgnore]
         public int RdpScreenWidth => this.ScreenSizePart(1);
 
+        private static readonly Dictionary<ScreenSize, string> StandardScreenSizes = new Dictionary<ScreenSize, string>
+        {
+            [ScreenSize.XGA_SXGAPLUS] = "1400x1050", [ScreenSize.WXGA_Propietary] = "1600x1024", [ScreenSize.UXGA] = "1600x1200", [ScreenSize.UVGA] = "1600x1280",
+            [ScreenSize.QXGA] = "2048x1536", [ScreenSize.QSXGA] = "2560x2048", [ScreenSize.QUXGA] = "3200x2400", [ScreenSize.HDTV_WQUAD_UXGA] = "3840x2400"
+        };
+
         private int ScreenSizePart(int group)
         {
-            var match = System.Text.RegularExpressions.Regex.Match(this.ScreenSize.ToString(), @"(\d+)x(\d+)$");
-            return match.Success ? int.Parse(match.Groups[group].Value) : 0;
+            var match = System.Text.RegularExpressions.Regex.Match(StandardScreenSizes.TryGetValue(this.ScreenSize, out var size) ? size : this.ScreenSize.ToString(), @"(\d+)x(\d+)$");
+            var bounds = match.Success ? null : ScreenHelperService.GetDestinationScreen(this.DisplayMonitor).Bounds;
+            return match.Success ? int.Parse(match.Groups[group].Value) : (int)(group == 1 ? bounds.Width : bounds.Height);
         }
 
         public ReconnectMode ReconnectMode { get; set; }
