@@ -604,6 +604,20 @@ namespace Tests
         });
 
         /// <summary>
+        /// The MySQL login prompt names its user name box, as it does its schema and password
+        /// (the title above the box is no name, which the layout rule takes for one).
+        /// </summary>
+        [Fact]
+        public void MySqlLoginPromptNamesTheUserName() => TestProgram.Invoke(() =>
+        {
+            var prompt = new Client.Views.Login.MySQLLoginView(false);
+            var userName = Field<Entry>(prompt, "txtUsername");
+            var boxed = ((Box)userName.Parent).Children.ToList();
+            Assert.Equal(Daldevel.RemoteDesktopManager.Properties.UIResources.lblUserName, ((Label)boxed[boxed.IndexOf(userName) - 1]).Text);
+            prompt.Destroy();
+        });
+
+        /// <summary>
         /// A password field's reveal button says what its next click does.
         /// </summary>
         [Fact]
