@@ -365,5 +365,54 @@ namespace Tests
             }
             Assert.Empty(messages);
         });
+
+        /// <summary>
+        /// With the ping method that the README names for the server stand-in, the data source
+        /// permission window's OK saves a right of its first page and one of its last, and closes.
+        /// </summary>
+        [Fact]
+        public void ServerDataSourcePermissionWindowSavesEveryRight() => TestProgram.Invoke(() =>
+        {
+            Keep("rdms", new object[] { new { ID = Guid.NewGuid(), UserName = "ann", Password = "s3cret", IsAdministrator = true } });
+            Keep("rdms-entries-18558", new object[0]);
+            Keep("rdms-settings-18558", new object[0]);
+            var previous = ConnectionManager.DataSource;
+            var server = new RDMSConnectionDataSource { ID = Guid.NewGuid(), Name = "ann", Server = "http://127.0.0.1:18558", UserName = "ann", Password = "s3cret", PingOnlineMethod = PingOnlineMethod.None };
+            OptionManager.Options.DataSourceList.Add(server);
+            var messages = new System.Collections.Generic.List<string>();
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.MessageDialog>().Where(d => d.Visible))
+                {
+                    messages.Add(dialog.Text);
+                    dialog.Respond(Gtk.ResponseType.Close);
+                }
+                return true;
+            });
+            try
+            {
+                ConnectionManager.ClearLoadedDataSource();
+                ConnectionManager.DataSource = server;
+                var window = new Client.Windows.DataSourcePermissionsWindow(server);
+                var rights = new[] { SecurityRoleDataSourceRight.Deletion, SecurityRoleDataSourceRight.Backup };
+                foreach (var right in rights)
+                {
+                    var editor = Field<Gtk.Stack>(window, "stack").Children.OfType<Client.Views.DataSourcesPermissions.DataSourcePermissionsView>().Select(v => v.FindPermissionEditor(right)).Single(e => e != null);
+                    Field<Gtk.ComboBox>(editor, "cbSecurityRoleOverride").Active = 1;
+                }
+                window.Show();
+                typeof(Client.Windows.DataSourcePermissionsWindow).GetMethod("OnOk", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(window, new object[] { null, EventArgs.Empty });
+                Assert.False(window.Visible);
+                window.Destroy();
+                Assert.All(rights, r => Assert.Equal(SecurityRoleOverride.AllUsersAllowed, server.GetPermissionsProvider().GetPermissions(r).Override));
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+                ConnectionManager.DataSource = previous;
+                OptionManager.Options.DataSourceList.Remove(server);
+            }
+            Assert.Empty(messages);
+        });
     }
 }
