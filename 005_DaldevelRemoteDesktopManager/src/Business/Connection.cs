@@ -532,8 +532,13 @@ namespace Daldevel.RemoteDesktopManager.Business
         private int ScreenSizePart(int group)
         {
             var match = System.Text.RegularExpressions.Regex.Match(StandardScreenSizes.TryGetValue(this.ScreenSize, out var size) ? size : this.ScreenSize.ToString(), @"(\d+)x(\d+)$");
-            var bounds = match.Success ? null : ScreenHelperService.GetDestinationScreen(this.DisplayMonitor).Bounds;
-            return match.Success ? int.Parse(match.Groups[group].Value) : (int)(group == 1 ? bounds.Width : bounds.Height);
+            if (match.Success)
+            {
+                return int.Parse(match.Groups[group].Value);
+            }
+
+            var bounds = ScreenHelperService.GetDestinationScreen(this.DisplayMonitor).Bounds;
+            return (int)(group == 1 ? bounds.Width : bounds.Height);
         }
 
         public ReconnectMode ReconnectMode { get; set; }
