@@ -54,13 +54,17 @@ namespace Tests
         }
 
         /// <summary>
+        /// A widget and all the widgets inside it.
+        /// </summary>
+        private static IEnumerable<Gtk.Widget> Widgets(Gtk.Widget widget) => new[] { widget }.Concat((widget as Gtk.Container)?.Children.SelectMany(Widgets) ?? new Gtk.Widget[0]);
+
+        /// <summary>
         /// Answers each message or prompt the program shows, as a user would, with its OK button
         /// (a prompt's fields typed in first when a text is given), until the returned source is
         /// removed.
         /// </summary>
         private static uint AnswerDialogsWithOk(string text = null)
         {
-            IEnumerable<Gtk.Widget> Widgets(Gtk.Widget widget) => new[] { widget }.Concat((widget as Gtk.Container)?.Children.SelectMany(Widgets) ?? new Gtk.Widget[0]);
             return TestProgram.Invoke(() => GLib.Timeout.Add(100, () =>
             {
                 foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
@@ -148,7 +152,6 @@ namespace Tests
         [Fact]
         public void SessionOfAnEntryGetsTheCustomCredentialPickedAtConnection() => TestProgram.Invoke(() =>
         {
-            IEnumerable<Gtk.Widget> Widgets(Gtk.Widget widget) => new[] { widget }.Concat((widget as Gtk.Container)?.Children.SelectMany(Widgets) ?? new Gtk.Widget[0]);
             var entry = new Connection { ConnectionType = ConnectionType.SSHShell, Name = "picked ssh", CredentialConnectionID = Guid.Empty.ToString(), CredentialConnectionGroup = string.Empty };
             var answer = GLib.Timeout.Add(100, () =>
             {

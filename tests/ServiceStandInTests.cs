@@ -127,6 +127,17 @@ namespace Tests
             }
         });
 
+        /// <summary>
+        /// Opens, as the current data source, the server at the port as the user; it is kept in opened.
+        /// </summary>
+        private static void OpenServer(System.Collections.Generic.List<BaseConnectionDataSource> opened, int port, string user, string password)
+        {
+            opened.Add(new RDMSConnectionDataSource { ID = Guid.NewGuid(), Name = user, Server = "http://127.0.0.1:" + port, UserName = user, Password = password, PingOnlineMethod = PingOnlineMethod.Disabled });
+            OptionManager.Options.DataSourceList.Add(opened.Last());
+            ConnectionManager.ClearLoadedDataSource();
+            ConnectionManager.DataSource = opened.Last();
+        }
+
         private static BaseConnectionDataSource OnlineBackup(string name)
         {
             var dataSource = ConnectionManager.DataSource.Clone();
@@ -396,13 +407,7 @@ namespace Tests
             });
             var previous = ConnectionManager.DataSource;
             var opened = new System.Collections.Generic.List<BaseConnectionDataSource>();
-            void Open(string user, string password)
-            {
-                opened.Add(new RDMSConnectionDataSource { ID = Guid.NewGuid(), Name = user, Server = "http://127.0.0.1:18557", UserName = user, Password = password, PingOnlineMethod = PingOnlineMethod.Disabled });
-                OptionManager.Options.DataSourceList.Add(opened.Last());
-                ConnectionManager.ClearLoadedDataSource();
-                ConnectionManager.DataSource = opened.Last();
-            }
+            void Open(string user, string password) => OpenServer(opened, 18557, user, password);
             try
             {
                 Open("ann", "s3cret");
@@ -468,13 +473,7 @@ namespace Tests
             });
             var previous = ConnectionManager.DataSource;
             var opened = new System.Collections.Generic.List<BaseConnectionDataSource>();
-            void Open(string user, string password)
-            {
-                opened.Add(new RDMSConnectionDataSource { ID = Guid.NewGuid(), Name = user, Server = "http://127.0.0.1:18558", UserName = user, Password = password, PingOnlineMethod = PingOnlineMethod.Disabled });
-                OptionManager.Options.DataSourceList.Add(opened.Last());
-                ConnectionManager.ClearLoadedDataSource();
-                ConnectionManager.DataSource = opened.Last();
-            }
+            void Open(string user, string password) => OpenServer(opened, 18558, user, password);
             try
             {
                 Open("ann", "s3cret");
