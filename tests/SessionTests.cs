@@ -164,6 +164,41 @@ namespace Tests
         }
 
         /// <summary>
+        /// With the "Opened session" option on and a session open, quitting asks after the exit
+        /// confirmation; No keeps the program and the session.
+        /// </summary>
+        [Fact]
+        public void QuitWithAnOpenSessionAsksWithTheOpenedSessionOption()
+        {
+            var (result, _) = Open<EmbeddedSshTerminalView>(SshEntry(Env("TEST_SESSION_PASSWORD")));
+            Assert.True(Wait(() => TestProgram.Invoke(() => EmbeddedViewManager.HasOpenedConnections)));
+            var option = OptionManager.Options.CheckOpenedConnectionOnClose;
+            OptionManager.Options.CheckOpenedConnectionOnClose = true;
+            string shown = null;
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.MessageDialog>().Where(d => d.Visible))
+                {
+                    shown = dialog.Text;
+                    dialog.Respond(shown == Daldevel.RemoteDesktopManager.Properties.MsgResources.DoYouWantToQuit ? Gtk.ResponseType.Yes : Gtk.ResponseType.No);
+                }
+                return true;
+            });
+            try
+            {
+                Assert.False(TestProgram.Invoke(ActionManager.QuitApplication));
+                Assert.Equal(Daldevel.RemoteDesktopManager.Properties.MsgResources.SessionsAreStillOpenDoYouWantToQuit, shown);
+                Assert.True(TestProgram.Invoke(() => EmbeddedViewManager.HasOpenedConnections));
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+                OptionManager.Options.CheckOpenedConnectionOnClose = option;
+                TestProgram.Invoke(result.Close);
+            }
+        }
+
+        /// <summary>
         /// A quick-connect SSH session, whose entry no data source holds, is listed in the opened
         /// sessions while they are shown.
         /// </summary>

@@ -3235,6 +3235,15 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Sessions are still open do you want to quit.
+        /// </summary>
+        public static string SessionsAreStillOpenDoYouWantToQuit {
+            get {
+                return ResourceManager.GetString("SessionsAreStillOpenDoYouWantToQuit", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Show access denied.
         /// </summary>
         public static string ShowAccessDenied {

@@ -355,11 +355,17 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// False when the user declines the exit confirmation (ConfirmExit option).
+        /// False when the user declines the exit confirmation (ConfirmExit option) or, with the
+        /// "Opened session" option and a session open, the question about the open sessions.
         /// </summary>
         public static bool QuitApplication()
         {
             if (OptionManager.Options.ConfirmExit && !UIManager.ShowConfirmationMessage(MsgResources.DoYouWantToQuit))
+            {
+                return false;
+            }
+
+            if (OpenedConnectionManager.HasOpenedConnectionOnClose() && !UIManager.ShowConfirmationMessage(MsgResources.SessionsAreStillOpenDoYouWantToQuit))
             {
                 return false;
             }

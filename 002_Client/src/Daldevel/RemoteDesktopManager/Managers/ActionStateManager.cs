@@ -1944,7 +1944,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					{
 						Command = (source) =>
 						{
-							ActionManager.QuitApplication();
+							// Exit ends the embedded sessions as closing the main window does: its destroy closes them.
+							if (ActionManager.QuitApplication())
+								((Gtk.Window)UIManager.FrmMain).Destroy();
 						}
 					};
 
