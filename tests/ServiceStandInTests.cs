@@ -115,6 +115,7 @@ namespace Tests
 
                 var history = RDMOManager.GetBackupHistory("branch");
                 Assert.True(history[0].ManualBackup);
+                Assert.Contains(RDMOManager.Restore("branch", history[0].ID), c => c.ConnectionType == ConnectionType.Root);
                 var name = "restored " + Guid.NewGuid().ToString("N");
                 BackupManager.RestoreToNewDatasource("branch", history[0].ID.ToString(), name);
                 var restored = DataSourceManager.DataSources.Single(d => d.Name == name);

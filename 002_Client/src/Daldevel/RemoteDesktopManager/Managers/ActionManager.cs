@@ -801,7 +801,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static void ExecuteBackup()
         {
             var engine = EngineCurrencyManager.DataSourceEngine;
-            BackupManager.BackupForce(engine.DataSource, engine.Connections, engine.Stats.EntryCount);
+            var connections = new List<Connection> { engine.RootConnection };
+            connections.AddRange(engine.Connections);
+            BackupManager.BackupForce(engine.DataSource, connections.ToArray(), engine.Stats.EntryCount);
         }
 
         /// <summary>
