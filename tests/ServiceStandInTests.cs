@@ -179,6 +179,22 @@ namespace Tests
         });
 
         /// <summary>
+        /// Create waits for a new backup name, and Enter in the name field creates it.
+        /// </summary>
+        [Fact]
+        public void NewBackupNameIsCreatedWithEnter() => TestProgram.Invoke(() =>
+        {
+            var selector = new Client.Windows.Select.OnlineBackupSelectorWindow(new[] { "office" });
+            var response = Gtk.ResponseType.None;
+            selector.Response += (o, args) => response = args.ResponseId;
+            Assert.False(Field<Gtk.Button>(selector, "butCreate").Sensitive);
+            Field<Gtk.Entry>(selector, "txtNewBackup").Text = "weekly";
+            Field<Gtk.Entry>(selector, "txtNewBackup").Activate();
+            Assert.Equal(new object[] { Gtk.ResponseType.Accept, "weekly" }, new object[] { response, selector.BackupDataSourceName });
+            selector.Destroy();
+        });
+
+        /// <summary>
         /// A backup's star and note are kept, a deleted backup is gone, and the next backup takes a new number.
         /// </summary>
         [Fact]
