@@ -115,6 +115,7 @@ namespace Tests
 
                 var history = RDMOManager.GetBackupHistory("branch");
                 Assert.True(history[0].ManualBackup);
+                Assert.Contains(RDMOManager.Restore("branch", history[0].ID), c => c.ConnectionType == ConnectionType.Root);
                 var name = "restored " + Guid.NewGuid().ToString("N");
                 BackupManager.RestoreToNewDatasource("branch", history[0].ID.ToString(), name);
                 var restored = DataSourceManager.DataSources.Single(d => d.Name == name);
@@ -175,6 +176,22 @@ namespace Tests
             Assert.Equal(new[] { "office", "branch" }, listed);
             Assert.Equal("office", Field<Gtk.Entry>(view, "txtBackupName").Text);
             RDMOManager.Logout(true);
+        });
+
+        /// <summary>
+        /// Create waits for a new backup name, and Enter in the name field creates it.
+        /// </summary>
+        [Fact]
+        public void NewBackupNameIsCreatedWithEnter() => TestProgram.Invoke(() =>
+        {
+            var selector = new Client.Windows.Select.OnlineBackupSelectorWindow(new[] { "office" });
+            var response = Gtk.ResponseType.None;
+            selector.Response += (o, args) => response = args.ResponseId;
+            Assert.False(Field<Gtk.Button>(selector, "butCreate").Sensitive);
+            Field<Gtk.Entry>(selector, "txtNewBackup").Text = "weekly";
+            Field<Gtk.Entry>(selector, "txtNewBackup").Activate();
+            Assert.Equal(new object[] { Gtk.ResponseType.Accept, "weekly" }, new object[] { response, selector.BackupDataSourceName });
+            selector.Destroy();
         });
 
         /// <summary>
