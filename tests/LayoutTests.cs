@@ -681,6 +681,31 @@ namespace Tests
             prompt.Destroy();
         });
 
+        /// <summary>
+        /// Typing into a hidden password shows its warning, which closes itself and so lets the
+        /// next warning show.
+        /// </summary>
+        [Fact]
+        public void HiddenPasswordWarningClosesForTheNext()
+        {
+            var prompt = TestProgram.Invoke(() => new Client.Views.Login.LoginUsernamePasswordView(null, null, "u", "secret"));
+            TestProgram.Invoke(() =>
+            {
+                prompt.Show();
+                var position = 0;
+                Field<Client.Views.Controls.PasswordEntry>(prompt, "txtPassword").InsertText("x", ref position);
+            });
+            bool InUse() => TestProgram.Invoke(() => global::Client.Views.Controls.NotificationBox.InUse);
+            Assert.True(InUse());
+            for (var i = 0; i < 50 && InUse(); i++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+
+            Assert.False(InUse());
+            TestProgram.Invoke(prompt.Destroy);
+        }
+
         [Fact]
         public void PasswordsStartHidden() => TestProgram.Invoke(() =>
         {

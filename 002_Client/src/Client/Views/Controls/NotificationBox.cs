@@ -62,9 +62,9 @@ namespace Client.Views.Controls
 
 		private void OnFadeOutTick(object sender, System.Timers.ElapsedEventArgs args)
 		{
-			// Runs on a timer thread. About ten ticks take opacity from 1 to 0, and then the hide
-			// is passed to the UI thread.
-			Opacity -= 0.1;
+			// Runs on a timer thread. About ten ticks take opacity from 1 to 0; each step, and then
+			// the hide, is passed to the UI thread.
+			ThreadManager.Invoke(() => Opacity -= 0.1);
 
 			if (Opacity == 0)
 			{
