@@ -491,6 +491,30 @@ namespace Tests
             TestProgram.Invoke(result.Close);
         }
 
+        /// <summary>
+        /// Find in a web entry shows its find window, and shows it again once it is closed.
+        /// </summary>
+        [Fact]
+        public void WebEntryFindOpensAgainAfterItIsClosed()
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.WebBrowser, Name = "web", OpenEmbedded = true, WebBrowserUrl = "http://" + Env("TEST_SSH_HOST") + ":" + Env("TEST_HTTP_PORT") + "/" };
+            var (result, view) = Open<EmbeddedWebBrowserView>(entry);
+            TestProgram.Invoke(() =>
+            {
+                for (var i = 0; i < 2; i++)
+                {
+                    view.Find();
+                    Gtk.Window.ListToplevels().OfType<Client.Windows.WebviewFindWindow>().Single(w => w.Visible).Close();
+                    while (Gtk.Application.EventsPending())
+                    {
+                        Gtk.Application.RunIteration();
+                    }
+                }
+
+                result.Close();
+            });
+        }
+
         private static bool Shows(Client.Controls.WebView webView, string script, string text) => Wait(() => TestProgram.Invoke(() =>
         {
             webView.EvaluateJavaScript(script);

@@ -348,6 +348,7 @@ namespace Client.Views.Embedded
                 TransientFor = Toplevel as Gtk.Window,
                 CloseAction = () => { findWindow = null; }
             };
+            findWindow.Show();
         }
 
         public void GoBack()
