@@ -626,6 +626,23 @@ namespace Tests
         });
 
         /// <summary>
+        /// The delete log window's date popover sets the date of the button it opened from when
+        /// it closes.
+        /// </summary>
+        [Fact]
+        public void DeleteLogDatePopoverSetsItsDateWhenClosed() => TestProgram.Invoke(() =>
+        {
+            var window = new Client.Windows.DeleteLogWindow(new List<string>());
+            window.Show();
+            Field<Button>(window, "butMaxDate").Click();
+            Field<Calendar>(window, "calDateSelection").Date = new DateTime(2026, 3, 9);
+            Field<Popover>(window, "popDateSelection").Popdown();
+
+            Assert.Equal(new DateTime(2026, 3, 9).ToShortDateString(), Field<Button>(window, "butMaxDate").Label);
+            window.Destroy();
+        });
+
+        /// <summary>
         /// The yes/no/cancel dialog shows its informative line only when it is given one.
         /// </summary>
         [Fact]
