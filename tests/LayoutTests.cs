@@ -626,6 +626,30 @@ namespace Tests
         });
 
         /// <summary>
+        /// In the recovery codes window Add and Edit open their popovers at their buttons, and
+        /// closing Edit writes the edited code.
+        /// </summary>
+        [Fact]
+        public void RecoveryCodesAddAndEditShowAndKeepTheCode() => TestProgram.Invoke(() =>
+        {
+            var window = new Client.Windows.RecoveryCodesWindow(null);
+            window.Show();
+            var buttons = Descendants(window).OfType<Button>().ToList();
+            buttons.Single(b => b.Name == "butAdd").Click();
+            var addShown = Field<Popover>(window, "popAdd").IsMapped;
+            Field<Client.Views.Controls.PasswordEntry>(window, "txtCodeAdd").Password = "40129";
+            Field<Button>(window, "butOkAdd").Click();
+            buttons.Single(b => b.Name == "butEdit").Click();
+            var editShown = Field<Popover>(window, "popEdit").IsMapped;
+            Field<Client.Views.Controls.PasswordEntry>(window, "txtCodeEdit").Password = "77310";
+            Field<Button>(window, "butCloseEdit").Click();
+
+            Assert.True(addShown && editShown);
+            Assert.Equal("77310", window.OTPRecoveryCodes.Single().Code);
+            window.Destroy();
+        });
+
+        /// <summary>
         /// The delete log window's date popover sets the date of the button it opened from when
         /// it closes.
         /// </summary>
