@@ -90,6 +90,20 @@ namespace Tests
             Assert.True(PrivateConnectionManager.IsSupported(new MariaDBConnectionDataSource()));
             Assert.False(PrivateConnectionManager.IsSupported(new SQLiteConnectionDataSource()));
         });
+
+        /// <summary>
+        /// A document that the document page saves in mode Local from a typed path opens that file.
+        /// </summary>
+        [Fact]
+        public void DocumentSavedInModeLocalOpensItsFile() => TestProgram.Invoke(() =>
+        {
+            var file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "local-" + System.Guid.NewGuid().ToString("N") + ".txt");
+            System.IO.File.WriteAllText(file, "local notes");
+            var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.Document);
+            entry.Document.DocumentDataMode = DocumentDataMode.Local;
+            ConnectionManager.UpdateDocument(entry, file);
+            Assert.Equal("local notes", System.IO.File.ReadAllText(Daldevel.RemoteDesktopManager.Kernel.Kernel.DocumentTypeService.PrepareDocument(entry, true)));
+        });
     
 
         [Fact]

@@ -3604,14 +3604,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
             else
             {
-                global::RemoteDesktopManager.AddOn.EmbeddedDataInfo dataInfo = new global::RemoteDesktopManager.AddOn.EmbeddedDataInfo(path, string.Empty);
+                // The attachment is stored under the Document subtype that the document manager reads.
+                global::RemoteDesktopManager.AddOn.EmbeddedDataInfo dataInfo = new global::RemoteDesktopManager.AddOn.EmbeddedDataInfo(path, AttachmentManager.ToPrivateAttachmentTypeString(PrivateAttachmentType.Document));
                 // For any other document type, the filename is updated and the entry saved only
-                // when the attachment save succeeds and the entry is a Document. In DataSource
-                // mode the full path is kept; otherwise only the file name is kept.
+                // when the attachment save succeeds and the entry is a Document. Only the mode that
+                // opens the attachment keeps just the file name; the others open the full path.
                 if (ConnectionManager.DoSaveConnectionPrivateAttachment(connection, dataInfo, ConnectionManager.DataSource) && connection.ConnectionType == ConnectionType.Document)
                 {
                     string filename = System.IO.Path.GetFileName(path);
-                    connection.Document.Filename = connection.Document.DocumentDataMode == DocumentDataMode.DataSource ? path : filename;
+                    connection.Document.Filename = connection.Document.DocumentDataMode == DocumentDataMode.EmbeddedDataInAttachment ? filename : path;
                     LogManager.LogDocumentUpdated(connection);
                     ConnectionManager.SaveConnection(ConnectionManager.DataSource, connection);
                 }

@@ -6,11 +6,12 @@ namespace Daldevel.RemoteDesktopManager.Business
         EmbeddedDataInAttachment,
         Legacy,
         EmbeddedDataInConnection,
-        Local,
         DataSource,
         FromFile,
-        // The editors' names for the two embedded modes that the document manager reads.
+        // The editors' names for the two embedded modes that the document manager reads; Local is
+        // the document page's name for the attachment that it stores where the data source has one.
         EmbeddedData = EmbeddedDataInAttachment,
-        CustomData = EmbeddedDataInConnection
+        CustomData = EmbeddedDataInConnection,
+        Local = EmbeddedDataInAttachment
     }
 }
