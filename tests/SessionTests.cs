@@ -527,7 +527,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// Find in a web entry shows its find window, and shows it again once it is closed.
+        /// Find in a web entry shows its find window, a search there enables Find next, and the window shows again once it is closed.
         /// </summary>
         [Fact]
         public void WebEntryFindOpensAgainAfterItIsClosed()
@@ -539,7 +539,12 @@ namespace Tests
                 for (var i = 0; i < 2; i++)
                 {
                     view.Find();
-                    Gtk.Window.ListToplevels().OfType<Client.Windows.WebviewFindWindow>().Single(w => w.Visible).Close();
+                    var find = Gtk.Window.ListToplevels().OfType<Client.Windows.WebviewFindWindow>().Single(w => w.Visible);
+                    var buttons = LayoutTests.Descendants(find).OfType<Gtk.Button>().ToList();
+                    LayoutTests.Descendants(find).OfType<Gtk.Entry>().Single().Text = "SessionTests";
+                    buttons.Single(b => b.Label == "Find").Click();
+                    Assert.True(buttons.Single(b => b.Label == "Find next").Sensitive);
+                    find.Close();
                     while (Gtk.Application.EventsPending())
                     {
                         Gtk.Application.RunIteration();

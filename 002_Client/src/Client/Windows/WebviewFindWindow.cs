@@ -61,6 +61,7 @@ namespace Client.Windows
         private void OnFind(object sender, System.EventArgs args)
         {
             webView.StartSearch(txtSearch.Text, chkMatchCase.Active, true, chkWrap.Active);
+            butFindNext.Sensitive = butFindPrevious.Sensitive = true;
         }
 
         private void OnFindPrevious(object sender, System.EventArgs args)
