@@ -111,11 +111,17 @@ namespace Tests
                 ConnectionManager.DataSource = edited;
                 ConnectionManager.AddConnections(edited, new[] { new Connection { ConnectionType = ConnectionType.SSHShell, Name = "branch-web", Host = "127.0.0.1" }, new Connection { ConnectionType = ConnectionType.SSHShell, Name = "branch-db", Host = "127.0.0.1" } }.ToList());
 
+                // Root settings saves an edited copy of the root, as the editor hands it back.
+                var root = EngineCurrencyManager.DataSourceEngine.RootConnection;
+                var rootEdit = root.Clone();
+                rootEdit.Description = "branch root " + Guid.NewGuid().ToString("N");
+                ConnectionManager.SaveConnection(edited, rootEdit, root);
+
                 ActionManager.ExecuteBackup();
 
                 var history = RDMOManager.GetBackupHistory("branch");
                 Assert.True(history[0].ManualBackup);
-                Assert.Contains(RDMOManager.Restore("branch", history[0].ID), c => c.ConnectionType == ConnectionType.Root);
+                Assert.Contains(RDMOManager.Restore("branch", history[0].ID), c => c.ConnectionType == ConnectionType.Root && c.Description == rootEdit.Description);
                 var name = "restored " + Guid.NewGuid().ToString("N");
                 BackupManager.RestoreToNewDatasource("branch", history[0].ID.ToString(), name);
                 var restored = DataSourceManager.DataSources.Single(d => d.Name == name);

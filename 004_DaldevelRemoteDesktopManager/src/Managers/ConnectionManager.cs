@@ -4280,6 +4280,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
             // A child entry is saved through its parent, so the data source always receives the
             // top-level entry.
             var changed = connectionDataSource.SaveConnection(connection.IsChild ? connection.Parent : connection);
+            // A saved root becomes the engine's root, as a load does, before the backup below
+            // (the setter takes root entries only).
+            connectionDataSource.Engine.RootConnection = connection;
 
             // A null result leaves the log result as None; true means saved, with a password
             // change taking precedence, false means nothing changed.
