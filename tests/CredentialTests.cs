@@ -54,11 +54,6 @@ namespace Tests
         }
 
         /// <summary>
-        /// A widget and all the widgets inside it.
-        /// </summary>
-        private static IEnumerable<Gtk.Widget> Widgets(Gtk.Widget widget) => new[] { widget }.Concat((widget as Gtk.Container)?.Children.SelectMany(Widgets) ?? new Gtk.Widget[0]);
-
-        /// <summary>
         /// Answers each message or prompt the program shows, as a user would, with its OK button
         /// (a prompt's fields typed in first when a text is given), until the returned source is
         /// removed.
@@ -69,12 +64,12 @@ namespace Tests
             {
                 foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
                 {
-                    foreach (var entry in Widgets(dialog).OfType<Gtk.Entry>().Where(e => text != null))
+                    foreach (var entry in LayoutTests.Descendants(dialog).OfType<Gtk.Entry>().Where(e => text != null))
                     {
                         entry.Text = text;
                     }
 
-                    var ok = Widgets(dialog).OfType<Gtk.Button>().FirstOrDefault(b => b.Name == "butOk");
+                    var ok = LayoutTests.Descendants(dialog).OfType<Gtk.Button>().FirstOrDefault(b => b.Name == "butOk");
                     if (ok != null)
                     {
                         ok.Click();
@@ -164,7 +159,7 @@ namespace Tests
                         continue;
                     }
 
-                    Widgets(dialog).OfType<Gtk.Notebook>().First().CurrentPage = 2;
+                    LayoutTests.Descendants(dialog).OfType<Gtk.Notebook>().First().CurrentPage = 2;
                     Field<Gtk.Entry>("txtUsername").Text = "carol";
                     Field<Gtk.Entry>("txtPassword").Text = "typed-pw";
                     Field<Gtk.Button>("butOk").Click();
