@@ -734,6 +734,32 @@ namespace Tests
         });
 
         /// <summary>
+        /// A document's page shows its size, creator and creation date each under its caption.
+        /// </summary>
+        [Fact]
+        public void DocumentPageCaptionsItsSizeCreatorAndCreationDate() => TestProgram.Invoke(() =>
+        {
+            var document = TemplateManager.CreateDefaultTypeTemplate(DocumentConnectionType.Default, null, false, null);
+            document.CreatedBy = "ann";
+            var page = new Client.Views.Connections.DocumentSettings.DefaultDocumentSettingsView(document);
+            var labels = LayoutTests.Descendants(page).OfType<Label>().ToList();
+            Assert.Equal(new[] { "File size", "Created by", "Creation date" }, new[] { "lblFileSize", "lblCreator", "lblCreationDate" }.Select(value => labels[labels.IndexOf(Field<Label>(page, value)) - 1].Text));
+            Assert.Equal("ann", Field<Label>(page, "lblCreator").Text);
+        });
+
+        /// <summary>
+        /// The PDF document page's Advanced page holds the viewer's Mode.
+        /// </summary>
+        [Fact]
+        public void PdfDocumentPageShowsTheViewerModeOnItsAdvancedPage() => TestProgram.Invoke(() =>
+        {
+            var document = TemplateManager.CreateDefaultTypeTemplate("PDF", null, false, null, true);
+            var page = new Client.Views.Connections.DocumentSettings.PDFDocumentSettingsView(document);
+            var advanced = Field<Stack>(page, "stackPages").GetChildByName(Daldevel.RemoteDesktopManager.Properties.UIResources.gbAdvanced);
+            Assert.Contains(Field<ComboBox>(page, "cbMode"), LayoutTests.Descendants(advanced));
+        });
+
+        /// <summary>
         /// A web entry set to open External on its General page opens in the outside browser.
         /// </summary>
         [Fact]
