@@ -803,6 +803,17 @@ namespace Tests
         });
 
         /// <summary>
+        /// A new folder's editor, its credential source Default, shows no credential dynamic value.
+        /// </summary>
+        [Fact]
+        public void FolderEditorWithDefaultCredentialsShowsNoDynamicValue() => TestProgram.Invoke(() =>
+        {
+            var folder = TemplateManager.CreateDefaultTypeTemplate("GroupFolder", null, false, null, true);
+            var folderView = new Client.Views.Connections.GroupSettings.GroupGeneralSettingsView(folder, true);
+            Assert.False(Field<Label>(folderView, "butCredentialDynamicValue").Visible);
+        });
+
+        /// <summary>
         /// A clone, as the duplicate action makes it, is a second entry with a new ID and the same
         /// fields.
         /// </summary>

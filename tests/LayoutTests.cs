@@ -626,8 +626,8 @@ namespace Tests
         });
 
         /// <summary>
-        /// In the recovery codes window Add and Edit open their popovers at their buttons, and
-        /// closing Edit writes the edited code.
+        /// In the recovery codes window Add and Edit open their popovers at their buttons, the
+        /// first Add's OK waits for a code, and closing Edit writes the edited code.
         /// </summary>
         [Fact]
         public void RecoveryCodesAddAndEditShowAndKeepTheCode() => TestProgram.Invoke(() =>
@@ -637,6 +637,7 @@ namespace Tests
             var buttons = Descendants(window).OfType<Button>().ToList();
             buttons.Single(b => b.Name == "butAdd").Click();
             var addShown = Field<Popover>(window, "popAdd").IsMapped;
+            var okWithoutCode = Field<Button>(window, "butOkAdd").Sensitive;
             Field<Client.Views.Controls.PasswordEntry>(window, "txtCodeAdd").Password = "40129";
             Field<Button>(window, "butOkAdd").Click();
             buttons.Single(b => b.Name == "butEdit").Click();
@@ -645,6 +646,7 @@ namespace Tests
             Field<Button>(window, "butCloseEdit").Click();
 
             Assert.True(addShown && editShown);
+            Assert.False(okWithoutCode);
             Assert.Equal("77310", window.OTPRecoveryCodes.Single().Code);
             window.Destroy();
         });

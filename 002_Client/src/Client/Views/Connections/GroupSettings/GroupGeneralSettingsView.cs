@@ -731,6 +731,9 @@ namespace Client.Views.Connections.GroupSettings
             cbCredentials.Visible = credMode == CredentialSourceMode.InheritedFromParent || credMode == CredentialSourceMode.UserPersonalVault;
             txtUserVaultSearch.Visible = credMode == CredentialSourceMode.DynamicAddressBookVault;
             butCredentialSettings.Visible = credMode == CredentialSourceMode.VolumeVault || credMode == CredentialSourceMode.AddressedBookPasswordVault || credMode == CredentialSourceMode.InheritedFromParent || credMode == CredentialSourceMode.UserPersonalVault;
+            // Hidden on each mode change; SetControlStates shows it again only for a selected
+            // credential that supports dynamic values.
+            butCredentialDynamicValue.Visible = false;
             // The shared box is hidden when neither of its children is shown, so no empty row
             // remains.
             boxCreds.Visible = cbCredentials.Visible || txtUserVaultSearch.Visible;
