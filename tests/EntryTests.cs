@@ -734,6 +734,42 @@ namespace Tests
         });
 
         /// <summary>
+        /// A document switched to another mode and given the same file again stores that file.
+        /// </summary>
+        [Fact]
+        public void DocumentSwitchedToAnotherModeWithTheSameFileStoresIt() => TestProgram.Invoke(() =>
+        {
+            var file = System.IO.Path.Combine(TestProgram.Home, "switched-mode.txt");
+            System.IO.File.WriteAllText(file, "switched mode");
+            var document = TemplateManager.CreateDefaultTypeTemplate(DocumentConnectionType.Default, null, false, null);
+            document.Document.DocumentDataMode = DocumentDataMode.LinkOnly;
+            document.Document.Filename = file;
+            var page = new Client.Views.Connections.DocumentSettings.DefaultDocumentSettingsView(document);
+            var mode = Field<ComboBox>(page, "cbMode");
+            mode.Model.Foreach((model, path, iter) => { if ((DocumentDataMode)model.GetValue(iter, 1) == DocumentDataMode.EmbeddedDataInConnection) mode.SetActiveIter(iter); return false; });
+            Field<Entry>(page, "txtURI").Text = file;
+            Assert.True(page.Save());
+
+            Assert.Equal("switched mode", System.Text.Encoding.UTF8.GetString(document.Document.Data));
+        });
+
+        /// <summary>
+        /// The document page shows the size of the file that it stored.
+        /// </summary>
+        [Fact]
+        public void DocumentPageShowsTheSizeOfItsFile() => TestProgram.Invoke(() =>
+        {
+            var file = System.IO.Path.Combine(TestProgram.Home, "sized.txt");
+            System.IO.File.WriteAllText(file, new string('x', 1536));
+            var document = TemplateManager.CreateDefaultTypeTemplate(DocumentConnectionType.Default, null, false, null);
+            var page = new Client.Views.Connections.DocumentSettings.DefaultDocumentSettingsView(document);
+            Field<Entry>(page, "txtURI").Text = file;
+            Assert.True(page.Save());
+
+            Assert.Equal("1.5 KB", Field<Label>(new Client.Views.Connections.DocumentSettings.DefaultDocumentSettingsView(document), "lblFileSize").Text);
+        });
+
+        /// <summary>
         /// A web entry set to open External on its General page opens in the outside browser.
         /// </summary>
         [Fact]

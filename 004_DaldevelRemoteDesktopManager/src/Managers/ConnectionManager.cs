@@ -3592,6 +3592,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return;
             }
 
+            // The size in bytes that the document pages show.
+            connection.Document.Size = path.GetFileSize();
+
             // Folder documents, and documents that keep their content in the entry, store the file
             // bytes inline and are saved straight away.
             if (connection.Document.DocumentType == DocumentConnectionType.Folder || connection.Document.DocumentDataMode == DocumentDataMode.EmbeddedDataInConnection)

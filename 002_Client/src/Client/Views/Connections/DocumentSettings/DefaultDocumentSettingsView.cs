@@ -77,6 +77,9 @@ namespace Client.Views.Connections.DocumentSettings
             if (!this.cbMode.GetActiveIter(out iter1))
                 return false;
 
+            // A file was chosen when the field no longer holds the stored name, or holds a name
+            // again after a mode change emptied it.
+            var fileChosen = this.txtURI.Text != this.documentConnection.Document.Filename || documentDataMode != this.documentConnection.Document.DocumentDataMode;
             // documentDataMode is set only by OnModeChanged, so the mode saved is whatever the
             // combo last reported.
             this.documentConnection.Document.DocumentDataMode = documentDataMode;
@@ -86,8 +89,6 @@ namespace Client.Views.Connections.DocumentSettings
                 UIManager.ShowErrorMessage(MsgResources.TheFilenameIsRequired);
                 return false;
             }
-            // A file was chosen when the field no longer holds the stored name.
-            var fileChosen = this.txtURI.Text != this.documentConnection.Document.Filename;
             this.documentConnection.Document.Filename = this.txtURI.Text;
             // The file content is stored only for modes other than LinkOnly, and only from a file
             // that was chosen; a link keeps just its path.
