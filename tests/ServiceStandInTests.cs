@@ -135,6 +135,40 @@ namespace Tests
         });
 
         /// <summary>
+        /// The automatic backup right after an entry's edit holds the entry as saved.
+        /// </summary>
+        [Fact]
+        public void AutomaticBackupAfterAnEntrysEditHoldsTheEdit() => TestProgram.Invoke(() =>
+        {
+            Keep("rdmo", new[] { new { Email = "ann@example.com", Password = "s3cret" } });
+            AnswerLogin("ann@example.com", "s3cret");
+            Assert.True(RDMOManager.Login(false, false));
+            var original = ConnectionManager.DataSource;
+            var edited = original.Clone();
+            edited.BackupConnectionType = BackupConnectionType.Online;
+            edited.OnlineBackupDataSourceName = "depot";
+            try
+            {
+                ConnectionManager.DataSource = edited;
+                var entry = new Connection { ConnectionType = ConnectionType.SSHShell, Name = "depot-web", Host = "10.1.0.21" };
+                ConnectionManager.AddConnection(edited, entry);
+
+                // The editor hands back an edited copy of the entry.
+                var edit = entry.Clone();
+                edit.Name = "depot-web " + Guid.NewGuid().ToString("N");
+                edit.Host = "10.1.0.99";
+                ConnectionManager.SaveConnection(edited, edit, entry);
+
+                Assert.Contains(RDMOManager.Restore("depot", RDMOManager.GetBackupHistory("depot")[0].ID), c => c.Name == edit.Name && c.Host == "10.1.0.99");
+            }
+            finally
+            {
+                ConnectionManager.DataSource = original;
+                RDMOManager.Logout(true);
+            }
+        });
+
+        /// <summary>
         /// Opens, as the current data source, the server at the port as the user; it is kept in opened.
         /// </summary>
         private static void OpenServer(System.Collections.Generic.List<BaseConnectionDataSource> opened, int port, string user, string password)

@@ -4236,7 +4236,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// Backs up the root entry followed by all other entries. Nothing happens when backup is
         /// not configured, while a batch is running, or when the engine is null.
         /// </summary>
-        private static void DoBackup(ConnectionEngine engine)
+        private static void DoBackup(ConnectionEngine engine, Connection saved = null)
         {
             if (!BackupManager.IsConfigured || BackupManager.IsInBatch || engine == null)
             {
@@ -4244,7 +4244,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             List<Connection> connections = new List<Connection> { engine.RootConnection };
-            connections.AddRange(engine.Connections);
+            // A saved entry stands in for the engine's object of its ID, which holds the entry
+            // before the edit until the refresh after the save.
+            connections.AddRange(engine.Connections.Select(c => c?.ID == saved?.ID ? saved : c));
 
             BackupManager.Backup(engine.DataSource, connections.ToArray(), engine.Stats.EntryCount);
         }
@@ -5586,7 +5588,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			{
 				MRUConnectionManager.Add(connection);
 			}
-			DoBackup(engine);
+			DoBackup(engine, connection);
 		}
 
 		private static void RefreshTimerOnTick(object sender, EventArgs eventArgs)
