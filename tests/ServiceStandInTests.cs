@@ -135,6 +135,58 @@ namespace Tests
         });
 
         /// <summary>
+        /// Another data source's backup restored into the current one: its root takes the place of the
+        /// current root (one root row, the current root's ID) and its entries are added.
+        /// </summary>
+        [Fact]
+        public void RestoreIntoTheCurrentDataSourceReplacesItsRoot() => TestProgram.Invoke(() =>
+        {
+            Keep("rdmo", new[] { new { Email = "ann@example.com", Password = "s3cret" } });
+            AnswerLogin("ann@example.com", "s3cret");
+            Assert.True(RDMOManager.Login(false, false));
+            var original = ConnectionManager.DataSource;
+            var edited = original.Clone();
+            edited.BackupConnectionType = BackupConnectionType.Online;
+            edited.OnlineBackupDataSourceName = "office-root";
+            string shown = null;
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.MessageDialog>().Where(d => d.Visible))
+                {
+                    shown = dialog.Text;
+                    dialog.Respond(Gtk.ResponseType.Ok);
+                }
+                return true;
+            });
+            try
+            {
+                ConnectionManager.DataSource = edited;
+                // The current data source keeps its root in a row.
+                var root = EngineCurrencyManager.DataSourceEngine.RootConnection;
+                ConnectionManager.SaveConnection(edited, root.Clone(), root);
+                var backupRoot = Connection.CreateRoot();
+                backupRoot.Description = "office root " + Guid.NewGuid().ToString("N");
+                var entries = new[] { backupRoot, new Connection { ID = Guid.NewGuid(), ConnectionType = ConnectionType.SSHShell, Name = "office-web" }, new Connection { ID = Guid.NewGuid(), ConnectionType = ConnectionType.SSHShell, Name = "office-db" } };
+                Assert.True(BackupManager.BackupForce(edited, entries, 2));
+
+                BackupManager.Restore(RDMOManager.GetBackupHistory("office-root")[0].ID.ToString());
+
+                var restored = edited.GetConnections();
+                var restoredRoot = Assert.Single(restored, c => c.ConnectionType == ConnectionType.Root);
+                Assert.Equal(new object[] { root.ID, backupRoot.Description }, new object[] { restoredRoot.ID, restoredRoot.Description });
+                Assert.Equal(new[] { "office-db", "office-web" }, restored.Select(c => c.Name).Where(n => n.StartsWith("office-")).OrderBy(n => n));
+                Assert.DoesNotContain(EngineCurrencyManager.DataSourceEngine.Connections, c => c.ConnectionType == ConnectionType.Root);
+                Assert.Null(shown);
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+                ConnectionManager.DataSource = original;
+                RDMOManager.Logout(true);
+            }
+        });
+
+        /// <summary>
         /// Opens, as the current data source, the server at the port as the user; it is kept in opened.
         /// </summary>
         private static void OpenServer(System.Collections.Generic.List<BaseConnectionDataSource> opened, int port, string user, string password)

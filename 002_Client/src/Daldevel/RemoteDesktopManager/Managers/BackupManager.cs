@@ -110,15 +110,23 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// The online backup of the given ID replaces nothing: its entries are added to the
-        /// current data source.
+        /// The online backup of the given ID goes to the current data source: its root takes the
+        /// place of the current root (whose ID it keeps, one root a data source) and its entries
+        /// are added.
         /// </summary>
         public static void Restore(string historyId)
         {
             var connections = OnlineBackupDescriptor.Restore(historyId);
             if (connections != null)
             {
-                ConnectionManager.AddConnections(ConnectionManager.DataSource, connections.ToList());
+                var root = connections.FirstOrDefault(c => c.ConnectionType == ConnectionType.Root);
+                if (root != null)
+                {
+                    root.ID = RootConnectionManager.RootConnection.ID;
+                    EngineCurrencyManager.DataSourceEngine.SaveRoot(root);
+                }
+
+                ConnectionManager.AddConnections(ConnectionManager.DataSource, connections.Where(c => c != root).ToList());
                 ConnectionManager.RefreshConnections();
             }
         }
