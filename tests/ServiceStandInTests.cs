@@ -96,42 +96,25 @@ namespace Tests
         });
 
         [Fact]
-        public void BackUpNowAfterAnEditAndRestoreToANewDataSource() => TestProgram.Invoke(() =>
+        public void BackUpNowAfterAnEditAndRestoreToANewDataSource() => WithOnlineBackup("branch", edited =>
         {
-            Keep("rdmo", new[] { new { Email = "ann@example.com", Password = "s3cret" } });
-            AnswerLogin("ann@example.com", "s3cret");
-            Assert.True(RDMOManager.Login(false, false));
-            var original = ConnectionManager.DataSource;
-            // The data sources window hands back an edited copy, which becomes the current one.
-            var edited = original.Clone();
-            edited.BackupConnectionType = BackupConnectionType.Online;
-            edited.OnlineBackupDataSourceName = "branch";
-            try
-            {
-                ConnectionManager.DataSource = edited;
-                ConnectionManager.AddConnections(edited, new[] { new Connection { ConnectionType = ConnectionType.SSHShell, Name = "branch-web", Host = "127.0.0.1" }, new Connection { ConnectionType = ConnectionType.SSHShell, Name = "branch-db", Host = "127.0.0.1" } }.ToList());
+            ConnectionManager.AddConnections(edited, new[] { new Connection { ConnectionType = ConnectionType.SSHShell, Name = "branch-web", Host = "127.0.0.1" }, new Connection { ConnectionType = ConnectionType.SSHShell, Name = "branch-db", Host = "127.0.0.1" } }.ToList());
 
-                // Root settings saves an edited copy of the root, as the editor hands it back.
-                var root = EngineCurrencyManager.DataSourceEngine.RootConnection;
-                var rootEdit = root.Clone();
-                rootEdit.Description = "branch root " + Guid.NewGuid().ToString("N");
-                ConnectionManager.SaveConnection(edited, rootEdit, root);
+            // Root settings saves an edited copy of the root, as the editor hands it back.
+            var root = EngineCurrencyManager.DataSourceEngine.RootConnection;
+            var rootEdit = root.Clone();
+            rootEdit.Description = "branch root " + Guid.NewGuid().ToString("N");
+            ConnectionManager.SaveConnection(edited, rootEdit, root);
 
-                ActionManager.ExecuteBackup();
+            ActionManager.ExecuteBackup();
 
-                var history = RDMOManager.GetBackupHistory("branch");
-                Assert.True(history[0].ManualBackup);
-                Assert.Contains(RDMOManager.Restore("branch", history[0].ID), c => c.ConnectionType == ConnectionType.Root && c.Description == rootEdit.Description);
-                var name = "restored " + Guid.NewGuid().ToString("N");
-                BackupManager.RestoreToNewDatasource("branch", history[0].ID.ToString(), name);
-                var restored = DataSourceManager.DataSources.Single(d => d.Name == name);
-                Assert.Equal(new[] { "branch-db", "branch-web" }, restored.GetConnections().Select(c => c.Name).Where(n => n.StartsWith("branch")).OrderBy(n => n));
-            }
-            finally
-            {
-                ConnectionManager.DataSource = original;
-                RDMOManager.Logout(true);
-            }
+            var history = RDMOManager.GetBackupHistory("branch");
+            Assert.True(history[0].ManualBackup);
+            Assert.Contains(RDMOManager.Restore("branch", history[0].ID), c => c.ConnectionType == ConnectionType.Root && c.Description == rootEdit.Description);
+            var name = "restored " + Guid.NewGuid().ToString("N");
+            BackupManager.RestoreToNewDatasource("branch", history[0].ID.ToString(), name);
+            var restored = DataSourceManager.DataSources.Single(d => d.Name == name);
+            Assert.Equal(new[] { "branch-db", "branch-web" }, restored.GetConnections().Select(c => c.Name).Where(n => n.StartsWith("branch")).OrderBy(n => n));
         });
 
         /// <summary>
@@ -139,15 +122,8 @@ namespace Tests
         /// current root (one root row, the current root's ID) and its entries are added.
         /// </summary>
         [Fact]
-        public void RestoreIntoTheCurrentDataSourceReplacesItsRoot() => TestProgram.Invoke(() =>
+        public void RestoreIntoTheCurrentDataSourceReplacesItsRoot() => WithOnlineBackup("office-root", edited =>
         {
-            Keep("rdmo", new[] { new { Email = "ann@example.com", Password = "s3cret" } });
-            AnswerLogin("ann@example.com", "s3cret");
-            Assert.True(RDMOManager.Login(false, false));
-            var original = ConnectionManager.DataSource;
-            var edited = original.Clone();
-            edited.BackupConnectionType = BackupConnectionType.Online;
-            edited.OnlineBackupDataSourceName = "office-root";
             string shown = null;
             var answer = GLib.Timeout.Add(100, () =>
             {
@@ -160,7 +136,6 @@ namespace Tests
             });
             try
             {
-                ConnectionManager.DataSource = edited;
                 // The current data source keeps its root in a row.
                 var root = EngineCurrencyManager.DataSourceEngine.RootConnection;
                 ConnectionManager.SaveConnection(edited, root.Clone(), root);
@@ -181,8 +156,6 @@ namespace Tests
             finally
             {
                 GLib.Source.Remove(answer);
-                ConnectionManager.DataSource = original;
-                RDMOManager.Logout(true);
             }
         });
 
@@ -190,7 +163,26 @@ namespace Tests
         /// The automatic backup right after an entry's edit holds the entry as saved.
         /// </summary>
         [Fact]
-        public void AutomaticBackupAfterAnEntrysEditHoldsTheEdit() => TestProgram.Invoke(() =>
+        public void AutomaticBackupAfterAnEntrysEditHoldsTheEdit() => WithOnlineBackup("depot", edited =>
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.SSHShell, Name = "depot-web", Host = "10.1.0.21" };
+            ConnectionManager.AddConnection(edited, entry);
+
+            // The editor hands back an edited copy of the entry.
+            var edit = entry.Clone();
+            edit.Name = "depot-web " + Guid.NewGuid().ToString("N");
+            edit.Host = "10.1.0.99";
+            ConnectionManager.SaveConnection(edited, edit, entry);
+
+            Assert.Contains(RDMOManager.Restore("depot", RDMOManager.GetBackupHistory("depot")[0].ID), c => c.Name == edit.Name && c.Host == "10.1.0.99");
+        });
+
+        /// <summary>
+        /// Runs the body signed in to the online backup, on an edited copy of the current data source
+        /// that backs up online under the given name, as the data sources window hands it back and
+        /// it becomes the current one.
+        /// </summary>
+        private static void WithOnlineBackup(string name, Action<BaseConnectionDataSource> body) => TestProgram.Invoke(() =>
         {
             Keep("rdmo", new[] { new { Email = "ann@example.com", Password = "s3cret" } });
             AnswerLogin("ann@example.com", "s3cret");
@@ -198,20 +190,11 @@ namespace Tests
             var original = ConnectionManager.DataSource;
             var edited = original.Clone();
             edited.BackupConnectionType = BackupConnectionType.Online;
-            edited.OnlineBackupDataSourceName = "depot";
+            edited.OnlineBackupDataSourceName = name;
             try
             {
                 ConnectionManager.DataSource = edited;
-                var entry = new Connection { ConnectionType = ConnectionType.SSHShell, Name = "depot-web", Host = "10.1.0.21" };
-                ConnectionManager.AddConnection(edited, entry);
-
-                // The editor hands back an edited copy of the entry.
-                var edit = entry.Clone();
-                edit.Name = "depot-web " + Guid.NewGuid().ToString("N");
-                edit.Host = "10.1.0.99";
-                ConnectionManager.SaveConnection(edited, edit, entry);
-
-                Assert.Contains(RDMOManager.Restore("depot", RDMOManager.GetBackupHistory("depot")[0].ID), c => c.Name == edit.Name && c.Host == "10.1.0.99");
+                body(edited);
             }
             finally
             {
