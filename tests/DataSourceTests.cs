@@ -198,6 +198,21 @@ namespace Tests
             Assert.Contains("two", names);
         });
 
+        /// <summary>
+        /// Manage file > Analyse on a data source whose file is not made yet leaves no empty file,
+        /// so the first load still creates the database.
+        /// </summary>
+        [Fact]
+        public void SQLiteAnalysisBeforeTheFirstLoadLeavesTheFileToBeCreated() => TestProgram.Invoke(() =>
+        {
+            var file = Path.Combine(TestProgram.Home, Guid.NewGuid().ToString("N") + ".db");
+            var dataSource = new SQLiteConnectionDataSource { Database = file };
+            SQLiteHelper.PerformCacheAnalysis(dataSource.ConnectionString, false, line => { }, null);
+
+            Assert.True(dataSource.Initialize());
+            Assert.NotEqual(0, new FileInfo(file).Length);
+        });
+
         [Fact]
         public void XmlFileIsReadAgainUnderItsChangedMasterKey() => TestProgram.Invoke(() =>
         {

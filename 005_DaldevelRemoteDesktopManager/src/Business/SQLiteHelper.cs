@@ -620,6 +620,16 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public static void PerformCacheAnalysis(string connectionString, bool cache, Action<string> report, ISecurityProvider provider)
         {
+            // As the repair and the vacuum: opening a missing file would create it empty, which the
+            // data source then takes for an initialized database.
+            string file = new SqliteConnectionStringBuilder(connectionString).DataSource;
+
+            if (string.IsNullOrEmpty(file) || !File.Exists(file))
+            {
+                report($"File does not exist ({file})");
+                return;
+            }
+
             report("Information");
             report("===========");
             report("Connections rows : " + ExecuteScalar<object>(connectionString, "select count(*) from Connections;")?.ToString());
