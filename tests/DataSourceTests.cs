@@ -199,14 +199,21 @@ namespace Tests
         });
 
         /// <summary>
-        /// Manage file > Analyse on a data source whose file is not made yet leaves no empty file,
-        /// so the first load still creates the database.
+        /// Manage file on a data source whose file is not made yet: the dialog shows its header and
+        /// runs its repair on showing, and neither that nor Analyse leaves an empty file, so the
+        /// first load still creates the database.
         /// </summary>
         [Fact]
         public void SQLiteAnalysisBeforeTheFirstLoadLeavesTheFileToBeCreated() => TestProgram.Invoke(() =>
         {
             var file = Path.Combine(TestProgram.Home, Guid.NewGuid().ToString("N") + ".db");
             var dataSource = new SQLiteConnectionDataSource { Database = file };
+            var window = new Client.Windows.DiagnoseSQLiteOfflineCacheWindow { DataSource = dataSource };
+            T Field<T>(string name) => (T)window.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
+            window.Show();
+            Assert.Equal(Daldevel.RemoteDesktopManager.Properties.UIResources.FrmDiagnoseOfflineCache_WizardTitle_SQLite, Field<Gtk.Label>("lblHeader").Text);
+            Assert.StartsWith("File does not exist", Field<Gtk.TextView>("txtOutput").Buffer.Text);
+            window.Destroy();
             SQLiteHelper.PerformCacheAnalysis(dataSource.ConnectionString, false, line => { }, null);
 
             Assert.True(dataSource.Initialize());
