@@ -573,7 +573,8 @@ namespace Tests
         });
 
         /// <summary>
-        /// The port generator giving the type's default port shows that port on the button.
+        /// The port generator giving the type's default port shows that port on the button, and so
+        /// does its Cancel on a new RDP entry, whose -1 stands for that port.
         /// </summary>
         [Fact]
         public void PortGeneratorsDefaultPortIsShownOnThePortButton() => TestProgram.Invoke(() =>
@@ -585,6 +586,7 @@ namespace Tests
                 {
                     var window = Window.ListToplevels().OfType<PortGeneratorWindow>().FirstOrDefault(w => w.Visible);
                     if (window == null) return true;
+                    if (port < 0) { window.Respond(ResponseType.Cancel); return false; }
                     Field<CheckButton>(window, "chkBoundaries").Active = Field<CheckButton>(window, "chkIncludeRegisteredPorts").Active = Field<CheckButton>(window, "chkIncludePortsUsedByOthersSessions").Active = true;
                     Field<SpinButton>(window, "sbMax").Value = Field<SpinButton>(window, "sbMin").Value = port;
                     window.GetType().GetMethod("OnGenerate", Private).Invoke(window, new object[] { null, EventArgs.Empty });
@@ -599,6 +601,7 @@ namespace Tests
             Assert.Equal("3389", Generated(new RDPConnectionSettingsView(Entry(ConnectionType.RDPConfigured)), "OnShowPortGenerator", 3389));
             Assert.Equal("5900", Generated(new VNCConnectionSettingsView(Entry(ConnectionType.VNC)), "PortGenerator", 5900));
             Assert.Equal("5900", Generated(new ARDConnectionSettingsView(Entry(ConnectionType.AppleRemoteDesktop)), "PortGenerator", 5900));
+            Assert.Equal("3389", Generated(new RDPConnectionSettingsView(ConnectionManager.CreateConnectionInstance(ConnectionType.RDPConfigured)), "OnShowPortGenerator", -1));
         });
 
         /// <summary>

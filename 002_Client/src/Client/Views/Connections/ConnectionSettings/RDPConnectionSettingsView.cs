@@ -1044,7 +1044,8 @@ namespace Client.Views.Connections.ConnectionSettings
             // -1 means no port was generated, so the current one is kept.
             this.port = newPort == -1 ? this.port : newPort;
 
-            this.btnPort.Label = port == DEFAULT_PORT
+            // A kept -1 stands for the default port, as on loading.
+            this.btnPort.Label = port <= 0 || port == DEFAULT_PORT
                 ? LocalizationManager.Source.GetTranslationWithNull(this.btnPort.Name, LocalizationManager.UICulture) ?? DEFAULT_PORT.ToString()
                 : this.port.ToString();
         }
