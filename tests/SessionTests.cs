@@ -527,7 +527,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// Find in a web entry shows its find window, a search there enables Find next, and the window shows again once it is closed.
+        /// Find in a web entry shows its find window with Find off until a search is typed, a search there enables Find next, and the window shows again once it is closed.
         /// </summary>
         [Fact]
         public void WebEntryFindOpensAgainAfterItIsClosed()
@@ -541,6 +541,7 @@ namespace Tests
                     view.Find();
                     var find = Gtk.Window.ListToplevels().OfType<Client.Windows.WebviewFindWindow>().Single(w => w.Visible);
                     var buttons = LayoutTests.Descendants(find).OfType<Gtk.Button>().ToList();
+                    Assert.DoesNotContain(buttons, b => b.Sensitive && b.Label.StartsWith("Find"));
                     LayoutTests.Descendants(find).OfType<Gtk.Entry>().Single().Text = "SessionTests";
                     buttons.Single(b => b.Label == "Find").Click();
                     Assert.True(buttons.Single(b => b.Label == "Find next").Sensitive);
