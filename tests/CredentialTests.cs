@@ -174,6 +174,32 @@ namespace Tests
             Assert.Equal(new[] { "carol", "typed-pw" }, new[] { prepared.Terminal.Username, prepared.Terminal.Password });
         });
 
+        /// <summary>
+        /// An SSH entry whose credential is picked at connection, saved: its password management
+        /// page checks it without opening the picker, which is left to the connection.
+        /// </summary>
+        [Fact]
+        public void SavingAnEntryWhoseCredentialIsPickedAtConnectionOpensNoPicker() => TestProgram.Invoke(() =>
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.SSHShell, Name = "picked later", CredentialConnectionID = Guid.Empty.ToString(), CredentialConnectionGroup = string.Empty };
+            var pickers = 0;
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var picker in Gtk.Window.ListToplevels().OfType<Client.Windows.Select.SelectCredentialWindow>().Where(d => d.Visible))
+                {
+                    pickers++;
+                    picker.Respond(Gtk.ResponseType.Cancel);
+                }
+
+                return true;
+            });
+
+            var saved = new Client.Views.Connections.ConnectionPasswordManagementSettingsView(entry).Save();
+            GLib.Source.Remove(answer);
+
+            Assert.Equal((true, 0, Guid.Empty.ToString()), (saved, pickers, entry.CredentialConnectionID));
+        });
+
         [Fact]
         public void OtpCredentialGivesTheCodeOfOathtool()
         {

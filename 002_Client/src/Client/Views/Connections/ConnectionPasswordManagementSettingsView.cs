@@ -224,7 +224,7 @@ namespace Client.Views.Connections
                     clonedConnection.DataEntry.HasType(DataEntryConnectionType.Credential))
                 {
                     credential = CredentialTypeManager.GetCredentialResolved(clonedConnection, clonedConnection.DataEntry.CredentialConnectionID,
-                        CredentialRepositoryDestination.GlobalConfiguration);
+                        CredentialRepositoryDestination.GlobalConfiguration, CredentialResolveMode.RetrieveCredentialOnly);
                 }
 
                 // If an entry has both a credential type and a send-key type, this second lookup
@@ -232,7 +232,7 @@ namespace Client.Views.Connections
                 if (clonedConnection.DataEntry.HasType(DataEntryConnectionType.ApplicationSendKey))
                 {
                     credential = CredentialTypeManager.GetCredentialResolved(clonedConnection, clonedConnection.DataEntry.SendKeyCredentialConnectionID,
-                        CredentialRepositoryDestination.IndependentSendKeyApplication);
+                        CredentialRepositoryDestination.IndependentSendKeyApplication, CredentialResolveMode.RetrieveCredentialOnly);
                 }
             }
 
@@ -246,7 +246,7 @@ namespace Client.Views.Connections
             if (credential == null)
             {
                 credential = CredentialTypeManager.GetCredentialResolved(clonedConnection, clonedConnection.CredentialConnectionID,
-                    CredentialRepositoryDestination.Default);
+                    CredentialRepositoryDestination.Default, CredentialResolveMode.RetrieveCredentialOnly);
             }
 
             // When no credential resolves, the host password is checked instead.
