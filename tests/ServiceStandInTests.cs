@@ -178,6 +178,31 @@ namespace Tests
         });
 
         /// <summary>
+        /// A sign-in from the backup subscription window, which the automatic backup opens while
+        /// signed out, shows in File > Backup: its Log in is hidden.
+        /// </summary>
+        [Fact]
+        public void SignInFromTheBackupSubscriptionWindowShowsInTheBackupMenu() => TestProgram.Invoke(() =>
+        {
+            Keep("rdmo", new[] { new { Email = "ann@example.com", Password = "s3cret" } });
+            var menu = Field<Client.Menus.MainMenu>(UIManager.FrmMain, "mainMenu");
+            var login = (Gtk.Widget)Field<System.Collections.Generic.List<ActionButton>>(menu, "actionButtons").Single(b => b.ActionState == ActionStateManager.BackupLoginState);
+            menu.SetControlStates();
+            var window = new Client.Windows.RDMOBackupSubscriptionWindow();
+            try
+            {
+                AnswerLogin("ann@example.com", "s3cret");
+                typeof(Client.Windows.RDMOBackupSubscriptionWindow).GetMethod("OnLogin", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(window, new object[] { null, EventArgs.Empty });
+                Assert.False(login.Visible);
+            }
+            finally
+            {
+                window.Destroy();
+                RDMOManager.Logout(true);
+            }
+        });
+
+        /// <summary>
         /// Runs the body signed in to the online backup, on an edited copy of the current data source
         /// that backs up online under the given name, as the data sources window hands it back and
         /// it becomes the current one.

@@ -59,12 +59,14 @@ namespace Client.Windows
             }
             
             SetControlStates();
+            UIManager.FrmMain.SetControlStates();
         }
 
         private void OnLogout(object sender, EventArgs args)
         {
             RDMOManager.Logout(true);
             SetControlStates();
+            UIManager.FrmMain.SetControlStates();
         }
 
         private void OnSelectName(object sender, EventArgs args)
