@@ -62,20 +62,28 @@ namespace Tests
         public void ServerCallsProcedureServedByCalleeTheClientRegistersLater()
         {
             // As the sandboxed RDP session: the server serves its own callee and takes its proxy
-            // of the child's interface before the child registers the callee behind it.
-            var server = new Server(new TcpServerSettings(IPAddress.Loopback, 0));
-            server.RegisterCallee(new RDPServerProxy());
-            var proxy = server.InstanciateProxy<CalculatorProxy>();
-            var client = new RpcClient(new TcpClientSettings("127.0.0.1", server.Port));
-            try
+            // of the child's interface before the child registers the callee behind it, and calls
+            // it as soon as the registration reaches it (a race, so tried several times).
+            for (var i = 0; i < 100; i++)
             {
-                client.RegisterCallee(new Calculator());
+                var server = new Server(new TcpServerSettings(IPAddress.Loopback, 0));
+                server.RegisterCallee(new RDPServerProxy());
+                var proxy = server.InstanciateProxy<CalculatorProxy>();
+                var registered = new ManualResetEventSlim();
+                server.OnRegister += (peer, name) => registered.Set();
+                var client = new RpcClient(new TcpClientSettings("127.0.0.1", server.Port));
+                try
+                {
+                    var registering = System.Threading.Tasks.Task.Run(() => client.RegisterCallee(new Calculator()));
+                    registered.Wait();
 
-                Assert.Equal(5, proxy.Add(2, 3));
-            }
-            finally
-            {
-                client.Close();
+                    Assert.Equal(5, proxy.Add(2, 3));
+                    registering.Wait();
+                }
+                finally
+                {
+                    client.Close();
+                }
             }
         }
 

@@ -23,6 +23,11 @@ namespace Daldevel.Rpc.Rpc {
 
         internal readonly InterfaceCollection interfaces = new InterfaceCollection();
         private readonly CalleeCollection callees = new CalleeCollection();
+        /// <summary>
+        /// The callee registration under way: the other peer may call the callee as soon as it has
+        /// answered the registration, before the callee is set here.
+        /// </summary>
+        private Task calleeRegistration = Task.CompletedTask;
 
         private IArgumentSerializer ArgumentSerializer { get; }
 
@@ -39,6 +44,7 @@ namespace Daldevel.Rpc.Rpc {
 
         internal async void HandleCallMessage(BaseConnection connection, CallMessage message) {
 
+            await calleeRegistration;
             ResultMessage resultMessage = null;
 
             if (!callees.HasInterface(message.InterfaceID)) {
@@ -153,8 +159,15 @@ namespace Daldevel.Rpc.Rpc {
 
         public void RegisterCallee(object callee) {
 
-            var @interface = GetProxyInterface(callee.GetType(), true);
-            callees.Set(@interface, callee);
+            var registration = new TaskCompletionSource<bool>();
+            calleeRegistration = registration.Task;
+            try {
+                var @interface = GetProxyInterface(callee.GetType(), true);
+                callees.Set(@interface, callee);
+            }
+            finally {
+                registration.SetResult(true);
+            }
         }
     }
 }
