@@ -178,6 +178,36 @@ namespace Tests
         });
 
         /// <summary>
+        /// A sub entry's edit from its editor is saved with its parent and held by the automatic
+        /// backup right after.
+        /// </summary>
+        [Fact]
+        public void AutomaticBackupAfterASubEntrysEditHoldsTheEdit() => WithOnlineBackup("depot-sub", edited =>
+        {
+            var parent = new Connection { ConnectionType = ConnectionType.SSHShell, Name = "depot-gateway", Host = "10.1.0.1" };
+            parent.AddChild(new Connection { ConnectionType = ConnectionType.SSHShell, Name = "depot-db", Host = "10.1.0.21" });
+            ConnectionManager.AddConnection(edited, parent);
+            ConnectionManager.RefreshConnections();
+            var name = "depot-db " + Guid.NewGuid().ToString("N");
+            GLib.Timeout.Add(100, () =>
+            {
+                var editor = Gtk.Window.ListToplevels().OfType<Client.Windows.ConnectionSettings.BaseConnectionSettingsWindow>().FirstOrDefault(w => w.Visible);
+                if (editor != null)
+                {
+                    var entry = (Connection)typeof(Client.Windows.ConnectionSettings.BaseConnectionSettingsWindow).GetProperty("Connection", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(editor);
+                    entry.Name = name;
+                    editor.Respond(Gtk.ResponseType.Accept);
+                }
+                return editor == null;
+            });
+
+            ActionManager.EditConnection(EngineCurrencyManager.DataSourceEngine.FindConnection(parent.ID).Children[0]);
+
+            Assert.Equal(name, edited.GetConnections().Single(c => c.ID == parent.ID).Children.Single().Name);
+            Assert.Equal(name, RDMOManager.Restore("depot-sub", RDMOManager.GetBackupHistory("depot-sub")[0].ID).Single(c => c.ID == parent.ID).Children.Single().Name);
+        });
+
+        /// <summary>
         /// A sign-in from the backup subscription window, which the automatic backup opens while
         /// signed out, shows in File > Backup: its Log in is hidden.
         /// </summary>

@@ -5591,7 +5591,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			{
 				MRUConnectionManager.Add(connection);
 			}
-			DoBackup(engine, connection);
+			DoBackup(engine, connection.IsChild ? connection.Parent : connection);
 		}
 
 		private static void RefreshTimerOnTick(object sender, EventArgs eventArgs)

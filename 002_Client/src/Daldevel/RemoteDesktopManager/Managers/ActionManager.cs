@@ -298,12 +298,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// The editor works on a copy; only an accepted edit is saved, with the entry as it was
-        /// as the original.
+        /// The editor works on a copy (a sub entry's inside a copy of its parent, which its save
+        /// stores); only an accepted edit is saved, with the entry as it was as the original.
         /// </summary>
         public static bool EditConnection(Connection connection, object editParameter = null, ConnectionDataSourceDestination destination = ConnectionDataSourceDestination.Default)
         {
-            var edited = connection.Clone();
+            var edited = connection.IsChild ? connection.Parent.Clone().Children.First(c => c.ID == connection.ID) : connection.Clone();
             if (ShowConnectionEditor(new ConnectionEditorParameters { Connection = edited, ConnectionEditMode = ConnectionEditMode.FullEdit }) != DialogResult.OK)
             {
                 return false;
