@@ -84,6 +84,22 @@ namespace Tests
             Assert.Equal(new[] { 16, 2 }, new[] { rdp.GetColorIntValue(imported.ScreenColor), rdp.GetSoundHookIntValue(imported.SoundHook) });
         });
 
+        /// <summary>
+        /// The custom size that an entry's RDP page edits (Custom) is the one its .rdp file is
+        /// written with (CustomSize).
+        /// </summary>
+        [Fact]
+        public void RdpEntrysCustomSizeReachesItsRdpFile() => TestProgram.Invoke(() =>
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.RDPConfigured, ScreenSize = ScreenSize.Custom };
+            entry.RDP.CustomWidth = 1024;
+            entry.RDP.CustomHeight = 700;
+
+            var rdp = ImportExportManager.WriteToRDP(entry, OpenConnectionMode.External);
+            Assert.Contains("desktopwidth:i:1024", rdp);
+            Assert.Contains("desktopheight:i:700", rdp);
+        });
+
         [Fact]
         public void DatabaseDataSourcesKeepAPersonalVault() => TestProgram.Invoke(() =>
         {

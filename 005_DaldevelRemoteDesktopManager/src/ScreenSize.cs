@@ -2,14 +2,16 @@ namespace Daldevel.RemoteDesktopManager
 {
     /// <summary>
     /// The desktop size of a session: a fitting mode or a fixed resolution, with the names the importers map to.
+    /// CustomSize and CustomResolution are other names of Custom (the entry's custom width and height); Fit and
+    /// the values after it keep their numbers.
     /// </summary>
     public enum ScreenSize
     {
         Default,
         Custom,
-        CustomSize,
-        CustomResolution,
-        Fit,
+        CustomSize = Custom,
+        CustomResolution = Custom,
+        Fit = 4,
         FitToParentWindow,
         FullScreen,
         ClientSize,
