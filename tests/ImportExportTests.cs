@@ -368,6 +368,20 @@ namespace Tests
         });
 
         [Fact]
+        public void StartsSecondPhaseLeavesTheTreeOnTheEnginesEntries() => TestProgram.Invoke(() =>
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.SSHShell, Name = "phase-two", Host = "10.3.0.1" };
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+            UIManager.FrmMain.RefreshView(false);
+
+            Daldevel.RemoteDesktopManager.Kernel.Kernel.ApplicationService.InitializePhaseTwo(new string[0]);
+
+            var tree = (Client.Views.Controls.ConnectionTreeView)UIManager.FrmMain.TreeSource;
+            tree.SelectConnections(new[] { entry });
+            Assert.Same(EngineCurrencyManager.DataSourceEngine.FindConnection(entry.ID), tree.CurrentConnection);
+        });
+
+        [Fact]
         public void OptionsWindowShowsEachCategoryWithItsPages() => TestProgram.Invoke(() =>
         {
             ActionStateManager.OptionsState.Command(null);

@@ -64,8 +64,8 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         /// <summary>
         /// Second phase of the start: opens the data source that the command line or an rdm://
-        /// link named (AutoOpenManager), else the default one, loads its entries, then opens or
-        /// selects the entries they named and applies their filter.
+        /// link named (AutoOpenManager), else the default one, loads its entries into the main
+        /// window's tree, then opens or selects the entries they named and applies their filter.
         /// </summary>
         public void InitializePhaseTwo(string[] args)
         {
@@ -77,7 +77,7 @@ namespace Daldevel.RemoteDesktopManager.Services
             }
 
             ConnectionManager.DataSource = dataSource;
-            ConnectionManager.LoadConnections(dataSource);
+            Kernel.Kernel.UIService.RefreshAllConnectionView(true, false);
 
             foreach (var id in AutoOpenManager.ConnectionIDs ?? new System.Guid[0])
             {
