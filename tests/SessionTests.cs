@@ -383,6 +383,36 @@ namespace Tests
             TestProgram.Invoke(result.Close);
         }
 
+        /// <summary>
+        /// A transfer's row in the FTP view's transfer list keeps its file name, direction and
+        /// progress texts beside its origin and destination.
+        /// </summary>
+        [Fact]
+        public void FtpViewTransferRowKeepsItsTexts()
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.NativeFtp, Name = "ftp", OpenEmbedded = true };
+            entry.Ftp.Host = Env("TEST_SSH_HOST");
+            entry.Ftp.Port = int.Parse(Env("TEST_FTP_PORT"));
+            entry.Ftp.UserName = Env("TEST_SESSION_USER");
+            entry.Ftp.Password = Env("TEST_SESSION_PASSWORD");
+            entry.Ftp.PassiveMode = true;
+            var (result, view) = Open<EmbeddedNativeFtpView>(entry);
+
+            var row = TestProgram.Invoke(() =>
+            {
+                ((MethodInfo)Member(view, "AddProgress")).Invoke(view, new object[] { new object(), "a.txt", "/tmp/a.txt", "/home/a.txt", 10UL, false });
+                var store = Get<Gtk.ListStore>(view, "storeTransfers");
+                store.GetIterFirst(out var iter);
+                return Enumerable.Range(0, 7).Select(column => store.GetValue(iter, column) as string).ToArray();
+            });
+
+            Assert.Equal("a.txt", row[0]);
+            Assert.Equal(Daldevel.RemoteDesktopManager.Properties.UIResources.lblUpload, row[1]);
+            Assert.Equal("/tmp/a.txt", row[2]);
+            Assert.DoesNotContain(null, row);
+            TestProgram.Invoke(result.Close);
+        }
+
         [Fact]
         public void FtpViewWithAWrongPasswordShowsItsError()
         {
