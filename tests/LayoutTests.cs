@@ -762,6 +762,23 @@ namespace Tests
         });
 
         /// <summary>
+        /// The locked screen leaves no button of the main menu to press (its Options would turn the
+        /// lock password off); unlocking gives them back.
+        /// </summary>
+        [Fact]
+        public void LockedScreenLeavesNoMainMenuButton() => TestProgram.Invoke(() =>
+        {
+            var main = Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain;
+            Widget options = Field<List<Client.Views.Controls.ActionButton>>(Field<Client.Menus.MainMenu>(main, "mainMenu"), "actionButtons")
+                .Single(b => b.ActionState == Daldevel.RemoteDesktopManager.Managers.ActionStateManager.OptionsState);
+            main.Lock();
+            var locked = options.IsSensitive;
+            main.Unlock();
+
+            Assert.Equal((false, true), (locked, options.IsSensitive));
+        });
+
+        /// <summary>
         /// The main menu's Status button shows only when one of its items does: with the root
         /// of a local data source chosen, none applies.
         /// </summary>

@@ -669,6 +669,7 @@ namespace Client.Windows
             butLockApplication.Sensitive = false;
             butQuickConnect.Sensitive = false;
             butToggleMenu.Sensitive = false;
+            mainMenu.Sensitive = false;
             
             mainStack.SetVisibleChildFull("LockScreen", StackTransitionType.SlideUp);
         }
@@ -858,6 +859,7 @@ namespace Client.Windows
             butLockApplication.Sensitive = true;
             butQuickConnect.Sensitive = true;
             butToggleMenu.Sensitive = true;
+            mainMenu.Sensitive = true;
             return true;
         }
 
