@@ -762,20 +762,23 @@ namespace Tests
         });
 
         /// <summary>
-        /// The locked screen leaves no button of the main menu to press (its Options would turn the
-        /// lock password off); unlocking gives them back.
+        /// The locked screen leaves no button above it to press, a refresh of the view (as a
+        /// search makes) included: the main menu's Options would turn the lock password off, Quick
+        /// connect would open a session. Unlocking gives them back.
         /// </summary>
         [Fact]
-        public void LockedScreenLeavesNoMainMenuButton() => TestProgram.Invoke(() =>
+        public void LockedScreenLeavesNoButtonAboveIt() => TestProgram.Invoke(() =>
         {
             var main = Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain;
             Widget options = Field<List<Client.Views.Controls.ActionButton>>(Field<Client.Menus.MainMenu>(main, "mainMenu"), "actionButtons")
                 .Single(b => b.ActionState == Daldevel.RemoteDesktopManager.Managers.ActionStateManager.OptionsState);
+            var quickConnect = Field<Button>(main, "butQuickConnect");
             main.Lock();
-            var locked = options.IsSensitive;
+            main.RefreshView(false);
+            var locked = (options.IsSensitive, quickConnect.IsSensitive);
             main.Unlock();
 
-            Assert.Equal((false, true), (locked, options.IsSensitive));
+            Assert.Equal(((false, false), true, true), (locked, options.IsSensitive, quickConnect.IsSensitive));
         });
 
         /// <summary>

@@ -669,7 +669,7 @@ namespace Client.Windows
             butLockApplication.Sensitive = false;
             butQuickConnect.Sensitive = false;
             butToggleMenu.Sensitive = false;
-            mainMenu.Sensitive = false;
+            headerBox.Sensitive = false;
             
             mainStack.SetVisibleChildFull("LockScreen", StackTransitionType.SlideUp);
         }
@@ -859,7 +859,7 @@ namespace Client.Windows
             butLockApplication.Sensitive = true;
             butQuickConnect.Sensitive = true;
             butToggleMenu.Sensitive = true;
-            mainMenu.Sensitive = true;
+            headerBox.Sensitive = true;
             return true;
         }
 
