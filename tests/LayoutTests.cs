@@ -762,6 +762,26 @@ namespace Tests
         });
 
         /// <summary>
+        /// The locked screen leaves no button above it to press, a refresh of the view (as a
+        /// search makes) included: the main menu's Options would turn the lock password off, Quick
+        /// connect would open a session. Unlocking gives them back.
+        /// </summary>
+        [Fact]
+        public void LockedScreenLeavesNoButtonAboveIt() => TestProgram.Invoke(() =>
+        {
+            var main = Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain;
+            Widget options = Field<List<Client.Views.Controls.ActionButton>>(Field<Client.Menus.MainMenu>(main, "mainMenu"), "actionButtons")
+                .Single(b => b.ActionState == Daldevel.RemoteDesktopManager.Managers.ActionStateManager.OptionsState);
+            var quickConnect = Field<Button>(main, "butQuickConnect");
+            main.Lock();
+            main.RefreshView(false);
+            var locked = (options.IsSensitive, quickConnect.IsSensitive);
+            main.Unlock();
+
+            Assert.Equal(((false, false), true, true), (locked, options.IsSensitive, quickConnect.IsSensitive));
+        });
+
+        /// <summary>
         /// The main menu's Status button shows only when one of its items does: with the root
         /// of a local data source chosen, none applies.
         /// </summary>
