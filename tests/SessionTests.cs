@@ -685,5 +685,55 @@ namespace Tests
             Assert.Equal("xdg-open", start.FileName);
             Assert.Equal("<h1>hello</h1>", File.ReadAllText(fileName));
         }
+
+        /// <summary>
+        /// A session view that notes the thread on which the thumbnails overview asks it for its
+        /// thumbnail.
+        /// </summary>
+        private class ThumbnailThreadView : BaseEmbeddedView
+        {
+            public volatile int AskedOn;
+
+            public ThumbnailThreadView(Connection entry) : base(new EmbeddedConnectionResult(ConnectionType.VNC, entry, OpenConnectionMode.Default))
+            {
+            }
+
+            public override Client.ThumbnailInfo GetThumbnail(int width, int height)
+            {
+                AskedOn = Thread.CurrentThread.ManagedThreadId;
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// The thumbnails overview refreshes its tiles every 3 seconds on the GTK thread: a refresh
+        /// on the timer's thread left the main window deaf to clicks, or spinning, once a session
+        /// was open.
+        /// </summary>
+        [Fact]
+        public void ThumbnailsOverviewRefreshesOnTheGtkThread()
+        {
+            var view = TestProgram.Invoke(() =>
+            {
+                var opened = new ThumbnailThreadView(new Connection { ConnectionType = ConnectionType.VNC, Name = "thumbnail" });
+                EmbeddedViewManager.Open(opened.Connection, opened, true, OpenConnectionMode.Default, false);
+                EmbeddedViewManager.OpenThumbnailOverview();
+                return opened;
+            });
+            try
+            {
+                view.AskedOn = 0;
+                Assert.True(Wait(() => view.AskedOn != 0));
+                Assert.Equal(1, view.AskedOn);
+            }
+            finally
+            {
+                TestProgram.Invoke(() =>
+                {
+                    EmbeddedViewManager.CloseThumbnailOverview();
+                    EmbeddedViewManager.Close(view);
+                });
+            }
+        }
     }
 }

@@ -41,9 +41,11 @@ namespace Client.Views.Embedded
 			ThumbnailManager.CaptureThumbnails = true;
 
 			this.timerRefresh = new Timer(3000);
+			// Elapsed fires off the GTK thread, so the refresh, which reads and changes the tiles,
+			// runs through ThreadManager.
 			this.timerRefresh.Elapsed += (sender, args) =>
 			{
-				this.RefreshThumbnails();
+				ThreadManager.Invoke(this.RefreshThumbnails, false, false);
 			};
 
 			this.timerRefresh.Start();
