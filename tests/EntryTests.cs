@@ -605,6 +605,30 @@ namespace Tests
         });
 
         /// <summary>
+        /// The port window of a new RDP entry, whose -1 stands for the default port, starts from
+        /// that port, as the port button shows it.
+        /// </summary>
+        [Fact]
+        public void NewRdpEntrysPortWindowStartsFromTheDefaultPort() => TestProgram.Invoke(() =>
+        {
+            var page = new RDPConnectionSettingsView(ConnectionManager.CreateConnectionInstance(ConnectionType.RDPConfigured));
+            var shown = -2;
+            GLib.Timeout.Add(100, () =>
+            {
+                var window = Window.ListToplevels().OfType<Client.Windows.Select.PortSelectionWindow>().FirstOrDefault(w => w.Visible);
+                if (window == null) return true;
+                shown = Field<SpinButton>(window, "sbPort").ValueAsInt;
+                window.Respond(ResponseType.Cancel);
+                return false;
+            });
+
+            page.GetType().GetMethod("SelectPort", Private).Invoke(page, new object[] { null, EventArgs.Empty });
+
+            Assert.Equal(3389, shown);
+            Assert.Equal("3389", Field<Button>(page, "btnPort").Label);
+        });
+
+        /// <summary>
         /// The Description page selects the entry's description kind (the alternate host choices
         /// are a group of their own).
         /// </summary>

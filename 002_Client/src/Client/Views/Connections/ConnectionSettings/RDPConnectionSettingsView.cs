@@ -1013,7 +1013,8 @@ namespace Client.Views.Connections.ConnectionSettings
         /// </summary>
         private void SelectPort(object sender, EventArgs args)
         {
-            var window = new PortSelectionWindow(DEFAULT_PORT, this.port);
+            // A new entry's -1 (or 0) stands for the default port, so the window starts from that port.
+            var window = new PortSelectionWindow(DEFAULT_PORT, this.port > 0 ? this.port : DEFAULT_PORT);
             var portDefault = LocalizationManager.Source.GetTranslationWithNull(this.btnPort.Name, LocalizationManager.UICulture) ?? DEFAULT_PORT.ToString();
 
             var response = (ResponseType)window.Run();
