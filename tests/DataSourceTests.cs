@@ -166,6 +166,24 @@ namespace Tests
             Assert.False(tree.FindItem(entry.ID, entry.GroupMain).Equals(Gtk.TreeIter.Zero));
         });
 
+        /// <summary>
+        /// A folder renamed in the tree takes the new name in its own entry too, which its editor
+        /// shows and saves the path from.
+        /// </summary>
+        [Fact]
+        public void RenamedFolderTakesItsNewName() => TestProgram.Invoke(() =>
+        {
+            var old = "folder-" + Guid.NewGuid().ToString("N");
+            var folder = new Connection { ID = Guid.NewGuid(), Name = old, Group = old, ConnectionType = ConnectionType.Group };
+            ConnectionManager.DataSource.SaveConnection(folder);
+            ActionManager.RefreshConnections(false, false, true);
+
+            ActionManager.RenameGroup(old, "renamed-" + old, Guid.Empty);
+
+            var saved = ConnectionManager.DataSource.GetConnections().Single(c => c.ID == folder.ID);
+            Assert.Equal(new[] { "renamed-" + old, "renamed-" + old }, new[] { saved.Name, saved.Group });
+        });
+
         [Fact]
         public void MariaDBDataSourceIsExportedAndImportedBack() => TestProgram.Invoke(() =>
         {

@@ -1016,6 +1016,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     var renamed = connection.Clone();
                     if (renamed.ReplaceGroup(oldValue, newValue))
                     {
+                        // The folder's own entry takes the new last part of the path as its name,
+                        // which its editor shows and saves the path from.
+                        if (renamed.ConnectionType == ConnectionType.Group && string.Equals(renamed.Group, newValue, StringComparison.OrdinalIgnoreCase))
+                        {
+                            renamed.Name = newValue.Substring(newValue.LastIndexOf('\\') + 1);
+                        }
+
                         ConnectionManager.SaveConnection(dataSource, renamed, connection);
                     }
                 }
