@@ -49,6 +49,22 @@ namespace Tests
             Assert.NotEqual(SaveResult.Success, ImportExportHelper.Unprotect(content, "wrong").Result);
         });
 
+        /// <summary>
+        /// Import in folder: an .rdm entry's own folder is nested under the chosen one with the
+        /// groups' backslash.
+        /// </summary>
+        [Fact]
+        public void RdmImportIntoAFolderNestsTheEntrysFolderUnderIt() => TestProgram.Invoke(() =>
+        {
+            var file = Path.Combine(TestProgram.Home, "nested.rdm");
+            var entry = Rdp("nested-" + Guid.NewGuid().ToString("N"), "127.0.0.1");
+            ImportExportManager.ExportToRDMFile(file, new[] { entry }, true, false, false);
+
+            ListImported(() => ImportExportManager.ImportOrLinkFiles(new[] { file }, "Target"));
+
+            Assert.Equal(@"Target\Servers", ConnectionManager.Connections.Single(c => c.Name == entry.Name).Group);
+        });
+
         [Fact]
         public void RdpExportImportsBackIntoAnEntry() => TestProgram.Invoke(() =>
         {

@@ -2164,10 +2164,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
 									c.Name = c.TemplateName;
 								}
 								// With a target group chosen, each imported entry's own group is
-								// nested under it. Without one, the group from the file is kept.
+								// nested under it, joined with a backslash as groups are on every
+								// system. Without one, the group from the file is kept.
 								if (!string.IsNullOrEmpty(currentGroup))
 								{
-									c.Group = FileUtils.Combine(currentGroup, c.Group);
+									c.Group = string.IsNullOrEmpty(c.Group) ? currentGroup : currentGroup + @"\" + c.Group;
 								}
 
 								c.ImportSource = Path.GetFileName(fileName);
@@ -2183,7 +2184,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 						{
 							if (!string.IsNullOrEmpty(currentGroup) && c.Group != currentGroup)
 							{
-								c.Group = FileUtils.Combine(currentGroup, c.Group);
+								c.Group = string.IsNullOrEmpty(c.Group) ? currentGroup : currentGroup + @"\" + c.Group;
 							}
 
 							c.ImportSource = Path.GetFileName(fileName);
