@@ -618,7 +618,7 @@ namespace Tests
                 var window = Window.ListToplevels().OfType<Client.Windows.Select.PortSelectionWindow>().FirstOrDefault(w => w.Visible);
                 if (window == null) return true;
                 shown = Field<SpinButton>(window, "sbPort").ValueAsInt;
-                window.Respond(ResponseType.Cancel);
+                window.Cancel(null, EventArgs.Empty);
                 return false;
             });
 
