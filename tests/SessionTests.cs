@@ -341,6 +341,19 @@ namespace Tests
         private static T Get<T>(object owner, string name) => (T)(Member(owner, name) is System.Reflection.PropertyInfo property ? property.GetValue(owner) : ((System.Reflection.FieldInfo)Member(owner, name)).GetValue(owner));
 
         /// <summary>
+        /// An embedded FTP entry on the loopback FTP server with the session user and this password.
+        /// </summary>
+        private static Connection FtpEntry(string password)
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.NativeFtp, Name = "ftp", OpenEmbedded = true };
+            entry.Ftp.Host = Env("TEST_SSH_HOST");
+            entry.Ftp.Port = int.Parse(Env("TEST_FTP_PORT"));
+            entry.Ftp.UserName = Env("TEST_SESSION_USER");
+            entry.Ftp.Password = password;
+            return entry;
+        }
+
+        /// <summary>
         /// The FTP view lists the entry's local folder; a file dragged from that list onto the
         /// remote list is uploaded to the local vsftpd and shows in the remote list.
         /// </summary>
@@ -351,11 +364,7 @@ namespace Tests
             var name = Path.GetFileName(folder) + ".txt";
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, name), "dragged");
-            var entry = new Connection { ConnectionType = ConnectionType.NativeFtp, Name = "ftp", OpenEmbedded = true };
-            entry.Ftp.Host = Env("TEST_SSH_HOST");
-            entry.Ftp.Port = int.Parse(Env("TEST_FTP_PORT"));
-            entry.Ftp.UserName = Env("TEST_SESSION_USER");
-            entry.Ftp.Password = Env("TEST_SESSION_PASSWORD");
+            var entry = FtpEntry(Env("TEST_SESSION_PASSWORD"));
             entry.Ftp.PassiveMode = true;
             entry.Ftp.LocalPath = folder;
             entry.Ftp.ShowLocalFiles = true;
@@ -390,11 +399,7 @@ namespace Tests
         [Fact]
         public void FtpViewTransferRowKeepsItsTexts()
         {
-            var entry = new Connection { ConnectionType = ConnectionType.NativeFtp, Name = "ftp", OpenEmbedded = true };
-            entry.Ftp.Host = Env("TEST_SSH_HOST");
-            entry.Ftp.Port = int.Parse(Env("TEST_FTP_PORT"));
-            entry.Ftp.UserName = Env("TEST_SESSION_USER");
-            entry.Ftp.Password = Env("TEST_SESSION_PASSWORD");
+            var entry = FtpEntry(Env("TEST_SESSION_PASSWORD"));
             entry.Ftp.PassiveMode = true;
             var (result, view) = Open<EmbeddedNativeFtpView>(entry);
 
@@ -416,11 +421,7 @@ namespace Tests
         [Fact]
         public void FtpViewWithAWrongPasswordShowsItsError()
         {
-            var entry = new Connection { ConnectionType = ConnectionType.NativeFtp, Name = "ftp", OpenEmbedded = true };
-            entry.Ftp.Host = Env("TEST_SSH_HOST");
-            entry.Ftp.Port = int.Parse(Env("TEST_FTP_PORT"));
-            entry.Ftp.UserName = Env("TEST_SESSION_USER");
-            entry.Ftp.Password = "wrong";
+            var entry = FtpEntry("wrong");
             var (result, _) = Open<EmbeddedNativeFtpView>(entry);
             Assert.NotNull(ErrorShown());
             TestProgram.Invoke(result.Close);
@@ -433,11 +434,7 @@ namespace Tests
         [Fact]
         public void FtpViewRefreshListsAFileAddedOnTheServerWithItsIcon()
         {
-            var entry = new Connection { ConnectionType = ConnectionType.NativeFtp, Name = "ftp", OpenEmbedded = true };
-            entry.Ftp.Host = Env("TEST_SSH_HOST");
-            entry.Ftp.Port = int.Parse(Env("TEST_FTP_PORT"));
-            entry.Ftp.UserName = Env("TEST_SESSION_USER");
-            entry.Ftp.Password = Env("TEST_SESSION_PASSWORD");
+            var entry = FtpEntry(Env("TEST_SESSION_PASSWORD"));
             entry.Ftp.PassiveMode = true;
             var (result, view) = Open<EmbeddedNativeFtpView>(entry);
             var store = TestProgram.Invoke(() => Get<Gtk.TreeStore>(view, "storeExternFiles"));
@@ -472,11 +469,7 @@ namespace Tests
         [Fact]
         public void FtpViewLocalCreateFolderAsksOnce()
         {
-            var entry = new Connection { ConnectionType = ConnectionType.NativeFtp, Name = "ftp", OpenEmbedded = true };
-            entry.Ftp.Host = Env("TEST_SSH_HOST");
-            entry.Ftp.Port = int.Parse(Env("TEST_FTP_PORT"));
-            entry.Ftp.UserName = Env("TEST_SESSION_USER");
-            entry.Ftp.Password = Env("TEST_SESSION_PASSWORD");
+            var entry = FtpEntry(Env("TEST_SESSION_PASSWORD"));
             entry.Ftp.LocalPath = Path.GetTempPath();
             entry.Ftp.ShowLocalFiles = true;
             var (result, view) = Open<EmbeddedNativeFtpView>(entry);
@@ -512,11 +505,7 @@ namespace Tests
             Directory.CreateDirectory(folder);
             File.WriteAllText(file, "selected");
             File.WriteAllText(Path.Combine(folder, "other.txt"), "other");
-            var entry = new Connection { ConnectionType = ConnectionType.NativeFtp, Name = "ftp", OpenEmbedded = true };
-            entry.Ftp.Host = Env("TEST_SSH_HOST");
-            entry.Ftp.Port = int.Parse(Env("TEST_FTP_PORT"));
-            entry.Ftp.UserName = Env("TEST_SESSION_USER");
-            entry.Ftp.Password = Env("TEST_SESSION_PASSWORD");
+            var entry = FtpEntry(Env("TEST_SESSION_PASSWORD"));
             entry.Ftp.LocalPath = folder;
             entry.Ftp.ShowLocalFiles = true;
             var (result, view) = Open<EmbeddedNativeFtpView>(entry);
