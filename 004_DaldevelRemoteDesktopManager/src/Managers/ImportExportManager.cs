@@ -2168,7 +2168,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 								// system. Without one, the group from the file is kept.
 								if (!string.IsNullOrEmpty(currentGroup))
 								{
-									c.Group = string.IsNullOrEmpty(c.Group) ? currentGroup : currentGroup + @"\" + c.Group;
+									c.Group = GroupTypeDescriptor.Merge(currentGroup, c.Group);
 								}
 
 								c.ImportSource = Path.GetFileName(fileName);
@@ -2184,7 +2184,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 						{
 							if (!string.IsNullOrEmpty(currentGroup) && c.Group != currentGroup)
 							{
-								c.Group = string.IsNullOrEmpty(c.Group) ? currentGroup : currentGroup + @"\" + c.Group;
+								c.Group = GroupTypeDescriptor.Merge(currentGroup, c.Group);
 							}
 
 							c.ImportSource = Path.GetFileName(fileName);

@@ -479,14 +479,27 @@ namespace Daldevel.RemoteDesktopManager.Business
             return ExecuteNonQuery(connectionString, $"insert into {tableName}({fields}) values({values});", parameters.ToArray(), false);
         }
 
-        public static void IntegrityCheckAndReindex(string connectionString, bool cache, Action<string> report)
+        /// <summary>
+        /// The database file the connection string names, or null (reported) when it does not exist.
+        /// </summary>
+        private static string ExistingFile(string connectionString, Action<string> report)
         {
-            var sqbuilder = new SqliteConnectionStringBuilder(connectionString);
-            string file = sqbuilder.DataSource;
+            string file = new SqliteConnectionStringBuilder(connectionString).DataSource;
 
             if (string.IsNullOrEmpty(file) || !File.Exists(file))
             {
                 report($"File does not exist ({file})");
+                return null;
+            }
+
+            return file;
+        }
+
+        public static void IntegrityCheckAndReindex(string connectionString, bool cache, Action<string> report)
+        {
+            string file = ExistingFile(connectionString, report);
+            if (file == null)
+            {
                 return;
             }
 
@@ -622,11 +635,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
             // As the repair and the vacuum: opening a missing file would create it empty, which the
             // data source then takes for an initialized database.
-            string file = new SqliteConnectionStringBuilder(connectionString).DataSource;
-
-            if (string.IsNullOrEmpty(file) || !File.Exists(file))
+            if (ExistingFile(connectionString, report) == null)
             {
-                report($"File does not exist ({file})");
                 return;
             }
 
@@ -872,12 +882,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public static void Vacuum(string connectionString, Action<string> report)
         {
-            var sqbuilder = new SqliteConnectionStringBuilder(connectionString);
-            string file = sqbuilder.DataSource;
-
-            if (string.IsNullOrEmpty(file) || !File.Exists(file))
+            string file = ExistingFile(connectionString, report);
+            if (file == null)
             {
-                report($"File does not exist ({file})");
                 return;
             }
 
