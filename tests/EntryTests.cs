@@ -807,6 +807,38 @@ namespace Tests
         });
 
         /// <summary>
+        /// A document whose save in its new mode was refused for the emptied path stores the file
+        /// given to it then.
+        /// </summary>
+        [Fact]
+        public void DocumentRefusedForAnEmptyPathStoresTheFileGivenAfter() => TestProgram.Invoke(() =>
+        {
+            var file = System.IO.Path.Combine(TestProgram.Home, "refused-once.txt");
+            System.IO.File.WriteAllText(file, "refused once");
+            var document = TemplateManager.CreateDefaultTypeTemplate(DocumentConnectionType.Default, null, false, null);
+            document.Document.DocumentDataMode = DocumentDataMode.LinkOnly;
+            document.Document.Filename = file;
+            var page = new Client.Views.Connections.DocumentSettings.DefaultDocumentSettingsView(document);
+            var mode = Field<ComboBox>(page, "cbMode");
+            mode.Model.Foreach((model, path, iter) => { if ((DocumentDataMode)model.GetValue(iter, 1) == DocumentDataMode.EmbeddedDataInConnection) mode.SetActiveIter(iter); return false; });
+            var answered = false;
+            GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Window.ListToplevels().OfType<MessageDialog>().Where(d => d.Visible))
+                {
+                    answered = true;
+                    dialog.Respond(ResponseType.Ok);
+                }
+                return !answered;
+            });
+            Assert.False(page.Save());
+
+            Field<Entry>(page, "txtURI").Text = file;
+            Assert.True(page.Save());
+            Assert.Equal("refused once", System.Text.Encoding.UTF8.GetString(document.Document.Data));
+        });
+
+        /// <summary>
         /// The document page shows the size of the file that it stored.
         /// </summary>
         [Fact]

@@ -80,15 +80,15 @@ namespace Client.Views.Connections.DocumentSettings
             // A file was chosen when the field no longer holds the stored name, or holds a name
             // again after a mode change emptied it.
             var fileChosen = this.txtURI.Text != this.documentConnection.Document.Filename || documentDataMode != this.documentConnection.Document.DocumentDataMode;
-            // documentDataMode is set only by OnModeChanged, so the mode saved is whatever the
-            // combo last reported.
-            this.documentConnection.Document.DocumentDataMode = documentDataMode;
-            this.documentConnection.Document.UseWebDefaultCredentials = this.chkUseDefaultCredentials.Active;
             if (string.IsNullOrEmpty(this.txtURI.Text))
             {
                 UIManager.ShowErrorMessage(MsgResources.TheFilenameIsRequired);
                 return false;
             }
+            // documentDataMode is set only by OnModeChanged, so the mode saved is whatever the
+            // combo last reported.
+            this.documentConnection.Document.DocumentDataMode = documentDataMode;
+            this.documentConnection.Document.UseWebDefaultCredentials = this.chkUseDefaultCredentials.Active;
             this.documentConnection.Document.Filename = this.txtURI.Text;
             // The file content is stored only for modes other than LinkOnly, and only from a file
             // that was chosen; a link keeps just its path.
