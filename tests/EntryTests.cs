@@ -892,6 +892,61 @@ namespace Tests
         });
 
         /// <summary>
+        /// A folder made as the add window makes it is offered in a new entry's folder field; one
+        /// saved with "Allow add entry in group" cleared is not.
+        /// </summary>
+        [Fact]
+        public void NewFolderIsOfferedToANewEntryUntilItsBoxIsCleared() => TestProgram.Invoke(() =>
+        {
+            foreach (var name in new[] { "open-folder", "closed-folder" })
+            {
+                var folder = TemplateManager.CreateDefaultTypeTemplate("GroupFolder", null, false, null, true);
+                var folderView = new Client.Views.Connections.GroupSettings.GroupGeneralSettingsView(folder, true);
+                Field<Entry>(folderView, "txtName").Text = name;
+                Field<CheckButton>(folderView, "chkAllowAddEntryInGroup").Active &= name == "open-folder";
+                Assert.True(folderView.Save());
+                ConnectionManager.AddConnection(ConnectionManager.DataSource, folder);
+            }
+
+            var listed = new System.Collections.Generic.List<string>();
+            Field<ComboBox>(new ConnectionGeneralSettingsView(NewSsh("folder-pick"), ConnectionEditMode.FullEdit), "cbFolderList").Model.Foreach((model, path, iter) =>
+            {
+                listed.Add((string)model.GetValue(iter, 0));
+                return false;
+            });
+
+            Assert.Contains("open-folder", listed);
+            Assert.DoesNotContain("closed-folder", listed);
+        });
+
+        /// <summary>
+        /// Each credential source that the folder editor offers is the one its saved folder reads
+        /// back as.
+        /// </summary>
+        [Fact]
+        public void FolderCredentialSourceOffersOnlyWhatItsSaveKeeps() => TestProgram.Invoke(() =>
+        {
+            var folder = TemplateManager.CreateDefaultTypeTemplate("GroupFolder", null, false, null, true);
+            folder.Name = "source-folder";
+            var view = new Client.Views.Connections.GroupSettings.GroupGeneralSettingsView(folder, true);
+            var combo = Field<ComboBox>(view, "cbCredentialSource");
+            var readBack = view.GetType().GetMethod("GetCredentialSource", Private);
+
+            var offered = new System.Collections.Generic.List<object>();
+            var kept = new System.Collections.Generic.List<object>();
+            combo.Model.Foreach((model, path, iter) =>
+            {
+                combo.SetActiveIter(iter);
+                view.Save();
+                offered.Add(model.GetValue(iter, 1));
+                kept.Add(readBack.Invoke(view, new object[] { folder.CredentialConnectionID }));
+                return false;
+            });
+
+            Assert.Equal(offered, kept);
+        });
+
+        /// <summary>
         /// A new folder's editor, its credential source Default, shows no credential dynamic value.
         /// </summary>
         [Fact]

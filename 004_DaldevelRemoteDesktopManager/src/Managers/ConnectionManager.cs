@@ -3456,6 +3456,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 connection.Tools.IntelAMTIsSupported = true;
             }
+
+            // A new folder takes new entries until its "Allow add entry in group" is cleared.
+            if (type == ConnectionType.Group)
+            {
+                connection.GroupDetails.AllowAddEntryInGroup = true;
+            }
         }
 
         /// <summary>
