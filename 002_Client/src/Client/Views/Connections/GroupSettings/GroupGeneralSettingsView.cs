@@ -463,7 +463,7 @@ namespace Client.Views.Connections.GroupSettings
         }
 
         /// <summary>
-        /// The modes added are the ones left out of the combo. The saved mode is preselected,
+        /// The order of additions is the order shown in the combo. The saved mode is preselected,
         /// which fires OnCredentialModeChanged when it matches.
         /// </summary>
         private void FillCredentialSource()
@@ -480,8 +480,8 @@ namespace Client.Views.Connections.GroupSettings
                 options.Add(CredentialSourceMode.PersonalVault);
             }
 
-            // Each option is left out only under the condition tested here. The lists are
-            // independent, so several vault kinds can be left out together.
+            // Each option is offered only under the condition tested here. The lists are
+            // independent, so several vault kinds can appear together.
             if (PrivateConnectionService.IsCurrent || !PrivateConnectionService.IsSupported(null))
             {
                 options.Add(CredentialSourceMode.DynamicAddressBookVault);
@@ -506,13 +506,14 @@ namespace Client.Views.Connections.GroupSettings
                 options.Add(CredentialSourceMode.PamResourceAccount);
             }
 
-            // Modes from here on are always left out.
+            // Modes from here on are always offered.
             options.Add(CredentialSourceMode.Inline);
 
             options.Add(CredentialSourceMode.ImpersonationUserCredentials);
             options.Add(CredentialSourceMode.WindowsCurrentUser);
             options.Add(CredentialSourceMode.WindowsSpecificUser);
-            // So are the modes that the save and GetCredentialSource do not keep.
+
+            // The modes that the save and GetCredentialSource do not keep are left out.
             options.AddRange(Enum.GetValues(typeof(CredentialSourceMode)).Cast<CredentialSourceMode>().Except(new[] { CredentialSourceMode.Default, CredentialSourceMode.AddressedBookPasswordVault, CredentialSourceMode.VolumeVault, CredentialSourceMode.ExternalPasswordVault, CredentialSourceMode.InheritedFromTemplate,
                 CredentialSourceMode.PersonalVault, CredentialSourceMode.UserPersonalVault, CredentialSourceMode.DynamicAddressBookVault, CredentialSourceMode.InheritedFromParent, CredentialSourceMode.PamResourceAccount }));
 
