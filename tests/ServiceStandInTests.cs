@@ -233,6 +233,69 @@ namespace Tests
         });
 
         /// <summary>
+        /// Entries saved in a batch (as File > Import adds them) are held, with the root, by the
+        /// backup made when the batch ends.
+        /// </summary>
+        [Fact]
+        public void AutomaticBackupAfterABatchHoldsTheRootAndItsEntries()
+        {
+            var name = "import " + Guid.NewGuid().ToString("N");
+            WithOnlineBackup(name, edited =>
+            {
+                edited.BeginBatch();
+                ConnectionManager.AddConnection(edited, new Connection { ConnectionType = ConnectionType.SSHShell, Name = "imp-parent", Host = "127.0.0.1" });
+                edited.EndBatch();
+
+                var backup = RDMOManager.Restore(name, Assert.Single(RDMOManager.GetBackupHistory(name)).ID);
+                Assert.Equal(ConnectionType.Root, backup[0].ConnectionType);
+                Assert.Contains(backup, c => c.Name == "imp-parent");
+            });
+        }
+
+        /// <summary>
+        /// Login in the backup subscription window keeps the window open and shows the account that
+        /// signed in there, not the one signed in from the menu before.
+        /// </summary>
+        [Fact]
+        public void LoginInTheBackupSubscriptionWindowKeepsItOpenAndShowsItsAccount() => TestProgram.Invoke(() =>
+        {
+            Keep("rdmo", new[] { new { Email = "gus@example.com", Password = "s3cret" }, new { Email = "fay@example.com", Password = "s3cret" } });
+            OptionManager.Options.RDMOUserName = "gus@example.com";
+            var window = new Client.Windows.RDMOBackupSubscriptionWindow();
+            var responded = false;
+            window.Response += (o, args) => responded = true;
+            try
+            {
+                AnswerLogin("fay@example.com", "s3cret");
+                Field<Gtk.Button>(window, "butLogin").Click();
+                Assert.Equal(new object[] { false, "fay@example.com" }, new object[] { responded, Field<Gtk.Label>(window, "lblAccount").Text });
+            }
+            finally
+            {
+                window.Destroy();
+                RDMOManager.Logout(true);
+            }
+        });
+
+        /// <summary>
+        /// The restore wizard's master key takes input only for the encrypted file target.
+        /// </summary>
+        [Fact]
+        public void RestoreWizardMasterKeyFollowsTheTarget() => TestProgram.Invoke(() =>
+        {
+            var window = new Client.Windows.RDMOBackupRestoreWizardWindow(new Daldevel.RemoteDesktopManager.Business.Entities.RDMOBackupHistory { ID = 1 });
+            var masterKey = Field<Gtk.Widget>(window, "txtMasterKey");
+            var shown = new System.Collections.Generic.List<bool> { masterKey.Sensitive };
+            foreach (var target in new[] { "radFileWithEncryption", "radAddNewDataSource" })
+            {
+                Field<Gtk.RadioButton>(window, target).Active = true;
+                shown.Add(masterKey.Sensitive);
+            }
+            window.Destroy();
+            Assert.Equal(new[] { false, true, false }, shown);
+        });
+
+        /// <summary>
         /// Runs the body signed in to the online backup, on an edited copy of the current data source
         /// that backs up online under the given name, as the data sources window hands it back and
         /// it becomes the current one.

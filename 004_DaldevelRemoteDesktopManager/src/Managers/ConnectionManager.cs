@@ -4236,12 +4236,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// Backs up the root entry followed by all other entries. Nothing happens when backup is
-        /// not configured, while a batch is running, or when the engine is null.
+        /// Backs up the root entry followed by all other entries; inside a batch the backup waits
+        /// for its end. Nothing happens when backup is not configured or when the engine is null.
         /// </summary>
-        private static void DoBackup(ConnectionEngine engine, Connection saved = null)
+        internal static void DoBackup(ConnectionEngine engine, Connection saved = null)
         {
-            if (!BackupManager.IsConfigured || BackupManager.IsInBatch || engine == null)
+            if (!BackupManager.IsConfigured || engine == null)
             {
                 return;
             }

@@ -76,6 +76,8 @@ namespace Client.Windows
                 lblNote.Text = History.Note;
                 imgFavorite.Visible = History.Star;
             }
+
+            sgMasterKey.Widgets.ForEach(PasswordControlSensitive);
         }
         
         private RDMOBackupHistory History { get; }
@@ -144,7 +146,8 @@ namespace Client.Windows
 
         /// <summary>
         /// OK needs a history entry plus the input that the chosen target requires: nothing for the
-        /// current source, a name for a new source, a master key for the file.
+        /// current source, a name for a new source, a master key for the file. The master key
+        /// controls follow the target.
         /// </summary>
         private void OnDataChange(object sender, EventArgs args)
         {
@@ -152,6 +155,7 @@ namespace Client.Windows
                 (radCurrentDataSource.Active || 
                  (radAddNewDataSource.Active && !string.IsNullOrEmpty(txtName.Text)) ||
                  (radFileWithEncryption.Active && !string.IsNullOrEmpty(txtMasterKey.Password)));
+            sgMasterKey.Widgets.ForEach(PasswordControlSensitive);
         }
 
         /// <summary>

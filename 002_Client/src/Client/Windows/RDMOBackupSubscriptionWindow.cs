@@ -57,7 +57,13 @@ namespace Client.Windows
             {
                 return;
             }
-            
+
+            // The account shown is the one that signed in, as the menu's Log in stores it.
+            if (!string.IsNullOrEmpty(RDMOManager.WebProxy.Email))
+            {
+                OptionManager.Options.RDMOUserName = RDMOManager.WebProxy.Email;
+            }
+
             SetControlStates();
             UIManager.FrmMain.SetControlStates();
         }

@@ -102,11 +102,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             hasPendingBackup = false;
-            var engine = EngineCurrencyManager.DataSourceEngine;
-            if (engine != null && IsConfigured)
-            {
-                DoBackup(engine.DataSource, engine.Connections, engine.Stats.EntryCount, false);
-            }
+            ConnectionManager.DoBackup(EngineCurrencyManager.DataSourceEngine);
         }
 
         /// <summary>
