@@ -65,6 +65,26 @@ namespace Tests
             Assert.Equal(@"Target\Servers", ConnectionManager.Connections.Single(c => c.Name == entry.Name).Group);
         });
 
+        /// <summary>
+        /// An .rdm entry imported into the root moves into a folder as the tree's drop moves it.
+        /// </summary>
+        [Fact]
+        public void RdmEntryImportedAtTheRootMovesIntoAFolder() => TestProgram.Invoke(() =>
+        {
+            var file = Path.Combine(TestProgram.Home, "root.rdm");
+            var entry = new Connection { Name = "root-" + Guid.NewGuid().ToString("N"), ConnectionType = ConnectionType.RDPConfigured, ID = Guid.NewGuid() };
+            ImportExportManager.ExportToRDMFile(file, new[] { entry }, true, false, false);
+            ListImported(() => ImportExportManager.ImportOrLinkFiles(new[] { file }, string.Empty));
+            UIManager.FrmMain.RefreshView(false);
+            var tree = (Client.Views.Controls.ConnectionTreeView)UIManager.FrmMain.TreeSource;
+            var imported = ConnectionManager.Connections.Single(c => c.Name == entry.Name);
+            tree.SelectConnections(new[] { imported });
+
+            GroupConnectionManager.MoveConnections(ConnectionManager.DataSource, tree, "Moved", new[] { imported }, new string[0], 2);
+
+            Assert.Equal("Moved", ConnectionManager.Connections.Single(c => c.Name == entry.Name).Group);
+        });
+
         [Fact]
         public void RdpExportImportsBackIntoAnEntry() => TestProgram.Invoke(() =>
         {

@@ -34,7 +34,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             "56EDBCA3-E76A-457B-8F6A-6B78F3D084CE"  // PAM
         };
 
-        private string group;
+        private string group = string.Empty;
         private string groupMain;
 
         private string groupNameFormatted;
