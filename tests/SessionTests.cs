@@ -464,6 +464,23 @@ namespace Tests
         }
 
         /// <summary>
+        /// The FTP view's Pause, Resume, Open file location and Cancel are on the transfer list's
+        /// menu, not on the remote list's, where Cancel with no transfer threw.
+        /// </summary>
+        [Fact]
+        public void FtpViewTransferItemsAreOnTheTransferListMenu()
+        {
+            var (result, view) = Open<EmbeddedNativeFtpView>(FtpEntry(Env("TEST_SESSION_PASSWORD")));
+            TestProgram.Invoke(() =>
+            {
+                var items = new[] { "mnuPause", "mnuResume", "mnuOpenFileLocation", "mnuCancel" }.Select(name => Get<Gtk.MenuItem>(view, name));
+                Assert.Empty(Get<Gtk.Menu>(view, "mExtern").Children.Intersect(items));
+                Assert.Equal(items, Get<Gtk.Menu>(view, "mTransfers").Children);
+            });
+            TestProgram.Invoke(result.Close);
+        }
+
+        /// <summary>
         /// The FTP view's Local create folder button asks for the new folder's name once.
         /// </summary>
         [Fact]
@@ -707,7 +724,7 @@ namespace Tests
 
         /// <summary>
         /// A session view that notes the thread on which the thumbnails overview asks it for its
-        /// thumbnail.
+        /// thumbnail, and gives a blank one.
         /// </summary>
         private class ThumbnailThreadView : BaseEmbeddedView
         {
@@ -720,8 +737,38 @@ namespace Tests
             public override Client.ThumbnailInfo GetThumbnail(int width, int height)
             {
                 AskedOn = Thread.CurrentThread.ManagedThreadId;
-                return null;
+                return new Client.ThumbnailInfo(this, new Gdk.Pixbuf(Gdk.Colorspace.Rgb, false, 8, width, height));
             }
+        }
+
+        /// <summary>
+        /// The thumbnails overview lays its tiles in rows and scrolls within its tab: six sessions
+        /// keep the main window within the screen.
+        /// </summary>
+        [Fact]
+        public void ThumbnailsOverviewScrollsWithinItsTab()
+        {
+            var views = TestProgram.Invoke(() => Enumerable.Range(0, 6).Select(i =>
+            {
+                var opened = new ThumbnailThreadView(new Connection { ConnectionType = ConnectionType.VNC, Name = "thumbnail" + i });
+                EmbeddedViewManager.Open(opened.Connection, opened, true, OpenConnectionMode.Default, false);
+                return opened;
+            }).ToList());
+            TestProgram.Invoke(() =>
+            {
+                EmbeddedViewManager.OpenThumbnailOverview();
+                EmbeddedViewManager.TabContainer.CurrentPage = 1;
+            });
+            Thread.Sleep(1000);
+            var (height, rows) = TestProgram.Invoke(() => (EmbeddedViewManager.TabContainer.Toplevel.Allocation.Height,
+                Get<Gtk.FlowBox>(EmbeddedViewManager.ThumbnailOverview, "flowContainer").Children.Select(tile => tile.Allocation.Y).Distinct().Count()));
+            TestProgram.Invoke(() =>
+            {
+                EmbeddedViewManager.CloseThumbnailOverview();
+                views.ForEach(EmbeddedViewManager.Close);
+            });
+            Assert.InRange(height, 0, 1000);
+            Assert.InRange(rows, 1, 3);
         }
 
         /// <summary>
