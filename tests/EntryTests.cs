@@ -787,28 +787,8 @@ namespace Tests
         });
 
         /// <summary>
-        /// A document switched to another mode and given the same file again stores that file.
-        /// </summary>
-        [Fact]
-        public void DocumentSwitchedToAnotherModeWithTheSameFileStoresIt() => TestProgram.Invoke(() =>
-        {
-            var file = System.IO.Path.Combine(TestProgram.Home, "switched-mode.txt");
-            System.IO.File.WriteAllText(file, "switched mode");
-            var document = TemplateManager.CreateDefaultTypeTemplate(DocumentConnectionType.Default, null, false, null);
-            document.Document.DocumentDataMode = DocumentDataMode.LinkOnly;
-            document.Document.Filename = file;
-            var page = new Client.Views.Connections.DocumentSettings.DefaultDocumentSettingsView(document);
-            var mode = Field<ComboBox>(page, "cbMode");
-            mode.Model.Foreach((model, path, iter) => { if ((DocumentDataMode)model.GetValue(iter, 1) == DocumentDataMode.EmbeddedDataInConnection) mode.SetActiveIter(iter); return false; });
-            Field<Entry>(page, "txtURI").Text = file;
-            Assert.True(page.Save());
-
-            Assert.Equal("switched mode", System.Text.Encoding.UTF8.GetString(document.Document.Data));
-        });
-
-        /// <summary>
-        /// A document whose save in its new mode was refused for the emptied path stores the file
-        /// given to it then.
+        /// A document switched to another mode, refused for the emptied path and given the same file
+        /// again stores that file.
         /// </summary>
         [Fact]
         public void DocumentRefusedForAnEmptyPathStoresTheFileGivenAfter() => TestProgram.Invoke(() =>
