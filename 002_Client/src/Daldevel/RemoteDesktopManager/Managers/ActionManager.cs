@@ -1020,7 +1020,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         // which its editor shows and saves the path from.
                         if (renamed.ConnectionType == ConnectionType.Group && string.Equals(renamed.Group, newValue, StringComparison.OrdinalIgnoreCase))
                         {
-                            renamed.Name = newValue.Substring(newValue.LastIndexOf('\\') + 1);
+                            renamed.Name = BusinessHelper.GetFileName(newValue);
                         }
 
                         ConnectionManager.SaveConnection(dataSource, renamed, connection);
