@@ -970,6 +970,20 @@ namespace Tests
         });
 
         /// <summary>
+        /// A nested folder's editor shows its parent folder, and saving it unchanged keeps it there.
+        /// </summary>
+        [Fact]
+        public void NestedFolderSavedUnchangedStaysUnderItsParent() => TestProgram.Invoke(() =>
+        {
+            var folder = TemplateManager.CreateDefaultTypeTemplate("GroupFolder", null, false, null, true);
+            folder.Name = "nested-sub";
+            folder.Group = @"nested-top\nested-mid\nested-sub";
+            var folderView = new Client.Views.Connections.GroupSettings.GroupGeneralSettingsView(folder, false);
+            Assert.True(folderView.Save());
+            Assert.Equal(@"nested-top\nested-mid\nested-sub", folder.Group);
+        });
+
+        /// <summary>
         /// A clone, as the duplicate action makes it, is a second entry with a new ID and the same
         /// fields.
         /// </summary>

@@ -233,6 +233,37 @@ namespace Tests
         });
 
         /// <summary>
+        /// The Create account links of the backup subscription window and of the Hub Personal data
+        /// source view open the account page in the desktop's browser.
+        /// </summary>
+        [Fact]
+        public void CreateAccountLinksOpenTheAccountPage() => TestProgram.Invoke(() =>
+        {
+            var bin = Path.Combine(TestProgram.Home, "bin");
+            var opened = Path.Combine(bin, "opened");
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" >> \"" + opened + "\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "xdg-open")).WaitForExit();
+            File.Delete(opened);
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            try
+            {
+                Field<Gtk.LinkButton>(new Client.Windows.RDMOBackupSubscriptionWindow(), "lnkCreateAccount").Click();
+                Field<Gtk.LinkButton>(new Client.Views.DataSources.HubPersonalConnectionView(new HubPersonalConnectionDataSource(), false), "lnkCreateAccount").Click();
+                for (var wait = 0; wait < 100 && (!File.Exists(opened) || File.ReadAllLines(opened).Length < 2); wait++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+                Assert.Equal(2, File.ReadAllLines(opened).Count(line => line.Contains("/default.aspx")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        });
+
+        /// <summary>
         /// Entries saved in a batch (as File > Import adds them) are held, with the root, by the
         /// backup made when the batch ends.
         /// </summary>

@@ -180,7 +180,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string GetDirectoryName(string path)
         {
-            return Path.GetDirectoryName(path);
+            // Its callers pass folder paths, which are split at '\'.
+            return Business.BusinessHelper.GetDirectoryName(path);
         }
 
         /// <summary>

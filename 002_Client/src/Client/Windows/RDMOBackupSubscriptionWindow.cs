@@ -97,9 +97,11 @@ namespace Client.Windows
             SetControlStates();
         }
 
+        [GLib.ConnectBefore]
         private void OnCreateAccount(object sender, ActivateLinkArgs args)
         {
             ActionManager.CreateRDMOAccount();
+            args.RetVal = true;
         }
 
         private void OnOk(object sender, EventArgs args)

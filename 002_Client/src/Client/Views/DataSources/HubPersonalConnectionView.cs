@@ -141,6 +141,7 @@ namespace Client.Views.DataSources
         /// The link's own navigation is not cancelled here; this handler also starts the in-app
         /// account creation.
         /// </summary>
+        [GLib.ConnectBefore]
         private void OnCreateAccount(object sender, ActivateLinkArgs args)
         {
             ActionManager.CreateRDMOAccount();
