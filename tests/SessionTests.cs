@@ -801,5 +801,45 @@ namespace Tests
                 });
             }
         }
+
+        /// <summary>
+        /// Start stop on an RDP session's tile shows the session in the tile at the thumbnail's
+        /// size, though the tiles fill more rows than the tab shows, and gives it back to its tab.
+        /// </summary>
+        [Fact]
+        public void ThumbnailLivePreviewShowsTheRdpSessionInItsTile()
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = "rdp", OpenEmbedded = true, Url = "127.0.0.1:" + Env("TEST_RDP_PORT") };
+            entry.RDP.UserName = Env("TEST_RDP_USER");
+            entry.RDP.Password = Env("TEST_RDP_PASSWORD");
+            var (result, rdp) = Open<EmbeddedRDPView>(entry);
+            Assert.True(Wait(() => TestProgram.Invoke(() => rdp.Connected)));
+            var views = TestProgram.Invoke(() => Enumerable.Range(0, 8).Select(i =>
+            {
+                var opened = new ThumbnailThreadView(new Connection { ConnectionType = ConnectionType.VNC, Name = "thumbnail" + i });
+                EmbeddedViewManager.Open(opened.Connection, opened, true, OpenConnectionMode.Default, false);
+                return opened;
+            }).ToList());
+            var startStop = TestProgram.Invoke(() =>
+            {
+                EmbeddedViewManager.OpenThumbnailOverview();
+                EmbeddedViewManager.TabContainer.CurrentPage = 1;
+                var tile = Get<Gtk.FlowBox>(EmbeddedViewManager.ThumbnailOverview, "flowContainer").Children.OfType<Client.Views.Controls.ThumbnailView>().Single(view => view.Controller == rdp);
+                return Get<Gtk.Button>(tile, "butStartStop");
+            });
+            TestProgram.Invoke(startStop.Click);
+            Thread.Sleep(1000);
+            var height = TestProgram.Invoke(() => Get<Gtk.Widget>(rdp, "control").Allocation.Height);
+            TestProgram.Invoke(startStop.Click);
+            var parent = TestProgram.Invoke(() => Get<Gtk.Widget>(rdp, "control").Parent);
+            TestProgram.Invoke(() =>
+            {
+                EmbeddedViewManager.CloseThumbnailOverview();
+                views.ForEach(EmbeddedViewManager.Close);
+                result.Close();
+            });
+            Assert.InRange(height, 150, 400);
+            Assert.Same(rdp, parent);
+        }
     }
 }
