@@ -184,6 +184,28 @@ namespace Tests
             Assert.Equal(new[] { "renamed-" + old, "renamed-" + old }, new[] { saved.Name, saved.Group });
         });
 
+        /// <summary>
+        /// A nested folder renamed in the tree stays under its parent folder, with what it holds.
+        /// </summary>
+        [Fact]
+        public void NestedFolderRenamedInTheTreeStaysUnderItsParent() => TestProgram.Invoke(() =>
+        {
+            var folder = new Connection { ID = Guid.NewGuid(), Name = "tree-sub", Group = @"tree-top\tree-sub", ConnectionType = ConnectionType.Group };
+            var entry = NewEntry("tree-held");
+            entry.Group = folder.Group;
+            ConnectionManager.DataSource.SaveConnection(folder);
+            ConnectionManager.DataSource.SaveConnection(entry);
+            ActionManager.RefreshConnections(false, false, true);
+            var tree = (Client.Views.Controls.ConnectionTreeView)UIManager.FrmMain.TreeSource;
+            tree.SelectConnections(new[] { folder }, true);
+
+            tree.BeginRename();
+            var name = new Gtk.Entry { Text = "tree-sub-r" };
+            tree.GetType().GetMethod("OnEditingDone", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(tree, new object[] { name, EventArgs.Empty });
+
+            Assert.Equal(@"tree-top\tree-sub-r", ConnectionManager.DataSource.GetConnections().Single(c => c.ID == entry.ID).Group);
+        });
+
         [Fact]
         public void MariaDBDataSourceIsExportedAndImportedBack() => TestProgram.Invoke(() =>
         {

@@ -984,6 +984,37 @@ namespace Tests
         });
 
         /// <summary>
+        /// A folder renamed in its editor takes the folders and entries it holds with it.
+        /// </summary>
+        [Fact]
+        public void FolderRenamedInItsEditorTakesWhatItHolds() => TestProgram.Invoke(() =>
+        {
+            var folder = TemplateManager.CreateDefaultTypeTemplate("GroupFolder", null, false, null, true);
+            folder.Name = "held-mid";
+            folder.Group = @"held-top\held-mid";
+            var entry = NewSsh("held-entry");
+            entry.Group = @"held-top\held-mid\held-sub";
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, folder);
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+            ConnectionManager.RefreshConnections();
+            GLib.Timeout.Add(100, () =>
+            {
+                var editor = Window.ListToplevels().OfType<BaseConnectionSettingsWindow>().FirstOrDefault(w => w.Visible);
+                if (editor != null)
+                {
+                    var pages = (Stack)typeof(BaseConnectionSettingsWindow).GetField("settingsStack", Private).GetValue(editor);
+                    Field<Entry>(pages.Children.OfType<Client.Views.Connections.GroupSettings.GroupGeneralSettingsView>().Single(), "txtName").Text = "held-mid-b";
+                    typeof(BaseConnectionSettingsWindow).GetMethod("Save", Private).Invoke(editor, null);
+                }
+                return editor == null;
+            });
+
+            ActionManager.EditConnection(EngineCurrencyManager.DataSourceEngine.FindConnection(folder.ID));
+
+            Assert.Equal(@"held-top\held-mid-b\held-sub", Stored(entry.ID).Group);
+        });
+
+        /// <summary>
         /// A clone, as the duplicate action makes it, is a second entry with a new ID and the same
         /// fields.
         /// </summary>

@@ -481,7 +481,12 @@ namespace Daldevel.RemoteDesktopManager.Business
         [JsonIgnore]
         public Connection Parent { get; set; }
 
-        public string ParentGroupName { get; set; }
+        /// <summary>
+        /// The folder a folder entry stands in (empty at the root); another entry's own folder.
+        /// </summary>
+        [XmlIgnore]
+        [JsonIgnore]
+        public string ParentGroupName => ConnectionType == ConnectionType.Group ? BusinessHelper.GetDirectoryName(GroupMain) : GroupMain;
 
         public string PasswordAgoLabel { get; set; }
 

@@ -299,7 +299,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         /// <summary>
         /// The editor works on a copy (a sub entry's inside a copy of its parent, which its save
-        /// stores); only an accepted edit is saved, with the entry as it was as the original.
+        /// stores); only an accepted edit is saved, with the entry as it was as the original. A
+        /// renamed folder takes what it holds with it.
         /// </summary>
         public static bool EditConnection(Connection connection, object editParameter = null, ConnectionDataSourceDestination destination = ConnectionDataSourceDestination.Default)
         {
@@ -309,7 +310,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return false;
             }
 
+            var oldGroup = connection.GroupMain;
             ConnectionManager.SaveConnection(ConnectionManager.DataSource, edited, connection, destination);
+            if (connection.ConnectionType == ConnectionType.Group && oldGroup != edited.GroupMain)
+            {
+                RenameGroup(oldGroup, edited.GroupMain, edited.ID);
+            }
+
             return true;
         }
 
