@@ -803,6 +803,41 @@ namespace Tests
         }
 
         /// <summary>
+        /// Open from template with the template selector closed (the blank template, a new Remote
+        /// Desktop entry with no host) opens a session for the selected entry's host and port.
+        /// </summary>
+        [Fact]
+        public void OpenFromBlankTemplateOpensASessionForTheEntrysHost()
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = "rdp-from-blank", Url = "127.0.0.1:" + Env("TEST_RDP_PORT") };
+            entry.RDP.UserName = Env("TEST_RDP_USER");
+            entry.RDP.Password = Env("TEST_RDP_PASSWORD");
+            var opened = TestProgram.Invoke(() =>
+            {
+                ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+                UIManager.FrmMain.RefreshView(false);
+                var tree = (Client.Views.Controls.ConnectionTreeView)UIManager.FrmMain.TreeSource;
+                tree.SelectConnections(new[] { entry });
+                GLib.Timeout.Add(100, () =>
+                {
+                    var selector = Gtk.Window.ListToplevels().OfType<Client.Windows.Select.SelectTemplateWindow>().FirstOrDefault(w => w.Visible);
+                    selector?.Respond(Gtk.ResponseType.DeleteEvent);
+                    return selector == null;
+                });
+                ActionStateManager.OpenFromTemplateState.Command(tree);
+                return OpenedConnectionManager.Find(entry.ID)?.ConnectionResult;
+            });
+            try
+            {
+                Assert.Equal(entry.Url, opened.Connection.Url);
+            }
+            finally
+            {
+                TestProgram.Invoke(() => opened?.Close());
+            }
+        }
+
+        /// <summary>
         /// Start stop on an RDP session's tile shows the session in the tile at the thumbnail's
         /// size, though the tiles fill more rows than the tab shows, and gives it back to its tab.
         /// </summary>

@@ -137,7 +137,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             if (connection == null)
                 return string.Empty;
 
-            return connection.Url;
+            return connection.Url ?? string.Empty;
         }
 
         public override OpenedConnection[] GetOpenedConnections()
