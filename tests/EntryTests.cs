@@ -1034,6 +1034,31 @@ namespace Tests
             Assert.NotNull(Stored(entry.ID));
         });
 
+        /// <summary>
+        /// A folder copied as the tree's Ctrl+drag drops it is a new folder with a new copy of its
+        /// entry; the folder and the entry copied from keep their place.
+        /// </summary>
+        [Fact]
+        public void FolderCopiedByDragAddsNewEntriesAndKeepsTheOriginals() => TestProgram.Invoke(() =>
+        {
+            var folder = TemplateManager.CreateDefaultTypeTemplate("GroupFolder", null, false, null, true);
+            folder.Name = "copy-src";
+            folder.Group = "copy-src";
+            var entry = NewSsh("copy-held");
+            entry.Group = "copy-src";
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, folder);
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+            tree.SelectConnections(new[] { folder });
+
+            GroupConnectionManager.MoveConnections(ConnectionManager.DataSource, tree, "copy-dst", new[] { folder }, new[] { "copy-src" }, 2, true);
+
+            Assert.Equal("copy-src", Stored(folder.ID).Group);
+            Assert.Equal("copy-src", Stored(entry.ID).Group);
+            Assert.Contains(ConnectionManager.DataSource.GetConnections(), c => c.Group == @"copy-dst\copy-src" && c.Host == "127.0.0.1");
+        });
+
         [Fact]
         public void DeletedEntryIsGoneFromTheDataSource() => TestProgram.Invoke(() =>
         {

@@ -877,8 +877,9 @@ namespace Daldevel.RemoteDesktopManager.Business
         }
 
         /// <summary>
-        /// A copy of the entry with the same ID. Deep copies its settings objects too (else they are
-        /// shared); saveLinkedItems keeps its sub entries (copied when deep).
+        /// A deep copy keeps the ID and copies the settings objects too; a shallow one is a new
+        /// entry with a new ID that shares them. saveLinkedItems keeps its sub entries (copied when
+        /// deep).
         /// </summary>
         public Connection Clone(bool deep, bool saveLinkedItems)
         {
@@ -886,6 +887,10 @@ namespace Daldevel.RemoteDesktopManager.Business
             if (deep)
             {
                 Connection.CopySettings(this, clone);
+            }
+            else
+            {
+                clone.ID = Guid.NewGuid();
             }
 
             clone.Children = new Connection[0];
