@@ -1015,6 +1015,34 @@ namespace Tests
         });
 
         /// <summary>
+        /// A nested folder cloned from the tree stands beside it, under the same parent.
+        /// </summary>
+        [Fact]
+        public void ClonedNestedFolderStandsBesideIt() => TestProgram.Invoke(() =>
+        {
+            var folder = TemplateManager.CreateDefaultTypeTemplate("GroupFolder", null, false, null, true);
+            folder.Name = "clone-sub";
+            folder.Group = @"clone-top\clone-sub";
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, folder);
+            ActionManager.RefreshConnections(false, false, true);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+            tree.SelectConnections(new[] { folder }, true);
+            GLib.Timeout.Add(100, () =>
+            {
+                var editor = Window.ListToplevels().OfType<BaseConnectionSettingsWindow>().FirstOrDefault(w => w.Visible);
+                if (editor != null)
+                {
+                    typeof(BaseConnectionSettingsWindow).GetMethod("Save", Private).Invoke(editor, null);
+                }
+                return editor == null;
+            });
+
+            ActionManager.DuplicateConnection(tree);
+
+            Assert.Contains(ConnectionManager.DataSource.GetConnections(), c => c.ID != folder.ID && c.Group == @"clone-top\" + ConnectionManager.FormatDuplicateConnectionLabel("clone-sub"));
+        });
+
+        /// <summary>
         /// A clone, as the duplicate action makes it, is a second entry with a new ID and the same
         /// fields.
         /// </summary>

@@ -757,6 +757,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             var duplicate = ConnectionManager.CloneConnection(connection, true);
             Connection.ResetID(duplicate);
+            if (duplicate.ConnectionType == ConnectionType.Group)
+            {
+                // The new-folder editor reads a new folder's Group as its parent.
+                duplicate.Group = connection.ParentGroupName;
+            }
+
             duplicate.Name = ConnectionManager.FormatDuplicateConnectionLabel(connection.Name);
             AddConnection(duplicate, true, true);
         }
