@@ -381,7 +381,8 @@ namespace Tests
                 new Client.Views.Connections.ConnectionSettings.ARDConnectionSettingsView(new Daldevel.RemoteDesktopManager.Business.Connection { ConnectionType = Daldevel.RemoteDesktopManager.ConnectionType.ARD }),
                 new Client.Views.Connections.ConnectionSettings.RDPConnectionSettingsView(new Daldevel.RemoteDesktopManager.Business.Connection { ConnectionType = Daldevel.RemoteDesktopManager.ConnectionType.RDPConfigured }),
                 new Client.Views.DataSources.MySQLConnectionView(new MySQLConnectionDataSource(), false),
-                new Client.Views.Connections.ConnectionSettings.VNCConnectionSettingsView(new Daldevel.RemoteDesktopManager.Business.Connection { ConnectionType = Daldevel.RemoteDesktopManager.ConnectionType.VNC })
+                new Client.Views.Connections.ConnectionSettings.VNCConnectionSettingsView(new Daldevel.RemoteDesktopManager.Business.Connection { ConnectionType = Daldevel.RemoteDesktopManager.ConnectionType.VNC }),
+                new Client.Views.Connections.ConnectionSettings.FileBrowser.NativeFtpConnectionSettingsView(new Daldevel.RemoteDesktopManager.Business.Connection { ConnectionType = Daldevel.RemoteDesktopManager.ConnectionType.NativeFtp })
             };
             foreach (var view in views)
                 foreach (var field in view.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic).Where(f => f.FieldType == typeof(ComboBox)))
