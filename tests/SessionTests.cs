@@ -464,6 +464,56 @@ namespace Tests
         }
 
         /// <summary>
+        /// A folder renamed from the FTP view's menu shows under its new name in the remote list
+        /// and in the tree at once, without a Refresh.
+        /// </summary>
+        [Fact]
+        public void FtpViewShowsARenamedFolderUnderItsNewName()
+        {
+            var (result, view) = Open<EmbeddedNativeFtpView>(FtpEntry(Env("TEST_SESSION_PASSWORD")));
+            Assert.True(Wait(() => TestProgram.Invoke(() => Get<bool>(view, "IsConnected"))));
+            var folder = Path.Combine(TestProgram.Invoke(() => Get<FtpClient>(view, "client")).HomeDir, "rename-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            Func<string, string, object> row = (store, name) => TestProgram.Invoke(() =>
+            {
+                object found = null;
+                Get<Gtk.TreeStore>(view, store).Foreach((model, path, iter) => (found = (string)model.GetValue(iter, 1) == name ? model.GetValue(iter, store == "storeExternFiles" ? 6 : 2) : null) != null);
+                return found;
+            });
+            try
+            {
+                TestProgram.Invoke(() => Get<Gtk.Button>(view, "butRefresh").Click());
+                Assert.True(Wait(() => row("storeExternFiles", Path.GetFileName(folder)) != null));
+                var item = row("storeExternFiles", Path.GetFileName(folder));
+                var items = Array.CreateInstance(item.GetType(), 1);
+                items.SetValue(item, 0);
+                TestProgram.Invoke(() =>
+                {
+                    var timer = GLib.Timeout.Add(100, () =>
+                    {
+                        var prompt = Gtk.Window.ListToplevels().OfType<Client.Windows.NewNameWindow>().FirstOrDefault(w => w.Visible);
+                        if (prompt != null)
+                        {
+                            Get<Gtk.Entry>(prompt, "txtName").Text = Path.GetFileName(folder) + "-new";
+                            prompt.Respond(Gtk.ResponseType.Ok);
+                        }
+
+                        return true;
+                    });
+                    ((MethodInfo)Member(view, "OnMnuRenameClicked")).Invoke(view, new object[] { items });
+                    GLib.Source.Remove(timer);
+                });
+                Assert.True(Wait(() => row("storeExternFiles", Path.GetFileName(folder) + "-new") != null && row("storeExternFolders", Path.GetFileName(folder) + "-new") != null));
+                Assert.Null(row("storeExternFiles", Path.GetFileName(folder)));
+            }
+            finally
+            {
+                Directory.Delete(Directory.Exists(folder) ? folder : folder + "-new");
+                TestProgram.Invoke(result.Close);
+            }
+        }
+
+        /// <summary>
         /// The FTP view's Pause, Resume, Open file location and Cancel are on the transfer list's
         /// menu, not on the remote list's, where Cancel with no transfer threw.
         /// </summary>

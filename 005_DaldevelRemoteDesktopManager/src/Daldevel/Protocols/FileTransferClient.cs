@@ -231,11 +231,14 @@ namespace Daldevel.Protocols
 
         public IntPtr Rename(string path, string newName)
         {
-            return Queue(ResultType.Rename, (command, result) =>
+            // It completes as a Stat of the renamed item, so that the views relist its folder.
+            return Queue(ResultType.Stat, (command, result) =>
             {
                 var trimmed = path.TrimEnd('/');
                 var index = trimmed.LastIndexOf('/');
-                RenameItem(trimmed, (index < 0 ? string.Empty : trimmed.Substring(0, index + 1)) + newName);
+                var renamed = (index < 0 ? string.Empty : trimmed.Substring(0, index + 1)) + newName;
+                RenameItem(trimmed, renamed);
+                result.Details = new[] { new TransferResult.ListItem { Name = renamed, IsDirectory = trimmed != path } };
             });
         }
 
