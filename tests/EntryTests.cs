@@ -26,6 +26,15 @@ namespace Tests
 
         private static Connection Stored(Guid id) => ConnectionManager.DataSource.GetConnections().FirstOrDefault(c => c.ID == id);
 
+        private static Connection NewFolder(string group)
+        {
+            var folder = TemplateManager.CreateDefaultTypeTemplate("GroupFolder", null, false, null, true);
+            folder.Name = group.Split('\\').Last();
+            folder.Group = group;
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, folder);
+            return folder;
+        }
+
         private static Connection NewSsh(string name)
         {
             var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.SSHShell);
@@ -1085,6 +1094,72 @@ namespace Tests
             Assert.Equal("copy-src", Stored(folder.ID).Group);
             Assert.Equal("copy-src", Stored(entry.ID).Group);
             Assert.Contains(ConnectionManager.DataSource.GetConnections(), c => c.Group == @"copy-dst\copy-src" && c.Host == "127.0.0.1");
+        });
+
+        /// <summary>
+        /// A folder dragged onto a folder that holds a folder of its name asks first; No leaves
+        /// both folders and the entry where they were.
+        /// </summary>
+        [Fact]
+        public void FolderDraggedOntoAFolderHoldingItsNameAsksAndNoLeavesAll() => TestProgram.Invoke(() =>
+        {
+            var moved = NewFolder(@"ask-src\ask-in");
+            var kept = NewFolder(@"ask-dst\ask-in");
+            var entry = NewSsh("ask-held");
+            entry.Group = moved.Group;
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+            string shown = null;
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Window.ListToplevels().OfType<MessageDialog>().Where(d => d.Visible))
+                {
+                    shown = dialog.Text;
+                    dialog.Respond(ResponseType.No);
+                }
+                return true;
+            });
+
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+            tree.SelectConnections(new[] { moved });
+            GroupConnectionManager.MoveConnections(ConnectionManager.DataSource, tree, "ask-dst", new[] { moved }, new[] { moved.Group }, 2);
+            GLib.Source.Remove(answer);
+
+            Assert.Equal(Daldevel.RemoteDesktopManager.Properties.MsgResources.AFolderOfTheSameNameAlreadyExistsAreYouSureYouWantToContinue, shown);
+            Assert.Equal(@"ask-src\ask-in", Stored(moved.ID).Group);
+            Assert.Equal(@"ask-dst\ask-in", Stored(kept.ID).Group);
+            Assert.Equal(@"ask-src\ask-in", Stored(entry.ID).Group);
+        });
+
+        /// <summary>
+        /// A folder Ctrl+dragged onto a folder that holds a folder of its name merges into it once
+        /// Yes is answered: one folder row on that path, holding the copied entry.
+        /// </summary>
+        [Fact]
+        public void FolderCopiedOntoAFolderHoldingItsNameMergesIntoIt() => TestProgram.Invoke(() =>
+        {
+            var copied = NewFolder(@"merge-src\merge-in");
+            NewFolder(@"merge-dst\merge-in");
+            var entry = NewSsh("merge-held");
+            entry.Group = copied.Group;
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Window.ListToplevels().OfType<MessageDialog>().Where(d => d.Visible))
+                    dialog.Respond(ResponseType.Yes);
+                return true;
+            });
+
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+            tree.SelectConnections(new[] { copied });
+            GroupConnectionManager.MoveConnections(ConnectionManager.DataSource, tree, "merge-dst", new[] { copied }, new[] { copied.Group }, 2, true);
+            GLib.Source.Remove(answer);
+
+            var rows = ConnectionManager.DataSource.GetConnections();
+            Assert.Single(rows, c => c.ConnectionType == ConnectionType.Group && c.Group == @"merge-dst\merge-in");
+            Assert.Contains(rows, c => c.Group == @"merge-dst\merge-in" && c.Host == "127.0.0.1");
+            Assert.Equal(@"merge-src\merge-in", Stored(entry.ID).Group);
         });
 
         [Fact]

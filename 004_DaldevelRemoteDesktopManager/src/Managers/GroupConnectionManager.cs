@@ -215,15 +215,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         virtualFolder.Tag = virtualFolderTag;
                     }
                     objectsToMove.Add(virtualFolder);
-                    groupsToMoveNames.Add(virtualFolder.Group);
+                    groupsToMoveNames.Add((newGroup + "\\" + virtualFolder.Name).Trim('\\'));
                 }
             }
 
             // The name-clash question is asked before anything changes, so answering No leaves all
             // entries untouched.
             if (GetConnectionListInGroup(newGroup, false)
-                .Where(x => x.ConnectionType == ConnectionType.Group && x.GroupMain == newGroup)
-                .Any(x => groupsToMoveNames.Contains(x.Group)) && UIService.ShowYesNoWarningMessage(MsgResources.AFolderOfTheSameNameAlreadyExistsAreYouSureYouWantToContinue) != System.Windows.Forms.DialogResult.Yes)
+                .Where(x => x.ConnectionType == ConnectionType.Group && x.ParentGroupName == newGroup)
+                .Any(x => groupsToMoveNames.Contains(x.Group) && !groups.Contains(x.Group)) && UIService.ShowYesNoWarningMessage(MsgResources.AFolderOfTheSameNameAlreadyExistsAreYouSureYouWantToContinue) != System.Windows.Forms.DialogResult.Yes)
             {
                 return;
             }
@@ -295,7 +295,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         // children, already moved into the same path, merge into the existing
                         // folder.
                         if (GroupConnectionManager.GetConnectionListInGroup(group, false, string.Empty, PrivateConnectionManager.IsCurrent)
-                        .Any(x => x.ConnectionType == ConnectionType.Group && x.Group == item.Group && x.ID != item.ID) && item.Tag as string != virtualFolderTag)
+                        .Any(x => x.ConnectionType == ConnectionType.Group && x.Group == clone.Group && x.ID != clone.ID) && item.Tag as string != virtualFolderTag)
                         {
                             ConnectionManager.DeleteConnection(datasource, clone);
                             clone.Tag = virtualFolderTag;
@@ -338,7 +338,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         clone.Group = string.Join(";", groupNames.Distinct());
                     }
 
-                    if (item.Tag as string != virtualFolderTag)
+                    if (clone.Tag as string != virtualFolderTag)
                         connectionsToSave.Add(clone);
                 }
             }
