@@ -1162,6 +1162,40 @@ namespace Tests
             Assert.Equal(@"merge-src\merge-in", Stored(entry.ID).Group);
         });
 
+        /// <summary>
+        /// A folder dragged onto the root, where a root folder of its name stands, asks first and
+        /// with Yes merges into it: one folder row on that path, holding the moved entry.
+        /// </summary>
+        [Fact]
+        public void FolderDraggedOntoTheRootHoldingItsNameAsksAndMergesIntoIt() => TestProgram.Invoke(() =>
+        {
+            var moved = NewFolder(@"root-src\root-box");
+            NewFolder("root-box");
+            var entry = NewSsh("root-held");
+            entry.Group = moved.Group;
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+            string shown = null;
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Window.ListToplevels().OfType<MessageDialog>().Where(d => d.Visible))
+                {
+                    shown = dialog.Text;
+                    dialog.Respond(ResponseType.Yes);
+                }
+                return true;
+            });
+
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+            tree.SelectConnections(new[] { moved });
+            GroupConnectionManager.MoveConnections(ConnectionManager.DataSource, tree, string.Empty, new[] { moved }, new[] { moved.Group }, 2);
+            GLib.Source.Remove(answer);
+
+            Assert.Equal(Daldevel.RemoteDesktopManager.Properties.MsgResources.AFolderOfTheSameNameAlreadyExistsAreYouSureYouWantToContinue, shown);
+            Assert.Single(ConnectionManager.DataSource.GetConnections(), c => c.ConnectionType == ConnectionType.Group && c.Group == "root-box");
+            Assert.Equal("root-box", Stored(entry.ID).Group);
+        });
+
         [Fact]
         public void DeletedEntryIsGoneFromTheDataSource() => TestProgram.Invoke(() =>
         {

@@ -106,8 +106,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
                             if (!excludeGroup || con.ConnectionType != ConnectionType.Group)
                             {
                                 // The trailing slash stops "A\B" from matching "A\BC", while still
-                                // including every descendant.
-                                if (gp == currentGroup || gp.StartsWith(currentGroupEnsureTraillingSlash))
+                                // including every descendant. The root ("") holds every folder.
+                                if (string.IsNullOrEmpty(currentGroup) || gp == currentGroup || gp.StartsWith(currentGroupEnsureTraillingSlash))
                                 {
                                     if (FilterManager.IncludeFilter(con, caseInsensitiveFilter))
                                     {
