@@ -35,6 +35,31 @@ namespace Tests
             return folder;
         }
 
+        /// <summary>
+        /// Drops a folder on a destination as the tree's drop does, answering every message with
+        /// the given response, and gives the text of the last message shown.
+        /// </summary>
+        private static string DropFolderAnswering(Connection folder, string destination, ResponseType response, bool copy = false)
+        {
+            string shown = null;
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Window.ListToplevels().OfType<MessageDialog>().Where(d => d.Visible))
+                {
+                    shown = dialog.Text;
+                    dialog.Respond(response);
+                }
+                return true;
+            });
+
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+            tree.SelectConnections(new[] { folder });
+            GroupConnectionManager.MoveConnections(ConnectionManager.DataSource, tree, destination, new[] { folder }, new[] { folder.Group }, 2, copy);
+            GLib.Source.Remove(answer);
+            return shown;
+        }
+
         private static Connection NewSsh(string name)
         {
             var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.SSHShell);
@@ -1108,22 +1133,8 @@ namespace Tests
             var entry = NewSsh("ask-held");
             entry.Group = moved.Group;
             ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
-            string shown = null;
-            var answer = GLib.Timeout.Add(100, () =>
-            {
-                foreach (var dialog in Window.ListToplevels().OfType<MessageDialog>().Where(d => d.Visible))
-                {
-                    shown = dialog.Text;
-                    dialog.Respond(ResponseType.No);
-                }
-                return true;
-            });
 
-            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
-            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
-            tree.SelectConnections(new[] { moved });
-            GroupConnectionManager.MoveConnections(ConnectionManager.DataSource, tree, "ask-dst", new[] { moved }, new[] { moved.Group }, 2);
-            GLib.Source.Remove(answer);
+            var shown = DropFolderAnswering(moved, "ask-dst", ResponseType.No);
 
             Assert.Equal(Daldevel.RemoteDesktopManager.Properties.MsgResources.AFolderOfTheSameNameAlreadyExistsAreYouSureYouWantToContinue, shown);
             Assert.Equal(@"ask-src\ask-in", Stored(moved.ID).Group);
@@ -1143,18 +1154,8 @@ namespace Tests
             var entry = NewSsh("merge-held");
             entry.Group = copied.Group;
             ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
-            var answer = GLib.Timeout.Add(100, () =>
-            {
-                foreach (var dialog in Window.ListToplevels().OfType<MessageDialog>().Where(d => d.Visible))
-                    dialog.Respond(ResponseType.Yes);
-                return true;
-            });
 
-            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
-            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
-            tree.SelectConnections(new[] { copied });
-            GroupConnectionManager.MoveConnections(ConnectionManager.DataSource, tree, "merge-dst", new[] { copied }, new[] { copied.Group }, 2, true);
-            GLib.Source.Remove(answer);
+            DropFolderAnswering(copied, "merge-dst", ResponseType.Yes, true);
 
             var rows = ConnectionManager.DataSource.GetConnections();
             Assert.Single(rows, c => c.ConnectionType == ConnectionType.Group && c.Group == @"merge-dst\merge-in");
@@ -1174,22 +1175,8 @@ namespace Tests
             var entry = NewSsh("root-held");
             entry.Group = moved.Group;
             ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
-            string shown = null;
-            var answer = GLib.Timeout.Add(100, () =>
-            {
-                foreach (var dialog in Window.ListToplevels().OfType<MessageDialog>().Where(d => d.Visible))
-                {
-                    shown = dialog.Text;
-                    dialog.Respond(ResponseType.Yes);
-                }
-                return true;
-            });
 
-            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
-            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
-            tree.SelectConnections(new[] { moved });
-            GroupConnectionManager.MoveConnections(ConnectionManager.DataSource, tree, string.Empty, new[] { moved }, new[] { moved.Group }, 2);
-            GLib.Source.Remove(answer);
+            var shown = DropFolderAnswering(moved, string.Empty, ResponseType.Yes);
 
             Assert.Equal(Daldevel.RemoteDesktopManager.Properties.MsgResources.AFolderOfTheSameNameAlreadyExistsAreYouSureYouWantToContinue, shown);
             Assert.Single(ConnectionManager.DataSource.GetConnections(), c => c.ConnectionType == ConnectionType.Group && c.Group == "root-box");
