@@ -64,10 +64,10 @@ namespace Daldevel.Rpc.Serialization {
 
                 if (typeof(System.Threading.Tasks.Task).IsAssignableFrom(method.ReturnType)) {
                     result = ((dynamic) result).Result;
+                    serializer.Serialize(result, method.ReturnType.GetGenericArguments()[0], stream);
+                } else {
                     serializer.Serialize(result, method.ReturnType, stream);
                 }
-
-                serializer.Serialize(result, method.ReturnType, stream);
 
                 for (int i = 0; i < methodParameters.Length; i++) {
 
