@@ -53,7 +53,12 @@ namespace Daldevel.Rpc.Structures
 			ID = @interface.ID;
 
 			foreach (Procedure procedure in Procedures)
-				procedure.ID = @interface.Procedures.Where(p => p.Name == procedure.Name).FirstOrDefault().ID;
+			{
+				Procedure match = @interface.Procedures.Where(p => p.Name == procedure.Name).FirstOrDefault();
+
+				if (match != null)
+					procedure.ID = match.ID;
+			}
 		}
 
 		public override string ToString()
