@@ -143,7 +143,7 @@ namespace Daldevel.Rpc.Transport
 		private void SslAuthenticate(X509Certificate certificate)
 		{
 			SslStream sslStream = new SslStream(stream);
-			Task.Run(() => sslStream.AuthenticateAsServerAsync(certificate, false, SslProtocols.Tls, false)).Wait();
+			Task.Run(() => sslStream.AuthenticateAsServerAsync(certificate, false, SslProtocols.Tls12, false)).Wait();
 			stream = sslStream;
 		}
 
