@@ -1,3 +1,4 @@
+using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;
@@ -43,8 +44,15 @@ namespace Daldevel.Rpc.Transport
 			while (!shutdownToken.IsCancellationRequested)
 			{
 				var client = await TcpListener.AcceptTcpClientAsync();
-				var conn = Certificate == null ? TcpConnection.Connect(client) : TcpConnection.ConnectSecure(client, Certificate);
-				HandleConnection(conn);
+				try
+				{
+					var conn = Certificate == null ? TcpConnection.Connect(client) : TcpConnection.ConnectSecure(client, Certificate);
+					HandleConnection(conn);
+				}
+				catch (Exception)
+				{
+					client.Close();
+				}
 			}
 		}
 	}
