@@ -8,8 +8,8 @@ using Gtk;
 namespace Client.Views.Connections.AssetSettings
 {
     /// <summary>
-    /// Settings page for hardware details. Save has no permission or null guard, unlike
-    /// LoadSettings, so it writes every field whenever it is called.
+    /// Settings page for hardware details. Like LoadSettings, Save does nothing when there is
+    /// no connection or the user cannot view information.
     /// </summary>
     public class ConnectionAssetSettingsHardwareView : Grid, ISettingPage
     {
@@ -58,6 +58,11 @@ namespace Client.Views.Connections.AssetSettings
 
         public bool Save()
         {
+            if (this.connection == null || !SecurityManager.CanViewInformations)
+            {
+                return true;
+            }
+
             this.connection.MetaInformation.SocketType = this.txtSocketType.Text;
             this.connection.MetaInformation.Manufacturer = this.txtManufacturer.Text;
             this.connection.MetaInformation.ModelInformation = this.txtModelInformation.Text;
