@@ -321,7 +321,10 @@ namespace Client.Views.Connections
                     !string.IsNullOrEmpty(ConnectionManager.DataSourceSettings.DefaultPasswordTemplate))
                 {
                     // FirstOrDefault can yield null here when no template has this ID.
-                    passwordTemplate = ConnectionManager.DataSourceSettings.PasswordConfigurationTemplates.FirstOrDefault(x => x.ID == passwordComplexity.ID);
+                    var templateId = PasswordComplexityManager.IsPasswordComplexityDefault(passwordComplexity.ID)
+                        ? ConnectionManager.DataSourceSettings.DefaultPasswordTemplate
+                        : passwordComplexity.ID;
+                    passwordTemplate = ConnectionManager.DataSourceSettings.PasswordConfigurationTemplates.FirstOrDefault(x => x.ID == templateId);
                     isPasswordTemplateCheck = true;
                 }
                 else
