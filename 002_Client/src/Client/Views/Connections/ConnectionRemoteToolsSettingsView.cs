@@ -67,10 +67,10 @@ namespace Client.Views.Connections
         private readonly Connection connection;
 
         /// <summary>
-        /// Starts at 0 and changes only through the port dialog or the port generator; nothing
-        /// loads it from the connection.
+        /// Starts at DEFAULT_PORT and changes only through the port dialog or the port generator;
+        /// nothing loads it from the connection.
         /// </summary>
-        private int port;
+        private int port = DEFAULT_PORT;
 
         #endregion
 
@@ -284,7 +284,7 @@ namespace Client.Views.Connections
             }
 
             // Mode4 leaves the server empty and the port at DEFAULT_PORT, so only Mode3 sends the
-            // typed host and chosen port; with port still 0, Mode3 pings port 0.
+            // typed host and chosen port; with no port picked, Mode3 pings DEFAULT_PORT.
             var mode = (RemoteCommandMode)storeAccessMode.GetValue(iter, 1);
             var server = string.Empty;
             var serverPort = DEFAULT_PORT;
