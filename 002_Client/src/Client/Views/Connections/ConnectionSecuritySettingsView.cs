@@ -457,7 +457,13 @@ namespace Client.Views.Connections
             {
                 // Only the selected rows are removed, and only after the user confirms. The stored
                 // IDs change only when Save runs.
-                tvCurrentAuthorizers.Selection.SelectedForeach((model, path, iter) => storeCurrentAuthorizers.Remove(ref iter));
+                foreach (var path in Enumerable.Reverse(tvCurrentAuthorizers.Selection.GetSelectedRows()))
+                {
+                    if (storeCurrentAuthorizers.GetIter(out var iter, path))
+                    {
+                        storeCurrentAuthorizers.Remove(ref iter);
+                    }
+                }
             }
         }
 
