@@ -46,6 +46,7 @@ namespace Client.Views.Connections.ConnectionSettings
 		public CredentialResolverPrivateKeySettingsView(Connection connection) : this(ConnectionToPrivateKey(connection))
 		{
 			this.connection = connection;
+			txtPassphrase.TouchConnection = connection;
 		}
 
 		public CredentialResolverPrivateKeySettingsView(DataPrivateKey dataPrivateKey) : this(dataPrivateKey, BuilderHelper.CreateBuilder())
