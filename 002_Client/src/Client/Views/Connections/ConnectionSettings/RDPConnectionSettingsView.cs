@@ -1029,6 +1029,8 @@ namespace Client.Views.Connections.ConnectionSettings
                 this.port = window.DefaultPort;
                 this.btnPort.Label = portDefault;
             }
+
+            window.Destroy();
         }
 
         private void OnShowPasswordGenerator(object sender, EventArgs args)
