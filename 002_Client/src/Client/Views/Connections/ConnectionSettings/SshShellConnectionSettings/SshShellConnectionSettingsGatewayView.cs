@@ -69,8 +69,8 @@ namespace Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings
         private readonly CredentialResolverPrivateKeySettingsView view;
 
         /// <summary>
-        /// Holds the chosen gateway port; it is written on save and is not read back from the
-        /// connection in LoadSettings.
+        /// Holds the chosen gateway port; it is read from the connection in LoadSettings and
+        /// written on save.
         /// </summary>
         private int port;
 
@@ -244,6 +244,16 @@ namespace Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings
 
         private void LoadSettings(Connection connection)
         {
+            ckbUseSSHGateway.Active = connection.Terminal.UseSSHGateway;
+            txtHost.Text = connection.Terminal.SSHGatewayHost;
+            txtUsername.Text = connection.Terminal.SSHGatewayUsername;
+            txtPassword.Password = connection.Terminal.SSHGatewayPassword;
+            port = connection.Terminal.SSHGatewayPort;
+            if (port > 0 && port != DEFAULT_PORT)
+            {
+                butPort.Label = port.ToString();
+            }
+
             void AppendCredentialMode(CredentialMode mode, string value)
             {
                 // Maps each list mode to the credential source that is saved, so the row to
