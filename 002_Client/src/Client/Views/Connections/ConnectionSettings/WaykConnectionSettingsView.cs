@@ -158,8 +158,8 @@ namespace Client.Views.Connections.ConnectionSettings
             // The protocol should no longer exist with this connection type, no need to save them
             if (connection.ConnectionType != ConnectionType.Wayk)
             {
-                connection.VNC.Host = string.Empty;
-                connection.VNC.Port = 0;
+                connection.Wayk.Host = string.Empty;
+                connection.Wayk.Port = 0;
                 return true;
             }
 
@@ -198,7 +198,6 @@ namespace Client.Views.Connections.ConnectionSettings
         {
             chkUseWaykDen.Active = connection.Wayk.UseWaykDen;
             WaykDenId = connection.Wayk.WaykDenConnectionId.ToGuid();
-            cbWaykDen.Active = 0;
 
             txtHost.Text = connection.Wayk.Host;
             // Port 0 (DEFAULT_PORT) means no explicit port, so the button keeps its default label.
