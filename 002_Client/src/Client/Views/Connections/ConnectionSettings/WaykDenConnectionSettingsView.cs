@@ -89,8 +89,8 @@ namespace Client.Views.Connections.ConnectionSettings
             }
 
             // Saving demands an https URL even though validation also accepts http. This check
-            // also runs when the host repository is in use, so an empty host box fails here.
-            if (!(Uri.TryCreate(txtHost.Text, UriKind.Absolute, out var host) && host.Scheme == Uri.UriSchemeHttps))
+            // is skipped when the host repository is in use.
+            if (!UseHostRepository && !(Uri.TryCreate(txtHost.Text, UriKind.Absolute, out var host) && host.Scheme == Uri.UriSchemeHttps))
             {
                 UIManager.ShowValidationMessage(MsgResources.TheHostRequiresAValidHttpsUrl);
                 return false;
