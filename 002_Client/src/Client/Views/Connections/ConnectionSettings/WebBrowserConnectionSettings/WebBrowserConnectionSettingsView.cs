@@ -103,8 +103,8 @@ namespace Client.Views.Connections.ConnectionSettings.WebBrowserConnectionSettin
             nbAuthModeDetails.InsertPage(authControl, new Label(labelHtmlTabs), 1);
             nbAuthModeDetails.InsertPage(authCustom, new Label(labelCustomTabs), 2);
 
-            // Only the two auto-fill modes are offered, so a stored mode outside this list leaves
-            // no row matching the connection.
+            // The two modes listed are left out (browser auto-fill and basic authentication are
+            // offered), so a stored mode of those matches no row and the first row is selected.
             EnumHelper.PopulateLocalized(cbAuthMode, x => x == connection.Web.AuthenticationMode,
                                          new[] { WebBrowserAuthenticationMode.AutoFillExtension, WebBrowserAuthenticationMode.AutoFillCustom });
 
@@ -163,6 +163,11 @@ namespace Client.Views.Connections.ConnectionSettings.WebBrowserConnectionSettin
             if (cbTabsVisible.GetActiveIter(out var iter))
             {
                 connection.Web.TabPageMode = (WebTabPageMode)cbTabsVisible.Model.GetValue(iter, TABS_COLUMN_VALUE);
+            }
+
+            if (cbAuthMode.GetActiveIter(out var modeIter))
+            {
+                connection.Web.AuthenticationMode = (WebBrowserAuthenticationMode)cbAuthMode.Model.GetValue(modeIter, MODE_COLUMN_VALUE);
             }
 
             // Stops at the first page that refuses to save; pages after it are not saved.
