@@ -627,10 +627,9 @@ namespace Client.Views.Connections
                 return;
 
             // One view is kept per application and subtype pair, so SetControlStates updates each
-            // kind once. Only the first view of a pair enters the list, and later views are not
-            // added.
-            if (!this.vpnFrameList.Exists(view => view.Application == this.currentFrame.Application && view.ApplicationSubType == this.currentFrame.ApplicationSubType))
-                this.vpnFrameList.Add(this.currentFrame);
+            // kind once. A newer view of a pair replaces the older one in the list.
+            this.vpnFrameList.RemoveAll(view => view.Application == this.currentFrame.Application && view.ApplicationSubType == this.currentFrame.ApplicationSubType);
+            this.vpnFrameList.Add(this.currentFrame);
 
             this.notebook.InsertPage(this.currentFrame, new Label(UIResources.gbSettings + " (" + CurrentVPNTypeDescriptor.DisplayName + ")"), 1);
             // These properties are set after the insert, through the page-1 getter. They must stay
