@@ -237,12 +237,9 @@ namespace Client.Views.Connections.ContactSettings
                 }
             }
 
-            // The entry is filled only when it is still empty, so text already typed or loaded is
-            // not overwritten on a reload.
-            if (string.IsNullOrEmpty(txtPrefix.Text) && !string.IsNullOrEmpty(connection.MetaInformation.Prefix))
-            {
-                txtPrefix.Text = connection.MetaInformation.Prefix;
-            }
+            // The entry always takes the loaded contact's prefix, so text from a previously loaded
+            // contact is not kept on a reload.
+            txtPrefix.Text = connection.MetaInformation.Prefix ?? string.Empty;
         }
 
         private void FillCountry()
@@ -267,10 +264,7 @@ namespace Client.Views.Connections.ContactSettings
 
             // Country text is set only here, which is reached only for a non-null connection,
             // unlike the other address fields.
-            if (string.IsNullOrEmpty(txtCountry.Text) && !string.IsNullOrEmpty(connection.MetaInformation.Country))
-            {
-                txtCountry.Text = connection.MetaInformation.Country;
-            }
+            txtCountry.Text = connection.MetaInformation.Country ?? string.Empty;
         }
 
         /* Events */
