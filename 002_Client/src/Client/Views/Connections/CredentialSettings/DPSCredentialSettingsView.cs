@@ -302,11 +302,11 @@ namespace Client.Views.Connections.CredentialSettings
 
         private void OnUseMyCredentials(object sender, EventArgs args)
         {
-            // My-account settings replace the username, password and credential choice, so those
+            // My-account settings replace the username and password, so those
             // controls are disabled together.
             txtUsername.Sensitive = chkUseOffice365Auth.Sensitive = !chkUseMyAccount.Active;
             butPasswordVisibility.Sensitive = this.txtPassword.Sensitive = chkAlwaysAskPassword.Sensitive = !chkUseMyAccount.Active;
-            butBrowseCredentials.Sensitive = this.txtCredentials.Sensitive = chkAlwaysPromptWithList.Sensitive = !chkUseMyAccount.Active;
+            butBrowseCredentials.Sensitive = this.txtCredentials.Sensitive = !chkAlwaysPromptWithList.Active;
         }
 
         private void OnUseOffice365Auth(object sender, EventArgs args)
