@@ -412,12 +412,11 @@ namespace Client.Views.Connections.CredentialSettings
 						return GetAccessToken(username, true);
 					}
 
-					// The response's accessToken is stored as the refresh token and its
-					// refreshToken is returned as the bearer; the two fields are used crosswise
-					// here.
-					LucidManager.AddRefreshToken(username, refreshTokenResponse.accessToken);
+					// The response's refreshToken is stored as the refresh token and its
+					// accessToken is returned as the bearer.
+					LucidManager.AddRefreshToken(username, refreshTokenResponse.refreshToken);
 
-					bearerToken = refreshTokenResponse.refreshToken;
+					bearerToken = refreshTokenResponse.accessToken;
 				}
 
 				return bearerToken;
