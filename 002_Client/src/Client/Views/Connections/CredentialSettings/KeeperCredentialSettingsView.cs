@@ -173,10 +173,11 @@ namespace Client.Views.Connections.CredentialSettings
         private void OnUseMyCredentials(object sender, EventArgs args)
         {
             this.txtEmail.Sensitive = !this.chkUseMyAccount.Active;
-            // Using the own account makes the per-connection login and record fields irrelevant,
-            // so they are disabled together.
+            // Using the own account makes the per-connection login fields irrelevant, so they are
+            // disabled together. The record fields stay available for browsing.
             this.butHidePassword.Sensitive = this.txtPassword.Sensitive = this.chkAlwaysAskPassword.Sensitive = !this.chkUseMyAccount.Active;
-            this.butBrowseCredentials.Sensitive = this.txtCredentials.Sensitive = this.chkAlwaysPromptWithList.Sensitive = !this.chkUseMyAccount.Active;
+            this.chkAlwaysPromptWithList.Sensitive = true;
+            this.butBrowseCredentials.Sensitive = this.txtCredentials.Sensitive = !this.chkAlwaysPromptWithList.Active;
         }
     }
 }
