@@ -114,9 +114,7 @@ namespace Client.Views.Connections.CredentialSettings
             {
                 case OnePasswordModeType.File:
                     txtDatabase.Text        = string.Empty;
-                    txtPassword.Password    = string.Empty;
                     txtTitleIntegrated.Text = string.Empty;
-                    txtUuid.Text            = string.Empty;
                     break;
                 case OnePasswordModeType.Integrated:
                     connection.Credentials.LastPassName         = string.Empty;
