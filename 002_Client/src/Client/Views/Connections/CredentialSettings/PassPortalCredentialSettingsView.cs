@@ -159,7 +159,7 @@ namespace Client.Views.Connections.CredentialSettings
         {
             // This checks the selected password's user name from the info list, not txtEmail,
             // which holds the login for the service.
-            if (string.IsNullOrEmpty(Username))
+            if (!chkPromptList.Active && string.IsNullOrEmpty(Username))
             {
                 UIManager.ShowErrorMessage(MsgResources.TheUserNameIsRequired);
                 return false;
