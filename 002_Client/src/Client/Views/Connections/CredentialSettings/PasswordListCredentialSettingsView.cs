@@ -140,6 +140,14 @@ namespace Client.Views.Connections.CredentialSettings
         {
             List<PasswordListItem> list = new List<PasswordListItem>();
 
+            // Rows hidden by the search are not in the sort model, so every row is made visible
+            // while the sort model is walked, and the search is applied again afterwards.
+            this.DataModel.Foreach((model, path, iter) =>
+            {
+                model.SetValue(iter, MODEL_VISIBLE_COLUMN_ID, true);
+                return false;
+            });
+
             // Walks the sort model, so the saved array follows the order shown in the view.
             this.tvPasswordList.Model.Foreach((model, path, iter) =>
             {
@@ -147,6 +155,8 @@ namespace Client.Views.Connections.CredentialSettings
                 return false;
             });
 
+
+            this.FilterPasswords();
 
             this.credentialsConnection.Credentials.PasswordList = list.ToArray();
 
@@ -198,6 +208,7 @@ namespace Client.Views.Connections.CredentialSettings
         {
             this.popAddEdit.RelativeTo = sender as Widget;
 
+            this.editingEntry = false;
             this.SetPopOverControls(null);
             this.popAddEdit.Show();
         }
