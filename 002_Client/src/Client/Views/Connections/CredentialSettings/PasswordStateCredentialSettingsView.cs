@@ -181,8 +181,8 @@ namespace Client.Views.Connections.CredentialSettings
             connection.Credentials.PasswordstatePasswordName = passwordstatePasswordName;
             connection.Credentials.PasswordstatePasswordID = passwordstatePasswordID;
 
-            // Save always writes the image kept in Base64Image, which is either the loaded value
-            // or the one from the last list picked.
+            // Save always writes the image kept in Base64Image, which is the loaded value, the one
+            // from the last list picked, or none after the list is cleared.
             connection.Credentials.PasswordstatePasswordListCustomImage = Base64Image;
             return true;
         }
@@ -306,8 +306,8 @@ namespace Client.Views.Connections.CredentialSettings
         {
             try
             {
-                // The cache key compares the form values, but the check itself below uses the
-                // saved connection credentials, which may differ until Save runs.
+                // The cache key compares the form values, and the check itself below uses the
+                // credentials built from the current form.
                 if (lastKeyCheckCredential != null
                     && lastKeyCheckCredential.PasswordstateAPIKey == txtAPIKey.Text
                     && lastKeyCheckCredential.PasswordstateWebUrl == txtWebURL.Text
@@ -315,7 +315,7 @@ namespace Client.Views.Connections.CredentialSettings
                 {
                     return lastKeyCheckValue;
                 }
-                lastKeyCheckCredential = connection.Credentials.Clone();
+                lastKeyCheckCredential = Credentials;
                 var apiKeyType = new PasswordstateReader((CredentialsConnection)lastKeyCheckCredential).GetRDMAPIKeyType();
                 lastKeyCheckValue = apiKeyType.IsPasswordListKey;
                 return lastKeyCheckValue;
@@ -397,6 +397,7 @@ namespace Client.Views.Connections.CredentialSettings
 
             passwordstatePasswordName = string.Empty;
             passwordstatePasswordID = -1;
+            txtPassword.Text = string.Empty;
         }
 
         private void OnButClearPasswordList(object sender, EventArgs args)
@@ -410,6 +411,9 @@ namespace Client.Views.Connections.CredentialSettings
             passwordstatePasswordListID = -1;
             passwordstatePasswordName = string.Empty;
             passwordstatePasswordID = -1;
+            SetPasswordList(null);
+            SetPassword(null);
+            Base64Image = null;
         }
 
         private void OnButOpenWebsite(object sender, EventArgs args)
