@@ -230,7 +230,8 @@ namespace Client.Views.Connections.CredentialSettings
                 SecretServerOrganization = txtOrganization.Text,
                 SecretServerDomain = txtDomain.Text.ExpandVariables(),
                 UseMyAccountSettings = chkUseAccountSettings.Active,
-                SecretServerUsername = txtUsername.Text.ExpandVariables()
+                SecretServerUsername = txtUsername.Text.ExpandVariables(),
+                SecretServerUseRadiusPassword = chkUseRadius.Active
             };
 
             using (var server = new SecretServerReader(cred))
@@ -257,7 +258,7 @@ namespace Client.Views.Connections.CredentialSettings
 
         private bool CheckSecretServerConnection()
         {
-            // Unlike the secret ID check, this also passes the RADIUS option. The reader is
+            // As in the secret ID check, this passes the RADIUS option. The reader is
             // disposed in finally on both outcomes.
             var server = new SecretServerReader(new CredentialsConnection
                     {
@@ -295,7 +296,8 @@ namespace Client.Views.Connections.CredentialSettings
                 SecretServerOrganization = txtOrganization.Text,
                 SecretServerDomain = txtDomain.Text.ExpandVariables(),
                 UseMyAccountSettings = chkUseAccountSettings.Active,
-                SecretServerUsername = txtUsername.Text.ExpandVariables()
+                SecretServerUsername = txtUsername.Text.ExpandVariables(),
+                SecretServerUseRadiusPassword = chkUseRadius.Active
             };
 
             var dlg = UIService.ShowSelectSecretServerEntry(cred, null);
