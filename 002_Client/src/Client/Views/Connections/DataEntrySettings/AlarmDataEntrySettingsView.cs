@@ -127,6 +127,7 @@ namespace Client.Views.Connections.DataEntrySettings
         private void SetPopOverControls(Widget sender)
         {
             var alarmValue = new DataEntryAlarmValue();
+            this.editingEntry = false;
             this.butPopCreate.Label = UIResources.butCreate;
 
             // Edit and view are told apart from add by the sender's widget name; with no selected
