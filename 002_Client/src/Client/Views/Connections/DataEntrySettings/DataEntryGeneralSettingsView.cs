@@ -110,8 +110,8 @@ namespace Client.Views.Connections.DataEntrySettings
 				foreach (var group in groups)
 				{
 					// Groups whose path ends with this entry's name are skipped. With an empty
-					// name, EndsWith is true for every group, so only the root row is added.
-					if(group.EndsWith(connection.Name)) continue;
+					// name, no group is skipped.
+					if(!string.IsNullOrEmpty(connection.Name) && group.EndsWith(connection.Name)) continue;
 					var iter = folderStore.AppendValues(group);
 					if (group == selectedGroup)
 						cbFolderList.SetActiveIter(iter);
