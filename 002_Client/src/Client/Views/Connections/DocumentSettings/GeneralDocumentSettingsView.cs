@@ -104,11 +104,11 @@ namespace Client.Views.Connections.DocumentSettings
                 foreach (string group in connectionList.Select(conn => conn.Group).Distinct().ToArray())
                 {
                     // Groups ending with this entry's own name are skipped. With an empty name,
-                    // every group is skipped, because EndsWith("") is true.
-                    if (!group.EndsWith(connection.Name))
+                    // no group is skipped. Without a given group, the entry's own one is selected.
+                    if (string.IsNullOrEmpty(connection.Name) || !group.EndsWith(connection.Name))
                     {
                         Gtk.TreeIter iter = this.folderStore.AppendValues(group);
-                        if (group == selectedGroup)
+                        if (group == (selectedGroup ?? connection.Group))
                             this.cbFolderList.SetActiveIter(iter);
                     }
                 }
