@@ -16,6 +16,7 @@ namespace Client.Views.Controls
 	{
 		private readonly bool allowCommand;
 		private ActionState actionState = new ActionState();
+		private bool commandWired;
 
 		public ActionButton(Widget widget, bool allowCommand = true)
 		{
@@ -31,8 +32,9 @@ namespace Client.Views.Controls
 				actionState = value;
 
 				// Without command wiring the state still drives SetControlState.
-				if (!allowCommand)
+				if (!allowCommand || commandWired)
 					return;
+				commandWired = true;
 
 				// Widgets other than these three kinds get no click handler, so their command
 				// never runs from here.
