@@ -859,10 +859,11 @@ namespace Client.Views.Controls
                 switch (conn.ConnectionType)
                 {
                     case ConnectionType.Credential:
+                        // Credentials and tools go under the same root as their groups above.
+                        LoadConnectionInTreeNode(DataSourceManager.MergeCredentials ? SessionsRoot : CredentialsRoot, TreeIter.Zero, conn);
+                        continue;
                     case ConnectionType.Tool:
-                        // Credentials and tools always go under the sessions root here, even when
-                        // a separate root was created for them above.
-                        LoadConnectionInTreeNode(SessionsRoot, TreeIter.Zero, conn);
+                        LoadConnectionInTreeNode(DataSourceManager.MergeSessionTools ? SessionsRoot : SessionToolsRoot, TreeIter.Zero, conn);
                         continue;
                 }
 
@@ -2179,12 +2180,11 @@ namespace Client.Views.Controls
             if (!ShiftPressed && isClickWaiting && arg.Event.Button == 1 && Selection.GetSelectedRows().Length > 1)
             {
                 GetPathAtPos((int)arg.Event.X, (int)arg.Event.Y, out TreePath path);
+                Selection.SelectFunction = (selection, model, treePath, selected) => true;
+                isClickWaiting = false;
                 // Ctrl-release removes just that row; a plain release keeps only that row.
-                if (Selection.PathIsSelected(path))
+                if (path != null && Selection.PathIsSelected(path))
                 {
-                    Selection.SelectFunction = (selection, model, treePath, selected) => true;
-                    isClickWaiting = false;
-
                     if (Kernel.UIService.ControlPressed)
                     {
                         Selection.UnselectPath(path);
