@@ -67,12 +67,12 @@ namespace Client.Views.Controls.Editor
 		}
 
 		/// <summary>
-		/// Redo needs more than one entry in the redo stack, the same as Undo needs on the undo
-		/// stack.
+		/// Redo needs at least one entry in the redo stack; the popped snapshot becomes the
+		/// current state again.
 		/// </summary>
 		public void Redo ()
 		{
-			if (redoPile.Count <= 1)
+			if (redoPile.Count == 0)
 			{
 				return;
 			}
@@ -81,7 +81,6 @@ namespace Client.Views.Controls.Editor
 			Vadjustment.Value = 0;
 			Change change = redoPile.Pop();
 			undoPile.Push(change);
-			change = redoPile.Peek();
 			Buffer.Text = change.Text;
 			Buffer.PlaceCursor(Buffer.GetIterAtOffset(change.OffSet));
 			Vadjustment.Value = change.ScrollPosition;
