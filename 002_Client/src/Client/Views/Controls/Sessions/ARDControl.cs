@@ -209,7 +209,8 @@ public class ARDControl : EventBox
             mask = GetMouseButtonMask((uint) MouseButton.WheelUp);
         }
 
-        SendMouseInput(mask, evnt.X, evnt.Y);
+        SendMouseInput(mouseMask | mask, evnt.X, evnt.Y);
+        SendMouseInput(mouseMask, evnt.X, evnt.Y);
 
         return true;
     }
