@@ -612,8 +612,8 @@ namespace Client.Views.Controls.Sessions
         {
             base.OnDestroyed();
             // This disconnect runs even when the session was never connected and whatever its
-            // state; a null session throws here.
-            session.Disconnect();
+            // state; a null session is skipped.
+            session?.Disconnect();
         }
 
         protected override bool OnScrollEvent(EventScroll evnt)
@@ -709,11 +709,12 @@ namespace Client.Views.Controls.Sessions
                 return;
             }
 
-            // The flag that marks clipboard text set from the server is cleared here, and the text
-            // is still sent back.
+            // The flag that marks clipboard text set from the server is cleared here, and that text
+            // is not sent back.
             if (this.ignoreClipboardUpdate)
             {
                 this.ignoreClipboardUpdate = false;
+                return;
             }
 
             this.session.SendClipboard(text);
@@ -893,14 +894,17 @@ namespace Client.Views.Controls.Sessions
         {
             // An unknown id returns IntPtr.Zero; otherwise the entry is removed and its original
             // native data pointer is returned to the caller.
-            if (!cursors.ContainsKey(id))
+            lock (cursors)
             {
-                return IntPtr.Zero;
-            }
+                if (!cursors.ContainsKey(id))
+                {
+                    return IntPtr.Zero;
+                }
 
-            RDPCursor cursor = cursors[id];
-            cursors.Remove(id);
-            return cursor.data;
+                RDPCursor cursor = cursors[id];
+                cursors.Remove(id);
+                return cursor.data;
+            }
         }
 
         private void OnNewCursor(uint id, IntPtr data, int x, int y, int w, int h, int hotX, int hotY)
@@ -920,7 +924,10 @@ namespace Client.Views.Controls.Sessions
                 rdpCursor.cursor = new Cursor(Display, pixbuf, hotX, hotY);
                 // Add throws if the id is already present, so each id must be freed before it is
                 // reused.
-                cursors.Add(id, rdpCursor);
+                lock (cursors)
+                {
+                    cursors.Add(id, rdpCursor);
+                }
             });
         }
 
@@ -938,36 +945,53 @@ namespace Client.Views.Controls.Sessions
             ResponseType response = ResponseType.Reject;
 
             Windows.RDPCredentialsPromptWindow prompt = new Windows.RDPCredentialsPromptWindow(this.connection);
+            string promptUsername = null, promptPassword = null, promptDomain = null;
             ThreadManager.Invoke(() =>
             {
                 response = (ResponseType)prompt.Run();
+                promptUsername = prompt.Username;
+                promptPassword = prompt.Password;
+                promptDomain = prompt.Domain;
+                prompt.Destroy();
             }, false, false);
             if (response == ResponseType.Cancel || response == ResponseType.Reject)
             {
                 return false;
             }
 
-            username = prompt.Username;
-            password = prompt.Password;
-            domain = prompt.Domain;
+            username = promptUsername;
+            password = promptPassword;
+            domain = promptDomain;
 
             return true;
         }
 
         private void OnSetCursor(uint id)
         {
-            // The lookup happens off the UI thread, so an id freed before the queued action runs
-            // can still throw.
-            if (!cursors.ContainsKey(id))
+            // The lookup happens off the UI thread, so the queued action checks again for an id
+            // freed before it runs.
+            lock (cursors)
             {
-                return;
+                if (!cursors.ContainsKey(id))
+                {
+                    return;
+                }
             }
 
             UIService.Invoke(() =>
             {
+                RDPCursor rdpCursor;
+                lock (cursors)
+                {
+                    if (!cursors.TryGetValue(id, out rdpCursor))
+                    {
+                        return;
+                    }
+                }
+
                 if (Window != null)
                 {
-                    Window.Cursor = cursors[id].cursor;
+                    Window.Cursor = rdpCursor.cursor;
                 }
             });
         }
