@@ -30,7 +30,7 @@ namespace Client.Views.Controls.Sessions
         /// <summary>
         /// Indexed directly by Gtk button number 1 to 5, so slot 0 is never used.
         /// </summary>
-        private readonly bool[] mouseDowns = new bool[5];
+        private readonly bool[] mouseDowns = new bool[6];
         /// <summary>
         /// Keys sent as pressed and not yet released, so focus loss can release them on the remote
         /// side.
@@ -202,10 +202,10 @@ namespace Client.Views.Controls.Sessions
                 mask = this.GetMouseButtonMask(4);
             }
 
-            // A wheel step is sent as a button press followed by a release at the same point. Any
-            // other scroll direction sends mask 0 twice.
-            this.SendMouseInput(mask, evnt.X, evnt.Y);
-            this.SendMouseInput(0, evnt.X, evnt.Y);
+            // A wheel step is sent as a button press followed by a release at the same point, with
+            // the held buttons kept down. Any other scroll direction sends the held buttons twice.
+            this.SendMouseInput(this.mouseMask | mask, evnt.X, evnt.Y);
+            this.SendMouseInput(this.mouseMask, evnt.X, evnt.Y);
 
             return true;
         }
@@ -345,11 +345,12 @@ namespace Client.Views.Controls.Sessions
                 return;
             }
 
-            // The flag set by ServerClipboardChanged is only reset here; the text is still sent
-            // back to the server afterwards.
+            // The flag set by ServerClipboardChanged is reset here, and that text is not sent
+            // back to the server.
             if (this.ignoreClipboardUpdate)
             {
                 this.ignoreClipboardUpdate = false;
+                return;
             }
 
             session.SendClipboard(text);
