@@ -503,7 +503,10 @@ namespace Client.Views.Controls.WaykNow
 		/// </summary>
 		private void NowSharee_OnGraphicsUpdate(NowSharee sharee, NowGraphicsUpdateEventArgs graphics)
 		{
-			nowCodec.Decode(Renderer.MemoryBuffer.Handle, SurfaceWidth * 4, (uint)graphics.X, (uint)graphics.Y, (uint)graphics.Width, (uint)graphics.Height, graphics.Buffer, graphics.BufferSize, graphics.CodecId);
+			lock (Renderer.MemoryBuffer.Lock)
+			{
+				nowCodec.Decode(Renderer.MemoryBuffer.Handle, SurfaceWidth * 4, (uint)graphics.X, (uint)graphics.Y, (uint)graphics.Width, (uint)graphics.Height, graphics.Buffer, graphics.BufferSize, graphics.CodecId);
+			}
 			ThreadManager.Invoke(() => { RegionUpdated?.Invoke((int)graphics.X, (int)graphics.Y, (int)graphics.Width, (int)graphics.Height); });
 		}
 
