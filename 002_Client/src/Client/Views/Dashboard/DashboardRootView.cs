@@ -62,9 +62,11 @@ namespace Client.Views.Dashboard
                 DashboardViewsOption.ROOT_OVERVIEW
             });
 
-            // Only actionList is put in the container; adminList is built and refreshed but not
-            // added to any container here.
-            actionContainer.Add(actionList);
+            // actionList and adminList are stacked in one box inside the container.
+            var actionBox = new Box(Orientation.Vertical, 0);
+            actionBox.PackStart(actionList, false, false, 0);
+            actionBox.PackStart(adminList, false, false, 0);
+            actionContainer.Add(actionBox);
             splitView.Add2(SecondaryView);
 
             ShowAll();
