@@ -206,7 +206,7 @@ namespace Client.Views.Dashboard
                 // The HTML is built from the connection before variables are replaced below.
                 string html = HtmlExportManager.Export(new List<Connection> { connection }, connection.NameExpanded, parameters);
 
-                connection.Clone(false, true);
+                connection = connection.Clone(false, true);
                 connection.AllowPasswordVariable = false;
 
                 // Variables are replaced unless this is a data entry of DataEntry type whose
