@@ -135,13 +135,19 @@ namespace Client.Views.DataSourceSettings.ApplicationDataSourceSettings
                 // selected one, so duplicate rows with the same name and value are all dropped.
                 // The edited variable is then appended at the end, which changes its position in
                 // the list.
+                List<TreeIter> matches = new List<TreeIter>();
                 storeCustomVariables.Foreach((model, path, iter) =>
                 {
                     DataSourceVariable currentVariable = (DataSourceVariable)model.GetValue(iter, MODEL_VALUE_COLUMN_ID);
                     if (currentVariable.Name == variable.Name && currentVariable.Value == variable.Value)
-                        storeCustomVariables.Remove(ref iter);
+                        matches.Add(iter);
                     return false;
                 });
+                foreach (TreeIter match in matches)
+                {
+                    TreeIter toRemove = match;
+                    storeCustomVariables.Remove(ref toRemove);
+                }
                 storeCustomVariables.AppendValues(window.DataSourceVariable.Name, window.DataSourceVariable.Value, window.DataSourceVariable.Description, window.DataSourceVariable);
                 SetControlStates();
             }
