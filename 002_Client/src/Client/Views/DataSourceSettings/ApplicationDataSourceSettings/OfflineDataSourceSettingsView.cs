@@ -84,9 +84,8 @@ namespace Client.Views.DataSourceSettings.ApplicationDataSourceSettings
             dataSourceSettings.PromptRefreshAllVaultsOnStartup = chkPromptRefreshAllVaultsOnStartup.Active;
             dataSourceSettings.PromptForOfflinePassword = chkPromptForCredentialsBeforeGoingOffline.Active ? PromptForOfflinePassword.True : PromptForOfflinePassword.False;
             dataSourceSettings.PromptForTwoFactorBeforeGoingOffline = chkPromptForTwoFactorBeforeGoingOffline.Active;
-            // Saves to the global current data source rather than the one passed to the
-            // constructor.
-            DataSourceManager.SaveDataSourceSettings(ConnectionManager.DataSource, dataSourceSettings);
+            // Saves to the data source passed to the constructor.
+            DataSourceManager.SaveDataSourceSettings(dataSource, dataSourceSettings);
             return true;
         }
 
