@@ -52,9 +52,8 @@ namespace Client.Views.DataSourceSettings.GeneralDataSourceSettings
             clone.AllowCredentialRepositoryInPrivateVault = this.chkAllowCredentialRepositoryInPrivateVault.Active;
             clone.IncludePrivateVaultLogs = this.chkIncludePrivateVaultLogs.Active;
             clone.AllowMacroScriptToolUsageFromPrivateVault = this.chkAllowMacroScriptToolUsageFromPrivateVault.Active;
-            // This saves against ConnectionManager.DataSource, not the dataSource field the values
-            // were read from.
-            DataSourceManager.SaveDataSourceSettings(ConnectionManager.DataSource, clone);
+            // This saves against the dataSource field the values were read from.
+            DataSourceManager.SaveDataSourceSettings(this.dataSource, clone);
 
             return true;
         }
