@@ -188,8 +188,8 @@ namespace Client.Views.DataSourceSettings.GeneralDataSourceSettings
                 // If the combo model is not a ListStore no row is added and TreeIter.Zero is used
                 // instead.
                 var iter = timezoneListStore?.AppendValues(timezone.ToString(), timezone) ?? TreeIter.Zero;
-                // SelectedTimeZone is dereferenced here, so a null stored time zone throws.
-                if (timezone.Id.Equals(settings.SelectedTimeZone.Id))
+                // A null stored time zone matches no item, so none is selected.
+                if (timezone.Id.Equals(settings.SelectedTimeZone?.Id))
                 {
                     cbTimezone.SetActiveIter(iter);
                 }
