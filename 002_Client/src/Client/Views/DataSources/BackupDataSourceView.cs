@@ -274,7 +274,7 @@ namespace Client.Views.DataSources
             // The dialog is destroyed after any response. Only Accept copies the chosen folder.
             if (chooser.Run() == (int)Gtk.ResponseType.Accept)
             {
-                this.txtFolder.Text = chooser.CurrentFolder;
+                this.txtFolder.Text = chooser.Filename;
             }
 
             chooser.Destroy();
