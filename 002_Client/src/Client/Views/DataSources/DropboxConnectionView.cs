@@ -456,9 +456,17 @@ namespace Client.Views.DataSources
 
             // This blocks the UI thread on the asynchronous account call; a failure surfaces as an
             // AggregateException.
-            var acct = DropBoxManager.GetDropBoxClient(dataSource.UserToken).Users.GetCurrentAccountAsync().Result;
+            try
+            {
+                var acct = DropBoxManager.GetDropBoxClient(dataSource.UserToken).Users.GetCurrentAccountAsync().Result;
 
-            txtEmail.Text = acct.Email;
+                txtEmail.Text = acct.Email;
+            }
+            catch (AggregateException ex)
+            {
+                LogManager.LogSilentError(ex, true);
+                UIManager.ShowErrorMessage(ex.GetBaseException().Message);
+            }
 
             SetControlStates();
         }
