@@ -286,9 +286,9 @@ namespace Client.Views.DataSources
             // With "always ask" checked, this SaveDataSource call shows a password prompt.
             var datasource = new MySQLConnectionDataSource();
             SaveDataSource(datasource);
-            // ConnectionPassword is always taken from the password box, whatever SaveDataSource
-            // put in Password.
-            datasource.ConnectionPassword = StringUtils.ToSecureString(txtPassword.Text);
+            // ConnectionPassword is taken from the Password that SaveDataSource put on the data
+            // source.
+            datasource.ConnectionPassword = StringUtils.ToSecureString(datasource.Password);
 
             var connectionString = datasource.MySqlConnectionString;
             var errorMessage = datasource.TestConnection(connectionString);
@@ -935,9 +935,11 @@ namespace Client.Views.DataSources
         private void OnTwoFactor(object sender, EventArgs args)
         {
             var configure = new TwoFactorConfigurationWindow(ConnectionDataSource, twoFactorInfo);
-            configure.Run();
-            // Info is read back whatever button closed the dialog.
-            twoFactorInfo = configure.Info;
+            var response = (ResponseType)configure.Run();
+            // Info is read back only when the dialog was applied or closed with Close, so
+            // cancelling it keeps the earlier value.
+            if (response == ResponseType.Apply || response == ResponseType.Close)
+                twoFactorInfo = configure.Info;
             configure.Destroy();
             SetTwoFactorButtonLabel();
         }
