@@ -281,6 +281,7 @@ namespace Client.Views.DataSources
             BaseConnectionDataSource previousDatasource = DataSource.Clone();
 
             SaveDataSource(DataSource, false);
+            DataSource.TwoFactorInfo = twoFactorInfo;
 
             DataSource.OfflineCacheDirty(previousDatasource);
         }
@@ -449,7 +450,7 @@ namespace Client.Views.DataSources
         {
             // The server is tested through the master connection first so an unreachable server is
             // reported before any dialog opens.
-            string connMasterCheck = DataSource.TestConnection(GetMasterConnectionString());
+            string connMasterCheck = new SQLServerConnectionDataSource().TestConnection(GetMasterConnectionString());
 
             if (!string.IsNullOrEmpty(connMasterCheck))
             {
@@ -1168,14 +1169,16 @@ namespace Client.Views.DataSources
         }
 
         /// <summary>
-        /// Whatever the dialog returns replaces the info regardless of how it was closed.
+        /// The dialog's info replaces the current one only when it was applied or closed with
+        /// Close, so cancelling it keeps the earlier value.
         /// </summary>
         private void OnTwoFactor(object sender, EventArgs args)
         {
             TwoFactorConfigurationWindow window = new TwoFactorConfigurationWindow(ConnectionDataSource, twoFactorInfo);
 
-            window.Run();
-            twoFactorInfo = window.Info;
+            var response = (ResponseType)window.Run();
+            if (response == ResponseType.Apply || response == ResponseType.Close)
+                twoFactorInfo = window.Info;
             window.Destroy();
 
             SetTwoFactorButtonLabel();
