@@ -343,10 +343,14 @@ namespace Client.Views.DataSources
         private void OnTwoFactor(object sender, EventArgs args)
         {
             TwoFactorConfigurationWindow window = new TwoFactorConfigurationWindow(this.ConnectionDataSource, this.twoFactorInfo);
-            window.Run();
-            // The info is taken from the window whatever the dialog returned, so closing it does
-            // not restore the earlier value.
-            this.twoFactorInfo = window.Info;
+            // The info is taken from the window only when it was applied or closed with Close, so
+            // cancelling it keeps the earlier value.
+            var response = (ResponseType)window.Run();
+            if (response == ResponseType.Apply || response == ResponseType.Close)
+            {
+                this.twoFactorInfo = window.Info;
+            }
+
             window.Destroy();
             this.SetTwoFactorButtonLabel();
         }
