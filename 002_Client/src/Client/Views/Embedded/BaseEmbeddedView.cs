@@ -237,7 +237,11 @@ namespace Client.Views.Embedded
 
                 if (backgroundWorkerConnect.IsBusy)
                 {
-                    backgroundWorkerConnect.CancelAsync();
+                    if (backgroundWorkerConnect.WorkerSupportsCancellation)
+                    {
+                        backgroundWorkerConnect.CancelAsync();
+                    }
+
                     CancelConnect();
                 }
             };
