@@ -549,21 +549,32 @@ namespace Client.Views.Embedded
 		{
 			var fs = this.GetFileStream(fileName);
 
-			var hash = HashAlgorithm.Create().ComputeHash(fs);
-
-			fs.Close();
-			fs.Dispose();
-			return hash;
+			try
+			{
+				var hash = HashAlgorithm.Create().ComputeHash(fs);
+				return hash;
+			}
+			finally
+			{
+				fs.Close();
+				fs.Dispose();
+			}
 		}
 
 		protected long GetFileSize(string fileName)
 		{
 			var fs = this.GetFileStream(fileName);
 
-			var fileLength = fs.Length;
-			fs.Close();
-			fs.Dispose();
-			return fileLength;
+			try
+			{
+				var fileLength = fs.Length;
+				return fileLength;
+			}
+			finally
+			{
+				fs.Close();
+				fs.Dispose();
+			}
 		}
 
 		protected FileStream GetFileStream(string fileName)
@@ -573,7 +584,7 @@ namespace Client.Views.Embedded
 			string tempFileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetTempFileName());
 
 			File.Copy(fileName, tempFileName, true);
-			return new FileStream(tempFileName, FileMode.Open, FileAccess.Read, FileShare.Read);
+			return new FileStream(tempFileName, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, FileOptions.DeleteOnClose);
 		}
 
 		protected virtual ItemData GetItemDataFromPath(string path, object id = null)
@@ -694,12 +705,20 @@ namespace Client.Views.Embedded
 		protected void RemoveListItem(ItemData item)
 		{
 			this.fileList.Remove(item);
+			var rows = new List<TreeIter>();
 			this.storeExternFiles.Foreach(delegate(ITreeModel model, TreePath currentPath, TreeIter currentIter)
 			{
-				if (((ItemData)this.storeExternFiles.GetValue(currentIter, EXTERN_FILES_COLUMN_VALUE)).FullPath == item.FullPath) this.storeExternFiles.Remove(ref currentIter);
+				if (((ItemData)this.storeExternFiles.GetValue(currentIter, EXTERN_FILES_COLUMN_VALUE)).FullPath == item.FullPath) rows.Add(currentIter);
 
 				return false;
 			});
+
+			rows.Reverse();
+			foreach (var treeIter in rows)
+			{
+				var newIter = treeIter;
+				this.storeExternFiles.Remove(ref newIter);
+			}
 		}
 
 		protected void RemoveListItem(string path, object id = null)
@@ -718,12 +737,20 @@ namespace Client.Views.Embedded
 				}
 			}
 
+			var rows = new List<TreeIter>();
 			this.storeExternFiles.Foreach(delegate(ITreeModel model, TreePath currentPath, TreeIter currentIter)
 			{
-				if (((ItemData)this.storeExternFiles.GetValue(currentIter, EXTERN_FILES_COLUMN_VALUE)).FullPath == path) this.storeExternFiles.Remove(ref currentIter);
+				if (((ItemData)this.storeExternFiles.GetValue(currentIter, EXTERN_FILES_COLUMN_VALUE)).FullPath == path) rows.Add(currentIter);
 
 				return false;
 			});
+
+			rows.Reverse();
+			foreach (var treeIter in rows)
+			{
+				var newIter = treeIter;
+				this.storeExternFiles.Remove(ref newIter);
+			}
 		}
 
 		protected void RemoveNode(string path, object id = null)
@@ -733,11 +760,11 @@ namespace Client.Views.Embedded
 			this.storeExternFolders.Foreach(delegate(ITreeModel model, TreePath currentPath, TreeIter currentIter)
 			{
 				var itemData = (ItemData)this.storeExternFolders.GetValue(currentIter, EXTERN_FOLDERS_COLUMN_VALUE);
-				if (!itemData.IsDummy && itemData.FullPath.Contains(path))
+				if (!itemData.IsDummy && (itemData.FullPath + "/").StartsWith(path.TrimEnd('/') + "/"))
 				{
 					// Prepending builds the list in reverse visiting order, so children go before
-					// their parents on removal. The match is a substring test, so every node whose
-					// path contains the given path is removed, together with the loading
+					// their parents on removal. The match is a prefix test, so the node with the
+					// given path and every node under it are removed, together with the loading
 					// placeholders under them.
 					iterList.Insert(0, currentIter);
 					return false;
@@ -779,7 +806,10 @@ namespace Client.Views.Embedded
 				this.storeTransfers.Foreach(delegate(ITreeModel model, TreePath currentPath, TreeIter currentIter)
 				{
 					if (((ItemTransferProgress) this.storeTransfers.GetValue(currentIter, TRANSFERS_COLUMN_VALUE)).Equals(item))
+					{
 						this.storeTransfers.Remove(ref currentIter);
+						return true;
+					}
 
 					return false;
 				});
@@ -1079,7 +1109,17 @@ namespace Client.Views.Embedded
 				: this.storeLocalFiles.AppendValues(parentIter, ImageResources.GroupFolderSmall.ToPixbuf(), directoryInfo.Name, directoryInfo);
 
 			// The whole local tree is loaded at once, recursing into every subfolder.
-			foreach (var directory in directoryInfo.GetDirectories()) CreateDirectory(directoryIter, directory);
+			foreach (var directory in directoryInfo.GetDirectories())
+			{
+				try
+				{
+					CreateDirectory(directoryIter, directory);
+				}
+				catch (Exception e)
+				{
+					LogManager.LogSilentError(e);
+				}
+			}
 
 			if (ShowLocalFiles)
 				foreach (var file in directoryInfo.GetFiles()) this.storeLocalFiles.AppendValues(directoryIter, ImageResources.RibbonDocumentSmall.ToPixbuf(), file.Name, file);
@@ -1828,7 +1868,10 @@ namespace Client.Views.Embedded
 				this.storeTransfers.Foreach(delegate(ITreeModel model, TreePath currentPath, TreeIter currentIter)
 				{
 					if (((ItemTransferProgress)storeTransfers.GetValue(currentIter, TRANSFERS_COLUMN_VALUE)).Equals(progressItem))
+					{
 						this.storeTransfers.Remove(ref currentIter);
+						return true;
+					}
 
 					return false;
 				});
