@@ -384,8 +384,8 @@ namespace Client.Views.Embedded
 
 		private void OnSendToSupport(object sender, EventArgs args)
 		{
-			// What gets sent is the selected log's detail text, not the report.
-			var body = this.txtviewLog.Buffer.Text;
+			// What gets sent is the generated report.
+			var body = this.txtviewRepport.Buffer.Text;
 
 			if (RDMOManager.SendSupportMessage(MsgResources.ApplicationLogsReport, body))
 				UIManager.ShowMessage(MsgResources.YourApplicationLogsReportWasSentToUsThankYou);
