@@ -447,10 +447,14 @@ namespace Client.Views.Embedded
                                 .ThenBy(x => x.Name)
                                 .ToArray();
 
-                            // A failed listing returns from the whole callback, so any later
-                            // entries in CompletedTransfers are not handled in this pass.
+                            // A failed listing is skipped, and later entries in
+                            // CompletedTransfers are still handled in this pass.
                             if (t.Result != CompletionCode.Success)
-                                return;
+                            {
+                                currentTreeCommands.Remove(t.Id);
+                                currentListCommands.Remove(t.Id);
+                                break;
+                            }
 
                             // One listing id can be registered for both the tree and the list, so
                             // both dictionaries are checked independently; each entry is removed
@@ -474,7 +478,7 @@ namespace Client.Views.Embedded
                             // Only the first detail entry is read; its parent folder is relisted
                             // in the tree, and in the list only when it is the folder being shown.
                             if (t.Result != CompletionCode.Success || t.Details == null)
-                                return;
+                                break;
 
                             var folder = System.IO.Path.GetDirectoryName(t.Details[0].Name).NullToEmpty();
                             // Both sides get a trailing slash before comparing, so "/a" and "/a/"
@@ -484,8 +488,8 @@ namespace Client.Views.Embedded
 
                         case ResultType.Upload:
                         case ResultType.Download:
-                            // A failed transfer drops its progress row and its refresh entry, then
-                            // returns, which also skips the rest of the completed batch.
+                            // A failed transfer drops its progress row and its refresh entry; the
+                            // rest of the completed batch is still handled.
                             if (t.Result != CompletionCode.Success)
                             {
                                 RemoveProgress(t.Id);
@@ -493,7 +497,7 @@ namespace Client.Views.Embedded
                                 {
                                     currentTransfers.Remove(t.Id);
                                 }
-                                return;
+                                break;
                             }
                             // A finished download registered by OpenItem is launched now; the
                             // listOpen or listEdit entry is removed first so a repeated completion
@@ -537,9 +541,9 @@ namespace Client.Views.Embedded
                         case ResultType.Delete:
                         case ResultType.RemoveDir:
                             // Deletes registered by OnMnuDeleteClicked carry the joined item
-                            // paths; an unknown id ends the whole callback.
+                            // paths; an unknown id is skipped.
                             if (!currentTreeCommands.ContainsKey(t.Id))
-                                return;
+                                break;
 
                             var fileOrFolder = currentTreeCommands[t.Id];
                             currentTreeCommands.Remove(t.Id);
@@ -792,15 +796,14 @@ namespace Client.Views.Embedded
             GetList(path, true, true);
 
             // The 500 ms delay gives the upload time to finish before the new file is downloaded
-            // for editing; no completion is awaited. The caller's item is overwritten with the new
-            // path.
+            // for editing; no completion is awaited. A new item carries the new file's path.
             Task.Run(() =>
             {
                 Task.Delay(500).Wait();
-                item.FullPath = FileUtils.Combine(path, fileName);
+                var newItem = new ItemData() { Name = fileName, FullPath = FileUtils.Combine(path, fileName) };
                 ThreadManager.Invoke(new Action(() =>
                 {
-                    OpenItem(item, true);
+                    OpenItem(newItem, true);
                 }));
             });
         }
@@ -1037,8 +1040,8 @@ namespace Client.Views.Embedded
                         {
                             data.Size = size;
                             // Each detected change re-uploads the temp file into the remote file's
-                            // folder, in ASCII mode.
-                            var id = client.Upload(tmpPath, ToUnixPath(FileUtils.GetDirectoryName(data.FullPath)), Daldevel.Protocols.TransferMode.Ascii);
+                            // folder.
+                            var id = client.Upload(tmpPath, ToUnixPath(FileUtils.GetDirectoryName(data.FullPath)));
                             if (currentTransfers.ContainsKey(id))
                             {
                                 currentTransfers.Remove(id);
