@@ -109,6 +109,7 @@ namespace Client.Views.Embedded
         public override void Disconnect()
         {
             this.disconnecting = true;
+            this.autoReconnectTimer.Stop();
             base.Disconnect();
             this.CloseClient();
             this.control?.Disconnect();
