@@ -103,7 +103,7 @@ namespace Client.Views.Embedded
                         append = UIService.ShowYesNoCancelMessage(null,
                                      MsgResources.TheLogFileAlreadyExistsWhatDoYouWantToDo,
                                      MsgResources.OverwriteTheExistingFile,
-                                     MsgResources.AppendToTheExistingFile, MsgResources.Cancel) == System.Windows.Forms.DialogResult.Yes;
+                                     MsgResources.AppendToTheExistingFile, MsgResources.Cancel) != System.Windows.Forms.DialogResult.Yes;
                     }
                     else if (overwriteMode == TerminalLogOverwriteMode.Overwrite)
                     {
@@ -111,7 +111,7 @@ namespace Client.Views.Embedded
                     }
                 }
 
-                if (append && File.Exists(connection.Terminal.LogPath))
+                if (!append && File.Exists(connection.Terminal.LogPath))
                 {
                     File.Delete(connection.Terminal.LogPath);
                 }
