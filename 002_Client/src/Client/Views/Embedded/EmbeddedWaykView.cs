@@ -544,6 +544,7 @@ namespace Client.Views.Embedded
                 }
                 else
                 {
+                    result = null;
                     return;
                 }
             }
@@ -573,6 +574,9 @@ namespace Client.Views.Embedded
 
         protected override bool OnConnectCompleted()
         {
+            if (result == null)
+                return false;
+
             if (!result.Succeeded)
             {
                 string message = result.Error.Message;
