@@ -40,7 +40,7 @@ namespace Client.Views.Login
 
 		private bool HideErrorMessage
 		{
-			set => this.lblInvalidPassword.Visible = value;
+			set => this.lblInvalidPassword.Visible = !value;
 		}
 
 		private EncryptionContext LucidEncryptionContext { get; }
