@@ -299,13 +299,6 @@ namespace Client.Views.Management
 
 		private void RefreshSecurityGroups(bool forceRefresh, bool useCache = false)
 		{
-			// Without the ExportSetting right the list is never reloaded, so add, edit and delete
-			// leave the view out of date.
-			if (!SecurityRoleManager.HasAccess(SecurityRoleDataSourceRight.ExportSetting))
-			{
-				return;
-			}
-
 			if (forceRefresh)
 			{
 				ConnectionManager.ResetCache();
