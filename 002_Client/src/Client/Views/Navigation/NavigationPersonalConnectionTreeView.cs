@@ -38,8 +38,8 @@ namespace Client.Views.Navigation
 			connectionTree2.OnRightClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree2.OnRightClick, (Action<IConnectionSource>)OnRightClick);
 			ConnectionTreeView connectionTree3 = ConnectionTree;
 			connectionTree3.OnSelectionChange = (Action<IConnectionSource>)Delegate.Combine(connectionTree3.OnSelectionChange, (Action<IConnectionSource>)OnSelectionChange);
-			// Drag and drop is enabled when any one of these four settings allows it.
-			if (!OptionManager.Options.DisableDragAndDrop || SecurityManager.CustomSecurity.AllowDragAndDrop || !ConnectionManager.DataSourceSettings.DisableDragAndDrop || !PolicyManager.Policy.DisableDragAndDrop)
+			// Drag and drop is enabled only when all four of these settings allow it.
+			if (!OptionManager.Options.DisableDragAndDrop && SecurityManager.CustomSecurity.AllowDragAndDrop && !ConnectionManager.DataSourceSettings.DisableDragAndDrop && !PolicyManager.Policy.DisableDragAndDrop)
 			{
 				ConnectionTree.EnableDragDrop();
 			}
