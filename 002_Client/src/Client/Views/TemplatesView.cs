@@ -453,15 +453,14 @@ namespace Client.Views
         }
         
         /// <summary>
-        /// Walks the base store, so the iters come from the store and not from the sorted model the
-        /// tree view displays.
+        /// Walks the sorted model the tree view displays, so the iters match its selection.
         /// </summary>
         private void SelectConnections(Gtk.TreeView treeView, Guid[] connections)
         {
             if (connections.IsNullOrEmpty() || treeView == null)
                 return;
 
-            var store = treeView == tvTemplateDatabase ? storeTemplateDatabase : storeTemplateLocal;
+            var store = treeView.Model;
             
             store.Foreach(delegate (Gtk.ITreeModel model, Gtk.TreePath path, Gtk.TreeIter iter)
             {
