@@ -154,9 +154,9 @@ namespace Client.Views.TextEditor.Markdown
             {
                 if (markdownLanguageSelectionView.Run() == (int) ResponseType.Ok)
                 {
-                    // The fence uses a CRLF after the language, and the closing fence gets no
-                    // newline before it.
-                    SurroundSelectedText("```" + markdownLanguageSelectionView.SelectedLanguage + "\r\n", "```");
+                    // The fence uses a CRLF after the language, and the closing fence gets a CRLF
+                    // before it.
+                    SurroundSelectedText("```" + markdownLanguageSelectionView.SelectedLanguage + "\r\n", "\r\n```");
                 }
 
                 markdownLanguageSelectionView.Destroy();
