@@ -12,10 +12,10 @@ namespace Client.Views.TextEditor.Markdown
         {
             get
             {
-                // Assumes one row is selected. Reading this property also saves the choice as the
+                // Uses the selected row, if any. Reading this property also saves the choice as the
                 // new default language.
-                tvLanguages.Selection.GetSelected(out var model, out var iter);
-                OptionManager.OptionExtension.MarkdownDefaultEmbeddedLanguage = (string)model.GetValue(iter, COLUMN_LANGUAGE);
+                if (tvLanguages.Selection.GetSelected(out var model, out var iter))
+                    OptionManager.OptionExtension.MarkdownDefaultEmbeddedLanguage = (string)model.GetValue(iter, COLUMN_LANGUAGE);
 
                 return OptionManager.OptionExtension.MarkdownDefaultEmbeddedLanguage;
             }
