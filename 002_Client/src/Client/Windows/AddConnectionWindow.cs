@@ -841,7 +841,7 @@ namespace Client.Windows
         {
             foreach (Widget child in fbConnectionTypes.Children)
             {
-                if (child.IsVisible)
+                if (child.IsVisible && child.ChildVisible)
                 {
                     if (child is ConnectionTypeEntry flowBoxChild)
                     {
