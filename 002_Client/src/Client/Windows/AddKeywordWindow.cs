@@ -146,9 +146,11 @@ namespace Client.Windows
 
         private void OnToggle(object sender, ToggledArgs args)
         {
-            // The path comes from the view, but is resolved against the store directly.
-            if (!this.storeKeywords.GetIterFromString(out var iter, args.Path))
+            // The path comes from the view, so it is resolved in the filter and mapped to the store.
+            if (!this.filterKeywords.GetIterFromString(out var filterIter, args.Path))
                 return;
+
+            var iter = this.filterKeywords.ConvertIterToChildIter(filterIter);
             
             this.storeKeywords.SetValue(iter, MODEL_COLUMN_SELECTED, !(bool)this.storeKeywords.GetValue(iter, MODEL_COLUMN_SELECTED));
         }
