@@ -63,18 +63,22 @@ namespace Client.Windows
                 }
                 finally
                 {
-                    if (this.Visible)
+                    // The dialog response must be posted to the UI thread.
+                    ThreadManager.Invoke(() =>
                     {
-                        // The dialog response must be posted to the UI thread.
-                        ThreadManager.Invoke(() => Respond(ResponseType.Ok), false, false);
-                    }
+                        timer.Close();
+                        if (this.Visible)
+                        {
+                            Respond(ResponseType.Ok);
+                        }
+                    }, false, false);
                 }
             });
         }
 
         private void Timer_Login_Tick(object sender, EventArgs e)
         {
-            progressBar.Pulse();
+            ThreadManager.BeginInvoke(() => progressBar.Pulse(), true);
         }
 
         private void OnCancel(object sender, EventArgs args)
