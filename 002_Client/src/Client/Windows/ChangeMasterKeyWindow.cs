@@ -104,13 +104,13 @@ namespace Client.Windows
         }
 
         /// <summary>
-        /// Only the strength label is refreshed here. Save sensitivity is re-evaluated only when
-        /// the re-entered field changes, so editing the first field after a match leaves Save
-        /// enabled.
+        /// The strength label is refreshed here, and Save sensitivity is re-evaluated against the
+        /// re-entered field.
         /// </summary>
         private void OnMasterKeyChanged(object sender, EventArgs args)
         {
             SetPasswordStrength(txtMasterKey.Text);
+            OnReEnteredPasswordChanged(sender, args);
         }
 
         private void OnReEnteredPasswordChanged(object sender, EventArgs args)
