@@ -339,14 +339,17 @@ namespace Client.Windows.ConnectionSettings
         {
             var settingsControl = new Notebook();
 
-            // With NoShowAll set, a ShowAll on the host does not reveal widgets inside that these
-            // views keep hidden.
-            this.customizedView.NoShowAll = true;
-            // A widget can have only one parent. The custom view must leave the dialog's stack
-            // before the notebook can take it, and the dialog no longer shows it afterward.
-            this.settingsStack.Remove(this.customizedView);
+            if (this.customizedView != null)
+            {
+                // With NoShowAll set, a ShowAll on the host does not reveal widgets inside that these
+                // views keep hidden.
+                this.customizedView.NoShowAll = true;
+                // A widget can have only one parent. The custom view must leave the dialog's stack
+                // before the notebook can take it, and the dialog no longer shows it afterward.
+                this.settingsStack.Remove(this.customizedView);
 
-            settingsControl.AppendPage(this.customizedView, new Label(this.Descriptor.Name));
+                settingsControl.AppendPage(this.customizedView, new Label(this.Descriptor.Name));
+            }
             // These are new instances, separate from the pages held by this dialog.
             settingsControl.AppendPage(new ConnectionMoreInformationSettingsView(this.Connection) { NoShowAll = true}, new Label(UIResources.gbDescription));
             settingsControl.AppendPage(new ConnectionAssetSettingsView(this.Connection) { NoShowAll = true}, new Label(UIResources.gbAsset));
