@@ -94,11 +94,10 @@ namespace Client.Windows
             // Lines are split on '\n' only, so a trailing '\r' stays on the value.
             foreach (var splittedLine in value.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                // Empty parts are removed, so "A=" yields only one part, and pair[1] then throws.
-                // A duplicate key makes Add throw. Only the text up to a second '=' is kept as the
-                // value.
-                var pair = splittedLine.Split(new[] { '=' }, StringSplitOptions.RemoveEmptyEntries);
-                advValues.Add(pair[0], pair[1]);
+                // The line is split at the first '=' only, so the value keeps any further '='.
+                // A line without '=' gets an empty value, and a repeated key keeps its last value.
+                var pair = splittedLine.Split(new[] { '=' }, 2);
+                advValues[pair[0]] = pair.Length > 1 ? pair[1] : string.Empty;
             }
 
             foreach (var key in AvailableSettings)
