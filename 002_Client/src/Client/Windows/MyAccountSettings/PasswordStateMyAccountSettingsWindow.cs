@@ -148,23 +148,23 @@ namespace Client.Windows.MyAccountSettings
 
             var mode = (CredentialMode)this.storeCredentialsMode.GetValue(iter, COMBO_BOX_VALUE);
 
+            // Link mode needs a chosen credential; without one the warning is shown and the dialog
+            // stays open, before any setting is written.
+            if (mode == CredentialMode.Link && string.IsNullOrWhiteSpace(this.SelectedCredential?.ID.ToString()))
+            {
+                UIManager.ShowWarningMessage(Daldevel.RemoteDesktopManager.Properties.MsgResources.CredentialIsRequired);
+                return;
+            }
+
             DataSourceManager.UserSettings.PasswordstateCredentialMode = mode;
             // Only Custom mode keeps the typed credentials; every other mode stores empty strings
             // so stale values are not left in the profile.
             DataSourceManager.UserSettings.PasswordstateUsername = mode == CredentialMode.Custom ? this.txtUsername.Text : string.Empty;
             DataSourceManager.UserSettings.PasswordstateDomain = mode == CredentialMode.Custom ? this.txtDomain.Text : string.Empty;
             DataSourceManager.UserSettings.PasswordstatePassword = mode == CredentialMode.Custom ? this.txtPassword.Password : string.Empty;
-            // The ID is written before the check below, so a failed Link check leaves an empty ID
-            // in the in-memory settings even though nothing is saved.
+            // The ID is only kept in Link mode; a missing Link credential was rejected above before
+            // any setting was written.
             DataSourceManager.UserSettings.PasswordstateCredentialID = DataSourceManager.UserSettings.PasswordstateCredentialMode == CredentialMode.Link ? this.SelectedCredential?.ID.ToString() ?? string.Empty : string.Empty;
-
-            // Link mode needs a chosen credential; without one the warning is shown and the dialog
-            // stays open unsaved.
-            if (mode == CredentialMode.Link && string.IsNullOrWhiteSpace(DataSourceManager.UserSettings.PasswordstateCredentialID))
-            {
-                UIManager.ShowWarningMessage(Daldevel.RemoteDesktopManager.Properties.MsgResources.CredentialIsRequired);
-                return;
-            }
 
             DataSourceManager.SaveUserSettings();
             this.Respond(ResponseType.Ok);
