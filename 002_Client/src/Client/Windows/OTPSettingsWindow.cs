@@ -181,8 +181,8 @@ namespace Client.Windows
                         // later.
                         if (privateVaultCredential.ID == value.ToGuid())
                         {
-                            // A match returns before SelectedSourceMode is set, so the combo's
-                            // mode stays unchanged on this path.
+                            // A match sets the private vault mode before choosing the credential.
+                            SelectedSourceMode = OTPCredentialSourceMode.PrivateVault;
                             SelectedCredential = privateVaultCredential;
                             return;
                         }
@@ -196,6 +196,7 @@ namespace Client.Windows
                 {
                     if (c.ID == value.ToGuid())
                     {
+                        SelectedSourceMode = OTPCredentialSourceMode.RDM;
                         SelectedCredential = c;
                         return;
                     }
