@@ -42,9 +42,9 @@ namespace Client.Windows.PMPro
             this.isNew = isNew;
             this.tokenOnly = tokenOnly;
             this.tokens = tokens;
-            // PMProToken is the object that was passed in. OnOk writes the edited values into that
-            // same instance.
-            PMProToken = currentToken;
+            // PMProToken is the object that was passed in, or a new one when none was given. OnOk
+            // writes the edited values into that same instance.
+            PMProToken = currentToken ?? new PMProToken();
 
             var passwordVisibilityButton = new PasswordVisibilityButton(builder.GetRawOwnedObject("butPasswordVisibility"));
             this.txtToken = new PasswordEntry(builder.GetRawOwnedObject("txtToken"), builder.GetObject("butPasswordVisibility") as Button);
