@@ -109,8 +109,16 @@ namespace Client.Windows.PasswordGenerator
                     if (!path.EndsWith(".txt", true, null) && !path.EndsWith(".pwd", true, null))
                         path += ".pwd";
 
-                    // Writes the text as shown, without sorting. Write errors are not caught here.
-                    File.WriteAllLines(path, txtForbidden.Text.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries));
+                    // Writes the text as shown, without sorting. Write errors are logged and shown to the user.
+                    try
+                    {
+                        File.WriteAllLines(path, txtForbidden.Text.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries));
+                    }
+                    catch (Exception e)
+                    {
+                        LogManager.LogSilentError(e, true);
+                        UIManager.ShowErrorMessage(e.Message);
+                    }
                 }
             }
             dialog.Destroy();
