@@ -497,6 +497,11 @@ namespace Client.Windows.PasswordGenerator
                 this.templateStore.AppendValues(configuration.Name, configuration);
             }
 
+            foreach (PasswordConfiguration configuration in ConnectionManager.DataSourceSettings.PasswordConfigurationTemplates)
+            {
+                this.templateStore.AppendValues(configuration.Name, configuration);
+            }
+
             this.cbTemplate.Active = 0; // Default option is selected
         }
 
