@@ -46,6 +46,9 @@ namespace Client.Windows.RDMO
                 this.emailInfo.CompanyName = nameSplit[0];
                 this.emailInfo.Name = nameSplit[1];
             }
+            this.txtCompany.Text = StringUtils.NullToEmpty(this.emailInfo.CompanyName);
+            this.txtName.Text = StringUtils.NullToEmpty(this.emailInfo.Name);
+            this.txtEmail.Text = StringUtils.NullToEmpty(this.emailInfo.Email);
             // An empty body keeps the existing Message.
             if (!string.IsNullOrEmpty(body))
             {
