@@ -89,7 +89,7 @@ namespace Client.Windows.RDMS
         {
             // ShowGoOffline is read once from the constructor path, before callers can set it, so
             // it is false here on construction.
-            this.butGoOffline.Visible = !ShowGoOffline || !OfflineManager.OfflineModeAvailable(DataSourceService.DataSource); ;
+            this.butGoOffline.Visible = ShowGoOffline && OfflineManager.OfflineModeAvailable(DataSourceService.DataSource); ;
 
             this.butResendValidation.Visible = twoFactorInfo.AuthenticationType == TwoFactorAuthenticationType.Email
                 || twoFactorInfo.AuthenticationType == TwoFactorAuthenticationType.EmailGoogleAuth;
