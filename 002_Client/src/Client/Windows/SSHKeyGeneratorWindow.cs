@@ -104,7 +104,7 @@ namespace Client.Windows
             // rounds and bit-size widgets to match the default selection.
             Client.Helpers.EnumHelper.PopulateLocalized<SSHKeyFormat>(this.cbKeyFormat, value => value == SSHKeyFormat.TraditionalOpenSsh);
 
-            Client.Helpers.EnumHelper.PopulateLocalized<SSHKeyType>(this.cbKeyType, value => value == SSHKeyType.DSA);
+            Client.Helpers.EnumHelper.PopulateLocalized<SSHKeyType>(this.cbKeyType, value => value == SSHKeyType.RSA);
 
             // Starting rounds value; OnKeyFormatChanged later caps the range at 1000 for the
             // OpenSSH format and 32768 for PKCS#8.
@@ -625,6 +625,10 @@ namespace Client.Windows
                 }
 
                 UIManager.ShowMessage(MsgResources.KeyWasSuccessfulyLoaded);
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                UIManager.ShowErrorMessage(ex.Message);
             }
             finally
             {
