@@ -226,11 +226,11 @@ namespace Client.Windows
             this.storeRoles.Foreach((model, path, iter) => {
                 UserRoleItem value = (UserRoleItem)model.GetValue(iter, MODEL_ITEM_COLUMN_ID);
                 // Filtering is case-insensitive on name, type label and description; an empty
-                // search text matches every row. A null Description would throw here.
+                // search text matches every row. A null Description never matches.
                 bool isTypeValid = (this.CurrentType == PermissionFilterType.All || (value.IsRole && this.CurrentType == PermissionFilterType.Role) || (!value.IsRole && this.CurrentType == PermissionFilterType.User));
                 bool isVisible =  ((value.Name.ToUpper().Contains(this.txtSearch.Text.ToUpper()) ||
                     value.TypeName.ToUpper().Contains(this.txtSearch.Text.ToUpper()) ||
-                    value.Description.ToUpper().Contains(this.txtSearch.Text.ToUpper())) && isTypeValid);
+                    (value.Description?.ToUpper().Contains(this.txtSearch.Text.ToUpper()) ?? false)) && isTypeValid);
                 model.SetValue(iter, MODEL_VISIBLE_COLUMN_ID, isVisible);
                 // Returning false keeps Foreach visiting every row.
                 return false;
