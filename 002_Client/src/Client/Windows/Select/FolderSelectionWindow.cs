@@ -62,10 +62,10 @@ namespace Client.Windows.Select
 
             // Only a confirmed choice with a non-blank folder is added; duplicates are not
             // checked.
-            if (respond == (int)ResponseType.Ok && !string.IsNullOrWhiteSpace(fileChooser.CurrentFolder))
+            if (respond == (int)ResponseType.Ok && !string.IsNullOrWhiteSpace(fileChooser.Filename))
             {
                 var store = tvPathsList.Model as ListStore;
-                store?.AppendValues(fileChooser.CurrentFolder);
+                store?.AppendValues(fileChooser.Filename);
             }
 
             fileChooser.Destroy();
