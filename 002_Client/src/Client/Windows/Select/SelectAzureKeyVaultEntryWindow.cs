@@ -267,6 +267,11 @@ namespace Client.Windows.Select
         {
             // 100 / 25 gives four more pages; the whole tree is then rebuilt from every page
             // loaded so far.
+            if (currentLastPage == null)
+            {
+                return;
+            }
+
             GetNextSecrets(currentLastPage, 100);
             RefreshTree(currentSecretList);
             // The button is disabled once the last page has no continuation link.
