@@ -196,21 +196,27 @@ namespace Client.Windows.Select {
 		}
 		private void PingResultCallback(object sender, PingCompletedEventArgs args) {
 			try {
-				// A reply-less completion returns before Signal, so the countdown never reaches
-				// zero for that address.
+				// Signals before the reply and status checks so reply-less, timed-out and failed
+				// pings count toward the 254 as well.
+				this.countdown.Signal();
+				// A reply-less completion has nothing to list.
 				if (args.Reply == null) {
 					return;
 				}
-				// Signals before the status check so timed-out and failed pings count toward the
-				// 254 as well.
-				this.countdown.Signal();
 				switch (args.Reply.Status) {
 					case IPStatus.Success: {
 						Console.WriteLine("Ping Successful for " + args.Reply.Address);
-						// Reverse lookup runs on the ping callback thread and can throw; the catch
-						// below drops that host.
-						var hostInfo = Dns.GetHostEntry(args.Reply.Address);
-						this.AddHost(new object[] {hostInfo.HostName ?? string.Empty, string.Empty, args.Reply.Address.ToString(), string.Empty});
+						// Reverse lookup runs on the ping callback thread; a host without a name
+						// record is listed with an empty name.
+						string hostName;
+						try {
+							hostName = Dns.GetHostEntry(args.Reply.Address).HostName;
+						}
+						catch (System.Net.Sockets.SocketException) {
+							hostName = string.Empty;
+						}
+						var newRow = new object[] {hostName ?? string.Empty, string.Empty, args.Reply.Address.ToString(), string.Empty};
+						ThreadManager.BeginInvoke(() => this.AddHost(newRow), true);
 						break;
 					}
 					case IPStatus.TimedOut:
