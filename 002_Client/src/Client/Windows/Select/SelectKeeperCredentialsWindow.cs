@@ -296,6 +296,7 @@ namespace Client.Windows.Select
         private void BuildTree()
         {
             var filteredRecords = this.FilterListBySearchResult();
+            this.folders = this.vault.Folders.ToArray();
             var root = new KeeperNode(this.vault.RootFolder);
             
             this.LoadFolderNode(root, filteredRecords);
