@@ -190,6 +190,8 @@ namespace Client.Windows.Select
             if (cbFilterType.GetActiveIter(out var itemIter))
             {
                 currentFilterMode = (PasswordManagerProFilterMode)cbFilterType.Model.GetValue(itemIter, FILTERMODE_VALUE_COLUMN);
+                filterStore.Refilter();
+                treeVault.ExpandAll();
             }
         }
 
