@@ -49,8 +49,8 @@ namespace Client.Windows.Select
 
             this.templatesView.HideCredentialTemplates = this.HideCredentialTemplateSelection;
             this.templatesView.Filter = this.txtSearch.Text;
-            // These are read here in the constructor, so values assigned to OnlyShowGroupTemplates
-            // or OnlyShowRDPTemplates after construction do not reach the view.
+            // These are read here in the constructor; values assigned to OnlyShowGroupTemplates
+            // or OnlyShowRDPTemplates after construction reach the view through their setters.
             this.templatesView.OnlyShowGroupTemplates = OnlyShowGroupTemplates;
             this.templatesView.OnlyShowRDPTemplates = OnlyShowRDPTemplates;
             this.templatesView.RefreshTemplates();
@@ -73,9 +73,25 @@ namespace Client.Windows.Select
             set => this.templatesView.MultiSelect = value;
         }
 
-        public bool OnlyShowGroupTemplates { get; set; }
+        public bool OnlyShowGroupTemplates
+        {
+            get => this.templatesView.OnlyShowGroupTemplates;
+            set
+            {
+                this.templatesView.OnlyShowGroupTemplates = value;
+                this.templatesView.RefreshTemplates();
+            }
+        }
 
-        public bool OnlyShowRDPTemplates { get; set; }
+        public bool OnlyShowRDPTemplates
+        {
+            get => this.templatesView.OnlyShowRDPTemplates;
+            set
+            {
+                this.templatesView.OnlyShowRDPTemplates = value;
+                this.templatesView.RefreshTemplates();
+            }
+        }
 
         /// <summary>
         /// Throws when no template is selected, because CurrentTemplate is dereferenced without a
@@ -123,6 +139,7 @@ namespace Client.Windows.Select
         public void SetSelectedTemplates(Guid[] templates)
         {
             this.selectedTemplatesID = templates;
+            this.templatesView.SelectedTemplatesID = templates;
         }
 
         private void OnOk(object sender, EventArgs args)
