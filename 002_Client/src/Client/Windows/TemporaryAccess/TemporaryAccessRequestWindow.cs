@@ -94,6 +94,7 @@ namespace Client.Windows.TemporaryAccess
                         UIResources.lblAdministratorOnly,
                         null
                     );
+                    this.cbRequestRecipient.Active = 0;
                     break;
                 case TemporaryAccessAuthorizer.CustomAuthorizers:
                     var customAuthorizers = TemporaryAccessManager.GetTemporaryAccessCustomAuthorizers(this.Connection);
