@@ -49,10 +49,13 @@ namespace Client.Windows.TwoFactorAuthentication
         }
 
         /// <summary>
-        /// A plain auto-property that is not tied to chkTrustDevice, so ticking the box does not
-        /// change it.
+        /// Tied to chkTrustDevice, so ticking the box changes it.
         /// </summary>
-        public bool TrustThisDevice { get; set; }
+        public bool TrustThisDevice
+        {
+            get => this.chkTrustDevice.Active;
+            set => this.chkTrustDevice.Active = value;
+        }
 
         #endregion
 
