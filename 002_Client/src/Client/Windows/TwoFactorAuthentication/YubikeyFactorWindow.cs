@@ -24,7 +24,7 @@ namespace Client.Windows.TwoFactorAuthentication
         #region Constructors
 
         /// <summary>
-        /// Without a canConfigureLater argument the Save button is hidden, since it is only visible
+        /// Without a canConfigureLater argument the pre-configured checkbox is hidden, since it is only visible
         /// when postponing is allowed.
         /// </summary>
         public YubikeyFactorWindow() : this(false, BuilderHelper.CreateBuilder())
@@ -41,7 +41,7 @@ namespace Client.Windows.TwoFactorAuthentication
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);
 
-            this.butSave.Visible = canConfigureLater;
+            this.chkPreConfigured.Visible = canConfigureLater;
         }
 
         #endregion
@@ -64,9 +64,8 @@ namespace Client.Windows.TwoFactorAuthentication
 
         private void OnSave(object sender, EventArgs args)
         {
-            // Validation is skipped only when the checkbox is visible and postponing is allowed.
-            // Its Active state is not tested here.
-            if (!this.chkPreConfigured.Visible || !this.CanConfigureLater)
+            // Validation is skipped only when the checkbox is visible, ticked and postponing is allowed.
+            if (!this.chkPreConfigured.Visible || !this.chkPreConfigured.Active || !this.CanConfigureLater)
             {
                 if (!YubikeyManager.ValidateKey(this.txtYubikey.Text))
                 {
