@@ -43,6 +43,10 @@ namespace Client.Windows
                 this.emailInfo.Name = parts[1];
             }
 
+            txtCompany.Text = StringUtils.NullToEmpty(this.emailInfo.CompanyName);
+            txtName.Text = StringUtils.NullToEmpty(this.emailInfo.Name);
+            txtEmail.Text = StringUtils.NullToEmpty(this.emailInfo.Email);
+
             // An empty body keeps any message already in emailInfo and leaves the text view blank.
             if (!string.IsNullOrEmpty(body))
             {
