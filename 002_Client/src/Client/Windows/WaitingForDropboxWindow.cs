@@ -34,7 +34,7 @@ namespace Client.Windows
 
 		private void Timer_Login_Tick(object sender, EventArgs e)
 		{
-			progressBar.Pulse();
+			ThreadManager.BeginInvoke(() => progressBar.Pulse(), true);
 			// Waits until a non-empty access token appears.
 			if (string.IsNullOrEmpty(DropBoxManager.DropboxAccessToken))
 				return;
