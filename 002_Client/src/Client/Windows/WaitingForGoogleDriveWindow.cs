@@ -44,13 +44,13 @@ namespace Client.Windows
 
 
         /// <summary>
-        /// Runs on a timer thread every second; Respond and Hide are marshalled through
-        /// ThreadManager.Invoke, while Pulse is called directly from here.
+        /// Runs on a timer thread every second; Pulse is posted to the UI thread without waiting,
+        /// and Respond and Hide are marshalled through ThreadManager.Invoke.
         /// </summary>
         private void TimerTick(object sender, ElapsedEventArgs e)
         {
             // update time indicator
-            progressBar.Pulse();
+            ThreadManager.BeginInvoke(() => progressBar.Pulse(), true);
 
             // Completion is detected by polling the shared login code, not by the background
             // result, so Ok can arrive before GoogleDriveAuthenticationResult is set.
