@@ -35,7 +35,7 @@ namespace Client.Windows
 
 		private void Timer_Login_Tick(object sender, EventArgs e)
 		{
-			progressBar.Pulse();
+			ThreadManager.BeginInvoke(() => progressBar.Pulse(), true);
 			// Completion is checked before the timeout, so if both are set the result is Ok.
 			if (WebAuthentication.AuthenticationComplete)
 			{
