@@ -36,7 +36,7 @@ namespace Client.Windows
         private void TimerTick(object sender, System.Timers.ElapsedEventArgs e)
         {
             // update time indicator
-            progressBar.Pulse();
+            ThreadManager.BeginInvoke(() => progressBar.Pulse(), true);
 
             // Until the sequence completes the dialog only pulses; cancelling is the only other
             // way out.
