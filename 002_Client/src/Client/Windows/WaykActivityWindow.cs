@@ -78,8 +78,8 @@ namespace Client.Windows
         {
             lstTransfers.Add(item);
 
-            // A new handler is attached on every call, so with n items a right-click invokes n
-            // handlers, each calling its own onClick.
+            // A new handler is attached on every call; only the handler whose item is the clicked
+            // row calls its onClick.
             lstTransfers.ButtonPressEvent += delegate(object o, ButtonPressEventArgs args)
             {
                 lstTransfers.SelectRow(lstTransfers.GetRowAtY((int)args.Event.Y));
@@ -87,7 +87,7 @@ namespace Client.Windows
                 // Button 3 is the right mouse button.
                 if (args.Event.Button == 3)
                 {
-                    if (lstTransfers.SelectedRow?.Child is WaykCustomListItem widget)
+                    if (lstTransfers.SelectedRow?.Child is WaykCustomListItem widget && widget == item)
                     {
                         onClick?.Invoke(widget.Id);
                     }
