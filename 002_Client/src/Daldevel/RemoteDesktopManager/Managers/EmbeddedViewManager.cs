@@ -166,8 +166,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 // list.
                 foreach (var embeddedContainer in Children.ToList())
                 {
-                    // This overload only removes the page; it does not disconnect or terminate the
-                    // view.
+                    // The view is torn down first, since the TabPage overload only removes the
+                    // page.
+                    var view = embeddedContainer.EmbeddedView;
+                    view.Disconnect();
+                    view.ConnectionResult?.Disconnect();
+                    view.Terminate();
+                    view.Close();
                     Close(embeddedContainer);
                 }
             }
