@@ -155,14 +155,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
             var session = ProtocolHandlerManager.ExtractSessionUrlOpenParameter(uri);
             var datasource = ProtocolHandlerManager.ExtractDataSourceUrlOpenParameter(uri);
 
-            // A link without a session is ignored; the data source parameter is not checked and is
-            // parsed as a Guid only after this point.
+            // A link without a session is ignored; a data source parameter that is not a Guid
+            // leaves the current data source selected.
             if (string.IsNullOrEmpty(session))
                 return;
 
-            var connection = FindConnection(session);
+            if (Guid.TryParse(datasource, out var dataSourceId))
+                Kernel.UIService.FrmMain.SelectDataSource(dataSourceId);
 
-            Kernel.UIService.FrmMain.SelectDataSource(new Guid(datasource));
+            var connection = FindConnection(session);
             // The data source is selected first so the connection is looked up among the right
             // entries; the connection may be null when neither search found it.
             Kernel.UIService.FrmMain.SelectConnection(connection);
