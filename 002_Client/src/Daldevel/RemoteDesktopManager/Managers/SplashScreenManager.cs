@@ -16,9 +16,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			if (SplashWindow == null) { return; }
 
 			// SplashWindow is only cleared inside the invoked action, so two quick calls can both
-			// pass the null check above.
+			// pass the null check above; the action checks it again.
 			ThreadManager.Invoke(() =>
 			{
+				if (SplashWindow == null) { return; }
 				SplashWindow.Destroy();
 				SplashWindow = null;
 			});
