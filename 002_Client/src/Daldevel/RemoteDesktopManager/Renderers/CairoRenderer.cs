@@ -72,8 +72,8 @@ namespace Daldevel.RemoteDesktopManager.Renderers
         }
 
         /// <summary>
-        /// Maps a frame region to window coordinates and invalidates it on the UI thread. Unlike
-        /// OnDrawn, it leaves zoom out of the ratio.
+        /// Maps a frame region to window coordinates and invalidates it on the UI thread. Like
+        /// OnDrawn, it includes zoom in the ratio.
         /// </summary>
         public void RegionUpdated(Rectangle rect)
         {
@@ -84,7 +84,7 @@ namespace Daldevel.RemoteDesktopManager.Renderers
                     return;
                 }
 
-                double ratio = GetContainerToImageRatio();
+                double ratio = GetContainerToImageRatio() * this.zoom;
 
                 int imageWidthInContainer = (int)(this.width * ratio);
                 int imageHeightInContainer = (int)(this.height * ratio);
@@ -121,7 +121,7 @@ namespace Daldevel.RemoteDesktopManager.Renderers
         /// </summary>
         public (int, int) ScaleInput(int x, int y)
         {
-            double ratio = GetContainerToImageRatio();
+            double ratio = GetContainerToImageRatio() * this.zoom;
 
             int imageWidthInContainer = (int)(this.width * ratio);
             int imageHeightInContainer = (int)(this.height * ratio);
