@@ -79,8 +79,6 @@ namespace Daldevel.RemoteDesktopManager.Services
 						SharedPasswordSecurityProvider.SaveKeyData(dataSource, passphrase);
 					}
 
-					SharedPasswordSecurityProvider.SaveKeyData(dataSource, passphrase);
-
 					result = true;
 					break;
 				}
