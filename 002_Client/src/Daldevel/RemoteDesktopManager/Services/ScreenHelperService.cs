@@ -65,13 +65,19 @@ namespace Daldevel.RemoteDesktopManager.Services
             if (displayMonitor == DisplayMonitor.UseOptions)
                 displayMonitor = OptionManager.Options.DefaultDisplayMonitor;
 
+            if (displayMonitor == DisplayMonitor.SameAsMainWindow)
+                return GetMainDestinationScreen();
+
             if (displayMonitor == DisplayMonitor.PrimaryScreen)
                 return screen;
 
-            // SecondaryScreen takes the second monitor in display order, not sorted order, so it
-            // may not match Monitor2.
+            // SecondaryScreen takes the first monitor in display order that is not the primary
+            // one, not sorted order, so it may not match Monitor2.
             if (displayMonitor == DisplayMonitor.SecondaryScreen && allScreens.Length > 1)
-                return new ConvertedScreen(GetAllScreens(false)[1]);
+            {
+                var unsorted = GetAllScreens(false);
+                return new ConvertedScreen(unsorted[1].IsPrimary ? unsorted[0] : unsorted[1]);
+            }
 
             // Monitor1 to Monitor6 index the sorted list; a count too small drops through to the
             // primary fallback.
