@@ -33,6 +33,7 @@ namespace Daldevel.Hub.Core
             // The shared service's repository is switched to the target vault before any sensitive
             // resolution or encryption runs on the connection.
             HubBusinessDataSourceService.RepositoryID = vaultId;
+            string sourceRepositoryID = connection.RepositoryID;
             connection.RepositoryID = vaultId;
             connection.Security.RoleOverride = SecurityRoleOverride.None;
             connection.Security.Permissions = new ConnectionPermission[0];
@@ -53,7 +54,9 @@ namespace Daldevel.Hub.Core
             {
                 // Sensitives still encrypted under their previous key are decrypted first, so the
                 // fresh key below is applied to plain values.
+                connection.RepositoryID = sourceRepositoryID;
                 ResolveSensitives(hubClient, connection);
+                connection.RepositoryID = vaultId;
 
                 // Each save draws new 32-byte keys for sensitives and passwords, so the entry's
                 // keys change on every conversion.
