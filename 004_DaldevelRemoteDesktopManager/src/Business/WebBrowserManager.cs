@@ -423,7 +423,10 @@ namespace Daldevel.RemoteDesktopManager.Business
             response.StatusCode = httpWebResponse.StatusCode;
 
             if (httpWebResponse.StatusCode == HttpStatusCode.NotModified || httpWebResponse.StatusCode == HttpStatusCode.NotFound || httpWebResponse.StatusCode == HttpStatusCode.Forbidden)
+            {
+                httpWebResponse.Close();
                 return response;
+            }
 
             response.LastModified = httpWebResponse.LastModified;
 
@@ -435,6 +438,8 @@ namespace Daldevel.RemoteDesktopManager.Business
                     response.ByteArray = memoryStream.ToArray();
                 }
             }
+
+            httpWebResponse.Close();
 
             return response;
         }
