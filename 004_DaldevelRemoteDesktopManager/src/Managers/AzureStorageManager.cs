@@ -49,11 +49,18 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				return AzureStorageManager.CopyDirectory(accountInfo, sourceContainer, sourceFileName, destinationContainer, destinationFileName);
 			}
 
-			// Wait only covers starting the server-side copy. The copy itself may still be running
-			// when this returns true.
+			// Starts the server-side copy and then polls the destination until the copy is no
+			// longer pending. Returns true only when the copy has succeeded.
 			destBlob.StartCopyAsync(sourceBlob).Wait();
 
-            return true;
+			destBlob.FetchAttributes();
+			while (destBlob.CopyState != null && destBlob.CopyState.Status == CopyStatus.Pending)
+			{
+				System.Threading.Thread.Sleep(500);
+				destBlob.FetchAttributes();
+			}
+
+            return destBlob.CopyState == null || destBlob.CopyState.Status == CopyStatus.Success;
         }
 
         public static bool CopyDirectory(AccountInfo accountInfo, string sourceContainer, string sourceDir, string destinationContainer, string destinationDir)
@@ -436,8 +443,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			}
 
 			// Delete runs only after a successful copy. It tries the name as a file first and
-			// falls back to deleting a folder with that name. Because StartCopy may still be
-			// pending, the delete can begin before the copy has finished.
+			// falls back to deleting a folder with that name. Copy waits for the server-side copy,
+			// so the delete begins only after the copy has finished.
 			return AzureStorageManager.Copy(accountInfo, container, path, container, newFilename) && (AzureStorageManager.DeleteFile(accountInfo, container, path) || AzureStorageManager.DeleteDirectory(accountInfo, container, path));
 		}
 
@@ -578,14 +585,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
 			try
 			{
-				// FetchAttributes is used to probe for existence. Only ResourceNotFound maps to
+				// FetchAttributes is used to probe for existence. Only a not-found response maps to
 				// false; any other storage error, such as an authentication failure, is rethrown.
 				container.FetchAttributes();
 				return true;
 			}
 			catch (StorageException exception)
 			{
-				if (exception.RequestInformation.ExtendedErrorInformation.ErrorCode == StorageErrorCodeStrings.ResourceNotFound)
+				if (exception.RequestInformation.HttpStatusCode == (int)System.Net.HttpStatusCode.NotFound)
 				{
 					return false;
 				}
