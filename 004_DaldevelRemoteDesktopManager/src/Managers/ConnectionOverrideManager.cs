@@ -266,6 +266,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                 case ConnectionType.CredentialsOverride:
                     var credentialOverrideToLoad = currentOverride;
+                    var previousOverrideCredential = false;
                     if (credentialOverrideToLoad == null)
                     {
                         // When no override exists yet, the dialog starts from a blank credentials
@@ -277,12 +278,18 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     }
                     else
                     {
+                        previousOverrideCredential = credentialOverrideToLoad.OverrideCredential;
                         credentialOverrideToLoad.OverrideCredential = true;
                     }
 
                     var credentialOverride = UIService.ShowCredentialOverrideView(currentConnection, credentialOverrideToLoad, mode);
                     if (credentialOverride == null)
                     {
+                        if (currentOverride != null)
+                        {
+                            currentOverride.OverrideCredential = previousOverrideCredential;
+                        }
+
                         return;
                     }
 
