@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Common;
 using System.Data.SqlClient;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
@@ -258,8 +259,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             try
             {
                 // SqlConnectionStringBuilder accepts only SQL Server keywords and their synonyms,
-                // so a name or string it does not know throws and yields an empty result here
-                // instead of a value.
+                // so a string it does not know throws and is read again below with the general
+                // builder.
                 SqlConnectionStringBuilder csb = new SqlConnectionStringBuilder(connectionString);
                 foreach (string possibleParamName in paramNames)
                 {
@@ -273,7 +274,22 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
             catch (Exception)
             {
-                return string.Empty;
+                try
+                {
+                    DbConnectionStringBuilder dcsb = new DbConnectionStringBuilder();
+                    dcsb.ConnectionString = connectionString;
+                    foreach (string possibleParamName in paramNames)
+                    {
+                        object paramValue;
+                        if (dcsb.TryGetValue(possibleParamName, out paramValue))
+                            return paramValue.ToString();
+                    }
+                    return string.Empty;
+                }
+                catch (Exception)
+                {
+                    return string.Empty;
+                }
             }
         }
 
@@ -408,13 +424,27 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
             catch (Exception)
             {
-                return string.Empty;
+                try
+                {
+                    DbConnectionStringBuilder dcsb = new DbConnectionStringBuilder();
+                    dcsb.ConnectionString = connectionString;
+                    foreach (string paramName in paramNames)
+                    {
+                        if (dcsb.ContainsKey(paramName))
+                            return paramName;
+                    }
+                    return string.Empty;
+                }
+                catch (Exception)
+                {
+                    return string.Empty;
+                }
             }
         }
 
         /// <summary>
-        /// Adding a name the builder does not know throws and gives an empty string, so OleDB or
-        /// Odbc defaults such as "Pwd" only work if the builder accepts them.
+        /// Adding a name the SQL builder does not know throws, and the string is then rewritten
+        /// with the general builder, so OleDB or Odbc defaults such as "Pwd" are kept.
         /// </summary>
         private static string SetParamValueInConnectionString(string connectionString, string paramName, string newValue)
         {
@@ -442,7 +472,19 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
             catch (Exception)
             {
-                return string.Empty;
+                try
+                {
+                    DbConnectionStringBuilder dcsb = new DbConnectionStringBuilder();
+                    dcsb.ConnectionString = connectionString;
+                    dcsb.Remove(paramName);
+                    if (!string.IsNullOrEmpty(newValue))
+                        dcsb.Add(paramName, newValue);
+                    return dcsb.ConnectionString;
+                }
+                catch (Exception)
+                {
+                    return string.Empty;
+                }
             }
         }
     }
