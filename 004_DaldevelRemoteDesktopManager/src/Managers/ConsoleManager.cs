@@ -796,7 +796,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     var mainConnection = FindMainConnection(connections);
 
                     // mainConnection can be null when no entry is openable and none is a
-                    // VirtualModule. This line dereferences it.
+                    // VirtualModule. Nothing is opened then.
+                    if (mainConnection == null)
+                    {
+                        return -1;
+                    }
+
                     if (mainConnection.OpenEmbedded == true)
                     {
                         AutoOpenManager.Connection = mainConnection;
