@@ -71,9 +71,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             foreach (CustomImageColorDefinition definition in definitions)
             {
-                // StartsWith only matches names that begin with a colour, unlike the Contains
-                // checks elsewhere. Null means no known colour.
-                if (imageName.StartsWith(definition.Name))
+                // Contains finds the colour anywhere in the name, like the checks elsewhere.
+                // Null means no known colour.
+                if (imageName.Contains(definition.Name))
                 {
                     return definition.Color;
                 }
