@@ -100,8 +100,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             RDMOLoginEntity loginEntity = null;
 
-            // When already logged in, loginEntity stays null, so the code falls through to the
-            // invalid-credentials message below.
+            // When already logged in, the existing client is returned without contacting the
+            // server again.
+            if (IsLogged)
+            {
+                return client;
+            }
+
             if (!IsLogged)
             {
         	    loginEntity = Login(client, forcePrompt, source);
