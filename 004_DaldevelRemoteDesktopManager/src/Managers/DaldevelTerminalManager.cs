@@ -183,7 +183,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             // The explicit host, port, password and login name win. The session values are used
             // only when the explicit ones are empty or 0.
             tc.Host = !string.IsNullOrEmpty(puttyConnection.Host) ? puttyConnection.Host : puttyConnection.SessionHost;
-            tc.HostPort = puttyConnection.SessionPort > 0 ? puttyConnection.SessionPort : puttyConnection.Port;
+            tc.HostPort = puttyConnection.Port > 0 ? puttyConnection.Port : puttyConnection.SessionPort;
             tc.InternetProtocol = puttyConnection.InternetProtocol;
             tc.Password = !string.IsNullOrEmpty(puttyConnection.Password) ? puttyConnection.Password : puttyConnection.SessionPassword;
             tc.AlwaysAskForPassword = puttyConnection.AlwaysAskForPassword;
