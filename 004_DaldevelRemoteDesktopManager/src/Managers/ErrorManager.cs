@@ -41,8 +41,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             // Matched on the stack trace rather than the message, so any ArgumentException thrown
             // from the socket receive-timeout setter is treated as a network failure. StackTrace
-            // can be null for an exception that was never thrown, and Contains would then throw.
+            // can be null for an exception that was never thrown, and then counts as no match.
             if (IsException<ArgumentException>(exception) &&
+                exception.StackTrace != null &&
                 exception.StackTrace.Contains("Socket.set_ReceiveTimeout"))
             {
                 LogManager.LogDebug(exception, false, true);
