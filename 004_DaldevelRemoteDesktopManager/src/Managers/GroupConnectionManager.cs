@@ -197,7 +197,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 if (group == newGroup)
                     continue;
                 // Skip subfolders if their parent folder is already in the move list
-                if (objectsToMove.Any(x => group.StartsWith(x.Group)))
+                if (objectsToMove.Any(x => group == x.Group || group.StartsWith(x.Group + "\\")))
                     continue;
 
                 if (DetectUnmovable(newGroup, group))
