@@ -222,7 +222,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			row.Append(
 				"<span class=\"data-action-button\">\n" +
 				"\t\t\t\t\t                <a href=\"" +
-				href +
+				HtmlUtils.HtmlEncode(href) +
 				"\" target=\"_blank\" class=\"ui-button\">\n" +
 				"\t\t\t\t\t\t                " +
 				svg +
