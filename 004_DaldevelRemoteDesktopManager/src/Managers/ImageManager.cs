@@ -1118,22 +1118,22 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				LoadConnectionSubTypes(key, contactTypeDescriptor, contactTypeDescriptor.ConnectionSubTypeValues);
 			}
 
-			if (Kernel.UIService.Initialized)
-			{
-				LoadConnectionImages(ConnectionManager.Connections);
-
-				if (PrivateConnectionManager.IsLoaded)
-				{
-					LoadConnectionImages(PrivateConnectionManager.Connections);
-				}
-			}
-
-			// The cache lists are filled first and pushed to the image lists in one AddRange at
-			// the end, so positions in the image lists equal the cached indices.
+			// The type images are filled first and pushed to the image lists in one AddRange,
+			// so positions in the image lists equal the cached indices.
 			var actionsToLoad = cachedImageDeferredActions.ToArray();
 
 			SmallImageList.Images.AddRange(cachedSmallImages.ToArray(), actionsToLoad);
 			LargeImageList.Images.AddRange(cachedLargeImages.ToArray(), actionsToLoad);
+
+			if (Kernel.UIService.Initialized)
+			{
+				LoadConnectionImagesAddHoc(ConnectionManager.Connections);
+
+				if (PrivateConnectionManager.IsLoaded)
+				{
+					LoadConnectionImagesAddHoc(PrivateConnectionManager.Connections);
+				}
+			}
 		}
 
 		public static void LoadConnectionImages(Business.Connection[] connections)
@@ -1281,9 +1281,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					{
 						var largePixbuf = GetImageFromImageBytes(connection.Image, 32);
 						AddImageInCacheAddHoc(GetImageFromImageBytes(connection.Image, 16), largePixbuf, connection.ImageMD5);
-						// Returns after the first connection with stored image bytes; later
-						// connections in the list are not processed.
-						return;
+						// Stored image bytes take precedence; moves on to the next connection.
+						continue;
 					}
 
 					if (!string.IsNullOrEmpty(connection.ImageName))
@@ -1498,12 +1497,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			if (!ShellSmallImageList.Images.ContainsKey(key))
 			{
 				IImage bitmapSmall = GetIconFromExtension(extension, true, true);
-				bitmapSmall.ImageName = key;
 				IImage bitmapLarge = GetIconFromExtension(extension, false, true);
-				bitmapLarge.ImageName = key;
 
 				if (bitmapSmall != null && bitmapLarge != null)
 				{
+					bitmapSmall.ImageName = key;
+					bitmapLarge.ImageName = key;
 					ShellSmallImageList.Images.Add(bitmapSmall);
 					ShellLargeImageList.Images.Add(bitmapLarge);
 				}
