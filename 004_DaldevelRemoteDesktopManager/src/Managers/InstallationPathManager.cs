@@ -37,10 +37,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             foreach (string fileName in installationPathInfo.CheckFileNames)
             {
-                // Path.GetFullPath only builds a string and does not look at the disk, so any
-                // check file name that resolves returns true here and the override checks below
-                // are reached only when every name resolves to empty.
-                if (!String.IsNullOrEmpty(System.IO.Path.GetFullPath(fileName)))
+                // Each check file name is looked up relative to the expanded base path, and the
+                // override checks below are reached only when none of them exists.
+                if (System.IO.File.Exists(CombinePath(basePath, fileName)))
                 {
                     return true;
                 }
@@ -215,11 +214,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         {
                             if (withDefault && installationPathInfo.DefaultPaths != null)
                             {
-                                // Unlike the option-property branch below, defaults here are
-                                // tested without variable expansion, so a default holding an
-                                // environment variable only matches if a folder with that literal
-                                // name exists.
-                                string defaultPath = installationPathInfo.DefaultPaths.FirstOrDefault(System.IO.Directory.Exists);
+                                // As in the option-property branch below, defaults here are
+                                // expanded before they are tested.
+                                string defaultPath = installationPathInfo.DefaultPaths.Select(VariableManager.ExpandVariables).FirstOrDefault(System.IO.Directory.Exists);
                                 if (!string.IsNullOrEmpty(defaultPath))
                                 {
                                     return new[] { defaultPath };
@@ -236,7 +233,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                 if (withDefault && installationPathInfo.DefaultPaths != null)
                 {
-                    string defaultPath = installationPathInfo.DefaultPaths.FirstOrDefault(System.IO.Directory.Exists);
+                    string defaultPath = installationPathInfo.DefaultPaths.Select(VariableManager.ExpandVariables).FirstOrDefault(System.IO.Directory.Exists);
                     if (!string.IsNullOrEmpty(defaultPath))
                     {
                         return new[] { defaultPath };
