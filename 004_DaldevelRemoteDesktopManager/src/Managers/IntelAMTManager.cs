@@ -156,6 +156,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             catch (WebException e)
             {
                 Console.WriteLine(e.Message);
+                throw;
             }
 
             return output;
