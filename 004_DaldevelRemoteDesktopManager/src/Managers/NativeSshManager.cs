@@ -443,9 +443,9 @@ namespace  Daldevel.RemoteDesktopManager.Managers
                     break;
             }
 
-            // Default disables the proxy, and Socks4 is written only so the type field holds a
+            // Default and None disable the proxy, and Socks4 is written only so the type field holds a
             // value. Every other type enables the proxy.
-            if (terminalConnection.ProxyType == TelnetTerminalProxyType.Default)
+            if (terminalConnection.ProxyType == TelnetTerminalProxyType.Default || terminalConnection.ProxyType == TelnetTerminalProxyType.None)
             {
                 // disable usage of proxies and set a default type
                 puttyConnection.UseProxy = false;
