@@ -97,13 +97,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				return null;
 			}
 
-			// The passphrase is cached before the keychain opens. It stays cached even if opening
-			// fails, and later calls reuse it without prompting.
-			AddDatabasePassword(databaseName, passwordResult.Passphrase.ToSecureString());
-
+			// The passphrase is cached only once the keychain opens, and later calls reuse it
+			// without prompting.
 			try
 			{
-				return new Keychain(databaseName, passwordResult.Passphrase);
+				var keyChain = new Keychain(databaseName, passwordResult.Passphrase);
+				AddDatabasePassword(databaseName, passwordResult.Passphrase.ToSecureString());
+				return keyChain;
 			}
 			catch (ArgumentException ex)
 			{
