@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Daldevel.RemoteDesktopManager.Business;
 
 namespace Daldevel.RemoteDesktopManager.Managers
@@ -25,15 +26,21 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static DataPrivateKey ResolvePrivateKey(Connection connection)
         {
+            return ResolvePrivateKeyFollowing(connection, new HashSet<string>());
+        }
+
+        private static DataPrivateKey ResolvePrivateKeyFollowing(Connection connection, HashSet<string> visitedIds)
+        {
             if (connection == null)
                 return null;
 
             // Each linked connection is followed in turn until one has no link; its own key is
-            // returned. A link cycle recurses without end.
+            // returned. A link cycle yields no key.
             if (string.IsNullOrEmpty(connection.PrivateKeyConnectionID))
                 return ConnectionTypeManager.GetPrivateKey(connection, false);
-            else
-                return ResolvePrivateKey(EngineCurrencyManager.DataSourceEngine.FindConnection(connection.PrivateKeyConnectionID));
+            if (!visitedIds.Add(connection.PrivateKeyConnectionID))
+                return null;
+            return ResolvePrivateKeyFollowing(EngineCurrencyManager.DataSourceEngine.FindConnection(connection.PrivateKeyConnectionID), visitedIds);
         }
 
         /// <summary>
