@@ -94,9 +94,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			IWebProxy proxy;
 			if (!string.IsNullOrEmpty(OptionManager.Options.DefaultProxy.BypassList))
 			{
-				// Entries are split on ";" with empty entries kept, so a trailing ";" yields an
-				// empty bypass pattern.
-				string[] strArray = OptionManager.Options.DefaultProxy.BypassList.Split(new string[] { ";" }, StringSplitOptions.None);
+				// Entries are split on ";" with empty entries dropped, so a trailing ";" adds no
+				// bypass pattern.
+				string[] strArray = OptionManager.Options.DefaultProxy.BypassList.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
 				proxy = new WebProxy(address, OptionManager.Options.DefaultProxy.BypassOnLocal, strArray);
 			}
 			else
