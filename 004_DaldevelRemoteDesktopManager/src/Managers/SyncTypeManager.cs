@@ -235,10 +235,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
                             // Both moved and expired entries get this before they are saved.
                             connection.CreationSource = string.Empty;
                             ConnectionManager.SaveConnection(datasource, connection, null, isPrivate ? ConnectionDataSourceDestination.Private : ConnectionDataSourceDestination.Public, true, false);
-                            // The format result is used again as a format string with NameExpanded
-                            // as argument. A brace in a connection name or group can therefore
-                            // make the outer Format throw.
-                            string message = string.Format(string.Format(BusinessResources.LogMessage_SyncMovedConnectionXToY, connection.NameExpanded, action.Source.Sync.EntryMismatchDestinationGroup), connection.NameExpanded);
+                            // The message names the entry and the destination group.
+                            string message = string.Format(BusinessResources.LogMessage_SyncMovedConnectionXToY, connection.NameExpanded, action.Source.Sync.EntryMismatchDestinationGroup);
                             LogManager.LogConnectionInformation(action.Source, message, true);
                             log.AddMessage(message);
                         }
