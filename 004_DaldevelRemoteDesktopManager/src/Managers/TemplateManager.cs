@@ -597,6 +597,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static bool EditDefaultTypeTemplate(string defaultTemplateTypeId, string subTemplateId)
         {
             Connection connection = TemplateManager.CreateDefaultTypeTemplate(defaultTemplateTypeId, subTemplateId, false, string.Empty);
+            if (connection == null)
+                return false;
             // The editor works on a clone, so a cancelled edit leaves the loaded template
             // untouched.
             connection = connection.Clone();
@@ -612,7 +614,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             if (result.Edited)
             {
-                SaveDefaultTypeTemplate(defaultTemplateTypeId, connection);
+                SaveDefaultTypeTemplate(defaultTemplateTypeId, subTemplateId, connection);
                 return true;
             }
 
@@ -651,6 +653,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static bool EditMyPersonalPrivateKey()
         {
             Connection credentials = CreateMyPersonalPrivateKey();
+            if (credentials == null)
+                return false;
             // The type is forced to private key on every edit, whatever the file holds.
             credentials.Credentials.CredentialType = CredentialResolverConnectionType.PrivateKey;
 
@@ -855,7 +859,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     {
                         // If decryption fails, the content is kept as read and then encrypted
                         // again under the new key as it stands.
-                        rawContentCredentials = Daldevel.Cryptography.Managed.DecryptWithKeyAsUtf8String(encryptedContentCredentials, oldMasterKey);
+                        var decryptedContentCredentials = Daldevel.Cryptography.Managed.DecryptWithKeyAsUtf8String(encryptedContentCredentials, oldMasterKey);
+                        if (!string.IsNullOrEmpty(decryptedContentCredentials))
+                            rawContentCredentials = decryptedContentCredentials;
                     }
                     catch (DaldevelCryptoException ex)
                     {
@@ -868,7 +874,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     rawContentPrivateKey = encryptedContentPrivateKey;
                     try
                     {
-                        rawContentPrivateKey = Daldevel.Cryptography.Managed.DecryptWithKeyAsUtf8String(encryptedContentPrivateKey, oldMasterKey);
+                        var decryptedContentPrivateKey = Daldevel.Cryptography.Managed.DecryptWithKeyAsUtf8String(encryptedContentPrivateKey, oldMasterKey);
+                        if (!string.IsNullOrEmpty(decryptedContentPrivateKey))
+                            rawContentPrivateKey = decryptedContentPrivateKey;
                     }
                     catch (DaldevelCryptoException ex)
                     {
@@ -977,7 +985,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static Connection SelectHostConnectorTemplate(Guid[] templatesID, bool allowLocalTemplates)
         {
             if (templatesID == null || templatesID.Length == 0)
-                return SelectTemplate(false, null, allowLocalTemplates);
+                return SelectTemplate(false, null, allowLocalTemplates, false);
 
             var list = new SortableBindingList<Connection>();
 
@@ -992,9 +1000,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return TemplateManager.SelectTemplate(false, list.ToArray(), false);
         }
 
-        public static Connection SelectTemplate(bool keepId, Connection[] templates, bool isOpenWithParameters = false)
+        public static Connection SelectTemplate(bool keepId, Connection[] templates, bool isOpenWithParameters = false) => SelectTemplate(keepId, templates, true, isOpenWithParameters);
+
+        public static Connection SelectTemplate(bool keepId, Connection[] templates, bool allowLocalTemplates, bool isOpenWithParameters = false)
         {
-            var selectTemplateResult = UIService.ShowSelectTemplate(templates, true, false, isOpenWithParameters);
+            var selectTemplateResult = UIService.ShowSelectTemplate(templates, true, false, isOpenWithParameters, allowLocalTemplates);
             switch (selectTemplateResult.Result)
             {
                 case DialogResult.OK:
@@ -1263,12 +1273,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static string GetMyPersonalPrivateKeyFileName() => Path.Combine(FileManager.LocalApplicationDirectory, "PrivateKey.rdt");
 
-        private static void SaveDefaultTypeTemplate(string defaultTemplateTypeId, Connection connection)
+        private static void SaveDefaultTypeTemplate(string defaultTemplateTypeId, string subTemplateId, Connection connection)
         {
             var connections = new[] { connection };
-            // Default templates are always saved under the main type ID (no sub-template) and
-            // without a custom password.
-            ImportExportManager.ExportToRDMFile(GetDefaultTypeTemplateFileName(defaultTemplateTypeId, null), connections, true, true, false, null);
+            // Default templates are saved under the file they are read from and without a custom
+            // password.
+            ImportExportManager.ExportToRDMFile(GetDefaultTypeTemplateFileName(defaultTemplateTypeId, subTemplateId), connections, true, true, false, null);
         }
 
         private static void SaveMyPersonalPrivateKeyTypeTemplate(Connection connection)
@@ -1280,11 +1290,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 customPassword = Cryptography.Utils.EncodeToBase64String(UnsafeAdvancedEncryptionManager.Masterkey).ToSecureString();
             }
             ImportExportManager.ExportToRDMFile(GetMyPersonalPrivateKeyFileName(), connections, true, true, false, customPassword);
-        }
-
-        private static Connection SelectTemplate(bool keepId, Connection[] templates, bool allowLocalTemplates, bool isOpenWithParameters = false)
-        {
-            return null;
         }
     }
 }

@@ -449,10 +449,10 @@ namespace Daldevel.RemoteDesktopManager.Services
         Business.SecretServer.SecretServerEntry ShowSelectSecretServerEntry(CredentialsConnection credential, SecretServerReader reader);
         Core.ISelectStickyPasswordEntryResult ShowSelectStickyPasswordEntry(string username, string password, IEnumerable<PasswordManagerAccess.StickyPassword.Account> accountList, string accountName);
         /// <summary>
-        /// Every flag defaults to false, giving a single-select picker with no blank template
-        /// button.
+        /// Every flag but allowLocalTemplates defaults to false, giving a single-select picker with
+        /// no blank template button.
         /// </summary>
-        ISelectTemplateResult ShowSelectTemplate(Connection[] templates, bool addBlankTemplateButton = false, bool multiSelect = false, bool isOpenWithParameters = false);
+        ISelectTemplateResult ShowSelectTemplate(Connection[] templates, bool addBlankTemplateButton = false, bool multiSelect = false, bool isOpenWithParameters = false, bool allowLocalTemplates = true);
         ISelectTrueKeyEntryResult ShowSelectTrueKeyEntry(CredentialsConnection credentialsConnection);
         ISelectBitwardenPasswordEntryResult ShowSelectBitwardenEntry(string userName, string password, string customUrl);
         /// <summary>

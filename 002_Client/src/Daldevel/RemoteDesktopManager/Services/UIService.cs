@@ -1533,13 +1533,13 @@ namespace Daldevel.RemoteDesktopManager.Services
             return secretEntry;
         }
 
-        public ISelectTemplateResult ShowSelectTemplate(Business.Connection[] templates, bool addBlankTemplateButton = false, bool multiSelect = false, bool isOpenWithParameters = false)
+        public ISelectTemplateResult ShowSelectTemplate(Business.Connection[] templates, bool addBlankTemplateButton = false, bool multiSelect = false, bool isOpenWithParameters = false, bool allowLocalTemplates = true)
         {
             // Templates is assigned in the initializer, before HideLocalTemplates or Run, so the
             // window has its list when it is shown.
             var window = new Client.Windows.Select.SelectTemplateWindow(false, isOpenWithParameters) { Templates = templates };
 
-            if (!TemplateManager.IsLocalTemplateSupported)
+            if (!allowLocalTemplates || !TemplateManager.IsLocalTemplateSupported)
             {
                 window.HideLocalTemplates();
             }
