@@ -175,12 +175,18 @@ namespace RemoteDesktopManager.AddOn.VmrcAddon
                     // These two types are no longer supported on this platform. The user is only
                     // told to change the settings.
                     case VMWareConsoleType.Workstation_Mac:
-                        // This call does not go through UIService.Invoke, unlike the other dialogs
+                        // This call goes through UIService.Invoke, like the other dialogs
                         // in this task.
-                        UIService.ShowErrorMessage(MsgResources.VMwareRemoteConsoleVersionNotSupportedAnymorePleaseChangeSettings, false);
+                        UIService.Invoke(() =>
+                        {
+                            UIService.ShowErrorMessage(MsgResources.VMwareRemoteConsoleVersionNotSupportedAnymorePleaseChangeSettings, false);
+                        });
                         break;
                     case VMWareConsoleType.Player_Mac:
-                        UIService.ShowErrorMessage(MsgResources.VMwarePlayerNotSupportedMac, false);
+                        UIService.Invoke(() =>
+                        {
+                            UIService.ShowErrorMessage(MsgResources.VMwarePlayerNotSupportedMac, false);
+                        });
                         break;
                     // These types do nothing on this platform: the task ends silently.
                     case VMWareConsoleType.Player:
