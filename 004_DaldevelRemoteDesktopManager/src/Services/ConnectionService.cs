@@ -125,7 +125,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public Connection CreateConnectionInstance(ConnectionType connectionType = ConnectionType.Custom, bool useDefaultSettings = false)
         {
-            return ConnectionManager.CreateConnectionInstance(connectionType, false);
+            return ConnectionManager.CreateConnectionInstance(connectionType, useDefaultSettings);
         }
 
         public Connection CreateDataEntryConnection(IConnectionSource source)
