@@ -37,7 +37,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         /// </summary>
         public string GetLabelValueRow(string className, string labelValue)
         {
-            return HtmlExportManager.GetRowLabel(className, labelValue, "");
+            return HtmlExportManager.GetRowLabel(labelValue, className, "");
         }
 
         public string GetProtectedBlock(string data, HtmlExportParameters parameters)
