@@ -159,7 +159,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         public Connection SelectTemplate(bool keepId = false, Connection[] templates = null, bool allowLocalTemplates = false, bool isOpenWithParameters = false)
         {
-            return TemplateManager.SelectTemplate(keepId, templates, isOpenWithParameters);
+            return TemplateManager.SelectTemplate(keepId, templates, allowLocalTemplates, isOpenWithParameters);
         }
 
         /// <summary>
