@@ -60,7 +60,14 @@ namespace Daldevel.RemoteDesktopManager.Services
                 return url;
             }
 
-            return uri.Scheme + "://" + userName + ":" + password + "@" + uri.Host;
+            string user = string.IsNullOrEmpty(domain) ? userName : domain + "\\" + userName;
+            if (urlEncode)
+            {
+                user = Uri.EscapeDataString(user);
+                password = Uri.EscapeDataString(password);
+            }
+
+            return uri.Scheme + "://" + user + ":" + password + "@" + uri.Authority + uri.PathAndQuery + uri.Fragment;
         }
 
         /// <summary>
