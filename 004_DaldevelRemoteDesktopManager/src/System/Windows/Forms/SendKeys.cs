@@ -134,8 +134,8 @@ namespace System.Windows.Forms
             // switch.
             if (key != VirtualKeyCode.NOOP)
             {
-                // Only KeyDown is sent; no matching KeyUp is issued here.
-                SendKeyManager.KeyboardSimulator.KeyDown(key);
+                // A key press sends the key down and its matching key up.
+                SendKeyManager.KeyboardSimulator.KeyPress(key);
             }
             else
             {
