@@ -136,7 +136,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
             // The old port is stripped before the new one is added, so the port never appears
             // twice.
-            SetHost(connection, BusinessManager.HelperService.BuildHost(BusinessManager.HelperService.TrimPort(connection.VNC.Host), port));
+            SetHostWithPort(connection, BusinessManager.HelperService.BuildHost(BusinessManager.HelperService.TrimPort(connection.VNC.Host), port));
         }
 
         public override void SetHostUserName(Connection connection, string userName)
