@@ -13,7 +13,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
             this.Ports = (permission.FromPort == -1) ? UIResources.lblAll : $"{permission.FromPort} - {permission.ToPort}";
             // Null IPv4 ranges give an empty string; otherwise CIDR blocks are space-joined.
             this.IpRanges = permission.Ipv4Ranges == null ? string.Empty : string.Join(" ", permission.Ipv4Ranges.Select(range => range.CidrIp).ToArray());
-            this.UserIdGroupPairs = string.Join(" ", permission.UserIdGroupPairs);
+            this.UserIdGroupPairs = permission.UserIdGroupPairs == null ? string.Empty : string.Join(" ", permission.UserIdGroupPairs.Select(pair => pair.GroupId).ToArray());
         }
 
         public string IpProtocol { get; set; }
