@@ -151,7 +151,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 IAmazonEC2 amazonEc2 = new AmazonEC2Client(awsApiCallInfo.AccessKeyId,
                         awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint);
                 amazonEc2.AuthorizeSecurityGroupEgressAsync(
-                        authorizeSecurityGroupEgressRequest).Wait();
+                        authorizeSecurityGroupEgressRequest).GetAwaiter().GetResult();
             }
             catch (AmazonEC2Exception exception)
             {
@@ -179,7 +179,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 IAmazonEC2 amazonEc2 = new AmazonEC2Client(awsApiCallInfo.AccessKeyId,
                         awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint);
                 amazonEc2.AuthorizeSecurityGroupIngressAsync(
-                        authorizeSecurityGroupIngressRequest).Wait();
+                        authorizeSecurityGroupIngressRequest).GetAwaiter().GetResult();
             }
             catch (AmazonEC2Exception exception)
             {
@@ -327,7 +327,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 AmazonEC2Client amazonEc2 = new AmazonEC2Client(awsApiCallInfo.AccessKeyId, awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint);
                 CreateKeyPairRequest createKeyPairRequest = new CreateKeyPairRequest();
                 createKeyPairRequest.KeyName = keyName;
-                CreateKeyPairResponse createKeyPairResponse = amazonEc2.CreateKeyPairAsync(createKeyPairRequest).Result;
+                CreateKeyPairResponse createKeyPairResponse = amazonEc2.CreateKeyPairAsync(createKeyPairRequest).GetAwaiter().GetResult();
                 keyMaterial = createKeyPairResponse.KeyPair.KeyMaterial;
                 return true;
             }
@@ -369,7 +369,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
 
                 CreateSecurityGroupResponse createSecurityGroupResponse =
                         amazonEc2.CreateSecurityGroupAsync(createSecurityGroupRequest)
-                                .Result;
+                                .GetAwaiter().GetResult();
 
                 return createSecurityGroupResponse.GroupId;
             }
@@ -405,7 +405,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 DescribeAvailabilityZonesRequest describeAvailabilityZonesRequest =
                         new DescribeAvailabilityZonesRequest();
                 DescribeAvailabilityZonesResponse describeAvailabilityZonesResponse =
-                        amazonEc2.DescribeAvailabilityZonesAsync(describeAvailabilityZonesRequest).Result;
+                        amazonEc2.DescribeAvailabilityZonesAsync(describeAvailabilityZonesRequest).GetAwaiter().GetResult();
                 availabilityZoneList.AddRange(describeAvailabilityZonesResponse.AvailabilityZones);
                 return availabilityZoneList;
             }
@@ -447,7 +447,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                         awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint);
                 DescribeAddressesRequest describeAddressesRequest = new DescribeAddressesRequest();
                 DescribeAddressesResponse describeAddressesResponse =
-                        amazonEc2.DescribeAddressesAsync(describeAddressesRequest).Result;
+                        amazonEc2.DescribeAddressesAsync(describeAddressesRequest).GetAwaiter().GetResult();
                 addresses.AddRange(describeAddressesResponse.Addresses);
                 return addresses;
             }
@@ -482,7 +482,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                         awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint);
                 DescribeImagesRequest describeImagesRequest = new DescribeImagesRequest();
                 describeImagesRequest.Owners = ownerList;
-                DescribeImagesResponse describeImagesResponse = amazonEc2.DescribeImagesAsync(describeImagesRequest).Result;
+                DescribeImagesResponse describeImagesResponse = amazonEc2.DescribeImagesAsync(describeImagesRequest).GetAwaiter().GetResult();
                 images.AddRange(describeImagesResponse.Images);
             }
             catch (AmazonEC2Exception exception)
@@ -521,7 +521,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 Amazon.Route53Resolver.Model.Filter filter = new Amazon.Route53Resolver.Model.Filter { Name = "DIRECTION", Values = { direction } };
                 listResolverEndpointsRequest.Filters.Add(filter);
                 ListResolverEndpointsResponse listResolverEndpointsResponse =
-                        amazonRoute53Resolver.ListResolverEndpointsAsync(listResolverEndpointsRequest).Result;
+                        amazonRoute53Resolver.ListResolverEndpointsAsync(listResolverEndpointsRequest).GetAwaiter().GetResult();
                 resolverEndpoints.AddRange(listResolverEndpointsResponse.ResolverEndpoints);
                 return resolverEndpoints;
             }
@@ -550,7 +550,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 IAmazonRoute53 amazonRoute53 = new AmazonRoute53Client(awsApiCallInfo.AccessKeyId,
                         awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint);
                 ListHostedZonesRequest listHostedZonesRequest = new ListHostedZonesRequest();
-                ListHostedZonesResponse listHostedZonesResponse = amazonRoute53.ListHostedZonesAsync(listHostedZonesRequest).Result;
+                ListHostedZonesResponse listHostedZonesResponse = amazonRoute53.ListHostedZonesAsync(listHostedZonesRequest).GetAwaiter().GetResult();
                 hostedZones.AddRange(listHostedZonesResponse.HostedZones);
                 return hostedZones;
             }
@@ -588,7 +588,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                     ListResourceRecordSetsRequest listResourceRecordSetsRequest =
                             new ListResourceRecordSetsRequest(hostedZone.Id);
                     ListResourceRecordSetsResponse listResourceRecordSetsResponse =
-                            amazonRoute53.ListResourceRecordSetsAsync(listResourceRecordSetsRequest).Result;
+                            amazonRoute53.ListResourceRecordSetsAsync(listResourceRecordSetsRequest).GetAwaiter().GetResult();
                     resourceRecordSets.AddRange(listResourceRecordSetsResponse.ResourceRecordSets);
                 }
 
@@ -627,7 +627,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                         new DescribeInstanceStatusRequest();
                 describeInstanceStatusRequest.InstanceIds = new List<string> { instanceId };
                 DescribeInstanceStatusResponse describeInstanceStatusResponse =
-                        amazonEc2.DescribeInstanceStatusAsync(describeInstanceStatusRequest).Result;
+                        amazonEc2.DescribeInstanceStatusAsync(describeInstanceStatusRequest).GetAwaiter().GetResult();
                 return describeInstanceStatusResponse.InstanceStatuses[0];
             }
             catch (AmazonEC2Exception exception)
@@ -656,7 +656,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                         awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint);
                 DescribeKeyPairsRequest describeKeyPairsRequest = new DescribeKeyPairsRequest();
                 DescribeKeyPairsResponse describeKeyPairsResponse =
-                        amazonEc2.DescribeKeyPairsAsync(describeKeyPairsRequest).Result;
+                        amazonEc2.DescribeKeyPairsAsync(describeKeyPairsRequest).GetAwaiter().GetResult();
                 keyPairInfos.AddRange(describeKeyPairsResponse.KeyPairs);
                 return keyPairInfos;
             }
@@ -691,7 +691,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                         awsApiCallInfo.AccessKeyId, awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint);
                 ListOperationsRequest listOperationsRequest = new ListOperationsRequest();
                 ListOperationsResponse listOperationsResponse =
-                        amazonRoute53Domains.ListOperationsAsync(listOperationsRequest).Result;
+                        amazonRoute53Domains.ListOperationsAsync(listOperationsRequest).GetAwaiter().GetResult();
                 operationSummaries.AddRange(listOperationsResponse.Operations);
                 return operationSummaries;
             }
@@ -725,7 +725,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 IAmazonRoute53Domains amazonRoute53Domains = new AmazonRoute53DomainsClient(
                         awsApiCallInfo.AccessKeyId, awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint);
                 ListDomainsRequest listDomainsRequest = new ListDomainsRequest();
-                ListDomainsResponse listDomainsResponse = amazonRoute53Domains.ListDomainsAsync(listDomainsRequest).Result;
+                ListDomainsResponse listDomainsResponse = amazonRoute53Domains.ListDomainsAsync(listDomainsRequest).GetAwaiter().GetResult();
                 domainSummaries.AddRange(listDomainsResponse.Domains);
                 return domainSummaries;
             }
@@ -756,7 +756,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                                 awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint);
                 ListResolverRulesRequest listResolverRulesRequest = new ListResolverRulesRequest();
                 ListResolverRulesResponse listResolverRulesResponse =
-                        amazonRoute53Resolver.ListResolverRulesAsync(listResolverRulesRequest).Result;
+                        amazonRoute53Resolver.ListResolverRulesAsync(listResolverRulesRequest).GetAwaiter().GetResult();
                 resolverRules.AddRange(listResolverRulesResponse.ResolverRules);
                 return resolverRules;
             }
@@ -802,7 +802,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 LogManager.LogDebug("DescribeInstances - Before", DebugLevel.Debug);
 
                 DescribeInstancesResponse describeInstancesResponse =
-                        amazonEc2.DescribeInstancesAsync(describeInstancesRequest).Result;
+                        amazonEc2.DescribeInstancesAsync(describeInstancesRequest).GetAwaiter().GetResult();
                 if (describeInstancesResponse.Reservations == null)
                 {
                     LogManager.LogDebug("DescribeInstances - After : got null reservations", DebugLevel.Debug);
@@ -910,7 +910,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
             {
                 IAmazonEC2 amazonEc2 = new AmazonEC2Client(awsApiCallInfo.AccessKeyId, awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint);
                 DescribeSecurityGroupsRequest describeSecurityGroupsRequest = new DescribeSecurityGroupsRequest();
-                DescribeSecurityGroupsResponse describeSecurityGroupsResponse = amazonEc2.DescribeSecurityGroupsAsync(describeSecurityGroupsRequest).Result;
+                DescribeSecurityGroupsResponse describeSecurityGroupsResponse = amazonEc2.DescribeSecurityGroupsAsync(describeSecurityGroupsRequest).GetAwaiter().GetResult();
                 securityGroups.AddRange(describeSecurityGroupsResponse.SecurityGroups);
             }
             catch (AmazonEC2Exception exception)
@@ -943,7 +943,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 // "self" limits the result to snapshots owned by the calling account. Without it,
                 // the public snapshots visible to the account would be listed too.
                 describeSnapshotsRequest.OwnerIds.Add("self");
-                DescribeSnapshotsResponse describeSnapshotsResponse = amazonEc2.DescribeSnapshotsAsync(describeSnapshotsRequest).Result;
+                DescribeSnapshotsResponse describeSnapshotsResponse = amazonEc2.DescribeSnapshotsAsync(describeSnapshotsRequest).GetAwaiter().GetResult();
                 snapshotList.AddRange(describeSnapshotsResponse.Snapshots);
                 return snapshotList;
             }
@@ -974,7 +974,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                         awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint);
                 ListTrafficPoliciesRequest listTrafficPoliciesRequest = new ListTrafficPoliciesRequest();
                 ListTrafficPoliciesResponse listTrafficPoliciesResponse =
-                        amazonRoute53.ListTrafficPoliciesAsync(listTrafficPoliciesRequest).Result;
+                        amazonRoute53.ListTrafficPoliciesAsync(listTrafficPoliciesRequest).GetAwaiter().GetResult();
                 trafficPolicySummaries.AddRange(listTrafficPoliciesResponse.TrafficPolicySummaries);
                 return trafficPolicySummaries;
             }
@@ -1006,7 +1006,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 ListTrafficPolicyInstancesRequest listTrafficPolicyInstancesRequest =
                         new ListTrafficPolicyInstancesRequest();
                 ListTrafficPolicyInstancesResponse listTrafficPolicyInstancesResponse =
-                        amazonRoute53.ListTrafficPolicyInstancesAsync(listTrafficPolicyInstancesRequest).Result;
+                        amazonRoute53.ListTrafficPolicyInstancesAsync(listTrafficPolicyInstancesRequest).GetAwaiter().GetResult();
                 trafficPolicyInstances.AddRange(listTrafficPolicyInstancesResponse.TrafficPolicyInstances);
                 return trafficPolicyInstances;
             }
@@ -1036,7 +1036,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                         awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint);
                 DescribeVolumesRequest describeVolumesRequest = new DescribeVolumesRequest();
                 DescribeVolumesResponse describeVolumesResponse =
-                        amazonEc2.DescribeVolumesAsync(describeVolumesRequest).Result;
+                        amazonEc2.DescribeVolumesAsync(describeVolumesRequest).GetAwaiter().GetResult();
                 volumeList.AddRange(describeVolumesResponse.Volumes);
                 return volumeList;
             }
@@ -1069,7 +1069,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 IAmazonEC2 amazonEc2 = new AmazonEC2Client(awsApiCallInfo.AccessKeyId,
                         awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint);
 
-                RunInstancesResponse runInstanceResponse = amazonEc2.RunInstancesAsync(runInstancesRequest).Result;
+                RunInstancesResponse runInstanceResponse = amazonEc2.RunInstancesAsync(runInstancesRequest).GetAwaiter().GetResult();
 
                 if (runInstanceResponse.Reservation == null)
                 {
@@ -1212,7 +1212,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 rebootInstancesRequest.InstanceIds.Add(instanceId);
 
                 RebootInstancesResponse rebootInstancesResponse =
-                        amazonEc2.RebootInstancesAsync(rebootInstancesRequest).Result;
+                        amazonEc2.RebootInstancesAsync(rebootInstancesRequest).GetAwaiter().GetResult();
 
                 // The response metadata id is the only sign of acceptance the reboot response
                 // carries.
@@ -1276,7 +1276,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 IAmazonEC2 amazonEc2 = new AmazonEC2Client(awsApiCallInfo.AccessKeyId,
                         awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint);
                 amazonEc2.RevokeSecurityGroupIngressAsync(
-                        revokeSecurityGroupIngressRequest).Wait();
+                        revokeSecurityGroupIngressRequest).GetAwaiter().GetResult();
             }
             catch (AmazonEC2Exception exception)
             {
@@ -1335,7 +1335,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 startInstancesRequest.InstanceIds.Add(instanceId);
 
                 StartInstancesResponse startInstancesResponse =
-                        amazonEc2.StartInstancesAsync(startInstancesRequest).Result;
+                        amazonEc2.StartInstancesAsync(startInstancesRequest).GetAwaiter().GetResult();
 
                 if (startInstancesResponse.StartingInstances.Count == 0)
                 {
@@ -1375,7 +1375,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 StopInstancesRequest stopInstancesRequest = new StopInstancesRequest();
                 stopInstancesRequest.InstanceIds.Add(instanceId);
 
-                StopInstancesResponse stopInstancesResponse = amazonEc2.StopInstancesAsync(stopInstancesRequest).Result;
+                StopInstancesResponse stopInstancesResponse = amazonEc2.StopInstancesAsync(stopInstancesRequest).GetAwaiter().GetResult();
 
                 if (stopInstancesResponse.StoppingInstances.Count == 0)
                 {
@@ -1417,7 +1417,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 terminateInstancesRequest.InstanceIds.Add(instanceId);
 
                 TerminateInstancesResponse terminateInstancesResponse =
-                        amazonEc2.TerminateInstancesAsync(terminateInstancesRequest).Result;
+                        amazonEc2.TerminateInstancesAsync(terminateInstancesRequest).GetAwaiter().GetResult();
                 if (terminateInstancesResponse.TerminatingInstances.Count == 0)
                 {
                     LogManager.LogSilentError($"AwsManager.TerminateInstance terminated 0 instances");
