@@ -414,9 +414,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             if (!accountRequests.Any()) return null;
 
-            // OrderBy is ascending, so this returns the request with the earliest
-            // RequestReleaseDate. Requests whose date is null sort before all dated ones.
-            return accountRequests.OrderBy(r => r.RequestReleaseDate).First();
+            // OrderByDescending returns the request with the latest
+            // RequestReleaseDate. Requests whose date is null sort after all dated ones.
+            return accountRequests.OrderByDescending(r => r.RequestReleaseDate).First();
         }
 
         public static BeyondTrustPasswordSafeConsoleAccount[] GetManagedAccounts(BeyondTrustPasswordSafeConsoleAPICredential credential)
@@ -486,8 +486,8 @@ namespace Daldevel.RemoteDesktopManager.Business
                                 acc.AccountID = (string)value["AccountId"];
 
                                 var platform = GetPlatform((string)value["PlatformID"]);
-                                acc.Platform = platform.Name;
-                                acc.DefaultAccessType = platform.DefaultSessionType;
+                                acc.Platform = platform?.Name;
+                                acc.DefaultAccessType = platform?.DefaultSessionType;
 
                                 // Yields -1 when the system is not in the cache or has no port.
                                 acc.Port = GetManagedSystemPort(acc.SystemID);
