@@ -726,6 +726,10 @@ namespace Daldevel.RemoteDesktopManager.Business
 
                 ProcessStartInfo startInfo = new ProcessStartInfo(fileName, arguments);
                 startInfo.UseShellExecute = useShellExecute;
+                if (runAsAdmin)
+                {
+                    SetProcessStartInfoForRunAsAdmin(startInfo);
+                }
 
                 Process process;
 
