@@ -39,7 +39,10 @@ public class CommandLineSessionToolConnectionTypeDescriptor : SessionToolConnect
             if (File.Exists(scriptPath))
                 message.CommandLine = File.ReadAllText(scriptPath);
             else
+            {
                 message.CommandLine = connection.CommandLine;
+                args = string.Empty;
+            }
         }
         else
             message.CommandLine = connection.CommandLine;
