@@ -53,7 +53,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             sb.Append(HtmlExportService.GetRowTable(headers, list.Select(connection => new string[] {
                     HtmlExportService.GetImageFromConnection(connection),
                     "<span class=\"data-section--label\">" + HtmlExportService.GetRowValueHref(ProtocolHandlerManager.GenerateUri(connection, ProtocolHandlerAction.Open), connection.NameExpanded, false, false) + "</span>",
-                    "\\" + connection.GroupMain,
+                    System.Net.WebUtility.HtmlEncode("\\" + connection.GroupMain),
                     ConnectionTypeManager.GetTypeName(connection),
                     HtmlExportService.GetRowValueDate(connection.DataEntry.PassportExpiration, false),
                     showExpired && connection.IsExpiredPassport ? MsgResources.NotiticationExpiredPassport : FormatManager.GetRemaining(connection.DataEntry.PassportExpiration, false)
