@@ -50,7 +50,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             sb.Append(HtmlExportService.GetRowTable(headers, list.Select(connection => new string[] {
                     HtmlExportService.GetImageFromConnection(connection),
                     "<span class=\"data-section--label\">" + HtmlExportService.GetRowValueHref(ProtocolHandlerManager.GenerateUri(connection, ProtocolHandlerAction.Open), connection.NameExpanded, false, false) + "</span>",
-                    "\\" + connection.GroupMain,
+                    "\\" + System.Net.WebUtility.HtmlEncode(connection.GroupMain),
                     ConnectionTypeManager.GetTypeName(connection),
                     HtmlExportService.GetRowValueDate(connection.MetaInformation.Warranty, false),
                     showExpired && connection.IsExpiredWarranty ? MsgResources.NotiticationExpiredWarranty : FormatManager.GetRemaining(connection.MetaInformation.Warranty.GetValueOrDefault(DateTime.Today), false)
