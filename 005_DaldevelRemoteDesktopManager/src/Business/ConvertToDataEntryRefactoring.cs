@@ -46,8 +46,11 @@ namespace Daldevel.RemoteDesktopManager.Business
 						hasWebEntry = true;
 				}
 
-				return (hasDataEntry || hasWebEntry) && !(hasDataEntry && hasWebEntry) && states.CurrentConnections != null && states.CurrentConnections.Length > 0;
+				return hasWebEntry && !hasDataEntry && states.CurrentConnections != null && states.CurrentConnections.Length > 0;
 			}
+
+			if (states.Connection != null && states.Connection.ConnectionType == ConnectionType.Credential)
+				return states.CurrentConnections != null && states.CurrentConnections.Length > 0;
 
 			return false;
 		}
