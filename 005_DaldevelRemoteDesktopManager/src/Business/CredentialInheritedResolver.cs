@@ -141,10 +141,12 @@ namespace Daldevel.RemoteDesktopManager.Business
                     continue;
                 }
 
+                var credentialInfo = this.GetCredentialInfo(inheritedGroup);
+
                 // The override check here is HasOverride, which is wider than the
                 // HasCredentialsOverride used in Execute.
-                if (string.IsNullOrEmpty(inheritedGroup.CredentialConnectionID) && string.IsNullOrEmpty(inheritedGroup.GroupDetails.UserName)
-                    && string.IsNullOrEmpty(inheritedGroup.GroupDetails.Password) && !ConnectionOverrideManager.HasOverride(inheritedGroup, OverrideMode.Local))
+                if (string.IsNullOrEmpty(inheritedGroup.CredentialConnectionID) && string.IsNullOrEmpty(credentialInfo.UserName)
+                    && string.IsNullOrEmpty(credentialInfo.Password) && !ConnectionOverrideManager.HasOverride(inheritedGroup, OverrideMode.Local))
                 {
                     continue;
                 }
