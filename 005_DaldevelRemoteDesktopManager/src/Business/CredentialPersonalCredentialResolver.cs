@@ -18,23 +18,23 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 			if (destination == CredentialRepositoryDestination.RDPGateway)
 			{
-				personalConnection = EngineCurrencyManager.DataSourceEngine.FindConnection(owner.RDP.GatewayPersonalConnectionID);
+				personalConnection = EngineCurrencyManager.PrivateVaultEngine.FindConnection(owner.RDP.GatewayPersonalConnectionID);
 			}
 			else if (destination == CredentialRepositoryDestination.VPN)
 			{
-				personalConnection = EngineCurrencyManager.DataSourceEngine.FindConnection(owner.VPN.PersonalConnectionID);
+				personalConnection = EngineCurrencyManager.PrivateVaultEngine.FindConnection(owner.VPN.PersonalConnectionID);
 			}
 			else if (destination == CredentialRepositoryDestination.Tools)
 			{
-				personalConnection = EngineCurrencyManager.DataSourceEngine.FindConnection(owner.Tools.PersonalConnectionID);
+				personalConnection = EngineCurrencyManager.PrivateVaultEngine.FindConnection(owner.Tools.PersonalConnectionID);
 			}
 			else if (destination == CredentialRepositoryDestination.DataEntry)
 			{
-				personalConnection = EngineCurrencyManager.DataSourceEngine.FindConnection(owner.DataEntry.PersonalConnectionID);
+				personalConnection = EngineCurrencyManager.PrivateVaultEngine.FindConnection(owner.DataEntry.PersonalConnectionID);
 			}
 			else
 			{
-				personalConnection = EngineCurrencyManager.DataSourceEngine.FindConnection(owner.PersonalConnectionID);
+				personalConnection = EngineCurrencyManager.PrivateVaultEngine.FindConnection(owner.PersonalConnectionID);
 			}
 
 			// No personal entry configured counts as success, leaving user name, domain and
@@ -69,8 +69,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 		}
 
 		/// <summary>
-		/// Looks only in the private vault engine, while Execute searches the data source engine,
-		/// so the two may see different entries.
+		/// Looks only in the private vault engine, as Execute does,
+		/// so the two see the same entries.
 		/// </summary>
 		public override bool HasPromptForCredentials(Connection connection)
 		{
