@@ -55,9 +55,10 @@ namespace Daldevel.RemoteDesktopManager.Business
                     email = credentialConnection.BitwardenEmail;
                     oPassword = credentialConnection.BitwardenPassword;
 
-                    if (credentialConnection.BitwardenAlwaysPromptForPassword &&
-                        credentialConnection.BitwardenAlwaysPromptForPassword)
+                    if (credentialConnection.BitwardenAlwaysPromptForPassword)
                     {
+                        if (CredentialResolveMode != CredentialResolveMode.Ask) { return false; }
+
                         // An empty or cancelled prompt aborts the connection instead of trying an
                         // empty master password.
                         oPassword = UIService.ShowLoginPassword(UIResources.gbBitwardenPassword, ImageResources.CredentialBitwardenLarge, null);
