@@ -134,6 +134,10 @@ namespace Daldevel.RemoteDesktopManager.Business
                     return true;
                 }
             }
+            catch (UserCancelConnectionException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 LogManager.LogDebug(ex);
