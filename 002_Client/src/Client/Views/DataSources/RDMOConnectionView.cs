@@ -504,13 +504,14 @@ namespace Client.Views.DataSources
 
         private void OnTwoFactor(object sender, EventArgs args)
         {
-            // twoFactorInfo is replaced with whatever the dialog returns after it closes,
-            // whichever way the user closed it.
+            // twoFactorInfo is replaced with the dialog's info only when it was applied or closed
+            // with Close, so cancelling it keeps the earlier value.
             var dialog = new TwoFactorConfigurationWindow(this.DataSource, this.twoFactorInfo);
 
-            dialog.Run();
+            var response = (Gtk.ResponseType)dialog.Run();
 
-            this.twoFactorInfo = dialog.Info;
+            if (response == Gtk.ResponseType.Apply || response == Gtk.ResponseType.Close)
+                this.twoFactorInfo = dialog.Info;
 
             dialog.Destroy();
 
