@@ -261,11 +261,11 @@ namespace Client.Windows
                               (!item.IsRole && CurrentType == PermissionFilterType.Users) ||
                               (item.IsRole && CurrentType == PermissionFilterType.Roles);
 
-                // A null Description would throw here. Items built in FillLists take it from
-                // FullName.
+                // Items built in FillLists take Description from FullName; a null Description
+                // never matches.
                 bool visible = (item.Name.ToUpper().Contains(txtSearch.Text.ToUpper()) ||
                                 item.TypeName.ToUpper().Contains(txtSearch.Text.ToUpper()) ||
-                                item.Description.ToUpper().Contains(txtSearch.Text.ToUpper())) &&
+                                (item.Description?.ToUpper().Contains(txtSearch.Text.ToUpper()) ?? false)) &&
                                IsType;
 
                 model.SetValue(iter, MODEL_VISIBLE_COLUMN_ID, visible);
