@@ -259,7 +259,7 @@ namespace Client.Windows
                 // type.
                 var isInFilter = value.Name.ToUpper().Contains(this.txtSearch.Text.ToUpper()) ||
                                  value.TypeName.ToUpper().Contains(this.txtSearch.Text.ToUpper()) ||
-                                 value.Description.ToUpper().Contains(this.txtSearch.Text.ToUpper())
+                                 (value.Description?.ToUpper().Contains(this.txtSearch.Text.ToUpper()) ?? false)
                     ? true
                     : false;
 
