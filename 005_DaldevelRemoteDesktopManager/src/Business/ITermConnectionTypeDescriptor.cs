@@ -80,10 +80,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public override void SetHostPort(Connection connection, int port)
         {
-            // The port is put into the host text and then kept by SetHost, because SetHost
-            // re-extracts the port from the current Url. SetHost also has no guard for a null
-            // connection.
-            SetHost(connection, BusinessHelper.BuildHost(BusinessHelper.TrimPort(connection.Url), port));
+            // The port is put into the host text, which is stored whole as the Url.
+            SetHostWithPort(connection, BusinessHelper.BuildHost(BusinessHelper.TrimPort(connection.Url), port));
         }
 
         public override void SetHostWithPort(Connection connection, string host)
