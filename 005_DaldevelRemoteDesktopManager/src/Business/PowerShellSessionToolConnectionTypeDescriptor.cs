@@ -43,6 +43,8 @@ public class PowerShellSessionToolConnectionTypeDescriptor : SessionToolConnecti
             var scriptPath = VariableManager.ExpandVariables(commandLine);
             if (File.Exists(scriptPath))
                 message.CommandLine = File.ReadAllText(scriptPath);
+            else
+                args = string.Empty;
         }
         else if (connection.PowerShell.IsEmbeddedScript)
             message.CommandLine = connection.PowerShell.EmbeddedScript;
