@@ -92,8 +92,8 @@ namespace Client.Views.Connections.CredentialSettings
 				foreach (string group in distinctFolderList)
 				{
 					// Groups whose path ends with this entry's name are skipped; with an empty
-					// name nothing is skipped, since every string ends with "".
-					if (!group.EndsWith(connection.Name))
+					// name nothing is skipped.
+					if (string.IsNullOrEmpty(connection.Name) || !group.EndsWith(connection.Name))
 					{
 						TreeIter myiter = folderStore.AppendValues(group);
 
