@@ -618,6 +618,27 @@ namespace Tests
         });
 
         /// <summary>
+        /// Rekeying my personal credentials from the application's old key (as turning the
+        /// application password off does) keeps a file that key did not seal, with its user name.
+        /// </summary>
+        [Fact]
+        public void RekeyingKeepsMyPersonalCredentialsTheOldKeyDidNotSeal() => TestProgram.Invoke(() =>
+        {
+            var credentials = TemplateManager.CreateMyPersonalCredentials();
+            credentials.Credentials.UserName = "personal-user";
+            TemplateManager.SaveMyPersonalCredentialTypeTemplate(credentials);
+            try
+            {
+                TemplateManager.RekeyMyPersonnalFiles(new byte[32], null);
+                Assert.Equal("personal-user", TemplateManager.CreateMyPersonalCredentials().Credentials.UserName);
+            }
+            finally
+            {
+                File.Delete(Path.Combine(FileManager.LocalApplicationDirectory, "Credentials.rdt"));
+            }
+        });
+
+        /// <summary>
         /// A key from the SSH key generator (OpenSSH form, with a passphrase) in a private key
         /// credential: resolved onto an SSH entry, it signs that entry's user in to the local sshd.
         /// </summary>
@@ -686,6 +707,69 @@ namespace Tests
                 Assert.Equal("Perfect", strength.Text);
             }
             window.Destroy();
+        });
+
+        /// <summary>
+        /// A web entry's OTP settings give back the OTP credential entry that they were opened
+        /// with, so saving them keeps the link.
+        /// </summary>
+        [Fact]
+        public void OtpSettingsKeepTheLinkedCredential() => TestProgram.Invoke(() =>
+        {
+            var credential = new Connection { ConnectionType = ConnectionType.CredentialReference, Name = "otp-link" };
+            credential.Credentials.CredentialType = CredentialResolverConnectionType.OTP;
+            ConnectionManager.DataSource.SaveConnection(credential);
+            ConnectionManager.LoadConnections(ConnectionManager.DataSource);
+            var window = new Client.Windows.OTPSettingsWindow(false) { OTPCredentialId = credential.ID.ToString(), AllowSelectCredential = true };
+            try
+            {
+                Assert.Equal(credential.ID.ToString(), window.OTPCredentialId);
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        });
+
+        private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
+
+        /// <summary>
+        /// The PMPro account editor opened with no account (Edit with none chosen) gives back the
+        /// values typed in on OK.
+        /// </summary>
+        [Fact]
+        public void PMProAccountEditorWithoutAnAccountGivesBackTheTypedValues() => TestProgram.Invoke(() =>
+        {
+            var window = new Client.Windows.PMPro.PMProAccountEditorWindow(new PMProToken[0], null, false);
+            try
+            {
+                Field<Gtk.Entry>(window, "txtUsername").Text = "ann";
+                Field<Gtk.Entry>(window, "txtWorkstation").Text = "ws1";
+                Field<Client.Views.Controls.PasswordEntry>(window, "txtToken").Password = "t1";
+                window.GetType().GetMethod("OnOk", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(window, new object[] { null, EventArgs.Empty });
+                Assert.Equal(new[] { "ann", "ws1", "t1" }, new[] { window.PMProToken.UserName, window.PMProToken.Workstation, window.PMProToken.Token });
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        });
+
+        /// <summary>
+        /// The hardware key window opened to set a pre-configured key shows its Save button.
+        /// </summary>
+        [Fact]
+        public void YubikeyWindowForAPreConfiguredKeyOffersSave() => TestProgram.Invoke(() =>
+        {
+            var window = new Client.Windows.TwoFactorAuthentication.YubikeyFactorWindow();
+            try
+            {
+                Assert.True(Field<Gtk.Button>(window, "butSave").Visible);
+            }
+            finally
+            {
+                window.Destroy();
+            }
         });
 
         /// <summary>

@@ -75,6 +75,22 @@ namespace Tests
         });
 
         /// <summary>
+        /// The private vault page of a data source settings window that is not the current one
+        /// stores its boxes in the data source it edits.
+        /// </summary>
+        [Fact]
+        public void PrivateVaultSettingsPageSavesTheDataSourceItEdits() => TestProgram.Invoke(() =>
+        {
+            var dataSource = NewMySQLSchema();
+            var logs = !dataSource.GetDataSourceSettings().IncludePrivateVaultLogs;
+            var page = new Client.Views.DataSourceSettings.GeneralDataSourceSettings.PrivateVaultDataSourceSettingsView(dataSource);
+            ((Gtk.CheckButton)page.GetType().GetField("chkIncludePrivateVaultLogs", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(page)).Active = logs;
+            Assert.True(page.Save());
+
+            Assert.Equal(logs, NewMySQL(dataSource.Database).GetDataSourceSettings().IncludePrivateVaultLogs);
+        });
+
+        /// <summary>
         /// The permissions page saved as it opens keeps each right at its default (Inherit, the
         /// first row), and the offline mode reads with one name.
         /// </summary>
@@ -138,6 +154,45 @@ namespace Tests
             finally
             {
                 window.Hide();
+                window.Destroy();
+            }
+        });
+
+        [Fact]
+        public void AdvancedSettingKeepsTheEqualsSignsInItsValue() => TestProgram.Invoke(() =>
+        {
+            // As the MySQL view's Advanced button opens the dialog on the stored parameters and
+            // reads them back on OK.
+            var window = new Client.Windows.DatabaseAdvancedSettingsWindow(new[] { "SslMode", "CertificatePassword" })
+            {
+                AdvancedSettings = "SslMode=Required\nCertificatePassword=pa=ss\n"
+            };
+            try
+            {
+                Assert.Equal("SslMode=Required" + Environment.NewLine + "CertificatePassword=pa=ss" + Environment.NewLine, window.AdvancedSettings);
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        });
+
+        [Fact]
+        public void ChangedMasterKeyIsNotSavedUntilTypedAgain() => TestProgram.Invoke(() =>
+        {
+            var window = new Client.Windows.ChangeMasterKeyWindow();
+            T Field<T>(string name) => (T)window.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
+            try
+            {
+                Field<Gtk.Entry>("txtMasterKey").Text = "first key";
+                Field<Gtk.Entry>("txtReEnteredMasterKey").Text = "first key";
+                Assert.True(Field<Gtk.Button>("btnSave").Sensitive);
+
+                Field<Gtk.Entry>("txtMasterKey").Text = "first kez";
+                Assert.False(Field<Gtk.Button>("btnSave").Sensitive);
+            }
+            finally
+            {
                 window.Destroy();
             }
         });

@@ -534,6 +534,67 @@ namespace Tests
             Assert.False(Field<Widget>(page, "authControl").Visible);
         });
 
+        /// <summary>
+        /// The authentication mode chosen on a web browser entry's page is the one that its Save
+        /// keeps.
+        /// </summary>
+        [Fact]
+        public void WebBrowserPageSavesTheChosenAuthenticationMode() => TestProgram.Invoke(() =>
+        {
+            var entry = TemplateManager.CreateDefaultTypeTemplate(ConnectionType.WebBrowser, null, false, null);
+            entry.WebBrowserUrl = "http://127.0.0.1/";
+            var page = new Client.Views.Connections.ConnectionSettings.WebBrowserConnectionSettings.WebBrowserConnectionSettingsView(entry);
+            var combo = Field<ComboBox>(page, "cbAuthMode");
+            combo.Model.Foreach((model, path, iter) => { if ((WebBrowserAuthenticationMode)model.GetValue(iter, 1) == WebBrowserAuthenticationMode.HTTPBasicAuthentication) combo.SetActiveIter(iter); return false; });
+
+            Assert.True(page.Save());
+            Assert.Equal(WebBrowserAuthenticationMode.HTTPBasicAuthentication, entry.Web.AuthenticationMode);
+        });
+
+        /// <summary>
+        /// An SSH entry's gateway page, saved unchanged, keeps the entry's gateway.
+        /// </summary>
+        [Fact]
+        public void SshGatewayPageKeepsTheEntrysGateway() => TestProgram.Invoke(() =>
+        {
+            var entry = NewSsh("gatewayed");
+            entry.Terminal.UseSSHGateway = true;
+            entry.Terminal.SSHGatewayHost = "gateway.lan";
+            entry.Terminal.SSHGatewayPort = 2022;
+            entry.Terminal.SSHGatewayUsername = "hop";
+            entry.Terminal.SSHGatewayCredentialSource = ToolCredentialSource.None;
+            entry.Terminal.SSHGatewayPrivateKeyType = PrivateKeyType.None;
+            var page = new Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings.SshShellConnectionSettingsGatewayView(entry);
+
+            Assert.True(page.Save(entry));
+            Assert.True(entry.Terminal.UseSSHGateway);
+            Assert.Equal("gateway.lan", entry.Terminal.SSHGatewayHost);
+            Assert.Equal(2022, entry.Terminal.SSHGatewayPort);
+            Assert.Equal("hop", entry.Terminal.SSHGatewayUsername);
+        });
+
+        /// <summary>
+        /// A password list credential's page keeps the items that its search hides when it is
+        /// saved.
+        /// </summary>
+        [Fact]
+        public void PasswordListPageSavesTheItemsItsSearchHides() => TestProgram.Invoke(() =>
+        {
+            var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.Credential);
+            entry.Credentials.CredentialType = CredentialResolverConnectionType.PasswordList;
+            entry.Credentials.PasswordList = new[]
+            {
+                new PasswordListItem { Id = "a", Host = "h", User = "admin", Password = "one", Description = "first" },
+                new PasswordListItem { Id = "b", Host = "h", User = "other", Password = "two", Description = "second" }
+            };
+            var page = new Client.Views.Connections.CredentialSettings.PasswordListCredentialSettingsView(entry);
+            Field<SearchEntry>(page, "txtSearch").Text = "admin";
+            page.GetType().GetMethod("OnFilterTextChanged", Private).Invoke(page, new object[] { null, EventArgs.Empty });
+
+            Assert.True(page.Save());
+            Assert.Equal(new[] { "admin", "other" }, entry.Credentials.PasswordList.Select(i => i.User));
+        });
+
         private static System.Collections.Generic.List<object> Offered(ComboBox combo)
         {
             var values = new System.Collections.Generic.List<object>();
@@ -1183,6 +1244,25 @@ namespace Tests
             Assert.Equal("root-box", Stored(entry.ID).Group);
         });
 
+        /// <summary>
+        /// Two folders dragged together, the second's name starting with the first's, both move:
+        /// the second is no subfolder of the first.
+        /// </summary>
+        [Fact]
+        public void TwoFoldersDraggedTogetherBothMoveWhenOneNameStartsWithTheOther() => TestProgram.Invoke(() =>
+        {
+            var first = NewFolder("pair-box");
+            var second = NewFolder("pair-box2");
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.RefreshView(false);
+            var tree = (ConnectionTreeView)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain.TreeSource;
+            tree.SelectConnections(new[] { first, second });
+
+            GroupConnectionManager.MoveConnections(ConnectionManager.DataSource, tree, "pair-dst", new[] { first, second }, new[] { first.Group, second.Group }, 2);
+
+            Assert.Equal(@"pair-dst\pair-box", Stored(first.ID).Group);
+            Assert.Equal(@"pair-dst\pair-box2", Stored(second.ID).Group);
+        });
+
         [Fact]
         public void DeletedEntryIsGoneFromTheDataSource() => TestProgram.Invoke(() =>
         {
@@ -1318,6 +1398,28 @@ namespace Tests
             Assert.True(FilterManager.IncludeFilter(entry, FilterManager.ToCaseInsensitiveFilter("acmeportal")));
             Assert.False(FilterManager.IncludeFilter(entry, FilterManager.ToCaseInsensitiveFilter("other")));
         }
+
+        /// <summary>
+        /// The entry editor's keyword window: with the search showing only one of the entry's
+        /// keywords, ticking the row shown changes that keyword.
+        /// </summary>
+        [Fact]
+        public void KeywordTickedInTheSearchedListIsTheOneShown() => TestProgram.Invoke(() =>
+        {
+            var window = new AddKeywordWindow("alpha beta");
+            try
+            {
+                Field<SearchEntry>(window, "txtSearch").Text = "beta";
+                Field<TreeModelFilter>(window, "filterKeywords").Refilter();
+                typeof(AddKeywordWindow).GetMethod("OnToggle", Private).Invoke(window, new object[] { null, new ToggledArgs { Args = new object[] { "0" } } });
+
+                Assert.Equal(new[] { "alpha" }, window.SelectedKeywords);
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        });
 
         /// <summary>
         /// Data entry kinds whose descriptor has no sub type are found by their kind alone, and

@@ -378,6 +378,22 @@ namespace Tests
             Assert.Null(UpdateManagerValue("NewVersion"));
         }
 
+        /// <summary>
+        /// An .rdm file given alone on the command line, holding only folders, opens nothing and
+        /// gives -1.
+        /// </summary>
+        [Fact]
+        public void CommandLineRdmFileWithNothingToOpenGivesMinusOne() => TestProgram.Invoke(() =>
+        {
+            var file = Path.Combine(TestProgram.Home, "folders-only.rdm");
+            var folders = new[] { "folder-one", "folder-two" }
+                .Select(name => new Connection { Name = name, Group = name, ConnectionType = ConnectionType.Group, ID = Guid.NewGuid() })
+                .ToArray();
+            File.WriteAllText(file, SerializationManager.SaveObjectToString(folders));
+
+            Assert.Equal(-1, ConsoleManager.Run(new[] { file }));
+        });
+
         [Fact]
         public void CommandLineDataSourceIsOpenedByTheStartsSecondPhase() => TestProgram.Invoke(() =>
         {

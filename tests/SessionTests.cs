@@ -613,6 +613,23 @@ namespace Tests
         }
 
         /// <summary>
+        /// A web entry with HTTP basic authentication opens the local HTTP server's page at the
+        /// entry's port and path, its credentials put into the address.
+        /// </summary>
+        [Fact]
+        public void WebEntryWithBasicAuthenticationShowsTheLocalServersPage()
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.WebBrowser, Name = "web", OpenEmbedded = true, WebBrowserUrl = "http://" + Env("TEST_SSH_HOST") + ":" + Env("TEST_HTTP_PORT") + "/" };
+            entry.Web.AuthenticationMode = WebBrowserAuthenticationMode.HTTPBasicAuthentication;
+            entry.Web.UserName = "web-user";
+            entry.Web.Password = "web-password";
+            var (result, view) = Open<EmbeddedWebBrowserView>(entry);
+            var webView = TestProgram.Invoke(() => ((Gtk.Box)view.Child).Children.OfType<Client.Controls.WebView>().Single());
+            Assert.True(Shows(webView, "document.body.innerText", "SessionTests.cs"));
+            TestProgram.Invoke(result.Close);
+        }
+
+        /// <summary>
         /// Find in a web entry shows its find window with Find off until a search is typed, a search there enables Find next, and the window shows again once it is closed.
         /// </summary>
         [Fact]
