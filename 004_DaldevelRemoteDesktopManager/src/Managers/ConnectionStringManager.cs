@@ -256,12 +256,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             if (string.IsNullOrEmpty(connectionString))
                 return string.Empty;
-            try
+            return WithBuilder(connectionString, csb =>
             {
-                // SqlConnectionStringBuilder accepts only SQL Server keywords and their synonyms,
-                // so a string it does not know throws and is read again below with the general
-                // builder.
-                SqlConnectionStringBuilder csb = new SqlConnectionStringBuilder(connectionString);
                 foreach (string possibleParamName in paramNames)
                 {
                     object paramValue;
@@ -271,26 +267,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         return paramValue.ToString();
                 }
                 return string.Empty;
-            }
-            catch (Exception)
-            {
-                try
-                {
-                    DbConnectionStringBuilder dcsb = new DbConnectionStringBuilder();
-                    dcsb.ConnectionString = connectionString;
-                    foreach (string possibleParamName in paramNames)
-                    {
-                        object paramValue;
-                        if (dcsb.TryGetValue(possibleParamName, out paramValue))
-                            return paramValue.ToString();
-                    }
-                    return string.Empty;
-                }
-                catch (Exception)
-                {
-                    return string.Empty;
-                }
-            }
+            });
         }
 
         /// <summary>
@@ -412,34 +389,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             if (string.IsNullOrEmpty(connectionString))
                 return string.Empty;
-            try
+            return WithBuilder(connectionString, csb =>
             {
-                SqlConnectionStringBuilder csb = new SqlConnectionStringBuilder(connectionString);
                 foreach (string paramName in paramNames)
                 {
                     if (csb.ContainsKey(paramName))
                         return paramName;
                 }
                 return string.Empty;
-            }
-            catch (Exception)
-            {
-                try
-                {
-                    DbConnectionStringBuilder dcsb = new DbConnectionStringBuilder();
-                    dcsb.ConnectionString = connectionString;
-                    foreach (string paramName in paramNames)
-                    {
-                        if (dcsb.ContainsKey(paramName))
-                            return paramName;
-                    }
-                    return string.Empty;
-                }
-                catch (Exception)
-                {
-                    return string.Empty;
-                }
-            }
+            });
         }
 
         /// <summary>
@@ -450,11 +408,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             if (string.IsNullOrEmpty(connectionString))
                 return string.Empty;
-            try
+            return WithBuilder(connectionString, csb =>
             {
                 // Rebuilding through the builder normalises the string, so keywords and spacing in
                 // the result can differ from the input even when nothing changes.
-                SqlConnectionStringBuilder csb = new SqlConnectionStringBuilder(connectionString);
                 // Removing first and then adding again means an empty newValue deletes the key
                 // instead of writing an empty value.
                 if (csb.ContainsKey(paramName))
@@ -469,17 +426,25 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 if (!string.IsNullOrEmpty(newValue))
                     csb.Add(paramName, newValue);
                 return csb.ConnectionString;
+            });
+        }
+
+        /// <summary>
+        /// Runs use on the SQL Server builder of the string. SqlConnectionStringBuilder accepts
+        /// only SQL Server keywords and their synonyms, so where it throws, use runs again on the
+        /// general builder; where that throws too, the result is empty.
+        /// </summary>
+        private static string WithBuilder(string connectionString, Func<DbConnectionStringBuilder, string> use)
+        {
+            try
+            {
+                return use(new SqlConnectionStringBuilder(connectionString));
             }
             catch (Exception)
             {
                 try
                 {
-                    DbConnectionStringBuilder dcsb = new DbConnectionStringBuilder();
-                    dcsb.ConnectionString = connectionString;
-                    dcsb.Remove(paramName);
-                    if (!string.IsNullOrEmpty(newValue))
-                        dcsb.Add(paramName, newValue);
-                    return dcsb.ConnectionString;
+                    return use(new DbConnectionStringBuilder { ConnectionString = connectionString });
                 }
                 catch (Exception)
                 {
