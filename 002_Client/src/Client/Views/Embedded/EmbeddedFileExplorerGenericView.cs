@@ -705,20 +705,7 @@ namespace Client.Views.Embedded
 		protected void RemoveListItem(ItemData item)
 		{
 			this.fileList.Remove(item);
-			var rows = new List<TreeIter>();
-			this.storeExternFiles.Foreach(delegate(ITreeModel model, TreePath currentPath, TreeIter currentIter)
-			{
-				if (((ItemData)this.storeExternFiles.GetValue(currentIter, EXTERN_FILES_COLUMN_VALUE)).FullPath == item.FullPath) rows.Add(currentIter);
-
-				return false;
-			});
-
-			rows.Reverse();
-			foreach (var treeIter in rows)
-			{
-				var newIter = treeIter;
-				this.storeExternFiles.Remove(ref newIter);
-			}
+			this.RemoveListRows(item.FullPath);
 		}
 
 		protected void RemoveListItem(string path, object id = null)
@@ -737,6 +724,15 @@ namespace Client.Views.Embedded
 				}
 			}
 
+			this.RemoveListRows(path);
+		}
+
+		/// <summary>
+		/// The rows are collected during the walk and removed after it, last first, so no row is
+		/// removed under the walk's iterator.
+		/// </summary>
+		private void RemoveListRows(string path)
+		{
 			var rows = new List<TreeIter>();
 			this.storeExternFiles.Foreach(delegate(ITreeModel model, TreePath currentPath, TreeIter currentIter)
 			{
