@@ -1,6 +1,7 @@
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
+using Daldevel.Utils;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -51,7 +52,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             sb.Append(HtmlExportService.GetRowTable(headers, list.Select(connection => new string[] {
                     HtmlExportService.GetImageFromConnection(connection),
                     "<span class=\"data-section--label\">" + HtmlExportService.GetRowValueHref(ProtocolHandlerManager.GenerateUri(connection, ProtocolHandlerAction.Open), connection.NameExpanded, false, false) + "</span>",
-                    "\\" + System.Net.WebUtility.HtmlEncode(connection.GroupMain),
+                    HtmlUtils.HtmlEncode(@"\" + connection.GroupMain),
                     ConnectionTypeManager.GetTypeName(connection),
                     HtmlExportService.GetRowValueDate(connection.MetaInformation.Expiration, false),
                     ConnectionStatusManager.IsExpired(connection) ? ConnectionStatusManager.GetConnectionStatusText(connection.Status) : FormatManager.GetRemaining(connection.MetaInformation.Expiration.GetValueOrDefault(DateTime.Today), false)

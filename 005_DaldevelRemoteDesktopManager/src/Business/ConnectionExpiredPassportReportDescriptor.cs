@@ -1,6 +1,7 @@
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
+using Daldevel.Utils;
 using Daldevel.RemoteDesktopManager.Services;
 using System.Collections.Generic;
 using System.Linq;
@@ -53,7 +54,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             sb.Append(HtmlExportService.GetRowTable(headers, list.Select(connection => new string[] {
                     HtmlExportService.GetImageFromConnection(connection),
                     "<span class=\"data-section--label\">" + HtmlExportService.GetRowValueHref(ProtocolHandlerManager.GenerateUri(connection, ProtocolHandlerAction.Open), connection.NameExpanded, false, false) + "</span>",
-                    System.Net.WebUtility.HtmlEncode("\\" + connection.GroupMain),
+                    HtmlUtils.HtmlEncode(@"\" + connection.GroupMain),
                     ConnectionTypeManager.GetTypeName(connection),
                     HtmlExportService.GetRowValueDate(connection.DataEntry.PassportExpiration, false),
                     showExpired && connection.IsExpiredPassport ? MsgResources.NotiticationExpiredPassport : FormatManager.GetRemaining(connection.DataEntry.PassportExpiration, false)

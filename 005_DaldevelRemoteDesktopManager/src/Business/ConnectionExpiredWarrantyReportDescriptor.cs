@@ -1,6 +1,7 @@
 using Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
+using Daldevel.Utils;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -50,7 +51,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             sb.Append(HtmlExportService.GetRowTable(headers, list.Select(connection => new string[] {
                     HtmlExportService.GetImageFromConnection(connection),
                     "<span class=\"data-section--label\">" + HtmlExportService.GetRowValueHref(ProtocolHandlerManager.GenerateUri(connection, ProtocolHandlerAction.Open), connection.NameExpanded, false, false) + "</span>",
-                    "\\" + System.Net.WebUtility.HtmlEncode(connection.GroupMain),
+                    HtmlUtils.HtmlEncode(@"\" + connection.GroupMain),
                     ConnectionTypeManager.GetTypeName(connection),
                     HtmlExportService.GetRowValueDate(connection.MetaInformation.Warranty, false),
                     showExpired && connection.IsExpiredWarranty ? MsgResources.NotiticationExpiredWarranty : FormatManager.GetRemaining(connection.MetaInformation.Warranty.GetValueOrDefault(DateTime.Today), false)
