@@ -506,7 +506,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 			{
 				// A repository ID that does not parse leaves repositoryId as Guid.Empty and no
 				// error is raised.
-				Guid.TryParse(connection.Credentials.DPSRepositoryID, out Guid repositoryId);
+				Guid.TryParse(cc.DPSRepositoryID, out Guid repositoryId);
 
 				EntrySummary entry = UIService.SelectDpsEntry(dataSource, repositoryId);
 				
