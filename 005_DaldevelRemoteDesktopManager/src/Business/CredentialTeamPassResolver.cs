@@ -27,13 +27,14 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 				Core.ITeamPassCredentialSelectionResult result = Kernel.UIService.ShowTeamPassCredentialsSelection(credentialsConnection.TeamPassHost, token, credentialsConnection.TeamPassUsername, credentialsConnection.TeamPassUsePersonalCredential);
 
-				// Cancelling the picker leaves the credentials empty, yet the method still reports
-				// success.
-				if (!result.Cancel)
+				// Cancelling the picker reports failure so the connection does not go ahead.
+				if (result.Cancel)
 				{
-					this.UserName = result.Login;
-					this.Password = result.Password;
+					return false;
 				}
+
+				this.UserName = result.Login;
+				this.Password = result.Password;
 			}
 			else
 			{
