@@ -87,11 +87,11 @@ namespace Daldevel.RemoteDesktopManager.Business
         }
 
         /// <summary>
-        /// The text is encoded as ASCII, so characters outside ASCII are not kept as they were.
+        /// The text is encoded as UTF-8, so characters outside ASCII are kept as they were.
         /// </summary>
         public static Csv LoadFromString(string data, bool hasHeader, char separator, char escapeCharacter)
         {
-			using (var stream = new MemoryStream(Encoding.ASCII.GetBytes(data)))
+			using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(data)))
 			using (var reader = new StreamReader(stream))
 			{
                 return LoadFromStream(reader, hasHeader, separator, escapeCharacter);
@@ -303,9 +303,10 @@ namespace Daldevel.RemoteDesktopManager.Business
                 }
             }
 
-            // The last field has its quotes removed but RemoveEscape is not applied to it, unlike
-            // the fields before it.
-            ret.Add(StringUtils.RemoveQuotes(newValue.Trim()));
+            // The last field has its quotes removed and RemoveEscape applied to it, like the fields
+            // before it.
+            var lastValue = StringUtils.RemoveQuotes(newValue.Trim());
+            ret.Add(RemoveEscape(lastValue, escapeCharacter) ?? lastValue);
 
             return ret.ToArray();
         }
