@@ -74,8 +74,9 @@ namespace Daldevel.RemoteDesktopManager.Business.CsvFormat
                     Connection connection = GetConnectionInstance(templateName, connectionTypeName, connectionTemplate, connectionSubType);
 
                     connection.Host = host;
-                    if (!string.IsNullOrEmpty(port))
-                        connection.HostPort = Convert.ToInt32(port);
+                    int hostPort;
+                    if (!string.IsNullOrEmpty(port) && int.TryParse(port, out hostPort))
+                        connection.HostPort = hostPort;
 
                     connection.Name = name;
 
