@@ -344,7 +344,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// Recomputed on every read, so changing HostName, HostPort, WebApplicationName or
         /// ForceHttps changes it at once.
         /// </summary>
-        public string Url => BuildUrl(HostName, HostPort, WebApplicationName, ForceHttps);
+        public string Url => BuildUrl(HostName, HostPort, WebApplicationFullName, ForceHttps);
 
         public bool UseMultiDomain { get; set; }
 
