@@ -22,6 +22,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         private string fullFileName;
         private string server;
         private string userName;
+        private bool refreshRetrying;
 
         public DaldevelOnlineDriveConnectionDataSource()
         {
@@ -757,7 +758,19 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                     {
                         // url expired.
                         daldevelDriveFileUrl = null;
-                        RefreshFromDaldevelOnlineDrive();
+                        if (!refreshRetrying)
+                        {
+                            refreshRetrying = true;
+                            try
+                            {
+                                RefreshFromDaldevelOnlineDrive();
+                            }
+                            finally
+                            {
+                                refreshRetrying = false;
+                            }
+                        }
+
                         return;
                     }
 
@@ -914,7 +927,17 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 {
                     //maybe expired, try to refresh it
                     daldevelDriveFileUrl = null;
-                    return UploadToDaldevelOnlineDrive(content);
+                    try
+                    {
+                        UploadText(content);
+                        return true;
+                    }
+                    catch (Exception retryException)
+                    {
+                        Managers.OfflineManager.GoOffline(this, true);
+                        Managers.LogManager.LogSilentError(retryException);
+                        return false;
+                    }
                 }
                 else
                 {
