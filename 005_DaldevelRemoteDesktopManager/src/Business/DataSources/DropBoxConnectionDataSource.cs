@@ -98,7 +98,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         [System.ComponentModel.DefaultValue("")]
         public string LocalPath { get; set; }
 
-        [System.ComponentModel.DefaultValue(true)]
+        [System.ComponentModel.DefaultValue(false)]
         public bool ManualAuthentication { get; set; }
 
         [System.ComponentModel.DefaultValue(DropboxMode.Online)]
