@@ -146,7 +146,8 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         /// <summary>
         /// Reads the current file, drops every entry whose ID matches, then uploads the whole list
-        /// again. Returns false if the list cannot be read or serialized.
+        /// again. Returns false if the list cannot be read or serialized, or the upload does not
+        /// report Ok.
         /// </summary>
         public override bool DeleteConnection(Connection connection)
         {
@@ -190,9 +191,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
             var path = GetFileDirectory + Path.GetFileName(Filename);
             var action = client.Upload(Encoding.UTF8.GetBytes(strXml), path);
-            WaitUntilActionCompleted(action);
+            var result = WaitUntilActionCompleted(action);
 
-            return true;
+            return result?.Result != null && result.Result.Result == CompletionCode.Ok;
         }
 
         /// <summary>
