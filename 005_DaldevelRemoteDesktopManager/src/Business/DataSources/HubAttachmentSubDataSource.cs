@@ -54,7 +54,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 		public override SortableBindingList<AttachmentItem> GetAttachments(Connection connection)
 		{
 			var dataSourceID = Parent.ID;
-			var repositoryId = Guid.Parse(connection.RepositoryID);
+			var repositoryId = string.IsNullOrEmpty(connection.RepositoryID) ? Guid.Empty : Guid.Parse(connection.RepositoryID);
 
 			// An entry with an empty repository ID has nothing stored on the server, so an empty
 			// list is returned without a request.
