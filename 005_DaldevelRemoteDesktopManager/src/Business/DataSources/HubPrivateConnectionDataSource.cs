@@ -35,9 +35,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         public override bool IsCustomOffline => parent.IsCustomOffline;
         /// <summary>
-        /// Reports IsCustomOffline rather than a separate availability flag.
+        /// Reports the parent's custom offline mode availability.
         /// </summary>
-        public override bool IsCustomOfflineModeAvailable => parent.IsCustomOffline;
+        public override bool IsCustomOfflineModeAvailable => parent.IsCustomOfflineModeAvailable;
 
         public override bool IsLogged => parent.IsLogged;
 
