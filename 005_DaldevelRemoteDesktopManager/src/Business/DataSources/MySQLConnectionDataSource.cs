@@ -1325,10 +1325,10 @@ WHERE ConnectionType = 25;
 
 			if (timeout != null)
 			{
-				// The timeout has a floor of 15 and is multiplied by 1000 before use. Example: 30
-				// gives 30000, and 5 gives 15000. The command timeout is set to the same value,
+				// The timeout, in seconds, has a floor of 15. Example: 30 stays 30, and 5 gives
+				// 15. The command timeout is set to the same value,
 				// and pooling is disabled for these one-off connections.
-				builder.ConnectionTimeout = Convert.ToUInt32(Math.Max(timeout.Value, 15)) * 1000;
+				builder.ConnectionTimeout = Convert.ToUInt32(Math.Max(timeout.Value, 15));
 				builder.DefaultCommandTimeout = builder.ConnectionTimeout;
 				builder.Pooling = false;
 			}
