@@ -156,6 +156,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             if (result.Result == SaveResult.Overwritten)
             {
                 var source = new CancellationTokenSource();
+                Exception uploadError = null;
                 
                 UIManager.ShowCancellableWaitProgress(MsgResources.UploadingDocument, () =>
                 {
@@ -168,12 +169,18 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                         if (!ErrorManager.IsException<TryGoOfflineException>(ex))
                         {
                             LogManager.LogSilentError(ex, true);
+                            uploadError = ex;
                         }
                     }
                 }, () =>
                 {
                     source.Cancel();
                 });
+
+                if (uploadError != null && !source.IsCancellationRequested)
+                {
+                    UIManager.ShowErrorMessage(MsgResources.UnableToSaveTheDocumentErrorCode + uploadError.Message);
+                }
             }
             else
             {
