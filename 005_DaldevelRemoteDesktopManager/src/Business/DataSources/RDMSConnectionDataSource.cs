@@ -327,7 +327,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
             Kernel.UIService.ShowMessage(MsgResources.UnableToSaveTwoFactor);
             Logoff(true);
-            return true;
+            return false;
         }
 
         private bool GoogleTwoFactorConfiguration()
@@ -487,7 +487,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             }
             else
             {
-                if (loginResult.GoOffline)
+                if (loginResult != null && loginResult.GoOffline)
                     throw new GoOfflineException();
                 else
                     throw new UserCancelConnectionException();
@@ -2395,18 +2395,20 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             catch (SoapException soapEx)
             {
                 LogManager.LogSilentError(soapEx);
-                return null;
+                return new Business.Entities.RDMSLoginInfo() { Result = ServerLoginResult.Error, ErrorMessage = soapEx.GetAllMessages() };
             }
-            catch (System.Net.WebException)
+            catch (System.Net.WebException webEx)
             {
                 if (OfflineManager.GoOfflineFromException())
-                    return null;
+                    return new Business.Entities.RDMSLoginInfo() { Result = ServerLoginResult.UnableToReachDPSServer, ErrorMessage = webEx.GetAllMessages() };
                 throw;
             }
         }
 
         private Business.Entities.RDMSLoginInfo DoOfflineLogin(string userName, string password, bool unlockMode = false)
         {
+            if (LoginInfo == null)
+                LoginInfo = new Business.Entities.RDMSLoginInfo();
             if (IsOfflineHashValid(userName, password, unlockMode))
             {
                 LoginInfo.Result = ServerLoginResult.Success;
