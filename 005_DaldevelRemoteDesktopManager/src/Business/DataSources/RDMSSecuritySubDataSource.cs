@@ -477,11 +477,10 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                     continue;
                 }
 
-                // Unlike the request-ID overload, the cache is updated only when the source does
-                // not prompt for a password.
-                if (this.Parent is RDMSConnectionDataSource source && !source.PromptForPassword)
+                // As in the request-ID overload, the cache is always updated and the stored
+                // password only when the source does not prompt for one.
+                if (this.Parent is RDMSConnectionDataSource source)
                 {
-                    source.Password = newPassword.FromSecureString();
                     source.SetCachePassword(newPassword.FromSecureString());
 
                     if (!source.PromptForPassword)
@@ -954,7 +953,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             else if (result.Result == SaveResult.DuplicateLoginEmail)
             {
                 UIManager.ShowErrorMessage(MsgResources.UnableToSaveUserDuplicateLoginEmail);
-                return SaveDataRowResult.Updated;
+                return SaveDataRowResult.Fail;
             }
 
             // The result is cast to string to supply the error details for the message.
