@@ -38,6 +38,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 		private SftpClient client;
 		private Connection[] connections = null;
 		private bool isConnected = false;
+		private string tempKeyPath;
 
 		public SFTPConnectionDataSource() : base()
 		{
@@ -185,8 +186,8 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
 			var directory = this.GetFileDirectory + Path.GetFileName(this.Filename);
 			var action = this.client.Upload(Encoding.UTF8.GetBytes(data), directory);
-			this.WaitUntilActionCompleted(action);
-			return true;
+			var result = this.WaitUntilActionCompleted(action);
+			return result?.Result != null && result.Result.Result == CompletionCode.Success;
 		}
 
 		public override Connection[] GetConnections()
@@ -314,7 +315,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
 				// Initialize connects only when no client exists yet. Once a client has been made,
 				// later calls return true even if that connection failed.
-				if (this.Connect() == CompletionCode.Success)
+				var code = this.Connect();
+				this.DeleteTempKeyFile();
+				if (code == CompletionCode.Success)
 					return true;
 				else
 					return false;
@@ -560,6 +563,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 				// Inline key content is written to a uniquely named file in the temp directory,
 				// because the client takes the key as a path.
 				var tmpPath = FileManager.TempDirectory + "\\" + Guid.NewGuid().ToString();
+				this.tempKeyPath = tmpPath;
 				System.IO.File.WriteAllText(tmpPath, privateKey.PrivateKeyData);
 				this.client.SshKeyPath = tmpPath;
 				this.client.SshKeyPassword = SecretStringUtils.FromString(pph);
@@ -569,6 +573,27 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 				this.client.SshKeyPath = path;
 				this.client.SshKeyPassword = SecretStringUtils.FromString(pph);
 			}
+		}
+
+		private void DeleteTempKeyFile()
+		{
+			if (this.tempKeyPath == null)
+			{
+				return;
+			}
+
+			try
+			{
+				System.IO.File.Delete(this.tempKeyPath);
+			}
+			catch (IOException)
+			{
+			}
+			catch (UnauthorizedAccessException)
+			{
+			}
+
+			this.tempKeyPath = null;
 		}
 
 		private SFTPAction WaitUntilActionCompleted(IntPtr action)
