@@ -1086,7 +1086,7 @@ IF @ConstraintName IS NOT NULL EXEC('alter table dbo.{0} drop constraint ' + @Co
         {
             try
             {
-                string sql = "SELECT db.name, db.is_encrypted\r\n" +
+                string sql = "SELECT db.name, dm.encryption_state AS is_encrypted\r\n" +
                 "FROM \r\n" +
                 "    sys.databases db\r\n" +
                 "    LEFT OUTER JOIN sys.dm_database_encryption_keys dm\r\n" +
@@ -1317,6 +1317,7 @@ IF @ConstraintName IS NOT NULL EXEC('alter table dbo.{0} drop constraint ' + @Co
                 {
                     sqlConnection.Open();
                     this.IsReady = true;
+                    return;
                 }
                 throw;
             }
@@ -1863,7 +1864,7 @@ GROUP BY o.type_desc", dbc))
                 return this.BuildIntegratedSecurityConnectionString();
             }
 
-            string connectionString = string.Format("Server={0};Database={1};User id={2};Connect Timeout={3};", this.Server, this.Database, userName, this.Timeout);
+            string connectionString = string.Format("Server={0};Database={1};User id={2};Connect Timeout={3};", this.ResolvedServer, this.ResolvedDatabase, userName, this.Timeout);
             connectionString = InjectAdvancedSettings(connectionString);
 
             return new SqlConnectionStringBuilder(connectionString) { Password = password }.ToString();
