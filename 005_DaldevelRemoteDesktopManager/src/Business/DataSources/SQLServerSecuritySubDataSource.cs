@@ -1464,7 +1464,7 @@ ALTER ROLE [loginmanager] {(isAdministrator ? "ADD" : "DROP")} MEMBER [{EscapeFo
                 if (this.IsLoginEmailAlreadyInUsed(user.UserSecurity.ID.ToString(), user.UserSecurity.LoginEmail))
                 {
                     UIManager.ShowMessage(MsgResources.UnableToSaveUserDuplicateLoginEmail);
-                    return SaveDataRowResult.Saved;
+                    return SaveDataRowResult.NoChanges;
                 }
             }
 
