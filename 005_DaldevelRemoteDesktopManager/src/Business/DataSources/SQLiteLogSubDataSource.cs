@@ -468,7 +468,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             // manual columns are written as NULL.
             if (info.CloseMode != LogConnectionClosedMode.Connection)
             {
-                manualEndDateTime = info.StartDateTime;
+                manualEndDateTime = info.EndDateTime;
                 manualClosedBy = SecurityManager.CurrentWindowsUserName;
             }
 
@@ -776,6 +776,7 @@ WHERE [ID] = ?", parameters);
                                                 DataSource.CreateParameter("@ConnectionName", DBNull.Value),
                                                 DataSource.CreateParameter("@ConnectionTypeName", DBNull.Value),
                                                 DataSource.CreateParameter("@ConnectionID", DBNull.Value),
+                                                DataSource.CreateParameter("@ConnectionUserName", DBNull.Value),
                                                 DataSource.CreateParameter("@StartDateTime", info.StartDateTime),
                                                 DataSource.CreateParameter("@EndDateTime", DBNull.Value),
                                                 DataSource.CreateParameter("@StartDateTimeUTC", info.StartDateTimeUtc),
@@ -783,7 +784,6 @@ WHERE [ID] = ?", parameters);
                                                 DataSource.CreateParameter("@GroupName", DBNull.Value),
                                                 DataSource.CreateParameter("@Comment", ToDBString(info.Comment)),
                                                 DataSource.CreateParameter("@LoggedUserName", ToDBString(SecurityManager.CurrentLoggedUserName,256)),
-                                                DataSource.CreateParameter("@ConnectionUserName", DBNull.Value),
                                                 DataSource.CreateParameter("@Prompt", DBNull.Value),
                                                 DataSource.CreateParameter("@TicketNumber", DBNull.Value),
                                                 DataSource.CreateParameter("@SecurityGroup", DBNull.Value),
