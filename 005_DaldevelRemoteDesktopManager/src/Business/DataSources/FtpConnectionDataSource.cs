@@ -197,15 +197,15 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         }
 
         /// <summary>
-        /// Returns null when there is no connection. Returns an empty array when the listing or the
-        /// file yields nothing.
+        /// Returns null when there is no connection or the listing or download fails. Returns an
+        /// empty array when the file yields nothing.
         /// </summary>
         public override Connection[] GetConnections()
         {
             if (client == null || !isConnected) { return null; }
             var action1 = client.List(GetFileDirectory);
             var result1 = WaitUntilActionCompleted(action1);
-            if (result1?.Result?.List == null) { return new Connection[0]; }
+            if (result1?.Result?.List == null) { return null; }
 
             var entry = result1.Result.List.FirstOrDefault(x => x.Name == Path.GetFileName(Filename));
 
@@ -222,9 +222,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             var path = GetFileDirectory + Path.GetFileName(Filename);
             var action2 = client.Download(path, data);
             var result2 = WaitUntilActionCompleted(action2);
+            if (result2?.Result == null || result2.Result.Result != CompletionCode.Ok) { return null; }
 
-            // A download that fails or times out leaves the buffer all zeros. That case is treated
-            // as an empty list rather than parsed as XML.
+            // A received buffer of all zeros is treated as an empty list rather than parsed as XML.
             if (data.Any() && !data.All(x => x == 0)) // check if the array is empty
             {
                 connections = ReadXml(Encoding.UTF8.GetString(data));

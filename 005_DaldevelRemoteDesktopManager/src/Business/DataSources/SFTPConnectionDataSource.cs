@@ -192,8 +192,8 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
 		public override Connection[] GetConnections()
 		{
-			// Null, unlike an empty array, signals that there is no live session. Save and Delete
-			// return false on null.
+			// Null, unlike an empty array, signals that there is no live session or that the list
+			// or download failed. Save and Delete return false on null.
 			if (this.client == null || !this.isConnected)
 			{
 				return null;
@@ -204,7 +204,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
 			if (action?.Result?.List == null)
 			{
-				return new Connection[0];
+				return null;
 			}
 
 			var list = action.Result.List.FirstOrDefault(x => x.Name == Path.GetFileName(this.Filename));
@@ -223,7 +223,12 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
 			var directory = this.GetFileDirectory + Path.GetFileName(this.Filename);
 			windowAction = this.client.Download(directory, data);
-			this.WaitUntilActionCompleted(windowAction);
+			var download = this.WaitUntilActionCompleted(windowAction);
+
+			if (download?.Result == null || download.Result.Result != CompletionCode.Success)
+			{
+				return null;
+			}
 
 			if (!data.Any() || data.All(x => x == 0))
 			{

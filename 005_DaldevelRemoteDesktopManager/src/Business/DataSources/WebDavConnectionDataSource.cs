@@ -25,6 +25,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         private WebDavClient client;
         private Connection[] connections;
         private bool isConnected;
+        private string tempKeyFilePath;
 
         public WebDavConnectionDataSource()
         {
@@ -164,6 +165,11 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             // with everything except the matching ID.
             this.connections = GetConnections();
 
+            if (this.connections == null)
+            {
+                return false;
+            }
+
             var indexToBeRemoved = new List<int>();
             var updatedConnections = this.connections.ToList();
 
@@ -221,16 +227,14 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             }
 
             var actionUpload = client.Upload(Encoding.UTF8.GetBytes(data), dstFileName);
-            WaitUntilActionCompleted(actionUpload);
-            // Returns true once the upload was issued and waited on; the upload's own completion
-            // code is not checked here.
-            return true;
+            var uploadResult = WaitUntilActionCompleted(actionUpload);
+            return uploadResult?.Result != null && uploadResult.Result.Result == CompletionCode.OK;
         }
 
         public override Connection[] GetConnections()
         {
-            // A null return means "not connected", unlike the empty array returned when the server
-            // list or file is missing. SaveConnection relies on this difference.
+            // A null return means "not connected" or a failed list or download, unlike the empty
+            // array returned when the server file is missing. SaveConnection relies on this difference.
             if (client == null || !isConnected)
             {
                 return null;
@@ -260,7 +264,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 {
                     LogMessage($"Error code: {action.Result.Result}\r\n");
                 }
-                return new Connection[0];
+                return null;
             }
 
             if (!action.Result.List.Any())
@@ -307,10 +311,13 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             }
 
             var actionDownload = client.Download(dstFileName, buffer);
-            WaitUntilActionCompleted(actionDownload);
+            var downloadResult = WaitUntilActionCompleted(actionDownload);
 
-            // The decoded text is parsed even if the download timed out; in that case the buffer
-            // still holds zeros.
+            // The decoded text is parsed only when the download completed successfully.
+            if (downloadResult?.Result == null || downloadResult.Result.Result != CompletionCode.OK)
+            {
+                return null;
+            }
             connections = ReadXml(Encoding.UTF8.GetString(buffer));
 
             return connections;
@@ -326,9 +333,16 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             {
                 InitializeClient();
 
-                if (Connect() == CompletionCode.OK)
+                try
                 {
-                    return true;
+                    if (Connect() == CompletionCode.OK)
+                    {
+                        return true;
+                    }
+                }
+                finally
+                {
+                    DeleteTempKeyFile();
                 }
 
                 return false;
@@ -386,8 +400,8 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             }
 
             var actionUpload = client.Upload(Encoding.UTF8.GetBytes(data), dstFileName);
-            WaitUntilActionCompleted(actionUpload);
-            return true;
+            var uploadResult = WaitUntilActionCompleted(actionUpload);
+            return uploadResult?.Result != null && uploadResult.Result.Result == CompletionCode.OK;
         }
 
         public override bool ShouldSerializeAutoRefreshInterval()
@@ -542,6 +556,25 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         private void LoadLibrary()
         {
 
+        }
+
+        private void DeleteTempKeyFile()
+        {
+            if (tempKeyFilePath == null)
+            {
+                return;
+            }
+
+            try
+            {
+                File.Delete(tempKeyFilePath);
+            }
+            catch (Exception ex)
+            {
+                LogManager.LogDebug(ex, false, true);
+            }
+
+            tempKeyFilePath = null;
         }
 
         private void LogMessage(string message)
@@ -874,6 +907,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                     // Key text is written to a new file with a GUID name in the temp directory,
                     // because the client takes a key path rather than key data.
                     string tempKeyFile = FileManager.TempDirectory + @"\" + Guid.NewGuid();
+                    this.tempKeyFilePath = tempKeyFile;
                     File.WriteAllText(tempKeyFile, key.PrivateKeyData);
                     this.client.SshKeyPath = tempKeyFile;
                     this.client.SshKeyPassword = SecretStringUtils.FromString(passPhrase);
