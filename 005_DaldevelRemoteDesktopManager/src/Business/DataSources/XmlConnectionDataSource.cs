@@ -19,6 +19,8 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     {
         private readonly FileSystemWatcher fileSystemWatcher = FileService.CreateFileSystemWatcher();
         private string fullFileName;
+        [NonSerialized]
+        private string fullFileNameSource;
         private DateTime cacheFileLastWriteTime;
         private long cacheFileSize;
         private List<Connection> batchConnections = new List<Connection>();
@@ -33,9 +35,10 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         {
             get
             {
-                if (string.IsNullOrEmpty(fullFileName))
+                if (string.IsNullOrEmpty(fullFileName) || fullFileNameSource != FileName)
                 {
                     fullFileName = FileManager.GetFullPath(FileName);
+                    fullFileNameSource = FileName;
                 }
 
                 return fullFileName;
