@@ -19,6 +19,9 @@ namespace Daldevel.RemoteDesktopManager.Business
     {
         private const string Debugheader = "EC2SyncDescriptor.Sync";
 
+        [ThreadStatic]
+        private static bool importFailed;
+
         public EC2SyncDescriptor()
             : base(BusinessResources.SyncConnectionType_EC2, SyncConnectionType.EC2, CG.Sync)
         { }
@@ -39,6 +42,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// </summary>
         public void ImportFromEC2(Connection connection, List<Connection> connections)
         {
+            importFailed = false;
             try
             {
                 // A null list is replaced locally, so results never reach the caller in that case.
@@ -50,10 +54,16 @@ namespace Daldevel.RemoteDesktopManager.Business
                 AwsManager.AwsErrorInfo awsErrorInfo;
 
                 var list = AwsManager.GetRunningInstancesWrapped(GetAwsApiCallInfo(connection), out awsErrorInfo);
-                // The returned error is shown, but whatever list came back is still processed.
+                // The returned error marks the import failed, but whatever list came back is still
+                // processed.
                 if (awsErrorInfo != null && !string.IsNullOrEmpty(awsErrorInfo.ErrorCode))
                 {
-                    UIService.ShowMessage(MsgResources.TheServerReturnedAnError, awsErrorInfo.Message);
+                    importFailed = true;
+                    LogManager.LogSilentError(awsErrorInfo.ErrorCode + ": " + awsErrorInfo.Message);
+                    if (!connection.Sync.IsSilent)
+                    {
+                        UIService.ShowMessage(MsgResources.TheServerReturnedAnError, awsErrorInfo.Message);
+                    }
                 }
 
                 foreach (var m in list)
@@ -68,6 +78,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             }
             catch (Exception e)
             {
+                importFailed = true;
                 LogManager.LogSilentError(e);
 
                 if (!connection.Sync.IsSilent)
@@ -92,7 +103,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             // Only one of the three mismatch actions applies. Local entries created by this sync
             // that are not in the fresh import are collected for deletion, expiry or moving.
-            if (connection.Sync.EntryMismatchAction == SyncActionEntryMismatch.Remove)
+            if (!importFailed && connection.Sync.EntryMismatchAction == SyncActionEntryMismatch.Remove)
             {
                 LogManager.LogDebug(string.Format("{0}::{1}", Debugheader, "Getting connections to delete"), DebugLevel.Info);
                 foreach (var localConnection in GetConnectionsFromCreationSource(connection.ID.ToString()))
@@ -105,7 +116,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 }
             }
 
-            if (connection.Sync.EntryMismatchAction == SyncActionEntryMismatch.MakeExpired)
+            if (!importFailed && connection.Sync.EntryMismatchAction == SyncActionEntryMismatch.MakeExpired)
             {
                 LogManager.LogDebug(string.Format("{0}::{1}", Debugheader, "Getting connections to make expired"), DebugLevel.Info);
                 foreach (var localConnection in GetConnectionsFromCreationSource(connection.ID.ToString()))
@@ -118,7 +129,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 }
             }
 
-            if (connection.Sync.EntryMismatchAction == SyncActionEntryMismatch.Move)
+            if (!importFailed && connection.Sync.EntryMismatchAction == SyncActionEntryMismatch.Move)
             {
                 LogManager.LogDebug(string.Format("{0}::{1}", Debugheader, "Getting connections to move"), DebugLevel.Info);
                 foreach (var localConnection in GetConnectionsFromCreationSource(connection.ID.ToString()))
