@@ -41,7 +41,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             }
             else
             {
-                server.Client.SendValidationCodeEmail(string.Empty, info.Key);
+                server.Client.SendValidationCodeEmail(info.AccountName, info.Key);
             }
         }
 

@@ -306,7 +306,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
             emailInfo.ValidationCode = GoogleAuthenticatorManager.GetPassword(emailInfo.Key, Client.GetTwoFactorEmailInterval());
 
-            Client.SendValidationCodeEmail(string.Empty, emailInfo.Key);
+            Client.SendValidationCodeEmail(emailInfo.AccountName, emailInfo.Key);
 
             if (!Kernel.UIService.ConfigureEmailAuthenticatorPreconfigured(emailInfo, LoginInfo.TwoFactorEntity.Email, SecurityManager.DefaultManager, Guid.Empty))
             {
