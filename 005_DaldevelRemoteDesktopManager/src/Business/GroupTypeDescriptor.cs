@@ -91,19 +91,19 @@ namespace Daldevel.RemoteDesktopManager.Business
         }
 
         /// <summary>
-        /// Forwards to SetHostUserName, not to a domain setter.
+        /// Forwards to the group domain setter.
         /// </summary>
         public override void SetHostDomain(Connection connection, string domain)
         {
-            GroupConnectionTypeManager.SetHostUserName(connection, domain);
+            GroupConnectionTypeManager.SetHostDomain(connection, domain);
         }
 
         /// <summary>
-        /// Also forwards to SetHostUserName, and passes the password through as the value.
+        /// Forwards to the group password setter.
         /// </summary>
         public override bool SetHostPassword(Connection connection, string password)
         {
-            return GroupConnectionTypeManager.SetHostUserName(connection, password);
+            return GroupConnectionTypeManager.SetHostPassword(connection, password);
         }
 
         public override void SetHostUserName(Connection connection, string userName)
