@@ -13,11 +13,17 @@ namespace Daldevel.RemoteDesktopManager.Business
             : base(title, true, url)
         {
             Score = score;
+            SecurityLevel = securityLevel;
+            Color = color;
             // With no values passed, params gives an empty array and Values starts empty.
             Values = new List<HtmlDashboardPieChartValue>(values);
         }
 
         public int Score { get; set; }
+
+        public string SecurityLevel { get; set; }
+
+        public Color Color { get; set; }
 
         public List<HtmlDashboardPieChartValue> Values { get; set; }
     }
