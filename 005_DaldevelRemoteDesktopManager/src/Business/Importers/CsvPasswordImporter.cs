@@ -205,13 +205,12 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
 
                         if (string.IsNullOrEmpty(connection.Name))
                         {
-                            // Credential rows read the name fallback from DataEntry.Url, not from
-                            // the Url set above.
-                            connection.Name = connection.DataEntry.Url;
+                            // Credential rows read the name fallback from the Url set above.
+                            connection.Name = connection.Url;
                         }
 
-                        // A row is skipped only when all of these fields are empty; Url alone does
-                        // not keep a credential row.
+                        // A row is skipped only when all of these fields are empty; Url alone keeps a
+                        // credential row through the name fallback above.
                         if (string.IsNullOrEmpty(connection.Name) && string.IsNullOrEmpty(connection.Description) && string.IsNullOrEmpty(connection.Credentials.UserName) && string.IsNullOrEmpty(connection.Credentials.Domain) && string.IsNullOrEmpty(connection.Credentials.Password))
                         {
                             SkipCount++;
