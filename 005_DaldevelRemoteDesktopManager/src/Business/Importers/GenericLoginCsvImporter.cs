@@ -189,22 +189,19 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
             foreach (var strHeader in headers)
             {
                 var strFind = strHeader.ToLower();
-                // The test is reversed: it asks whether a known keyword contains the lowercased
-                // header, so "user" matches the "username" entry, but a header like "user login"
-                // matches nothing. Each later matching header overwrites the earlier one, so the
-                // last match wins.
-                description = Descriptions.Any(x => x.Contains(strFind)) ? strHeader : description;
-                group = Groups.Any(x => x.Contains(strFind)) ? strHeader : group;
-                name = Names.Any(x => x.Contains(strFind)) ? strHeader : name;
-                // A header "name" is a substring of "user name" and "username", so it is excluded
-                // here to keep it from being taken as the user column.
-                userName = UserNames.Any(x => x.Contains(strFind)) && strHeader.ToLower() != "name" ? strHeader : userName;
-                password = Passwords.Any(x => x.Contains(strFind)) ? strHeader : password;
+                // The test asks whether a known keyword equals the lowercased header, so "user"
+                // matches the "user" entry, but a header like "user login" matches nothing. Each
+                // later matching header overwrites the earlier one, so the last match wins.
+                description = Descriptions.Any(x => x == strFind) ? strHeader : description;
+                group = Groups.Any(x => x == strFind) ? strHeader : group;
+                name = Names.Any(x => x == strFind) ? strHeader : name;
+                userName = UserNames.Any(x => x == strFind) ? strHeader : userName;
+                password = Passwords.Any(x => x == strFind) ? strHeader : password;
                 // Host and URL keywords are merged because this mapping has a single Url target; a
                 // "Server" header therefore fills the Url slot.
-                url = hostsAndUrls.Any(x => x.Contains(strFind)) ? strHeader : url;
-                entryType = EntryTypes.Any(x => x.Contains(strFind)) ? strHeader : entryType;
-                entrySubType = EntrySubTypes.Any(x => x.Contains(strFind)) ? strHeader : entrySubType;
+                url = hostsAndUrls.Any(x => x == strFind) ? strHeader : url;
+                entryType = EntryTypes.Any(x => x == strFind) ? strHeader : entryType;
+                entrySubType = EntrySubTypes.Any(x => x == strFind) ? strHeader : entrySubType;
 
             }
 
