@@ -250,9 +250,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
             rdp.Name = rdsConnection.Name;
             rdp.Url = rdsConnection.URI;
 
-            // The port is appended unless it is exactly "3389". For example, URI "srv" with port
+            // The port is appended unless it is missing, empty or exactly "3389". For example, URI "srv" with port
             // "3390" gives "srv:3390".
-            if (rdsConnection.RDPPort != "3389")
+            if (!string.IsNullOrEmpty(rdsConnection.RDPPort) && rdsConnection.RDPPort != "3389")
             {
                 rdp.Url = rdp.Url + ":" + rdsConnection.RDPPort;
             }
