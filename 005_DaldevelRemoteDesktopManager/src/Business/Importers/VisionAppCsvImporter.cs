@@ -47,8 +47,8 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
             // kept protocol.
             Connection connection = ConnectionService.CreateConnectionInstance(ConnectionType.RDPConfigured, false);
 
-            // Protocol must be non-null here; only rows with exactly 11 or 12 values set it.
-            switch (visionAppConnection.Protocol.ToUpperInvariant())
+            // A null protocol falls to the default case; only rows with exactly 11 or 12 values set it.
+            switch ((visionAppConnection.Protocol ?? string.Empty).ToUpperInvariant())
             {
                 case "RDP":
                     connection.ConnectionType = ConnectionType.RDPConfigured;
@@ -121,7 +121,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
             {
                 // Rows with fewer than 11 values are skipped silently; rows with more than 12
                 // values fill the first nine fields but leave Protocol null, so the conversion
-                // would fail on them.
+                // drops them.
                 if (r.Values.Count() >= 11)
                 {
                     VisionAppCsvConnection visionAppConnection = new VisionAppCsvConnection();
