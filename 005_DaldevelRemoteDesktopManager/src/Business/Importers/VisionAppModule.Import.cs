@@ -525,7 +525,8 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                                 }
                             }
 
-                            connection.VNC.ProxyHost = vncConnProp.ProxyIP + ":" + vncConnProp.ProxyPort;
+                            if (!string.IsNullOrEmpty(vncConnProp.ProxyIP))
+                                connection.VNC.ProxyHost = vncConnProp.ProxyIP + ":" + vncConnProp.ProxyPort;
                         }
 
                         if (prop.Contains("<VNCExperienceProperties"))
