@@ -84,16 +84,16 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
             connection.UsesSmartDevices = IsTrue(folderConnection.SmartCard);
             connection.UsesPrinters = IsTrue(folderConnection.Printer);
             connection.UsesSerialPorts = IsTrue(folderConnection.Serial);
-            connection.OpenEmbedded = IsTrue(folderConnection.SeparateWindow);
+            connection.OpenEmbedded = !IsTrue(folderConnection.SeparateWindow);
             connection.UsesClipboard = IsTrue(folderConnection.Clipboard);
             connection.ScreenSize = ToScreenSize(folderConnection);
             // The export stores whether caching is on, while the connection stores whether it is
             // off, hence the negation.
             connection.DisableBitmapCache = !IsTrue(folderConnection.BitmapCaching);
-            // The port is appended only when it differs from the default RDP port 3389, so "srv"
-            // with port 3390 becomes "srv:3390". This runs after HostWithPort is set and changes
+            // The port is appended only when it is set and differs from the default RDP port 3389,
+            // so "srv" with port 3390 becomes "srv:3390". This runs after HostWithPort is set and changes
             // Url, so the order matters.
-            if (folderConnection.Port != "3389")
+            if (!string.IsNullOrEmpty(folderConnection.Port) && folderConnection.Port != "3389")
                 connection.Url += ":" + folderConnection.Port;
 
             return connection;
