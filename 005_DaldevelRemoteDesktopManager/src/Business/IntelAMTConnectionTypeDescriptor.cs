@@ -101,8 +101,9 @@ namespace Daldevel.RemoteDesktopManager.Business
             }
 
             // This rebuilds "host:port" from the bare host and then passes it through SetHost,
-            // which trims the port again. The Port field itself is never written here.
+            // which trims the port again. The port is kept in the Port field instead.
             SetHost(connection, BusinessHelper.BuildHost(BusinessHelper.TrimPort(connection.Intel.Host), port));
+            connection.Intel.Port = port;
         }
 
         public override void SetHostUserName(Connection connection, string userName)
