@@ -88,8 +88,8 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return null;
             }
 
-            // Only NativeFtp entries pass this check, so a TFTP entry always gets null.
-            if (connection.ConnectionType != ConnectionType.NativeFtp)
+            // Only NativeTFtp entries pass this check.
+            if (connection.ConnectionType != ConnectionType.NativeTFtp)
             {
                 return null;
             }
@@ -223,8 +223,8 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return;
             }
 
-            // The same NativeFtp check applies, so TFTP entries never receive a key here.
-            if (connection.ConnectionType != ConnectionType.NativeFtp)
+            // The same NativeTFtp check applies here.
+            if (connection.ConnectionType != ConnectionType.NativeTFtp)
             {
                 return;
             }
