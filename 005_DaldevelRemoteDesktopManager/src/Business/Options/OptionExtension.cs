@@ -134,6 +134,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
             this.ShowCheckOutStates = true;
             this.ShowLockEditStates = true;
             this.ShowRunningStates = true;
+            this.LogSharedAllRepositories = true;
             this.RefactoringExtractCredentialShowMatchingSessions = true;
             this.RefactoringApplyTemplateCredentials = true;
             this.RefactoringApplyTemplateDescription = true;
