@@ -245,6 +245,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
             }
         }
 
+        public bool ShouldSerializeSyntaxHighlightingItemArray()
+        {
+            return syntaxHighlightingItems.Count > 0;
+        }
+
         /// <summary>
         /// Not set in the constructor, so it starts at the enum's first member; this attribute only
         /// omits it if that member is False.
