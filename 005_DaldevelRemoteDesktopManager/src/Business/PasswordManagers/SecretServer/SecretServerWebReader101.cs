@@ -37,14 +37,13 @@ namespace Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer
             this.credentialConnection = credentialConnection;
             // A URL naming the Windows-auth endpoint returns before the service is built, so the
             // instance stays disconnected and every lookup returns its empty value.
-            if (credentialConnection.SecretServerWebUrl.ToLower().Contains("sswinauthwebservice"))
+            if (credentialConnection.SecretServerWebUrl != null && credentialConnection.SecretServerWebUrl.ToLower().Contains("sswinauthwebservice"))
             {
                 this.authenticateResult = null;
                 return;
             }
             
-            // This test runs after ToLower above, so a null URL fails there first and only an
-            // empty or malformed one is caught here.
+            // A null, empty or malformed URL is caught here.
             if (string.IsNullOrEmpty(credentialConnection.SecretServerWebUrl) || !Uri.IsWellFormedUriString(credentialConnection.SecretServerWebUrl, UriKind.RelativeOrAbsolute))
             {
                 this.authenticateResult = null;
@@ -409,12 +408,12 @@ namespace Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer
                         {
                             var parentFolder = folders[parentFolderId];
 
-                            // Only the last backslash segment of a parent is used, because the
+                            // Only the last separator segment of a parent is used, because the
                             // parent may already have been expanded into a full path earlier in
                             // this loop. Using the whole name would repeat ancestors. For example,
                             // a B already turned into "A\B" adds only "B", and the walk then adds
                             // A itself.
-                            var splittedName = parentFolder.Name.Split(new[] { "\\" }, StringSplitOptions.None);
+                            var splittedName = parentFolder.Name.Split(Path.DirectorySeparatorChar);
 
                             // Split always returns at least one element, so this break never
                             // fires; the walk ends through the id checks.
@@ -469,8 +468,7 @@ namespace Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer
 
         /// <summary>
         /// An exact name match, ignoring case, beats a partial match. Otherwise, the first secret
-        /// whose name contains the text is returned. Null means no match. SecretSummaries is not
-        /// null-checked here, unlike in GetEntries.
+        /// whose name contains the text is returned. Null means no match.
         /// </summary>
         public string GetIDByName(string secretName)
         {
@@ -483,7 +481,12 @@ namespace Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer
                 return null;
 
             var result = this.service.SearchSecrets(this.authenticateResult.Token, string.Empty, false, true);
-            
+
+            if (result.SecretSummaries == null)
+            {
+                return null;
+            }
+
             foreach (var secretListItem in result.SecretSummaries)
             {
                 if (secretListItem.SecretName.ToUpper() == secretName.ToUpper())
@@ -521,6 +524,11 @@ namespace Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer
             }
 
             var result = this.service.SearchSecrets(this.authenticateResult.Token, string.Empty, false, true);
+
+            if (result.SecretSummaries == null)
+            {
+                return string.Empty;
+            }
 
             foreach (var secretListItem in result.SecretSummaries)
             {
@@ -588,6 +596,11 @@ namespace Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer
             }
 
             var result = this.service.SearchSecrets(this.authenticateResult.Token, string.Empty, false, true);
+
+            if (result.SecretSummaries == null)
+            {
+                return string.Empty;
+            }
 
             foreach (var secretListItem in result.SecretSummaries)
             {
@@ -662,6 +675,11 @@ namespace Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer
             }
 
             var result = this.service.SearchSecrets(this.authenticateResult.Token, string.Empty, false, true);
+
+            if (result.SecretSummaries == null)
+            {
+                return false;
+            }
 
             foreach (var secretListItem in result.SecretSummaries)
             {
