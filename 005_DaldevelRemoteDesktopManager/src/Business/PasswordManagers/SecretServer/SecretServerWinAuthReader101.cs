@@ -271,10 +271,12 @@ namespace Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer
             }
 
             var folderDictionary = new Dictionary<int, SSWinAuthWebService101.Folder>();
+            var folderNames = new Dictionary<int, string>();
             foreach (var oneFolder in folders.Folders)
             {
                 // Add throws on a repeated folder id, so the server must return unique ids.
                 folderDictionary.Add(oneFolder.Id, oneFolder);
+                folderNames.Add(oneFolder.Id, oneFolder.Name);
             }
 
             // Each folder name is prefixed with its ancestors' names, walking up until a parent id
@@ -288,7 +290,7 @@ namespace Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer
                     if (folderDictionary.ContainsKey(parentFolderId))
                     {
                         var found = folderDictionary[parentFolderId];
-                        oneFolder.Name = found.Name + Path.DirectorySeparatorChar + oneFolder.Name;
+                        oneFolder.Name = folderNames[parentFolderId] + Path.DirectorySeparatorChar + oneFolder.Name;
                         parentFolderId = found.ParentFolderId;
                     }
                     else
@@ -373,6 +375,11 @@ namespace Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer
             }
             while (SecretServerBusinessLogic.ValidateResult(secrets.Errors, LogSourceName) == SecretServerResult.TwoFactorRequired && ValidateTwoFactorCode());
 
+            if (secrets.SecretSummaries == null)
+            {
+                return String.Empty;
+            }
+
             foreach (var secretSummary in secrets.SecretSummaries)
             {
                 if (String.Equals(secretSummary.SecretName, secretName, StringComparison.CurrentCultureIgnoreCase))
@@ -428,6 +435,11 @@ namespace Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer
                 }
             }
             while (SecretServerBusinessLogic.ValidateResult(secrets.Errors, LogSourceName) == SecretServerResult.TwoFactorRequired && ValidateTwoFactorCode());
+
+            if (secrets.SecretSummaries == null)
+            {
+                return string.Empty;
+            }
 
             foreach (var secretSummary in secrets.SecretSummaries)
             {
@@ -530,6 +542,11 @@ namespace Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer
             }
             while (SecretServerBusinessLogic.ValidateResult(secrets.Errors, LogSourceName) == SecretServerResult.TwoFactorRequired && ValidateTwoFactorCode());
 
+            if (secrets.SecretSummaries == null)
+            {
+                return string.Empty;
+            }
+
             foreach (var secretSummary in secrets.SecretSummaries)
             {
                 if (secretSummary.SecretId == id)
@@ -629,6 +646,11 @@ namespace Daldevel.RemoteDesktopManager.Business.PasswordManagers.SecretServer
                 }
             }
             while (SecretServerBusinessLogic.ValidateResult(secrets.Errors, LogSourceName) == SecretServerResult.TwoFactorRequired && ValidateTwoFactorCode());
+
+            if (secrets.SecretSummaries == null)
+            {
+                return false;
+            }
 
             foreach (var secretSummary in secrets.SecretSummaries)
             {
