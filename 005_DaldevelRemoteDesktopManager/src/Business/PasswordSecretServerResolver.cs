@@ -50,7 +50,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 Kernel.DataSourceService.SaveUserSettings();
             }
 
-            databaseList.Add(GetDatabaseKey(credentialsConnection), secretServerCredential);
+            databaseList[GetDatabaseKey(credentialsConnection)] = secretServerCredential;
 
             return secretServerCredential;
         }
