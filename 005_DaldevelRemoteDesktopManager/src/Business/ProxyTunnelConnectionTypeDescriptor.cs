@@ -55,9 +55,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public override int GetHostPort(Connection connection)
         {
-            // The port is read from the Terminal settings, while SetHostPort writes
-            // ProxyTunnel.ProxyPort.
-            return connection.Terminal.ProxyHostPort;
+            // The port is read from ProxyTunnel.ProxyPort, which SetHostPort writes.
+            return connection.ProxyTunnel.ProxyPort;
         }
 
         public override string GetHostUserName(Connection connection)
