@@ -151,8 +151,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return;
 
             // Nothing is sent when both script lists are empty. A list that is null is treated as
-            // empty by IsNullOrEmpty, but AddRange below would still receive it if the other list
-            // has lines.
+            // empty by IsNullOrEmpty and is skipped below.
             if (connection.Putty.Scripting.IsNullOrEmpty() && connection.Putty.ScriptingMore.IsNullOrEmpty())
                 return;
 
@@ -160,8 +159,10 @@ namespace Daldevel.RemoteDesktopManager.Business
             string command = string.Empty;
 
             List<string> script = new List<string>();
-            script.AddRange(connection.Putty.Scripting);
-            script.AddRange(connection.Putty.ScriptingMore);
+            if (connection.Putty.Scripting != null)
+                script.AddRange(connection.Putty.Scripting);
+            if (connection.Putty.ScriptingMore != null)
+                script.AddRange(connection.Putty.ScriptingMore);
 
             foreach (string line in script)
             {
@@ -294,11 +295,10 @@ namespace Daldevel.RemoteDesktopManager.Business
             var parameter = string.Empty;
             if (connection.Putty.UseSession && connection.SubMode == PuttyConnectionTypeDescriptor.SubModePuttyIndex)
             {
-                // parameter is still empty at this point, so the first branch always returns
-                // SessionHost, which may be null.
+                // The session host is used when stored; otherwise the session name is returned.
                 if (string.IsNullOrEmpty(parameter))
                 {
-                    return connection.Putty.SessionHost;
+                    parameter = connection.Putty.SessionHost;
                 }
                 if (string.IsNullOrEmpty(parameter))
                 {
