@@ -164,7 +164,9 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
             if (connection == null)
                 return;
-            connection.Url = BusinessManager.HelperService.TrimPort(host);
+            var port = BusinessManager.HelperService.ExtractPort(connection.Url, -1);
+            var trimmedHost = BusinessManager.HelperService.TrimPort(host);
+            connection.Url = port == -1 ? trimmedHost : BusinessManager.HelperService.BuildHost(trimmedHost, port);
         }
 
         public override void SetHostDomain(Connection connection, string domain)
