@@ -104,16 +104,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         protected static void AttachExistingVpnToConnection(Connection connection, Connection vpnEntry)
         {
-            // The combined terminal-services-and-extract mode becomes a plain existing-session
-            // link, because the new VPN entry now carries the terminal settings.
-            if (connection.VPN.Application == VPNApplication.MicrosoftTerminalServicesAndExtractVPN)
-            {
-                connection.VPN.Application = VPNApplication.ExistingSessionID;
-            }
-            else
-            {
-                connection.VPN.Application = VPNApplication.ExtractVPN;
-            }
+            // Every mode, the combined terminal-services-and-extract one too, becomes a plain
+            // existing-session link, because the new VPN entry now carries the settings.
+            connection.VPN.Application = VPNApplication.ExistingSession;
 
             connection.VPN.ApplicationSubType = string.Empty;
             connection.VPN.ExistingSessionID = vpnEntry.ID.ToString();
