@@ -970,7 +970,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             if (parameters != null && !ArrayUtils.IsNullOrEmpty(parameters))
             {
-                ProfileService.LogDebug(DebugStopwatchManager.AppendThreadId(parameters.Select(p => $"{p.ParameterName}:{p.Value}").Aggregate((n, p) => $"{n}\n{p}", string.Empty)), ProfilerLevel.Info);
+                ProfileService.LogDebug(DebugStopwatchManager.AppendThreadId(parameters.Select(p => $"{p.ParameterName}:{p.Value}").Aggregate(string.Empty, (n, p) => $"{n}\n{p}")), ProfilerLevel.Info);
             }
         }
 
