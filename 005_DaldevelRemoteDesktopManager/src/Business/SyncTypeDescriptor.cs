@@ -80,7 +80,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         /// <summary>
         /// An empty source returns nothing, so entries with no creation source are never matched.
-        /// The comparison ignores case, and any entry with a null CreationSource throws.
+        /// The comparison ignores case, and any entry with a null CreationSource is skipped.
         /// </summary>
         public virtual Connection[] GetConnectionsFromCreationSource(string creationSource)
         {
@@ -89,7 +89,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return new Connection[] { };
             }
 
-            return EngineCurrencyManager.CurrentUIEngine.ConnectionWithSubConnections.Where(connection => connection.CreationSource.ToLowerInvariant() == creationSource.ToLowerInvariant()).ToArray();
+            return EngineCurrencyManager.CurrentUIEngine.ConnectionWithSubConnections.Where(connection => connection.CreationSource != null && connection.CreationSource.ToLowerInvariant() == creationSource.ToLowerInvariant()).ToArray();
         }
 
         public override bool IsOfType(object connectionType, string connectionSubType)
