@@ -50,7 +50,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             get
             {
                 return this.TodoID == null && this.ConnectionID == null && (this.UserInfoID == null || this.UserInfoID.Length == 0) &&
-                    (this.Status == null || this.Status.Length == 0) && (this.ConnectionID == null && this.ConnectionID == null) && (this.DueStartDateTime == null) && (this.CreationStartDateTime == null) && (!this.Active.HasValue);
+                    (this.Status == null || this.Status.Length == 0) && (this.ConnectionID == null && this.ConnectionID == null) && (this.DueStartDateTime == null && this.DueEndDateTime == null) && (this.CreationStartDateTime == null && this.CreationEndDateTime == null) && (!this.Active.HasValue);
             }
         }
 
