@@ -96,11 +96,11 @@ namespace Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors
                 return;
             }
 
-            if (ArrayUtils.IsNullOrEmpty(vpn.Terminal.PortForwards))
+            if (ArrayUtils.IsNullOrEmpty(GetTerminal(vpn).PortForwards))
             {
                 return;
             }
-            vpn.Terminal.PortForwards[0].SourcePort = port;
+            GetTerminal(vpn).PortForwards[0].SourcePort = port;
         }
 
         public override void SetHost(Connection connection, string host)
