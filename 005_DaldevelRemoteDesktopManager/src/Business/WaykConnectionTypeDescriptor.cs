@@ -65,7 +65,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public override string GetHostWithPort(Connection connection)
         {
             if (connection.Wayk.Port > 0)
-                return connection.Wayk.Host + ":" + connection.Wayk.Port;
+                return BusinessHelper.TrimPort(connection.Wayk.Host) + ":" + connection.Wayk.Port;
 
             return connection.Wayk.Host;
         }
