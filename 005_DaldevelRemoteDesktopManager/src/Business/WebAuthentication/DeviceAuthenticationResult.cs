@@ -2,6 +2,7 @@ using IdentityModel.Client;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;
+using System.Globalization;
 
 namespace Daldevel.RemoteDesktopManager.Business.WebAuthentication
 {
@@ -15,7 +16,7 @@ namespace Daldevel.RemoteDesktopManager.Business.WebAuthentication
         public string DeviceCode { get; set; }
 
         [JsonProperty("expires_in")]
-        [JsonConverter(typeof(UnixDateTimeConverter))]
+        [JsonConverter(typeof(ExpiresInSecondsConverter))]
         public DateTimeOffset ExpiresIn { get; set; }
 
         /// <summary>
@@ -29,5 +30,25 @@ namespace Daldevel.RemoteDesktopManager.Business.WebAuthentication
 
         [JsonProperty("verification_uri")]
         public string VerificationURI { get; set; }
+
+        private class ExpiresInSecondsConverter : JsonConverter
+        {
+            public override bool CanConvert(Type objectType)
+            {
+                return objectType == typeof(DateTimeOffset);
+            }
+
+            public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+            {
+                double seconds = Convert.ToDouble(reader.Value, CultureInfo.InvariantCulture);
+                return DateTimeOffset.UtcNow.AddSeconds(seconds);
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+            {
+                double remaining = (((DateTimeOffset)value) - DateTimeOffset.UtcNow).TotalSeconds;
+                writer.WriteValue((long)Math.Max(0, remaining));
+            }
+        }
     }
 }
