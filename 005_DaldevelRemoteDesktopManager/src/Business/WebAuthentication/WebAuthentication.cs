@@ -49,11 +49,10 @@ namespace Daldevel.RemoteDesktopManager.Business.WebAuthentication
         /// </summary>
         public string ApplicationPasswordToken(string username, string password)
         {
-            var endpoint = GetEndpoints();
-            var client = GetClient();
-
             try
             {
+                var endpoint = GetEndpoints();
+                var client = GetClient();
                 TokenResponse response = client.RequestPasswordTokenAsync(new PasswordTokenRequest
                 {
                     Address = endpoint.TokenEndpoint,
@@ -91,12 +90,11 @@ namespace Daldevel.RemoteDesktopManager.Business.WebAuthentication
         {
             if (AuthenticationRunning) return null;
 
-            var endpoint = GetEndpoints();
-            var client = GetClient();
-            var request = GetRequestMessage(endpoint, defaultUser, extraAuthenticationParameters);
-
             try
             {
+                var endpoint = GetEndpoints();
+                var client = GetClient();
+                var request = GetRequestMessage(endpoint, defaultUser, extraAuthenticationParameters);
                 AuthenticationRunning = true;
                 var response = client.SendAsync(request).Result.Content.ReadAsStringAsync().Result;
                 var result = JsonConvert.DeserializeObject<DeviceAuthenticationResult>(response);
@@ -262,11 +260,10 @@ namespace Daldevel.RemoteDesktopManager.Business.WebAuthentication
         /// </summary>
         public (string refreshToken, string accessToken, int expiresIn) RefreshToken(string token)
         {
-            var endpoint = GetEndpoints();
-            var client = GetClient();
-
             try
             {
+                var endpoint = GetEndpoints();
+                var client = GetClient();
                 TokenResponse response = client.RequestRefreshTokenAsync(new RefreshTokenRequest
                 {
                     Address = endpoint.TokenEndpoint,
@@ -299,11 +296,10 @@ namespace Daldevel.RemoteDesktopManager.Business.WebAuthentication
         /// </summary>
         public (string refreshToken, string accessToken) RefreshTokenWithoutAuthenticationContext(string token)
         {
-            var endpoint = GetEndpoints();
-            var client = GetClient();
-
             try
             {
+                var endpoint = GetEndpoints();
+                var client = GetClient();
                 TokenResponse response = client.RequestRefreshTokenAsync(new RefreshTokenRequest
                 {
                     Address = endpoint.TokenEndpoint,
