@@ -238,8 +238,8 @@ namespace Daldevel.RemoteDesktopManager.Business
                     ExportXmlManager.AddXmlNode(sb, "UserName", ConnectionTypeService.GetHostUserName(connection, false), true);
                     ExportXmlManager.AddXmlNode(sb, "Domain", ConnectionTypeService.GetHostDomain(connection, false), true);
                     // Password node is omitted when revealing is disabled or not allowed for this
-                    // entry; the allowPassword argument is not consulted.
-                    if (!SecurityManager.RevealPasswordDisabled
+                    // entry, or when the allowPassword argument is false.
+                    if (allowPassword && !SecurityManager.RevealPasswordDisabled
                         && SecurityManager.AllowRevealPassword(connection, false))
                     {
                         ExportXmlManager.AddXmlNode(sb, "Password", ConnectionTypeService.GetHostPassword(connection, false), true);
@@ -279,7 +279,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 domain = ConnectionTypeService.GetHostDomain(connection, false);
                 // Password stays empty unless revealing is allowed, so the column count never
                 // changes.
-                if (!SecurityManager.RevealPasswordDisabled
+                if (allowPassword && !SecurityManager.RevealPasswordDisabled
                     && SecurityManager.AllowRevealPassword(connection, false))
                 {
                     password = ConnectionTypeService.GetHostPassword(connection, false);
