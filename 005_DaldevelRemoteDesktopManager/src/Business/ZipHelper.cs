@@ -118,7 +118,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             var ze = zipFile.GetEntry(archiveFilename);
             // ze is used without a null check, so a missing entry name throws here, outside the
             // retry loop.
-            using (var reader = new BinaryReader(zipFile.GetInputStream(ze.ZipFileIndex)))
+            var entryIndex = ze.ZipFileIndex;
             {
                 while (true)
                 {
@@ -131,6 +131,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                         // ceil(5000/2048)*2048 = 6144 bytes. A larger inflated stream is treated
                         // as a forged size and aborted.
                         var maxFileSize = (long)Math.Ceiling(ze.Size / (float)bufferSize) * bufferSize;
+                        using (var reader = new BinaryReader(zipFile.GetInputStream(entryIndex)))
                         using (var mem = new MemoryStream())
                         {
                             do
@@ -195,14 +196,15 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return false;
             }
 
-            using (var zipStream = File.OpenRead(zipFile))
-            using (var instream = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(zipStream))
+            string password = null;
             {
                 while (true)
                 {
                     try
                     {
                         ZipEntry theEntry;
+                        using (var zipStream = File.OpenRead(zipFile))
+                        using (var instream = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(zipStream) { Password = password })
                         while ((theEntry = instream.GetNextEntry()) != null)
                         {
                             var dir = Path.GetDirectoryName(theEntry.Name);
@@ -228,7 +230,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                                         streamWriter.Write(buffer, 0, len);
                                         buffer = new byte[bufferSize];
 
-                                        if(streamWriter.Length > maxFileSize)
+                                        if(theEntry.Size >= 0 && streamWriter.Length > maxFileSize)
                                         {
                                             throw new IOException("Uncompressed file to big.");
                                         }
@@ -243,10 +245,9 @@ namespace Daldevel.RemoteDesktopManager.Business
                     catch (ZipException ex)
                     {
                         LogManager.LogDebug(ex);
-                        string password = PromptForPassword();
-                        // After a wrong password the stream continues from where it stopped rather
-                        // than restarting at the first entry.
-                        instream.Password = password;
+                        password = PromptForPassword();
+                        // The next attempt reopens the archive with this password and restarts at
+                        // the first entry.
                         if (string.IsNullOrWhiteSpace(password))
                         {
                             throw new UserCancelConnectionException();
@@ -335,15 +336,17 @@ namespace Daldevel.RemoteDesktopManager.Business
             var files = new System.Collections.Generic.List<string>();
             try
             {
-                using(var zipStream = File.OpenRead(fileName))
+                string password = null;
                 {
-                    using(var zipInputStream = new ZipInputStream(zipStream))
                     {
                         while (true)
                         {
                             try
                             {
                                 ZipEntry entry;
+                                files.Clear();
+                                using(var zipStream = File.OpenRead(fileName))
+                                using(var zipInputStream = new ZipInputStream(zipStream) { Password = password })
                                 while ((entry = zipInputStream.GetNextEntry()) != null)
                                 {
                                     if (!entry.IsFile)
@@ -370,8 +373,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                             catch (ZipException ex)
                             {
                                 LogManager.LogDebug(ex);
-                                var password = PromptForPassword();
-                                zipInputStream.Password = password;
+                                password = PromptForPassword();
                                 if (string.IsNullOrWhiteSpace(password))
                                 {
                                     // UserCancelConnectionException propagates to the outer catch,
