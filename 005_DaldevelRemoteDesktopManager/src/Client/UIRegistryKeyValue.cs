@@ -62,10 +62,10 @@ namespace Client
                         }
                     case RemoteRegistryKeyValueType.REG_DWORD:
                         {
-                            // Convert.ToUInt32 throws on a negative or out-of-range value, so Data
-                            // must fit an unsigned 32-bit number. For example 255 is shown as
+                            // A signed int is read as its unsigned 32-bit bit pattern; any other
+                            // Data must fit an unsigned 32-bit number. For example 255 is shown as
                             // "0x000000FF (255)".
-                            uint UintValue = Convert.ToUInt32(this.Data);
+                            uint UintValue = this.Data is int ? unchecked((uint)(int)this.Data) : Convert.ToUInt32(this.Data);
                             return "0x" + UintValue.ToString("X8") + " (" + this.Data?.ToString() + ")";
                         }
                     case RemoteRegistryKeyValueType.REG_MULTI_SZ:
@@ -86,7 +86,7 @@ namespace Client
                             // "X8" pads only to eight digits, so larger values print with more
                             // digits. For example 4294967296 is shown as "0x100000000
                             // (4294967296)".
-                            ulong LongValue = Convert.ToUInt64(this.Data);
+                            ulong LongValue = this.Data is long ? unchecked((ulong)(long)this.Data) : Convert.ToUInt64(this.Data);
                             return "0x" + LongValue.ToString("X8") + " (" + this.Data?.ToString() + ")";
                         }
                 }
