@@ -109,7 +109,7 @@ namespace Core
 
                 var data = Task.Run(async () =>
                 {
-                    return await AzureKeyVaultManager.RetrieveSecret(secretName, client);
+                    return await AzureKeyVaultManager.RetrieveSecret(azureURL.TrimEnd('/') + "/secrets/" + secretName, client);
                 }).Result;
 
                 string error = data.Item2;
