@@ -48,7 +48,15 @@ namespace Core
         public void WaitOne(int millisecondsTimeout)
         {
             // The event is reset on entry, so a Set made before WaitOne does not end this wait.
-            manualResetEvent.Reset();
+            lock (interruptingActions)
+            {
+                manualResetEvent.Reset();
+                if (interruptingActions.Count > 0)
+                {
+                    manualResetEvent.Set();
+                }
+            }
+
             timeout = millisecondsTimeout;
 
             var stopwatch = Stopwatch.StartNew();
