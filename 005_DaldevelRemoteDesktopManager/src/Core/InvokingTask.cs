@@ -23,10 +23,21 @@ namespace Core
             {
                 while (actions.Count > 0)
                 {
-                    actions.Dequeue()?.Invoke();
+                    DequeueAction()?.Invoke();
                 }
 
                 Thread.Sleep(50);
+            }
+
+            // A faulted task throws an AggregateException from Wait.
+            task.Wait();
+        }
+
+        private Action DequeueAction()
+        {
+            lock (actions)
+            {
+                return actions.Count > 0 ? actions.Dequeue() : null;
             }
         }
 
@@ -38,7 +49,7 @@ namespace Core
             {
                 while (actions.Count > 0)
                 {
-                    actions.Dequeue()?.Invoke();
+                    DequeueAction()?.Invoke();
                 }
 
                 Thread.Sleep(50);
@@ -55,11 +66,20 @@ namespace Core
         public void InvokeAndWait(Action action)
         {
             ManualResetEvent actionCompleted = new ManualResetEvent(false);
-            actions.Enqueue(() =>
+            lock (actions)
             {
-                action?.Invoke();
-                actionCompleted.Set();
-            });
+                actions.Enqueue(() =>
+                {
+                    try
+                    {
+                        action?.Invoke();
+                    }
+                    finally
+                    {
+                        actionCompleted.Set();
+                    }
+                });
+            }
             actionCompleted.WaitOne();
         }
 
@@ -67,11 +87,20 @@ namespace Core
         {
             T result = default(T);
             ManualResetEvent actionCompleted = new ManualResetEvent(false);
-            actions.Enqueue(() =>
+            lock (actions)
             {
-                result = function.Invoke();
-                actionCompleted.Set();
-            });
+                actions.Enqueue(() =>
+                {
+                    try
+                    {
+                        result = function.Invoke();
+                    }
+                    finally
+                    {
+                        actionCompleted.Set();
+                    }
+                });
+            }
             actionCompleted.WaitOne();
             return result;
         }
