@@ -363,7 +363,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 try
                 {
                     return ConnectionWithSubConnections.Where(connection =>
-                        !connection.SharedTemplate && connection.ConnectionType == ConnectionType.VNCConnection).ToArray();
+                        !connection.SharedTemplate && connection.ConnectionType == ConnectionType.Host).ToArray();
                 }
                 catch (Exception ex)
                 {
@@ -603,7 +603,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 try
                 {
                     return InternalConnectionList.List.Where(connection => connection != null &&
-                        connection.ConnectionType == ConnectionType.ExecuteBatch&&
+                        connection.ConnectionType == ConnectionType.SessionTool &&
                         !connection.SharedTemplate).ToArray();
                 }
                 catch (Exception ex)
