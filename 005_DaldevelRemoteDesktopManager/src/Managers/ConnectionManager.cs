@@ -220,7 +220,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         internal static void SaveConnection(BaseConnectionDataSource connectionDataSource, Connection connection, Connection original = null, ConnectionDataSourceDestination destination = ConnectionDataSourceDestination.None, bool refreshTreeWhenOffline = true)
         {
-            ConnectionService.SaveConnection(DataSource, connection, original, destination, refreshTreeWhenOffline, false);
+            ConnectionService.SaveConnection(connectionDataSource, connection, original, destination, refreshTreeWhenOffline, false);
         }
 
         /// <summary>
