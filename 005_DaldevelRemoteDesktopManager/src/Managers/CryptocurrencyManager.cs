@@ -274,7 +274,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     // so a transaction that moves several amounts is shown as one.
                     foreach (var item in result.txs)
                     {
-                        BlockchainComInput input = item.inputs.FirstOrDefault(x => x.prev_out.address == address);
+                        BlockchainComInput input = item.inputs.FirstOrDefault(x => x.prev_out != null && x.prev_out.address == address);
 
                         if (input != null)
                         {
@@ -291,8 +291,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
                             var output = item.outputs.FirstOrDefault(x => x.address == address);
                             if (output != null)
                             {
-                                var outputInput = item.inputs.FirstOrDefault(x => x.prev_out.spending_outpoints.Any(z => z.tx_index == output.tx_index));
-                                txs.Add(new BlockchainLookupResult.TransactionResult() { Hash = item.hash, Address = outputInput.prev_out.address, Date = DateUtils.FromUnixTimestamp(item.unixTimestamp), Amount = output.value / 100000000d });
+                                var outputInput = item.inputs.FirstOrDefault(x => x.prev_out != null && x.prev_out.spending_outpoints.Any(z => z.tx_index == output.tx_index));
+                                txs.Add(new BlockchainLookupResult.TransactionResult() { Hash = item.hash, Address = outputInput != null ? outputInput.prev_out.address : null, Date = DateUtils.FromUnixTimestamp(item.unixTimestamp), Amount = output.value / 100000000d });
                             }
                         }
                     };
