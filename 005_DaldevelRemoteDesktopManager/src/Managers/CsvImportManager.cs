@@ -152,7 +152,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     // created as Web.
                     var subType = settings.ImportMappings.FirstOrDefault(x => x.ImportProperty == ImportProperty.ConnectionType);
                     
-                    var result = Enum.TryParse(ResolveVariables(data, headers, subType), true, out DataEntryConnectionType entryType);
+                    var result = Enum.TryParse(subType != null ? ResolveVariables(data, headers, subType) : string.Empty, true, out DataEntryConnectionType entryType);
+                    isDataEntryAlarm = result && entryType == DataEntryConnectionType.Alarm;
+                    isDataEntryDoorCode = result && entryType == DataEntryConnectionType.DoorEntryCode;
+                    isDataEntryOther = result && entryType == DataEntryConnectionType.Other;
 
                     connection = ConnectionManager.CreateConnectionInstance(ConnectionType.DataEntry, false);
                     connection.DataEntry.ConnectionTypes.Add(new DataEntryConnectionTypeInfo(result ? entryType : DataEntryConnectionType.Web, string.Empty));
