@@ -52,11 +52,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     };
 
                     // No request is sent if the thumbprint matches no certificate.
-                    if (Kernel.CertificateService.FindCertificate(certConfiguration) == null)
+                    var certificate = Kernel.CertificateService.FindCertificate(certConfiguration);
+                    if (certificate == null)
                     {
                         LogManager.LogDebug("CyberArkAIM: No matching certificate found.");
                         return null;
                     }
+
+                    httpClientHandler.ClientCertificates.Add(certificate);
                 }
                 else
                 {
