@@ -319,9 +319,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
 			if (!String.IsNullOrEmpty(keywords))
 			{
-				// The keywords are HTML-encoded, not URL-encoded, before going into the query
+				// The keywords are URL-encoded before going into the query
 				// string.
-				arguments += "&Keywords=" + HttpUtility.HtmlEncode(keywords);
+				arguments += "&Keywords=" + Uri.EscapeDataString(keywords);
 			}
 
 			try
