@@ -78,10 +78,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             
             // The actual login happens only after the hub key is recovered. A repeated successful
-            // connect adds another entry, and lookups return the first match.
+            // connect replaces the earlier entry for the same host and user.
             var loginResponse = hubClient.Login();
             if (loginResponse.StatusCode == 200)
+            {
+                var normalizedHost = host.TrimStart("http://").TrimStart("https://");
+                HubClients.RemoveAll(h => h.Item2.TrimStart("http://").TrimStart("https://") == normalizedHost && h.Item3 == username);
                 HubClients.Add((hubKey, host, username, hubClient));
+            }
             return (loginResponse.StatusCode == 200, username);
 		}
 
