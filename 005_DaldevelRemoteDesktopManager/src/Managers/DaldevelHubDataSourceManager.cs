@@ -30,8 +30,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static bool IsCurrentDataSource => ConnectionManager.DataSource is HubConnectionDataSource;
 
         /// <summary>
-        /// The three caches are keyed by data source ID. Disconnect clears the client and the
-        /// company key, but usersCache is only ever filled.
+        /// The three caches are keyed by data source ID. Disconnect clears the client, the
+        /// company key and the cached user.
         /// </summary>
         private static readonly Dictionary<Guid, byte[]> companyKeys = new Dictionary<Guid, byte[]>();
         private static readonly Dictionary<Guid, HubClient> hubClients = new Dictionary<Guid, HubClient>();
@@ -281,12 +281,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         /// <summary>
         /// The client is removed before the key. Later calls for this ID then throw the 401
-        /// ApiException from GetClient. The cached user is kept.
+        /// ApiException from GetClient. The cached user is removed as well.
         /// </summary>
         public static void Disconnect(Guid dataSourceId)
         {
             RemoveClient(dataSourceId);
             RemoveCompanyKey(dataSourceId);
+            usersCache.Remove(dataSourceId);
         }
 
         public static RepositoryEntity[] GetActiveSharedVaults(Guid dataSourceId)
@@ -1404,8 +1405,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static AuthenticatedUser GetCurrentUserFromCache(Guid dataSourceId)
         {
-            // After the first fetch, the user is served from the cache until the process ends,
-            // even across reconnects.
+            // After the first fetch, the user is served from the cache until the data source is
+            // disconnected.
             if (usersCache.ContainsKey(dataSourceId))
             {
                 return usersCache[dataSourceId];
