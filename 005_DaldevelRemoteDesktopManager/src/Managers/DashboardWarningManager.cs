@@ -54,9 +54,6 @@ namespace Daldevel.RemoteDesktopManager.Managers {
             foreach (var prev in OptionManager.OptionExtension.HiddenWarnings.Where(x => x.StartsWith(idPrefix))) {
                 OptionManager.OptionExtension.RemoveHiddenWarning(prev);
             }
-            // After the prefix-matched removals, the whole permanent list is cleared, so warnings
-            // with other prefixes are restored too.
-            OptionManager.OptionExtension.HiddenWarnings = new string[] { };
         }
 
         public static bool WarningIsHidden(string warningId) {
