@@ -164,9 +164,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				}
 			}
 
-			// Entries from SplitGroup may be null when no group record exists; c.ToString() would
-			// then throw.
-			return result.OrderBy(c => c.ToString()).ToArray();
+			// Entries from SplitGroup may be null when no group record exists; those are left out
+			// before sorting.
+			return result.Where(c => c != null).OrderBy(c => c.ToString()).ToArray();
 		}
 
 		/// <summary>
@@ -379,6 +379,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 {
                     group = parentConnection.GroupMain;
                 }
+            }
+            else
+            {
+                group = connection.GroupMain;
             }
 
             // allowNull is false, so missing folders come back as newly created group entries
