@@ -187,11 +187,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                         if (endIndex != -1 && endIndex >= currentIndex)
                         {
-                            // imageText here holds only the file name, without the "image:"
-                            // prefix, so the Replace below keeps "image:" in front of the data
-                            // URI.
-                            imageText = text.Substring(currentIndex + tagSize, endIndex - (currentIndex + tagSize));
-                            image = images.FirstOrDefault(x => x.Filename == imageText);
+                            // imageText here holds the whole tag, "image:" prefix included, so the
+                            // Replace below swaps the full tag for the data URI.
+                            imageText = text.Substring(currentIndex, endIndex - currentIndex);
+                            var imageFilename = imageText.Substring(tagSize);
+                            image = images.FirstOrDefault(x => x.Filename == imageFilename);
                         }
                     }
 
