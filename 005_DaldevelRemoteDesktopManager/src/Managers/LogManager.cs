@@ -1121,9 +1121,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static bool LogSilentErrorWithoutErrorHandling(Exception e)
         {
-            // Despite the name, this calls the public overload, which passes handleError true,
-            // with showPrompt false.
-            return LogSilentError(e, false);
+            // Calls the private overload with handleError false and showPrompt false.
+            return LogSilentError(e, false, false);
         }
 
         public static void LogTemporaryAccessRequestApproved(Entities.AccessRequestEntity request)
