@@ -674,6 +674,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             this.metaLoaded = true;
 
             this.Version = this.GetVersion(file);
+            if (file != this.compoundFile)
+                file = this.CompoundFile();
 
             byte[] bytes = this.GetMetaValue(CACHEID, file);
 
@@ -725,8 +727,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private void SetKey(string value)
         {
             //do not save into metadata because not writen at same time as meta;
-            this.key = value;
-
             var password = this.DataSource.OfflinePassword.FromSecureString();
 
             byte[] bytes = this.WriteToSecuredBytes(value, password);
@@ -738,6 +738,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 GetStream(KEY, meta).SetData(bytes);
                 
                 file.Commit();
+                this.key = value;
             }
         }
 
