@@ -630,7 +630,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             lock (this.fileLock)
             {
-                CompoundFile(CompoundFileForceMode.Write).Commit();
+                var compoundFile = this.CompoundFile(CompoundFileForceMode.Write);
+                var streamConnections = GetStream(CONNECTIONS, compoundFile.RootStorage);
+                this.SaveConnections(streamConnections);
+                this.SetHasSession(compoundFile);
+                compoundFile.Commit();
             }
         }
 
