@@ -212,8 +212,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         /// <summary>
         /// Keys must be given in upper case, since ParseQueryString upper-cases them. Values are
-        /// decoded again here, after ParseUri has already decoded the whole link. For example,
-        /// "%2520" becomes "%20" and then " ".
+        /// decoded here; when ParseUri has already decoded the whole link, they are decoded twice.
+        /// For example, "%2520" then becomes "%20" and then " ".
         /// </summary>
         private static string GetParameter(Dictionary<string, string> parameters, string property, bool decode = true)
         {
@@ -269,18 +269,21 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (string.IsNullOrEmpty(value))
                 return null;
 
-            // The whole link is decoded first. Backslashes and spaces are then escaped again so
+            // A link whose '?' is itself encoded is decoded whole first; otherwise values are
+            // decoded one by one after splitting. Backslashes and spaces are then escaped so
             // that Uri.IsWellFormedUriString accepts it.
-            value = HtmlUtils.UrlDecode(value);
+            if (value.IndexOf('?') < 0)
+                value = HtmlUtils.UrlDecode(value);
 
             value = value.TrimEnd('/');
             value = value.Replace(@"\", "%5C");
             value = value.Replace(" ", "%20");
 
-            // Strips the quotes around Filter="...". This runs after the space escape, so
-            // Filter="a b" becomes Filter=a%20b, and GetParameter later decodes it back to "a b".
-            const string filterPattern = "Filter=\"((?!\").)*\"";
-            var tmp = Regex.Match(value, filterPattern).ToString().Replace("\"", string.Empty);
+            // Strips the quotes, plain or still encoded as %22, around Filter="...". This runs after
+            // the space escape, so Filter="a b" becomes Filter=a%20b, and GetParameter later
+            // decodes it back to "a b".
+            const string filterPattern = "Filter=(\"|%22)((?!\"|%22).)*(\"|%22)";
+            var tmp = Regex.Match(value, filterPattern).ToString().Replace("\"", string.Empty).Replace("%22", string.Empty);
             value = Regex.Replace(value, filterPattern, tmp);
                 
             if (!Uri.IsWellFormedUriString(value, UriKind.Absolute))
