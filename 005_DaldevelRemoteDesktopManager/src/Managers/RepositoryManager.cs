@@ -829,7 +829,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 // Uses the first matching rename only. For an item with no match, the default
                 // tuple leaves both keys null.
-                var swap = keysToSwap.FirstOrDefault(x => c.Group.StartsWith(x.searchKey));
+                var swap = keysToSwap.FirstOrDefault(x => c.Group == x.searchKey || c.Group.StartsWith(x.searchKey + "\\"));
                 var searchKey = swap.searchKey;
                 var replaceKey = swap.replaceKey;
 
@@ -934,7 +934,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             repositorySecurity.ForcePrompt = false;
-            if (!repositorySecurity.LastConfirmedPasswordHash.SequenceEqual(repository.RepositorySettings.MasterPasswordHash))
+            if (!repositorySecurity.LastConfirmedPasswordHash.SequenceEqual(repository.RepositorySettings.MasterPasswordHash ?? new byte[0]))
             {
                 repositorySecurity.Locked = true;
             }
