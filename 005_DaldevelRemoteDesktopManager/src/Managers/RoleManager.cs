@@ -40,8 +40,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// Both caches share one data source ID and cache ID, so refreshing one list stamps the
-        /// other as current too.
+        /// Both caches share one data source ID and cache ID, so refreshing one list under a new
+        /// ID clears the other so that it is reloaded on its next request.
         /// </summary>
         private static Guid cachedDataSourceID = Guid.Empty;
         
@@ -75,6 +75,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 if (getRolesCache == null)
                     return new RoleEntity[0];
 
+                if (getRolesCacheID != ConnectionManager.DataSource.ConnectionCacheID || cachedDataSourceID != ConnectionManager.DataSource.ID)
+                    getRolesSummariesCache = null;
                 getRolesCacheID = ConnectionManager.DataSource.ConnectionCacheID;
                 cachedDataSourceID = ConnectionManager.DataSource.ID;
 
@@ -95,6 +97,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 if (getRolesSummariesCache == null)
                     return new RoleEntity[0];
 
+                if (getRolesCacheID != ConnectionManager.DataSource.ConnectionCacheID || cachedDataSourceID != ConnectionManager.DataSource.ID)
+                    getRolesCache = null;
                 getRolesCacheID = ConnectionManager.DataSource.ConnectionCacheID;
                 cachedDataSourceID = ConnectionManager.DataSource.ID;
 
