@@ -2174,10 +2174,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     usageDaysCondition = (currentTime.DayOfWeek == DayOfWeek.Saturday || currentTime.DayOfWeek == DayOfWeek.Sunday);
                     break;
                 case TimeBasedConnectionUsageDays.SelectedDays:
-                    // The day test masks SelectedDayOfWeek with the numeric DayOfWeek value
-                    // (Sunday is 0, Saturday is 6) and passes only when every bit of that value is
-                    // set. For example, Tuesday is 2, so the mask must contain bit 2.
-                    usageDaysCondition = (settings.SelectedDayOfWeek & (int)currentTime.DayOfWeek) == (int)currentTime.DayOfWeek;
+                    // The day test checks the single bit of SelectedDayOfWeek for the numeric
+                    // DayOfWeek value (Sunday is 0, Saturday is 6). For example, Tuesday is 2, so
+                    // the mask must contain bit 2.
+                    usageDaysCondition = (settings.SelectedDayOfWeek & (1 << (int)currentTime.DayOfWeek)) != 0;
                     break;
             }
 
