@@ -119,9 +119,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
       if (optionSessionTool != null)
       {
         // A tool with an option entry uses its built-in default visibility when it is marked
-        // visible, and Hidden otherwise. For an id with no built-in tool, GetDefaultVisibility
-        // returns All.
+        // visible (a Hidden default then counts as All), and Hidden otherwise. For an id with no
+        // built-in tool, GetDefaultVisibility returns All.
         visibility = optionSessionTool.Visible ? SessionToolManager.GetDefaultVisibility(id) : MacroScriptToolVisibility.Hidden;
+        if (optionSessionTool.Visible && visibility == MacroScriptToolVisibility.Hidden)
+        {
+          visibility = MacroScriptToolVisibility.All;
+        }
       }
 
       // Visibility is still None here only when no option entry exists for the id. If the id also
@@ -520,6 +524,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
         if (kvm)
         {
           preparedConnection = PrepareConnection(preparedConnection, true);
+          if (preparedConnection == null)
+          {
+            return null;
+          }
           preparedConnection.Tools.IntelAMTKVMUserName = preparedConnection.Intel.Username;
           preparedConnection.Tools.IntelAMTKVMPassword = preparedConnection.Intel.Password;
         }
@@ -622,7 +630,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
           switch (preparedConnection.Tools.IntelAMTCredentialSource.ToCredentialSource())
           {
             case CredentialSourceMode.Manual:
-              if (preparedConnection.Tools.IntelAMTPromptForCredentials && !PromptForIntelAMTCredentials(preparedConnection.Tools, preparedConnection.Tools, kvm))
+              if (preparedConnection.Tools.IntelAMTPromptForCredentials && !PromptForIntelAMTCredentials(preparedConnection.Tools, preparedConnection.Tools))
               {
                 return null;
               }
@@ -649,7 +657,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
               break;
             case CredentialSourceMode.PromptAtEachLogin:
-              if (!PromptForIntelAMTCredentials(preparedConnection.Tools, preparedConnection.Tools, kvm))
+              if (!PromptForIntelAMTCredentials(preparedConnection.Tools, preparedConnection.Tools))
               {
                 return null;
               }
