@@ -16,7 +16,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static readonly object timeOffsetLock = new object();
 
-        private static bool needTimeChangedRegistration;
+        private static bool needTimeChangedRegistration = true;
 
         /// <summary>
         /// Returns null when no offset has been stored for the key.
@@ -36,6 +36,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             if (needTimeChangedRegistration)
             {
+                SystemEvents.TimeChanged += SystemEvents_TimeChanged;
                 needTimeChangedRegistration = false;
             }
             lock (timeOffsetLock)
