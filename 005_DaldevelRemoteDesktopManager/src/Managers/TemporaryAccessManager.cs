@@ -220,8 +220,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         /// <summary>
         /// Only pending or approved requests can expire. Denied, cancelled and already expired ones
-        /// are left as they are. Either the authorization expiry or the requested expiry passing
-        /// marks the request Expired.
+        /// are left as they are. The authorization expiry passing, or the requested expiry passing
+        /// when no authorization expiry is set, marks the request Expired.
         /// </summary>
         public static void EnsureRequestNotExpired(AccessRequestEntity request)
         {
@@ -232,7 +232,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 // An approved request expires when its authorization expiry passes. A
                 // still-pending request expires once its requested expiry passes. Both dates are
                 // compared against UtcNow.
-                if ((request.AuthorizationExpirationDate != null && request.AuthorizationExpirationDate < DateTime.UtcNow) || request.RequestedExpirationDate < DateTime.UtcNow)
+                if ((request.AuthorizationExpirationDate != null && request.AuthorizationExpirationDate < DateTime.UtcNow) || (request.AuthorizationExpirationDate == null && request.RequestedExpirationDate < DateTime.UtcNow))
                 {
                     // Only the stored status is changed. The entity already in memory keeps its
                     // old Status until the next fetch.
