@@ -73,13 +73,20 @@ namespace Daldevel.RemoteDesktopManager.Managers
         }
 
         /// <summary>
-        /// async void: an exception from task is rethrown here with no caller to catch it, and
-        /// completed is then never called. ConfigureAwait(true) resumes completed on the captured
-        /// context, the UI thread when called from there.
+        /// async void: an exception from task is logged here, and completed is still called.
+        /// ConfigureAwait(true) resumes completed on the captured context, the UI thread when
+        /// called from there.
         /// </summary>
         public static async void Execute(System.Action task, System.Action completed)
         {
-            await Task.Run(task).ConfigureAwait(true);
+            try
+            {
+                await Task.Run(task).ConfigureAwait(true);
+            }
+            catch (Exception ex)
+            {
+                LogManager.LogSilentError(ex, true);
+            }
             completed();
         }
 
@@ -158,14 +165,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
 
 
-            // Already on the main thread: action.BeginInvoke uses asynchronous delegate
-            // invocation, so the action runs on a thread-pool thread, not the main thread. force
-            // skips this branch and always posts to the main thread.
+            // Already on the main thread: the action is still posted to the main thread, so it
+            // runs there after the current work. force skips this branch and always posts to the
+            // main thread.
             if (threadTool.IsMain && !force)
             {
                 try
                 {
-                    action.BeginInvoke(null, null);
+                    BeginInvokeOnMainThread(action);
                 }
                 catch (Exception e)
                 {
