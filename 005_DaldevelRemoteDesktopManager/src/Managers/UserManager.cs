@@ -244,6 +244,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
             // so the next call fetches again.
             getUsersCache = null;
             getUsersCacheID = null;
+            getUsersListCache = null;
+            getUsersListCacheID = null;
+            getUsersWithSubscriptionCache = null;
             getUsersWithSubscriptionCacheID = null;
         }
 
@@ -270,11 +273,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return false;
             }
 
-            // With no existing ID there is nothing to exclude, and the method reports no
-            // duplicate.
+            // With no existing ID there is nothing to exclude, so any user whose name matches
+            // ignoring case counts as a duplicate.
             if (String.IsNullOrEmpty(existingID))
             {
-                return false;
+                return manager.GetUsersList(false)?.Any(d => d.Name.ToUpper() == name.ToUpper()) ?? false;
             }
             
             // Reads uncached, so users added since the last cache fill are seen.
