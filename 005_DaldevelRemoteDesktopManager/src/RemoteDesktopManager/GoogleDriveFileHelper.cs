@@ -71,9 +71,9 @@ namespace RemoteDesktopManager
                 case WORD_EXPORT_MIMETYPE:
                     return ".docx";
 
-                // The OpenDocument text type maps to ".odf" here.
+                // The OpenDocument text type maps to ".odt" here.
                 case "application/vnd.oasis.opendocument.text":
-                    return ".odf";
+                    return ".odt";
 
                 case "image/svg+xml":
                     return ".svg";
