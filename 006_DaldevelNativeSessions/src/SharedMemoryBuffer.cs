@@ -58,7 +58,7 @@ namespace Daldevel.NativeSessions
             // processes that map the same name.
             instance.Handle = Syscall.mmap(IntPtr.Zero, (ulong)size, MmapProts.PROT_READ | MmapProts.PROT_WRITE, MmapFlags.MAP_SHARED, fd, 0);
 
-            if (instance.Handle == IntPtr.Zero)
+            if (instance.Handle == IntPtr.Zero || instance.Handle == new IntPtr(-1))
                 return null;
 
             // Closing the descriptor after mmap keeps the mapping valid; only the descriptor
@@ -86,7 +86,7 @@ namespace Daldevel.NativeSessions
 
             instance.Handle = Syscall.mmap(IntPtr.Zero, (ulong)size, MmapProts.PROT_READ, MmapFlags.MAP_SHARED, fd, 0);
 
-            if (instance.Handle == IntPtr.Zero)
+            if (instance.Handle == IntPtr.Zero || instance.Handle == new IntPtr(-1))
                 return null;
 
             Syscall.close(fd);
