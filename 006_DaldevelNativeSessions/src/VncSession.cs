@@ -20,6 +20,7 @@ namespace Daldevel.NativeSessions
         /// an entry exists from just before Connect until the update loop ends.
         /// </summary>
         private static readonly Dictionary<IntPtr, VNCSession> SessionsByContext = new Dictionary<IntPtr, VNCSession>();
+        private static readonly object SessionsLock = new object();
         /// <summary>
         /// The delegates are held in fields so the garbage collector keeps them alive while native
         /// code still holds the function pointers.
@@ -99,11 +100,13 @@ namespace Daldevel.NativeSessions
 
             // Registered before Connect because callbacks can fire during the handshake and must
             // find this session.
-            SessionsByContext.Add(Context, this);
+            lock (SessionsLock)
+                SessionsByContext.Add(Context, this);
             if (ARDNativeAPI.Connect(Context) < 0)
             {
                 // On failure the entry is removed again so a dead context stays out of the map.
-                SessionsByContext.Remove(Context);
+                lock (SessionsLock)
+                    SessionsByContext.Remove(Context);
                 ARDNativeAPI.Disconnect(Context);
                 return -1;
             }
@@ -179,19 +182,19 @@ namespace Daldevel.NativeSessions
         /// </summary>
         private static uint OnDisplayInfoCallback(IntPtr context, IntPtr updateRect, IntPtr displayInfo2)
         {
-            if (!SessionsByContext.ContainsKey(context))
+            var session = FindSession(context);
+            if (session == null)
                 return 0;
 
-            var session = SessionsByContext[context];
             var info = (DisplayInfo2)Marshal.PtrToStructure(displayInfo2, typeof(DisplayInfo2));
             // With no selector, display 0 is used.
             int index = session.SelectDisplay?.Invoke(info, session.currentScreenIndex) ?? 0;
             if (index > -1)
             {
-                // When no display info has been received yet, the old size is taken as 0x0, so the
-                // first selection always flags a change.
-                int oldScreenWidth = session.displayInfo.numberOfDisplays == 0 ? 0 : session.displayInfo.displays[session.currentScreenIndex].Width;
-                int oldScreenHeight = session.displayInfo.numberOfDisplays == 0 ? 0 : session.displayInfo.displays[session.currentScreenIndex].Height;
+                // When no display info has been received or no display is selected yet, the old
+                // size is taken as 0x0, so the first selection always flags a change.
+                int oldScreenWidth = session.displayInfo.numberOfDisplays == 0 || session.currentScreenIndex < 0 ? 0 : session.displayInfo.displays[session.currentScreenIndex].Width;
+                int oldScreenHeight = session.displayInfo.numberOfDisplays == 0 || session.currentScreenIndex < 0 ? 0 : session.displayInfo.displays[session.currentScreenIndex].Height;
 
                 Display2 screen = info.displays[index];
                 if (oldScreenWidth != screen.Width || oldScreenHeight != screen.Height)
@@ -205,16 +208,26 @@ namespace Daldevel.NativeSessions
 
         private static void OnRegionUpdated(IntPtr context, int x, int y, int width, int height)
         {
-            if (!SessionsByContext.ContainsKey(context))
+            var session = FindSession(context);
+            if (session == null)
                 return;
-            SessionsByContext[context].RegionUpdated?.Invoke(x, y, width, height);
+            session.RegionUpdated?.Invoke(x, y, width, height);
+        }
+
+        private static VNCSession FindSession(IntPtr context)
+        {
+            lock (SessionsLock)
+            {
+                VNCSession session;
+                return SessionsByContext.TryGetValue(context, out session) ? session : null;
+            }
         }
 
         private static void ServerClipboardCallback(IntPtr context, IntPtr ptr, int length)
         {
-            if (!SessionsByContext.ContainsKey(context))
+            var session = FindSession(context);
+            if (session == null)
                 return;
-            var session = SessionsByContext[context];
             if (session.Configuration.DisableClipboard)
                 return;
             try
@@ -235,10 +248,11 @@ namespace Daldevel.NativeSessions
 
         private static int VerifyCertificateCallback(IntPtr context, IntPtr data, int size)
         {
-            if (!SessionsByContext.ContainsKey(context))
+            var session = FindSession(context);
+            if (session == null)
                 return -1;
             // With no handler the certificate is rejected with -1.
-            return SessionsByContext[context].VerifyCertificate?.Invoke(data, size) ?? -1;
+            return session.VerifyCertificate?.Invoke(data, size) ?? -1;
         }
 
         /// <summary>
@@ -247,9 +261,9 @@ namespace Daldevel.NativeSessions
         /// </summary>
         private static void VncDisplayChangeCallback(IntPtr context, IntPtr updateRect)
         {
-            if (!SessionsByContext.ContainsKey(context))
+            var session = FindSession(context);
+            if (session == null)
                 return;
-            var session = SessionsByContext[context];
 
             session.Width = (int) ARDNativeAPI.GetServerWidth(session.Context);
             session.Height = (int) ARDNativeAPI.GetServerHeight(session.Context);
@@ -271,9 +285,13 @@ namespace Daldevel.NativeSessions
         private void UpdateProcess(object param)
         {
             var context = (IntPtr)param;
-            if (SessionsByContext == null || SessionsByContext.Count <= 0)
-                return;
-            VNCSession session = SessionsByContext[context];
+            VNCSession session;
+            lock (SessionsLock)
+            {
+                if (SessionsByContext == null || SessionsByContext.Count <= 0)
+                    return;
+                session = SessionsByContext[context];
+            }
             while (session.IsRunning)
             {
                 // Blocks until the native side has events, and holding the buffer lock during
@@ -305,8 +323,11 @@ namespace Daldevel.NativeSessions
                     session.DesktopSizeChanged?.Invoke(session.Width, session.Height);
                 }
             }
-            if (SessionsByContext.ContainsKey(Context))
-                SessionsByContext.Remove(Context);
+            lock (SessionsLock)
+            {
+                if (SessionsByContext.ContainsKey(Context))
+                    SessionsByContext.Remove(Context);
+            }
             try
             {
                 ARDNativeAPI.Disconnect(session.Context);
