@@ -130,9 +130,8 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
 
             res.Name = GetPropertyValue(objectId, "Name", rtsDataSet);
             res.Url = GetPropertyValue(objectId, "URI", rtsDataSet);
-            // The port is appended only when it differs from "3389". A missing RDPPort gives an
-            // empty string, which also differs, so ":" alone is appended.
-            if (GetPropertyValue(objectId, "RDPPort", rtsDataSet) != "3389")
+            // The port is appended only when it is set and differs from "3389".
+            if (!string.IsNullOrEmpty(GetPropertyValue(objectId, "RDPPort", rtsDataSet)) && GetPropertyValue(objectId, "RDPPort", rtsDataSet) != "3389")
             {
                 res.Url += ":" + GetPropertyValue(objectId, "RDPPort", rtsDataSet);
             }
