@@ -105,7 +105,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
 
             // The default RDP port is left out of the URL. Any other value is appended, so "3390"
             // gives "host:3390".
-            if (connectionTS.RdpPort != "3389")
+            if (!string.IsNullOrEmpty(connectionTS.RdpPort) && connectionTS.RdpPort != "3389")
             {
                 conn.Url += ":" + connectionTS.RdpPort;
             }
