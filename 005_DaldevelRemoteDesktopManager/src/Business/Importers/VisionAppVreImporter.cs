@@ -329,7 +329,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
 
             // The port is appended only when it is not the default 3389 and the server name does
             // not already end with it, so a name such as "host:3390" is not given a second suffix.
-            if (node.Port != "3389" && !connection.Url.EndsWith(":" + node.Port))
+            if (!string.IsNullOrEmpty(node.Port) && node.Port != "3389" && !connection.Url.EndsWith(":" + node.Port))
             {
                 connection.Url += ":" + node.Port;
             }
