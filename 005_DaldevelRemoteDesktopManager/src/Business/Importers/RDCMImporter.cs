@@ -212,7 +212,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
             con.Console = IsTrue(connectionSettings.connectToConsole);
             // The default port 3389 is left implicit; any other port is appended once, and the
             // EndsWith check keeps a port already present in the URL from being added twice.
-            if (connectionSettings.port != "3389") //Only add until the end of the url.
+            if (!string.IsNullOrEmpty(connectionSettings.port) && connectionSettings.port != "3389") //Only add until the end of the url.
             {
                 if(!con.Url.EndsWith(":" + connectionSettings.port))
                 {
