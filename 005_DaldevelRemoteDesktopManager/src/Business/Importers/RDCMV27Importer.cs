@@ -51,9 +51,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
             recordSession.Console = IsTrue(connectionSettings.connectToConsole);
 
             // Appends the port only when it is not the default RDP port and is not already on the
-            // URL. For example, host "srv" with port "3390" gives "srv:3390". A null port is not
-            // "3389", so this line would throw in EndsWith if the section lacks a port.
-            if (connectionSettings.port != "3389" && !recordSession.Url.EndsWith(':' + connectionSettings.port))
+            // URL. For example, host "srv" with port "3390" gives "srv:3390". A missing port adds
+            // nothing.
+            if (!string.IsNullOrEmpty(connectionSettings.port) && connectionSettings.port != "3389" && !recordSession.Url.EndsWith(':' + connectionSettings.port))
             {
                 recordSession.Url = recordSession.Url + ':' + connectionSettings.port;
             }
