@@ -912,11 +912,11 @@ FROM {DataSource.SQLTablePrefix}SessionRecording WHERE {DatabaseConnectionDataSo
 			object manualEndDateTime = DBNull.Value;
 			string manualClosedBy = null;
 			// For any close mode other than normal, the row gets a manual end and the current
-			// Windows user as the one who closed it. info.StartDateTime is used as the manual end
+			// Windows user as the one who closed it. info.EndDateTime is used as the manual end
 			// time.
 			if (info.CloseMode != LogConnectionClosedMode.NormalMode)
 			{
-				manualEndDateTime = info.StartDateTime;
+				manualEndDateTime = info.EndDateTime;
 				manualClosedBy = SecurityManager.CurrentWindowsUserName;
 			}
 
