@@ -41,7 +41,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     break;
                 case TimeBasedConnectionUsageDays.SelectedDays:
                     // Same day test as SecurityManager's time-based user access.
-                    usageDaysCondition = (settings.SelectedDayOfWeek & (int)currentTime.DayOfWeek) == (int)currentTime.DayOfWeek;
+                    usageDaysCondition = (settings.SelectedDayOfWeek & (1 << (int)currentTime.DayOfWeek)) != 0;
                     break;
             }
 
