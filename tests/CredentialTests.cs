@@ -117,6 +117,24 @@ namespace Tests
         });
 
         /// <summary>
+        /// An SSH entry whose credentials come from its parent folder only gets the folder's.
+        /// </summary>
+        [Fact]
+        public void SessionOfAnEntryInheritingFromItsParentOnlyGetsTheFoldersCredentials() => TestProgram.Invoke(() =>
+        {
+            var folder = TemplateManager.CreateDefaultTypeTemplate("GroupFolder", null, false, null, true);
+            folder.Name = folder.Group = "inherit-folder";
+            folder.CredentialConnectionID = string.Empty;
+            folder.HostUserName = "carol";
+            var entry = new Connection { ID = Guid.NewGuid(), ConnectionType = ConnectionType.SSHShell, Name = "inheriting ssh", Group = "inherit-folder", CredentialConnectionID = "1310CF82-6FAB-4B7A-9EEA-3E2E451CA2CF", CredentialInheritedMode = CredentialInheritedMode.ParentOnly };
+            ConnectionManager.DataSource.SaveConnection(folder);
+            ConnectionManager.DataSource.SaveConnection(entry);
+            ConnectionManager.LoadConnections(ConnectionManager.DataSource);
+
+            Assert.Equal("carol", ConnectionManager.Prepare(ConnectionManager.DataSource.Engine.FindConnection(entry.ID.ToString())).Terminal.Username);
+        });
+
+        /// <summary>
         /// A private key credential with no override user name, linked from an SSH entry: the
         /// entry prepared for its session keeps its own user name and gets the key.
         /// </summary>

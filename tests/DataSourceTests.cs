@@ -519,5 +519,32 @@ namespace Tests
                 OptionManager.Options.DataSourceList.Remove(dataSource);
             }
         });
+
+        [Fact]
+        public void XmlDataSourceSavesIntoItsChangedFile() => TestProgram.Invoke(() =>
+        {
+            var first = Path.Combine(TestProgram.Home, Guid.NewGuid().ToString("N") + ".xml");
+            var second = Path.Combine(TestProgram.Home, Guid.NewGuid().ToString("N") + ".xml");
+            var dataSource = new XmlConnectionDataSource { FileName = first, PromptForMasterKeyPassword = false };
+            dataSource.SaveConnection(NewEntry("one"));
+
+            dataSource.FileName = second;
+            dataSource.SaveConnection(NewEntry("two"));
+
+            Assert.Equal(new[] { "two" }, new XmlConnectionDataSource { FileName = second, PromptForMasterKeyPassword = false }.GetConnections().Select(c => c.Name).ToArray());
+        });
+
+        [Fact]
+        public void SQLiteAdministrationLogKeepsItsCommentAndUser() => TestProgram.Invoke(() =>
+        {
+            var dataSource = new SQLiteConnectionDataSource { Database = Path.Combine(TestProgram.Home, Guid.NewGuid().ToString("N") + ".db") };
+            Assert.True(dataSource.Initialize());
+            dataSource.Log.LogAdministrationAudit(new LogAdministrationAuditInfo(dataSource.ID.ToString(), ConnectionLogMessage.UserAdded, "Web01") { Comment = "audit comment" });
+
+            var row = dataSource.GetData("SELECT Comment, LoggedUserName, StartDateTime FROM ConnectionLog").Rows.Cast<System.Data.DataRow>().Single();
+            Assert.Equal("audit comment", row["Comment"]);
+            Assert.Equal(SecurityManager.CurrentLoggedUserName, row["LoggedUserName"]);
+            Assert.NotEqual(DBNull.Value, row["StartDateTime"]);
+        });
     }
 }

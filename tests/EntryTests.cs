@@ -206,6 +206,20 @@ namespace Tests
         });
 
         /// <summary>
+        /// The hosts that a session entry can be placed on are the host entries.
+        /// </summary>
+        [Fact]
+        public void HostListHoldsTheHostEntries() => TestProgram.Invoke(() =>
+        {
+            var host = ConnectionManager.CreateConnectionInstance(ConnectionType.Host);
+            host.Name = "listed-host";
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, host);
+            ConnectionManager.RefreshConnections();
+
+            Assert.Contains(EngineCurrencyManager.DataSourceEngine.Hosts, c => c.ID == host.ID);
+        });
+
+        /// <summary>
         /// The overview's cards are laid out as boxes, each holding its title and its count.
         /// </summary>
         [Fact]
@@ -1430,6 +1444,63 @@ namespace Tests
         {
             Assert.NotNull(DataEntryConnectionTypeManager.Find(DataEntryConnectionType.SecureNote, null));
             Assert.False(DataEntryConnectionTypeManager.Find(DataEntryConnectionType.SecureNote, null).IsOfType((object)ConnectionType.DataEntry, null));
+        }
+
+        /// <summary>
+        /// A new host given to an RDP entry keeps the port that the entry already has.
+        /// </summary>
+        [Fact]
+        public void NewHostKeepsTheRdpEntrysPort() => TestProgram.Invoke(() =>
+        {
+            var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.RDPConfigured);
+            entry.Host = "127.0.0.1";
+            entry.HostPort = 3390;
+            entry.Host = "localhost";
+            Assert.Equal("localhost", entry.Host);
+            Assert.Equal(3390, entry.HostPort);
+        });
+
+        /// <summary>
+        /// Extract VPN makes a VPN entry of the session's VPN settings, and the session then opens
+        /// that entry as its existing session.
+        /// </summary>
+        [Fact]
+        public void ExtractVpnLinksTheSessionToTheNewVpnEntry() => TestProgram.Invoke(() =>
+        {
+            var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.RDPConfigured);
+            entry.Name = "extract-vpn";
+            entry.VPN.Application = VPNApplication.OpenVPN;
+            var action = new ExtractVPNRefactoring();
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Window.ListToplevels().OfType<Dialog>().Where(d => d.Visible))
+                {
+                    dialog.Respond(ResponseType.Ok);
+                }
+                return true;
+            });
+            try
+            {
+                Assert.True(action.Execute(new[] { entry }));
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+            }
+
+            Assert.Equal(action.AddedConnection.Single().ID.ToString(), entry.VPN.ExistingSessionID);
+            Assert.IsType<Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors.ExistingSessionVPNTypeDescriptor>(VPNManager.Find(entry.VPN.Application, entry.VPN.ApplicationSubType));
+        });
+
+        /// <summary>
+        /// An entry usable on selected days may be opened on those days only.
+        /// </summary>
+        [Fact]
+        public void SelectedDaysAllowOnlyTheTickedDays()
+        {
+            var settings = new TimeBasedUsageSettings { TimeBasedUsageDays = TimeBasedConnectionUsageDays.SelectedDays, SelectedDayOfWeek = (int)Days.Tuesday };
+            Assert.True(TimeBasedConnectionUsageManager.HasAccess(settings, null, new DateTime(2026, 12, 15, 12, 0, 0, DateTimeKind.Utc), true));
+            Assert.False(TimeBasedConnectionUsageManager.HasAccess(settings, null, new DateTime(2026, 12, 13, 12, 0, 0, DateTimeKind.Utc), true));
         }
     }
 }

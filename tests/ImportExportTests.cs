@@ -169,6 +169,29 @@ namespace Tests
         });
 
         [Fact]
+        public void VrdSeparateWindowEntryOpensOutsideTheTabsAndNoPortAddsNoColon() => TestProgram.Invoke(() =>
+        {
+            File.WriteAllText(Path.Combine(TestProgram.Home, "w.vrd"), "<?xml version=\"1.0\"?><vRDConfigurationFile><Connection><Name>vrd-window</Name><ServerName>127.0.0.1</ServerName><SeparateWindow>true</SeparateWindow></Connection></vRDConfigurationFile>");
+
+            Assert.Equal(new[] { "vrd-window" }, ImportFiles("w.vrd"));
+            var imported = ConnectionManager.Connections.Single(c => c.Name == "vrd-window");
+            Assert.False(imported.OpenEmbedded);
+            Assert.Equal("127.0.0.1", imported.Url);
+        });
+
+        [Fact]
+        public void RdgAndVreEntriesWithoutAPortKeepTheBareHost() => TestProgram.Invoke(() =>
+        {
+            File.WriteAllText(Path.Combine(TestProgram.Home, "np.rdg"), "<RDCMan><file><server><name>127.0.0.1</name><displayName>rdg-noport</displayName></server></file></RDCMan>");
+            File.WriteAllText(Path.Combine(TestProgram.Home, "np.vre"), "<?xml version=\"1.0\"?><vRDConfig><Connections><Connection><Id>2</Id><ConnectionName>vre-noport</ConnectionName><DefaultProtocol>0</DefaultProtocol><ServerName>127.0.0.1</ServerName></Connection></Connections>"
+                + "<Folders><Folder><Id>1</Id><Name>Remote</Name></Folder></Folders><IndexTable><Item><Id>2</Id><ParentItemId>1</ParentItemId></Item></IndexTable></vRDConfig>");
+
+            Assert.Equal(new[] { "rdg-noport", "vre-noport" }, ImportFiles("np.rdg", "np.vre"));
+            Assert.Equal("127.0.0.1", ConnectionManager.Connections.Single(c => c.Name == "rdg-noport").Url);
+            Assert.Equal("127.0.0.1", ConnectionManager.Connections.Single(c => c.Name == "vre-noport").Url);
+        });
+
+        [Fact]
         public void XmlDataSourceOnARoyalTSFileReadsItsEntriesInTheirFolderAndKeepsTheFile() => TestProgram.Invoke(() =>
         {
             // As the data sources window adds it and the main window's list opens it: its master
@@ -230,6 +253,18 @@ namespace Tests
         });
 
         [Fact]
+        public void CsvEntryRowsOfOneAlarmBecomeOneEntryWithEachAlarm() => TestProgram.Invoke(() =>
+        {
+            var result = CsvImportManager.Import(new CsvImportManager.CsvImportSettings
+            {
+                ConnectionType = GenericCsvImportMode.Entry, CsvPasteValue = "Name,Type\nOffice,Alarm\nOffice,Alarm\n", Delimiter = ",", HasHeader = true,
+                ImportMappings = new[] { new CsvImportManager.CsvImportMapping { ImportProperty = ImportProperty.Name, MappingField = "$Name$" }, new CsvImportManager.CsvImportMapping { ImportProperty = ImportProperty.ConnectionType, MappingField = "$Type$" } }
+            });
+
+            Assert.Equal(2, Assert.Single(result.Connections).DataEntry.Alarms.Length);
+        });
+
+        [Fact]
         public void CsvWithoutAHostColumnImportsNothing() => TestProgram.Invoke(() =>
         {
             File.WriteAllText(Path.Combine(TestProgram.Home, "nohost.csv"), "Name,Address\ncsv-bad,127.0.0.1\n");
@@ -237,6 +272,22 @@ namespace Tests
             Assert.Empty(ImportFiles("nohost.csv"));
             Assert.DoesNotContain(ConnectionManager.Connections, c => c.Name == "csv-bad");
         });
+
+        [Fact]
+        public void CsvRowWithAPortThatIsNotANumberStillImports() => TestProgram.Invoke(() =>
+        {
+            File.WriteAllText(Path.Combine(TestProgram.Home, "port.csv"), "Name,Host,Port\ncsv-port,127.0.0.1,rdp\n");
+
+            Assert.Equal(new[] { "csv-port" }, ImportFiles("port.csv"));
+        });
+
+        [Fact]
+        public void CsvTextKeepsAccentsAndUnquotesItsLastField()
+        {
+            var row = Csv.LoadFromString("Name,Note\ncafé,\"say \"\"hi\"\"\"\n", true).Rows[0];
+
+            Assert.Equal(new[] { "café", "say \"hi\"" }, row.Values);
+        }
 
         [Fact]
         public void HtmlAndCsvExportsWriteTheEntriesUnderThePassword() => TestProgram.Invoke(() =>
@@ -482,6 +533,25 @@ namespace Tests
             ActionStateManager.ViewLogState.Command(null);
 
             Assert.Single(EmbeddedViewManager.TabContainer.Children.OfType<Client.Views.Embedded.EmbeddedLogFileView>());
+        });
+
+        /// <summary>
+        /// An rdm:// link whose value holds an encoded '&' hands the whole value over.
+        /// </summary>
+        [Fact]
+        public void CommandLineLinkKeepsAnEncodedAmpersandInItsValue() => TestProgram.Invoke(() =>
+        {
+            try
+            {
+                Assert.Null(ConsoleManager.Run(new[] { "rdm://find?Filter=R%26D" }));
+                Assert.Equal("R&D", AutoOpenManager.Filter);
+            }
+            finally
+            {
+                AutoOpenManager.Filter = null;
+                AutoOpenManager.ConnectionIDs = null;
+                AutoOpenManager.DataSourceID = null;
+            }
         });
     }
 }
