@@ -36,8 +36,9 @@ namespace Client.Views.Embedded
 
             ThumbnailManager.OnOpened += OpenedHandler;
 			ThumbnailManager.OnClosed += ClosedHandler;
-			// Capture is switched on for as long as this view exists; Destroy switches it off and
-			// unsubscribes, otherwise the static events would keep this view alive.
+			// Capture is switched on for as long as this view exists; Destroy switches it off,
+			// unsubscribes and ends the refresh timer, otherwise the static events and the timer
+			// would keep this view alive.
 			ThumbnailManager.CaptureThumbnails = true;
 
 			this.timerRefresh = new Timer(3000);
@@ -66,6 +67,7 @@ namespace Client.Views.Embedded
 			ThumbnailManager.CaptureThumbnails = false;
 			ThumbnailManager.OnOpened -= OpenedHandler;
 			ThumbnailManager.OnClosed -= ClosedHandler;
+			this.timerRefresh.Dispose();
 
 			base.Destroy();
 		}
