@@ -146,7 +146,8 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         /// <summary>
         /// Reads the current file, drops every entry whose ID matches, then uploads the whole list
-        /// again. Returns false if the list cannot be read or serialized.
+        /// again. Returns false if the list cannot be read or serialized, or the upload does not
+        /// report Ok.
         /// </summary>
         public override bool DeleteConnection(Connection connection)
         {
@@ -190,21 +191,21 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
             var path = GetFileDirectory + Path.GetFileName(Filename);
             var action = client.Upload(Encoding.UTF8.GetBytes(strXml), path);
-            WaitUntilActionCompleted(action);
+            var result = WaitUntilActionCompleted(action);
 
-            return true;
+            return result?.Result != null && result.Result.Result == CompletionCode.Ok;
         }
 
         /// <summary>
-        /// Returns null when there is no connection. Returns an empty array when the listing or the
-        /// file yields nothing.
+        /// Returns null when there is no connection or the listing or download fails. Returns an
+        /// empty array when the file yields nothing.
         /// </summary>
         public override Connection[] GetConnections()
         {
             if (client == null || !isConnected) { return null; }
             var action1 = client.List(GetFileDirectory);
             var result1 = WaitUntilActionCompleted(action1);
-            if (result1?.Result?.List == null) { return new Connection[0]; }
+            if (result1?.Result?.List == null) { return null; }
 
             var entry = result1.Result.List.FirstOrDefault(x => x.Name == Path.GetFileName(Filename));
 
@@ -221,9 +222,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             var path = GetFileDirectory + Path.GetFileName(Filename);
             var action2 = client.Download(path, data);
             var result2 = WaitUntilActionCompleted(action2);
+            if (result2?.Result == null || result2.Result.Result != CompletionCode.Ok) { return null; }
 
-            // A download that fails or times out leaves the buffer all zeros. That case is treated
-            // as an empty list rather than parsed as XML.
+            // A received buffer of all zeros is treated as an empty list rather than parsed as XML.
             if (data.Any() && !data.All(x => x == 0)) // check if the array is empty
             {
                 connections = ReadXml(Encoding.UTF8.GetString(data));

@@ -38,6 +38,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 		private SftpClient client;
 		private Connection[] connections = null;
 		private bool isConnected = false;
+		private string tempKeyPath;
 
 		public SFTPConnectionDataSource() : base()
 		{
@@ -185,14 +186,14 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
 			var directory = this.GetFileDirectory + Path.GetFileName(this.Filename);
 			var action = this.client.Upload(Encoding.UTF8.GetBytes(data), directory);
-			this.WaitUntilActionCompleted(action);
-			return true;
+			var result = this.WaitUntilActionCompleted(action);
+			return result?.Result != null && result.Result.Result == CompletionCode.Success;
 		}
 
 		public override Connection[] GetConnections()
 		{
-			// Null, unlike an empty array, signals that there is no live session. Save and Delete
-			// return false on null.
+			// Null, unlike an empty array, signals that there is no live session or that the list
+			// or download failed. Save and Delete return false on null.
 			if (this.client == null || !this.isConnected)
 			{
 				return null;
@@ -203,7 +204,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
 			if (action?.Result?.List == null)
 			{
-				return new Connection[0];
+				return null;
 			}
 
 			var list = action.Result.List.FirstOrDefault(x => x.Name == Path.GetFileName(this.Filename));
@@ -222,7 +223,12 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
 			var directory = this.GetFileDirectory + Path.GetFileName(this.Filename);
 			windowAction = this.client.Download(directory, data);
-			this.WaitUntilActionCompleted(windowAction);
+			var download = this.WaitUntilActionCompleted(windowAction);
+
+			if (download?.Result == null || download.Result.Result != CompletionCode.Success)
+			{
+				return null;
+			}
 
 			if (!data.Any() || data.All(x => x == 0))
 			{
@@ -314,7 +320,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
 				// Initialize connects only when no client exists yet. Once a client has been made,
 				// later calls return true even if that connection failed.
-				if (this.Connect() == CompletionCode.Success)
+				var code = this.Connect();
+				this.DeleteTempKeyFile();
+				if (code == CompletionCode.Success)
 					return true;
 				else
 					return false;
@@ -560,6 +568,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 				// Inline key content is written to a uniquely named file in the temp directory,
 				// because the client takes the key as a path.
 				var tmpPath = FileManager.TempDirectory + "\\" + Guid.NewGuid().ToString();
+				this.tempKeyPath = tmpPath;
 				System.IO.File.WriteAllText(tmpPath, privateKey.PrivateKeyData);
 				this.client.SshKeyPath = tmpPath;
 				this.client.SshKeyPassword = SecretStringUtils.FromString(pph);
@@ -569,6 +578,27 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 				this.client.SshKeyPath = path;
 				this.client.SshKeyPassword = SecretStringUtils.FromString(pph);
 			}
+		}
+
+		private void DeleteTempKeyFile()
+		{
+			if (this.tempKeyPath == null)
+			{
+				return;
+			}
+
+			try
+			{
+				System.IO.File.Delete(this.tempKeyPath);
+			}
+			catch (IOException)
+			{
+			}
+			catch (UnauthorizedAccessException)
+			{
+			}
+
+			this.tempKeyPath = null;
 		}
 
 		private SFTPAction WaitUntilActionCompleted(IntPtr action)
