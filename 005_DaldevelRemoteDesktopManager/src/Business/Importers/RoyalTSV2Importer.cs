@@ -131,9 +131,10 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
             res.Name = GetPropertyValue(objectId, "Name", rtsDataSet);
             res.Url = GetPropertyValue(objectId, "URI", rtsDataSet);
             // The port is appended only when it is set and differs from "3389".
-            if (!string.IsNullOrEmpty(GetPropertyValue(objectId, "RDPPort", rtsDataSet)) && GetPropertyValue(objectId, "RDPPort", rtsDataSet) != "3389")
+            var rdpPort = GetPropertyValue(objectId, "RDPPort", rtsDataSet);
+            if (!string.IsNullOrEmpty(rdpPort) && rdpPort != "3389")
             {
-                res.Url += ":" + GetPropertyValue(objectId, "RDPPort", rtsDataSet);
+                res.Url += ":" + rdpPort;
             }
             res.MetaInformation.MAC = GetPropertyValue(objectId, "PhysicalAddress", rtsDataSet);
             res.Description = GetPropertyValue(objectId, "Description", rtsDataSet);
