@@ -162,7 +162,7 @@ namespace Client.Views.Connections
             this.connection.AlternateHosts = this.txtHosts.Buffer.Text;
             // An unchecked expiry box stores null, so the calendar date is ignored even though it
             // always holds a value.
-            this.connection.MetaInformation.Expiration = this.chkExpire.Active ? this.calExpire.Date : (DateTime?)null;
+            this.connection.MetaInformation.Expiration = this.chkExpire.Active ? this.calExpire.Date : null;
 
             this.connection.Document.AllowExport = this.chkAllowExport.Active;
             // These are written for every connection type, although the widgets are only filled

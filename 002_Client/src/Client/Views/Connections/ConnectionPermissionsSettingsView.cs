@@ -506,7 +506,7 @@ namespace Client.Views.Connections
 
 			// If the dialog is cancelled, Rights and Roles stay null, and ApplyBatchPermissionEdit
 			// returns without changing anything.
-			var window = new BatchGrantPermissionWindow(SecurityManager.DefaultManager, (List<Guid>) null);
+			var window = new BatchGrantPermissionWindow(SecurityManager.DefaultManager, null);
 			try
 			{
 				if (window.Run() == (int) ResponseType.Ok)

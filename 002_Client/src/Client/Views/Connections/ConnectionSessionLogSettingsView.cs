@@ -60,18 +60,18 @@ namespace Client.Views.Connections
             // is hidden. Only the credentials-viewed prompts stay visible.
             if (ConnectionDefinitionManager.IsCredentialType (connection, false))
             {
-                ((Gtk.Widget) this.chkWarnIfAlreadyOpened).Visible = false;
-                ((Gtk.Widget) this.chkOpenCommentPrompt).Visible = false;
-                ((Gtk.Widget) this.chkOpenCommentIsRequired).Visible = false;
-                ((Gtk.Widget) this.chkOpenTicketNumberIsRequired).Visible = false;
-                ((Gtk.Widget) this.chkCloseCommentPrompt).Visible = false;
-                ((Gtk.Widget) this.chkCloseCommentIsRequired).Visible = false;
-                ((Gtk.Widget) this.chkCloseTicketNumberIsRequired).Visible = false;
+                this.chkWarnIfAlreadyOpened.Visible = false;
+                this.chkOpenCommentPrompt.Visible = false;
+                this.chkOpenCommentIsRequired.Visible = false;
+                this.chkOpenTicketNumberIsRequired.Visible = false;
+                this.chkCloseCommentPrompt.Visible = false;
+                this.chkCloseCommentIsRequired.Visible = false;
+                this.chkCloseTicketNumberIsRequired.Visible = false;
             }
             else
             {
-                ((Gtk.Widget) this.chkWarnIfAlreadyOpened).Sensitive = this.connection.OpenEmbedded && (uint) ConnectionTypeService.SupportLogCloseEmbedded (this.connection.ConnectionType, this.connection.ConnectionSubType) > 0U || !this.connection.OpenEmbedded && (uint) ConnectionTypeService.SupportLogCloseExternal (this.connection.ConnectionType, this.connection.ConnectionSubType) > 0U;
-                ((Gtk.Widget) this.lblWarnIfAlreadyOpenedNotSupported).Visible = !((Gtk.Widget) this.chkWarnIfAlreadyOpened).Sensitive;
+                this.chkWarnIfAlreadyOpened.Sensitive = this.connection.OpenEmbedded && (uint) ConnectionTypeService.SupportLogCloseEmbedded (this.connection.ConnectionType, this.connection.ConnectionSubType) > 0U || !this.connection.OpenEmbedded && (uint) ConnectionTypeService.SupportLogCloseExternal (this.connection.ConnectionType, this.connection.ConnectionSubType) > 0U;
+                this.lblWarnIfAlreadyOpenedNotSupported.Visible = !this.chkWarnIfAlreadyOpened.Sensitive;
             }
         }
 
@@ -87,11 +87,11 @@ namespace Client.Views.Connections
             // The open and close flags are gated on Sensitive, which the toggle handlers keep
             // equal to the prompt checkbox. LoadSettings never calls those handlers, so Sensitive
             // reflects the builder's initial state until a prompt is toggled.
-            this.connection.Events.OpenCommentIsRequired = this.chkOpenCommentIsRequired.Active && ((Gtk.Widget) this.chkOpenCommentIsRequired).Sensitive;
-            this.connection.Events.TicketNumberIsRequiredOnOpen = this.chkOpenTicketNumberIsRequired.Active && ((Gtk.Widget) this.chkOpenTicketNumberIsRequired).Sensitive;
+            this.connection.Events.OpenCommentIsRequired = this.chkOpenCommentIsRequired.Active && this.chkOpenCommentIsRequired.Sensitive;
+            this.connection.Events.TicketNumberIsRequiredOnOpen = this.chkOpenTicketNumberIsRequired.Active && this.chkOpenTicketNumberIsRequired.Sensitive;
             this.connection.Events.CloseCommentPrompt = this.chkCloseCommentPrompt.Active;
-            this.connection.Events.CloseCommentIsRequired = this.chkCloseCommentIsRequired.Active && ((Gtk.Widget) this.chkCloseCommentIsRequired).Sensitive;
-            this.connection.Events.TicketNumberIsRequiredOnClose = this.chkCloseTicketNumberIsRequired.Active && ((Gtk.Widget) this.chkCloseTicketNumberIsRequired).Sensitive;
+            this.connection.Events.CloseCommentIsRequired = this.chkCloseCommentIsRequired.Active && this.chkCloseCommentIsRequired.Sensitive;
+            this.connection.Events.TicketNumberIsRequiredOnClose = this.chkCloseTicketNumberIsRequired.Active && this.chkCloseTicketNumberIsRequired.Sensitive;
             this.connection.Events.CredentialViewedPrompt = this.chkPromptForCommentOnCredentialsViewed.Active;
             // The credentials-viewed flags are gated on the prompt checkbox itself rather than on
             // Sensitive, so they do not depend on the toggle handlers having run.
@@ -120,20 +120,20 @@ namespace Client.Views.Connections
         /// </summary>
         private void OnPromptOpenToggle (object sender, EventArgs args)
         {
-            ((Gtk.Widget) this.chkOpenCommentIsRequired).Sensitive = this.chkOpenCommentPrompt.Active;
-            ((Gtk.Widget) this.chkOpenTicketNumberIsRequired).Sensitive = this.chkOpenCommentPrompt.Active;
+            this.chkOpenCommentIsRequired.Sensitive = this.chkOpenCommentPrompt.Active;
+            this.chkOpenTicketNumberIsRequired.Sensitive = this.chkOpenCommentPrompt.Active;
         }
 
         private void OnPromptCloseToggle (object sender, EventArgs args)
         {
-            ((Gtk.Widget) this.chkCloseCommentIsRequired).Sensitive = this.chkCloseCommentPrompt.Active;
-            ((Gtk.Widget) this.chkCloseTicketNumberIsRequired).Sensitive = this.chkCloseCommentPrompt.Active;
+            this.chkCloseCommentIsRequired.Sensitive = this.chkCloseCommentPrompt.Active;
+            this.chkCloseTicketNumberIsRequired.Sensitive = this.chkCloseCommentPrompt.Active;
         }
 
         private void OnPromptCredentialsViewedToggle (object sender, EventArgs args)
         {
-            ((Gtk.Widget) this.chkCredentialsViewedCommentIsRequired).Sensitive = this.chkPromptForCommentOnCredentialsViewed.Active;
-            ((Gtk.Widget) this.chkCredentialsViewedTicketNumberIsRequired).Sensitive = this.chkPromptForCommentOnCredentialsViewed.Active;
+            this.chkCredentialsViewedCommentIsRequired.Sensitive = this.chkPromptForCommentOnCredentialsViewed.Active;
+            this.chkCredentialsViewedTicketNumberIsRequired.Sensitive = this.chkPromptForCommentOnCredentialsViewed.Active;
         }
     }
 }

@@ -137,13 +137,13 @@ namespace Client.Views.Connections
             // Local destination and file-name settings do not apply then.
             bool flag3 = SessionRecordingManager.ResolveSessionRecordingTarget (this.connection) == SessionRecordingTarget.RecordingServer && DataSourceManager.DataSource.SupportRecordingServer;
             // The recording target choice exists only for Hub data sources.
-            this.lblRecording.Visible = ((Widget) this.cbRecording).Visible = DataSourceManager.DataSource.DataSourceType == DataSourceType.Hub && !flag1;
-            this.lblDestination.Visible = ((Widget) this.cbDestination).Visible = !flag1 && !flag3;
+            this.lblRecording.Visible = this.cbRecording.Visible = DataSourceManager.DataSource.DataSourceType == DataSourceType.Hub && !flag1;
+            this.lblDestination.Visible = this.cbDestination.Visible = !flag1 && !flag3;
             this.txtDestination.Visible = this.CurrentDestinationMode == SessionRecordingDirectoryMode.CustomPath && !flag1 && !flag3;
             // Screenshot sequences have no single file name, so the file-name controls are hidden
             // for them.
-            this.lblFilename.Visible = ((Widget) this.cbFilename).Visible = this.connection.ConnectionType != ConnectionType.ScreenshotSequence && !flag1 && !flag3;
-            this.txtFilename.Visible = ((Widget) this.chkAlwaysPromptName).Visible = this.CurrentFileNameMode == SessionRecordingFileNameMode.CustomFileName && this.connection.ConnectionType != ConnectionType.ScreenshotSequence && !flag1 && !flag3;
+            this.lblFilename.Visible = this.cbFilename.Visible = this.connection.ConnectionType != ConnectionType.ScreenshotSequence && !flag1 && !flag3;
+            this.txtFilename.Visible = this.chkAlwaysPromptName.Visible = this.CurrentFileNameMode == SessionRecordingFileNameMode.CustomFileName && this.connection.ConnectionType != ConnectionType.ScreenshotSequence && !flag1 && !flag3;
         }
 
         /// <summary>

@@ -55,7 +55,7 @@ namespace Client.Views.Connections
                 TreeIter iter;
                 // With no selection, this returns null. The Remove, Edit and row-activation
                 // handlers all depend on that.
-                return !this.tvSubConnections.Selection.GetSelected(out iter) ? (Connection) null : this.storeSubConnections.GetValue(iter, 2) as Connection;
+                return !this.tvSubConnections.Selection.GetSelected(out iter) ? null : this.storeSubConnections.GetValue(iter, 2) as Connection;
             }
         }
 
@@ -65,13 +65,13 @@ namespace Client.Views.Connections
         /// </summary>
         public override bool Save ()
         {
-            this.storeSubConnections.Foreach((TreeModelForeachFunc) ((model, path, iter) =>
+            this.storeSubConnections.Foreach((model, path, iter) =>
           {
         if (!(model.GetValue(iter, 2) is Connection subConnection))
         return false;
-              ConnectionManager.SaveConnection(ConnectionManager.DataSource, subConnection, (Connection) null, ConnectionDataSourceDestination.UseSetting, true, false);
+              ConnectionManager.SaveConnection(ConnectionManager.DataSource, subConnection, null, ConnectionDataSourceDestination.UseSetting, true, false);
               return false;
-            }));
+            });
             return true;
         }
 
@@ -80,7 +80,7 @@ namespace Client.Views.Connections
             this.storeSubConnections.Clear();
             // The store is rebuilt from connection.Children, so that list is the source of truth
             // and the tree is only a view of it.
-            this.connection.Children.ForEach((System.Action <Connection>) (c => this.storeSubConnections.AppendValues(c.Name, ((IGraphicType) c.SmallImage).ToPixbuf(), (object) c)));
+            this.connection.Children.ForEach(c => this.storeSubConnections.AppendValues(c.Name, c.SmallImage.ToPixbuf(), c));
         }
 
         private void AddConnection (Connection parentConnection)
@@ -99,7 +99,7 @@ namespace Client.Views.Connections
                 // cancel leaves the parent unchanged.
                 addConnectionWindow.SelectedConnection.Parent = parentConnection;
                 addConnectionWindow.SelectedConnection.SharedTemplate = false;
-                if (!(UIService.ShowConnectionEditor((IConnectionEditorParameters) new ConnectionEditorParameters()
+                if (!(UIService.ShowConnectionEditor(new ConnectionEditorParameters()
                 {
                     Connection = addConnectionWindow.SelectedConnection,
                     IsNew = true,
@@ -126,7 +126,7 @@ namespace Client.Views.Connections
                 return;
             // The child is swapped only when the serialized forms differ. An unchanged clone is
             // discarded, and the original instance keeps its place.
-            if (SerializationManager.SaveObjectToString((object) connection) != SerializationManager.SaveObjectToString((object) clone))
+            if (SerializationManager.SaveObjectToString(connection) != SerializationManager.SaveObjectToString(clone))
             {
                 this.connection.RemoveChild(connection);
                 this.connection.AddChild(clone);
@@ -141,7 +141,7 @@ namespace Client.Views.Connections
 
         private void OnRemove (object sender, EventArgs args)
         {
-            if (this.CurrentConnection == null || UIService.ShowYesNoQuestionMessage (string.Format (MsgResources.DoYouReallyWantToDeleteTheSessionX, (object) this.CurrentConnection.Name)) != DialogResult.Yes)
+            if (this.CurrentConnection == null || UIService.ShowYesNoQuestionMessage (string.Format (MsgResources.DoYouReallyWantToDeleteTheSessionX, this.CurrentConnection.Name)) != DialogResult.Yes)
                 return;
             // The entry is removed through its own Parent rather than through this.connection.
             this.CurrentConnection.Parent.RemoveChild(this.CurrentConnection);

@@ -62,13 +62,13 @@ namespace Client.Views.Connections
             set
             {
                 int count = 0;
-                this.storeSubMode.Foreach ((Gtk.TreeModelForeachFunc) ((model, path, iter) =>
+                this.storeSubMode.Foreach ((model, path, iter) =>
               {
             if (value != count++)
                     return false;
                   this.cbSubMode.SetActiveIter(iter);
                   return true;
-                }));
+                });
                 if (value == this.cbSubMode.Active)
                     return;
                 this.cbSubMode.Active = 0;
@@ -99,7 +99,7 @@ namespace Client.Views.Connections
             get => this.disableChangeTypes;
             // Hiding the radio button prevents the user from choosing another type while changes
             // are disabled.
-            set => ((Gtk.Widget) this.rdSelected).Visible = !(this.disableChangeTypes = value);
+            set => this.rdSelected.Visible = !(this.disableChangeTypes = value);
         }
 
         /// <summary>
@@ -110,7 +110,7 @@ namespace Client.Views.Connections
         {
             if (!this.cbSubMode.GetActiveIter (out Gtk.TreeIter iter) || !(this.storeSubMode.GetValue (iter, 0) is string modeUiName))
                 return;
-            SelectedChanged?.Invoke (sender, "ConnectionType", (object) modeUiName);
+            SelectedChanged?.Invoke (sender, "ConnectionType", modeUiName);
         }
 
         private void AddSubMode(string value)

@@ -82,8 +82,8 @@ namespace Client.Views.Controls
 		/// </summary>
 		public void SetControlState(IConnectionSource source, ConnectionControlStates states)
 		{
-			Widget.Sensitive = (bool)this.ActionState.Enabled(source, states);
-			Widget.Visible   = (bool)this.ActionState.Visible(source, states);
+			Widget.Sensitive = this.ActionState.Enabled(source, states);
+			Widget.Visible   = this.ActionState.Visible(source, states);
 		}
 	}
 

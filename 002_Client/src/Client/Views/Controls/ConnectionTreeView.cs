@@ -2124,7 +2124,7 @@ namespace Client.Views.Controls
             // the selection before the context menu.
             if (arg.Event.Button == 3 && Selection.GetSelectedRows().Length > 1)
             {
-                ((GLib.SignalArgs)arg).RetVal = true;
+                arg.RetVal = true;
                 return;
             }
 
@@ -2135,7 +2135,7 @@ namespace Client.Views.Controls
                 if (reachActivateHandler)
                 {
                     reachActivateHandler = false;
-                    ((GLib.SignalArgs)arg).RetVal = true;
+                    arg.RetVal = true;
                     return;
                 }
 
@@ -2152,7 +2152,7 @@ namespace Client.Views.Controls
                     }
 
                     OnDoubleClick?.Invoke(this);
-                    ((GLib.SignalArgs)arg).RetVal = true;
+                    arg.RetVal = true;
                 }
             }
             else if (!ShiftPressed && arg.Event.Button == 1 && arg.Event.Type == EventType.ButtonPress &&
@@ -2215,7 +2215,7 @@ namespace Client.Views.Controls
             }
 
             OnDoubleClick?.Invoke(this);
-            ((GLib.SignalArgs)args).RetVal = true;
+            args.RetVal = true;
         }
 
         private void OnDragBegin(object sender, DragBeginArgs args)
@@ -2343,7 +2343,7 @@ namespace Client.Views.Controls
             // selection callback is not raised.
             if (Selection.CountSelectedRows() > 1)
             {
-                ((IMainForm)Managers.UIManager.FrmMain).SetControlStates();
+                Managers.UIManager.FrmMain.SetControlStates();
                 return;
             }
 

@@ -43,7 +43,7 @@ namespace Client.Views.Controls
                 return;
             }
 
-            ((IConnectionSource)UIManager.FrmMain).SelectConnection(EngineCurrencyManager.CurrentUIEngine.FindConnection(logEntity.ConnectionID.ToString()));
+            UIManager.FrmMain.SelectConnection(EngineCurrencyManager.CurrentUIEngine.FindConnection(logEntity.ConnectionID.ToString()));
         }
 
         private void OnViewDetails(object sender, EventArgs args)

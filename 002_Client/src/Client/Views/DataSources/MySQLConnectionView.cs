@@ -465,10 +465,10 @@ namespace Client.Views.DataSources
                 chkAllowChangeUserName.Active = false;
                 // 3306 is the standard MySQL port. An auto-refresh value of 0 is the default for
                 // new data sources.
-                sbPort.Value = (double)3306;
-                sbCommandTimeout.Value = (double)60;
-                sbConnectionTimeout.Value = (double)30;
-                sbAutoRefresh.Value = (double)0;
+                sbPort.Value = 3306;
+                sbCommandTimeout.Value = 60;
+                sbConnectionTimeout.Value = 30;
+                sbAutoRefresh.Value = 0;
                 chkAutoGoOffline.Active = false;
             }
 
@@ -500,7 +500,7 @@ namespace Client.Views.DataSources
                     // When the prompt is cancelled, Password keeps the value it already had on the
                     // target object, because SaveDataSourceObject never sets it.
                     var window = new LoginPasswordView(UIResources.FrmUserLogin_WizardTitle, ImageResources.RibbonCredentialsLarge);
-                    if ((int)window.Run() == (int)ResponseType.Ok)
+                    if (window.Run() == (int)ResponseType.Ok)
                     {
                         dataSource.Password = window.Password;
                         dataSource.AlwaysAskForPassword = false;
@@ -735,7 +735,7 @@ namespace Client.Views.DataSources
 
             // Cancelling keeps the previous parameters. Buttons that depend on them are not
             // refreshed until SetControlStates runs again.
-            if ((int)settingsWindow.Run() == (int)ResponseType.Ok)
+            if (settingsWindow.Run() == (int)ResponseType.Ok)
             {
                 advancedParameters = settingsWindow.AdvancedSettings;
             }
@@ -792,7 +792,7 @@ namespace Client.Views.DataSources
                     var window = new SelectFromListWindow(databases, columns);
                     try
                     {
-                        if ((int)window.Run() == (int)ResponseType.Ok)
+                        if (window.Run() == (int)ResponseType.Ok)
                         {
                             // If no row is selected, the schema box is set to null.
                             txtDatabase.Text = (string)window.Database?["SCHEMA_NAME"];

@@ -162,7 +162,7 @@ namespace Client.Views.DataSources
             var original = this.DataSource.Clone();
 
             this.SaveDataSource(this.DataSource);
-            ((BaseConnectionDataSource)this.DataSource).OfflineCacheDirty(original);
+            this.DataSource.OfflineCacheDirty(original);
         }
 
         public override BaseConnectionDataSource SaveDataSourceObject(BaseConnectionDataSource dataSource)

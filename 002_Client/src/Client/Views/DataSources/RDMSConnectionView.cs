@@ -158,7 +158,7 @@ namespace Client.Views.DataSources
         {
             // A snapshot is taken before saving so OfflineCacheDirty can compare old and new
             // settings.
-            BaseConnectionDataSource oldDataSource = DataSource.Clone() as BaseConnectionDataSource;
+            BaseConnectionDataSource oldDataSource = DataSource.Clone();
             SaveDataSource(DataSource);
             DataSource.OfflineCacheDirty(oldDataSource);
         }

@@ -932,7 +932,7 @@ namespace Client.Views.DataSources
 
             try
             {
-                bool State = datasource.ValidateDatabase((Action<string>)null, this.Window.ToIWindow(), showUpgrade);
+                bool State = datasource.ValidateDatabase(null, this.Window.ToIWindow(), showUpgrade);
 
                 if (!State)
                 {

@@ -196,7 +196,7 @@ namespace Client.Views.Embedded
                 // Values must follow the MODEL_COLUMN_* order, with the Machine object last,
                 // because the filter and CurrentMachine read it back from that column.
                 storeMachines.AppendValues(
-                    ((IImage)ImageResources.StatusWaykDenMachineSmall).ToPixbuf(),
+                    ImageResources.StatusWaykDenMachineSmall.ToPixbuf(),
                     machine.DisplayName,
                     groupList?.Find(x => (x.Id == machine.GroupId))?.Name,
                     machine.Connected ? UIResources.lblConnected : UIResources.lblDisconnected,

@@ -214,7 +214,7 @@ namespace Client.Views.Embedded
         {
             // Output is routed by native session handle. Output for a session not in the command
             // list is dropped.
-            RemoteCommand command = commands.FirstOrDefault(s => (IntPtr)s.Session == session);
+            RemoteCommand command = commands.FirstOrDefault(s => s.Session == session);
             if (command == null)
                 return;
             // Empty output still refreshes the row.
@@ -278,7 +278,7 @@ namespace Client.Views.Embedded
 
             // The timestamp is seconds since the Unix epoch in UTC, shown in local time. For
             // example, 60 gives 1970-01-01 00:01:00 UTC before conversion.
-            dateTime = dateTime.AddSeconds((double)unixTimeStamp).ToLocalTime();
+            dateTime = dateTime.AddSeconds(unixTimeStamp).ToLocalTime();
             return dateTime;
         }
 
@@ -419,7 +419,7 @@ namespace Client.Views.Embedded
                 transfer = new Transfer();
                 transfer.TransferType = 1;
                 transfer.Id = session.ID;
-                transfer.Session = (IntPtr)(NowObject)session;
+                transfer.Session = (IntPtr)session;
                 transfer.Filename = session.FileName;
                 transfer.State = WaykFileTransferState.InProgress;
                 transfer.Progress = 0;
@@ -697,7 +697,7 @@ namespace Client.Views.Embedded
                 Transfer transfer = new Transfer();
                 NowFileTransferSession session = new NowFileTransferSession(control.SendFile(file));
                 transfer.Id = session.ID;
-                transfer.Session = (IntPtr)(NowObject)session;
+                transfer.Session = (IntPtr)session;
                 transfer.Filename = file;
                 transfer.State = WaykFileTransferState.InProgress;
                 transfer.Progress = 0;
@@ -982,7 +982,7 @@ namespace Client.Views.Embedded
                 // new session.
                 if (control.WaykSharee.RetryFileTransfer(out NowFileTransferSession session, id, transfer.Filename))
                 {
-                    transfer.Session = (IntPtr)(NowObject)session;
+                    transfer.Session = (IntPtr)session;
                 }
             }
         }

@@ -62,7 +62,7 @@ namespace Client.Views.Management
 				this.storeUsers.AppendValues(
 					userItem.Name,
 					userItem.Description,
-					userItem.IsAdministrator ? Daldevel.RemoteDesktopManager.Services.Extensions.ToPixbuf(ImageResources.StatusSuccessSmall as Core.Graphics.IImage) : null,
+					userItem.IsAdministrator ? Daldevel.RemoteDesktopManager.Services.Extensions.ToPixbuf(ImageResources.StatusSuccessSmall) : null,
 					userItem.HasActiveLicenseForSameProduct,
 					userItem.IsMember,
 					userItem);

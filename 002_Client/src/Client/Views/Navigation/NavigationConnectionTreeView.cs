@@ -58,11 +58,11 @@ namespace Client.Views.Navigation
 			ConnectionTreeView connectionTree = ConnectionTree;
 			// Handlers are combined onto the tree's delegates, so any handler already attached
 			// still runs as well.
-			connectionTree.OnDoubleClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree.OnDoubleClick, (Action<IConnectionSource>)OnDoubleClick);
+			connectionTree.OnDoubleClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree.OnDoubleClick, OnDoubleClick);
 			ConnectionTreeView connectionTree2 = ConnectionTree;
-			connectionTree2.OnRightClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree2.OnRightClick, (Action<IConnectionSource>)OnRightClick);
+			connectionTree2.OnRightClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree2.OnRightClick, OnRightClick);
 			ConnectionTreeView connectionTree3 = ConnectionTree;
-			connectionTree3.OnSelectionChange = (Action<IConnectionSource>)Delegate.Combine(connectionTree3.OnSelectionChange, (Action<IConnectionSource>)OnSelectionChange);
+			connectionTree3.OnSelectionChange = (Action<IConnectionSource>)Delegate.Combine(connectionTree3.OnSelectionChange, OnSelectionChange);
 			// Drag and drop is enabled only when all four of these settings allow it.
 			if (!OptionManager.Options.DisableDragAndDrop && SecurityManager.CustomSecurity.AllowDragAndDrop && !ConnectionManager.DataSourceSettings.DisableDragAndDrop && !PolicyManager.Policy.DisableDragAndDrop)
 			{
@@ -93,7 +93,7 @@ namespace Client.Views.Navigation
 			// If no row matches, the zero iter is passed to SetActiveIter.
 			TreeIter selectedEntry = TreeIter.Zero;
 			Guid connId = ConnectionManager.DataSource.ID;
-			((ListStore)dataSourceList.Model).Foreach((TreeModelForeachFunc)delegate(ITreeModel model, TreePath treePath, TreeIter iter)
+			((ListStore)dataSourceList.Model).Foreach(delegate(ITreeModel model, TreePath treePath, TreeIter iter)
 			{
 				BaseConnectionDataSource baseConnectionDataSource = (BaseConnectionDataSource)dataSourceList.Model.GetValue(iter, 2);
 				if (connId != baseConnectionDataSource.ID)
@@ -240,7 +240,7 @@ namespace Client.Views.Navigation
 			RepositoryEntity repository = ActionManager.SelectRepository(currentRepository);
 			if (repository != null && repository.ID != currentRepository.ID)
 			{
-				repositoryList.Model.Foreach((TreeModelForeachFunc)delegate(ITreeModel model, TreePath path, TreeIter iter)
+				repositoryList.Model.Foreach(delegate(ITreeModel model, TreePath path, TreeIter iter)
 				{
 					if (((RepositoryEntity)repositoryList.Model.GetValue(iter, 2)).ID == repository.ID)
 					{
@@ -281,7 +281,7 @@ namespace Client.Views.Navigation
 			{
 				// Focusing is queued with a value of 100 instead of running inside the selection
 				// handler.
-				ThreadManager.Push((Action)delegate
+				ThreadManager.Push(delegate
 				{
 					ConnectionManager.FocusConnection(currentConnection);
 				}, 100);

@@ -86,11 +86,11 @@ namespace Client.Views.Navigation
 				CustomFolderManager = favoriteCustomFolderManager
 			};
 			ConnectionTreeView connectionTree = ConnectionTree;
-			connectionTree.OnDoubleClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree.OnDoubleClick, (Action<IConnectionSource>)OnDoubleClick);
+			connectionTree.OnDoubleClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree.OnDoubleClick, OnDoubleClick);
 			ConnectionTreeView connectionTree2 = ConnectionTree;
-			connectionTree2.OnRightClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree2.OnRightClick, (Action<IConnectionSource>)OnRightClick);
+			connectionTree2.OnRightClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree2.OnRightClick, OnRightClick);
 			ConnectionTreeView connectionTree3 = ConnectionTree;
-			connectionTree3.OnSelectionChange = (Action<IConnectionSource>)Delegate.Combine(connectionTree3.OnSelectionChange, (Action<IConnectionSource>)OnSelectionChange);
+			connectionTree3.OnSelectionChange = (Action<IConnectionSource>)Delegate.Combine(connectionTree3.OnSelectionChange, OnSelectionChange);
 			mnuShowSubConnections.Active = OptionManager.Options.FavoriteShowSubConnections;
 			// ShowAll would show every child, so the delete button is hidden again afterwards. It
 			// stays hidden until a selection exposes it.
@@ -171,7 +171,7 @@ namespace Client.Views.Navigation
 				// previous parent could not be restored, so it is reselected by name.
 				if (selectedRows.Length == 0 || selectedRows[0].ToString().Equals("0"))
 				{
-					ConnectionTree.Model.Foreach((TreeModelForeachFunc)delegate(ITreeModel model, TreePath path, TreeIter iter)
+					ConnectionTree.Model.Foreach(delegate(ITreeModel model, TreePath path, TreeIter iter)
 					{
 						if (string.IsNullOrEmpty(currentCustomFolder))
 						{
@@ -232,7 +232,7 @@ namespace Client.Views.Navigation
 			Connection currentConnection = source.CurrentConnection;
 			if (!EmbeddedViewManager.IsConnectionFocused(currentConnection) && ConnectionManager.CanFocusConnection(currentConnection))
 			{
-				ThreadManager.Push((Action)delegate
+				ThreadManager.Push(delegate
 				{
 					ConnectionManager.FocusConnection(currentConnection);
 				}, 100);

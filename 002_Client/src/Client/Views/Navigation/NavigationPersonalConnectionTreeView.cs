@@ -33,11 +33,11 @@ namespace Client.Views.Navigation
 				ViewMode = ConnectionViewMode.Personal
 			};
 			ConnectionTreeView connectionTree = ConnectionTree;
-			connectionTree.OnDoubleClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree.OnDoubleClick, (Action<IConnectionSource>)OnDoubleClick);
+			connectionTree.OnDoubleClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree.OnDoubleClick, OnDoubleClick);
 			ConnectionTreeView connectionTree2 = ConnectionTree;
-			connectionTree2.OnRightClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree2.OnRightClick, (Action<IConnectionSource>)OnRightClick);
+			connectionTree2.OnRightClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree2.OnRightClick, OnRightClick);
 			ConnectionTreeView connectionTree3 = ConnectionTree;
-			connectionTree3.OnSelectionChange = (Action<IConnectionSource>)Delegate.Combine(connectionTree3.OnSelectionChange, (Action<IConnectionSource>)OnSelectionChange);
+			connectionTree3.OnSelectionChange = (Action<IConnectionSource>)Delegate.Combine(connectionTree3.OnSelectionChange, OnSelectionChange);
 			// Drag and drop is enabled only when all four of these settings allow it.
 			if (!OptionManager.Options.DisableDragAndDrop && SecurityManager.CustomSecurity.AllowDragAndDrop && !ConnectionManager.DataSourceSettings.DisableDragAndDrop && !PolicyManager.Policy.DisableDragAndDrop)
 			{
@@ -91,7 +91,7 @@ namespace Client.Views.Navigation
 			{
 				// Focusing is queued with a value of 100 instead of running inside the selection
 				// handler.
-				ThreadManager.Push((Action)delegate
+				ThreadManager.Push(delegate
 				{
 					ConnectionManager.FocusConnection(currentConnection);
 				}, 100);

@@ -85,8 +85,8 @@ namespace Client.Views.Connections.AssetSettings
             }
 
             // The cast to DateTime? is needed so both branches of the conditional share a type.
-            connection.MetaInformation.PurchaseDate = chkPurchaseDate.Active ? purchaseDateTime : (DateTime?)null;
-            connection.MetaInformation.Warranty = chkWarrantyDate.Active ? warrantyDateTime : (DateTime?)null;
+            connection.MetaInformation.PurchaseDate = chkPurchaseDate.Active ? purchaseDateTime : null;
+            connection.MetaInformation.Warranty = chkWarrantyDate.Active ? warrantyDateTime : null;
             connection.MetaInformation.Vendor = txtVendor.Text;
             connection.MetaInformation.SerialNumber = txtSerialNumber.Text;
             connection.MetaInformation.ServiceTag = txtServiceTag.Text;

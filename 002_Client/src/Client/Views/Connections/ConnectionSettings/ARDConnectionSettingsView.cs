@@ -239,7 +239,7 @@ namespace Client.Views.Connections.ConnectionSettings
 
             // The display index is loaded even when hidden, so switching the mode to ARDDisplay_ID
             // later shows the stored number.
-            sbDisplayNo.Value = (double)connection.VNC.SelectDisplayIndex;
+            sbDisplayNo.Value = connection.VNC.SelectDisplayIndex;
 
             EnumHelper.PopulateLocalized<VNCCursorMode>(cbMouseCursor, value => value == connection.VNC.MouseCursorMode);
 			EnumHelper.PopulateLocalized<VNCEncoding>(cbPreferredEncoding, value => value == connection.VNC.PreferredEncoding);
@@ -262,8 +262,8 @@ namespace Client.Views.Connections.ConnectionSettings
 			chkRequestSharedSession.Active = connection.VNC.RequestSharedSession;
 			chkEmulateThreeButton.Active = connection.VNC.EmulateThreeButton;
 			chkSwapMouseButtons.Active = connection.VNC.SwapMouseButtons;
-			sbCustomCompressionLevel.Value = (double)connection.VNC.CustomCompressionLevel;
-			sbJPEGCompressionLevel.Value = (double)connection.VNC.JPEGCompressionLevel;
+			sbCustomCompressionLevel.Value = connection.VNC.CustomCompressionLevel;
+			sbJPEGCompressionLevel.Value = connection.VNC.JPEGCompressionLevel;
 			rbShareTheDisplay.Active = connection.VNC.ARDSessionSelectRequestType == ARDSessionSelectRequestType.ShareScreen;
 			rbConnectToVirtualDisplay.Active = connection.VNC.ARDSessionSelectRequestType == ARDSessionSelectRequestType.NewVirtualSession;
 			rbAskOtherLoginToShareDisplay.Active = connection.VNC.ARDSessionSelectRequestType == ARDSessionSelectRequestType.AskOtherPersonLogin;

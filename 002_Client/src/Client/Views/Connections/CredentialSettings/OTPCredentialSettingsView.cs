@@ -108,7 +108,7 @@ namespace Client.Views.Connections.CredentialSettings
             EnumHelper.PopulateLocalized<OTPHashAlgorithm>(cbHashAlgorithm, value => value == connection.Credentials.OTPHashAlgorithm);
 
             txtKey.Password = connection.Credentials.OTPKey;
-            sbTimeStep.Value = (double)connection.Credentials.OTPTimeStep;
+            sbTimeStep.Value = connection.Credentials.OTPTimeStep;
             txtQRCodeAccount.Text = credentialsConnection.Credentials.OTPQRCodeAccountName;
             txtQRCodeApplication.Text = credentialsConnection.Credentials.OTPQRCodeApplicationName;
 

@@ -316,7 +316,7 @@ namespace Client.Views.Connections.CredentialSettings
                     return lastKeyCheckValue;
                 }
                 lastKeyCheckCredential = Credentials;
-                var apiKeyType = new PasswordstateReader((CredentialsConnection)lastKeyCheckCredential).GetRDMAPIKeyType();
+                var apiKeyType = new PasswordstateReader(lastKeyCheckCredential).GetRDMAPIKeyType();
                 lastKeyCheckValue = apiKeyType.IsPasswordListKey;
                 return lastKeyCheckValue;
             }

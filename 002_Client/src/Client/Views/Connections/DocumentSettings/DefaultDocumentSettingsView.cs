@@ -149,7 +149,7 @@ namespace Client.Views.Connections.DocumentSettings
             }
             catch (Exception ex)
             {
-                Console.WriteLine((object)ex);
+                Console.WriteLine(ex);
             }
         }
 

@@ -174,7 +174,7 @@ namespace Client.Views.Connections.DocumentSettings
                 // The dialog is destroyed in every case, even when Run or SanitizeGroup throws.
                 selectGroupWindow.Destroy();
             }
-            if (!ArrayUtils.IsNullOrEmpty((Array)ConnectionManager.DataSource.Filters.Departments))
+            if (!ArrayUtils.IsNullOrEmpty(ConnectionManager.DataSource.Filters.Departments))
                 group = ExtensionUtils.Aggregate(group.Split(new char[1] { ';' }).Where(g => !string.IsNullOrEmpty(g)), (p, n) => p + ";" + n, string.Empty);
             // Only an existing folder row is selected; if the chosen group has no row, the
             // selection stays as it was.

@@ -495,7 +495,7 @@ namespace Client.Views.Connections.GroupSettings
             var dataSource = DataSourceManager.DataSource as RDMSConnectionDataSource;
             if (dataSource != null)
             {
-                if (!dataSource.ServerInfo.PamEnabled || !((BaseConnectionDataSource) dataSource).SupportPAM ||
+                if (!dataSource.ServerInfo.PamEnabled || !dataSource.SupportPAM ||
                     Connection.IsPrivate)
                 {
                     options.Add(CredentialSourceMode.PamResourceAccount);

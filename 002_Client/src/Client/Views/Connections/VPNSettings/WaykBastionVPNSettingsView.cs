@@ -102,7 +102,7 @@ namespace Client.Views.Connections.VPNSettings
         {
             // The chooser works on the underlying Connection objects. A cancel or a result that is
             // not a Connection leaves the selection unchanged.
-            var session = UIManager.ShowSelectEntry(GetAvailableWaykDenConnections().Select(x => x.Connection).ToArray()) as Connection;
+            var session = UIManager.ShowSelectEntry(GetAvailableWaykDenConnections().Select(x => x.Connection).ToArray());
             if (session == null) return;
 
             WaykBastionId = session.ID.ToString();

@@ -151,7 +151,7 @@ public class ARDControl : EventBox
             Encoding = GetEncoding(connection.VNC.PreferredEncoding),
             Quality = GetQuality(connection.VNC.PreferredEncoding),
             SessionSelectRequestType = GetSessionSelectRequestType(connection.VNC.ARDSessionSelectRequestType),
-            AuthenticationType = GetAuthenticationType((VNCAuthentificationType) connection.VNC.AuthentificationType),
+            AuthenticationType = GetAuthenticationType(connection.VNC.AuthentificationType),
             DisableClipboard = connection.VNC.DisableClipboard,
             DisplayMode = connection.VNC.SelectDisplayMode,
             SelectDisplayIndex = connection.VNC.SelectDisplayIndex,

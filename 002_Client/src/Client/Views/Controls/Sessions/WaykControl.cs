@@ -81,7 +81,7 @@ namespace Client.Views.Controls.Sessions
             }
             else
             {
-                this.ZoomScale = (float)1;
+                this.ZoomScale = 1;
             }
         }
 

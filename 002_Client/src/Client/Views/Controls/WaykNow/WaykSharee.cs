@@ -493,7 +493,7 @@ namespace Client.Views.Controls.WaykNow
 		/// </summary>
 		private bool WaykSharee_OnAssociateInfo(string msg, int flags)
 		{
-			if (OnInfoAssociated != null) return (bool)OnInfoAssociated(msg, flags);
+			if (OnInfoAssociated != null) return OnInfoAssociated(msg, flags);
 			return false;
 		}
 
@@ -505,7 +505,7 @@ namespace Client.Views.Controls.WaykNow
 		{
 			lock (Renderer.MemoryBuffer.Lock)
 			{
-				nowCodec.Decode(Renderer.MemoryBuffer.Handle, SurfaceWidth * 4, (uint)graphics.X, (uint)graphics.Y, (uint)graphics.Width, (uint)graphics.Height, graphics.Buffer, graphics.BufferSize, graphics.CodecId);
+				nowCodec.Decode(Renderer.MemoryBuffer.Handle, SurfaceWidth * 4, graphics.X, graphics.Y, graphics.Width, graphics.Height, graphics.Buffer, graphics.BufferSize, graphics.CodecId);
 			}
 			ThreadManager.Invoke(() => { RegionUpdated?.Invoke((int)graphics.X, (int)graphics.Y, (int)graphics.Width, (int)graphics.Height); });
 		}
