@@ -44,8 +44,7 @@ namespace Client.Views.Connections
         private void LoadSettings ()
         {
             // The tab page frame is shown only for session types, and never for a TS gateway.
-            int num = ConnectionDefinitionService.IsSessionType(this.connection, false) && this.connection.ConnectionType != ConnectionType.TSGateway ? 1 : 0;
-            this.frameTabPage.Visible = num != 0;
+            this.frameTabPage.Visible = ConnectionDefinitionService.IsSessionType(this.connection, false) && this.connection.ConnectionType != ConnectionType.TSGateway;
             this.txtTabTitle.Text = this.connection.TabTitle;
             this.chkKeepTabOpenOnDisconnect.Active = this.connection.PinEmbeddedMode == DefaultBoolean.True;
             this.spinSortPriority.Value = this.connection.SortPriority;
