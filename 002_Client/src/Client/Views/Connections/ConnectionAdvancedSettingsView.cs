@@ -84,9 +84,9 @@ namespace Client.Views.Connections
 				conn.MetaInformation.AllowMultipleConnections = (DefaultBoolean)this.cbAllowMultipleConnection.Model.GetValue(iter, 1);
 			}
 
-			if (this.cbUsernameFormat.GetActiveIter(out TreeIter iter2))
+			if (this.cbUsernameFormat.GetActiveIter(out TreeIter iterUsernameFormat))
 			{
-				conn.UserNameFormat = (ConnectionUserNameFormat)this.cbUsernameFormat.Model.GetValue(iter2, 1);
+				conn.UserNameFormat = (ConnectionUserNameFormat)this.cbUsernameFormat.Model.GetValue(iterUsernameFormat, 1);
 			}
 		
 			return true;

@@ -130,20 +130,20 @@ namespace Client.Views.Connections
         /// </summary>
         private void SetControlsState()
         {
-            // flag1 is true when recording resolves to disabled. In that case every dependent
+            // recordingDisabled is true when recording resolves to disabled. In that case every dependent
             // control is hidden.
-            bool flag1 = SessionRecordingManager.ResolveSessionRecordingMode (this.connection) == SessionRecordingMode.Disable;
-            // flag3 is true when recording goes to a recording server the data source supports.
+            bool recordingDisabled = SessionRecordingManager.ResolveSessionRecordingMode (this.connection) == SessionRecordingMode.Disable;
+            // recordsToServer is true when recording goes to a recording server the data source supports.
             // Local destination and file-name settings do not apply then.
-            bool flag3 = SessionRecordingManager.ResolveSessionRecordingTarget (this.connection) == SessionRecordingTarget.RecordingServer && DataSourceManager.DataSource.SupportRecordingServer;
+            bool recordsToServer = SessionRecordingManager.ResolveSessionRecordingTarget (this.connection) == SessionRecordingTarget.RecordingServer && DataSourceManager.DataSource.SupportRecordingServer;
             // The recording target choice exists only for Hub data sources.
-            this.lblRecording.Visible = this.cbRecording.Visible = DataSourceManager.DataSource.DataSourceType == DataSourceType.Hub && !flag1;
-            this.lblDestination.Visible = this.cbDestination.Visible = !flag1 && !flag3;
-            this.txtDestination.Visible = this.CurrentDestinationMode == SessionRecordingDirectoryMode.CustomPath && !flag1 && !flag3;
+            this.lblRecording.Visible = this.cbRecording.Visible = DataSourceManager.DataSource.DataSourceType == DataSourceType.Hub && !recordingDisabled;
+            this.lblDestination.Visible = this.cbDestination.Visible = !recordingDisabled && !recordsToServer;
+            this.txtDestination.Visible = this.CurrentDestinationMode == SessionRecordingDirectoryMode.CustomPath && !recordingDisabled && !recordsToServer;
             // Screenshot sequences have no single file name, so the file-name controls are hidden
             // for them.
-            this.lblFilename.Visible = this.cbFilename.Visible = this.connection.ConnectionType != ConnectionType.ScreenshotSequence && !flag1 && !flag3;
-            this.txtFilename.Visible = this.chkAlwaysPromptName.Visible = this.CurrentFileNameMode == SessionRecordingFileNameMode.CustomFileName && this.connection.ConnectionType != ConnectionType.ScreenshotSequence && !flag1 && !flag3;
+            this.lblFilename.Visible = this.cbFilename.Visible = this.connection.ConnectionType != ConnectionType.ScreenshotSequence && !recordingDisabled && !recordsToServer;
+            this.txtFilename.Visible = this.chkAlwaysPromptName.Visible = this.CurrentFileNameMode == SessionRecordingFileNameMode.CustomFileName && this.connection.ConnectionType != ConnectionType.ScreenshotSequence && !recordingDisabled && !recordsToServer;
         }
 
         /// <summary>

@@ -151,8 +151,8 @@ namespace Client.Views.Embedded
 			if (this.cbVersion.GetActiveIter(out var iter))
 				OptionManager.Options.LocalLogVersion = (string) this.storeVersion.GetValue(iter, COMBO_BOX_STRING);
 
-			if (this.cbTimeFrame.GetActiveIter(out var iter2))
-				OptionManager.Options.LocalLogDateFilter = (DateFilter) this.storeTimeFrame.GetValue(iter2, COMBO_BOX_ENUM);
+			if (this.cbTimeFrame.GetActiveIter(out var iterTimeFrame))
+				OptionManager.Options.LocalLogDateFilter = (DateFilter) this.storeTimeFrame.GetValue(iterTimeFrame, COMBO_BOX_ENUM);
 		}
 
 		private void SearchLogs()

@@ -122,9 +122,9 @@ namespace Client.Views.Embedded
 
                     // Any exception from parsing or reading the response lands in the catch below
                     // and fails the setup.
-                    JObject obj = JObject.Parse(response.Content);
-                    string targetId = obj.GetValue("targetId").Value<string>();
-                    string denUrl = obj.GetValue("denUrl").Value<string>();
+                    JObject json = JObject.Parse(response.Content);
+                    string targetId = json.GetValue("targetId").Value<string>();
+                    string denUrl = json.GetValue("denUrl").Value<string>();
 
                     Uri uri;
                     // Fails when either field is missing, or when denUrl parses and its host

@@ -55,15 +55,15 @@ namespace Client.Views.Navigation
 		{
 			get
 			{
-				TreePath[] array = ConnectionTree.Selection.GetSelectedRows(out ITreeModel model);
+				TreePath[] selectedPaths = ConnectionTree.Selection.GetSelectedRows(out ITreeModel model);
 				// The first root row is treated as the top-level node, so it never counts as a
 				// folder.
-				model.GetIterFirst(out var iter);
-				if (array.Length != 0 && model.GetIter(out var iter2, array[0]) && !iter.Equals(iter2))
+				model.GetIterFirst(out var firstIter);
+				if (selectedPaths.Length != 0 && model.GetIter(out var selectedIter, selectedPaths[0]) && !firstIter.Equals(selectedIter))
 				{
 					// Column 2 holds the row's object, so for entries that are not folders this
 					// gives null.
-					return (model.GetValue(iter2, 2) as ICustomConnectionFolder)?.Name;
+					return (model.GetValue(selectedIter, 2) as ICustomConnectionFolder)?.Name;
 				}
 				return string.Empty;
 			}

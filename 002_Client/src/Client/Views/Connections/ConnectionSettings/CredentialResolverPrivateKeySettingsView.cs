@@ -326,7 +326,7 @@ namespace Client.Views.Connections.ConnectionSettings
 		{
 			// Only *.ppk files are listed. The same single-pattern filter is used for importing
 			// key text.
-			string[] array = new[] { "ppk" };
+			string[] extensions = new[] { "ppk" };
 
 			FileChooserDialog dialog = new FileChooserDialog(string.Empty, UIManager.GetCurrentModalWindow(), FileChooserAction.Open,
 				UIResources.lblCancel, ResponseType.Cancel,
@@ -336,7 +336,7 @@ namespace Client.Views.Connections.ConnectionSettings
 			};
 			// Browsing starts in the user's profile folder, not the last folder used.
 			dialog.SetCurrentFolder(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
-			Array.ForEach(array, ext => dialog.Filter.AddPattern("*." + ext));
+			Array.ForEach(extensions, ext => dialog.Filter.AddPattern("*." + ext));
 
 			if (dialog.Run() == (int)ResponseType.Accept)
 			{
@@ -456,7 +456,7 @@ namespace Client.Views.Connections.ConnectionSettings
 
 		private void OnPrivateKeyDataBrowse(object sender, EventArgs args)
 		{
-			string[] array = new[] { "ppk" };
+			string[] extensions = new[] { "ppk" };
 
 			FileChooserDialog dialog = new FileChooserDialog(string.Empty, UIManager.GetCurrentModalWindow(), FileChooserAction.Open,
 				UIResources.lblCancel, ResponseType.Cancel,
@@ -465,7 +465,7 @@ namespace Client.Views.Connections.ConnectionSettings
 				Filter = new FileFilter()
 			};
 			dialog.SetCurrentFolder(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile));
-			Array.ForEach(array, ext => dialog.Filter.AddPattern("*." + ext));
+			Array.ForEach(extensions, ext => dialog.Filter.AddPattern("*." + ext));
 
 			if (dialog.Run() == (int)ResponseType.Accept)
 			{

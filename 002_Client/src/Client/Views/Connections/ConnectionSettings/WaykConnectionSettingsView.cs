@@ -188,8 +188,8 @@ namespace Client.Views.Connections.ConnectionSettings
             connection.Wayk.PreferredAuthType = (WaykAuthType)storeAuthType.GetValue(iter, 1);
             connection.Wayk.AuthTimeout = sbTimeout.ValueAsInt;
 
-            if (!cbQualityMode.GetActiveIter(out var iter2)) return false;
-            connection.Wayk.QualityMode = (WaykQualityMode)storeQualityMode.GetValue(iter2, 1);
+            if (!cbQualityMode.GetActiveIter(out var iterQualityMode)) return false;
+            connection.Wayk.QualityMode = (WaykQualityMode)storeQualityMode.GetValue(iterQualityMode, 1);
 
             return true;
         }

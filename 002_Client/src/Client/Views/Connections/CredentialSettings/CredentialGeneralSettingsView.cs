@@ -160,12 +160,12 @@ namespace Client.Views.Connections.CredentialSettings
 
 			// Picks the first row whose text equals the chosen group. If no row matches, the
 			// current selection is kept.
-			this.folderStore.Foreach((model, path, iter2) =>
+			this.folderStore.Foreach((model, path, iter) =>
 			{
-				string itermGroup = model.GetValue(iter2, COMBOBOX_COLUMN_TEXT) as string;
+				string itermGroup = model.GetValue(iter, COMBOBOX_COLUMN_TEXT) as string;
 				if (itermGroup == null || !itermGroup.Equals(group)) return false;
 				
-				this.cbFolderList.SetActiveIter(iter2);
+				this.cbFolderList.SetActiveIter(iter);
 				return true;
 			});
 

@@ -73,8 +73,8 @@ namespace Client.Views.Connections.DocumentSettings
 
         public override bool Save()
         {
-            TreeIter iter1;
-            if (!this.cbMode.GetActiveIter(out iter1))
+            TreeIter iter;
+            if (!this.cbMode.GetActiveIter(out iter))
                 return false;
 
             // A file was chosen when the field no longer holds the stored name, or holds a name

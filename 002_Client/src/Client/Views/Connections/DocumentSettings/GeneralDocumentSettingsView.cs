@@ -68,21 +68,21 @@ namespace Client.Views.Connections.DocumentSettings
                 return false;
             }
             this.Connection.Name = this.txtName.Text;
-            Gtk.TreeIter iter1;
+            Gtk.TreeIter iterDisplayMode;
             // A save without a display mode, monitor or folder selection returns false and leaves
             // the later fields unwritten.
-            if (!this.cbDisplayMode.GetActiveIter(out iter1))
+            if (!this.cbDisplayMode.GetActiveIter(out iterDisplayMode))
                 return false;
-            this.Connection.DisplayMode = (ConnectionDisplayMode)this.displayStore.GetValue(iter1, 1);
-            Gtk.TreeIter iter2;
-            if (!this.cbDisplayMonitor.GetActiveIter(out iter2))
+            this.Connection.DisplayMode = (ConnectionDisplayMode)this.displayStore.GetValue(iterDisplayMode, 1);
+            Gtk.TreeIter iterDisplayMonitor;
+            if (!this.cbDisplayMonitor.GetActiveIter(out iterDisplayMonitor))
                 return false;
-            this.Connection.DisplayMonitor = (DisplayMonitor)this.monitorStore.GetValue(iter2, 1);
-            Gtk.TreeIter iter3;
-            if (!this.cbFolderList.GetActiveIter(out iter3))
+            this.Connection.DisplayMonitor = (DisplayMonitor)this.monitorStore.GetValue(iterDisplayMonitor, 1);
+            Gtk.TreeIter iterFolder;
+            if (!this.cbFolderList.GetActiveIter(out iterFolder))
                 return false;
             // The folder text is in column 0, and the empty row stands for the root folder.
-            string modelValue = this.cbFolderList.Model.GetValue(iter3, 0) as string;
+            string modelValue = this.cbFolderList.Model.GetValue(iterFolder, 0) as string;
             this.Connection.Group = modelValue == string.Empty ? string.Empty : modelValue;
             return true;
         }
@@ -114,9 +114,9 @@ namespace Client.Views.Connections.DocumentSettings
                 }
                 // The empty root row is always appended last and is selected when the entry has no
                 // group.
-                Gtk.TreeIter iter1 = this.folderStore.AppendValues(string.Empty);
+                Gtk.TreeIter iterRoot = this.folderStore.AppendValues(string.Empty);
                 if (connection.Group == string.Empty)
-                    this.cbFolderList.SetActiveIter(iter1);
+                    this.cbFolderList.SetActiveIter(iterRoot);
             }
             else
             {
@@ -133,18 +133,18 @@ namespace Client.Views.Connections.DocumentSettings
                 ConnectionDisplayMode.External,
                 ConnectionDisplayMode.Fullscreen
             });
-            bool flag = false;
+            bool supportsExternal = false;
             // If any linked connection type supports external display, Embed is left out of the
             // list.
             foreach (DataEntryConnectionTypeInfo connectionTypeInfo in this.Connection.DataEntry.ConnectionTypeInfos)
             {
                 if (DataEntryConnectionTypeManager.Find(connectionTypeInfo.DataEntryConnectionType, connectionTypeInfo.SubConnectionType).SupportExternal)
                 {
-                    flag = true;
+                    supportsExternal = true;
                     break;
                 }
             }
-            if (!flag)
+            if (!supportsExternal)
                 connectionDisplayModeList.Add(ConnectionDisplayMode.Embed);
             // Only the modes in the list are offered, so a stored mode outside it is not
             // preselected.

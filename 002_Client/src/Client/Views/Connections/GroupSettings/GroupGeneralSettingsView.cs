@@ -347,9 +347,9 @@ namespace Client.Views.Connections.GroupSettings
                 // as a saved path. LoadCredentials matches on that path to reselect it. With
                 // nothing selected, both stay empty.
                 case CredentialSourceMode.InheritedFromParent:
-                    if (cbCredentials.GetActiveIter(out var iter3))
+                    if (cbCredentials.GetActiveIter(out var iterCredential))
                     {
-                        var credential = cbCredentials.Model.GetValue(iter3, COLUMN_CREDENTIAL_VALUE) as Connection;
+                        var credential = cbCredentials.Model.GetValue(iterCredential, COLUMN_CREDENTIAL_VALUE) as Connection;
                         Connection.CredentialConnectionID = credential?.ID.ToString() ?? string.Empty;
                         Connection.CredentialConnectionSavedPath = credential?.NameFull ?? string.Empty;
                     }

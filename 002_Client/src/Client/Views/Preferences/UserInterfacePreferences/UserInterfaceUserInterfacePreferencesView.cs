@@ -75,9 +75,9 @@ namespace Client.Views.Preferences.UserInterfacePreferences
                 OptionManager.Options.CurrentLanguage = languageInfo.CultureName;
             }
 
-            if (cbTheme.GetActiveIter(out var iter2))
+            if (cbTheme.GetActiveIter(out var iterTheme))
             {
-                OptionManager.Options.LinuxTheme = (LinuxUITheme) themeStore.GetValue(iter2, 1);
+                OptionManager.Options.LinuxTheme = (LinuxUITheme) themeStore.GetValue(iterTheme, 1);
             }
 
             OptionManager.Options.SaveViewPasswordMaskPasswordState = chkMaskThePassword.Active;
