@@ -85,12 +85,9 @@ namespace Client.Views.Navigation
 				ViewMode = ConnectionViewMode.Favorite,
 				CustomFolderManager = favoriteCustomFolderManager
 			};
-			ConnectionTreeView connectionTree = ConnectionTree;
-			connectionTree.OnDoubleClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree.OnDoubleClick, OnDoubleClick);
-			ConnectionTreeView connectionTree2 = ConnectionTree;
-			connectionTree2.OnRightClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree2.OnRightClick, OnRightClick);
-			ConnectionTreeView connectionTree3 = ConnectionTree;
-			connectionTree3.OnSelectionChange = (Action<IConnectionSource>)Delegate.Combine(connectionTree3.OnSelectionChange, OnSelectionChange);
+			ConnectionTree.OnDoubleClick += OnDoubleClick;
+			ConnectionTree.OnRightClick += OnRightClick;
+			ConnectionTree.OnSelectionChange += OnSelectionChange;
 			mnuShowSubConnections.Active = OptionManager.Options.FavoriteShowSubConnections;
 			// ShowAll would show every child, so the delete button is hidden again afterwards. It
 			// stays hidden until a selection exposes it.

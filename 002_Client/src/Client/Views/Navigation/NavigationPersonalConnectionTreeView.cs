@@ -32,12 +32,9 @@ namespace Client.Views.Navigation
 			{
 				ViewMode = ConnectionViewMode.Personal
 			};
-			ConnectionTreeView connectionTree = ConnectionTree;
-			connectionTree.OnDoubleClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree.OnDoubleClick, OnDoubleClick);
-			ConnectionTreeView connectionTree2 = ConnectionTree;
-			connectionTree2.OnRightClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree2.OnRightClick, OnRightClick);
-			ConnectionTreeView connectionTree3 = ConnectionTree;
-			connectionTree3.OnSelectionChange = (Action<IConnectionSource>)Delegate.Combine(connectionTree3.OnSelectionChange, OnSelectionChange);
+			ConnectionTree.OnDoubleClick += OnDoubleClick;
+			ConnectionTree.OnRightClick += OnRightClick;
+			ConnectionTree.OnSelectionChange += OnSelectionChange;
 			// Drag and drop is enabled only when all four of these settings allow it.
 			if (!OptionManager.Options.DisableDragAndDrop && SecurityManager.CustomSecurity.AllowDragAndDrop && !ConnectionManager.DataSourceSettings.DisableDragAndDrop && !PolicyManager.Policy.DisableDragAndDrop)
 			{
