@@ -223,13 +223,11 @@ namespace Client.Views.Controls.Sessions
         {
             foreach (INPUT input in inputs)
             {
-                INPUT input1 = input;
-
                 // Only inputs whose keyboard flags lack bit 0x2 are forwarded, and each is sent by
                 // its Scan value cast to a char; the other inputs are skipped.
-                if ((input1.Data.Keyboard.Flags & 0x2) == 0)
+                if ((input.Data.Keyboard.Flags & 0x2) == 0)
                 {
-                    session.SendKeyboardInput((char)input1.Data.Keyboard.Scan);
+                    session.SendKeyboardInput((char)input.Data.Keyboard.Scan);
                 }
             }
         }
