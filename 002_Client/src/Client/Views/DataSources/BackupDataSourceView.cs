@@ -295,18 +295,18 @@ namespace Client.Views.DataSources
 
         private void OnVariables(object sender, EventArgs args)
         {
-            var key = new Daldevel.RemoteDesktopManager.Business.SelectVariableParameter(false)
+            var parameters = new Daldevel.RemoteDesktopManager.Business.SelectVariableParameter(false)
             {
                 IncludeGlobal = true, 
                 IncludeEnvironment = true
             };
 
-            var key1 = Daldevel.RemoteDesktopManager.Kernel.Kernel.UIService.SelectVariable(key);
+            var variable = Daldevel.RemoteDesktopManager.Kernel.Kernel.UIService.SelectVariable(parameters);
 
             // An empty or whitespace result leaves the current master key unchanged.
-            if (!string.IsNullOrWhiteSpace(key1))
+            if (!string.IsNullOrWhiteSpace(variable))
             {
-                this.txtMasterKey.Text = key1;
+                this.txtMasterKey.Text = variable;
             }
 
         }

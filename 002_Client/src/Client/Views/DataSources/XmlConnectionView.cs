@@ -228,16 +228,16 @@ namespace Client.Views.DataSources
 
             if (dialog.Run() == (int)ResponseType.Accept)
             {
-                var filePath2 = dialog.Filename;
+                var chosenPath = dialog.Filename;
 
                 // Choosing a folder yields that folder joined with the remembered or default file
                 // name, e.g. "/home/u" with "Connections.xml" gives "/home/u/Connections.xml".
-                if ((File.GetAttributes(filePath2) & FileAttributes.Directory) == FileAttributes.Directory)
+                if ((File.GetAttributes(chosenPath) & FileAttributes.Directory) == FileAttributes.Directory)
                 {
-                    filePath2 = System.IO.Path.Combine(filePath2, filename);
+                    chosenPath = System.IO.Path.Combine(chosenPath, filename);
                 }
 
-                txtFilename.Text = filePath2;
+                txtFilename.Text = chosenPath;
             }
 
             dialog.Destroy();

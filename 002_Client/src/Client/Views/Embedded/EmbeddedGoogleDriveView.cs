@@ -588,10 +588,10 @@ namespace Client.Views.Embedded
                                     return;
                                 }
 
-                                var action2 = client.List(folderData.ID, sharedWithMe);
-                                currentTreeCommands.Add(action2.ActionID, folderData);
-                                currentListCommands.Add(action2.ActionID, folderData);
-                                client.ForceCompleted(action2);
+                                var folderListAction = client.List(folderData.ID, sharedWithMe);
+                                currentTreeCommands.Add(folderListAction.ActionID, folderData);
+                                currentListCommands.Add(folderListAction.ActionID, folderData);
+                                client.ForceCompleted(folderListAction);
                                 currentTransfers.Remove(completedAction.ActionID);
                             }
 
@@ -607,15 +607,15 @@ namespace Client.Views.Embedded
 
                             var dirData = currentTreeCommands[completedAction.ActionID];
                             currentTreeCommands.Remove(completedAction.ActionID);
-                            var action3 = client.List(dirData.ID, sharedWithMe);
-                            currentTreeCommands.Add(action3.ActionID, dirData);
+                            var dirListAction = client.List(dirData.ID, sharedWithMe);
+                            currentTreeCommands.Add(dirListAction.ActionID, dirData);
                             // If currentListFolderData is null this comparison throws inside the
                             // background task.
                             if (dirData.ID == currentListFolderData.ID)
                             {
-                                currentListCommands.Add(action3.ActionID, dirData);
+                                currentListCommands.Add(dirListAction.ActionID, dirData);
                             }
-                            client.ForceCompleted(action3);
+                            client.ForceCompleted(dirListAction);
                             break;
                         case GoogleDriveActionType.Delete:
                         case GoogleDriveActionType.Rename:
@@ -629,10 +629,10 @@ namespace Client.Views.Embedded
                             // The listing is taken from the parent ID but stored against the item
                             // itself, so the refreshed children are placed under that item's path
                             // and ID.
-                            var action4 = client.List(deletedDirData.ParentID, sharedWithMe);
-                            currentTreeCommands.Add(action4.ActionID, deletedDirData);
-                            currentListCommands.Add(action4.ActionID, deletedDirData);
-                            client.ForceCompleted(action4);
+                            var parentListAction = client.List(deletedDirData.ParentID, sharedWithMe);
+                            currentTreeCommands.Add(parentListAction.ActionID, deletedDirData);
+                            currentListCommands.Add(parentListAction.ActionID, deletedDirData);
+                            client.ForceCompleted(parentListAction);
                             break;
                     }
 
