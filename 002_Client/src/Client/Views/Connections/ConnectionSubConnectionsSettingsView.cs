@@ -55,7 +55,7 @@ namespace Client.Views.Connections
                 TreeIter iter;
                 // With no selection, this returns null. The Remove, Edit and row-activation
                 // handlers all depend on that.
-                return !this.tvSubConnections.Selection.GetSelected(out iter) ? null : this.storeSubConnections.GetValue(iter, 2) as Connection;
+                return !this.tvSubConnections.Selection.GetSelected(out iter) ? null : this.storeSubConnections.GetValue(iter, SUB_CONN_TV_CONNECTION) as Connection;
             }
         }
 
@@ -67,7 +67,7 @@ namespace Client.Views.Connections
         {
             this.storeSubConnections.Foreach((model, path, iter) =>
           {
-        if (!(model.GetValue(iter, 2) is Connection subConnection))
+        if (!(model.GetValue(iter, SUB_CONN_TV_CONNECTION) is Connection subConnection))
         return false;
               ConnectionManager.SaveConnection(ConnectionManager.DataSource, subConnection, null, ConnectionDataSourceDestination.UseSetting, true, false);
               return false;

@@ -166,7 +166,7 @@ namespace Client.Views.Connections
 
                             // Column 1 of the credential-session store holds the Connection
                             // object. Column 0 holds the display name.
-                            var connection = this.storeCredentialSession.GetValue(iter, 1) as Connection;
+                            var connection = this.storeCredentialSession.GetValue(iter, COMBO_BOX_VALUE) as Connection;
 
                             return connection?.ID.ToString();
                         }
@@ -198,7 +198,7 @@ namespace Client.Views.Connections
                 // case-insensitively, so a stored id in another letter case still matches its row.
                 this.storeCredentialSession.Foreach((model, path, iter) =>
                 {
-                    if (!(model.GetValue(iter, 1) is Connection conn) ||
+                    if (!(model.GetValue(iter, COMBO_BOX_VALUE) is Connection conn) ||
                         !string.Equals(conn.ID.ToString(), value, StringComparison.CurrentCultureIgnoreCase))
                         return false;
 
@@ -239,7 +239,7 @@ namespace Client.Views.Connections
 
                 // Column 1 holds the enum value boxed as an object. The cast throws if a row was
                 // filled with another type.
-                return (CredentialSourceMode)this.storeCredentialMode.GetValue(iter, 1);
+                return (CredentialSourceMode)this.storeCredentialMode.GetValue(iter, COMBO_BOX_VALUE);
             }
         }
 
@@ -251,7 +251,7 @@ namespace Client.Views.Connections
                     return null;
 
                 // The VPN type store uses three columns: image, name, and descriptor (column 2).
-                return this.storeVPNType.GetValue(iter, 2) as VPNTypeDescriptor;
+                return this.storeVPNType.GetValue(iter, COMBO_BOX_VPN_VALUE) as VPNTypeDescriptor;
             }
         }
 
@@ -262,7 +262,7 @@ namespace Client.Views.Connections
                 if (!this.cbVPNOpenMode.GetActiveIter(out var iter))
                     return VPNMode.Disabled;
 
-                return (VPNMode)this.storeVPNOpenMode.GetValue(iter, 1);
+                return (VPNMode)this.storeVPNOpenMode.GetValue(iter, COMBO_BOX_VALUE);
             }
         }
 
@@ -274,7 +274,7 @@ namespace Client.Views.Connections
                 if (!this.cbVPNCloseMode.GetActiveIter(out var iter))
                     return 0;
 
-                return (VPNCloseMode)this.storeVPNCloseMode.GetValue(iter, 1);
+                return (VPNCloseMode)this.storeVPNCloseMode.GetValue(iter, COMBO_BOX_VALUE);
             }
         }
 
@@ -285,7 +285,7 @@ namespace Client.Views.Connections
                 if (!this.cbVPNTimeConfig.GetActiveIter(out var iter))
                     return 0;
 
-                return (VPNConnectionWaitType)this.storeVPNTimeConfig.GetValue(iter, 1);
+                return (VPNConnectionWaitType)this.storeVPNTimeConfig.GetValue(iter, COMBO_BOX_VALUE);
             }
         }
 
@@ -298,7 +298,7 @@ namespace Client.Views.Connections
 
                 // Column 3 of the commands store holds the command object. Columns 1 and 2 are
                 // only preview strings rendered with a gateway placeholder.
-                return this.storeCommands.GetValue(iter, 3) as VPNConnectionCommand;
+                return this.storeCommands.GetValue(iter, COMMANDS_COLUMN_VALUE) as VPNConnectionCommand;
             }
         }
 
@@ -567,7 +567,7 @@ namespace Client.Views.Connections
             // set. Rows without a command object in column 3 are not saved.
             this.storeCommands.Foreach((model, path, iter) =>
             {
-                if (!(model.GetValue(iter, 3) is VPNConnectionCommand command))
+                if (!(model.GetValue(iter, COMMANDS_COLUMN_VALUE) is VPNConnectionCommand command))
                     return true;
 
                 listCommands.Add(command);
@@ -585,7 +585,7 @@ namespace Client.Views.Connections
             this.connection.VPN.UseAdapterToDetectOpened = this.chkUseAdapterToDetectOpened.Active;
 
             if (this.cbVPNReconnectMode.GetActiveIter(out var iterReconnect))
-                this.connection.VPN.ReconnectMode = (VPNReconnectMode)this.storeVPNReconnectMode.GetValue(iterReconnect, 1);
+                this.connection.VPN.ReconnectMode = (VPNReconnectMode)this.storeVPNReconnectMode.GetValue(iterReconnect, COMBO_BOX_VALUE);
 
             // An unchecked box stores Default, not False, so the value is left to whatever
             // supplies the default.
@@ -653,7 +653,7 @@ namespace Client.Views.Connections
             if (this.connection.ConnectionType == ConnectionType.VPN)
                 this.storeVPNOpenMode.Foreach((model, path, iterVpnType) =>
                 {
-                    if ((VPNMode)model.GetValue(iterVpnType, 1) != VPNMode.Disabled)
+                    if ((VPNMode)model.GetValue(iterVpnType, COMBO_BOX_VALUE) != VPNMode.Disabled)
                         return false;
 
                     this.cbVPNOpenMode.SetActiveIter(iterVpnType);
@@ -731,7 +731,7 @@ namespace Client.Views.Connections
             bool canMoveDown = false;
             if (this.tvCommands.Selection.GetSelected(out var iter))
             {
-                command = this.storeCommands.GetValue(iter, 3) as VPNConnectionCommand;
+                command = this.storeCommands.GetValue(iter, COMMANDS_COLUMN_VALUE) as VPNConnectionCommand;
                 var iterUp = iter;
                 var iterDown = iter;
                 // The iterators are copied first, because IterPrevious and IterNext move the
@@ -874,7 +874,7 @@ namespace Client.Views.Connections
             {
                 // The match is by reference to the selected Connection. A credential with no row
                 // leaves the selection as it was.
-                if (!(model.GetValue(iter, 1) is Connection c) || c != credential)
+                if (!(model.GetValue(iter, COMBO_BOX_VALUE) is Connection c) || c != credential)
                     return false;
 
                 this.cbCredentialSession.SetActiveIter(iter);
@@ -992,7 +992,7 @@ namespace Client.Views.Connections
             if (!this.tvCommands.Selection.GetSelected(out var iter))
                 return;
 
-            if (!(this.storeCommands.GetValue(iter, 3) is VPNConnectionCommand command))
+            if (!(this.storeCommands.GetValue(iter, COMMANDS_COLUMN_VALUE) is VPNConnectionCommand command))
                 return;
 
             var editWindow = new CustomVPNCommandWindow(command);

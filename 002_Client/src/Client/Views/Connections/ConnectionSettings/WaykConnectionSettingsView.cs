@@ -86,7 +86,7 @@ namespace Client.Views.Connections.ConnectionSettings
                 // Column 1 of the auth store holds the enum value. When no row is active this
                 // gives 0.
                 return cbAuthType.GetActiveIter(out var iter)
-                    ? (WaykAuthType)storeAuthType.GetValue(iter, 1)
+                    ? (WaykAuthType)storeAuthType.GetValue(iter, COMBO_BOX_VALUE)
                     : 0;
             }
         }
@@ -185,11 +185,11 @@ namespace Client.Views.Connections.ConnectionSettings
 
             // Returns false when no auth type row is active.
             if (!cbAuthType.GetActiveIter(out var iter)) return false;
-            connection.Wayk.PreferredAuthType = (WaykAuthType)storeAuthType.GetValue(iter, 1);
+            connection.Wayk.PreferredAuthType = (WaykAuthType)storeAuthType.GetValue(iter, COMBO_BOX_VALUE);
             connection.Wayk.AuthTimeout = sbTimeout.ValueAsInt;
 
             if (!cbQualityMode.GetActiveIter(out var iterQualityMode)) return false;
-            connection.Wayk.QualityMode = (WaykQualityMode)storeQualityMode.GetValue(iterQualityMode, 1);
+            connection.Wayk.QualityMode = (WaykQualityMode)storeQualityMode.GetValue(iterQualityMode, COMBO_BOX_VALUE);
 
             return true;
         }

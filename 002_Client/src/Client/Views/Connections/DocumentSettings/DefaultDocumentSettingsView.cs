@@ -129,7 +129,7 @@ namespace Client.Views.Connections.DocumentSettings
             TreeIter iter;
             if (!this.cbMode.GetActiveIter(out iter))
                 return;
-            this.documentDataMode = (DocumentDataMode)this.cbMode.Model.GetValue(iter, 1);
+            this.documentDataMode = (DocumentDataMode)this.cbMode.Model.GetValue(iter, MODEL_COLUMN_MODE);
             this.butNavigate.Visible = (this.documentDataMode == DocumentDataMode.LinkOnly);
             this.butBrowse.Visible = !this.butNavigate.Visible;
             this.chkUseDefaultCredentials.Visible = this.documentDataMode == DocumentDataMode.LinkOnly;

@@ -73,11 +73,11 @@ namespace Client.Views.Connections.DocumentSettings
             // the later fields unwritten.
             if (!this.cbDisplayMode.GetActiveIter(out iterDisplayMode))
                 return false;
-            this.Connection.DisplayMode = (ConnectionDisplayMode)this.displayStore.GetValue(iterDisplayMode, 1);
+            this.Connection.DisplayMode = (ConnectionDisplayMode)this.displayStore.GetValue(iterDisplayMode, COLUMN_ENUM);
             Gtk.TreeIter iterDisplayMonitor;
             if (!this.cbDisplayMonitor.GetActiveIter(out iterDisplayMonitor))
                 return false;
-            this.Connection.DisplayMonitor = (DisplayMonitor)this.monitorStore.GetValue(iterDisplayMonitor, 1);
+            this.Connection.DisplayMonitor = (DisplayMonitor)this.monitorStore.GetValue(iterDisplayMonitor, COLUMN_ENUM);
             Gtk.TreeIter iterFolder;
             if (!this.cbFolderList.GetActiveIter(out iterFolder))
                 return false;
@@ -195,7 +195,7 @@ namespace Client.Views.Connections.DocumentSettings
                 return;
             // The monitor choice does not apply to undocked display, so it is greyed out in that
             // mode.
-            this.cbDisplayMonitor.Sensitive = (ConnectionDisplayMode)this.displayStore.GetValue(iter, 1) != ConnectionDisplayMode.Undocked;
+            this.cbDisplayMonitor.Sensitive = (ConnectionDisplayMode)this.displayStore.GetValue(iter, COLUMN_ENUM) != ConnectionDisplayMode.Undocked;
         }
     }
 }

@@ -91,7 +91,7 @@ namespace Client.Views.Connections.VPNSettings
                 cbWaykBastion.Active = 0;
 
                 storeWaykBastion.Foreach((model, path, iter) => {
-                    if ((storeWaykBastion.GetValue(iter, 1) as WaykBastionConnection)?.ID.ToString() != value) return false;
+                    if ((storeWaykBastion.GetValue(iter, COMBO_BOX_VALUE) as WaykBastionConnection)?.ID.ToString() != value) return false;
                     cbWaykBastion.SetActiveIter(iter);
                     return true;
                 });

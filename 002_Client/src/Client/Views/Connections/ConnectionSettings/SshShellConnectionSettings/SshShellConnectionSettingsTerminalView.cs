@@ -99,10 +99,8 @@ namespace Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings
         {
             get
             {
-                // Reads column 1 directly instead of COMBOBOX_INDEX_VALUE; a change to the store
-                // layout must update both places.
                 if (cbColors.GetActiveIter(out var iter))
-                    return (TerminalColorMode)colorsStore.GetValue(iter, 1);
+                    return (TerminalColorMode)colorsStore.GetValue(iter, COMBOBOX_INDEX_VALUE);
                 return TerminalColorMode.Default;
             }
         }
