@@ -28,8 +28,7 @@ namespace Client.Views.Controls
         private const int CONN_TREE_COLUMN_EDITABLE = 4;
 
         /// <summary>
-        /// The tag column is the same column as CONN_TREE_COLUMN_VALUE (2). Several reads use the
-        /// literal 2, so moving this column means updating those reads as well.
+        /// The tag column is the same column as CONN_TREE_COLUMN_VALUE (2).
         /// </summary>
         public const int CONN_TREE_COLUMN_TAG = 2;
         /// <summary>
@@ -136,7 +135,7 @@ namespace Client.Views.Controls
                         // A row whose tag is not a Connection is a group (StringTag), a root
                         // (IntTag) or a folder. Its selection expands to the entries found beneath
                         // it.
-                        Connection selectedConnection = Model.GetValue(node, 2) as Connection;
+                        Connection selectedConnection = Model.GetValue(node, CONN_TREE_COLUMN_TAG) as Connection;
                         if (selectedConnection == null)
                         {
                             // Get sub connections
@@ -207,7 +206,7 @@ namespace Client.Views.Controls
 
                     if (Model.GetIter(out TreeIter node, entry))
                     {
-                        var val = Model.GetValue(node, 2);
+                        var val = Model.GetValue(node, CONN_TREE_COLUMN_TAG);
                         Connection selectedEntry = val as Connection;
                         if (selectedEntry == null)
                         {
@@ -283,7 +282,7 @@ namespace Client.Views.Controls
 
                     if (Model.GetIter(out TreeIter node, selectedRows[0]))
                     {
-                        return (Model.GetValue(node, 2) as StringTag)?.Value;
+                        return (Model.GetValue(node, CONN_TREE_COLUMN_TAG) as StringTag)?.Value;
                     }
                 }
                 return CurrentConnection?.GroupMain;
@@ -337,7 +336,7 @@ namespace Client.Views.Controls
                 {
                     if (Model.GetIter(out TreeIter node, entry))
                     {
-                        var val = Model.GetValue(node, 2);
+                        var val = Model.GetValue(node, CONN_TREE_COLUMN_TAG);
                         Connection selectedEntry = val as Connection;
                         if (selectedEntry == null)
                         {
@@ -423,7 +422,7 @@ namespace Client.Views.Controls
                     return false;
                 }
 
-                return Model.GetIter(out TreeIter node, selectedRows[0]) && Model.GetValue(node, 2) is StringTag;
+                return Model.GetIter(out TreeIter node, selectedRows[0]) && Model.GetValue(node, CONN_TREE_COLUMN_TAG) is StringTag;
             }
         }
 
@@ -1694,7 +1693,7 @@ namespace Client.Views.Controls
                 return TreeIter.Zero;
             }
 
-            object val = ConnectionModelFilter.GetValue(nodeParam, 2);
+            object val = ConnectionModelFilter.GetValue(nodeParam, CONN_TREE_COLUMN_TAG);
             Connection entry = val as Connection;
             string name;
             // With favourites current, the name comes from the entry. Otherwise the tag is
@@ -1879,7 +1878,7 @@ namespace Client.Views.Controls
             if (includeConnectionGroup)
             {
                 // Add group connection
-                if (model.GetValue(nodeParam, 2) is StringTag nodeGroup)
+                if (model.GetValue(nodeParam, CONN_TREE_COLUMN_TAG) is StringTag nodeGroup)
                 {
                     Connection conn = FindConnectionGroup(nodeGroup.Value);
                     if (conn != null)
@@ -1906,7 +1905,7 @@ namespace Client.Views.Controls
                         break;
                     }
 
-                    object val = model.GetValue(childNode, 2);
+                    object val = model.GetValue(childNode, CONN_TREE_COLUMN_TAG);
 
                     if (val is Connection connection)
                     {

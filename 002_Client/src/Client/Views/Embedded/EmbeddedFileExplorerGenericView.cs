@@ -1361,7 +1361,7 @@ namespace Client.Views.Embedded
 			if (itemToSelect != null)
 				this.storeLocalFiles.Foreach(delegate (ITreeModel model, TreePath treePath1, TreeIter iter)
 				{
-					object itemData = this.storeLocalFiles.GetValue(iter, 2);
+					object itemData = this.storeLocalFiles.GetValue(iter, LOCAL_FILES_COLUMN_VALUE);
 					// A row matches only when both the file and the folder names agree. A row of
 					// the other type compares a name against null and is skipped.
 					if ((itemToSelect as FileInfo)?.FullName != (itemData as FileInfo)?.FullName) return false;
@@ -1653,7 +1653,7 @@ namespace Client.Views.Embedded
 					// folder chooser is pointed at the new path so the refresh lists the renamed
 					// folder rather than the old path.
 					if (this.storeLocalFiles.GetIterFirst(out iterFirst))
-						isRootDirectory = localDir.FullName == ((DirectoryInfo) this.storeLocalFiles.GetValue(iterFirst, 2))?.FullName;
+						isRootDirectory = localDir.FullName == ((DirectoryInfo) this.storeLocalFiles.GetValue(iterFirst, LOCAL_FILES_COLUMN_VALUE))?.FullName;
 
 
 					lastDirectoryInfo = localDir.Parent;

@@ -92,7 +92,7 @@ namespace Client.Views.Navigation
 			Guid connId = ConnectionManager.DataSource.ID;
 			((ListStore)dataSourceList.Model).Foreach(delegate(ITreeModel model, TreePath treePath, TreeIter iter)
 			{
-				BaseConnectionDataSource baseConnectionDataSource = (BaseConnectionDataSource)dataSourceList.Model.GetValue(iter, 2);
+				BaseConnectionDataSource baseConnectionDataSource = (BaseConnectionDataSource)dataSourceList.Model.GetValue(iter, DATASOURCE_LIST_COLUMN_DATASOURCE);
 				if (connId != baseConnectionDataSource.ID)
 				{
 					// Returning false keeps the Foreach walking, and returning true stops it at
@@ -175,7 +175,7 @@ namespace Client.Views.Navigation
 				return;
 			}
 			ListStore listStore = (ListStore)dataSourceList.Model;
-			BaseConnectionDataSource baseConnectionDataSource = (BaseConnectionDataSource)listStore.GetValue(iter, 2);
+			BaseConnectionDataSource baseConnectionDataSource = (BaseConnectionDataSource)listStore.GetValue(iter, DATASOURCE_LIST_COLUMN_DATASOURCE);
 			// The loaded data is cleared before the new source is assigned, so nothing from the
 			// previous source stays loaded.
 			ConnectionManager.ClearLoadedDataSource();
@@ -189,7 +189,7 @@ namespace Client.Views.Navigation
 			{
 				// Adds an offline suffix to the row text. Each change made while offline appends
 				// it again to the row's current name.
-				listStore.SetValue(iter, 1, baseConnectionDataSource.Name + " (" + Daldevel.RemoteDesktopManager.Properties.UIResources.lblOffline + ")");
+				listStore.SetValue(iter, DATASOURCE_COLUMN_NAME, baseConnectionDataSource.Name + " (" + Daldevel.RemoteDesktopManager.Properties.UIResources.lblOffline + ")");
 			}
 		}
 
@@ -215,7 +215,7 @@ namespace Client.Views.Navigation
 			{
 				return;
 			}
-			RepositoryEntity repositoryEntity = (RepositoryEntity)((ListStore)repositoryList.Model).GetValue(iter, 2);
+			RepositoryEntity repositoryEntity = (RepositoryEntity)((ListStore)repositoryList.Model).GetValue(iter, REPO_LIST_COLUMN_OBJECT);
 			if (repositoryEntity != null)
 			{
 				// Remembered so the search dialog can start from this repository and compare
@@ -239,7 +239,7 @@ namespace Client.Views.Navigation
 			{
 				repositoryList.Model.Foreach(delegate(ITreeModel model, TreePath path, TreeIter iter)
 				{
-					if (((RepositoryEntity)repositoryList.Model.GetValue(iter, 2)).ID == repository.ID)
+					if (((RepositoryEntity)repositoryList.Model.GetValue(iter, REPO_LIST_COLUMN_OBJECT)).ID == repository.ID)
 					{
 						// Selecting the row fires OnRepositoryChanged, and that handler performs
 						// the actual switch.

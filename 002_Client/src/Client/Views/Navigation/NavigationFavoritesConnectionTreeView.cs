@@ -63,7 +63,7 @@ namespace Client.Views.Navigation
 				{
 					// Column 2 holds the row's object, so for entries that are not folders this
 					// gives null.
-					return (model.GetValue(selectedIter, 2) as ICustomConnectionFolder)?.Name;
+					return (model.GetValue(selectedIter, CONNECTIONSTORE_COLUMN_VALUE) as ICustomConnectionFolder)?.Name;
 				}
 				return string.Empty;
 			}
@@ -178,7 +178,7 @@ namespace Client.Views.Navigation
 						}
 						// Matching is by display text in column 1. The first row with the same
 						// name wins.
-						if ((model.GetValue(iter, 1) as string) == currentCustomFolder)
+						if ((model.GetValue(iter, CONNECTIONSTORE_COLUMN_NAME) as string) == currentCustomFolder)
 						{
 							ConnectionTree.Selection.UnselectAll();
 							ConnectionTree.Selection.SelectIter(iter);
@@ -214,7 +214,7 @@ namespace Client.Views.Navigation
 			ConnectionTree.Model.GetIterFirst(out var iter);
 			ConnectionTree.Selection.SelectedForeach(delegate(ITreeModel model, TreePath path, TreeIter treeIter)
 			{
-				ICustomConnectionFolder customConnectionFolder = model.GetValue(treeIter, 2) as ICustomConnectionFolder;
+				ICustomConnectionFolder customConnectionFolder = model.GetValue(treeIter, CONNECTIONSTORE_COLUMN_VALUE) as ICustomConnectionFolder;
 				// Delete is allowed only for folders that are empty.
 				butDeleteFolder.Visible = customConnectionFolder != null && !ConnectionTree.Model.IterHasChild(treeIter);
 				// A new folder can be created under the first root row or under any folder.

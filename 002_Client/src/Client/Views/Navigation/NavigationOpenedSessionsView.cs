@@ -84,7 +84,7 @@ namespace Client.Views.Navigation
 			{
 				return null;
 			}
-			return (OpenedConnection)model.GetValue(iter, 5);
+			return (OpenedConnection)model.GetValue(iter, LIST_COLUMN_CONNECTION);
 		}
 
 		private void LoadLocalOpenedConnections()
@@ -127,7 +127,7 @@ namespace Client.Views.Navigation
 		private void OnSourceChanged(object sender, EventArgs args)
 		{
 			TreeIter iter;
-			if (cbConnectionSource.GetActiveIter(out iter) && (OpenedConnectionSource)cbConnectionSource.Model.GetValue(iter, 1) == OpenedConnectionSource.Local)
+			if (cbConnectionSource.GetActiveIter(out iter) && (OpenedConnectionSource)cbConnectionSource.Model.GetValue(iter, CB_COLUMN_VALUE) == OpenedConnectionSource.Local)
 			{
 				LoadLocalOpenedConnections();
 			}
