@@ -1359,7 +1359,7 @@ namespace Client.Views.Embedded
 			var treePath = new TreePath("0");
 
 			if (itemToSelect != null)
-				this.storeLocalFiles.Foreach(delegate (ITreeModel model, TreePath treePath1, TreeIter iter)
+				this.storeLocalFiles.Foreach(delegate (ITreeModel model, TreePath rowPath, TreeIter iter)
 				{
 					object itemData = this.storeLocalFiles.GetValue(iter, LOCAL_FILES_COLUMN_VALUE);
 					// A row matches only when both the file and the folder names agree. A row of
@@ -1367,7 +1367,7 @@ namespace Client.Views.Embedded
 					if ((itemToSelect as FileInfo)?.FullName != (itemData as FileInfo)?.FullName) return false;
 					if ((itemToSelect as DirectoryInfo)?.FullName != (itemData as DirectoryInfo)?.FullName) return false;
 
-					treePath = treePath1.Copy();
+					treePath = rowPath.Copy();
 					return true;
 				});
 
@@ -1382,7 +1382,7 @@ namespace Client.Views.Embedded
 			var treePath = new TreePath("0");
 
 			if (!string.IsNullOrEmpty(pathToSelect))
-				this.storeLocalFiles.Foreach(delegate(ITreeModel model, TreePath treePath1, TreeIter iter)
+				this.storeLocalFiles.Foreach(delegate(ITreeModel model, TreePath rowPath, TreeIter iter)
 				{
 					switch (this.storeLocalFiles.GetValue(iter, LOCAL_FILES_COLUMN_VALUE))
 					{
@@ -1398,7 +1398,7 @@ namespace Client.Views.Embedded
 							break;
 					}
 
-					treePath = treePath1.Copy();
+					treePath = rowPath.Copy();
 					return true;
 				});
 

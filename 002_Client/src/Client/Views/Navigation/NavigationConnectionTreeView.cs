@@ -69,15 +69,15 @@ namespace Client.Views.Navigation
 			// text renderer is the second cell, after the icon.
 			RefreshDataSources();
 			RefreshRepositories();
-			CellRendererText cellRendererText = repositoryList.Cells[1] as CellRendererText;
-			if (cellRendererText != null)
+			CellRendererText repositoryNameRenderer = repositoryList.Cells[1] as CellRendererText;
+			if (repositoryNameRenderer != null)
 			{
-				cellRendererText.Ellipsize = EllipsizeMode.End;
+				repositoryNameRenderer.Ellipsize = EllipsizeMode.End;
 			}
-			CellRendererText cellRendererText2 = dataSourceList.Cells[1] as CellRendererText;
-			if (cellRendererText2 != null)
+			CellRendererText dataSourceNameRenderer = dataSourceList.Cells[1] as CellRendererText;
+			if (dataSourceNameRenderer != null)
 			{
-				cellRendererText2.Ellipsize = EllipsizeMode.End;
+				dataSourceNameRenderer.Ellipsize = EllipsizeMode.End;
 			}
 		}
 

@@ -162,8 +162,8 @@ namespace Client.Views.Connections.CredentialSettings
 			// current selection is kept.
 			this.folderStore.Foreach((model, path, iter) =>
 			{
-				string itermGroup = model.GetValue(iter, COMBOBOX_COLUMN_TEXT) as string;
-				if (itermGroup == null || !itermGroup.Equals(group)) return false;
+				string rowGroup = model.GetValue(iter, COMBOBOX_COLUMN_TEXT) as string;
+				if (rowGroup == null || !rowGroup.Equals(group)) return false;
 				
 				this.cbFolderList.SetActiveIter(iter);
 				return true;

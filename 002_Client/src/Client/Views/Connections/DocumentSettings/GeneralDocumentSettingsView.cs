@@ -180,8 +180,8 @@ namespace Client.Views.Connections.DocumentSettings
             // selection stays as it was.
             this.folderStore.Foreach((model, path, iter) =>
             {
-                string type = model.GetValue(iter, 0) as string;
-                if (type == null || !type.Equals(group))
+                string rowGroup = model.GetValue(iter, 0) as string;
+                if (rowGroup == null || !rowGroup.Equals(group))
                     return false;
                 this.cbFolderList.SetActiveIter(iter);
                 return true;

@@ -303,7 +303,7 @@ namespace Client.Views.TextEditor.Markdown
             webView.ShowAll();
         }
 
-        private void SurroundSelectedText(string val1, string val2)
+        private void SurroundSelectedText(string prefix, string suffix)
         {
             if (txtView.Buffer.HasSelection)
             {
@@ -312,13 +312,13 @@ namespace Client.Views.TextEditor.Markdown
                 // Replaces the selection with the wrapped text. For example, selecting "abc" with
                 // bold gives "**abc**".
                 txtView.Buffer.Delete(ref beginTextIter, ref endTextIter);
-                txtView.Buffer.Insert(ref beginTextIter, val1 + selectedText + val2);
+                txtView.Buffer.Insert(ref beginTextIter, prefix + selectedText + suffix);
             }
             else
             {
                 // With no selection an empty pair is inserted at the cursor, and the cursor ends
                 // after it.
-                txtView.Buffer.InsertAtCursor(val1 + val2);
+                txtView.Buffer.InsertAtCursor(prefix + suffix);
             }
         }
     }
