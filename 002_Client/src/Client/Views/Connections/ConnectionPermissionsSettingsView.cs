@@ -305,8 +305,8 @@ namespace Client.Views.Connections
 				{
 					do
 					{
-						var tmp = (SecurityRoleOverride) this.securityRoleStore.GetValue(iterator, 1);
-						if (tmp == SecurityRoleOverride.Enabled)
+						var roleOverride = (SecurityRoleOverride) this.securityRoleStore.GetValue(iterator, 1);
+						if (roleOverride == SecurityRoleOverride.Enabled)
 						{
 							this.cbSecurityRole.SetActiveIter(iterator);
 							break;
@@ -459,8 +459,8 @@ namespace Client.Views.Connections
 			{
 				do
 				{
-					var tmp = (Guid) this.securityGroupStore.GetValue(iterator, 1);
-					if (tmp == this.connection.SecurityGroup)
+					var securityGroup = (Guid) this.securityGroupStore.GetValue(iterator, 1);
+					if (securityGroup == this.connection.SecurityGroup)
 					{
 						this.cbSecurityGroup.SetActiveIter(iterator);
 						return;

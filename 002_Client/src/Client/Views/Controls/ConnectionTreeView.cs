@@ -2141,10 +2141,10 @@ namespace Client.Views.Controls
                 //Prevent activation if clicking on an unselected line's contents but outside of its bounds.
                 if (GetPathAtPos((int)arg.Event.X, (int)arg.Event.Y, out TreePath path))
                 {
-                    object o = GetTagFromPath(path);
+                    object tag = GetTagFromPath(path);
                     // Double-clicking a group or the sessions root toggles it instead of opening
                     // it.
-                    if (o is StringTag || (o as IntTag)?.Value == 0)
+                    if (tag is StringTag || (tag as IntTag)?.Value == 0)
                     {
                         ExpandCollapse(path);
                         return;

@@ -288,7 +288,7 @@ namespace Client.Views.Embedded
             }
 
             var autoReconnect = false;
-            var str = Marshal.PtrToStringAuto(NativeRDP.GetErrorInfoString(code));
+            var errorInfo = Marshal.PtrToStringAuto(NativeRDP.GetErrorInfoString(code));
             switch (code)
             {
                 case 131078:
@@ -302,7 +302,7 @@ namespace Client.Views.Embedded
                     }
                     else
                     {
-                        UIService.ShowSilentErrorMessage(str);
+                        UIService.ShowSilentErrorMessage(errorInfo);
                     }
                     break;
                 case 1:
@@ -312,7 +312,7 @@ namespace Client.Views.Embedded
                     UIService.ShowSilentErrorMessage(MsgResources.DisconnectedFromRemoteHost);
                     break;
                 default:
-                    LogManager.LogSilentError(str, true);
+                    LogManager.LogSilentError(errorInfo, true);
                     break;
             }
 
@@ -322,7 +322,7 @@ namespace Client.Views.Embedded
             }
 
             this.control.Disconnect();
-            this.ShowEmbeddedError(str);
+            this.ShowEmbeddedError(errorInfo);
 
             if (OptionManager.Options.AutoCloseTabOnDisconnect)
             {

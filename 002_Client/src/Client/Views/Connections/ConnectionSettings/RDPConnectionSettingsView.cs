@@ -559,11 +559,11 @@ namespace Client.Views.Connections.ConnectionSettings
                         break;
                 }
             }
-            else if (optionName == "UseHostRepository" && option is bool flag)
+            else if (optionName == "UseHostRepository" && option is bool useHostRepository)
             {
-                this.UseHostRepository = flag;
-                this.txtHost.Sensitive = !flag;
-                this.butBrowseHost.Sensitive = !flag;
+                this.UseHostRepository = useHostRepository;
+                this.txtHost.Sensitive = !useHostRepository;
+                this.butBrowseHost.Sensitive = !useHostRepository;
             }
         }
 

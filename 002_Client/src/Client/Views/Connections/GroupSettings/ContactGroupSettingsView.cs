@@ -74,9 +74,9 @@ namespace Client.Views.Connections.GroupSettings
                 // stored as empty while another credential source is active.
                 foreach(var c in grpCredentialConnectionID.Widgets)
                 {
-                    var str = c as Entry;
-                    if (str != null)
-                        str.Text = str.Sensitive ? str.Text : string.Empty;
+                    var entry = c as Entry;
+                    if (entry != null)
+                        entry.Text = entry.Sensitive ? entry.Text : string.Empty;
                 }
 
                 this.connection.GroupDetails.UserName = this.txtUsername.Text;
