@@ -2144,7 +2144,7 @@ namespace Client.Views.Controls
                     object tag = GetTagFromPath(path);
                     // Double-clicking a group or the sessions root toggles it instead of opening
                     // it.
-                    if (tag is StringTag || (tag as IntTag)?.Value == 0)
+                    if (tag is StringTag || (tag as IntTag)?.Value == SESSION_ROOT_TAG)
                     {
                         ExpandCollapse(path);
                         return;
@@ -2207,7 +2207,7 @@ namespace Client.Views.Controls
         private void OnRowActivated(object sender, RowActivatedArgs args)
         {
             reachActivateHandler = true;
-            if (GetTagFromPath(args.Path) is StringTag || (GetTagFromPath(args.Path) as IntTag)?.Value == 0)
+            if (GetTagFromPath(args.Path) is StringTag || (GetTagFromPath(args.Path) as IntTag)?.Value == SESSION_ROOT_TAG)
             {
                 ExpandCollapse(args.Path);
                 return;
