@@ -181,7 +181,7 @@ namespace Daldevel.NativeSessions
 			else
 			{
 				var scanCode = GetScanCodeFromVK(GetVKFromKeyCode(hardwareKeycode, 2), 4/*WINPR_KBD_TYPE_IBM_ENHANCED*/);
-				var extended = (scanCode & (uint)0x100) != 0;
+				var extended = (scanCode & 0x100) != 0;
 				scanCode &= 0xFF;
 
 				var flags = down ? RDPConstants.KBD_FLAGS_DOWN : RDPConstants.KBD_FLAGS_RELEASE;
@@ -206,7 +206,7 @@ namespace Daldevel.NativeSessions
 			if (!IsRunning || Instance == IntPtr.Zero) return;
 
 			var scanCode = GetScanCodeFromVK(GetVKFromKeyCode(hardwareKeycode, 2), 4/*WINPR_KBD_TYPE_IBM_ENHANCED*/);
-			var extended = (scanCode & (uint)0x100) != 0;
+			var extended = (scanCode & 0x100) != 0;
 
 			var flags = down ? RDPConstants.KBD_FLAGS_DOWN : RDPConstants.KBD_FLAGS_RELEASE;
 			if (extended)

@@ -137,7 +137,7 @@ namespace Daldevel.Rpc.Misc
         void EnsureRoomForID(int id)
         {
             // Example: with 3 slots and id 5 the array grows to 6; with id 1 it stays at 3.
-            int length = (int)Math.Max(id + 1, interfaces.Length);
+            int length = Math.Max(id + 1, interfaces.Length);
 
             if (length > interfaces.Length)
             {

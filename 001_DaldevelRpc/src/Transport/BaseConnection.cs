@@ -263,7 +263,7 @@ namespace Daldevel.Rpc.Transport
 
 			if (message == null)
 			{
-				reader.BaseStream.Seek((long)packetSize, SeekOrigin.Current);
+				reader.BaseStream.Seek(packetSize, SeekOrigin.Current);
 				return null;
 			}
 

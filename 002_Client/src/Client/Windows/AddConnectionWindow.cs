@@ -195,7 +195,7 @@ namespace Client.Windows
             {
                 // The item type is boxed to object so the ListStore stores it in the type column
                 // that GetSelectedCategory and SelectTreeNode read back.
-                l.AppendValues(ImageResources.GetSvgSmallImage(svgName, ImagePaletteType.IconSelected).ToPixbuf(), text, (object)itemType);
+                l.AppendValues(ImageResources.GetSvgSmallImage(svgName, ImagePaletteType.IconSelected).ToPixbuf(), text, itemType);
             }
         }
 

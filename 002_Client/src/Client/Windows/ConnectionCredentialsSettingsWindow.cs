@@ -25,8 +25,8 @@ namespace Client.Windows
 		/// </summary>
 		protected override void Save()
 		{
-			this.Connection.Credentials.CredentialType = CredentialResolverConnectionTypeDescriptor.ToCredentialResolverConnectionType(((ITypeDescriptor)this.Descriptor).TypeValue);
-			this.Connection.Credentials.ConnectionSubType = ((ITypeDescriptor)this.Descriptor).SubType;
+			this.Connection.Credentials.CredentialType = CredentialResolverConnectionTypeDescriptor.ToCredentialResolverConnectionType(this.Descriptor.TypeValue);
+			this.Connection.Credentials.ConnectionSubType = this.Descriptor.SubType;
 			base.Save();
 		}
 	}

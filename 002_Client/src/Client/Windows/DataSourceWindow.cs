@@ -32,7 +32,7 @@ namespace Client.Windows
 
 			connectionDataSource = dataSource;
 			lblHeaderTitle.Text = connectionDataSource.TypeName;
-			imgHeaderImage.Pixbuf = ((Core.Graphics.IImage) ImageResources.RibbonDataSourcesLarge).ToPixbuf();
+			imgHeaderImage.Pixbuf = ImageResources.RibbonDataSourcesLarge.ToPixbuf();
 
 			view = DataSourceConnectionFactory.CreateView(connectionDataSource, false);
 			lblID.Text = connectionDataSource.ID.ToString();

@@ -59,7 +59,7 @@ namespace Client.Windows
             {
                 if (fbPorts.SelectedChildren.Length > 0)
                 {
-                    Widget child = ((FlowBoxChild)fbPorts.SelectedChildren[0]).Child;
+                    Widget child = fbPorts.SelectedChildren[0].Child;
                     if (child is Label label)
                     {
                         btnSelect.Sensitive = int.TryParse(label.Text, out int port);

@@ -112,7 +112,7 @@ namespace Client.Windows
             // overwritten.
             if (!string.IsNullOrEmpty(ConnectionManager.DataSource.OnlineBackupDataSourceName) && ConnectionManager.DataSource.BackupConnectionType == 0)
             {
-                ConnectionManager.DataSource.BackupConnectionType = ((BackupDescriptor)BackupManager.OnlineBackupDescriptor).BackupConnectionType;
+                ConnectionManager.DataSource.BackupConnectionType = BackupManager.OnlineBackupDescriptor.BackupConnectionType;
             }
             
             OptionManager.SaveOptions();

@@ -59,7 +59,7 @@ namespace Client.Windows.Select
         {
             // Walks the tree one segment of the main window's current group at a time, expanding
             // each level. With no current group it selects the first row.
-            var currentGroup = ((IConnectionSource)UIManager.FrmMain).CurrentGroup;
+            var currentGroup = UIManager.FrmMain.CurrentGroup;
             if (string.IsNullOrEmpty(currentGroup))
             {
                 this.treeVault.Selection.SelectPath(new TreePath("0"));

@@ -176,7 +176,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 }
 
                 comment = window.Comment;
-                expirationDate = window.ExpirationMinutes > 0 ? DateTime.UtcNow.AddMinutes(window.ExpirationMinutes) : (DateTime?)null;
+                expirationDate = window.ExpirationMinutes > 0 ? DateTime.UtcNow.AddMinutes(window.ExpirationMinutes) : null;
             }
             finally
             {

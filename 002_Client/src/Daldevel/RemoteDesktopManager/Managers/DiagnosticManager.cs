@@ -38,7 +38,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     // Reference inequality skips comparing a group with itself. Name and Group
                     // must both match, so groups with the same name under different parents are
                     // not duplicates.
-                    if ((object)c1 != (object)c2 && c1.Name == c2.Name && c1.Group == c2.Group)
+                    if (c1 != c2 && c1.Name == c2.Name && c1.Group == c2.Group)
                     {
                         // A duplicate is only reported when this copy is missing from the
                         // displayed connections. Duplicates that are visible to the user are left
