@@ -110,11 +110,10 @@ namespace Client.Windows.Select
         private void OnOk(object sender, EventArgs args)
         {
             ITreeModel model = tvDatabase.Model;
-            TreeIter selectedIter = new TreeIter();
 
             // With no selection Database keeps its previous value, yet the dialog still responds
             // Ok.
-            if (tvDatabase.Selection.GetSelected(out selectedIter))
+            if (tvDatabase.Selection.GetSelected(out TreeIter selectedIter))
                 Database = model?.GetValue(selectedIter, RowColumnIndex) as DataRow;
 
             Respond(ResponseType.Ok);

@@ -90,8 +90,7 @@ namespace Client.Windows.Select
         /// </summary>
         private void OnOk(object sender, EventArgs args)
         {
-            var iter = new TreeIter();
-            if (!this.tvRepositories.Selection.GetSelected(out iter)) return;
+            if (!this.tvRepositories.Selection.GetSelected(out _)) return;
             this.Respond(ResponseType.Ok);
             this.Hide();
         }

@@ -175,8 +175,7 @@ namespace Client.Windows.Options.ExcludedTypes
 
         void SelectFirstItem()
         {
-            TreeIter first = new TreeIter();
-            if (this.sortedModel.GetIterFirst(out first))
+            if (this.sortedModel.GetIterFirst(out TreeIter first))
             {
                 this.tvTypeAvailability.Selection.SelectIter(first);
             }
@@ -190,8 +189,7 @@ namespace Client.Windows.Options.ExcludedTypes
         {
             this.storeTypeAvailability.Foreach((model, path, iter) =>
             {
-                var obj = model.GetValue(iter, MODEL_ITEM_COLUMN_ID);
-                var item = obj as ExclusionItem;
+                var item = model.GetValue(iter, MODEL_ITEM_COLUMN_ID) as ExclusionItem;
                 if (item == null)
                 {
                     return false;
