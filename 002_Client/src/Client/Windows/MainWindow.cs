@@ -436,11 +436,11 @@ namespace Client.Windows
             ThreadManager.Invoke(ApplyFilter, false, false);
         }
 
-        private void Window_DeleteEvent(object sender, DeleteEventArgs a)
+        private void Window_DeleteEvent(object sender, DeleteEventArgs args)
         {
             // If QuitApplication returns false, the close is cancelled and the window stays open.
             if (!ActionManager.QuitApplication())
-                a.RetVal = true;
+                args.RetVal = true;
         }
 
         private void Window_StateEvent(object sender, WindowStateEventArgs args)

@@ -228,10 +228,10 @@ namespace Client.Windows.Select
 
 			// Groups are removed so only leaf credentials are listed; the name match is a
 			// culture-invariant substring test that ignores case.
-			var list = credentials.Where(x => x.ConnectionType != ConnectionType.Group && x.NameExpanded.IndexOf(filter, StringComparison.InvariantCultureIgnoreCase) >= 0).
+			var matchingCredentials = credentials.Where(x => x.ConnectionType != ConnectionType.Group && x.NameExpanded.IndexOf(filter, StringComparison.InvariantCultureIgnoreCase) >= 0).
 				ToArray();
 			
-			treeVault.LoadConnectionList(list, true);
+			treeVault.LoadConnectionList(matchingCredentials, true);
 			treeVault.ExpandAll();
 		}
 		
@@ -244,10 +244,10 @@ namespace Client.Windows.Select
 
 			var filter = StringUtils.NullToEmpty(txtSearchPrivateVault.Text);
 
-			var list = privateVaultCredentials.Where(x => x.ConnectionType != ConnectionType.Group && x.NameExpanded.IndexOf(filter, StringComparison.InvariantCultureIgnoreCase) >= 0).
+			var matchingCredentials = privateVaultCredentials.Where(x => x.ConnectionType != ConnectionType.Group && x.NameExpanded.IndexOf(filter, StringComparison.InvariantCultureIgnoreCase) >= 0).
 				ToArray();
 			
-			treePrivateVault.LoadConnectionList(list, true);
+			treePrivateVault.LoadConnectionList(matchingCredentials, true);
 			treePrivateVault.ExpandAll();
 		}
 

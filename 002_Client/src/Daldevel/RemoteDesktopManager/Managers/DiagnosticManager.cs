@@ -325,9 +325,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static long GetUserSpecificSettingSize()
         {
-            string s = ConnectionOverrideManager.ConnectionUserOverridesSaverString;
+            string userOverrides = ConnectionOverrideManager.ConnectionUserOverridesSaverString;
             // A null override string reports a size of zero instead of being serialized.
-            return s == null ? 0 : SerializationManager.SaveObjectToBytes(s).Length;
+            return userOverrides == null ? 0 : SerializationManager.SaveObjectToBytes(userOverrides).Length;
         }
 
         private static void AppendPlatformSpecificDiagnostic(StringBuilder diagnostic)

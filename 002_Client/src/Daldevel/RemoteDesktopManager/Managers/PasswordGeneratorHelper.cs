@@ -263,16 +263,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static char[] Shuffle(List<char> characters)
         {
-            var array = characters.ToArray();
-            for (var i = array.Length - 1; i > 0; i--)
+            var shuffled = characters.ToArray();
+            for (var i = shuffled.Length - 1; i > 0; i--)
             {
                 var j = Next(i + 1);
-                var swap = array[i];
-                array[i] = array[j];
-                array[j] = swap;
+                var swap = shuffled[i];
+                shuffled[i] = shuffled[j];
+                shuffled[j] = swap;
             }
 
-            return array;
+            return shuffled;
         }
 
         private static int Next(int maxValue)

@@ -182,16 +182,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				return new ImportItem[] { };
 			}
 
-			List<ImportItem> ret = new List<ImportItem>();
+			List<ImportItem> importItems = new List<ImportItem>();
 			foreach (Connection c in connections) {
 				if (c.ConnectionType == ConnectionType.URL) {
-					ret.Add(new ImportItem(c.Group, c.Name, c.DataEntry.Url, c));
+					importItems.Add(new ImportItem(c.Group, c.Name, c.DataEntry.Url, c));
 				} else {
-					ret.Add(new ImportItem(c.Group, c.Name, c.Host, c));
+					importItems.Add(new ImportItem(c.Group, c.Name, c.Host, c));
 				}
 			}
 
-			return ret.ToArray();
+			return importItems.ToArray();
 		}
 	}
 }

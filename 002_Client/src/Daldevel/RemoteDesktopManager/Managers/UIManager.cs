@@ -1687,9 +1687,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 }
                 while (result != (int)ResponseType.Accept);
 
-                var tmp = view.EmailInfo;
+                var editedEmailInfo = view.EmailInfo;
                 view.Destroy();
-                return tmp;
+                return editedEmailInfo;
             
         }
 

@@ -2115,19 +2115,19 @@ namespace Daldevel.RemoteDesktopManager.Services
                 store.AppendValues(text(items[i]), i);
             }
 
-            var list = new Gtk.TreeView(store) { HeadersVisible = false };
-            list.AppendColumn(string.Empty, new Gtk.CellRendererText(), "text", 0);
+            var treeView = new Gtk.TreeView(store) { HeadersVisible = false };
+            treeView.AppendColumn(string.Empty, new Gtk.CellRendererText(), "text", 0);
             var scrolled = new Gtk.ScrolledWindow { ShadowType = Gtk.ShadowType.In };
-            scrolled.Add(list);
+            scrolled.Add(treeView);
 
             var dialog = new Gtk.Dialog(title, UIManager.GetCurrentModalWindow(), Gtk.DialogFlags.Modal, UIResources.butCancel, Gtk.ResponseType.Cancel, UIResources.butOk, Gtk.ResponseType.Ok);
             dialog.SetDefaultSize(400, 400);
             dialog.ContentArea.PackStart(scrolled, true, true, 0);
-            list.RowActivated += (sender, args) => dialog.Respond(Gtk.ResponseType.Ok);
+            treeView.RowActivated += (sender, args) => dialog.Respond(Gtk.ResponseType.Ok);
             dialog.ShowAll();
             try
             {
-                if ((Gtk.ResponseType)dialog.Run() != Gtk.ResponseType.Ok || !list.Selection.GetSelected(out var model, out var iter))
+                if ((Gtk.ResponseType)dialog.Run() != Gtk.ResponseType.Ok || !treeView.Selection.GetSelected(out var model, out var iter))
                 {
                     return default(T);
                 }
