@@ -10,7 +10,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 {
 	[Obfuscation]
 	[ConnectorForConnectionTypeDescriptor(typeof(RDPConnectionTypeDescriptor), true)]
-	public class EmbeddealviRixDesktopConnector : EmbeddedConnector
+	public class EmbeddedRemoteDesktopConnector : EmbeddedConnector
 	{
 		protected override IEmbeddedView CreateFrame(EmbeddedConnectionResult result)
 		{
