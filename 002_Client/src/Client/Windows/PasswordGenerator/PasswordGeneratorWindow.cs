@@ -507,7 +507,7 @@ namespace Client.Windows.PasswordGenerator
 
         private void GeneratePreviewPassword()
         {
-            var list = new List<string>();
+            var passwords = new List<string>();
 
             // add to Pattern MRU
             if (this.SelectedPasswordGeneratorMode == PasswordGeneratorMode.Pattern && !string.IsNullOrEmpty(this.SelectedPasswordConfiguration.Pattern))
@@ -563,12 +563,12 @@ namespace Client.Windows.PasswordGenerator
                 // comparison is case-sensitive.
                 if (!string.IsNullOrEmpty(pass) && !PasswordQualityHelper.GetForbiddenPasswords().Any(forbiddenPassword => pass == forbiddenPassword))
                 {
-                    list.Add(pass);
+                    passwords.Add(pass);
                 }
 
             }
 
-            foreach (string pass in list)
+            foreach (string pass in passwords)
             {
                 this.passwordStore.AppendValues(pass);
             }
