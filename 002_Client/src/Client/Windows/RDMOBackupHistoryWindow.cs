@@ -65,10 +65,10 @@ namespace Client.Windows
 
             // Dates are stored as display strings, so they are parsed back for sorting; if either
             // string fails to parse, the pair counts as equal.
-            sortBackup.SetSortFunc(2, (model, iter1, iter2) => // sort by Date
+            sortBackup.SetSortFunc(MODEL_COLUMN_DATE, (model, iter1, iter2) => // sort by Date
             {
-                var sDateTime1 = model.GetValue(iter1, 2) as string;
-                var sDateTime2 = model.GetValue(iter2, 2) as string;
+                var sDateTime1 = model.GetValue(iter1, MODEL_COLUMN_DATE) as string;
+                var sDateTime2 = model.GetValue(iter2, MODEL_COLUMN_DATE) as string;
 
                 var result = DateTime.TryParse(sDateTime1, out var dateTime1);
 
@@ -80,10 +80,10 @@ namespace Client.Windows
 
             // Reversed comparison puts starred rows first when this column is ascending; a row
             // without a backup object sorts ahead.
-            sortBackup.SetSortFunc(0, (model, iter1, iter2) => // sort by Star
+            sortBackup.SetSortFunc(MODEL_COLUMN_IMAGE, (model, iter1, iter2) => // sort by Star
             {
-                var backupHistory1 = model.GetValue(iter1, 9) as RDMOBackupHistory;
-                var backupHistory2 = model.GetValue(iter2, 9) as RDMOBackupHistory;
+                var backupHistory1 = model.GetValue(iter1, MODEL_COLUMN_VALUE) as RDMOBackupHistory;
+                var backupHistory2 = model.GetValue(iter2, MODEL_COLUMN_VALUE) as RDMOBackupHistory;
 
                 if (backupHistory2 == null)
                     return -1;
@@ -93,7 +93,7 @@ namespace Client.Windows
 
             // The default sort is by the zero-padded ID text, which keeps numeric order up to five
             // digits; for example 00042 comes before 00100.
-            sortBackup.SetSortColumnId(1, SortType.Ascending);
+            sortBackup.SetSortColumnId(MODEL_COLUMN_ID, SortType.Ascending);
 
             boxButtons.Visible = Mode == BackupHistoryMode.Manage;
             butSelect.Visible = Mode == BackupHistoryMode.Restore;

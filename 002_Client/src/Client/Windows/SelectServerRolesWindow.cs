@@ -181,7 +181,7 @@ namespace Client.Windows
                     {
                         do
                         {
-                            if ((string)this.storeServerRoles.GetValue(iter, 1) == serverRole)
+                            if ((string)this.storeServerRoles.GetValue(iter, MODEL_NAME_COLUMN_ID) == serverRole)
                             {
                                 this.tvServerRoles.Selection.SelectIter(iter);
                                 this.tvServerRoles.ScrollToCell(this.storeServerRoles.GetPath(iter), null, true, 0f, 0f);

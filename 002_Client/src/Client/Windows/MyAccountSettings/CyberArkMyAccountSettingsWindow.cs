@@ -89,7 +89,7 @@ namespace Client.Windows.MyAccountSettings
                     return null;
 
                 // Column 1 holds the Connection; null is returned when nothing is selected.
-                return this.storeRSASecurID.GetValue(iter, 1) as Connection;
+                return this.storeRSASecurID.GetValue(iter, COMBOBOX_COLUMN_VALUE) as Connection;
             }
         }
 

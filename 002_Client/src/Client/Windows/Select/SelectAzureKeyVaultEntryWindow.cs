@@ -77,7 +77,7 @@ namespace Client.Windows.Select
 
             // The search is a case-insensitive substring match on the name column; a row with a
             // null name is hidden.
-            filterAuthAnvil.VisibleFunc = (model, iter) => ((string)model.GetValue(iter, 0))?.ToUpper().Contains(txtSearch.Text.ToUpper()) ?? false;
+            filterAuthAnvil.VisibleFunc = (model, iter) => ((string)model.GetValue(iter, MODEL_COLUMN_NAME))?.ToUpper().Contains(txtSearch.Text.ToUpper()) ?? false;
 
             try
             {

@@ -63,9 +63,9 @@ namespace Client.Windows.Select
             // search text matches every row.
             storeFiltered.VisibleFunc = (model, iter) =>
             {
-                var name = model.GetValue(iter, 0) as string ?? string.Empty;
-                var url = model.GetValue(iter, 1) as string ?? string.Empty;
-                var note = model.GetValue(iter, 2) as string ?? string.Empty;
+                var name = model.GetValue(iter, MODEL_COLUMN_NAME) as string ?? string.Empty;
+                var url = model.GetValue(iter, MODEL_COLUMN_URL) as string ?? string.Empty;
+                var note = model.GetValue(iter, MODEL_COLUMN_NOTE) as string ?? string.Empty;
 
                 return name.ToUpper().Contains(txtSearch.Text.ToUpper()) ||
                        url.ToUpper().Contains(txtSearch.Text.ToUpper()) ||

@@ -68,7 +68,7 @@ namespace Client.Windows.Select
                     return string.Empty;
                 }
 
-                return (model.GetValue(current, 2) as ICustomConnectionFolder)?.Name ;
+                return (model.GetValue(current, CONNECTIONSTORE_COLUMN_VALUE) as ICustomConnectionFolder)?.Name ;
             }
         }
         
@@ -159,7 +159,7 @@ namespace Client.Windows.Select
 
             // The final node's value column is overwritten with this folder, which replaces the
             // folder stored when its intermediate nodes were created.
-            FoldersStore.SetValue(treeNode, 2, folder);
+            FoldersStore.SetValue(treeNode, CONNECTIONSTORE_COLUMN_VALUE, folder);
             return treeNode;
         }
 

@@ -137,7 +137,7 @@ namespace Client.Windows.Select
                 do
                 {
                     // Column 0 is the name column; matching is exact and case-sensitive.
-                    foundParent = (storePasswordSafe.GetValue(node2, 0)?.ToString() ?? string.Empty).Equals(node);
+                    foundParent = (storePasswordSafe.GetValue(node2, MODEL_COLUMN_NAME)?.ToString() ?? string.Empty).Equals(node);
                 } while (!foundParent && storePasswordSafe.IterNext(ref node2));
 
                 if (foundParent)

@@ -115,7 +115,7 @@ namespace Client.Windows.Select
 					bool isFind;
 					do
 					{
-						var currentNodeName = this.storeSecretServer.GetValue(tmpIter, 0)?.ToString() ?? string.Empty;
+						var currentNodeName = this.storeSecretServer.GetValue(tmpIter, MODEL_COLUMN_NAME)?.ToString() ?? string.Empty;
 						isFind = currentNodeName.Equals(nameFolder);
 
 					} while (!isFind && this.storeSecretServer.IterNext(ref tmpIter));
