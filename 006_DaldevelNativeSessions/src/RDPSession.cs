@@ -180,8 +180,8 @@ namespace Daldevel.NativeSessions
 			}
 			else
 			{
-				var scanCode = GetScanCodeFromVK(GetVKFromKeyCode(hardwareKeycode, 2), 4/*WINPR_KBD_TYPE_IBM_ENHANCED*/);
-				var extended = (scanCode & 0x100) != 0;
+				var scanCode = GetScanCodeFromVK(GetVKFromKeyCode(hardwareKeycode, RDPConstants.KEYCODE_TYPE_EVDEV), 4/*WINPR_KBD_TYPE_IBM_ENHANCED*/);
+				var extended = (scanCode & RDPConstants.KBDEXT) != 0;
 				scanCode &= 0xFF;
 
 				var flags = down ? RDPConstants.KBD_FLAGS_DOWN : RDPConstants.KBD_FLAGS_RELEASE;
@@ -205,8 +205,8 @@ namespace Daldevel.NativeSessions
 		{
 			if (!IsRunning || Instance == IntPtr.Zero) return;
 
-			var scanCode = GetScanCodeFromVK(GetVKFromKeyCode(hardwareKeycode, 2), 4/*WINPR_KBD_TYPE_IBM_ENHANCED*/);
-			var extended = (scanCode & 0x100) != 0;
+			var scanCode = GetScanCodeFromVK(GetVKFromKeyCode(hardwareKeycode, RDPConstants.KEYCODE_TYPE_EVDEV), 4/*WINPR_KBD_TYPE_IBM_ENHANCED*/);
+			var extended = (scanCode & RDPConstants.KBDEXT) != 0;
 
 			var flags = down ? RDPConstants.KBD_FLAGS_DOWN : RDPConstants.KBD_FLAGS_RELEASE;
 			if (extended)
