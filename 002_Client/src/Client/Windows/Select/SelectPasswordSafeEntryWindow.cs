@@ -131,18 +131,18 @@ namespace Client.Windows.Select
                     continue;
                 }
 
-                storePasswordSafe.IterChildren(out TreeIter node2, currentNode);
+                storePasswordSafe.IterChildren(out TreeIter childNode, currentNode);
 
                 bool foundParent;
                 do
                 {
                     // Column 0 is the name column; matching is exact and case-sensitive.
-                    foundParent = (storePasswordSafe.GetValue(node2, MODEL_COLUMN_NAME)?.ToString() ?? string.Empty).Equals(node);
-                } while (!foundParent && storePasswordSafe.IterNext(ref node2));
+                    foundParent = (storePasswordSafe.GetValue(childNode, MODEL_COLUMN_NAME)?.ToString() ?? string.Empty).Equals(node);
+                } while (!foundParent && storePasswordSafe.IterNext(ref childNode));
 
                 if (foundParent)
                 {
-                    currentNode = node2;
+                    currentNode = childNode;
                 }
                 else
                 {

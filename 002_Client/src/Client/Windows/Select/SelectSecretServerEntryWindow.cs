@@ -96,12 +96,12 @@ namespace Client.Windows.Select
         /// </summary>
         private TreeIter GetEntryNode(SecretServerEntry entry, TreeIter rootNode)
         {
-            var splittedStr = new Queue<string>(entry.FolderName.Split(new []{ '/' },StringSplitOptions.RemoveEmptyEntries));
+            var folderNames = new Queue<string>(entry.FolderName.Split(new []{ '/' },StringSplitOptions.RemoveEmptyEntries));
             var currentNode = rootNode;
 
-			while (splittedStr.Count > 0)
+			while (folderNames.Count > 0)
 			{
-				var nameFolder = splittedStr.Dequeue();
+				var nameFolder = folderNames.Dequeue();
 
 				if (!this.storeSecretServer.IterHasChild(currentNode))
 				{
@@ -111,18 +111,18 @@ namespace Client.Windows.Select
 				{
 					// Looks for an existing child with the same name so secrets sharing a folder
 					// end up under one node; the comparison is case-sensitive.
-					this.storeSecretServer.IterChildren(out var tmpIter, currentNode);
+					this.storeSecretServer.IterChildren(out var childNode, currentNode);
 					bool isFind;
 					do
 					{
-						var currentNodeName = this.storeSecretServer.GetValue(tmpIter, MODEL_COLUMN_NAME)?.ToString() ?? string.Empty;
+						var currentNodeName = this.storeSecretServer.GetValue(childNode, MODEL_COLUMN_NAME)?.ToString() ?? string.Empty;
 						isFind = currentNodeName.Equals(nameFolder);
 
-					} while (!isFind && this.storeSecretServer.IterNext(ref tmpIter));
+					} while (!isFind && this.storeSecretServer.IterNext(ref childNode));
 
 					if (isFind)
 					{
-						currentNode = tmpIter;
+						currentNode = childNode;
 					}
 					else
 					{
