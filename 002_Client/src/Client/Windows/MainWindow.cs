@@ -452,8 +452,8 @@ namespace Client.Windows
 
         private void OnSearchMenu(object sender, EventArgs args)
         {
-            var m = new SearchMenu();
-            m.Popup();
+            var searchMenu = new SearchMenu();
+            searchMenu.Popup();
         }
 
         private void OnSearchEnter(object sender, EventArgs args)
