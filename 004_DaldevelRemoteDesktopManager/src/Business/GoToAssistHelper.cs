@@ -504,7 +504,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
                 var result = apiInvoker.InvokeAPI(basePath, "/token", "POST", queryParams, null, headerParams,
                         typeof(GoToAssistLoginResponse), "application/x-www-form-urlencoded");
-                return (GoToAssistLoginResponse)result;
+                return result;
             }
 
             public string GetOAuth2AuthorisationUrl(string clientId, string redirectUrl)
@@ -530,7 +530,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
                 var result = apiInvoker.InvokeAPI(basePath, "/token", "POST", queryParams, null, headerParams,
                         typeof(GoToAssistLoginResponse), "application/x-www-form-urlencoded");
-                return (GoToAssistLoginResponse)result;
+                return result;
             }
         }
     }

@@ -5610,7 +5610,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
 			ThreadManager.Invoke(() =>
 			{
-				((IConnectionSource)UIService.FrmMain).RefreshView(false);
+				UIService.FrmMain.RefreshView(false);
 			});
 
 		}

@@ -475,7 +475,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 // The root entry is returned whenever no group in the chain has its own day rule.
                 // If the root itself is set to Inherit, the data source settings are used instead.
-                if (currentGroup.Security.TimeBasedUsageDays == TimeBasedConnectionUsageDays.Inherit && (object)currentGroup == RootConnectionManager.RootConnection)
+                if (currentGroup.Security.TimeBasedUsageDays == TimeBasedConnectionUsageDays.Inherit && currentGroup == RootConnectionManager.RootConnection)
                 {
                     settings = ConnectionManager.DataSourceSettings.ToTimeBasedUsageSettings();
                 }

@@ -84,13 +84,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
             // The connection argument must not be null, since its fields are read directly.
             ContactTypeDescriptor descriptor = ContactTypeManager.Find(connection.ContactType, connection.ConnectionSubType);
             // An unknown kind or subtype counts as unsupported without consulting SupportManager.
-            return (object)descriptor != null && SupportManager.IsSupported(descriptor);
+            return descriptor != null && SupportManager.IsSupported(descriptor);
         }
 
         public static bool IsSupported(ContactConnectionType type, string subType)
         {
             ContactTypeDescriptor descriptor = ContactTypeManager.Find(type, subType);
-            return (object)descriptor != null && SupportManager.IsSupported(descriptor);
+            return descriptor != null && SupportManager.IsSupported(descriptor);
         }
 
         /// <summary>

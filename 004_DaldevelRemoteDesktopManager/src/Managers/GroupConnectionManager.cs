@@ -295,7 +295,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         // children, already moved into the same path, merge into the existing
                         // folder.
                         if (GroupConnectionManager.GetConnectionListInGroup(group, false, string.Empty, PrivateConnectionManager.IsCurrent)
-                        .Any(x => x.ConnectionType == ConnectionType.Group && x.Group == clone.Group && x.ID != clone.ID) && item.Tag as string != virtualFolderTag)
+                        .Any(x => x.ConnectionType == ConnectionType.Group && x.Group == clone.Group && x.ID != clone.ID) && item.Tag != virtualFolderTag)
                         {
                             ConnectionManager.DeleteConnection(datasource, clone);
                             clone.Tag = virtualFolderTag;
@@ -338,7 +338,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         clone.Group = string.Join(";", groupNames.Distinct());
                     }
 
-                    if (clone.Tag as string != virtualFolderTag)
+                    if (clone.Tag != virtualFolderTag)
                         connectionsToSave.Add(clone);
                 }
             }

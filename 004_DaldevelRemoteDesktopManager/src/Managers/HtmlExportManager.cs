@@ -1033,7 +1033,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					{
 						return;
 					}
-					body.AppendLine(AppendWarningMessage(state.Comment, UserManager.GetUserNameByUserInfoID(((Daldevel.RemoteDesktopManager.Business.Results.ConnectionStateInformation)state).UserID.GetValueOrDefault()), UIResources.lblCheckedOut ,"info"));
+					body.AppendLine(AppendWarningMessage(state.Comment, UserManager.GetUserNameByUserInfoID(state.UserID.GetValueOrDefault()), UIResources.lblCheckedOut ,"info"));
 					break;
 				case ConnectionStateType.Locked:
 					body.AppendLine(AppendWarningMessage(string.Empty, string.Empty, UIResources.lblLockedEdit, "warn"));

@@ -1458,7 +1458,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			// href.
 			if (linkElements != null && linkElements.Any())
 			{
-				var resultPath = linkElements.First().GetAttributeValue("href", null as string);
+				var resultPath = linkElements.First().GetAttributeValue("href", null);
 
 				if (!string.IsNullOrWhiteSpace(resultPath))
 				{
@@ -1470,7 +1470,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
 			if (touchIconElements != null && touchIconElements.Any())
 			{
-				var resultTouchPath = touchIconElements.First().GetAttributeValue("href", null as string);
+				var resultTouchPath = touchIconElements.First().GetAttributeValue("href", null);
 
 				if (!string.IsNullOrWhiteSpace(resultTouchPath))
 				{

@@ -1514,7 +1514,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					c.RepositoryID = ConnectionManager.DataSource.RepositoryID;
 					criticalNotification.Add(c);
 				}
-				UIService.SelectImportSessionList(criticalNotification.ToArray(), (Importers.CsvPasswordImporter)null);
+				UIService.SelectImportSessionList(criticalNotification.ToArray(), null);
 			}
 			finally
 			{

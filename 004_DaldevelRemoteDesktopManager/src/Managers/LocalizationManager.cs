@@ -202,7 +202,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 {
                     foreach (ConnectionTypeDescriptor desc in ConnectionTypeManager.Descriptors)
                     {
-                        ((Daldevel.RemoteDesktopManager.Business.BaseConnectionTypeDescriptor)desc).CultureChanged();
+                        desc.CultureChanged();
                     }
                 }
             }

@@ -37,7 +37,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 if (desc.ConnectionType == sessionToolConnectionType)
                 {
-                    if (StringUtils.NullToEmpty(((BaseConnectionTypeDescriptor)desc).SubType).ToUpper() == StringUtils.NullToEmpty(connectionSubType).ToUpper())
+                    if (StringUtils.NullToEmpty(desc.SubType).ToUpper() == StringUtils.NullToEmpty(connectionSubType).ToUpper())
                     {
                         return desc;
                     }

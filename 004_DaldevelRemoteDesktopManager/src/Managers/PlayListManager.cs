@@ -354,7 +354,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             if (UIService.FrmMain != null)
             {
-                ((IConnectionSource)UIService.FrmMain).SelectConnections(connections.ToArray(), false);
+                UIService.FrmMain.SelectConnections(connections.ToArray(), false);
             }
         }
 

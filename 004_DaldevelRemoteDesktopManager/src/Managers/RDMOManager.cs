@@ -910,7 +910,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             using (new WaitProgressHandler(MsgResources.ConnectingToRemoteDesktopManagerOnline, 500))
             {
-                return WebProxy.Login(user, (string)null, forcePromptLucid, UIResources.lblApplication, "");
+                return WebProxy.Login(user, null, forcePromptLucid, UIResources.lblApplication, "");
             }
         }
 

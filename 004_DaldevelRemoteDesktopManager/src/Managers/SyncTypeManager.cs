@@ -97,7 +97,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 if (descriptor.ConnectionType == connection.Sync.SyncType)
                 {
-                    if (StringUtils.NullToEmpty(((BaseConnectionTypeDescriptor)descriptor).SubType).ToUpper() == StringUtils.NullToEmpty(connection.Document.ConnectionSubType).ToUpper())
+                    if (StringUtils.NullToEmpty(descriptor.SubType).ToUpper() == StringUtils.NullToEmpty(connection.Document.ConnectionSubType).ToUpper())
                     {
                         return descriptor;
                     }
@@ -112,7 +112,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 if (descriptor.ConnectionType == connectionType)
                 {
-                    if (StringUtils.NullToEmpty(((BaseConnectionTypeDescriptor)descriptor).SubType).ToUpper() == StringUtils.NullToEmpty(connectionSubType).ToUpper())
+                    if (StringUtils.NullToEmpty(descriptor.SubType).ToUpper() == StringUtils.NullToEmpty(connectionSubType).ToUpper())
                     {
                         return descriptor;
                     }

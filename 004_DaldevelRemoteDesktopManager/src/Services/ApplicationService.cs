@@ -59,7 +59,7 @@ namespace Daldevel.RemoteDesktopManager.Services
             LocalizationManager.Initialize();
             OptionManager.LoadOptions();
 
-            return args.Length == 0 ? (int?)null : ConsoleManager.Run(args);
+            return args.Length == 0 ? null : ConsoleManager.Run(args);
         }
 
         /// <summary>

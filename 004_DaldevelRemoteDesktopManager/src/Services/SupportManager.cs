@@ -89,7 +89,7 @@ namespace Daldevel.RemoteDesktopManager.Services
                 return false;
             }
 
-            object typeValue = ((ITypeDescriptor)descriptor).TypeValue;
+            object typeValue = descriptor.TypeValue;
             if (SupportManager.SupportedDescriptor.ContainsKey(typeValue))
             {
                 // The key is typed as object, so the add-on case is found by the value's name
@@ -98,7 +98,7 @@ namespace Daldevel.RemoteDesktopManager.Services
                 {
                     // An add-on is judged by its lower-cased SubType, not by its flags. Add-on
                     // keys stored with upper-case letters therefore never match.
-                    string subType = ((ITypeDescriptor)descriptor).SubType.ToLower();
+                    string subType = descriptor.SubType.ToLower();
                     return SupportManager.SupportedAddOn.ContainsKey(subType) && SupportManager.SupportedAddOn[subType];
                 }
                 else
@@ -131,12 +131,12 @@ namespace Daldevel.RemoteDesktopManager.Services
                 return false;
             }
 
-            object typeValue = ((ITypeDescriptor)descriptor).TypeValue;
+            object typeValue = descriptor.TypeValue;
             if (SupportManager.SupportedDescriptor.ContainsKey(typeValue))
             {
                 if (typeValue.ToString() == "AddOn")
                 {
-                    string subType = ((ITypeDescriptor)descriptor).SubType.ToLower();
+                    string subType = descriptor.SubType.ToLower();
                     return SupportManager.SupportedAddOn.ContainsKey(subType) && SupportManager.SupportedAddOn[subType];
                 }
                 else
