@@ -1,7 +1,6 @@
 namespace Daldevel.RemoteDesktopManager
 {
     using Business;
-    using Daldevel.RemoteDesktopManager.Business;
     using static Daldevel.RemoteDesktopManager.Extensions;
 
     /// <summary>
