@@ -99,17 +99,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		/// </summary>
 		public static Daldevel.RemoteDesktopManager.Business.VpnResult AddVPNGroupInfoAfterPing(Daldevel.RemoteDesktopManager.Business.Connection connection)
 		{
-			bool flag = connection == null || string.IsNullOrEmpty(connection.VPN.VPNGroupName);
 			Daldevel.RemoteDesktopManager.Business.VpnResult result;
-			if (flag)
+			if (connection == null || string.IsNullOrEmpty(connection.VPN.VPNGroupName))
 			{
 				result = null;
 			}
 			else
 			{
 				VPNManager.VPNGroupInfo gInfo = VPNManager.GetVpnGroupInfo(connection.VPN.VPNGroupName);
-				bool flag2 = gInfo == null;
-				if (flag2)
+				if (gInfo == null)
 				{
 					result = null;
 				}
@@ -132,8 +130,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			Connection[] inheritedGroups = GroupConnectionTypeManager.GetInheritedGroups(connection, true);
 			foreach (Connection current in inheritedGroups)
 			{
-				bool flag = current.VPN.Mode != Daldevel.RemoteDesktopManager.VPNMode.Default && current.VPN.Mode != Daldevel.RemoteDesktopManager.VPNMode.Inherited;
-				if (flag)
+				if (current.VPN.Mode != Daldevel.RemoteDesktopManager.VPNMode.Default && current.VPN.Mode != Daldevel.RemoteDesktopManager.VPNMode.Inherited)
 				{
 					connection.VPN = current.VPN.Clone();
 				}
@@ -155,29 +152,25 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		/// </summary>
 		public static bool CloseVPN(Daldevel.RemoteDesktopManager.Business.Connection connection, bool forceClose = false)
 		{
-			bool flag = connection == null;
 			bool result;
-			if (flag)
+			if (connection == null)
 			{
 				result = false;
 			}
 			else
 			{
 			    Daldevel.RemoteDesktopManager.Business.VPNConnection connection2 = connection.VPN;
-				bool flag2 = !string.IsNullOrEmpty(connection2.VPNGroupName);
-				if (flag2)
+				if (!string.IsNullOrEmpty(connection2.VPNGroupName))
 				{
 					VPNManager.VPNGroupInfo vpnGroupInfo = VPNManager.GetVpnGroupInfo(connection2.VPNGroupName);
 					// The group is not tracked as open, so there is nothing to close here; report
 					// success.
-					bool flag3 = vpnGroupInfo == null && !forceClose;
-					if (flag3)
+					if (vpnGroupInfo == null && !forceClose)
 					{
 						result = true;
 						return result;
 					}
-					bool flag4 = vpnGroupInfo != null && vpnGroupInfo.Count > 1 && !forceClose;
-					if (flag4)
+					if (vpnGroupInfo != null && vpnGroupInfo.Count > 1 && !forceClose)
 					{
 						vpnGroupInfo.Count--;
 						result = true;
@@ -188,32 +181,28 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					VPNManager.vpnGroupInfos.Remove(vpnGroupInfo);
 				}
 				Daldevel.RemoteDesktopManager.Business.VPNOpeners.VPNOpener vpnOpener = VPNManager.FindOpener(connection2.Application, connection2.ApplicationSubType);
-				bool flag5 = vpnOpener == null;
-				if (flag5)
+				if (vpnOpener == null)
 				{
 					result = false;
 				}
 				else
 				{
 					VPNManager.BeforeVpnClose(connection);
-					bool flag6 = vpnOpener.Close(connection2.VPNName, connection);
-					bool flag7 = flag6;
-					if (flag7)
+					bool closed = vpnOpener.Close(connection2.VPNName, connection);
+					if (closed)
 					{
 						LogManager.LogVPNClosed(connection, connection);
 						// Iterates backwards because matching entries are removed while looping.
 						for (int i = VPNManager.vpnAutoCloseTimerInfoList.Count - 1; i >= 0; i--)
 						{
 							VPNManager.VPNAutoCloseTimerInfo item = VPNManager.vpnAutoCloseTimerInfoList[i];
-							bool flag8 = item.VPNConnection.ID != connection.ID;
-							if (!flag8)
+							if (item.VPNConnection.ID == connection.ID)
 							{
 								VPNManager.vpnAutoCloseTimerInfoList.Remove(item);
 								item.Clear();
 							}
 						}
-						bool flag9 = OfflineManager.IsOffline && connection2.GoOnlineOnDisconnect;
-						if (flag9)
+						if (OfflineManager.IsOffline && connection2.GoOnlineOnDisconnect)
 						{
 						    // Goes back online after GoOnlineOnDisconnectDelay seconds on a
 						    // thread-pool continuation, without blocking the caller; a delay of 0
@@ -222,7 +211,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 						}
 						VPNManager.AfterVpnClose(connection);
 					}
-					result = flag6;
+					result = closed;
 				}
 			}
 			return result;
@@ -236,27 +225,23 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		public static bool CloseVPN(Daldevel.RemoteDesktopManager.Business.VpnResult vpnResult, bool forceClose = false)
 		{
 			Daldevel.RemoteDesktopManager.Business.VPNOpeners.VPNOpener vpnOpener = VPNManager.FindOpener(vpnResult.Application, vpnResult.ApplicationSubType);
-			bool flag = vpnOpener == null;
 			bool result;
-			if (flag)
+			if (vpnOpener == null)
 			{
 				result = false;
 			}
 			else
 			{
 			    Daldevel.RemoteDesktopManager.Business.Connection connection = vpnResult.VPNConnection;
-				bool flag2 = connection != null && !string.IsNullOrEmpty(connection.VPN.VPNGroupName);
-				if (flag2)
+				if (connection != null && !string.IsNullOrEmpty(connection.VPN.VPNGroupName))
 				{
 					VPNManager.VPNGroupInfo vpnGroupInfo = VPNManager.GetVpnGroupInfo(connection.VPN.VPNGroupName);
-					bool flag3 = vpnGroupInfo == null && !forceClose;
-					if (flag3)
+					if (vpnGroupInfo == null && !forceClose)
 					{
 						result = true;
 						return result;
 					}
-					bool flag4 = vpnGroupInfo != null && vpnGroupInfo.Count > 1 && !forceClose;
-					if (flag4)
+					if (vpnGroupInfo != null && vpnGroupInfo.Count > 1 && !forceClose)
 					{
 						vpnGroupInfo.Count--;
 						result = true;
@@ -265,9 +250,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					VPNManager.vpnGroupInfos.Remove(vpnGroupInfo);
 				}
 				VPNManager.BeforeVpnClose(connection);
-				bool flag5 = vpnOpener.Close(vpnResult.Name, connection);
-				bool flag6 = flag5;
-				if (flag6)
+				bool closed = vpnOpener.Close(vpnResult.Name, connection);
+				if (closed)
 				{
 					LogManager.LogVPNClosed(vpnResult.Owner, connection);
 					for (int i = VPNManager.vpnAutoCloseTimerInfoList.Count - 1; i >= 0; i--)
@@ -275,15 +259,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
 						VPNManager.VPNAutoCloseTimerInfo item = VPNManager.vpnAutoCloseTimerInfoList[i];
 						// Timers are matched against the owner's ID, not the VPN connection's,
 						// since the timer was created for the connection passed to OpenVPN.
-						bool flag7 = connection != null && item.VPNConnection.ID == vpnResult.Owner.ID;
-						if (flag7)
+						if (connection != null && item.VPNConnection.ID == vpnResult.Owner.ID)
 						{
 							VPNManager.vpnAutoCloseTimerInfoList.Remove(item);
 							item.Clear();
 						}
 					}
-					bool flag8 = OfflineManager.IsOffline && connection != null && connection.VPN.GoOnlineOnDisconnect;
-					if (flag8)
+					if (OfflineManager.IsOffline && connection != null && connection.VPN.GoOnlineOnDisconnect)
 					{
 						// Unlike the connection overload, this goes online at once with no delay.
 						OfflineManager.GoOnline();
@@ -291,7 +273,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				}
 				// Runs even when the close failed, unlike the connection overload.
 				VPNManager.AfterVpnClose(connection);
-				result = flag5;
+				result = closed;
 			}
 			return result;
 		}
@@ -302,8 +284,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		public static void EndUpdate()
 		{
 			VPNManager.beginUpdate--;
-			bool flag = VPNManager.beginUpdate < 1;
-			if (flag)
+			if (VPNManager.beginUpdate < 1)
 			{
 				VPNManager.beginUpdate = 0;
 			}
@@ -317,8 +298,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors.VPNTypeDescriptor result;
 			foreach (Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors.VPNTypeDescriptor current in VPNManager.descriptors)
 			{
-				bool flag = current.Application == vpnApplication && StringUtils.NullToEmpty(current.ApplicationSubType) == StringUtils.NullToEmpty(applicationSubType);
-				if (flag)
+				if (current.Application == vpnApplication && StringUtils.NullToEmpty(current.ApplicationSubType) == StringUtils.NullToEmpty(applicationSubType))
 				{
 					result = current;
 					return result;
@@ -334,21 +314,18 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		/// </summary>
 		public static string[] GetAllVPNGroupName(Daldevel.RemoteDesktopManager.Business.Connection[] connections)
 		{
-			bool flag = ArrayUtils.IsNullOrEmpty(connections);
 			string[] result;
-			if (flag)
+			if (ArrayUtils.IsNullOrEmpty(connections))
 			{
 				result = new string[0];
 			}
 			else
 			{
 				System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
-				Daldevel.RemoteDesktopManager.Business.Connection[] array = connections;
-				foreach (Daldevel.RemoteDesktopManager.Business.Connection connection in array)
+				foreach (Daldevel.RemoteDesktopManager.Business.Connection connection in connections)
 				{
 					string vpnGroupName = connection.VPN.VPNGroupName;
-					bool flag2 = !string.IsNullOrEmpty(vpnGroupName) && !list.Exists((string s) => s == vpnGroupName);
-					if (flag2)
+					if (!string.IsNullOrEmpty(vpnGroupName) && !list.Exists((string s) => s == vpnGroupName))
 					{
 						list.Add(vpnGroupName);
 					}
@@ -361,12 +338,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		public static Daldevel.RemoteDesktopManager.Business.OpenedConnection[] GetOpenedConnections()
 		{
 			System.Collections.Generic.List<Daldevel.RemoteDesktopManager.Business.OpenedConnection> list = new System.Collections.Generic.List<Daldevel.RemoteDesktopManager.Business.OpenedConnection>();
-			Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors.VPNTypeDescriptor[] array = VPNManager.descriptors.ToArray();
-			foreach (Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors.VPNTypeDescriptor descriptor in array)
+			foreach (Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors.VPNTypeDescriptor descriptor in VPNManager.descriptors.ToArray())
 			{
 				Daldevel.RemoteDesktopManager.Business.OpenedConnection[] openedConnections = descriptor.GetOpenedConnections();
-				bool flag = !ArrayUtils.IsNullOrEmpty(openedConnections);
-				if (flag)
+				if (!ArrayUtils.IsNullOrEmpty(openedConnections))
 				{
 					list.AddRange(openedConnections);
 				}
@@ -380,19 +355,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		/// </summary>
 		public static bool IsExcludedType(Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors.VPNTypeDescriptor descriptor)
 		{
-			bool flag = OptionManager.Options.IsExludedType(descriptor.TypeID);
 			bool result;
-			if (flag)
+			if (OptionManager.Options.IsExludedType(descriptor.TypeID))
 			{
 				result = true;
 			}
 			else
 			{
-			    bool flag2 = ConnectionManager.DataSourceSettings != null;
-				if (flag2)
+				if (ConnectionManager.DataSourceSettings != null)
 				{
-					bool flag3 = ConnectionManager.DataSourceSettings.IsExludedType(descriptor.TypeID);
-					if (flag3)
+					if (ConnectionManager.DataSourceSettings.IsExludedType(descriptor.TypeID))
 					{
 						result = true;
 						return result;
@@ -416,9 +388,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		public static bool IsOpened(Daldevel.RemoteDesktopManager.Business.Connection connection)
 		{
 			Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors.VPNTypeDescriptor descriptor = VPNManager.Find(connection.VPN.Application, connection.VPN.ApplicationSubType);
-			bool flag = descriptor == null;
 			bool result;
-			if (flag)
+			if (descriptor == null)
 			{
 				result = false;
 			}
@@ -452,9 +423,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			CredentialTypeManager.PrepareCredentials(connection, connection.VPN.VPNCredentialConnectionID, Daldevel.RemoteDesktopManager.CredentialRepositoryDestination.Connection, connection.VPN.PrivateVaultSearchString, Daldevel.RemoteDesktopManager.CredentialResolveMode.All);
 			LogManager.LogDebug("OpenVPN: Finding Opener");
             Daldevel.RemoteDesktopManager.Business.VPNOpeners.VPNOpener vpnOpener = VPNManager.FindOpener(connection2.Application, connection2.ApplicationSubType);
-			bool flag = vpnOpener == null;
 			Daldevel.RemoteDesktopManager.Business.VpnResult result;
-			if (flag)
+			if (vpnOpener == null)
 			{
 				LogManager.LogDebug("OpenVPN: Opener is Null");
 				result = null;
@@ -468,27 +438,23 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				int num = VPNManager.PrepareDynamicPort(connection, connection2, ref defaultBoolean);
 			    LogManager.LogDebug("OpenVPN: vpnOpener.Open");
 				Daldevel.RemoteDesktopManager.Business.VpnResult vpnResult = vpnOpener.Open(connection, parameter);
-				bool flag2 = vpnResult != null;
-				if (flag2)
+				if (vpnResult != null)
 				{
 					LogManager.LogDebug("OpenVPN: Result is Not Null");
-					bool flag3 = !vpnResult.Opened || vpnResult.Ready;
-					if (flag3)
+					if (!vpnResult.Opened || vpnResult.Ready)
 					{
 						LogManager.LogDebug("OpenVPN: Result is not opened or is ready");
 						result = vpnResult;
 						return result;
 					}
-					bool goOfflineOnConnect = connection2.GoOfflineOnConnect;
-					if (goOfflineOnConnect)
+					if (connection2.GoOfflineOnConnect)
 					{
 						LogManager.LogDebug("OpenVPN: Going offline on connect");
 						OfflineManager.GoOffline(ConnectionManager.DataSource, true);
 						LogManager.LogDebug("OpenVPN: Gone offline");
 					}
 					LogManager.LogVPNOpened(connection);
-					bool flag4 = !string.IsNullOrEmpty(connection2.VPNGroupName);
-					if (flag4)
+					if (!string.IsNullOrEmpty(connection2.VPNGroupName))
 					{
 						// Only reached for a newly opened VPN, so the group starts at count 1
 						// here.
@@ -497,8 +463,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					LogManager.LogDebug("OpenVPN: Calling AfterVPNOpen");
 					VPNManager.AfterVpnOpen(connection);
 					// CloseConnectionAfterTime is in minutes; the timer ticks once per minute.
-					bool flag5 = connection2.CloseConnectionAfterTime > 0;
-					if (flag5)
+					if (connection2.CloseConnectionAfterTime > 0)
 					{
 						VPNManager.VPNAutoCloseTimerInfo item = new VPNManager.VPNAutoCloseTimerInfo(connection);
 						VPNManager.vpnAutoCloseTimerInfoList.Add(item);
@@ -519,8 +484,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		/// </summary>
 		public static void RegisterAddOn(IVPNAddOn vpnAddOn, bool isAddOn)
 		{
-			bool flag = vpnAddOn == null || vpnAddOn.AddOnID == Guid.Empty;
-			if (!flag)
+			if (vpnAddOn != null && vpnAddOn.AddOnID != Guid.Empty)
 			{
 				Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors.AddOnVPNTypeDescriptor descriptor = new Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors.AddOnVPNTypeDescriptor(vpnAddOn);
 				descriptor.IsAddOn = isAddOn;
@@ -539,9 +503,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		public static bool SupportCredentials(Daldevel.RemoteDesktopManager.VPNApplication vpnApplication, string applicationSubType)
 		{
 			Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors.VPNTypeDescriptor descriptor = VPNManager.Find(vpnApplication, applicationSubType);
-			bool flag = descriptor == null;
 			bool result;
-			if (flag)
+			if (descriptor == null)
 			{
 				result = false;
 			}
@@ -558,22 +521,19 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		/// </summary>
 		public static Daldevel.RemoteDesktopManager.Business.IsOnlineParameter ToVPNIsOnlineParameter(Daldevel.RemoteDesktopManager.Business.Connection connection)
 		{
-			bool flag = connection == null;
 			Daldevel.RemoteDesktopManager.Business.IsOnlineParameter result;
-			if (flag)
+			if (connection == null)
 			{
 				result = null;
 			}
 			else
 			{
 				Daldevel.RemoteDesktopManager.Business.IsOnlineParameter isOnlineParameter = connection.ToIsOnlineParameter();
-				bool flag2 = !string.IsNullOrEmpty(connection.VPN.PingCustomHost);
-				if (flag2)
+				if (!string.IsNullOrEmpty(connection.VPN.PingCustomHost))
 				{
 					isOnlineParameter.Host = connection.VPN.PingCustomHost;
 				}
-				bool flag3 = connection.VPN.PingCustomPort > 0;
-				if (flag3)
+				if (connection.VPN.PingCustomPort > 0)
 				{
 					isOnlineParameter.Port = connection.VPN.PingCustomPort;
 					isOnlineParameter.Method = Daldevel.RemoteDesktopManager.PingConnectionMethod.Port;
@@ -588,8 +548,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		{
 			string vpnGroupName = connection.VPN.VPNGroupName;
 			VPNManager.VPNGroupInfo vpnGroupInfo = VPNManager.GetVpnGroupInfo(vpnGroupName);
-			bool flag = vpnGroupInfo == null;
-			if (flag)
+			if (vpnGroupInfo == null)
 			{
 				VPNManager.vpnGroupInfos.Add(new VPNManager.VPNGroupInfo(vpnGroupName, vpnResult));
 			}
@@ -605,24 +564,20 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		
 		private static void AfterVpnOpen(Daldevel.RemoteDesktopManager.Business.Connection connection)
 		{
-			bool flag = connection == null;
-			if (!flag)
+			if (connection != null)
 			{
 				Daldevel.RemoteDesktopManager.Business.VPNConnection vpnConnection = connection.VPN;
 				// Only waits for these two wait types. Microsoft VPN and VPN link return at once,
 				// as do existing sessions or gateways whose referenced session is itself a VPN.
 				if (vpnConnection.VPNConnectionWaitType == Daldevel.RemoteDesktopManager.Business.VPNConnectionWaitType.OneValidConnection || vpnConnection.VPNConnectionWaitType == Daldevel.RemoteDesktopManager.Business.VPNConnectionWaitType.Delay)
 				{
-					bool flag2 = vpnConnection.Application == Daldevel.RemoteDesktopManager.VPNApplication.Microsoft_VPN || vpnConnection.Application == Daldevel.RemoteDesktopManager.VPNApplication.VPNLink;
-					if (flag2)
+					if (vpnConnection.Application == Daldevel.RemoteDesktopManager.VPNApplication.Microsoft_VPN || vpnConnection.Application == Daldevel.RemoteDesktopManager.VPNApplication.VPNLink)
 					{
 						return;
 					}
-					bool flag3 = vpnConnection.Application == Daldevel.RemoteDesktopManager.VPNApplication.ExistingGateway || vpnConnection.Application == Daldevel.RemoteDesktopManager.VPNApplication.ExistingSession;
-					if (flag3)
+					if (vpnConnection.Application == Daldevel.RemoteDesktopManager.VPNApplication.ExistingGateway || vpnConnection.Application == Daldevel.RemoteDesktopManager.VPNApplication.ExistingSession)
 					{
-						bool flag4 = ConnectionManager.IsVPNType(vpnConnection.ExistingSessionID);
-						if (flag4)
+						if (ConnectionManager.IsVPNType(vpnConnection.ExistingSessionID))
 						{
 							return;
 						}
@@ -632,26 +587,22 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					// nothing and does not fall back. For example, 3 seconds gives 3500 ms and
 					// shows the wait dialog.
 					int num = 500;
-					bool flag5 = vpnConnection.ExistingSessionWaitTime > -1;
-					if (flag5)
+					if (vpnConnection.ExistingSessionWaitTime > -1)
 					{
-						bool flag6 = vpnConnection.ExistingSessionWaitTime > 0;
-						if (flag6)
+						if (vpnConnection.ExistingSessionWaitTime > 0)
 						{
 							num += vpnConnection.ExistingSessionWaitTime * 1000;
 						}
 					}
 					else
 					{
-						bool flag7 = vpnConnection.ExistingSessionWaitTime == -1 && OptionManager.Options.VPNExistingSessionWaitTime > 0;
-						if (flag7)
+						if (vpnConnection.ExistingSessionWaitTime == -1 && OptionManager.Options.VPNExistingSessionWaitTime > 0)
 						{
 							num += OptionManager.Options.VPNExistingSessionWaitTime * 1000;
 						}
 					}
 					// Short waits of up to a second sleep without showing a dialog.
-					bool flag8 = num > 1000;
-					if (flag8)
+					if (num > 1000)
 					{
 						VPNManager.ShowWaitVPN(num, vpnConnection.WaitVPNCustomMessage);
 					}
@@ -676,8 +627,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			Daldevel.RemoteDesktopManager.Business.VPNOpeners.VPNOpener result;
 			foreach (Daldevel.RemoteDesktopManager.Business.VPNOpeners.VPNOpener current in VPNManager.openers)
 			{
-				bool flag = current.Application == vpnApplication && StringUtils.NullToEmpty(current.ApplicationSubType) == StringUtils.NullToEmpty(applicationSubType);
-				if (flag)
+				if (current.Application == vpnApplication && StringUtils.NullToEmpty(current.ApplicationSubType) == StringUtils.NullToEmpty(applicationSubType))
 				{
 					result = current;
 					return result;
@@ -692,8 +642,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			VPNManager.VPNGroupInfo result;
 			foreach (VPNManager.VPNGroupInfo current in VPNManager.vpnGroupInfos)
 			{
-				bool flag = current.Name == vpnGroupName;
-				if (flag)
+				if (current.Name == vpnGroupName)
 				{
 					result = current;
 					return result;
@@ -709,21 +658,18 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		/// </summary>
 		private static int PrepareDynamicPort(Daldevel.RemoteDesktopManager.Business.Connection connection, Daldevel.RemoteDesktopManager.Business.VPNConnection vpnConnection, ref Daldevel.RemoteDesktopManager.DefaultBoolean forceLocalHost)
 		{
-			bool flag = !connection.VPN.UseDynamicPort;
 		    int result;
-			if (flag)
+			if (!connection.VPN.UseDynamicPort)
 			{
 				result = -1;
 			}
 			else
 			{
 				Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors.VPNTypeDescriptor vpnTypeDescriptor = VPNManager.Find(vpnConnection.Application, vpnConnection.ApplicationSubType);
-				bool flag2 = vpnTypeDescriptor != null && vpnTypeDescriptor.SupportDynamicPort;
-				if (flag2)
+				if (vpnTypeDescriptor != null && vpnTypeDescriptor.SupportDynamicPort)
 				{
 					int num = PortManager.RandomPort();
-					bool flag3 = num <= 0;
-					if (flag3)
+					if (num <= 0)
 					{
 						result = -1;
 					}
@@ -734,8 +680,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 						if (connectionTypeDescriptor != null)
 						{
 							// The connection's setting wins; None falls back to the global option.
-							bool flag4 = vpnConnection.ForceLocalhostWithDynamicPort == Daldevel.RemoteDesktopManager.DefaultBoolean.True || (vpnConnection.ForceLocalhostWithDynamicPort == Daldevel.RemoteDesktopManager.DefaultBoolean.None && OptionManager.Options.ForceLocalhostWithDynamicPort == Daldevel.RemoteDesktopManager.DefaultBoolean.True);
-							if (flag4)
+							if (vpnConnection.ForceLocalhostWithDynamicPort == Daldevel.RemoteDesktopManager.DefaultBoolean.True || (vpnConnection.ForceLocalhostWithDynamicPort == Daldevel.RemoteDesktopManager.DefaultBoolean.None && OptionManager.Options.ForceLocalhostWithDynamicPort == Daldevel.RemoteDesktopManager.DefaultBoolean.True))
 							{
 								forceLocalHost = Daldevel.RemoteDesktopManager.DefaultBoolean.True;
 							}
@@ -761,8 +706,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		{
 			VPNManager.descriptors.Add(descriptor);
 			Daldevel.RemoteDesktopManager.Business.VPNOpeners.VPNOpener item = descriptor.CreateOpener();
-			bool flag = item != null;
-			if (flag)
+			if (item != null)
 			{
 				VPNManager.openers.Add(item);
 			}
@@ -805,8 +749,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			
 			public void Start()
 			{
-				bool flag = this.timer == null;
-				if (!flag)
+				if (this.timer != null)
 				{
 					this.timer.Enabled = true;
 				}
@@ -821,8 +764,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			{
 			    this.MinutesElapsed++;
 			    
-				bool flag = this.VPNConnection.VPN.CloseConnectionAfterTime > this.MinutesElapsed;
-				if (!flag)
+				if (this.VPNConnection.VPN.CloseConnectionAfterTime <= this.MinutesElapsed)
 				{
 					this.timer.Enabled = false;
 					try
