@@ -159,10 +159,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			}
 			else
 			{
-			    Daldevel.RemoteDesktopManager.Business.VPNConnection connection2 = connection.VPN;
-				if (!string.IsNullOrEmpty(connection2.VPNGroupName))
+			    Daldevel.RemoteDesktopManager.Business.VPNConnection vpnConnection = connection.VPN;
+				if (!string.IsNullOrEmpty(vpnConnection.VPNGroupName))
 				{
-					VPNManager.VPNGroupInfo vpnGroupInfo = VPNManager.GetVpnGroupInfo(connection2.VPNGroupName);
+					VPNManager.VPNGroupInfo vpnGroupInfo = VPNManager.GetVpnGroupInfo(vpnConnection.VPNGroupName);
 					// The group is not tracked as open, so there is nothing to close here; report
 					// success.
 					if (vpnGroupInfo == null && !forceClose)
@@ -180,7 +180,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					// before the close is attempted, so a failed close still forgets it.
 					VPNManager.vpnGroupInfos.Remove(vpnGroupInfo);
 				}
-				Daldevel.RemoteDesktopManager.Business.VPNOpeners.VPNOpener vpnOpener = VPNManager.FindOpener(connection2.Application, connection2.ApplicationSubType);
+				Daldevel.RemoteDesktopManager.Business.VPNOpeners.VPNOpener vpnOpener = VPNManager.FindOpener(vpnConnection.Application, vpnConnection.ApplicationSubType);
 				if (vpnOpener == null)
 				{
 					result = false;
@@ -188,7 +188,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				else
 				{
 					VPNManager.BeforeVpnClose(connection);
-					bool closed = vpnOpener.Close(connection2.VPNName, connection);
+					bool closed = vpnOpener.Close(vpnConnection.VPNName, connection);
 					if (closed)
 					{
 						LogManager.LogVPNClosed(connection, connection);
@@ -202,12 +202,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
 								item.Clear();
 							}
 						}
-						if (OfflineManager.IsOffline && connection2.GoOnlineOnDisconnect)
+						if (OfflineManager.IsOffline && vpnConnection.GoOnlineOnDisconnect)
 						{
 						    // Goes back online after GoOnlineOnDisconnectDelay seconds on a
 						    // thread-pool continuation, without blocking the caller; a delay of 0
 						    // goes online almost immediately.
-						    Task.Delay(connection2.GoOnlineOnDisconnectDelay * 1000).ContinueWith(x => OfflineManager.GoOnline() );
+						    Task.Delay(vpnConnection.GoOnlineOnDisconnectDelay * 1000).ContinueWith(x => OfflineManager.GoOnline() );
 						}
 						VPNManager.AfterVpnClose(connection);
 					}
@@ -321,32 +321,32 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			}
 			else
 			{
-				System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
+				System.Collections.Generic.List<string> groupNames = new System.Collections.Generic.List<string>();
 				foreach (Daldevel.RemoteDesktopManager.Business.Connection connection in connections)
 				{
 					string vpnGroupName = connection.VPN.VPNGroupName;
-					if (!string.IsNullOrEmpty(vpnGroupName) && !list.Exists((string s) => s == vpnGroupName))
+					if (!string.IsNullOrEmpty(vpnGroupName) && !groupNames.Exists((string s) => s == vpnGroupName))
 					{
-						list.Add(vpnGroupName);
+						groupNames.Add(vpnGroupName);
 					}
 				}
-				result = list.ToArray();
+				result = groupNames.ToArray();
 			}
 			return result;
 		}
 		
 		public static Daldevel.RemoteDesktopManager.Business.OpenedConnection[] GetOpenedConnections()
 		{
-			System.Collections.Generic.List<Daldevel.RemoteDesktopManager.Business.OpenedConnection> list = new System.Collections.Generic.List<Daldevel.RemoteDesktopManager.Business.OpenedConnection>();
+			System.Collections.Generic.List<Daldevel.RemoteDesktopManager.Business.OpenedConnection> allOpenedConnections = new System.Collections.Generic.List<Daldevel.RemoteDesktopManager.Business.OpenedConnection>();
 			foreach (Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors.VPNTypeDescriptor descriptor in VPNManager.descriptors.ToArray())
 			{
 				Daldevel.RemoteDesktopManager.Business.OpenedConnection[] openedConnections = descriptor.GetOpenedConnections();
 				if (!ArrayUtils.IsNullOrEmpty(openedConnections))
 				{
-					list.AddRange(openedConnections);
+					allOpenedConnections.AddRange(openedConnections);
 				}
 			}
-			return list.ToArray();
+			return allOpenedConnections.ToArray();
 		}
 		
 		/// <summary>
@@ -419,10 +419,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		/// </summary>
 		public static Daldevel.RemoteDesktopManager.Business.VpnResult OpenVPN(Daldevel.RemoteDesktopManager.Business.Connection connection, Daldevel.RemoteDesktopManager.Business.OpenConnectionParameter parameter = null)
 		{
-			Daldevel.RemoteDesktopManager.Business.VPNConnection connection2 = connection.VPN;
+			Daldevel.RemoteDesktopManager.Business.VPNConnection vpnConnection = connection.VPN;
 			CredentialTypeManager.PrepareCredentials(connection, connection.VPN.VPNCredentialConnectionID, Daldevel.RemoteDesktopManager.CredentialRepositoryDestination.Connection, connection.VPN.PrivateVaultSearchString, Daldevel.RemoteDesktopManager.CredentialResolveMode.All);
 			LogManager.LogDebug("OpenVPN: Finding Opener");
-            Daldevel.RemoteDesktopManager.Business.VPNOpeners.VPNOpener vpnOpener = VPNManager.FindOpener(connection2.Application, connection2.ApplicationSubType);
+            Daldevel.RemoteDesktopManager.Business.VPNOpeners.VPNOpener vpnOpener = VPNManager.FindOpener(vpnConnection.Application, vpnConnection.ApplicationSubType);
 			Daldevel.RemoteDesktopManager.Business.VpnResult result;
 			if (vpnOpener == null)
 			{
@@ -435,7 +435,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				DefaultBoolean defaultBoolean = Daldevel.RemoteDesktopManager.DefaultBoolean.False;
 				// The port is chosen and written into the connection before Open, so the opener
 				// sees it.
-				int num = VPNManager.PrepareDynamicPort(connection, connection2, ref defaultBoolean);
+				int dynamicPort = VPNManager.PrepareDynamicPort(connection, vpnConnection, ref defaultBoolean);
 			    LogManager.LogDebug("OpenVPN: vpnOpener.Open");
 				Daldevel.RemoteDesktopManager.Business.VpnResult vpnResult = vpnOpener.Open(connection, parameter);
 				if (vpnResult != null)
@@ -447,14 +447,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
 						result = vpnResult;
 						return result;
 					}
-					if (connection2.GoOfflineOnConnect)
+					if (vpnConnection.GoOfflineOnConnect)
 					{
 						LogManager.LogDebug("OpenVPN: Going offline on connect");
 						OfflineManager.GoOffline(ConnectionManager.DataSource, true);
 						LogManager.LogDebug("OpenVPN: Gone offline");
 					}
 					LogManager.LogVPNOpened(connection);
-					if (!string.IsNullOrEmpty(connection2.VPNGroupName))
+					if (!string.IsNullOrEmpty(vpnConnection.VPNGroupName))
 					{
 						// Only reached for a newly opened VPN, so the group starts at count 1
 						// here.
@@ -463,14 +463,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					LogManager.LogDebug("OpenVPN: Calling AfterVPNOpen");
 					VPNManager.AfterVpnOpen(connection);
 					// CloseConnectionAfterTime is in minutes; the timer ticks once per minute.
-					if (connection2.CloseConnectionAfterTime > 0)
+					if (vpnConnection.CloseConnectionAfterTime > 0)
 					{
 						VPNManager.VPNAutoCloseTimerInfo item = new VPNManager.VPNAutoCloseTimerInfo(connection);
 						VPNManager.vpnAutoCloseTimerInfoList.Add(item);
 						item.Start();
 					}
 					// Stored only on this path; early returns leave the result's own values.
-					vpnResult.DynamicPort = num;
+					vpnResult.DynamicPort = dynamicPort;
 					vpnResult.ForceLocalhost = defaultBoolean;
 				}
 				LogManager.LogDebug("OpenVPN: Returning result");
@@ -586,29 +586,29 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					// option when the connection is -1 (use default). A connection value of 0 adds
 					// nothing and does not fall back. For example, 3 seconds gives 3500 ms and
 					// shows the wait dialog.
-					int num = 500;
+					int waitTime = 500;
 					if (vpnConnection.ExistingSessionWaitTime > -1)
 					{
 						if (vpnConnection.ExistingSessionWaitTime > 0)
 						{
-							num += vpnConnection.ExistingSessionWaitTime * 1000;
+							waitTime += vpnConnection.ExistingSessionWaitTime * 1000;
 						}
 					}
 					else
 					{
 						if (vpnConnection.ExistingSessionWaitTime == -1 && OptionManager.Options.VPNExistingSessionWaitTime > 0)
 						{
-							num += OptionManager.Options.VPNExistingSessionWaitTime * 1000;
+							waitTime += OptionManager.Options.VPNExistingSessionWaitTime * 1000;
 						}
 					}
 					// Short waits of up to a second sleep without showing a dialog.
-					if (num > 1000)
+					if (waitTime > 1000)
 					{
-						VPNManager.ShowWaitVPN(num, vpnConnection.WaitVPNCustomMessage);
+						VPNManager.ShowWaitVPN(waitTime, vpnConnection.WaitVPNCustomMessage);
 					}
 					else
 					{
-						UIService.Sleep(num);
+						UIService.Sleep(waitTime);
 					}
 				}
 			}
@@ -668,14 +668,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				Daldevel.RemoteDesktopManager.Business.VPNTypeDescriptors.VPNTypeDescriptor vpnTypeDescriptor = VPNManager.Find(vpnConnection.Application, vpnConnection.ApplicationSubType);
 				if (vpnTypeDescriptor != null && vpnTypeDescriptor.SupportDynamicPort)
 				{
-					int num = PortManager.RandomPort();
-					if (num <= 0)
+					int port = PortManager.RandomPort();
+					if (port <= 0)
 					{
 						result = -1;
 					}
 					else
 					{
-						vpnTypeDescriptor.SetDynamicPort(connection, num);
+						vpnTypeDescriptor.SetDynamicPort(connection, port);
 						Daldevel.RemoteDesktopManager.Business.ConnectionTypeDescriptor connectionTypeDescriptor = ConnectionTypeManager.Find(connection);
 						if (connectionTypeDescriptor != null)
 						{
@@ -684,10 +684,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
 							{
 								forceLocalHost = Daldevel.RemoteDesktopManager.DefaultBoolean.True;
 							}
-							connectionTypeDescriptor.SetHostPort(connection, num);
+							connectionTypeDescriptor.SetHostPort(connection, port);
 
 						}
-						result = num;
+						result = port;
 					}
 				}
 				else
