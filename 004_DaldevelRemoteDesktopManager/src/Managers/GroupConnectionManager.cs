@@ -551,8 +551,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (item.EndsWith("\\"))
             {
                 // Only one trailing backslash is removed.
-                string t = item.Substring(0, item.Length - 1);
-                return t;
+                return item.Substring(0, item.Length - 1);
             }
             return item;
         }
