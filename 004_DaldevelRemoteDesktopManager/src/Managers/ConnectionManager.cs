@@ -3519,16 +3519,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             // When the formatted name is empty, the template name stands in for it.
-            string n = x.NameFormatted;
-            if (n.IsNullOrEmpty())
+            string xName = x.NameFormatted;
+            if (xName.IsNullOrEmpty())
             {
-                n = x.TemplateName;
+                xName = x.TemplateName;
             }
 
-            string o = y.NameFormatted;
-            if (o.IsNullOrEmpty())
+            string yName = y.NameFormatted;
+            if (yName.IsNullOrEmpty())
             {
-                o = y.TemplateName;
+                yName = y.TemplateName;
             }
 
             // The default sort is a plain culture-aware, case-insensitive comparison that returns
@@ -3536,12 +3536,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
             // "Srv10"), and ties on name are broken by connection type.
             if (OptionManager.Options.UseDefaultSort)
             {
-                r = String.Compare(StringUtils.NullToEmpty(n), StringUtils.NullToEmpty(o), StringComparison.CurrentCultureIgnoreCase);
+                r = String.Compare(StringUtils.NullToEmpty(xName), StringUtils.NullToEmpty(yName), StringComparison.CurrentCultureIgnoreCase);
                 return r;
             }
 
 
-            r = AlphaNumericComparator.Compare(StringUtils.NullToEmpty(n), StringUtils.NullToEmpty(o));
+            r = AlphaNumericComparator.Compare(StringUtils.NullToEmpty(xName), StringUtils.NullToEmpty(yName));
 
             return r == 0 ? x.ConnectionType.CompareTo(y.ConnectionType) : r;
         }
@@ -4987,17 +4987,17 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static string NextIncrementalName(string name)
         {
-            const string ida = "\\d+";
-            var t = new Regex(ida, RegexOptions.RightToLeft);
+            const string digitsPattern = "\\d+";
+            var regex = new Regex(digitsPattern, RegexOptions.RightToLeft);
             // Right-to-left matching takes the last run of digits: Server09 gives 09, which
             // becomes 10, padded to the same width; 99 becomes 100.
-            var val = t.Match(name).Value;
-            int num = val.Length;
+            var val = regex.Match(name).Value;
+            int width = val.Length;
             int i;
             if (int.TryParse(val, out i))
             {
                 i = i + 1;
-                return ReplaceLast(name, val, i.ToString("D" + num));
+                return ReplaceLast(name, val, i.ToString("D" + width));
             }
             // A name without digits gets the configured start suffix appended.
             return name + OptionManager.Options.DuplicateEntryStartAtFormat;

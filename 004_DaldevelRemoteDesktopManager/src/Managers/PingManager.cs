@@ -113,13 +113,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     }
 
                     // extract IP from result
-                    var temp = result.IndexOf("Address: ") + 9;
+                    var addressStart = result.IndexOf("Address: ") + 9;
                     // Extraction relies on the page body having the form "Address:
                     // x.x.x.x</body>"; the 9 skips the length of "Address: ". If the marker is
-                    // missing, IndexOf gives -1 so temp becomes 8 and Substring may throw, which
+                    // missing, IndexOf gives -1 so addressStart becomes 8 and Substring may throw, which
                     // the catch turns into an empty cached value.
-                    var temp2 = result.LastIndexOf("</body>", StringComparison.Ordinal);
-                    publicIP = result.Substring(temp, temp2 - temp);
+                    var bodyEnd = result.LastIndexOf("</body>", StringComparison.Ordinal);
+                    publicIP = result.Substring(addressStart, bodyEnd - addressStart);
                 }
                 catch (Exception e)
                 {
@@ -499,9 +499,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 {
                     // The port suffix is removed before lookup, so "server:3389" resolves as
                     // "server".
-                    var t = Dns.GetHostEntry(BusinessManager.HelperService.TrimPort(host));
+                    var hostEntry = Dns.GetHostEntry(BusinessManager.HelperService.TrimPort(host));
 
-                    foreach (var ip in t.AddressList)
+                    foreach (var ip in hostEntry.AddressList)
                     {
                         if (ip.AddressFamily == AddressFamily.InterNetwork)
                         {
@@ -511,7 +511,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                     // With no IPv4 entry the first address, typically IPv6, is used; an empty list
                     // throws and the catch returns null.
-                    return t.AddressList[0];
+                    return hostEntry.AddressList[0];
                 }
                 catch (Exception)
                 {
