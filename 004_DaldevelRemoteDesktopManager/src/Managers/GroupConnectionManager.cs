@@ -37,8 +37,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 return connectionList;
             }
-            Hashtable splittedGroups = new Hashtable();
-
             Hashtable groups = new Hashtable();
 
             foreach (Connection connection in connections)
@@ -58,7 +56,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             }
 
-            splittedGroups = new Hashtable();
+            Hashtable splittedGroups = new Hashtable();
 
             foreach (Connection connection in connections)
             {
