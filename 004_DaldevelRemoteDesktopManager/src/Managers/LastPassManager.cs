@@ -50,7 +50,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				{
 					return null;
 				}
-				return new PasswordManagerAccess.Common.DuoChoice(result.DuoDevice, result.DuoFactor, this.trustMode != LastPassTwoFactorAuthenticationTrustMode.None ? true : false);
+				return new PasswordManagerAccess.Common.DuoChoice(result.DuoDevice, result.DuoFactor, this.trustMode != LastPassTwoFactorAuthenticationTrustMode.None);
 			}
 
 			public string ProvideDuoPasscode(PasswordManagerAccess.Common.DuoDevice device)
@@ -79,7 +79,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			}
 			private OobResult AskToApproveOutOfBand(PasswordManagerAccessTwoFactorMode method)
 			{
-				string code = string.Empty;
 				string methodName = string.Empty;
 
 				switch (method)
@@ -102,14 +101,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					return OobResult.Cancel;
 				}
 
-				code = result.Result;
+				string code = result.Result;
 
 				if (!string.IsNullOrEmpty(code))
 				{
-					return OobResult.ContinueWithPasscode(code, this.trustMode != LastPassTwoFactorAuthenticationTrustMode.None ? true : false);
+					return OobResult.ContinueWithPasscode(code, this.trustMode != LastPassTwoFactorAuthenticationTrustMode.None);
 				}
 
-				return OobResult.WaitForApproval(this.trustMode != LastPassTwoFactorAuthenticationTrustMode.None ? true : false);
+				return OobResult.WaitForApproval(this.trustMode != LastPassTwoFactorAuthenticationTrustMode.None);
 			}
 
 			private OtpResult ProvidePasscode(PasswordManagerAccessTwoFactorMode mode, bool showRememberThisDevice = true)
@@ -121,7 +120,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					return OtpResult.Cancel;
 				}
 
-				return new OtpResult(code.Result, this.trustMode != LastPassTwoFactorAuthenticationTrustMode.None ? true : false);
+				return new OtpResult(code.Result, this.trustMode != LastPassTwoFactorAuthenticationTrustMode.None);
 			}
 		}
 
