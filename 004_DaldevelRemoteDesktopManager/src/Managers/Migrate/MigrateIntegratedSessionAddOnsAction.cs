@@ -61,7 +61,7 @@ namespace Daldevel.RemoteDesktopManager.Managers.Migrate
                     connection.AddOn.Properties = string.Empty;
                     isMigrate = true;
                 }
-                else if (connection.ConnectionSubType.ToUpper() == "0a58565b-e319-44ad-96ae-eeaf851ded46".ToUpper())
+                else if (connection.ConnectionSubType.ToUpper() == VMwareVmrcAddOn.ADDON_ID.ToUpper())
                 {
                     connection.ConnectionType = ConnectionType.VMRC;
                     connection.ConnectionSubType = string.Empty;
