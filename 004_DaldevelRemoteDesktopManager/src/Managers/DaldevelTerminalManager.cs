@@ -1300,18 +1300,18 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     // A clone is resolved, so the entry itself keeps its type and credential
                     // fields. The resolved user name and password are read back from the clone's
                     // host fields.
-                    Business.Connection connection1 = connection.Clone();
-                    connection1.ConnectionType = ConnectionType.RDPConfigured;
-                    connection1.ConnectionSubType = null;
-                    connection1.CredentialDynamicDescription = terminalCredentialMode.CredentialDynamicDescription;
-                    connection1.CredentialDynamicValue = terminalCredentialMode.CredentialDynamicValue;
-                    connection1.CredentialConnectionID = terminalCredentialMode.CredentialConnectionID;
-                    connection1.CredentialConnectionGroup = terminalCredentialMode.CredentialConnectionGroup;
+                    Business.Connection resolvedConnection = connection.Clone();
+                    resolvedConnection.ConnectionType = ConnectionType.RDPConfigured;
+                    resolvedConnection.ConnectionSubType = null;
+                    resolvedConnection.CredentialDynamicDescription = terminalCredentialMode.CredentialDynamicDescription;
+                    resolvedConnection.CredentialDynamicValue = terminalCredentialMode.CredentialDynamicValue;
+                    resolvedConnection.CredentialConnectionID = terminalCredentialMode.CredentialConnectionID;
+                    resolvedConnection.CredentialConnectionGroup = terminalCredentialMode.CredentialConnectionGroup;
 
-                    CredentialTypeManager.PrepareCredentials(connection1, terminalCredentialMode.CredentialConnectionID);
+                    CredentialTypeManager.PrepareCredentials(resolvedConnection, terminalCredentialMode.CredentialConnectionID);
 
-                    credentialModeInfo.UserName = connection1.HostUserName;
-                    credentialModeInfo.Password = connection1.HostPassword;
+                    credentialModeInfo.UserName = resolvedConnection.HostUserName;
+                    credentialModeInfo.Password = resolvedConnection.HostPassword;
                     break;
 
                 // My Personal Credential Variables

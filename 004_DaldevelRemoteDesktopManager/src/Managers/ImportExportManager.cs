@@ -1910,13 +1910,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			{
 				builder.AppendLine("remoteapplicationmode:i:1");
 				string program = StringUtils.NullToEmpty(connection.RDP.RemoteApplicationProgram);
-				string program2 = program.RemoveQuotes().ToUpper();
+				string normalizedProgram = program.RemoveQuotes().ToUpper();
 
 				// A program ending in .EXE or .BAT (case and quotes ignored), or one already
 				// starting with "||", is written as is. Anything else is taken as an alias and
 				// gets "||". For example, "notepad.exe" stays as it is, while "Word" becomes
 				// "||Word".
-				if (program2.EndsWith(".EXE") || program2.EndsWith(".BAT") || program.StartsWith("||"))
+				if (normalizedProgram.EndsWith(".EXE") || normalizedProgram.EndsWith(".BAT") || program.StartsWith("||"))
 				{
 					builder.AppendLine("remoteapplicationprogram:s:" + connection.RDP.RemoteApplicationProgram);
 					builder.AppendLine("remoteapplicationname:s:" + connection.RDP.RemoteApplicationProgram);

@@ -638,10 +638,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             ConnectionEditorParameters parameters = new ConnectionEditorParameters { Connection = credential, IsNew = false, ShowSidebar = true, ConnectionEditMode = ConnectionEditMode.UseTemplateEditor, ShowGeneralTab = false, CanChangeType = true, IsMyDefaultCredentialsMode = true };
 
-            if (!(UIService.ShowConnectionEditor(parameters) is ConnectionEditorResult result1))
+            if (!(UIService.ShowConnectionEditor(parameters) is ConnectionEditorResult editorResult))
                 return false;
 
-            if (result1.Edited)
+            if (editorResult.Edited)
             {
                 SaveMyPersonalCredentialTypeTemplate(credential);
                 return true;

@@ -106,15 +106,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			}
 			else
 			{
-				VPNManager.VPNGroupInfo gInfo = VPNManager.GetVpnGroupInfo(connection.VPN.VPNGroupName);
-				if (gInfo == null)
+				VPNManager.VPNGroupInfo vpnGroupInfo = VPNManager.GetVpnGroupInfo(connection.VPN.VPNGroupName);
+				if (vpnGroupInfo == null)
 				{
 					result = null;
 				}
 				else
 				{
-					gInfo.Count++;
-					result = gInfo.VpnResult;
+					vpnGroupInfo.Count++;
+					result = vpnGroupInfo.VpnResult;
 				}
 			}
 			return result;
@@ -432,10 +432,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			else
 			{
 				LogManager.LogDebug("OpenVPN: Preparing Dynamic Port");
-				DefaultBoolean defaultBoolean = Daldevel.RemoteDesktopManager.DefaultBoolean.False;
+				DefaultBoolean forceLocalhost = Daldevel.RemoteDesktopManager.DefaultBoolean.False;
 				// The port is chosen and written into the connection before Open, so the opener
 				// sees it.
-				int dynamicPort = VPNManager.PrepareDynamicPort(connection, vpnConnection, ref defaultBoolean);
+				int dynamicPort = VPNManager.PrepareDynamicPort(connection, vpnConnection, ref forceLocalhost);
 			    LogManager.LogDebug("OpenVPN: vpnOpener.Open");
 				Daldevel.RemoteDesktopManager.Business.VpnResult vpnResult = vpnOpener.Open(connection, parameter);
 				if (vpnResult != null)
@@ -471,7 +471,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					}
 					// Stored only on this path; early returns leave the result's own values.
 					vpnResult.DynamicPort = dynamicPort;
-					vpnResult.ForceLocalhost = defaultBoolean;
+					vpnResult.ForceLocalhost = forceLocalhost;
 				}
 				LogManager.LogDebug("OpenVPN: Returning result");
 				result = vpnResult;

@@ -159,14 +159,14 @@ namespace RemoteDesktopManager.AddOn.VmrcAddon
                             pars.VMid = vmIdResult;
                         }
 
-                        var result2 = this.CallVMRCWithId(pars);
+                        var resultById = this.CallVMRCWithId(pars);
 
-                        if (result2 != null && !result2.Success)
+                        if (resultById != null && !resultById.Success)
                         {
                             UIService.Invoke(() =>
                             {
-                                UIService.ShowErrorMessage(result2.Error.Message, false);
-                                LogManager.LogError(result2.Error);
+                                UIService.ShowErrorMessage(resultById.Error.Message, false);
+                                LogManager.LogError(resultById.Error);
                             });
                         }
 
