@@ -377,8 +377,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		
 		public static bool IsLinkableVPN(Daldevel.RemoteDesktopManager.Business.Connection connection)
 		{
-			bool result = connection != null && ConnectionTypeManager.SupportLinkableVPN(connection);
-			return result;
+			return connection != null && ConnectionTypeManager.SupportLinkableVPN(connection);
 		}
 		
 		/// <summary>
