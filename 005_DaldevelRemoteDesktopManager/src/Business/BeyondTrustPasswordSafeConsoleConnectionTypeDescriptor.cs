@@ -26,7 +26,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public override string GetHostDomain(Connection connection)
         {
-            return ((WebConnection)connection.BeyondTrustPasswordSafeConsole).Domain;
+            return connection.BeyondTrustPasswordSafeConsole.Domain;
         }
 
         public override string GetHostPassword(Connection connection, bool resolving = true)
@@ -36,12 +36,12 @@ namespace Daldevel.RemoteDesktopManager.Business
             {
                 return string.Empty;
             }
-            return ((WebConnection)connection.BeyondTrustPasswordSafeConsole).Password;
+            return connection.BeyondTrustPasswordSafeConsole.Password;
         }
 
         public override string GetHostUserName(Connection connection)
         {
-            return ((WebConnection)connection.BeyondTrustPasswordSafeConsole).UserName;
+            return connection.BeyondTrustPasswordSafeConsole.UserName;
         }
 
         public override void SetHost(Connection connection, string host)
@@ -51,7 +51,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public override void SetHostDomain(Connection connection, string domain)
         {
-            ((WebConnection)connection.BeyondTrustPasswordSafeConsole).Domain = domain;
+            connection.BeyondTrustPasswordSafeConsole.Domain = domain;
         }
 
         public override bool SetHostPassword(Connection connection, string password)
@@ -63,13 +63,13 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return false;
             }
 
-            ((WebConnection)connection.BeyondTrustPasswordSafeConsole).Password = password;
+            connection.BeyondTrustPasswordSafeConsole.Password = password;
             return true;
         }
 
         public override void SetHostUserName(Connection connection, string userName)
         {
-            ((WebConnection)connection.BeyondTrustPasswordSafeConsole).UserName = userName;
+            connection.BeyondTrustPasswordSafeConsole.UserName = userName;
         }
     }
 }

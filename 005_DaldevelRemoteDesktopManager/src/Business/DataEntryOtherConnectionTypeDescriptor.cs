@@ -44,7 +44,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             HtmlExportService.WriteItemContentStart(HtmlStyleName, html);
             // Names are always HTML-encoded. Values flagged IsProtected go through
             // GetProtectedBlock with the export parameters, and all other values are encoded.
-            html.Append(HtmlExportService.GetRowTable(new string[] { Properties.UIResources.lblName, Properties.UIResources.lblValue }, ((IEnumerable<DataEntryOtherValue>)items).Select(x => new string[] { Utils.HtmlUtils.HtmlEncode(x.Name), x.IsProtected ? HtmlExportService.GetProtectedBlock(x.Value, parameters) : Utils.HtmlUtils.HtmlEncode(x.Value) }).ToArray()));
+            html.Append(HtmlExportService.GetRowTable(new string[] { Properties.UIResources.lblName, Properties.UIResources.lblValue }, items.Select(x => new string[] { Utils.HtmlUtils.HtmlEncode(x.Name), x.IsProtected ? HtmlExportService.GetProtectedBlock(x.Value, parameters) : Utils.HtmlUtils.HtmlEncode(x.Value) }).ToArray()));
             HtmlExportService.WriteItemContentEnd(html);
             return html.ToString();
         }
@@ -61,7 +61,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             // A null pair list still yields an empty Items element.
             if (items != null)
             {
-                ((IEnumerable<DataEntryOtherValue>)items).ToList().ForEach(dataEntryOtherValue =>
+                items.ToList().ForEach(dataEntryOtherValue =>
                 {
                     xml.AppendLine("<Item>");
                     xml.AppendLine(DataEntryConnectionTypeDescriptor.GetXmlNode("OtherName", dataEntryOtherValue.Name));

@@ -66,7 +66,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 case DateTime dateTime:
                     return dateTime;
                 case string text:
-                    return DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsed) ? parsed : (DateTime?)null;
+                    return DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsed) ? parsed : null;
                 default:
                     return null;
             }

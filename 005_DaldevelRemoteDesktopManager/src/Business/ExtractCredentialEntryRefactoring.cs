@@ -73,7 +73,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             string group = string.Empty;
             if (createInSameGroup)
             {
-                group = ((IConnectionSource)Kernel.UIService.FrmMain).CurrentGroup;
+                group = Kernel.UIService.FrmMain.CurrentGroup;
             }
 
             Connection newCredential = RefactoringAction.GetNewCredentialEntryFromConnection(selectedConnection, newCredentialEntryName, group);

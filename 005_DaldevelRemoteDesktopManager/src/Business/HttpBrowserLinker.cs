@@ -874,7 +874,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return connection;
             }
 
-            UIService.Invoke((Action)(() => connection = UIService.ShowSelectEntry(connections.ToArray(), false)));
+            UIService.Invoke(() => connection = UIService.ShowSelectEntry(connections.ToArray(), false));
 
             if (connection != null)
             {

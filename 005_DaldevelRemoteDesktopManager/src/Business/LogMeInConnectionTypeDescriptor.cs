@@ -37,7 +37,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
             // The LogMeIn settings are cast to WebConnection to reach the shared credential
             // fields. None of these members check for a null connection.
-            return ((WebConnection)connection.LogMeIn).Password;
+            return connection.LogMeIn.Password;
         }
 
         public override string GetHostUrl(Connection connection)
@@ -47,7 +47,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public override string GetHostUserName(Connection connection)
         {
-            return ((WebConnection)connection.LogMeIn).UserName;
+            return connection.LogMeIn.UserName;
         }
 
         public override string GetHostUrlMain(Connection connection)
@@ -63,7 +63,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public override bool SetHostPassword(Connection connection, string password)
         {
-            ((WebConnection)connection.LogMeIn).Password = password;
+            connection.LogMeIn.Password = password;
             return true;
         }
 
@@ -74,7 +74,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public override void SetHostUserName(Connection connection, string userName)
         {
-            ((WebConnection)connection.LogMeIn).UserName = userName;
+            connection.LogMeIn.UserName = userName;
         }
 
         #endregion

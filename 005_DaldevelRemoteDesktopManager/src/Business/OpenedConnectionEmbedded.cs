@@ -32,7 +32,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 		/// </summary>
 		public override void Focus()
 		{
-			((IForm)UIService.FrmMain).ActivateMdiChild(EmbeddedContainer as IForm);
+			UIService.FrmMain.ActivateMdiChild(EmbeddedContainer as IForm);
 		}
 	}
 }

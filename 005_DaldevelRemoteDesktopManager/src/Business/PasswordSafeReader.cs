@@ -71,7 +71,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
             var engine = new TwofishEngine();
             var cipher = chained ? (Org.BouncyCastle.Crypto.IBlockCipher)new CbcBlockCipher(engine) : engine;
-            cipher.Init(false, chained ? (Org.BouncyCastle.Crypto.ICipherParameters)new ParametersWithIV(new KeyParameter(key), iv) : new KeyParameter(key));
+            cipher.Init(false, chained ? new ParametersWithIV(new KeyParameter(key), iv) : new KeyParameter(key));
             var output = new byte[data.Length];
             for (var i = 0; i < data.Length; i += 16)
             {

@@ -105,7 +105,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 while (++i < len)
                 {
                     char c = value[i];
-                    int ci = (int)c;
+                    int ci = c;
 
                     // Encode unless char is alphanumeric or connector
                     if (!(((ci >= 'A') && (ci <= 'Z')) || ((ci >= 'a') && (ci <= 'z')) || ((ci >= '0') && (ci <= '9')) || (c == '*') || (c == '@') || (c == '-') || (c == '_') || (c == '+') || (c == '.') || (c == '/')))

@@ -203,7 +203,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             var newVPN = ConnectionService.CreateConnectionInstance(ConnectionType.VPN, true);
 
             newVPN.Name = newVPNName;
-            newVPN.Group = ((IConnectionSource)UIService.FrmMain).CurrentGroup;
+            newVPN.Group = UIService.FrmMain.CurrentGroup;
             newVPN.CredentialConnectionID = connection.VPN.VPNCredentialConnectionID;
             // The VPN settings are cloned so that later changes to the session do not alter the
             // new entry.

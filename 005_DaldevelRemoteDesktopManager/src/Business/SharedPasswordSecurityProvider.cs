@@ -71,7 +71,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             if (Passphrase == null)
             {
-                Passphrase = (dataSource.Engine as ConnectionEngine)?.GetPassphrase(this) ?? LoadKeyData(dataSource);
+                Passphrase = dataSource.Engine?.GetPassphrase(this) ?? LoadKeyData(dataSource);
             }
 
             return Passphrase != null && Validate(configuration, Passphrase);

@@ -12,7 +12,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     public class SyncTypeDescriptor : BaseConnectionTypeDescriptor, IConnectionTypeDescriptor
     {
         public SyncTypeDescriptor(string name, object connectionType, string svgName) 
-            : base(name, connectionType, (Image)null, (Image)null, svgName) 
+            : base(name, connectionType, null, null, svgName) 
         {
         }
 

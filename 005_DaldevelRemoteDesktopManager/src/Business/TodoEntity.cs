@@ -57,9 +57,9 @@ namespace Daldevel.RemoteDesktopManager.Business
             CustomField3 = DataRowHelper.GetStringField(row, "CustomField3");
             Comment = DataRowHelper.GetStringField(row, "Comment");
             var status = DataRowHelper.GetIntField(row, "Status", -1);
-            Status = status < 0 ? (int?)null : status;
+            Status = status < 0 ? null : status;
             var assignedTo = DataRowHelper.GetGuidField(row, "AssignedToUserID");
-            AssignedToUserID = assignedTo == Guid.Empty ? (Guid?)null : assignedTo;
+            AssignedToUserID = assignedTo == Guid.Empty ? null : assignedTo;
             CreationDate = DataRowHelper.GetDateTimeField(row, "CreationDate");
         }
     }

@@ -226,7 +226,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                                 {
                                     do
                                     {
-                                        len = (int)instream.Read(buffer, 0, buffer.Length);
+                                        len = instream.Read(buffer, 0, buffer.Length);
                                         streamWriter.Write(buffer, 0, len);
                                         buffer = new byte[bufferSize];
 

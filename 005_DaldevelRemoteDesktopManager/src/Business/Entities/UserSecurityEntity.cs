@@ -177,7 +177,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Entities
             };
 
             var authenticationType = DataRowHelper.GetIntField(row, "AuthenticationType", -1);
-            entity.AuthenticationType = authenticationType < 0 ? (int?)null : authenticationType;
+            entity.AuthenticationType = authenticationType < 0 ? null : authenticationType;
             entity.CustomSecurity = UnprotectUserInformation(entity.ID, DataRowHelper.GetNullableStringField(row, "CustomSecurity"));
             return entity;
         }
