@@ -1,6 +1,5 @@
 namespace Daldevel.RemoteDesktopManager.Business
 {
-	using Daldevel.RemoteDesktopManager.Kernel;
 	using System;
 	using System.Collections.Generic;
 

@@ -3,7 +3,6 @@ namespace Daldevel.RemoteDesktopManager.Business
     using Daldevel.RemoteDesktopManager.Kernel;
     using global::RemoteDesktopManager.AddOn;
     using Daldevel.RemoteDesktopManager.Managers;
-    using Daldevel.RemoteDesktopManager.Kernel;
 
     /// <summary>
     /// Resolves credentials by walking the owner's parent groups and taking the first group that

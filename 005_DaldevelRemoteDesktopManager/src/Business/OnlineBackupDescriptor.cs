@@ -1,6 +1,5 @@
 namespace Daldevel.RemoteDesktopManager.Business
 {
-	using Daldevel.RemoteDesktopManager.Kernel;
 	using Daldevel.RemoteDesktopManager.Business.DataSources;
 	using Daldevel.RemoteDesktopManager.Business.Entities;
 	using Daldevel.RemoteDesktopManager.Kernel;
