@@ -241,34 +241,34 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// Labels are joined in order from Sunday to Saturday with no separator. No flags give an
         /// empty string.
         /// </summary>
-        private static string GetDaysOfWeek(TaskDaysOfWeek flag)
+        private static string GetDaysOfWeek(TaskDaysOfWeek days)
         {
             var result = string.Empty;
-            if ((flag & TaskDaysOfWeek.Sunday) == TaskDaysOfWeek.Sunday)
+            if ((days & TaskDaysOfWeek.Sunday) == TaskDaysOfWeek.Sunday)
             {
                 result += UIResources.lblSunday;
             }
-            if ((flag & TaskDaysOfWeek.Monday) == TaskDaysOfWeek.Monday)
+            if ((days & TaskDaysOfWeek.Monday) == TaskDaysOfWeek.Monday)
             {
                 result += UIResources.lblMonday;
             }
-            if ((flag & TaskDaysOfWeek.Tuesday) == TaskDaysOfWeek.Tuesday)
+            if ((days & TaskDaysOfWeek.Tuesday) == TaskDaysOfWeek.Tuesday)
             {
                 result += UIResources.lblTuesday;
             }
-            if ((flag & TaskDaysOfWeek.Wednesday) == TaskDaysOfWeek.Wednesday)
+            if ((days & TaskDaysOfWeek.Wednesday) == TaskDaysOfWeek.Wednesday)
             {
                 result += UIResources.lblWednesday;
             }
-            if ((flag & TaskDaysOfWeek.Thursday) == TaskDaysOfWeek.Thursday)
+            if ((days & TaskDaysOfWeek.Thursday) == TaskDaysOfWeek.Thursday)
             {
                 result += UIResources.lblThursday;
             }
-            if ((flag & TaskDaysOfWeek.Friday) == TaskDaysOfWeek.Friday)
+            if ((days & TaskDaysOfWeek.Friday) == TaskDaysOfWeek.Friday)
             {
                 result += UIResources.lblFriday;
             }
-            if ((flag & TaskDaysOfWeek.Saturday) == TaskDaysOfWeek.Saturday)
+            if ((days & TaskDaysOfWeek.Saturday) == TaskDaysOfWeek.Saturday)
             {
                 result += UIResources.lblSaturday;
             }
