@@ -120,12 +120,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 Password = requestData["password"]?.Value<string>(),
                 Uuid = requestData["uuid"]?.Value<string>()
             };
-            string str1 = requestData["destinationGroup"]?.Value<string>();
-            if (str1 == null)
-            {
-                str1 = string.Empty;
-            }
-            string group = str1;
+            string group = requestData["destinationGroup"]?.Value<string>() ?? string.Empty;
             bool isPrivateVault = requestData["isPrivateVault"]?.Value<bool>() == true;
             string url = requestData["url"]?.Value<string>();
             string submitUrl = requestData["submitUrl"]?.Value<string>();

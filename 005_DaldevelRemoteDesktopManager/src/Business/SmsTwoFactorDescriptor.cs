@@ -38,7 +38,6 @@ namespace Daldevel.RemoteDesktopManager.Business
 			if (String.IsNullOrEmpty(info.AccountName))
 				return null;
 
-			Message sms = new Message();
 			var server = (IRDMSConnectionDataSource)ConnectionService.DataSource;
 			if (userID != Guid.Empty)
 			{

@@ -1248,11 +1248,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
             foreach (var property in instance.GetType().GetProperties().Where(x =>
                          typeof(String).IsAssignableFrom(x.PropertyType)))
             {
-                string propertyValue = (string)property.GetValue(instance);
-                if (propertyValue == null)
-                {
-                    propertyValue = string.Empty;
-                }
+                string propertyValue = (string)property.GetValue(instance) ?? string.Empty;
 
                 // The property name is put into the pattern as it stands, between literal dollar
                 // signs. This works because property names hold only characters with no regex

@@ -1244,10 +1244,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
             // Clean
             foreach (var invalidToken in refreshTokens.Where(x => Managers.EngineCurrencyManager.DataSourceEngine.FindConnection(x.Key, null) == null).ToList())
             {
-                // The loop variable is copied into a local before it is captured by the lambda
-                // below, so the lambda keeps the value of this iteration.
-                var invalidToken1 = invalidToken;
-                refreshTokens.Remove(refreshTokens.Find(x => x.Key == invalidToken1.Key));
+                refreshTokens.Remove(refreshTokens.Find(x => x.Key == invalidToken.Key));
             }
 
             // There is at most one token per connection id: an existing entry is replaced in place
