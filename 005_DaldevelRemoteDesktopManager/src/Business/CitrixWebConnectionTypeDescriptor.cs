@@ -34,8 +34,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         {
             try
             {
-                Uri t = new Uri(connection.Citrix.Url);
-                return t.Host;
+                Uri uri = new Uri(connection.Citrix.Url);
+                return uri.Host;
             }
             catch
             {

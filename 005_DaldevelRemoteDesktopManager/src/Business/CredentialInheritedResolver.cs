@@ -295,30 +295,30 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             // Round trips through serialization so variables are replaced on a separate copy of
             // the credential, leaving the stored entry unchanged.
-            var cred2 = SerializationManager.LoadObjectFromString<Connection>(VariableManager.ReplaceVariables(SerializationManager.SaveObjectToString(cred), connection), false);
+            var resolvedCred = SerializationManager.LoadObjectFromString<Connection>(VariableManager.ReplaceVariables(SerializationManager.SaveObjectToString(cred), connection), false);
 
-            var credentialOverride2 = ConnectionOverrideManager.GetConnectionOverride(cred2, OverrideMode.Local);
+            var credentialOverride = ConnectionOverrideManager.GetConnectionOverride(resolvedCred, OverrideMode.Local);
 
-            if (credentialOverride2 != null)
+            if (credentialOverride != null)
             {
                 // A local override with its own credentials entry supplies the key directly;
                 // otherwise a temporary credential connection is built from the override's link
                 // fields and prepared in Forced mode to get it.
-                if (credentialOverride2.CredentialsConnection != null)
+                if (credentialOverride.CredentialsConnection != null)
                 {
-                    this.DataPrivateKey = credentialOverride2.CredentialsConnection.Credentials.ToPrivateKey();
+                    this.DataPrivateKey = credentialOverride.CredentialsConnection.Credentials.ToPrivateKey();
                 }
                 else
                 {
                     var clone = Kernel.ConnectionService.CreateConnectionDynamicInstance(Daldevel.RemoteDesktopManager.ConnectionType.Credential, false);
-                    clone.CredentialConnectionID = credentialOverride2.CredentialConnectionID;
-                    clone.CredentialConnectionGroup = credentialOverride2.CredentialConnectionGroup;
-                    clone.CredentialDynamicDescription = credentialOverride2.CredentialDynamicDescription;
-                    clone.CredentialDynamicValue = credentialOverride2.CredentialDynamicValue;
-                    clone.PersonalConnectionID = credentialOverride2.PersonalCredentialConnectionID;
-                    clone.PamCredentialID = credentialOverride2.PamCredentialId;
-                    clone.PamCredentialName = credentialOverride2.PamCredentialName;
-                    clone.Credentials = credentialOverride2.Credentials;
+                    clone.CredentialConnectionID = credentialOverride.CredentialConnectionID;
+                    clone.CredentialConnectionGroup = credentialOverride.CredentialConnectionGroup;
+                    clone.CredentialDynamicDescription = credentialOverride.CredentialDynamicDescription;
+                    clone.CredentialDynamicValue = credentialOverride.CredentialDynamicValue;
+                    clone.PersonalConnectionID = credentialOverride.PersonalCredentialConnectionID;
+                    clone.PamCredentialID = credentialOverride.PamCredentialId;
+                    clone.PamCredentialName = credentialOverride.PamCredentialName;
+                    clone.Credentials = credentialOverride.Credentials;
 
                     var preparedConnection = ConnectionManager.Prepare(clone, true, false, false, true, true, false, CredentialResolveMode.Forced);
                     this.DataPrivateKey = preparedConnection.Credentials.ToPrivateKey();
@@ -327,7 +327,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return;
             }
 
-            this.DataPrivateKey = cred2.Credentials.ToPrivateKey();
+            this.DataPrivateKey = resolvedCred.Credentials.ToPrivateKey();
         }
     }
 }

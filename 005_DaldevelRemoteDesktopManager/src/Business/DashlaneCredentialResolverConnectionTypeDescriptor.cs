@@ -77,10 +77,10 @@ namespace Daldevel.RemoteDesktopManager.Business
                 }
 
                 // Interpolation turns a null Name or Id into an empty string rather than null.
-                var username2 = $"{account.Name}";
+                var description = $"{account.Name}";
                 var id = $"{account.Id}";
                 
-                return new (true, id, username2);
+                return new (true, id, description);
             }
             catch
             {

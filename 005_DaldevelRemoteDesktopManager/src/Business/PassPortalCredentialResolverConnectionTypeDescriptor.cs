@@ -56,13 +56,13 @@ namespace Daldevel.RemoteDesktopManager.Business
             var answer = reader.GetPassPortalPassword();
 
             // The description is "Client\User", for example "Acme\admin".
-            var username2 = $"{answer.ClientName}\\{answer.Username}";
+            var description = $"{answer.ClientName}\\{answer.Username}";
             // Six pipe-separated fields are packed in this order: Id, Username, Description,
             // ClientId, ClientName, CredentialName. A "|" inside any field would shift the fields
             // after it.
             var id = $"{answer.Id}|{answer.Username}|{answer.Description}|{answer.ClientId}|{answer.ClientName}|{answer.CredentialName}";
 
-            return new(true, id, username2);
+            return new(true, id, description);
         }
 
         public override CredentialResolver CreateResolver(CredentialsConnection credentialsConnection)

@@ -32,12 +32,12 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return false;
             }
 
-            var tmp = userName.Replace(" ", string.Empty);
+            var withoutSpaces = userName.Replace(" ", string.Empty);
 
-			for (int i = 0; i < tmp.Length; i++)
+			for (int i = 0; i < withoutSpaces.Length; i++)
 			{
 				// char.IsNumber also accepts non-ASCII numeric characters, not just 0-9.
-				if (!char.IsNumber(tmp[i]))
+				if (!char.IsNumber(withoutSpaces[i]))
 				{
 					return false;
 				}
