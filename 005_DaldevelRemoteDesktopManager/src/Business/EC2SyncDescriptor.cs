@@ -296,8 +296,8 @@ namespace Daldevel.RemoteDesktopManager.Business
                 if (awsInstance.Platform == null)
                 {
                     connection.ConnectionType = Daldevel.RemoteDesktopManager.ConnectionType.Putty;
-                    connection.SubMode = 2;
-                    connection.HostPort = 22;
+                    connection.SubMode = PuttyConnectionTypeDescriptor.SubModeSshShellIndex;
+                    connection.HostPort = PuttyConnectionTypeDescriptor.SSHDefaultPort;
                     connection.HostUserName = "ec2-user";
                     connection.Putty.LoginName = GetOptionValue(awsInstance, syncConnection.ImportUsername, "ec2-user", syncConnection.CustomImportUsername);
                 }

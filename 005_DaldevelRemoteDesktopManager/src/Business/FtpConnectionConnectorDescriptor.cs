@@ -14,18 +14,18 @@ namespace Daldevel.RemoteDesktopManager.Business
 		/// </summary>
 		protected override Connectors.BaseConnector CreateConnector(Core.IConnectorFactory connectorFactory, Connection connection, OpenConnectionMode openConnectionMode)
 		{
-			if (connection.SubMode == 0)
+			if (connection.SubMode == FtpConnectionTypeDescriptor.SubModeApplicationIndex)
 			{
 				return connectorFactory.ConnectorForConnectionTypeDescriptor(Descriptor);
 			}
-			if (connection.SubMode == 1)
+			if (connection.SubMode == FtpConnectionTypeDescriptor.SubModeNativeFTPIndex)
 			{
 				if (openConnectionMode != OpenConnectionMode.External)
 				{
 					return null;
 				}
 			}
-			if (connection.SubMode == 2)
+			if (connection.SubMode == FtpConnectionTypeDescriptor.SubModeNativeSFTPIndex)
 			{
 				return null;
 			}

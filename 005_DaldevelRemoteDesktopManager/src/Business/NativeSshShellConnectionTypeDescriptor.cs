@@ -837,19 +837,19 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             // Sub modes 0 and 3 always ask for an embedded connector whatever the open mode, so
             // even OpenExternal does not move them out; only 1 and 2 follow the computed choice.
-            if (connection.SubMode == 0)
+            if (connection.SubMode == PuttyConnectionTypeDescriptor.SubModePuttyIndex)
             {
                 return connectorFactory.ConnectorForConnectionTypeDescriptor(Descriptor, true, 0);
             }
-            else if (connection.SubMode == 1)
+            else if (connection.SubMode == PuttyConnectionTypeDescriptor.SubModeTelnetIndex)
             {
                 return connectorFactory.ConnectorForConnectionTypeDescriptor(Descriptor, shouldUseEmbeddedPanel, 1);
             }
-            else if (connection.SubMode == 2)
+            else if (connection.SubMode == PuttyConnectionTypeDescriptor.SubModeSshShellIndex)
             {
                 return connectorFactory.ConnectorForConnectionTypeDescriptor(Descriptor, shouldUseEmbeddedPanel, 2);
             }
-            else if (connection.SubMode == 3)
+            else if (connection.SubMode == PuttyConnectionTypeDescriptor.SubModeSshTunnelIndex)
             {
                 return connectorFactory.ConnectorForConnectionTypeDescriptor(Descriptor, true, 3);
             }
