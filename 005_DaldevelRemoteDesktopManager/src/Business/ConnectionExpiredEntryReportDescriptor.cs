@@ -32,8 +32,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// </summary>
         protected override ReportResult Generate(object data, ReportParameterInfo parameter)
         {
-            List<Connection> list = (List<Connection>)data;
-            if (list == null)
+            List<Connection> connections = (List<Connection>)data;
+            if (connections == null)
             {
                 return new ReportResult(this, null, parameter);
             }
@@ -49,7 +49,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             // One row per entry: icon, linked name, folder with a leading backslash, type,
             // expiration date and status. Expired entries show their status text; others show the
             // time left, with a missing date counted as today.
-            sb.Append(HtmlExportService.GetRowTable(headers, list.Select(connection => new string[] {
+            sb.Append(HtmlExportService.GetRowTable(headers, connections.Select(connection => new string[] {
                     HtmlExportService.GetImageFromConnection(connection),
                     "<span class=\"data-section--label\">" + HtmlExportService.GetRowValueHref(ProtocolHandlerManager.GenerateUri(connection, ProtocolHandlerAction.Open), connection.NameExpanded, false, false) + "</span>",
                     HtmlUtils.HtmlEncode(@"\" + connection.GroupMain),

@@ -39,7 +39,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return new ReportResult(this, null, parameter);
             }
 
-            List<Connection> list = (List<Connection>)data;
+            List<Connection> connections = (List<Connection>)data;
             StringBuilder sb = new StringBuilder();
 
             HtmlHeader(sb, Title, ReportID);
@@ -51,7 +51,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             // The status column shows the expired passport notice only when expired entries are
             // included and this one is expired; otherwise it shows the time left until the
             // passport date.
-            sb.Append(HtmlExportService.GetRowTable(headers, list.Select(connection => new string[] {
+            sb.Append(HtmlExportService.GetRowTable(headers, connections.Select(connection => new string[] {
                     HtmlExportService.GetImageFromConnection(connection),
                     "<span class=\"data-section--label\">" + HtmlExportService.GetRowValueHref(ProtocolHandlerManager.GenerateUri(connection, ProtocolHandlerAction.Open), connection.NameExpanded, false, false) + "</span>",
                     HtmlUtils.HtmlEncode(@"\" + connection.GroupMain),

@@ -31,8 +31,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// </summary>
         protected override ReportResult Generate(object data, ReportParameterInfo parameter)
         {
-            List<Connection> list = (List<Connection>)data;
-            if (list == null)
+            List<Connection> connections = (List<Connection>)data;
+            if (connections == null)
             {
                 return new ReportResult(this, null, parameter);
             }
@@ -48,7 +48,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             // The status column shows the expired warranty notice for expired entries, else the
             // time left, counting a missing warranty date as today. Unlike the other two reports,
             // the table's last argument is false here.
-            sb.Append(HtmlExportService.GetRowTable(headers, list.Select(connection => new string[] {
+            sb.Append(HtmlExportService.GetRowTable(headers, connections.Select(connection => new string[] {
                     HtmlExportService.GetImageFromConnection(connection),
                     "<span class=\"data-section--label\">" + HtmlExportService.GetRowValueHref(ProtocolHandlerManager.GenerateUri(connection, ProtocolHandlerAction.Open), connection.NameExpanded, false, false) + "</span>",
                     HtmlUtils.HtmlEncode(@"\" + connection.GroupMain),

@@ -73,17 +73,17 @@ namespace Daldevel.RemoteDesktopManager.Business
 
             // These are column headers; the optional message header is appended last so it lines
             // up with the optional last cell of each row.
-            var rows = new List<string> { string.Empty, Properties.UIResources.lblName, Properties.UIResources.lblFolder, Properties.UIResources.lblType, Properties.UIResources.lblStatus };
+            var headers = new List<string> { string.Empty, Properties.UIResources.lblName, Properties.UIResources.lblFolder, Properties.UIResources.lblType, Properties.UIResources.lblStatus };
             if (showStatusMessage)
             {
-                rows.Add(Properties.UIResources.lblMessage);
+                headers.Add(Properties.UIResources.lblMessage);
             }
 
             content.Append(HtmlExportService.GetRowTable(
-                rows.ToArray(),
+                headers.ToArray(),
                 connections.Select(connection =>
                 {
-                    var l = new List<string>
+                    var cells = new List<string>
                     {
                         HtmlExportService.GetImageFromConnection(connection),
                         "<span class=\"data-section--label\">" + HtmlExportService.GetRowValueHref(ProtocolHandlerManager.GenerateUri(connection, ProtocolHandlerAction.Open), connection.NameExpanded) + "</span>",
@@ -96,10 +96,10 @@ namespace Daldevel.RemoteDesktopManager.Business
                     // column counts.
                     if (showStatusMessage)
                     {
-                        l.Add(HtmlUtils.HtmlEncode(connection.StatusMessage));
+                        cells.Add(HtmlUtils.HtmlEncode(connection.StatusMessage));
                     }
 
-                    return l.ToArray();
+                    return cells.ToArray();
                 }).ToArray(), true));
 
             HtmlExportService.WriteItemContentEnd(content);
