@@ -131,14 +131,14 @@ namespace Daldevel.RemoteDesktopManager.Business
             }
 
             // The dynamic value must be a single entry ID with no '|'; any other shape is ignored.
-            var rawDatas = dynamicValue.Split('|');
+            var parts = dynamicValue.Split('|');
 
-            if (rawDatas.Count() != 1)
+            if (parts.Count() != 1)
             {
                 return;
             }
 
-            string entryID = rawDatas[0];
+            string entryID = parts[0];
 
             credentialConnection.DashlaneAccountID = entryID;
             // A fixed account ID replaces prompting, so both prompt flags are cleared.

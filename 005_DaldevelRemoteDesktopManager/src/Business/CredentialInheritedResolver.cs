@@ -27,16 +27,16 @@ namespace Daldevel.RemoteDesktopManager.Business
                 }
             }
 
-            var loopThrouHerarchy = true;
+            var loopThroughHierarchy = true;
 
             // ParentOnly limits the search to the direct parent; any other mode walks the whole
             // hierarchy.
             if (owner.CredentialInheritedMode == CredentialInheritedMode.ParentOnly)
             {
-                loopThrouHerarchy = false;
+                loopThroughHierarchy = false;
             }
 
-            var ancestors = GroupConnectionTypeManager.GetInheritedGroups(owner, loopThrouHerarchy);
+            var ancestors = GroupConnectionTypeManager.GetInheritedGroups(owner, loopThroughHierarchy);
 
             // The array is read from the end, so the last element is tried first.
             for (int i = ancestors.Length - 1; i > -1; i--)
@@ -122,14 +122,14 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// </summary>
         public override bool HasPromptForCredentials(Connection connection)
         {
-            var loopThrouHerarchy = true;
+            var loopThroughHierarchy = true;
 
             if (connection.CredentialInheritedMode == CredentialInheritedMode.ParentOnly)
             {
-                loopThrouHerarchy = false;
+                loopThroughHierarchy = false;
             }
 
-            var ancestors = GroupConnectionTypeManager.GetInheritedGroups(connection, loopThrouHerarchy);
+            var ancestors = GroupConnectionTypeManager.GetInheritedGroups(connection, loopThroughHierarchy);
 
             for (int i = ancestors.Length - 1; i > -1; i--)
             {

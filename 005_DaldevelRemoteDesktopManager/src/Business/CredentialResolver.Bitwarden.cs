@@ -28,7 +28,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 
                 CredentialsConnection credentialConnection = credConnection.Credentials;
                 string email = null;
-                string oPassword = null;
+                string password = null;
 
                 // Account-wide settings are used only if the entry opts in and policy does not
                 // disable them; otherwise the entry's own email and password apply.
@@ -48,12 +48,12 @@ namespace Daldevel.RemoteDesktopManager.Business
 
                     // Read after the dialog, so values just entered there are picked up.
                     email = DataSourceService.UserSettings.BitwardenUsername;
-                    oPassword = DataSourceService.UserSettings.BitwardenPassword;
+                    password = DataSourceService.UserSettings.BitwardenPassword;
                 }
                 else
                 {
                     email = credentialConnection.BitwardenEmail;
-                    oPassword = credentialConnection.BitwardenPassword;
+                    password = credentialConnection.BitwardenPassword;
 
                     if (credentialConnection.BitwardenAlwaysPromptForPassword)
                     {
@@ -61,9 +61,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
                         // An empty or cancelled prompt aborts the connection instead of trying an
                         // empty master password.
-                        oPassword = UIService.ShowLoginPassword(UIResources.gbBitwardenPassword, ImageResources.CredentialBitwardenLarge, null);
+                        password = UIService.ShowLoginPassword(UIResources.gbBitwardenPassword, ImageResources.CredentialBitwardenLarge, null);
 
-                        if (string.IsNullOrEmpty(oPassword))
+                        if (string.IsNullOrEmpty(password))
                         {
                             return false;
                         }
@@ -71,7 +71,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 }
 
                 // Login must succeed before accounts can be listed or looked up.
-                if (!BitwardenManager.Initialize(email, oPassword, credentialConnection.BitwardenCustomUrl))
+                if (!BitwardenManager.Initialize(email, password, credentialConnection.BitwardenCustomUrl))
                 { 
                     UIService.ShowErrorMessage(string.Format(MsgResources.UnableToRetrieveXCredentials, BusinessResources.CredentialResolverConnectionType_Bitwarden));
                     return false;

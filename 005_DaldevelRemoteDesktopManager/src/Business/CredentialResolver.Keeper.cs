@@ -26,7 +26,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
                 CredentialsConnection credentialConnection = credConnection.Credentials;
                 string email = null;
-                string oPassword = null;
+                string password = null;
 
                 if (credentialConnection.KeeperUseMyAccountSettings)
                 {
@@ -44,20 +44,20 @@ namespace Daldevel.RemoteDesktopManager.Business
                     }
 
                     email = DataSourceService.UserSettings.KeeperUsername;
-                    oPassword = DataSourceService.UserSettings.KeeperPassword;
+                    password = DataSourceService.UserSettings.KeeperPassword;
                 }
                 else
                 {
                     email = credentialConnection.KeeperUsername;
-                    oPassword = credentialConnection.KeeperPassword;
+                    password = credentialConnection.KeeperPassword;
 
                     if (credentialConnection.KeeperAlwaysPromptForPassword)
                     {
                         if (this.CredentialResolveMode != CredentialResolveMode.Ask) { return false; }
                         
-                        oPassword = UIService.ShowLoginPassword(BusinessResources.CredentialResolverConnectionType_KeeperEnterprise, null);
+                        password = UIService.ShowLoginPassword(BusinessResources.CredentialResolverConnectionType_KeeperEnterprise, null);
 
-                        if (string.IsNullOrEmpty(oPassword))
+                        if (string.IsNullOrEmpty(password))
                         {
                             return false;
                         }
@@ -72,7 +72,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                     KeeperRecord[] accounts;
                     try
                     {
-                        (vault, accounts) = KeeperManager.GetAccounts(email, oPassword);
+                        (vault, accounts) = KeeperManager.GetAccounts(email, password);
                     }
                     catch (Exception)
                     {
@@ -90,7 +90,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                     
                     // The dialog gets the open vault and the login details so it can work with the
                     // same session.
-                    var selectedAccount = UIService.ShowSelectKeeperEntry(vault, accounts, email, oPassword);
+                    var selectedAccount = UIService.ShowSelectKeeperEntry(vault, accounts, email, password);
 
                     if (selectedAccount.Canceled || selectedAccount.SelectedEntry is null)
                     {
@@ -108,7 +108,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                     KeeperRecord[] accounts;
                     try
                     {
-                        (vault, accounts) = KeeperManager.GetAccounts(email, oPassword);
+                        (vault, accounts) = KeeperManager.GetAccounts(email, password);
                     }
                     catch (Exception)
                     {

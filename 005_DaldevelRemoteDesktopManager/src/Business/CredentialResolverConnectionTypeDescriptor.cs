@@ -99,8 +99,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 		/// </summary>
 		public virtual string[] GetCsvColumns(Connection connection)
 		{
-            List<string> lst = new List<string>(new[] { "Host", "Port", "CredentialUserName", "CredentialDomain", "CredentialPassword" });
-			return lst.ToArray();
+            List<string> columns = new List<string>(new[] { "Host", "Port", "CredentialUserName", "CredentialDomain", "CredentialPassword" });
+			return columns.ToArray();
 		}
 
 
@@ -127,8 +127,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 				password = connection.Credentials.Password;
 			}
 
-            List<string> lst = new List<string>(new[] { host, port, username, domain, password });
-			return lst.ToArray();
+            List<string> values = new List<string>(new[] { host, port, username, domain, password });
+			return values.ToArray();
 		}
 
 		public override bool IsOfType(object connectionType, string connectionSubType)
@@ -422,9 +422,9 @@ namespace Daldevel.RemoteDesktopManager.Business
 
 				var selectedEntry = selectedEntryResult.SelectedEntry;
 				var name = $"{selectedEntry.Name}";
-				var credentialDynamicValue_ = $"{selectedEntry.ID}";
+				var dynamicValue = $"{selectedEntry.ID}";
 
-				return new CredentialDynamicParameterBrowseResult(true, credentialDynamicValue_, name);
+				return new CredentialDynamicParameterBrowseResult(true, dynamicValue, name);
 			}
 			catch (Exception e)
 			{
@@ -518,8 +518,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 				dataSource.GetCredentialEntryDetails(entry.Id);
 				
 				var name = $"{entry.Name}";
-				var credentialDynamicValue_ = $"{entry.Id}";
-				return new CredentialDynamicParameterBrowseResult(true, credentialDynamicValue_, name);
+				var dynamicValue = $"{entry.Id}";
+				return new CredentialDynamicParameterBrowseResult(true, dynamicValue, name);
 			}
 			catch (Exception e)
 			{

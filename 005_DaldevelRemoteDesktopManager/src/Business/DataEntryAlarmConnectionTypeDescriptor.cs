@@ -90,15 +90,15 @@ namespace Daldevel.RemoteDesktopManager.Business
                 // Three columns per code, numbered from 1: two codes give AlarmEmployee1,
                 // AlarmCode1, AlarmEmployeeCode1, AlarmEmployee2 and so on. GetCsvValues must add
                 // values in the same order and count.
-                var colums = new List<string>(alarmCodes.Length * 3);
+                var columns = new List<string>(alarmCodes.Length * 3);
                 for (int i = 0; i < alarmCodes.Length; i++)
                 {
                     string suffix = (i + 1).ToString();
-                    colums.Add("AlarmEmployee" + suffix);
-                    colums.Add("AlarmCode" + suffix);
-                    colums.Add("AlarmEmployeeCode" + suffix);
+                    columns.Add("AlarmEmployee" + suffix);
+                    columns.Add("AlarmCode" + suffix);
+                    columns.Add("AlarmEmployeeCode" + suffix);
                 }
-                return colums.ToArray();
+                return columns.ToArray();
             }
             // Null signals that this entry has no CSV columns, matching the base class.
             return null;

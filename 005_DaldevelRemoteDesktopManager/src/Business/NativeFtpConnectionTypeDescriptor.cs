@@ -136,22 +136,22 @@ namespace Daldevel.RemoteDesktopManager.Business
                     // The override is applied to a copy, so the linked entry is not changed.
                     dataRow = dataRow.Copy();
                     ConnectionOverrideManager.ApplyOverride(dataRow, OverrideMode.Resolve);
-                    var credentialRslt = CredentialTypeManager.ResolveCredentials(dataRow, connection, CredentialRepositoryDestination.StandardCredential, CredentialResolveMode.Strict, true);
-                    if (credentialRslt == null)
+                    var credentialResult = CredentialTypeManager.ResolveCredentials(dataRow, connection, CredentialRepositoryDestination.StandardCredential, CredentialResolveMode.Strict, true);
+                    if (credentialResult == null)
                     {
                         // If resolution fails, the entry is left as it was.
                         return;
                     }
 
                     // Only non-empty resolved values replace the entry's user name and password.
-                    if (!String.IsNullOrEmpty(credentialRslt.UserName))
+                    if (!String.IsNullOrEmpty(credentialResult.UserName))
                     {
-                        connection.HostUserName = credentialRslt.UserName;
+                        connection.HostUserName = credentialResult.UserName;
                     }
 
-                    if (!String.IsNullOrEmpty(credentialRslt.Password))
+                    if (!String.IsNullOrEmpty(credentialResult.Password))
                     {
-                        connection.HostPassword = credentialRslt.Password;
+                        connection.HostPassword = credentialResult.Password;
                     }
                 }
                 else //Found a connection with a private key, we need to merge everything in the connection.

@@ -117,7 +117,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         protected static Connection[] AvailableParents(Connection[] selectedConnections)
         {
-            var avaibachilds = new List<Connection>();
+            var availableParents = new List<Connection>();
             foreach (Connection connection in ConnectionService.Connections)
             {
                 if (connection.Parent == null && !IsSelected(selectedConnections, connection.ID))
@@ -126,11 +126,11 @@ namespace Daldevel.RemoteDesktopManager.Business
                     // found again.
                     Connection newConnectionClone = connection.Clone(false, false);
                     newConnectionClone.ID = connection.ID;
-                    avaibachilds.Add(newConnectionClone);
+                    availableParents.Add(newConnectionClone);
                 }
             }
 
-            return avaibachilds.ToArray();
+            return availableParents.ToArray();
         }
 
         protected static Connection[] ExcludeConnections(List<Guid> parentIDs, Connection[] convertedConnections)

@@ -383,16 +383,16 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         {
             get
             {
-                List<string> tmpArray = new List<string>();
+                List<string> nonBlankFilters = new List<string>();
 
                 foreach (string filter in this.Filters)
                 {
                     if (string.IsNullOrEmpty(filter.NullToEmpty().Trim()) == false)
                     {
-                        tmpArray.Add(filter);
+                        nonBlankFilters.Add(filter);
                     }
                 }
-                return tmpArray.ToArray();
+                return nonBlankFilters.ToArray();
             }
             // On load, every entry is added back as it was read. Blank entries are filtered only
             // when the list is written.
@@ -826,16 +826,16 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         {
             get
             {
-                List<string> tmpArray = new List<string>();
+                List<string> nonBlankQuickConnects = new List<string>();
 
                 foreach (string qc in this.QuickConnect)
                 {
                     if (string.IsNullOrEmpty(qc.NullToEmpty().Trim()) == false)
                     {
-                        tmpArray.Add(qc);
+                        nonBlankQuickConnects.Add(qc);
                     }
                 }
-                return tmpArray.ToArray();
+                return nonBlankQuickConnects.ToArray();
             }
             set
             {
@@ -1615,12 +1615,12 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
                     return;
                 }
             }
-            OpenedNodeInfo ons = new OpenedNodeInfo();
-            ons.DataSourceID = dataSourceID;
-            ons.RepositoryID = repositoryID;
-            ons.Nodes = nodes;
-            ons.ClosedRoots = closedRoots;
-            this.OpenedNodeListByDataSource.Add(ons);
+            OpenedNodeInfo nodeInfo = new OpenedNodeInfo();
+            nodeInfo.DataSourceID = dataSourceID;
+            nodeInfo.RepositoryID = repositoryID;
+            nodeInfo.Nodes = nodes;
+            nodeInfo.ClosedRoots = closedRoots;
+            this.OpenedNodeListByDataSource.Add(nodeInfo);
         }
 
         /// <summary>

@@ -68,14 +68,14 @@ namespace Daldevel.RemoteDesktopManager.Business.Helpers.ScreenConnect
             {
                 foreach (JToken subSession in session["acs"])
                 {
-                    var proccessType = (string)subSession[@"pt"];
-                    if (!string.IsNullOrEmpty(proccessType))
+                    var processType = (string)subSession[@"pt"];
+                    if (!string.IsNullOrEmpty(processType))
                     {
-                        if (proccessType == "1")
+                        if (processType == "1")
                         {
                             this.HostConnected = true;
                         }
-                        if (proccessType == "2")
+                        if (processType == "2")
                         {
                             this.GuestConnected = true;
                         }
