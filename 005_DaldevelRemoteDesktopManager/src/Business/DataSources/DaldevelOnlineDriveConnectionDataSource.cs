@@ -871,7 +871,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             Managers.ThreadManager.Invoke(() =>
             {
                 Managers.OfflineManager.GoOnline();
-                ((IConnectionSource)Kernel.UIService.FrmMain).RefreshView(true);
+                Kernel.UIService.FrmMain.RefreshView(true);
 
                 fileSystemWatcher.EnableRaisingEvents = true;
             });

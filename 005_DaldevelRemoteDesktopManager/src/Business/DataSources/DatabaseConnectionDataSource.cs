@@ -1910,7 +1910,7 @@ set Settings = ?
 
         protected static Guid ReadGuid(IDataReader dataReader, int columnIndex)
         {
-            var id = (Guid?)ReadNullGuid(dataReader, columnIndex);
+            var id = ReadNullGuid(dataReader, columnIndex);
             if (id.HasValue)
             {
                 return id.Value;
@@ -3735,8 +3735,8 @@ WHERE ConnectionType <> 92 AND ({1}) AND ({2})";
 
                     var parameters = new List<IDbDataParameter>
                     {
-                        this.CreateParameter("@ConnectionOverrides", !string.IsNullOrEmpty(text) ? (object)text : DBNull.Value),
-                        this.CreateParameter("@ConnectionOverridesCacheID", !string.IsNullOrEmpty(cacheID) ? (object)cacheID : DBNull.Value),
+                        this.CreateParameter("@ConnectionOverrides", !string.IsNullOrEmpty(text) ? text : DBNull.Value),
+                        this.CreateParameter("@ConnectionOverridesCacheID", !string.IsNullOrEmpty(cacheID) ? cacheID : DBNull.Value),
                         this.CreateParameter("@ID", this.GetGuidValue(SecurityManager.UserInfoID)),
                     };
 

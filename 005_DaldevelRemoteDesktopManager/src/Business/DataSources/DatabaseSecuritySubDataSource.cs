@@ -240,7 +240,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 additionalFields += ", LoginEmail";
                 additionalParameterFields += ", ?";
                 // NULL rather than an empty string is stored for a blank email.
-                parameters.Add(DataSource.CreateParameter("@LoginEmail", string.IsNullOrEmpty(trimmedEmail) ? (object)DBNull.Value : trimmedEmail));
+                parameters.Add(DataSource.CreateParameter("@LoginEmail", string.IsNullOrEmpty(trimmedEmail) ? DBNull.Value : trimmedEmail));
             }
 
             if (IsRepositorySupported)
@@ -1682,7 +1682,7 @@ where ID = ?";
             if (isRole)
             {
                 additionalParam += ", Name = ?";
-                parameters.Add(DataSource.CreateParameter("@Name", (object)user.UserSecurity.Name));
+                parameters.Add(DataSource.CreateParameter("@Name", user.UserSecurity.Name));
             }
             else
             {
@@ -1936,10 +1936,10 @@ where ID = ?";
                 DataSource.CreateParameter("@ID", DataSource.GetGuidValue(repository.ID)),
                 DataSource.CreateParameter("@Name", repository.Name),
                 DataSource.CreateParameter("@Description", repository.Description),
-                DataSource.CreateParameter("@ImageBytes", DbType.Binary, repository.ImageBytes.IsNullOrEmpty() ? (object)DBNull.Value : repository.ImageBytes),
+                DataSource.CreateParameter("@ImageBytes", DbType.Binary, repository.ImageBytes.IsNullOrEmpty() ? DBNull.Value : repository.ImageBytes),
                 DataSource.CreateParameter("@ImageName", ToDBString(repository.ImageName)),
                 DataSource.CreateParameter("@IsAllowedOffline", repository.IsAllowedOffline),
-                DataSource.CreateParameter("@RepositorySettings", DbType.String, repository.RepositorySettings == null ? (object)DBNull.Value : repository.RepositorySettings.ToXML()),
+                DataSource.CreateParameter("@RepositorySettings", DbType.String, repository.RepositorySettings == null ? DBNull.Value : repository.RepositorySettings.ToXML()),
                 DataSource.CreateParameter("@CreationDate", DateTime.UtcNow),
                 DataSource.CreateParameter("@ModifiedDate", DateTime.UtcNow),
                 DataSource.CreateParameter("@ModifiedUserName", ToDBString(CurrentLoggedUserName)),
@@ -2015,10 +2015,10 @@ WHERE ID = ?;";
             { 
                 DataSource.CreateParameter("@Name", repository.Name),
                 DataSource.CreateParameter("@Description", repository.Description),
-                DataSource.CreateParameter("@ImageBytes", DbType.Binary, repository.ImageBytes.IsNullOrEmpty() ? (object)DBNull.Value : repository.ImageBytes),
+                DataSource.CreateParameter("@ImageBytes", DbType.Binary, repository.ImageBytes.IsNullOrEmpty() ? DBNull.Value : repository.ImageBytes),
                 DataSource.CreateParameter("@ImageName", ToDBString(repository.ImageName)),
                 DataSource.CreateParameter("@IsAllowedOffline", repository.IsAllowedOffline),
-                DataSource.CreateParameter("@RepositorySettings", DbType.String, repository.RepositorySettings == null ? (object)DBNull.Value : repository.RepositorySettings.ToXML()),
+                DataSource.CreateParameter("@RepositorySettings", DbType.String, repository.RepositorySettings == null ? DBNull.Value : repository.RepositorySettings.ToXML()),
                 DataSource.CreateParameter("@ModifiedDate", DateTime.UtcNow),
                 DataSource.CreateParameter("@ModifiedUsername", ToDBString(CurrentWindowsUserName)),
                 DataSource.CreateParameter("@ModifiedLoggedUserName", ToDBString(CurrentLoggedUserName)),

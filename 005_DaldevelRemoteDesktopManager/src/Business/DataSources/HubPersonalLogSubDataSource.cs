@@ -153,7 +153,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                         connection.Uuid = entry.Id;
                         // Deleted entries use the table timestamp as modification date, replacing
                         // the value from the connection.
-                        connection.ModifiedDate = ((FromJsonTableEntity)entry).Timestamp;
+                        connection.ModifiedDate = entry.Timestamp;
                         // "d" marks deleted; GetHistoryType yields "u" or "i" for live versions.
                         connection.HistoryType = "d";
                         return connection;

@@ -100,22 +100,22 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                                 // rolls back the whole restore.
                                 Attachment.AttachmentID = Reader.GetString(0);
                                 Attachment.Description = Reader.GetString(1);
-                                Attachment.Username = !Reader.IsDBNull(2) ? (object)Reader.GetString(2) : DBNull.Value;
-                                Attachment.CreationDate = !Reader.IsDBNull(3) ? (object)Reader.GetDateTime(3) : DBNull.Value;
+                                Attachment.Username = !Reader.IsDBNull(2) ? Reader.GetString(2) : DBNull.Value;
+                                Attachment.CreationDate = !Reader.IsDBNull(3) ? Reader.GetDateTime(3) : DBNull.Value;
                                 Attachment.Data = Reader.GetString(4);
                                 // Read by column name rather than ordinal 5, so this depends on
                                 // the SELECT keeping the column named AttachmentData; renaming or
                                 // aliasing it breaks the lookup even if the order stays the same.
                                 Attachment.AttachmentData = !Reader.IsDBNull(5) ? Reader[nameof(RessurectAttachment.AttachmentData)] : DBNull.Value;
-                                Attachment.FileSize = !Reader.IsDBNull(6) ? (object)Reader.GetInt32(6) : DBNull.Value;
-                                Attachment.Flags = !Reader.IsDBNull(7) ? (object)Reader.GetInt32(7) : DBNull.Value;
-                                Attachment.IsPrivate = !Reader.IsDBNull(8) ? (object)Reader.GetBoolean(8) : DBNull.Value;
-                                Attachment.SecurityGroup = !Reader.IsDBNull(9) ? (object)Reader.GetString(9) : DBNull.Value;
-                                Attachment.HistoryID = !Reader.IsDBNull(10) ? (object)Reader.GetString(10) : DBNull.Value;
-                                Attachment.GroupName = !Reader.IsDBNull(11) ? (object)Reader.GetString(11) : DBNull.Value;
-                                Attachment.PrivateSubType = !Reader.IsDBNull(12) ? (object)Reader.GetString(12) : DBNull.Value;
-                                Attachment.TodoID = !Reader.IsDBNull(13) ? (object)Reader.GetString(13) : DBNull.Value;
-                                Attachment.EncryptionKey = !Reader.IsDBNull(14) ? (object)Reader.GetString(14) : DBNull.Value;
+                                Attachment.FileSize = !Reader.IsDBNull(6) ? Reader.GetInt32(6) : DBNull.Value;
+                                Attachment.Flags = !Reader.IsDBNull(7) ? Reader.GetInt32(7) : DBNull.Value;
+                                Attachment.IsPrivate = !Reader.IsDBNull(8) ? Reader.GetBoolean(8) : DBNull.Value;
+                                Attachment.SecurityGroup = !Reader.IsDBNull(9) ? Reader.GetString(9) : DBNull.Value;
+                                Attachment.HistoryID = !Reader.IsDBNull(10) ? Reader.GetString(10) : DBNull.Value;
+                                Attachment.GroupName = !Reader.IsDBNull(11) ? Reader.GetString(11) : DBNull.Value;
+                                Attachment.PrivateSubType = !Reader.IsDBNull(12) ? Reader.GetString(12) : DBNull.Value;
+                                Attachment.TodoID = !Reader.IsDBNull(13) ? Reader.GetString(13) : DBNull.Value;
+                                Attachment.EncryptionKey = !Reader.IsDBNull(14) ? Reader.GetString(14) : DBNull.Value;
 
                                 Attachments.Add(Attachment);
                             }

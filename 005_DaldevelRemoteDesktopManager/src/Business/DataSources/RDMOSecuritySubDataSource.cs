@@ -253,8 +253,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
             try
             {
-                // The cast assumes the HandleWebException result converts to string.
-                return (string)DataSource.HandleWebException(() => DataSource.Client.GetConnectionOverridesHash());
+                return DataSource.HandleWebException(() => DataSource.Client.GetConnectionOverridesHash());
             }
             catch
             {

@@ -163,7 +163,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
                 List<Guid> roleRepos = new List<Guid>();
 
-                roles.ToList().ForEach(x => { roleRepos.AddRange(((UserEntity)x).UserSecurity.GetRepositories().Select(rx => rx.ID).ToArray()); });
+                roles.ToList().ForEach(x => { roleRepos.AddRange(x.UserSecurity.GetRepositories().Select(rx => rx.ID).ToArray()); });
 
                 if (user != null)
                 {

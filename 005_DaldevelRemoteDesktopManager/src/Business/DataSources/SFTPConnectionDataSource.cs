@@ -525,7 +525,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 			// connection.
 			ThreadManager.Invoke(() =>
 			{
-				var result = UIManager.ShowYesNoCancelMessage((Daldevel.Drawing.Image)null, message, UIResources.butResume, UIResources.butResumeAndRememberServer, UIResources.butCancel);
+				var result = UIManager.ShowYesNoCancelMessage(null, message, UIResources.butResume, UIResources.butResumeAndRememberServer, UIResources.butCancel);
 
 				if (result == DialogResult.Yes)
 				{

@@ -2109,7 +2109,7 @@ where o.Name in ('Attachment' ,'ConnectionGroup' ,'ConnectionHistory' ,'Connecti
             {
                 this.ConnectionUserName = VariableManager.ExpandVariables(this.User);
             }
-            DataSourceManager.AddSessionState(new DataSourceSessionState(ID.ToString(), this.ConnectionUserName, string.Empty, (SecureString)null));
+            DataSourceManager.AddSessionState(new DataSourceSessionState(ID.ToString(), this.ConnectionUserName, string.Empty, null));
         }
 
         private void PrepareAzureADInteractiveSQLServerConnectionString(SqlConnectionStringBuilder builder)

@@ -1013,7 +1013,7 @@ WHERE us.Name = ? AND us.AuthenticationType = ?";
                     switch (user.UserSecurity.ServerUserType)
                     {
                         case ServerUserType.SqlServerAuthentication:
-                            if (((CustomSecurity)customData).IntegratedSecurity)
+                            if (customData.IntegratedSecurity)
                             {
                                 // The user don't need a login, he connect with his windows account, nothing to do
                                 return false;
@@ -1259,7 +1259,7 @@ WHERE us.Name = ? AND us.AuthenticationType = ?";
                 return false;
             }
 
-            if (user.UserSecurity.ServerUserType != ServerUserType.Windows && (user.UserSecurity.ServerUserType != ServerUserType.SqlServerAuthentication || ((CustomSecurity)user.UserSecurity.GetCustomSecurityObject()).IntegratedSecurity))
+            if (user.UserSecurity.ServerUserType != ServerUserType.Windows && (user.UserSecurity.ServerUserType != ServerUserType.SqlServerAuthentication || user.UserSecurity.GetCustomSecurityObject().IntegratedSecurity))
             {
                 return false;
             }
@@ -1912,12 +1912,12 @@ WHERE sys.database_principals.name = ISNULL(@UserName, CURRENT_USER);
                                 Name = user.UserSecurity.Name,
                                 Entity = user,
                                 Roles =
-                                    ((CustomSecurity)user.UserSecurity.GetCustomSecurityObject()).CustomRoles
+                                    user.UserSecurity.GetCustomSecurityObject().CustomRoles
                                                                                                              .Select(
                                         id => roles.FirstOrDefault(
-                                                    r => string.Equals(((UserEntity)r).UserSecurity.ID.ToString(), id, StringComparison.CurrentCultureIgnoreCase)))
+                                                    r => string.Equals(r.UserSecurity.ID.ToString(), id, StringComparison.CurrentCultureIgnoreCase)))
                                                                                                              .Where(role => role != null)
-                                                                                                             .Select(role => ((UserEntity)role).UserSecurity.Name)
+                                                                                                             .Select(role => role.UserSecurity.Name)
                                                                                                              .ToArray()
                             })
                         .ToArray();

@@ -798,7 +798,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             {
                 // Matches by the native handle returned from Upload, List or Download, so the
                 // waiter in WaitUntilActionCompleted sees its own result and no other.
-                currentActions.Where(x => (IntPtr) x.Id == result.Id)
+                currentActions.Where(x => x.Id == result.Id)
                     .ForEach(x => { x.Result = result; });
 
                 if (result.Result != 0)

@@ -317,7 +317,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         private static void Refresh()
         {
-            ((IConnectionSource)UIManager.FrmMain).RefreshView(true);
+            UIManager.FrmMain.RefreshView(true);
         }
 
         protected virtual bool SaveData(List<Connection> list)

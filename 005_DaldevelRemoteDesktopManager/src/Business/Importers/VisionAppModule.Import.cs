@@ -259,8 +259,8 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                                 // RDP entries always get a custom resolution taken from the stored
                                 // size. This holds even when that size is zero.
                                 connection.ScreenSize = ScreenSize.CustomResolution;
-                                connection.RDP.CustomWidth = (int)dispProp.ResolutionX;
-                                connection.RDP.CustomHeight = (int)dispProp.ResolutionY;
+                                connection.RDP.CustomWidth = dispProp.ResolutionX;
+                                connection.RDP.CustomHeight = dispProp.ResolutionY;
                             }
                         }
                     }
@@ -287,7 +287,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                             if (rdpConnProp == null)
                                 continue;
 
-                            connection.HostPort = (int)rdpConnProp.Port;
+                            connection.HostPort = rdpConnProp.Port;
                         }
 
                         if (prop.Contains("<RDPExperienceProperties"))
@@ -473,7 +473,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                             if (vncConnProp == null)
                                 continue;
 
-                            connection.VNC.Port = (int)vncConnProp.Port;
+                            connection.VNC.Port = vncConnProp.Port;
 
                             if (vncConnProp.Encoding != null)
                             {
@@ -598,7 +598,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                             if (sshConnProp == null)
                                 continue;
 
-                            connection.Putty.Port = (int)sshConnProp.Port;
+                            connection.Putty.Port = sshConnProp.Port;
                             // PuTTYSession names a saved PuTTY session. It is stored here next to
                             // the host and port.
                             connection.Putty.SessionName = sshConnProp.PuTTYSession;
@@ -612,7 +612,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                             if (icaConnProp == null)
                                 continue;
 
-                            connection.Citrix.Port = (int)icaConnProp.Port;
+                            connection.Citrix.Port = icaConnProp.Port;
                             connection.Citrix.EnableCompression = icaConnProp.Compression;
 
                             if (icaConnProp.ColorDepth != null)
@@ -663,7 +663,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                                 continue;
 
                             connection.Putty.SessionName = telnetConnProp.PuTTYSession;
-                            connection.Putty.Port = (int)telnetConnProp.Port;
+                            connection.Putty.Port = telnetConnProp.Port;
                         }
                     }
                     else if (protocol == VisionAppRDEImporterProtocolType.HTTP)

@@ -63,7 +63,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources.WebDav
             try
             {
                 var item = Find(path, "0").FirstOrDefault();
-                return item.Name == null ? (TransferResult.ListItem?)null : item;
+                return item.Name == null ? null : item;
             }
             catch (WebException e) when ((e.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.NotFound)
             {
@@ -178,7 +178,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources.WebDav
                     Name = href.Substring(href.LastIndexOf('/') + 1),
                     IsDirectory = properties.Any(x => x.Element(dav + "resourcetype")?.Element(dav + "collection") != null),
                     Size = long.TryParse(length, out var size) ? size : 0,
-                    LastModified = DateTime.TryParse(modified, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date) ? date : (DateTime?)null
+                    LastModified = DateTime.TryParse(modified, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date) ? date : null
                 };
             }).ToArray();
         }
