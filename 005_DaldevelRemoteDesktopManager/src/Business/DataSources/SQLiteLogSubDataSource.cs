@@ -5,7 +5,6 @@ using System.Linq;
 using Daldevel.RemoteDesktopManager.Business.Entities;
 using System.Data.SqlClient;
 using System.Data.Common;
-using System.Data;
 using Mono.Data.Sqlite;
 using System.Xml.Serialization;
 using Daldevel.RemoteDesktopManager.Managers;
