@@ -3895,10 +3895,10 @@ WHERE ConnectionType <> 92 AND ({1}) AND ({2})";
                 var local = DateTime.UtcNow;
                 // Taken after reading local time so the stored offset covers only the query delay
                 // plus the clock difference.
-                var meow = this.ExecuteScalar<DateTime>("SELECT " + this.SQLGetUtcDate);
+                var serverUtcTime = this.ExecuteScalar<DateTime>("SELECT " + this.SQLGetUtcDate);
 
-                SystemEventsManager.SetTimeOffset(this.ID, local - meow);
-                return meow;
+                SystemEventsManager.SetTimeOffset(this.ID, local - serverUtcTime);
+                return serverUtcTime;
             }
         }
 
