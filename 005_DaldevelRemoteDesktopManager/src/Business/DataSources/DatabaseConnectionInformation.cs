@@ -149,10 +149,10 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
                     foreach (var connectionData in connections)
                     {
-                        bool success1;
-                        var conns = SerializationManager.LoadObjectFromString<Connection>(new[] {connectionData.Data}, out success1, true);
+                        bool entryLoaded;
+                        var conns = SerializationManager.LoadObjectFromString<Connection>(new[] {connectionData.Data}, out entryLoaded, true);
 
-                        if (!success1)
+                        if (!entryLoaded)
                         {
                             success = false;
                             break;
