@@ -393,14 +393,14 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                             }
                         }
 
-                        string sql2;
+                        string deleteSql;
                         if (newRepositoryID != null)
                         {
                             // Entries of type 92 are deleted rather than moved. The remaining
                             // entries, their states and their 'D' history rows are re-pointed to
                             // the target repository, with audit fields stamped on the moved
                             // entries.
-                            sql2 = @"
+                            deleteSql = @"
 delete from {0}Connections where RepositoryID = @RepositoryID and ConnectionType = 92;
 
 update {0}Connections
@@ -420,7 +420,7 @@ where HistoryType = 'D' and RepositoryID = @RepositoryID;";
                         }
                         else
                         {
-                            sql2 = @"
+                            deleteSql = @"
 update {0}Connections
 set ModifiedDate = @ModifiedDate,
     ModifiedUsername = @ModifiedUsername,
@@ -445,7 +445,7 @@ delete from {0}Connections where RepositoryID = @RepositoryID;
 
                         // Both branches end the same way. The repository row is stamped and then
                         // deleted, all inside the single transaction.
-                        sql2 += @"
+                        deleteSql += @"
 
 update {0}Repository
 set ModifiedDate = @ModifiedDate,
@@ -457,7 +457,7 @@ delete from {0}Repository where ID = @RepositoryID;";
                         // Named parameters are used here, so order does not matter.
                         // @newRepositoryID is also sent when null, and the delete branch does not
                         // reference it.
-                        IDbDataParameter[] parameters1 =
+                        IDbDataParameter[] deleteParameters =
                         {
                             DataSource.CreateParameter("@RepositoryID", DataSource.GetGuidValue(repositoryId)),
                             DataSource.CreateParameter("@newRepositoryID", DataSource.GetGuidValue(newRepositoryID)),
@@ -465,7 +465,7 @@ delete from {0}Repository where ID = @RepositoryID;";
                             DataSource.CreateParameter("@ModifiedUsername", ToDBString(SecurityManager.CurrentWindowsUserName)),
                             DataSource.CreateParameter("@ModifiedLoggedUserName", ToDBString(SecurityManager.CurrentLoggedUserName))
                         };
-                        DataSource.ExecuteNonQuery(string.Format(sql2, DataSource.SQLTablePrefix), dbTransaction, parameters1);
+                        DataSource.ExecuteNonQuery(string.Format(deleteSql, DataSource.SQLTablePrefix), dbTransaction, deleteParameters);
 
                         dbTransaction.Commit();
 
