@@ -203,11 +203,11 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         public override Connection[] GetConnections()
         {
             if (client == null || !isConnected) { return null; }
-            var action1 = client.List(GetFileDirectory);
-            var result1 = WaitUntilActionCompleted(action1);
-            if (result1?.Result?.List == null) { return null; }
+            var listAction = client.List(GetFileDirectory);
+            var listResult = WaitUntilActionCompleted(listAction);
+            if (listResult?.Result?.List == null) { return null; }
 
-            var entry = result1.Result.List.FirstOrDefault(x => x.Name == Path.GetFileName(Filename));
+            var entry = listResult.Result.List.FirstOrDefault(x => x.Name == Path.GetFileName(Filename));
 
             // Assumes the file appears in the listing. FirstOrDefault gives the default entry when
             // no name matches.
@@ -220,9 +220,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             // many bytes.
             var data = new byte[entry.Size];
             var path = GetFileDirectory + Path.GetFileName(Filename);
-            var action2 = client.Download(path, data);
-            var result2 = WaitUntilActionCompleted(action2);
-            if (result2?.Result == null || result2.Result.Result != CompletionCode.Ok) { return null; }
+            var downloadAction = client.Download(path, data);
+            var downloadResult = WaitUntilActionCompleted(downloadAction);
+            if (downloadResult?.Result == null || downloadResult.Result.Result != CompletionCode.Ok) { return null; }
 
             // A received buffer of all zeros is treated as an empty list rather than parsed as XML.
             if (data.Any() && !data.All(x => x == 0)) // check if the array is empty
