@@ -46,7 +46,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 {
                     // The connection string is read only for its side effect. ConnectionUserName
                     // is then read again, so any value the getter fills in is picked up.
-                    var unusedVariable = mysqlDataSource.ConnectionString;
+                    _ = mysqlDataSource.ConnectionString;
                     connectionUserName = mysqlDataSource.ConnectionUserName;
                 }
 
