@@ -2002,13 +2002,13 @@ EXEC {0} 'loginmanager', '{1}';";
 
         private void GrantDelete(UserEntity user, IDbTransaction dbTransaction, string userName, List<string> failedCommands, bool forceRevoke, bool grantPermissions)
         {
-            bool flag = grantPermissions || user.UserSecurity.CanDelete || user.UserSecurity.IsAdministrator;
-            string statement = this.GetDenyRevokeStatement(forceRevoke || flag, "DELETE", userName);
+            bool grant = grantPermissions || user.UserSecurity.CanDelete || user.UserSecurity.IsAdministrator;
+            string statement = this.GetDenyRevokeStatement(forceRevoke || grant, "DELETE", userName);
             this.ExecuteNonQueryWithFailedCommands(statement, null, dbTransaction, failedCommands);
 
             statement = "{0} UPDATE ON dbo.Connections (ModifiedDate, ModifiedUsername, ModifiedLoggedUserName) TO [{1}];";
-            flag = !forceRevoke && !user.UserSecurity.CanEdit && !user.UserSecurity.IsAdministrator && !grantPermissions;
-            statement = string.Format(statement, flag ? "GRANT" : "REVOKE", EscapeForSQLStatement(userName));
+            grant = !forceRevoke && !user.UserSecurity.CanEdit && !user.UserSecurity.IsAdministrator && !grantPermissions;
+            statement = string.Format(statement, grant ? "GRANT" : "REVOKE", EscapeForSQLStatement(userName));
             this.ExecuteNonQueryWithFailedCommands(statement, null, dbTransaction, failedCommands);
         }
 
@@ -2179,7 +2179,7 @@ WHERE
 
             var exceptions = new List<Exception>();
 
-            bool needFalse = false;
+            bool loginNotFound = false;
 
             foreach (var statement in statements)
             {
@@ -2195,7 +2195,7 @@ WHERE
                         return true;
                     }
 
-                    needFalse = true;
+                    loginNotFound = true;
                 }
                 catch (Exception ex) // In the case of databaseuser login are database limited, the query will return an error for other databases than his own
                 {
@@ -2204,7 +2204,7 @@ WHERE
                 }
             }
 
-            if (needFalse)
+            if (loginNotFound)
             {
                 return false;
             }
