@@ -446,7 +446,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         private void ManageConnections(List<Connection> connectionsList, Connection connection)
         {
             var indexToRemove = -1;
-            var indexToRemoveA = -1;
+            var indexToRemoveById = -1;
 
             // List.Remove uses Connection equality. The ID check below also catches a different
             // instance that carries the same ID.
@@ -472,13 +472,13 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             {
                 if (conn.ID == connection.ID)
                 {
-                    indexToRemoveA = connectionsList.IndexOf(conn);
+                    indexToRemoveById = connectionsList.IndexOf(conn);
                 }
             }
 
-            if (indexToRemoveA != -1)
+            if (indexToRemoveById != -1)
             {
-                connectionsList.RemoveAt(indexToRemoveA);
+                connectionsList.RemoveAt(indexToRemoveById);
             }
 
             connectionsList.Add(connection);
