@@ -160,10 +160,10 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                         // A fresh list is built per child so siblings never share or extend each
                         // other's parent chain; each recursion level adds exactly one folder to
                         // the path.
-                        var parents2 = new List<Folder>();
-                        parents2.AddRange(parents);
-                        parents2.Add(it);
-                        ProcessFolder(parents2.ToArray(), it, result);
+                        var childParents = new List<Folder>();
+                        childParents.AddRange(parents);
+                        childParents.Add(it);
+                        ProcessFolder(childParents.ToArray(), it, result);
                     }
                 }
             }
