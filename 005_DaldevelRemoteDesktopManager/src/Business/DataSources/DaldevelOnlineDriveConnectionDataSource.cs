@@ -586,10 +586,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 return value;
             }
 
-            var cc = value;
             var uploadKey = UploadKey();
             var uploadIV = Guid.Empty;
-            var result = Managers.UnsafeEncryptionManager.DecryptWithSalt(cc, uploadKey, uploadIV.ToString());
+            var result = Managers.UnsafeEncryptionManager.DecryptWithSalt(value, uploadKey, uploadIV.ToString());
             return result;
         }
 
@@ -600,10 +599,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 return value;
             }
 
-            var cc = value;
             var uploadKey = UploadKey();
             var uploadIV = Guid.Empty;
-            var result = Managers.UnsafeEncryptionManager.EncryptWithSalt(cc, uploadKey, uploadIV.ToString());
+            var result = Managers.UnsafeEncryptionManager.EncryptWithSalt(value, uploadKey, uploadIV.ToString());
             return result;
         }
 

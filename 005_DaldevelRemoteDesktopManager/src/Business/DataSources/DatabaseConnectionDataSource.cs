@@ -1496,9 +1496,8 @@ WHERE ID = @ID;";
                     return;
                 }
 
-                var overrides = content;
                 SecurityManager.LoadSecurity(this);
-                ConnectionOverrideManager.ConnectionUserOverridesSaverString = overrides;
+                ConnectionOverrideManager.ConnectionUserOverridesSaverString = content;
             }
 
             this.UpdateUserOverrides(content);
@@ -3728,14 +3727,13 @@ WHERE ConnectionType <> 92 AND ({1}) AND ({2})";
                     var sql = @"update {0}UserAccount set ConnectionOverrides = ?, ConnectionOverridesCacheID = ? where ID = ?;";
                     sql = string.Format(sql, this.SQLTablePrefix);
 
-                    var text = content;
                     // Equal text yields an equal cache ID, so readers can skip unchanged
                     // overrides.
-                    var cacheID = string.IsNullOrEmpty(text) ? null : StringUtils.GetHashCode32(text).ToString();
+                    var cacheID = string.IsNullOrEmpty(content) ? null : StringUtils.GetHashCode32(content).ToString();
 
                     var parameters = new List<IDbDataParameter>
                     {
-                        this.CreateParameter("@ConnectionOverrides", !string.IsNullOrEmpty(text) ? text : DBNull.Value),
+                        this.CreateParameter("@ConnectionOverrides", !string.IsNullOrEmpty(content) ? content : DBNull.Value),
                         this.CreateParameter("@ConnectionOverridesCacheID", !string.IsNullOrEmpty(cacheID) ? cacheID : DBNull.Value),
                         this.CreateParameter("@ID", this.GetGuidValue(SecurityManager.UserInfoID)),
                     };
