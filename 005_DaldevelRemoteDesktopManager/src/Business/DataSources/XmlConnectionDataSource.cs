@@ -206,7 +206,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             
             bool prompt = PromptForMasterKeyPassword;
             SecureString password = MasterKey;
-            bool oldPowershell = PowerShellManager.IsPowerShell;
             
             PromptForMasterKeyPassword = false;
             MasterKey = StringUtils.EmptySecureString;
