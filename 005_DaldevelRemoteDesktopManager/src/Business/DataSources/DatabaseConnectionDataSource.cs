@@ -1004,10 +1004,10 @@ WHERE ID = @ID;";
                             {
                                 if (!dataReader.IsDBNull(0))
                                 {
-                                    var str = dataReader.GetString(0);
-                                    if (!string.IsNullOrEmpty(str))
+                                    var value = dataReader.GetString(0);
+                                    if (!string.IsNullOrEmpty(value))
                                     {
-                                        data.Add(str);
+                                        data.Add(value);
                                     }
                                 }
                             }
