@@ -192,11 +192,11 @@ DELETE FROM {DataSource.SQLTablePrefix}Attachment WHERE ConnectionID=@Connection
             // When several embedded attachments of the same subtype exist, the newest by
             // CreationDate wins. Unlike the list queries, the SecurityGroup column is not read
             // here, so the item keeps the group held in its serialized Data.
-            var str = DataSource.ExecuteScalar<string>(string.Format("SELECT {1} Data FROM {0}Attachment WHERE ConnectionID=? AND IsPrivate=1 AND PrivateSubType =? ORDER BY CreationDate DESC{2}", DataSource.SQLTablePrefix, DataSource.SQLTop(1), DataSource.SQLLimit(1)), parameters);
+            var data = DataSource.ExecuteScalar<string>(string.Format("SELECT {1} Data FROM {0}Attachment WHERE ConnectionID=? AND IsPrivate=1 AND PrivateSubType =? ORDER BY CreationDate DESC{2}", DataSource.SQLTablePrefix, DataSource.SQLTop(1), DataSource.SQLLimit(1)), parameters);
             // A missing row or empty Data yields null instead of deserializing an empty string.
-            if (string.IsNullOrEmpty(str)) return null;
+            if (string.IsNullOrEmpty(data)) return null;
 
-            var item = SerializationManager.LoadObjectFromString<AttachmentItem>(str);
+            var item = SerializationManager.LoadObjectFromString<AttachmentItem>(data);
             return item;
         }
 
