@@ -125,10 +125,10 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
             if (!string.IsNullOrEmpty(filter.RepositoryID))
             {
-                var reporitoryId = Guid.Parse(filter.RepositoryID);
+                var repositoryId = Guid.Parse(filter.RepositoryID);
                 try
                 {
-                    var logs = DaldevelHubDataSourceManager.GetVaultLogs(vaultId, reporitoryId).ToList();
+                    var logs = DaldevelHubDataSourceManager.GetVaultLogs(vaultId, repositoryId).ToList();
                     return logs.Where(l => PassesFilter(l, filter)).ToArray();
 
                 }

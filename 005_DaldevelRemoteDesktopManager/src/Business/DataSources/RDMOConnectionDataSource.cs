@@ -87,7 +87,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 if (string.IsNullOrEmpty(SafeApplicationPassword))
                     return string.Empty;
 
-                string applicationPassord = string.Empty;
+                string applicationPassword = string.Empty;
 
                 if (OptionManager.Options.ApplicationPasswordEncrypt && OptionManager.Options.EncryptionInfo != null)
                 {
@@ -95,7 +95,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                     // application-password login path.
                     try
                     {
-                        applicationPassord = Managed.DecryptWithKeyAsUtf8String(SafeApplicationPassword, RdmUnsafeAdvancedEncryptionManager.Masterkey);
+                        applicationPassword = Managed.DecryptWithKeyAsUtf8String(SafeApplicationPassword, RdmUnsafeAdvancedEncryptionManager.Masterkey);
                     }
                     catch (Exception ex)
                     {
@@ -103,9 +103,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                     }
                 }
                 else
-                    applicationPassord = Encoding.UTF8.GetString(StringUtils.DecodeBase64(SafeApplicationPassword));
+                    applicationPassword = Encoding.UTF8.GetString(StringUtils.DecodeBase64(SafeApplicationPassword));
 
-                return applicationPassord;
+                return applicationPassword;
             }
             set
             {
@@ -524,17 +524,17 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                     RdmLucidManager.RemoveRefreshToken(UserName);
                 }
 
-                var authenticationReponse = webAuth.Authenticate(UserName, true);
+                var authenticationResponse = webAuth.Authenticate(UserName, true);
 
                 // A null response from Authenticate is treated as the user cancelling the prompt.
                 // UserCancelled is set instead of raising an error.
-                if (authenticationReponse == null)
+                if (authenticationResponse == null)
                 {
                     this.UserCancelled = true;
                     return LoginFalse();
                 }
 
-                Client.DaldevelLoginCredentials = authenticationReponse;
+                Client.DaldevelLoginCredentials = authenticationResponse;
 
 
                 var loginData = Client.Login(parameters);
@@ -1073,19 +1073,19 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         {
             try
             {
-                string applicationPassord;
+                string applicationPassword;
                 if (oldMasterKey != null)
-                    applicationPassord = Managed.DecryptWithKeyAsUtf8String(SafeApplicationPassword, oldMasterKey);
+                    applicationPassword = Managed.DecryptWithKeyAsUtf8String(SafeApplicationPassword, oldMasterKey);
                 else
-                    applicationPassord = Encoding.UTF8.GetString(StringUtils.DecodeBase64(SafeApplicationPassword));
+                    applicationPassword = Encoding.UTF8.GetString(StringUtils.DecodeBase64(SafeApplicationPassword));
 
                 // An empty or whitespace password is left untouched, not rewritten.
-                if (!string.IsNullOrWhiteSpace(applicationPassord))
+                if (!string.IsNullOrWhiteSpace(applicationPassword))
                 {
                     if (newMasterKey != null)
-                        SafeApplicationPassword = Managed.EncryptWithKeyAsBase64String(applicationPassord, newMasterKey);
+                        SafeApplicationPassword = Managed.EncryptWithKeyAsBase64String(applicationPassword, newMasterKey);
                     else
-                        SafeApplicationPassword = StringUtils.EncodeBase64(Encoding.UTF8.GetBytes(applicationPassord));
+                        SafeApplicationPassword = StringUtils.EncodeBase64(Encoding.UTF8.GetBytes(applicationPassword));
                 }
             }
             catch (Exception ex)

@@ -305,24 +305,24 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 return null;
             }
 
-            var uesrInfo = this.DataSource.LoginInfo.UserInfo;
+            var userInfo = this.DataSource.LoginInfo.UserInfo;
             var userEntity = UserEntity.Create();
 
-            userEntity.UserSecurity.ID = uesrInfo.ID;
-            userEntity.UserSecurity.Name = uesrInfo.Name;
-            userEntity.UserAccount.FullName = uesrInfo.FullName;
-            userEntity.UserSecurity.CanAdd = uesrInfo.CanAdd;
-            userEntity.UserSecurity.CanDelete = uesrInfo.CanDelete;
-            userEntity.UserSecurity.CanEdit = uesrInfo.CanEdit;
-            userEntity.UserSecurity.IsAdministrator = uesrInfo.IsAdministrator;
-            userEntity.UserSecurity.CustomSecurity = uesrInfo.CustomSecurity;
-            userEntity.UserSecurity.IsEnabled = uesrInfo.IsEnabled;
-            userEntity.UserAccount.IsOwner = uesrInfo.IsOwner;
-            userEntity.UserAccount.ConnectionOverrides = uesrInfo.ConnectionOverrides;
-            userEntity.UserSecurity.HasAccessRDM = uesrInfo.HasAccessRDM;
-            userEntity.UserSecurity.HasAccessWeb = uesrInfo.HasAccessWeb;
-            userEntity.UserSecurity.HasAccessWebLogin = uesrInfo.HasAccessWebLogin;
-            userEntity.UserSecurity.HasAccessLauncher = uesrInfo.HasAccessLauncher;
+            userEntity.UserSecurity.ID = userInfo.ID;
+            userEntity.UserSecurity.Name = userInfo.Name;
+            userEntity.UserAccount.FullName = userInfo.FullName;
+            userEntity.UserSecurity.CanAdd = userInfo.CanAdd;
+            userEntity.UserSecurity.CanDelete = userInfo.CanDelete;
+            userEntity.UserSecurity.CanEdit = userInfo.CanEdit;
+            userEntity.UserSecurity.IsAdministrator = userInfo.IsAdministrator;
+            userEntity.UserSecurity.CustomSecurity = userInfo.CustomSecurity;
+            userEntity.UserSecurity.IsEnabled = userInfo.IsEnabled;
+            userEntity.UserAccount.IsOwner = userInfo.IsOwner;
+            userEntity.UserAccount.ConnectionOverrides = userInfo.ConnectionOverrides;
+            userEntity.UserSecurity.HasAccessRDM = userInfo.HasAccessRDM;
+            userEntity.UserSecurity.HasAccessWeb = userInfo.HasAccessWeb;
+            userEntity.UserSecurity.HasAccessWebLogin = userInfo.HasAccessWebLogin;
+            userEntity.UserSecurity.HasAccessLauncher = userInfo.HasAccessLauncher;
 
             return userEntity;
         }

@@ -496,12 +496,12 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             return false;
         }
 
-        private void ShowLogin(ref string userName, ref string password, bool canChandeUserName, bool useCredentials, string ip, bool canGoOffline = true, bool unlockMode = false)
+        private void ShowLogin(ref string userName, ref string password, bool canChangeUserName, bool useCredentials, string ip, bool canGoOffline = true, bool unlockMode = false)
         {
             if (PromptForUserName)
                 userName = string.Empty;
 
-            Services.IRDMSLoginResult loginResult = Kernel.UIService.ShowRDMSLogin(!PromptForUserName ? userName : string.Empty, "", canChandeUserName, false, canGoOffline, unlockMode);
+            Services.IRDMSLoginResult loginResult = Kernel.UIService.ShowRDMSLogin(!PromptForUserName ? userName : string.Empty, "", canChangeUserName, false, canGoOffline, unlockMode);
             if (loginResult.Canceled)
                 throw new UserCancelConnectionException();
 

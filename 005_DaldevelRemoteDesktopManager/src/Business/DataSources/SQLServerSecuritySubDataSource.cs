@@ -1395,7 +1395,7 @@ select @output";
             return $"{name.Replace("@", "_")}#EXT#@{securityObject.AzureADFederation}";
         }
 
-        private void AddDropMemeberFromDBManagerLoginManager(string userName, bool isAdministrator, IDbConnection connection, List<string> failedCommands)
+        private void AddDropMemberFromDBManagerLoginManager(string userName, bool isAdministrator, IDbConnection connection, List<string> failedCommands)
         {
             string statement =
                 $@"
@@ -2336,7 +2336,7 @@ WHERE
                 if (IsSqlAzure)
                 {
                     this.GrantAlterDBManagerLoginManager(userName, !forceRevoke && (user.UserSecurity.IsAdministrator || grantPermissions), masterConnection, failedCommands);
-                    this.AddDropMemeberFromDBManagerLoginManager(userName, !forceRevoke && (user.UserSecurity.IsAdministrator || grantPermissions), masterConnection, failedCommands);
+                    this.AddDropMemberFromDBManagerLoginManager(userName, !forceRevoke && (user.UserSecurity.IsAdministrator || grantPermissions), masterConnection, failedCommands);
                 }
                 else
                 {

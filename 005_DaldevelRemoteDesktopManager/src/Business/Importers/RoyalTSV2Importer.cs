@@ -342,10 +342,10 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
         private static string GetGroup(string objectId, NewDataSet rtsDataSet, bool isGroupConnection)
         {
             string group = string.Empty;
-            string parentnId = GetPropertyValue(objectId, "ParentID", rtsDataSet);
-            while (!string.IsNullOrEmpty(parentnId))
+            string parentId = GetPropertyValue(objectId, "ParentID", rtsDataSet);
+            while (!string.IsNullOrEmpty(parentId))
             {
-                string name = GetPropertyValue(parentnId, "Name", rtsDataSet);
+                string name = GetPropertyValue(parentId, "Name", rtsDataSet);
                 // The first name found, or an empty name, replaces the path instead of being
                 // prefixed, so no leading or doubled separator is added there.
                 if (!string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(group))
@@ -357,7 +357,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                     group = name;
                 }
 
-                parentnId = GetPropertyValue(parentnId, "ParentID", rtsDataSet);
+                parentId = GetPropertyValue(parentId, "ParentID", rtsDataSet);
             }
 
             if (isGroupConnection)
