@@ -81,17 +81,17 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 		public override void Assign(BaseConnectionDataSource dataSource)
 		{
 			base.Assign(dataSource);
-			if (!(dataSource is SFTPConnectionDataSource tmp))
+			if (!(dataSource is SFTPConnectionDataSource sftpDataSource))
 			{
 				return;
 			}
-			tmp.Filename = this.Filename;
-			tmp.LogEnabled = this.LogEnabled;
-			tmp.LogPath = this.LogPath;
-			tmp.Verbose = this.Verbose;
+			sftpDataSource.Filename = this.Filename;
+			sftpDataSource.LogEnabled = this.LogEnabled;
+			sftpDataSource.LogPath = this.LogPath;
+			sftpDataSource.Verbose = this.Verbose;
 			// The connection settings are cloned so the target does not share the same
 			// FtpConnection instance.
-			tmp.FtpConnection = this.FtpConnection.Clone();
+			sftpDataSource.FtpConnection = this.FtpConnection.Clone();
 		}
 
 		private CompletionCode Connect()
