@@ -84,11 +84,11 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 // check.
                 File.Copy(Source, Destination, overwrite);
 
-                if (!(Datasource is SQLiteConnectionDataSource ds2))
+                if (!(Datasource is SQLiteConnectionDataSource ds))
                     return;
                 // The data source is only repointed after a successful copy, so a failed copy
                 // leaves it on the old file.
-                ds2.Database = Destination;
+                ds.Database = Destination;
             }
 
         }
