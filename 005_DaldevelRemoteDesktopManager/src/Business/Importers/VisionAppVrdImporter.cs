@@ -138,11 +138,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
 
             if (folder.Connection != null)
             {
-                foreach (var it in folder.Connection)
+                foreach (var folderConnection in folder.Connection)
                 {
-                    if (it != null)
+                    if (folderConnection != null)
                     {
-                        var connection = ConvertToConnection(it, parents);
+                        var connection = ConvertToConnection(folderConnection, parents);
                         if (connection != null)
                         {
                             result.Add(connection);
@@ -153,17 +153,17 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
 
             if (folder.Folder1 != null)
             {
-                foreach (var it in folder.Folder1)
+                foreach (var subFolder in folder.Folder1)
                 {
-                    if (it != null)
+                    if (subFolder != null)
                     {
                         // A fresh list is built per child so siblings never share or extend each
                         // other's parent chain; each recursion level adds exactly one folder to
                         // the path.
                         var childParents = new List<Folder>();
                         childParents.AddRange(parents);
-                        childParents.Add(it);
-                        ProcessFolder(childParents.ToArray(), it, result);
+                        childParents.Add(subFolder);
+                        ProcessFolder(childParents.ToArray(), subFolder, result);
                     }
                 }
             }
