@@ -263,9 +263,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         {
             if (!IsInBatch)
             {
-                var arr = this.GetConnections();
+                var connections = this.GetConnections();
                 this.BatchConnections.Clear();
-                this.BatchConnections.AddRange(arr);
+                this.BatchConnections.AddRange(connections);
             }
             base.BeginBatch();
         }
@@ -656,9 +656,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                             dropBoxFieldName = "/" + dropBoxFieldName;
 
                         var dropBoxClient = Managers.DropBoxManager.GetDropBoxClient(UserToken);
-                        using (var mem = new FileStream(FileUtils.Combine(Managers.FileManager.CurrentDataSourceDirectory, this.FileName), FileMode.Open))
+                        using (var fileStream = new FileStream(FileUtils.Combine(Managers.FileManager.CurrentDataSourceDirectory, this.FileName), FileMode.Open))
                         {
-                            dropBoxClient.Files.UploadAsync(dropBoxFieldName, WriteMode.Overwrite.Instance, clientModified: DateTime.Now, autorename: false, body: mem).Wait();
+                            dropBoxClient.Files.UploadAsync(dropBoxFieldName, WriteMode.Overwrite.Instance, clientModified: DateTime.Now, autorename: false, body: fileStream).Wait();
                         }
                         return true;
                     }
