@@ -90,7 +90,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         /// </summary>
         private PasswordHistory[] GetHistories(Connection connection, System.Func<EntryHistory, PasswordHistory> convert)
         {
-            var lst = new List<PasswordHistory>();
+            var histories = new List<PasswordHistory>();
 
             try
             {
@@ -102,18 +102,18 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                     if (!string.IsNullOrEmpty(item.Password))
                     {
                         // Only consecutive duplicates are collapsed, so A, A, B, A yields A, B, A.
-                        if (lst.Count == 0 || lst.Last().Password != item.Password)
-                            lst.Add(item);
+                        if (histories.Count == 0 || histories.Last().Password != item.Password)
+                            histories.Add(item);
                     }
                 }
 
-                return lst.ToArray();
+                return histories.ToArray();
 
             }
             catch (HubPersonalApiException e)
             {
                 HandleApiException(e);
-                return lst.ToArray();
+                return histories.ToArray();
             }
         }
         
