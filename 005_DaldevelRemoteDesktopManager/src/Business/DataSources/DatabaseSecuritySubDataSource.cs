@@ -44,9 +44,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         {
             var dataSource = Parent as DatabaseConnectionDataSource;
             if (dataSource == null || configurationResult == null) return false;
-            using (var da = dataSource.CreateDbConnection())
+            using (var dbConnection = dataSource.CreateDbConnection())
             {
-                if (da == null) return false;
+                if (dbConnection == null) return false;
 
                 // The list covers every repository including the default one, plus the global
                 // repository ID. Each one is re-saved so that its entries pass through the new
@@ -54,8 +54,8 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 var repositories = dataSource.Security.GetRepositories(true).Select(r => r.ID).ToList();
                 repositories.Add(BusinessManager.RepositoryService.GlobalRepositoryID);
 
-                DataSource.OpenConnection(da);
-                using (var dbTransaction = da.BeginTransaction())
+                DataSource.OpenConnection(dbConnection);
+                using (var dbTransaction = dbConnection.BeginTransaction())
                 {
                     try
                     {
