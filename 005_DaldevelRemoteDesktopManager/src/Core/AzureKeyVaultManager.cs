@@ -22,7 +22,7 @@ namespace Core
                    async (string authority, string resource, string scope) =>
                    {
                        var clientCred = new ClientCredential(clientID, clientSecret);
-                       var authenticationContext = new AuthenticationContext(authority, (TokenCache)null);
+                       var authenticationContext = new AuthenticationContext(authority, null);
 
                        var result = await authenticationContext.AcquireTokenAsync(resource, clientCred);
 

@@ -546,7 +546,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             var otherDataEntryConnections = new List<Connection>();
             var doorCodeConnections = new List<Connection>();
 
-            var currentGroup = ((IConnectionSource)UIManager.FrmMain).CurrentGroup;
+            var currentGroup = UIManager.FrmMain.CurrentGroup;
             var headers = new string[] { };
 
             // The header row counts as line 1, so reported skipped and error line numbers stay in

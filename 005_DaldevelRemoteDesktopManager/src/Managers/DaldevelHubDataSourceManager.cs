@@ -622,7 +622,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             // MRUMaxItem caps the count. For example, a value of 10 keeps the ten most recent
             // entries.
-            return recentEntries.Take((int)OptionManager.Options.MRUMaxItem).Select(recentEntry => ConvertRecentEntryToMRUConnection(dataSourceID, recentEntry)).ToList();
+            return recentEntries.Take(OptionManager.Options.MRUMaxItem).Select(recentEntry => ConvertRecentEntryToMRUConnection(dataSourceID, recentEntry)).ToList();
         }
 
         public static ServerConfiguration GetServerConfiguration(Guid dataSourceId)
@@ -1252,15 +1252,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 Name = configuration.Name,
                 MinPasswordLength = configuration.Length,
                 LowercaseCharUsage = configuration.IncludeLowerCase,
-                MinLowercaseLetterCount = configuration.IncludeLowerCase ? (int?)configuration.LowerCaseMin : null,
+                MinLowercaseLetterCount = configuration.IncludeLowerCase ? configuration.LowerCaseMin : null,
                 UppercaseCharUsage = configuration.IncludeUpperCase,
-                MinUppercaseLetterCount = configuration.IncludeUpperCase ? (int?)configuration.UpperCaseMin : null,
+                MinUppercaseLetterCount = configuration.IncludeUpperCase ? configuration.UpperCaseMin : null,
                 DigitCharUsage = configuration.IncludeDigits,
-                MinDigitCharCount = configuration.IncludeDigits ? (int?)configuration.DigitsMin : null,
+                MinDigitCharCount = configuration.IncludeDigits ? configuration.DigitsMin : null,
                 CustomChars = configuration.CustomCharacters,
-                MinCustomCharCount = string.IsNullOrEmpty(configuration.CustomCharacters) ? (int?)null : configuration.CustomCharactersMin,
+                MinCustomCharCount = string.IsNullOrEmpty(configuration.CustomCharacters) ? null : configuration.CustomCharactersMin,
                 ExcludedChars = configuration.ExcludeCharacters,
-                MinSymbolCharCount = configuration.IncludeSpecialChar ? (int?)configuration.Symbols : null
+                MinSymbolCharCount = configuration.IncludeSpecialChar ? configuration.Symbols : null
             };
 
             return template;

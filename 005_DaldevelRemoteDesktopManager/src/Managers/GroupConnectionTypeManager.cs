@@ -50,7 +50,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			String[] multiGroups = GroupConnectionTypeManager.GetMultiGroups(connection.Group);
 			List<String> groupList = new List<String>();
 
-			if (!ArrayUtils.IsNullOrEmpty((System.Array) multiGroups))
+			if (!ArrayUtils.IsNullOrEmpty(multiGroups))
 			{
 				groupList.AddRange(multiGroups);
 			}
@@ -540,7 +540,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			String[] multiGroups = GroupConnectionTypeManager.GetMultiGroups(currentConnection.Group);
 			List<String> groupList = new List<String>();
 
-			if (!ArrayUtils.IsNullOrEmpty((System.Array) multiGroups))
+			if (!ArrayUtils.IsNullOrEmpty(multiGroups))
 			{
 				groupList.AddRange(multiGroups);
 			}
@@ -635,7 +635,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		/// </summary>
 		public static void SetMultiGroups(Connection currentConnection, String[] groupList)
 		{
-			if (ArrayUtils.IsNullOrEmpty((System.Array) groupList)) { currentConnection.Group = String.Empty; }
+			if (ArrayUtils.IsNullOrEmpty(groupList)) { currentConnection.Group = String.Empty; }
 
 			currentConnection.Group = StringUtils.Concat(groupList, ";");
         }
@@ -680,7 +680,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		/// </summary>
 		public static void TrimGroupsFromSelection(Connection[] connections, Connection[] currentSelection)
 		{
-			if (ArrayUtils.IsNullOrEmpty((System.Array) connections)) { return; }
+			if (ArrayUtils.IsNullOrEmpty(connections)) { return; }
 
 			Boolean groupSelected = false;
 
@@ -828,7 +828,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		/// </summary>
 		private static Connection[] GetSelectedGroups(Connection[] currentSelection)
 		{
-			if (ArrayUtils.IsNullOrEmpty((System.Array) currentSelection)) { return new Connection[0]; }
+			if (ArrayUtils.IsNullOrEmpty(currentSelection)) { return new Connection[0]; }
 			List<Connection> selectedGroups = currentSelection.ToList();
 
 			for (Int32 i = 0; i < (currentSelection.Length - 1); i++)

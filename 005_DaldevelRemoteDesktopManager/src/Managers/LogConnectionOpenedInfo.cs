@@ -90,7 +90,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			}
 
             // A non-empty ResultID that is not a valid GUID throws FormatException here.
-            var output = new LogConnectionOpenedInfo(connection, logInformation.DataSourceID, logInformation.RepositoryID, logInformation.Message, connectionUserName, string.IsNullOrEmpty(logInformation.ResultID) ? (Guid?) null : new Guid(logInformation.ResultID), "" )
+            var output = new LogConnectionOpenedInfo(connection, logInformation.DataSourceID, logInformation.RepositoryID, logInformation.Message, connectionUserName, string.IsNullOrEmpty(logInformation.ResultID) ? null : new Guid(logInformation.ResultID), "" )
 				{
 					Comment = logInformation.Comment,
 					EndDateTime = logInformation.EndDateTime,

@@ -71,7 +71,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// ResultID as a GUID; null when it is empty or not a GUID.
         /// </summary>
         [XmlIgnore]
-        public Guid? ResultIDAsGuid => Guid.TryParse(ResultID, out var id) ? id : (Guid?)null;
+        public Guid? ResultIDAsGuid => Guid.TryParse(ResultID, out var id) ? id : null;
 
         public DateTime StartDateTime { get; set; }
 

@@ -1182,7 +1182,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             // None is passed as null, which lets the engine keep any action already recorded for
             // the connection. The original data is stored alongside for a later revert.
-            dataSource.OfflineEngine.AddOrUpdate(connection, connection.OfflineAction == OfflineAction.None ? (OfflineAction?)null : connection.OfflineAction, dataSource.OfflineEngine.GetOriginalData(connection));
+            dataSource.OfflineEngine.AddOrUpdate(connection, connection.OfflineAction == OfflineAction.None ? null : connection.OfflineAction, dataSource.OfflineEngine.GetOriginalData(connection));
         }
 
         public static void UpdateCurrentOfflineDatasourceSettings(BaseConnectionDataSource dataSource)

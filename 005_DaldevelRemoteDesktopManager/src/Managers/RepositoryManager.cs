@@ -974,7 +974,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         private static RepositoryEntity[] GetRepositoriesFromCache(bool includeDefault, bool clone)
         {
-            var repositories = allRepositories.Select(r => clone ? (RepositoryEntity)r.Clone() : r);
+            var repositories = allRepositories.Select(r => clone ? r.Clone() : r);
             if (!includeDefault)
             {
                 return repositories.Where(r => r.ID != Guid.Empty).ToArray();

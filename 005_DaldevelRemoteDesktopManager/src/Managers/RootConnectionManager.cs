@@ -55,7 +55,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             var root = Connection.CreateRoot();
             
-            root.Root.Permissions = ((IEnumerable)Enum.GetValues(typeof(SecurityRoleDataSourceRight)))
+            root.Root.Permissions = Enum.GetValues(typeof(SecurityRoleDataSourceRight))
                 .Cast<SecurityRoleDataSourceRight>()
                 .Distinct()
                 .Select(roleRight => new DataSourcePermission

@@ -25,7 +25,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         {
             lock (timeOffsetLock)
             {
-                return timeOffset.ContainsKey(key) ? timeOffset[key] : (TimeSpan?)null;
+                return timeOffset.ContainsKey(key) ? timeOffset[key] : null;
             }
         }
 

@@ -787,7 +787,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             refreshTimer.Stop();
             try
             {
-                ThreadManager.Invoke((Action)(() => RefreshCache()));
+                ThreadManager.Invoke(() => RefreshCache());
             }
             finally
             {

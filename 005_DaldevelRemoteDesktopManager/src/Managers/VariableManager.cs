@@ -87,7 +87,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static string FormatAddhoc(string value, bool isUri, Connection connection)
         {
-            return Replace(value, connection, false, true, isUri ? Uri.EscapeDataString : (Func<string, string>)null);
+            return Replace(value, connection, false, true, isUri ? Uri.EscapeDataString : null);
         }
 
         public static string FormatGlobal(string value)
@@ -155,7 +155,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string ReplaceVariables(string value, Connection connection, HtmlEncodeMode mode)
         {
-            return Replace(value, connection, false, true, mode == HtmlEncodeMode.HtmlEncode ? WebUtility.HtmlEncode : (Func<string, string>)null);
+            return Replace(value, connection, false, true, mode == HtmlEncodeMode.HtmlEncode ? WebUtility.HtmlEncode : null);
         }
 
         public static string ReplaceVariables(string value, Connection connection, int index, bool allowPassword)
@@ -165,7 +165,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static string ReplaceVariables(string value, bool allowPassword, bool isUri, Connection connection)
         {
-            return Replace(value, connection, allowPassword, true, isUri ? Uri.EscapeDataString : (Func<string, string>)null);
+            return Replace(value, connection, allowPassword, true, isUri ? Uri.EscapeDataString : null);
         }
 
         /// <summary>

@@ -91,7 +91,7 @@ namespace Daldevel.Protocols
                     Name = x.Name,
                     IsDirectory = x.Type == FtpObjectType.Directory,
                     Size = x.Size < 0 ? 0 : x.Size,
-                    LastModified = x.Modified == DateTime.MinValue ? (DateTime?)null : x.Modified
+                    LastModified = x.Modified == DateTime.MinValue ? null : x.Modified
                 })
                 .ToArray();
         }

@@ -56,7 +56,7 @@ namespace Daldevel.Utils
                     return new GZipStream(stream, compress ? CompressionMode.Compress : CompressionMode.Decompress, true);
                 case CompressionUtilsMode.Ionic:
                     return compress
-                        ? (Stream)new DeflaterOutputStream(stream) { IsStreamOwner = false }
+                        ? new DeflaterOutputStream(stream) { IsStreamOwner = false }
                         : new InflaterInputStream(stream) { IsStreamOwner = false };
                 default:
                     return new DeflateStream(stream, compress ? CompressionMode.Compress : CompressionMode.Decompress, true);

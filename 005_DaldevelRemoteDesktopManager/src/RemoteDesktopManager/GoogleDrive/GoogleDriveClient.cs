@@ -116,7 +116,7 @@ namespace RemoteDesktopManager.GoogleDrive
             Start(transfer, async action =>
             {
                 GoogleDriveFileHelper.IDriveDownloader downloader = needsExport
-                    ? (GoogleDriveFileHelper.IDriveDownloader)new GoogleDriveFileHelper.GoogleDriveDownloader(service.Files.Export(id, exportMimeType))
+                    ? new GoogleDriveFileHelper.GoogleDriveDownloader(service.Files.Export(id, exportMimeType))
                     : new GoogleDriveFileHelper.GoogleDriveExporter(service.Files.Get(id));
                 downloader.MediaDownloader.ProgressChanged += progress => Report(transfer, (ulong)progress.BytesDownloaded, (ulong)Math.Max(size, 0));
                 using (var stream = new FileStream(Path.Combine(localPath, fileName), FileMode.Create))
