@@ -262,7 +262,7 @@ namespace Itenso.Rtf.Parser
             {
                 i++;
             }
-            int? value = i > numberStart && rtf[i - 1] != '-' ? int.Parse(rtf.Substring(numberStart, i - numberStart)) : (int?)null;
+            int? value = i > numberStart && rtf[i - 1] != '-' ? int.Parse(rtf.Substring(numberStart, i - numberStart)) : null;
             Tag(name, value);
             return i < rtf.Length && rtf[i] == ' ' ? i + 1 : i;
         }

@@ -108,7 +108,7 @@ namespace Daldevel.Protocols
             var addresses = Dns.GetHostAddresses(Host);
             AddressFamily? family = InternetProtocol == NetworkFamilyHint.WTS_PROTOCOL_HINT_INET ? AddressFamily.InterNetwork
                 : InternetProtocol == NetworkFamilyHint.WTS_PROTOCOL_HINT_INET6 ? AddressFamily.InterNetworkV6
-                : (AddressFamily?)null;
+                : null;
 
             return addresses.FirstOrDefault(a => family == null || a.AddressFamily == family)
                 ?? throw new SocketException((int)SocketError.HostNotFound);
