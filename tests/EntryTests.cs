@@ -1443,7 +1443,7 @@ namespace Tests
         public void DataEntryKindIsFoundWithoutSubType()
         {
             Assert.NotNull(DataEntryConnectionTypeManager.Find(DataEntryConnectionType.SecureNote, null));
-            Assert.False(DataEntryConnectionTypeManager.Find(DataEntryConnectionType.SecureNote, null).IsOfType((object)ConnectionType.DataEntry, null));
+            Assert.False(DataEntryConnectionTypeManager.Find(DataEntryConnectionType.SecureNote, null).IsOfType(ConnectionType.DataEntry, null));
         }
 
         /// <summary>
