@@ -66,46 +66,46 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static void DeleteLogs(LocalLogFilter filter, DateRangeSelectionType timeSelect)
         {
             EnsureInitialized();
-            List<string> list = new List<string>();
-            List<SqliteParameter> list2 = new List<SqliteParameter>();
+            List<string> conditions = new List<string>();
+            List<SqliteParameter> parameters = new List<SqliteParameter>();
             if (filter.Type.Count > 0)
             {
-                list.Add(GetTypeParameters(filter, list2));
+                conditions.Add(GetTypeParameters(filter, parameters));
             }
             if (filter.StartDate != null)
             {
                 switch (timeSelect)
                 {
                     case DateRangeSelectionType.Before:
-                        list.Add("CreationDate < @StartDate");
+                        conditions.Add("CreationDate < @StartDate");
                         // Before and After both compare against the start of the chosen day. After
                         // therefore also removes entries made later on that same day, and Before
                         // keeps them.
-                        list2.Add(new SqliteParameter("@StartDate", DateUtils.GetStartOfDay(filter.StartDate.Value)));
+                        parameters.Add(new SqliteParameter("@StartDate", DateUtils.GetStartOfDay(filter.StartDate.Value)));
                         break;
                     case DateRangeSelectionType.Between:
                         // Between needs both dates. If EndDate is null, no date condition is
                         // added, and the delete then depends only on the type condition.
                         if (filter.EndDate != null)
                         {
-                            list.Add("CreationDate BETWEEN @StartDate AND @EndDate");
-                            list2.Add(new SqliteParameter("@StartDate", DateUtils.GetStartOfDay(filter.StartDate.Value)));
-                            list2.Add(new SqliteParameter("@EndDate", DateUtils.GetEndOfDay(filter.EndDate.Value)));
+                            conditions.Add("CreationDate BETWEEN @StartDate AND @EndDate");
+                            parameters.Add(new SqliteParameter("@StartDate", DateUtils.GetStartOfDay(filter.StartDate.Value)));
+                            parameters.Add(new SqliteParameter("@EndDate", DateUtils.GetEndOfDay(filter.EndDate.Value)));
                         }
                         break;
                     case DateRangeSelectionType.After:
-                        list.Add("CreationDate > @StartDate");
-                        list2.Add(new SqliteParameter("@StartDate", DateUtils.GetStartOfDay(filter.StartDate.Value)));
+                        conditions.Add("CreationDate > @StartDate");
+                        parameters.Add(new SqliteParameter("@StartDate", DateUtils.GetStartOfDay(filter.StartDate.Value)));
                         break;
                 }
             }
 
-            string whereText = StringUtils.Concat(list.ToArray(), " AND ");
+            string whereText = StringUtils.Concat(conditions.ToArray(), " AND ");
             // With no type or date condition the text is empty and nothing is deleted. A filter
             // with nothing set never wipes the table; DeleteAllLogs does that.
             if (whereText != string.Empty)
             {
-                SQLiteHelper.Delete(ConnectionString, LOCALLOG_TABLE_NAME, whereText, list2.ToArray());
+                SQLiteHelper.Delete(ConnectionString, LOCALLOG_TABLE_NAME, whereText, parameters.ToArray());
             }
         }
 
@@ -114,26 +114,26 @@ namespace Daldevel.RemoteDesktopManager.Managers
             EnsureInitialized();
             // Every id must parse as an int, or int.Parse throws before anything is deleted.
             List<int> listInt = listID.ConvertAll<int>(int.Parse);
-            List<SqliteParameter> list2 = new List<SqliteParameter>();
-            List<string> list1 = new List<string>();
+            List<SqliteParameter> parameters = new List<SqliteParameter>();
+            List<string> parameterNames = new List<string>();
             int compteurSqLiteParameters = 0;
             foreach (int id in listInt)
             {
                 string actId = "@ID" + id.ToString(CultureInfo.CurrentCulture);
-                list1.Add(actId);
-                list2.Add(new SqliteParameter(actId, id));
+                parameterNames.Add(actId);
+                parameters.Add(new SqliteParameter(actId, id));
                 compteurSqLiteParameters++;
                 if (compteurSqLiteParameters == 99)
                 {
                     string whereText = $"ID IN ({StringUtils.Concat(listInt.ToArray(), ", ")})";
-                    SQLiteHelper.Delete(ConnectionString, LOCALLOG_TABLE_NAME, whereText, list2.ToArray());
+                    SQLiteHelper.Delete(ConnectionString, LOCALLOG_TABLE_NAME, whereText, parameters.ToArray());
                     compteurSqLiteParameters = 0;
-                    list1.Clear();
+                    parameterNames.Clear();
                 }
             }
 
             string formatedText = $"ID IN ({StringUtils.Concat(listInt.ToArray(), ", ")})";
-            SQLiteHelper.Delete(ConnectionString, LOCALLOG_TABLE_NAME, formatedText, list2.ToArray());
+            SQLiteHelper.Delete(ConnectionString, LOCALLOG_TABLE_NAME, formatedText, parameters.ToArray());
         }
 
         public static string GetEnumTypeText(int type)
@@ -161,16 +161,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 EnsureInitialized();
 
-                List<SqliteParameter> list = new List<SqliteParameter>();
+                List<SqliteParameter> parameters = new List<SqliteParameter>();
                 // The stored version combines the application version with the running bitness,
                 // for example "<version> - 64-bit". A Version filter in SelectLog must match this
                 // full text.
-                list.Add(new SqliteParameter("@Version", ApplicationService.Version + " - " + RunningArchitectureBit));
-                list.Add(new SqliteParameter("@Category", (int)logType));
-                list.Add(new SqliteParameter("@Message", logMessage));
+                parameters.Add(new SqliteParameter("@Version", ApplicationService.Version + " - " + RunningArchitectureBit));
+                parameters.Add(new SqliteParameter("@Category", (int)logType));
+                parameters.Add(new SqliteParameter("@Message", logMessage));
 
                 string commandText = "INSERT INTO LogMessage (Version, Category, Message) VALUES(@Version, @Category, @Message)";
-                SQLiteHelper.ExecuteNonQuery(ConnectionString, commandText, list.ToArray(), false);
+                SQLiteHelper.ExecuteNonQuery(ConnectionString, commandText, parameters.ToArray(), false);
             }
             catch (Exception ex)
             {
@@ -188,36 +188,36 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static DataTable SelectLog(LocalLogFilter filter)
         {
             EnsureInitialized();
-            List<string> list1 = new List<string>();
-            List<SqliteParameter> list2 = new List<SqliteParameter>();
+            List<string> conditions = new List<string>();
+            List<SqliteParameter> parameters = new List<SqliteParameter>();
             if (filter.Type.Count > 0)
             {
-                list1.Add(GetTypeParameters(filter, list2));
+                conditions.Add(GetTypeParameters(filter, parameters));
             }
             if (!string.IsNullOrEmpty(filter.Message))
             {
-                list1.Add("Message LIKE @Message");
+                conditions.Add("Message LIKE @Message");
                 // The text is wrapped in % wildcards to find it anywhere in the message. Any % or
                 // _ the user types also acts as a wildcard.
-                list2.Add(new SqliteParameter("@Message", "%" + filter.Message + "%"));
+                parameters.Add(new SqliteParameter("@Message", "%" + filter.Message + "%"));
             }
             if (filter.StartDate != null && filter.EndDate != null)
             {
-                list1.Add("CreationDate BETWEEN @StartDate AND @EndDate");
+                conditions.Add("CreationDate BETWEEN @StartDate AND @EndDate");
                 // Widens the range to whole days, so a single-day range with equal start and end
                 // dates still matches entries from that day.
-                list2.Add(new SqliteParameter("@StartDate", DateUtils.GetStartOfDay(filter.StartDate.Value)));
-                list2.Add(new SqliteParameter("@EndDate", DateUtils.GetEndOfDay(filter.EndDate.Value)));
+                parameters.Add(new SqliteParameter("@StartDate", DateUtils.GetStartOfDay(filter.StartDate.Value)));
+                parameters.Add(new SqliteParameter("@EndDate", DateUtils.GetEndOfDay(filter.EndDate.Value)));
             }
             if (!string.IsNullOrEmpty(filter.Version))
             {
-                list1.Add("Version = @Version");
-                list2.Add(new SqliteParameter("@Version", filter.Version));
+                conditions.Add("Version = @Version");
+                parameters.Add(new SqliteParameter("@Version", filter.Version));
             }
 
-            string sqlQuery = GetLocalLogSelect(list1);
+            string sqlQuery = GetLocalLogSelect(conditions);
 
-            dataTableQuery = SQLiteHelper.GetDataTable(ConnectionString, sqlQuery, list2.ToArray());
+            dataTableQuery = SQLiteHelper.GetDataTable(ConnectionString, sqlQuery, parameters.ToArray());
             return dataTableQuery;
         }
 
@@ -231,28 +231,28 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
-        private static string GetLocalLogSelect(List<string> list)
+        private static string GetLocalLogSelect(List<string> conditions)
         {
-            string rqE = "SELECT * FROM LogMessage";
-            if (list.Count >= 1)
+            string query = "SELECT * FROM LogMessage";
+            if (conditions.Count >= 1)
             {
-                rqE = rqE + " WHERE " + StringUtils.Concat(list.ToArray(), " AND ");
+                query = query + " WHERE " + StringUtils.Concat(conditions.ToArray(), " AND ");
             }
 
-            return rqE;
+            return query;
         }
 
         private static string GetTypeParameters(LocalLogFilter filter, List<SqliteParameter> listSqLiteParameters)
         {
-            List<string> list = new List<string>();
+            List<string> categoryConditions = new List<string>();
 
             for (int i = 0; i < filter.Type.Count; i++)
             {
-                list.Add("Category = @Category" + i.ToString(CultureInfo.CurrentCulture));
+                categoryConditions.Add("Category = @Category" + i.ToString(CultureInfo.CurrentCulture));
                 listSqLiteParameters.Add(new SqliteParameter("@Category" + i.ToString(CultureInfo.CurrentCulture), filter.Type[i]));
             }
 
-            return "(" + StringUtils.Concat(list.ToArray(), " OR ") + ")";
+            return "(" + StringUtils.Concat(categoryConditions.ToArray(), " OR ") + ")";
         }
 
         private static void InitializeDb()
