@@ -11,7 +11,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 	/// </summary>
 	public class InternalConnectionList
 	{
-		Connection[] array;
+		Connection[] cachedArray;
 		readonly object groupsLock = new object();
 		Dictionary<string, Connection> groups;
 		bool isSorted;
@@ -94,7 +94,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					return;
 
 				this.isSorted = false;
-				this.array = null;
+				this.cachedArray = null;
 				// Clears the old dictionary too, so callers still holding it no longer see stale
 				// groups.
 				this.groups?.Clear();
@@ -171,13 +171,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
 			this.SortConnections();
 
-			this.array = null;
+			this.cachedArray = null;
 			this.isSorted = true;
 		}
 
 		public Connection[] ToArray()
 		{
-			return this.array ?? (this.array = this.List.ToArray());
+			return this.cachedArray ?? (this.cachedArray = this.List.ToArray());
 		}
 
 		void SortConnections()

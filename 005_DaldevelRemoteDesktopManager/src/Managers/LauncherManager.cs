@@ -50,9 +50,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		/// <returns></returns>
 		public static T GetDataSource<T>(Business.DataSources.BaseConnectionDataSource[] sources) where T : class
 		{
-			foreach (var obj in sources)
+			foreach (var source in sources)
 			{
-				T target = obj as T;
+				T target = source as T;
 
 				if (target != null)
 				{

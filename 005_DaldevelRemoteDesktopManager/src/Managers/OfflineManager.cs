@@ -2202,7 +2202,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             IsSyncingChanges = true;
-            var flag = true;
+            var refreshAtEnd = true;
             var result = true;
 
             try
@@ -2298,7 +2298,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 // A user cancel clears the offline engine and skips the final connection refresh,
                 // then rethrows.
                 Clear();
-                flag = false;
+                refreshAtEnd = false;
                 throw;
             }
             finally
@@ -2307,7 +2307,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 {
                     UIManager.FrmMain.RefreshDataSources();
 
-                    if (flag)
+                    if (refreshAtEnd)
                     {
                         dic.ForEach(g => ConnectionManager.RefreshConnections(g.Key.Engine));
                         RefreshView(result);
