@@ -17,10 +17,7 @@ namespace Daldevel.RemoteDesktopManager.Services
         /// </summary>
         bool CopySecure(string value, bool showEmptyMessage = false);
         string GetText();
-        /// <summary>
-        /// The new keyword hides a Paste member of the same name inherited through IService.
-        /// </summary>
-        new Business.Connection[] Paste(string currentGroup);
+        Business.Connection[] Paste(string currentGroup);
         bool SetText(string value);
     }
 }
