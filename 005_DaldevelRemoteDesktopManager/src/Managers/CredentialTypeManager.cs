@@ -267,8 +267,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                 case CredentialPersonalGuid:
                     {
-                        var mode = credentialResolveMode;
-                        resolver = new CredentialPersonalCredentialResolver(connection.Credentials) { CredentialResolveMode = mode };
+                        resolver = new CredentialPersonalCredentialResolver(connection.Credentials) { CredentialResolveMode = credentialResolveMode };
                         resolver.Execute(connection, connection, destination);
                     }
                     break;

@@ -430,17 +430,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (!CanLogInDataSource || !CanLogConnection(connection))
                 return;
 
-            LogConnectionOpenedInfo info = logConnectionOpenedInfo;
             try
             {
                 if (OfflineManager.IsOffline)
-                    OfflineManager.LogConnectionOpened(info);
+                    OfflineManager.LogConnectionOpened(logConnectionOpenedInfo);
                 else
-                    ConnectionManager.DataSource.Log.LogConnectionOpened(info);
+                    ConnectionManager.DataSource.Log.LogConnectionOpened(logConnectionOpenedInfo);
             }
             catch
             {
-                OfflineManager.LogConnectionOpened(info);
+                OfflineManager.LogConnectionOpened(logConnectionOpenedInfo);
             }
         }
 

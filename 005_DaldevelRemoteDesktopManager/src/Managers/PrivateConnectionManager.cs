@@ -696,13 +696,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     copy.UserVaultMigrationID = Guid.Empty; //Important, we can't have null in UserVaultMigrationID for the migration to work again (next time)
 
                     var raw = SerializationManager.SaveObjectToString(copy);
-                    var migrated = raw;
 
                     // Each old ID is replaced as plain text across the whole serialized entry, so
                     // every reference to a migrated entry anywhere in the entry is rewritten, not
                     // only known link fields. Mappings are applied one after another, each to the
                     // output of the previous one.
-                    migrated = mappings.Aggregate(migrated, (xml, mapping) => Regex.Replace(xml, mapping.OldID.ToString(), mapping.NewID.ToString()));
+                    var migrated = mappings.Aggregate(raw, (xml, mapping) => Regex.Replace(xml, mapping.OldID.ToString(), mapping.NewID.ToString()));
 
                     // When only changed entries are wanted, an entry whose serialized text is the
                     // same after all replacements is dropped rather than saved again.

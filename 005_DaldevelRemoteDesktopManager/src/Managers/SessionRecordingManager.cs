@@ -630,15 +630,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static SessionRecordingInfo[] GetLocalSessionRecordingFiles(string localPath)
         {
-            string path = localPath;
-
-            if (!Directory.Exists(path))
+            if (!Directory.Exists(localPath))
             {
                 LogManager.LogDebug("GetLocalSessionRecordingFiles: Path doesn't exist.", DebugLevel.Info);
                 return new SessionRecordingInfo[0];
             }
 
-            string[] files = Directory.GetFiles(path, "*.rfi");
+            string[] files = Directory.GetFiles(localPath, "*.rfi");
             List<SessionRecordingInfo> list = new List<SessionRecordingInfo>();
 
             foreach (string file in files)
