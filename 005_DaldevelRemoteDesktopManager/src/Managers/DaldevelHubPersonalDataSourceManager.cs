@@ -350,19 +350,19 @@ namespace Daldevel.RemoteDesktopManager.Managers
             // this method.
             var histories = handbooks.Select(history =>
             {
-                ConnectionHandbookPage h2 = JsonManager.LoadObjectFromString<ConnectionHandbookPage>(DecryptDataAsUTF8String(dataSourceID, history.HandbookPage.Data));
+                ConnectionHandbookPage page = JsonManager.LoadObjectFromString<ConnectionHandbookPage>(DecryptDataAsUTF8String(dataSourceID, history.HandbookPage.Data));
                 return new ConnectionHandbookPageHistory()
                 {
                     ConnectionID = connectionID.ToString(),
                     ID = history.Id.ToString(),
                     ConnectionHandbookPageID = handbookPageID.ToString(),
-                    Name = h2.Name,
+                    Name = page.Name,
                     HistoryType = history.Type == HandbookPageHistoryType.Create ? "i" : "u",
                     IsRevertable = true,
                     ModifiedDate = history.ModificationDate,
-                    ModifiedUsername = h2.ModifiedUsername,
-                    ModifiedLoggedUsername = h2.ModifiedLoggedUsername,
-                    Data = h2.Data
+                    ModifiedUsername = page.ModifiedUsername,
+                    ModifiedLoggedUsername = page.ModifiedLoggedUsername,
+                    Data = page.Data
                 };
             });
 

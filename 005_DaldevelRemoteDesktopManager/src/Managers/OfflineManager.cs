@@ -839,13 +839,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
             // SyncToOfflineFile disposes these copies.
             connections = connections.Select(c => c.Copy()).ToArray();
 
-            var c1 = new OfflineActionSync()
+            var action = new OfflineActionSync()
             {
                 Connections = connections,
                 DataSource = dataSource
             };
 
-            queue.Enqueue(c1);
+            queue.Enqueue(action);
         }
 
         public static void Merge(BaseConnectionDataSource dataSource, Connection connection)
@@ -867,13 +867,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             connection = connection.Copy();
 
-            var c1 = new OfflineActionSync
+            var action = new OfflineActionSync
             {
                 Connections = new[] { connection },
                 DataSource = dataSource
             };
 
-            queue.Enqueue(c1);
+            queue.Enqueue(action);
         }
 
         public static bool OfflineFileExists(BaseOfflineEngine offlineEngine)
@@ -1582,13 +1582,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (q == null)
                 return;
 
-            var l = new List<OfflineActionSync>();
+            var pendingActions = new List<OfflineActionSync>();
 
             // Items are collected until the queue is idle for about 10 ms, and then flushed as one
             // write per data source ID. This coalesces bursts of merges.
             while (q.IsStopped == false)
             {
-                if (l.Count > 0 && q.HasItems == false)
+                if (pendingActions.Count > 0 && q.HasItems == false)
                 {
                     System.Threading.Thread.Sleep(10);
 
@@ -1596,7 +1596,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     {
                         // Null entries and entries with no connections or no data source are
                         // dropped before grouping.
-                        var groups = l.Where(i => i != null && !ArrayUtils.IsNullOrEmpty(i.Connections) && i.DataSource != null).GroupBy(a => a.DataSource.ID).ToList();
+                        var groups = pendingActions.Where(i => i != null && !ArrayUtils.IsNullOrEmpty(i.Connections) && i.DataSource != null).GroupBy(a => a.DataSource.ID).ToList();
                         if (OptionService.Options.DisableOfflineMultiThread)
                         {
                             ThreadManager.Invoke(() => groups.ForEach(SyncToOfflineFile), true, false);
@@ -1606,7 +1606,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                             groups.ForEach(SyncToOfflineFile);
                         }
 
-                        l.Clear();
+                        pendingActions.Clear();
                     }
                 }
 
@@ -1614,7 +1614,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 if (quitOnEmpty && q.HasItems == false)
                     return;
 
-                l.Add(q.Dequeue());
+                pendingActions.Add(q.Dequeue());
             }
         }
 

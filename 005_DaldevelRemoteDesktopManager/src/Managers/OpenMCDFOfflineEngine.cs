@@ -597,9 +597,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                 // The key stream is always encrypted with the offline password, while every other
                 // value is encrypted with the key returned here.
-                string s = password == null ? this.DataSource.OfflinePassword.FromSecureString() : password.FromSecureString();
+                string offlinePassword = password == null ? this.DataSource.OfflinePassword.FromSecureString() : password.FromSecureString();
 
-                return this.ReadFromSecuredStream(key, s);
+                return this.ReadFromSecuredStream(key, offlinePassword);
             }
         }
 

@@ -830,16 +830,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             var digits = new string(name.Where(char.IsDigit).ToArray()); // Retrieve the digits used as version
-            int val;
-            if (!int.TryParse(digits, out val)) // Parse the existing version
+            int version;
+            if (!int.TryParse(digits, out version)) // Parse the existing version
             {
-                val = 0;
+                version = 0;
             }
 
             name = name.Substring(0, name.Length - digits.Length); // Remove the digits used as version
             // D2 pads to at least two digits; once the value passes 99 the suffix simply grows to
             // three digits.
-            return Path.Combine(dir, string.Format("{0}{1:D2}{2}", name, val + 1, extension)); // Format the final output filename   
+            return Path.Combine(dir, string.Format("{0}{1:D2}{2}", name, version + 1, extension)); // Format the final output filename   
         }
 
         /// <summary>
