@@ -38,26 +38,26 @@ namespace Client
                     case RemoteRegistryKeyValueType.REG_BINARY:
                         {
                             // Data that is not a byte array is treated the same as an empty one.
-                            byte[] tmpArray = this.Data as byte[];
-                            if (tmpArray == null || tmpArray.Length == 0)
+                            byte[] bytes = this.Data as byte[];
+                            if (bytes == null || bytes.Length == 0)
                             {
                                 return "(zero-length binary value)";
                             }
                             else
                             {
-                                var tmpVals = new List<string>();
-                                foreach (var tmpByte in tmpArray)
+                                var hexPairs = new List<string>();
+                                foreach (var dataByte in bytes)
                                 {
                                     // Each byte is written as two upper-case hex digits, for
                                     // example 10 becomes "0A" and 255 becomes "FF", and the digits
                                     // are joined with single spaces.
-                                    string bins = Convert.ToString(tmpByte, 2);
+                                    string bins = Convert.ToString(dataByte, 2);
                                     int ints = Convert.ToInt32(bins, 2);
                                     string value = ints.ToString("X2");
-                                    tmpVals.Add(value);
+                                    hexPairs.Add(value);
                                 }
 
-                                return String.Join(" ", tmpVals.ToArray());
+                                return String.Join(" ", hexPairs.ToArray());
                             }
                         }
                     case RemoteRegistryKeyValueType.REG_DWORD:
@@ -72,14 +72,14 @@ namespace Client
                         // Data that is not a string array shows as empty; otherwise the entries
                         // are joined with single spaces, so entries that contain spaces cannot be
                         // told apart.
-                        string[] tmp = this.Data as string[];
-                        if (tmp == null || tmp.Length == 0)
+                        string[] strings = this.Data as string[];
+                        if (strings == null || strings.Length == 0)
                         {
                             return string.Empty;
                         }
                         else
                         {
-                            return String.Join(" ", tmp);
+                            return String.Join(" ", strings);
                         }
                     case RemoteRegistryKeyValueType.REG_QWORD:
                         {
