@@ -51,10 +51,7 @@ namespace Client
                                     // Each byte is written as two upper-case hex digits, for
                                     // example 10 becomes "0A" and 255 becomes "FF", and the digits
                                     // are joined with single spaces.
-                                    string bins = Convert.ToString(dataByte, 2);
-                                    int ints = Convert.ToInt32(bins, 2);
-                                    string value = ints.ToString("X2");
-                                    hexPairs.Add(value);
+                                    hexPairs.Add(dataByte.ToString("X2"));
                                 }
 
                                 return String.Join(" ", hexPairs.ToArray());
