@@ -654,8 +654,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             // viewer below gets its own copy whatever the debug level.
             if (OptionManager.Options.IsDebugLevel(level) || force)
             {
-                string s = $"[{FormatManager.FormatDate(DateTime.Now, false)} {FormatManager.FormatTime(DateTime.Now, true)}]DEBUG {text}\r\n";
-                WriteToFile(FileService.LogDebugFileName, s);
+                string line = $"[{FormatManager.FormatDate(DateTime.Now, false)} {FormatManager.FormatTime(DateTime.Now, true)}]DEBUG {text}\r\n";
+                WriteToFile(FileService.LogDebugFileName, line);
 
                 if (ProfileService.Viewer != null && ProfileService.Viewer.Visible)
                     ProfileService.Viewer.LogDebug(text);
@@ -780,14 +780,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (ApplicationService.Is64Bit)
                 architecture = " " + SystemService.RunningArchitectureBit;
 
-            string s = $"[{FormatManager.FormatDate(DateTime.Now, false)} {FormatManager.FormatTime(DateTime.Now, true)} - {ApplicationService.Version}{architecture}]ERROR {error}\r\n";
+            string line = $"[{FormatManager.FormatDate(DateTime.Now, false)} {FormatManager.FormatTime(DateTime.Now, true)} - {ApplicationService.Version}{architecture}]ERROR {error}\r\n";
             try
             {
                 // File and Database are independent settings and Both writes to each; any other
                 // value writes nowhere.
                 if (OptionManager.Options.LocalLogRecord == LocalLogRecordType.File || OptionManager.Options.LocalLogRecord == LocalLogRecordType.Both)
                 {
-                    WriteToFile(FileService.LogFileName, s);
+                    WriteToFile(FileService.LogFileName, line);
                 }
 
                 if (OptionManager.Options.LocalLogRecord == LocalLogRecordType.Database || OptionManager.Options.LocalLogRecord == LocalLogRecordType.Both)
@@ -857,11 +857,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (string.IsNullOrEmpty(message))
                 return;
 
-            string s = $"[{FormatManager.FormatDate(DateTime.Now, false)} {FormatManager.FormatTime(DateTime.Now, true)}]INFO {message}\r\n";
+            string line = $"[{FormatManager.FormatDate(DateTime.Now, false)} {FormatManager.FormatTime(DateTime.Now, true)}]INFO {message}\r\n";
 
             if (OptionManager.Options.LocalLogRecord == LocalLogRecordType.File || OptionManager.Options.LocalLogRecord == LocalLogRecordType.Both)
             {
-                WriteToFile(FileService.LogFileName, s);
+                WriteToFile(FileService.LogFileName, line);
             }
 
             if (OptionManager.Options.LocalLogRecord == LocalLogRecordType.Database || OptionManager.Options.LocalLogRecord == LocalLogRecordType.Both)
@@ -1562,8 +1562,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (OptionManager.Options.LogConnection != LogConnectionType.File)
                 return;
 
-            string s = $"[{FormatManager.FormatDate(DateTime.Now, false)} {FormatManager.FormatTime(DateTime.Now, true)}] {log}\r\n";
-            WriteToFile(FileService.ConnectionLogFileName, s);
+            string line = $"[{FormatManager.FormatDate(DateTime.Now, false)} {FormatManager.FormatTime(DateTime.Now, true)}] {log}\r\n";
+            WriteToFile(FileService.ConnectionLogFileName, line);
         }
 
         private static string GetTypeName(Connection connection)
