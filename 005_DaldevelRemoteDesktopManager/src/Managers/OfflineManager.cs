@@ -2166,10 +2166,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (changes == null)
                 changes = new List<OfflineChange>();
 
-            var dic = changes.GroupBy(c => c.OfflineEngine, d => d).ToDictionary(d => new OfflineRollback(d.Key), i =>  i.ToList());
+            var changesByEngine = changes.GroupBy(c => c.OfflineEngine, d => d).ToDictionary(d => new OfflineRollback(d.Key), i =>  i.ToList());
 
             // We expect there to be one and only one engine per public and one engine per private vault
-            var rollback = dic.Keys.FirstOrDefault(k => k.OfflineEngine.DataSource.PrivateVaultMode == false);
+            var rollback = changesByEngine.Keys.FirstOrDefault(k => k.OfflineEngine.DataSource.PrivateVaultMode == false);
             var mainEngine = rollback?.OfflineEngine ?? CurrentOfflineEngine;
 
             if (rollback == null)
@@ -2207,7 +2207,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             try
             {
-                foreach (var data in dic)
+                foreach (var data in changesByEngine)
                 {
                     var engine = data.Key.Engine;
                     
@@ -2249,14 +2249,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                         // Cancelling the dialog reverts every engine to its snapshot, so the
                         // offline edits stay pending.
-                        dic.ForEach(g => RevertChanges(g.Key, g.Value));
+                        changesByEngine.ForEach(g => RevertChanges(g.Key, g.Value));
                         return false;
                     }
 
                     result = false;
                     var errorCount = 0;
 
-                    dic.ForEach(g =>
+                    changesByEngine.ForEach(g =>
                     {
                         // Rejects run before accepts in each engine group, so restored originals
                         // are in place before accepted changes are applied.
@@ -2276,7 +2276,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 SyncOfflineUserOverrideChanges(rollback);
                 SyncOfflinePrivateVaultChanges(rollback);
 
-                dic.ForEach(data =>
+                changesByEngine.ForEach(data =>
                 {
                     BaseOfflineEngine offlineEngine = data.Key.OfflineEngine;
                     // The cache version and ID are adopted from the offline engine so the next
@@ -2309,7 +2309,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                     if (refreshAtEnd)
                     {
-                        dic.ForEach(g => ConnectionManager.RefreshConnections(g.Key.Engine));
+                        changesByEngine.ForEach(g => ConnectionManager.RefreshConnections(g.Key.Engine));
                         RefreshView(result);
                     }
                 }
