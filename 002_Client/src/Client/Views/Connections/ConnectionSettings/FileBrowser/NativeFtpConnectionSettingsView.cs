@@ -12,11 +12,9 @@ using System.Linq;
 using Client.Windows.Select;
 using Core;
 using Type = System.Type;
-using
-    Daldevel.RemoteDesktopManager.Properties;
+using Daldevel.RemoteDesktopManager.Properties;
 
-namespace Client.Views.Connections.ConnectionSettings.
-    FileBrowser
+namespace Client.Views.Connections.ConnectionSettings.FileBrowser
 {
     [EditorForTypeDescriptor(typeof(Daldevel.RemoteDesktopManager.Business.NativeFtpConnectionTypeDescriptor))]
     public class NativeFtpConnectionSettingsView : BaseConnectionSettingsView, IOptionChangeAware
