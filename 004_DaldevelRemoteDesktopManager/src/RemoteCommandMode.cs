@@ -15,6 +15,6 @@ namespace Daldevel.RemoteDesktopManager
         Mode1,
         Mode3,
         Mode4,
-        SessionAnalviRixActivity
+        SessionAndRemoteActivity
     }
 }

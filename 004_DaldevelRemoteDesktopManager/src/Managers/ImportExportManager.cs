@@ -1451,7 +1451,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			}
 			catch
 			{
-				UIService.ShowErrorMessage(MsgResources.InvalialviRixDesktopSession);
+				UIService.ShowErrorMessage(MsgResources.InvalidRemoteDesktopSession);
 				return false;
 			}
 		}

@@ -1251,7 +1251,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private static void Load()
         {
             LoadDefaultDescriptors();
-            LoaalviRixDesktopManagerDescriptors();
+            LoadRemoteDesktopManagerDescriptors();
         }
 
         /// <summary>
@@ -1318,7 +1318,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             descriptors.Add(new PasswordListResolverConnectionTypeDescriptor());
         }
 
-        private static void LoaalviRixDesktopManagerDescriptors()
+        private static void LoadRemoteDesktopManagerDescriptors()
         {
             descriptors.Add(new ApiKeyCredentialResolverConnectionTypeDescriptor());
             descriptors.Add(new AppleKeychainCredentialResolverConnectionTypeDescriptor());

@@ -32,7 +32,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return dataSource.SupportRemoteCommandsThroughDataSource;
         }
 
-        public static bool CommandWillBeExecutealviRixly(Connection connection, ConnectionContext context)
+        public static bool CommandWillBeExecutedRemotely(Connection connection, ConnectionContext context)
         {
             if (connection == null)
                 return false;

@@ -1939,9 +1939,9 @@ namespace Daldevel.RemoteDesktopManager.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Invalialvi rix desktop session.
         /// </summary>
-        public static string InvalialviRixDesktopSession {
+        public static string InvalidRemoteDesktopSession {
             get {
-                return ResourceManager.GetString("InvalialviRixDesktopSession", resourceCulture);
+                return ResourceManager.GetString("InvalidRemoteDesktopSession", resourceCulture);
             }
         }
         

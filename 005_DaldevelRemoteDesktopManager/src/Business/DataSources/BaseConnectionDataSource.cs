@@ -230,7 +230,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             Duo = string.Empty;
             DuoApiHostname = string.Empty;
             RepositoryID = String.Empty;
-            RemoteCommandMode = RemoteCommandMode.SessionAnalviRixActivity;
+            RemoteCommandMode = RemoteCommandMode.SessionAndRemoteActivity;
             LastKnownOfflineMode = OfflineMode.Unknown;
 
             BeforeConnectVPNFileName = string.Empty;
@@ -1218,7 +1218,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         [System.ComponentModel.DefaultValue(false)]
         public bool ProtectWithFingerprint { get; set; }
 
-        [System.ComponentModel.DefaultValue(RemoteCommandMode.SessionAnalviRixActivity)]
+        [System.ComponentModel.DefaultValue(RemoteCommandMode.SessionAndRemoteActivity)]
         public RemoteCommandMode RemoteCommandMode { get; set; }
 
         public RepositoryEntity Repository { get; set; }

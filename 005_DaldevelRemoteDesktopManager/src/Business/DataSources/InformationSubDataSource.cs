@@ -16,7 +16,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
     /// </summary>
     public class InformationSubDataSource : SubDataSource
     {
-        private static void AdalviRixDesktopVersionRow(StringBuilder sb)
+        private static void AddRemoteDesktopVersionRow(StringBuilder sb)
         {
         }
 
@@ -432,7 +432,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             DataSourceInformationManager.BeginTable(sb, UIResources.lblSystemInformation, "Container", "title");
 
             DataSourceInformationManager.AddRow(sb, UIResources.lblVersion, rdmVersion);
-            AdalviRixDesktopVersionRow(sb);
+            AddRemoteDesktopVersionRow(sb);
             DataSourceInformationManager.AddRow(sb, UIResources.lblDotNetFrameworkVersion, SystemManager.DotNetRunTime);
             DataSourceInformationManager.AddRow(sb, UIResources.lblCurrentUser, SecurityManager.CurrentWindowsUserName);
 

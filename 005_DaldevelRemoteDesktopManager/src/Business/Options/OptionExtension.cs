@@ -430,7 +430,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         public int FreDashBoardVerticalSplitterDistance { get; set; }
 
         [DefaultValue(0)]
-        public int FreEmbeddealviRixEventsHorizontalSplitterDistance { get; set; }
+        public int FreEmbeddedRemoteEventsHorizontalSplitterDistance { get; set; }
         
         [DefaultValue(false)]
         public bool FrmCloseOnCopy { get; set; }
