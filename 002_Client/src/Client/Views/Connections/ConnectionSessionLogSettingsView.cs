@@ -70,7 +70,7 @@ namespace Client.Views.Connections
             }
             else
             {
-                this.chkWarnIfAlreadyOpened.Sensitive = this.connection.OpenEmbedded && (uint) ConnectionTypeService.SupportLogCloseEmbedded (this.connection.ConnectionType, this.connection.ConnectionSubType) > 0U || !this.connection.OpenEmbedded && (uint) ConnectionTypeService.SupportLogCloseExternal (this.connection.ConnectionType, this.connection.ConnectionSubType) > 0U;
+                this.chkWarnIfAlreadyOpened.Sensitive = this.connection.OpenEmbedded && ConnectionTypeService.SupportLogCloseEmbedded (this.connection.ConnectionType, this.connection.ConnectionSubType) != ConnectionLogCloseMode.None || !this.connection.OpenEmbedded && ConnectionTypeService.SupportLogCloseExternal (this.connection.ConnectionType, this.connection.ConnectionSubType) != ConnectionLogCloseMode.None;
                 this.lblWarnIfAlreadyOpenedNotSupported.Visible = !this.chkWarnIfAlreadyOpened.Sensitive;
             }
         }
