@@ -37,8 +37,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 return connectionList;
             }
-            Hashtable splittedGroups = new Hashtable();
-
             Hashtable groups = new Hashtable();
 
             foreach (Connection connection in connections)
@@ -58,7 +56,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             }
 
-            splittedGroups = new Hashtable();
+            Hashtable splittedGroups = new Hashtable();
 
             foreach (Connection connection in connections)
             {
@@ -295,7 +293,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         // children, already moved into the same path, merge into the existing
                         // folder.
                         if (GroupConnectionManager.GetConnectionListInGroup(group, false, string.Empty, PrivateConnectionManager.IsCurrent)
-                        .Any(x => x.ConnectionType == ConnectionType.Group && x.Group == clone.Group && x.ID != clone.ID) && item.Tag as string != virtualFolderTag)
+                        .Any(x => x.ConnectionType == ConnectionType.Group && x.Group == clone.Group && x.ID != clone.ID) && item.Tag != virtualFolderTag)
                         {
                             ConnectionManager.DeleteConnection(datasource, clone);
                             clone.Tag = virtualFolderTag;
@@ -338,7 +336,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         clone.Group = string.Join(";", groupNames.Distinct());
                     }
 
-                    if (clone.Tag as string != virtualFolderTag)
+                    if (clone.Tag != virtualFolderTag)
                         connectionsToSave.Add(clone);
                 }
             }
@@ -551,8 +549,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (item.EndsWith("\\"))
             {
                 // Only one trailing backslash is removed.
-                string t = item.Substring(0, item.Length - 1);
-                return t;
+                return item.Substring(0, item.Length - 1);
             }
             return item;
         }

@@ -117,7 +117,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         protected static Connection[] AvailableParents(Connection[] selectedConnections)
         {
-            var avaibachilds = new List<Connection>();
+            var availableParents = new List<Connection>();
             foreach (Connection connection in ConnectionService.Connections)
             {
                 if (connection.Parent == null && !IsSelected(selectedConnections, connection.ID))
@@ -126,11 +126,11 @@ namespace Daldevel.RemoteDesktopManager.Business
                     // found again.
                     Connection newConnectionClone = connection.Clone(false, false);
                     newConnectionClone.ID = connection.ID;
-                    avaibachilds.Add(newConnectionClone);
+                    availableParents.Add(newConnectionClone);
                 }
             }
 
-            return avaibachilds.ToArray();
+            return availableParents.ToArray();
         }
 
         protected static Connection[] ExcludeConnections(List<Guid> parentIDs, Connection[] convertedConnections)
@@ -203,7 +203,7 @@ namespace Daldevel.RemoteDesktopManager.Business
             var newVPN = ConnectionService.CreateConnectionInstance(ConnectionType.VPN, true);
 
             newVPN.Name = newVPNName;
-            newVPN.Group = ((IConnectionSource)UIService.FrmMain).CurrentGroup;
+            newVPN.Group = UIService.FrmMain.CurrentGroup;
             newVPN.CredentialConnectionID = connection.VPN.VPNCredentialConnectionID;
             // The VPN settings are cloned so that later changes to the session do not alter the
             // new entry.

@@ -267,8 +267,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                 case CredentialPersonalGuid:
                     {
-                        var mode = credentialResolveMode;
-                        resolver = new CredentialPersonalCredentialResolver(connection.Credentials) { CredentialResolveMode = mode };
+                        resolver = new CredentialPersonalCredentialResolver(connection.Credentials) { CredentialResolveMode = credentialResolveMode };
                         resolver.Execute(connection, connection, destination);
                     }
                     break;
@@ -1252,7 +1251,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private static void Load()
         {
             LoadDefaultDescriptors();
-            LoaalviRixDesktopManagerDescriptors();
+            LoadRemoteDesktopManagerDescriptors();
         }
 
         /// <summary>
@@ -1319,7 +1318,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             descriptors.Add(new PasswordListResolverConnectionTypeDescriptor());
         }
 
-        private static void LoaalviRixDesktopManagerDescriptors()
+        private static void LoadRemoteDesktopManagerDescriptors()
         {
             descriptors.Add(new ApiKeyCredentialResolverConnectionTypeDescriptor());
             descriptors.Add(new AppleKeychainCredentialResolverConnectionTypeDescriptor());

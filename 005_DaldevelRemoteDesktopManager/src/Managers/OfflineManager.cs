@@ -839,13 +839,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
             // SyncToOfflineFile disposes these copies.
             connections = connections.Select(c => c.Copy()).ToArray();
 
-            var c1 = new OfflineActionSync()
+            var action = new OfflineActionSync()
             {
                 Connections = connections,
                 DataSource = dataSource
             };
 
-            queue.Enqueue(c1);
+            queue.Enqueue(action);
         }
 
         public static void Merge(BaseConnectionDataSource dataSource, Connection connection)
@@ -867,13 +867,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             connection = connection.Copy();
 
-            var c1 = new OfflineActionSync
+            var action = new OfflineActionSync
             {
                 Connections = new[] { connection },
                 DataSource = dataSource
             };
 
-            queue.Enqueue(c1);
+            queue.Enqueue(action);
         }
 
         public static bool OfflineFileExists(BaseOfflineEngine offlineEngine)
@@ -1182,7 +1182,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             // None is passed as null, which lets the engine keep any action already recorded for
             // the connection. The original data is stored alongside for a later revert.
-            dataSource.OfflineEngine.AddOrUpdate(connection, connection.OfflineAction == OfflineAction.None ? (OfflineAction?)null : connection.OfflineAction, dataSource.OfflineEngine.GetOriginalData(connection));
+            dataSource.OfflineEngine.AddOrUpdate(connection, connection.OfflineAction == OfflineAction.None ? null : connection.OfflineAction, dataSource.OfflineEngine.GetOriginalData(connection));
         }
 
         public static void UpdateCurrentOfflineDatasourceSettings(BaseConnectionDataSource dataSource)
@@ -1582,13 +1582,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (q == null)
                 return;
 
-            var l = new List<OfflineActionSync>();
+            var pendingActions = new List<OfflineActionSync>();
 
             // Items are collected until the queue is idle for about 10 ms, and then flushed as one
             // write per data source ID. This coalesces bursts of merges.
             while (q.IsStopped == false)
             {
-                if (l.Count > 0 && q.HasItems == false)
+                if (pendingActions.Count > 0 && q.HasItems == false)
                 {
                     System.Threading.Thread.Sleep(10);
 
@@ -1596,7 +1596,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     {
                         // Null entries and entries with no connections or no data source are
                         // dropped before grouping.
-                        var groups = l.Where(i => i != null && !ArrayUtils.IsNullOrEmpty(i.Connections) && i.DataSource != null).GroupBy(a => a.DataSource.ID).ToList();
+                        var groups = pendingActions.Where(i => i != null && !ArrayUtils.IsNullOrEmpty(i.Connections) && i.DataSource != null).GroupBy(a => a.DataSource.ID).ToList();
                         if (OptionService.Options.DisableOfflineMultiThread)
                         {
                             ThreadManager.Invoke(() => groups.ForEach(SyncToOfflineFile), true, false);
@@ -1606,7 +1606,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                             groups.ForEach(SyncToOfflineFile);
                         }
 
-                        l.Clear();
+                        pendingActions.Clear();
                     }
                 }
 
@@ -1614,7 +1614,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 if (quitOnEmpty && q.HasItems == false)
                     return;
 
-                l.Add(q.Dequeue());
+                pendingActions.Add(q.Dequeue());
             }
         }
 
@@ -2166,10 +2166,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (changes == null)
                 changes = new List<OfflineChange>();
 
-            var dic = changes.GroupBy(c => c.OfflineEngine, d => d).ToDictionary(d => new OfflineRollback(d.Key), i =>  i.ToList());
+            var changesByEngine = changes.GroupBy(c => c.OfflineEngine, d => d).ToDictionary(d => new OfflineRollback(d.Key), i =>  i.ToList());
 
             // We expect there to be one and only one engine per public and one engine per private vault
-            var rollback = dic.Keys.FirstOrDefault(k => k.OfflineEngine.DataSource.PrivateVaultMode == false);
+            var rollback = changesByEngine.Keys.FirstOrDefault(k => k.OfflineEngine.DataSource.PrivateVaultMode == false);
             var mainEngine = rollback?.OfflineEngine ?? CurrentOfflineEngine;
 
             if (rollback == null)
@@ -2202,12 +2202,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             IsSyncingChanges = true;
-            var flag = true;
+            var refreshAtEnd = true;
             var result = true;
 
             try
             {
-                foreach (var data in dic)
+                foreach (var data in changesByEngine)
                 {
                     var engine = data.Key.Engine;
                     
@@ -2249,14 +2249,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                         // Cancelling the dialog reverts every engine to its snapshot, so the
                         // offline edits stay pending.
-                        dic.ForEach(g => RevertChanges(g.Key, g.Value));
+                        changesByEngine.ForEach(g => RevertChanges(g.Key, g.Value));
                         return false;
                     }
 
                     result = false;
                     var errorCount = 0;
 
-                    dic.ForEach(g =>
+                    changesByEngine.ForEach(g =>
                     {
                         // Rejects run before accepts in each engine group, so restored originals
                         // are in place before accepted changes are applied.
@@ -2276,7 +2276,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 SyncOfflineUserOverrideChanges(rollback);
                 SyncOfflinePrivateVaultChanges(rollback);
 
-                dic.ForEach(data =>
+                changesByEngine.ForEach(data =>
                 {
                     BaseOfflineEngine offlineEngine = data.Key.OfflineEngine;
                     // The cache version and ID are adopted from the offline engine so the next
@@ -2298,7 +2298,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 // A user cancel clears the offline engine and skips the final connection refresh,
                 // then rethrows.
                 Clear();
-                flag = false;
+                refreshAtEnd = false;
                 throw;
             }
             finally
@@ -2307,9 +2307,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 {
                     UIManager.FrmMain.RefreshDataSources();
 
-                    if (flag)
+                    if (refreshAtEnd)
                     {
-                        dic.ForEach(g => ConnectionManager.RefreshConnections(g.Key.Engine));
+                        changesByEngine.ForEach(g => ConnectionManager.RefreshConnections(g.Key.Engine));
                         RefreshView(result);
                     }
                 }

@@ -830,16 +830,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
 
             var digits = new string(name.Where(char.IsDigit).ToArray()); // Retrieve the digits used as version
-            int val;
-            if (!int.TryParse(digits, out val)) // Parse the existing version
+            int version;
+            if (!int.TryParse(digits, out version)) // Parse the existing version
             {
-                val = 0;
+                version = 0;
             }
 
             name = name.Substring(0, name.Length - digits.Length); // Remove the digits used as version
             // D2 pads to at least two digits; once the value passes 99 the suffix simply grows to
             // three digits.
-            return Path.Combine(dir, string.Format("{0}{1:D2}{2}", name, val + 1, extension)); // Format the final output filename   
+            return Path.Combine(dir, string.Format("{0}{1:D2}{2}", name, version + 1, extension)); // Format the final output filename   
         }
 
         /// <summary>
@@ -1085,7 +1085,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     // The value is stored as DateTime ticks, without Kind. FromBinary on plain
                     // ticks gives an Unspecified kind, while the setter's null default uses UtcNow
                     // ticks.
-                    return ArrayUtils.IsNullOrEmpty(this.ExpirationSafe) ? (DateTime?) null : DateTime.FromBinary(BitConverter.ToInt64(this.offlineEngine.ReadFromSecuredBytes(this.ExpirationSafe, this.Key), 0));
+                    return ArrayUtils.IsNullOrEmpty(this.ExpirationSafe) ? null : DateTime.FromBinary(BitConverter.ToInt64(this.offlineEngine.ReadFromSecuredBytes(this.ExpirationSafe, this.Key), 0));
                 }
                 set
                 {

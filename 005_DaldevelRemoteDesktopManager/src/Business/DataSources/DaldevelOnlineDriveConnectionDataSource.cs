@@ -586,10 +586,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 return value;
             }
 
-            var cc = value;
             var uploadKey = UploadKey();
             var uploadIV = Guid.Empty;
-            var result = Managers.UnsafeEncryptionManager.DecryptWithSalt(cc, uploadKey, uploadIV.ToString());
+            var result = Managers.UnsafeEncryptionManager.DecryptWithSalt(value, uploadKey, uploadIV.ToString());
             return result;
         }
 
@@ -600,10 +599,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 return value;
             }
 
-            var cc = value;
             var uploadKey = UploadKey();
             var uploadIV = Guid.Empty;
-            var result = Managers.UnsafeEncryptionManager.EncryptWithSalt(cc, uploadKey, uploadIV.ToString());
+            var result = Managers.UnsafeEncryptionManager.EncryptWithSalt(value, uploadKey, uploadIV.ToString());
             return result;
         }
 
@@ -871,7 +869,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             Managers.ThreadManager.Invoke(() =>
             {
                 Managers.OfflineManager.GoOnline();
-                ((IConnectionSource)Kernel.UIService.FrmMain).RefreshView(true);
+                Kernel.UIService.FrmMain.RefreshView(true);
 
                 fileSystemWatcher.EnableRaisingEvents = true;
             });

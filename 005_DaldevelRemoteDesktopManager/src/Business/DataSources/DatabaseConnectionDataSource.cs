@@ -1004,10 +1004,10 @@ WHERE ID = @ID;";
                             {
                                 if (!dataReader.IsDBNull(0))
                                 {
-                                    var str = dataReader.GetString(0);
-                                    if (!string.IsNullOrEmpty(str))
+                                    var value = dataReader.GetString(0);
+                                    if (!string.IsNullOrEmpty(value))
                                     {
-                                        data.Add(str);
+                                        data.Add(value);
                                     }
                                 }
                             }
@@ -1496,9 +1496,8 @@ WHERE ID = @ID;";
                     return;
                 }
 
-                var overrides = content;
                 SecurityManager.LoadSecurity(this);
-                ConnectionOverrideManager.ConnectionUserOverridesSaverString = overrides;
+                ConnectionOverrideManager.ConnectionUserOverridesSaverString = content;
             }
 
             this.UpdateUserOverrides(content);
@@ -1910,7 +1909,7 @@ set Settings = ?
 
         protected static Guid ReadGuid(IDataReader dataReader, int columnIndex)
         {
-            var id = (Guid?)ReadNullGuid(dataReader, columnIndex);
+            var id = ReadNullGuid(dataReader, columnIndex);
             if (id.HasValue)
             {
                 return id.Value;
@@ -3728,15 +3727,14 @@ WHERE ConnectionType <> 92 AND ({1}) AND ({2})";
                     var sql = @"update {0}UserAccount set ConnectionOverrides = ?, ConnectionOverridesCacheID = ? where ID = ?;";
                     sql = string.Format(sql, this.SQLTablePrefix);
 
-                    var text = content;
                     // Equal text yields an equal cache ID, so readers can skip unchanged
                     // overrides.
-                    var cacheID = string.IsNullOrEmpty(text) ? null : StringUtils.GetHashCode32(text).ToString();
+                    var cacheID = string.IsNullOrEmpty(content) ? null : StringUtils.GetHashCode32(content).ToString();
 
                     var parameters = new List<IDbDataParameter>
                     {
-                        this.CreateParameter("@ConnectionOverrides", !string.IsNullOrEmpty(text) ? (object)text : DBNull.Value),
-                        this.CreateParameter("@ConnectionOverridesCacheID", !string.IsNullOrEmpty(cacheID) ? (object)cacheID : DBNull.Value),
+                        this.CreateParameter("@ConnectionOverrides", !string.IsNullOrEmpty(content) ? content : DBNull.Value),
+                        this.CreateParameter("@ConnectionOverridesCacheID", !string.IsNullOrEmpty(cacheID) ? cacheID : DBNull.Value),
                         this.CreateParameter("@ID", this.GetGuidValue(SecurityManager.UserInfoID)),
                     };
 
@@ -3895,10 +3893,10 @@ WHERE ConnectionType <> 92 AND ({1}) AND ({2})";
                 var local = DateTime.UtcNow;
                 // Taken after reading local time so the stored offset covers only the query delay
                 // plus the clock difference.
-                var meow = this.ExecuteScalar<DateTime>("SELECT " + this.SQLGetUtcDate);
+                var serverUtcTime = this.ExecuteScalar<DateTime>("SELECT " + this.SQLGetUtcDate);
 
-                SystemEventsManager.SetTimeOffset(this.ID, local - meow);
-                return meow;
+                SystemEventsManager.SetTimeOffset(this.ID, local - serverUtcTime);
+                return serverUtcTime;
             }
         }
 

@@ -44,9 +44,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         {
             var dataSource = Parent as DatabaseConnectionDataSource;
             if (dataSource == null || configurationResult == null) return false;
-            using (var da = dataSource.CreateDbConnection())
+            using (var dbConnection = dataSource.CreateDbConnection())
             {
-                if (da == null) return false;
+                if (dbConnection == null) return false;
 
                 // The list covers every repository including the default one, plus the global
                 // repository ID. Each one is re-saved so that its entries pass through the new
@@ -54,8 +54,8 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 var repositories = dataSource.Security.GetRepositories(true).Select(r => r.ID).ToList();
                 repositories.Add(BusinessManager.RepositoryService.GlobalRepositoryID);
 
-                DataSource.OpenConnection(da);
-                using (var dbTransaction = da.BeginTransaction())
+                DataSource.OpenConnection(dbConnection);
+                using (var dbTransaction = dbConnection.BeginTransaction())
                 {
                     try
                     {
@@ -240,7 +240,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                 additionalFields += ", LoginEmail";
                 additionalParameterFields += ", ?";
                 // NULL rather than an empty string is stored for a blank email.
-                parameters.Add(DataSource.CreateParameter("@LoginEmail", string.IsNullOrEmpty(trimmedEmail) ? (object)DBNull.Value : trimmedEmail));
+                parameters.Add(DataSource.CreateParameter("@LoginEmail", string.IsNullOrEmpty(trimmedEmail) ? DBNull.Value : trimmedEmail));
             }
 
             if (IsRepositorySupported)
@@ -393,14 +393,14 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                             }
                         }
 
-                        string sql2;
+                        string deleteSql;
                         if (newRepositoryID != null)
                         {
                             // Entries of type 92 are deleted rather than moved. The remaining
                             // entries, their states and their 'D' history rows are re-pointed to
                             // the target repository, with audit fields stamped on the moved
                             // entries.
-                            sql2 = @"
+                            deleteSql = @"
 delete from {0}Connections where RepositoryID = @RepositoryID and ConnectionType = 92;
 
 update {0}Connections
@@ -420,7 +420,7 @@ where HistoryType = 'D' and RepositoryID = @RepositoryID;";
                         }
                         else
                         {
-                            sql2 = @"
+                            deleteSql = @"
 update {0}Connections
 set ModifiedDate = @ModifiedDate,
     ModifiedUsername = @ModifiedUsername,
@@ -445,7 +445,7 @@ delete from {0}Connections where RepositoryID = @RepositoryID;
 
                         // Both branches end the same way. The repository row is stamped and then
                         // deleted, all inside the single transaction.
-                        sql2 += @"
+                        deleteSql += @"
 
 update {0}Repository
 set ModifiedDate = @ModifiedDate,
@@ -457,7 +457,7 @@ delete from {0}Repository where ID = @RepositoryID;";
                         // Named parameters are used here, so order does not matter.
                         // @newRepositoryID is also sent when null, and the delete branch does not
                         // reference it.
-                        IDbDataParameter[] parameters1 =
+                        IDbDataParameter[] deleteParameters =
                         {
                             DataSource.CreateParameter("@RepositoryID", DataSource.GetGuidValue(repositoryId)),
                             DataSource.CreateParameter("@newRepositoryID", DataSource.GetGuidValue(newRepositoryID)),
@@ -465,7 +465,7 @@ delete from {0}Repository where ID = @RepositoryID;";
                             DataSource.CreateParameter("@ModifiedUsername", ToDBString(SecurityManager.CurrentWindowsUserName)),
                             DataSource.CreateParameter("@ModifiedLoggedUserName", ToDBString(SecurityManager.CurrentLoggedUserName))
                         };
-                        DataSource.ExecuteNonQuery(string.Format(sql2, DataSource.SQLTablePrefix), dbTransaction, parameters1);
+                        DataSource.ExecuteNonQuery(string.Format(deleteSql, DataSource.SQLTablePrefix), dbTransaction, deleteParameters);
 
                         dbTransaction.Commit();
 
@@ -1682,7 +1682,7 @@ where ID = ?";
             if (isRole)
             {
                 additionalParam += ", Name = ?";
-                parameters.Add(DataSource.CreateParameter("@Name", (object)user.UserSecurity.Name));
+                parameters.Add(DataSource.CreateParameter("@Name", user.UserSecurity.Name));
             }
             else
             {
@@ -1936,10 +1936,10 @@ where ID = ?";
                 DataSource.CreateParameter("@ID", DataSource.GetGuidValue(repository.ID)),
                 DataSource.CreateParameter("@Name", repository.Name),
                 DataSource.CreateParameter("@Description", repository.Description),
-                DataSource.CreateParameter("@ImageBytes", DbType.Binary, repository.ImageBytes.IsNullOrEmpty() ? (object)DBNull.Value : repository.ImageBytes),
+                DataSource.CreateParameter("@ImageBytes", DbType.Binary, repository.ImageBytes.IsNullOrEmpty() ? DBNull.Value : repository.ImageBytes),
                 DataSource.CreateParameter("@ImageName", ToDBString(repository.ImageName)),
                 DataSource.CreateParameter("@IsAllowedOffline", repository.IsAllowedOffline),
-                DataSource.CreateParameter("@RepositorySettings", DbType.String, repository.RepositorySettings == null ? (object)DBNull.Value : repository.RepositorySettings.ToXML()),
+                DataSource.CreateParameter("@RepositorySettings", DbType.String, repository.RepositorySettings == null ? DBNull.Value : repository.RepositorySettings.ToXML()),
                 DataSource.CreateParameter("@CreationDate", DateTime.UtcNow),
                 DataSource.CreateParameter("@ModifiedDate", DateTime.UtcNow),
                 DataSource.CreateParameter("@ModifiedUserName", ToDBString(CurrentLoggedUserName)),
@@ -2015,10 +2015,10 @@ WHERE ID = ?;";
             { 
                 DataSource.CreateParameter("@Name", repository.Name),
                 DataSource.CreateParameter("@Description", repository.Description),
-                DataSource.CreateParameter("@ImageBytes", DbType.Binary, repository.ImageBytes.IsNullOrEmpty() ? (object)DBNull.Value : repository.ImageBytes),
+                DataSource.CreateParameter("@ImageBytes", DbType.Binary, repository.ImageBytes.IsNullOrEmpty() ? DBNull.Value : repository.ImageBytes),
                 DataSource.CreateParameter("@ImageName", ToDBString(repository.ImageName)),
                 DataSource.CreateParameter("@IsAllowedOffline", repository.IsAllowedOffline),
-                DataSource.CreateParameter("@RepositorySettings", DbType.String, repository.RepositorySettings == null ? (object)DBNull.Value : repository.RepositorySettings.ToXML()),
+                DataSource.CreateParameter("@RepositorySettings", DbType.String, repository.RepositorySettings == null ? DBNull.Value : repository.RepositorySettings.ToXML()),
                 DataSource.CreateParameter("@ModifiedDate", DateTime.UtcNow),
                 DataSource.CreateParameter("@ModifiedUsername", ToDBString(CurrentWindowsUserName)),
                 DataSource.CreateParameter("@ModifiedLoggedUserName", ToDBString(CurrentLoggedUserName)),

@@ -163,7 +163,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
                 List<Guid> roleRepos = new List<Guid>();
 
-                roles.ToList().ForEach(x => { roleRepos.AddRange(((UserEntity)x).UserSecurity.GetRepositories().Select(rx => rx.ID).ToArray()); });
+                roles.ToList().ForEach(x => { roleRepos.AddRange(x.UserSecurity.GetRepositories().Select(rx => rx.ID).ToArray()); });
 
                 if (user != null)
                 {
@@ -496,12 +496,12 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             return false;
         }
 
-        private void ShowLogin(ref string userName, ref string password, bool canChandeUserName, bool useCredentials, string ip, bool canGoOffline = true, bool unlockMode = false)
+        private void ShowLogin(ref string userName, ref string password, bool canChangeUserName, bool useCredentials, string ip, bool canGoOffline = true, bool unlockMode = false)
         {
             if (PromptForUserName)
                 userName = string.Empty;
 
-            Services.IRDMSLoginResult loginResult = Kernel.UIService.ShowRDMSLogin(!PromptForUserName ? userName : string.Empty, "", canChandeUserName, false, canGoOffline, unlockMode);
+            Services.IRDMSLoginResult loginResult = Kernel.UIService.ShowRDMSLogin(!PromptForUserName ? userName : string.Empty, "", canChangeUserName, false, canGoOffline, unlockMode);
             if (loginResult.Canceled)
                 throw new UserCancelConnectionException();
 

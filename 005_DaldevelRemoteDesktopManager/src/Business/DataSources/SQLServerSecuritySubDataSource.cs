@@ -1013,7 +1013,7 @@ WHERE us.Name = ? AND us.AuthenticationType = ?";
                     switch (user.UserSecurity.ServerUserType)
                     {
                         case ServerUserType.SqlServerAuthentication:
-                            if (((CustomSecurity)customData).IntegratedSecurity)
+                            if (customData.IntegratedSecurity)
                             {
                                 // The user don't need a login, he connect with his windows account, nothing to do
                                 return false;
@@ -1259,7 +1259,7 @@ WHERE us.Name = ? AND us.AuthenticationType = ?";
                 return false;
             }
 
-            if (user.UserSecurity.ServerUserType != ServerUserType.Windows && (user.UserSecurity.ServerUserType != ServerUserType.SqlServerAuthentication || ((CustomSecurity)user.UserSecurity.GetCustomSecurityObject()).IntegratedSecurity))
+            if (user.UserSecurity.ServerUserType != ServerUserType.Windows && (user.UserSecurity.ServerUserType != ServerUserType.SqlServerAuthentication || user.UserSecurity.GetCustomSecurityObject().IntegratedSecurity))
             {
                 return false;
             }
@@ -1395,7 +1395,7 @@ select @output";
             return $"{name.Replace("@", "_")}#EXT#@{securityObject.AzureADFederation}";
         }
 
-        private void AddDropMemeberFromDBManagerLoginManager(string userName, bool isAdministrator, IDbConnection connection, List<string> failedCommands)
+        private void AddDropMemberFromDBManagerLoginManager(string userName, bool isAdministrator, IDbConnection connection, List<string> failedCommands)
         {
             string statement =
                 $@"
@@ -1912,12 +1912,12 @@ WHERE sys.database_principals.name = ISNULL(@UserName, CURRENT_USER);
                                 Name = user.UserSecurity.Name,
                                 Entity = user,
                                 Roles =
-                                    ((CustomSecurity)user.UserSecurity.GetCustomSecurityObject()).CustomRoles
+                                    user.UserSecurity.GetCustomSecurityObject().CustomRoles
                                                                                                              .Select(
                                         id => roles.FirstOrDefault(
-                                                    r => string.Equals(((UserEntity)r).UserSecurity.ID.ToString(), id, StringComparison.CurrentCultureIgnoreCase)))
+                                                    r => string.Equals(r.UserSecurity.ID.ToString(), id, StringComparison.CurrentCultureIgnoreCase)))
                                                                                                              .Where(role => role != null)
-                                                                                                             .Select(role => ((UserEntity)role).UserSecurity.Name)
+                                                                                                             .Select(role => role.UserSecurity.Name)
                                                                                                              .ToArray()
                             })
                         .ToArray();
@@ -2002,13 +2002,13 @@ EXEC {0} 'loginmanager', '{1}';";
 
         private void GrantDelete(UserEntity user, IDbTransaction dbTransaction, string userName, List<string> failedCommands, bool forceRevoke, bool grantPermissions)
         {
-            bool flag = grantPermissions || user.UserSecurity.CanDelete || user.UserSecurity.IsAdministrator;
-            string statement = this.GetDenyRevokeStatement(forceRevoke || flag, "DELETE", userName);
+            bool grant = grantPermissions || user.UserSecurity.CanDelete || user.UserSecurity.IsAdministrator;
+            string statement = this.GetDenyRevokeStatement(forceRevoke || grant, "DELETE", userName);
             this.ExecuteNonQueryWithFailedCommands(statement, null, dbTransaction, failedCommands);
 
             statement = "{0} UPDATE ON dbo.Connections (ModifiedDate, ModifiedUsername, ModifiedLoggedUserName) TO [{1}];";
-            flag = !forceRevoke && !user.UserSecurity.CanEdit && !user.UserSecurity.IsAdministrator && !grantPermissions;
-            statement = string.Format(statement, flag ? "GRANT" : "REVOKE", EscapeForSQLStatement(userName));
+            grant = !forceRevoke && !user.UserSecurity.CanEdit && !user.UserSecurity.IsAdministrator && !grantPermissions;
+            statement = string.Format(statement, grant ? "GRANT" : "REVOKE", EscapeForSQLStatement(userName));
             this.ExecuteNonQueryWithFailedCommands(statement, null, dbTransaction, failedCommands);
         }
 
@@ -2179,7 +2179,7 @@ WHERE
 
             var exceptions = new List<Exception>();
 
-            bool needFalse = false;
+            bool loginNotFound = false;
 
             foreach (var statement in statements)
             {
@@ -2195,7 +2195,7 @@ WHERE
                         return true;
                     }
 
-                    needFalse = true;
+                    loginNotFound = true;
                 }
                 catch (Exception ex) // In the case of databaseuser login are database limited, the query will return an error for other databases than his own
                 {
@@ -2204,7 +2204,7 @@ WHERE
                 }
             }
 
-            if (needFalse)
+            if (loginNotFound)
             {
                 return false;
             }
@@ -2336,7 +2336,7 @@ WHERE
                 if (IsSqlAzure)
                 {
                     this.GrantAlterDBManagerLoginManager(userName, !forceRevoke && (user.UserSecurity.IsAdministrator || grantPermissions), masterConnection, failedCommands);
-                    this.AddDropMemeberFromDBManagerLoginManager(userName, !forceRevoke && (user.UserSecurity.IsAdministrator || grantPermissions), masterConnection, failedCommands);
+                    this.AddDropMemberFromDBManagerLoginManager(userName, !forceRevoke && (user.UserSecurity.IsAdministrator || grantPermissions), masterConnection, failedCommands);
                 }
                 else
                 {

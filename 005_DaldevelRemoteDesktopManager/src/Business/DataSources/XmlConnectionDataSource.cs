@@ -206,7 +206,6 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             
             bool prompt = PromptForMasterKeyPassword;
             SecureString password = MasterKey;
-            bool oldPowershell = PowerShellManager.IsPowerShell;
             
             PromptForMasterKeyPassword = false;
             MasterKey = StringUtils.EmptySecureString;
@@ -317,7 +316,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         private static void Refresh()
         {
-            ((IConnectionSource)UIManager.FrmMain).RefreshView(true);
+            UIManager.FrmMain.RefreshView(true);
         }
 
         protected virtual bool SaveData(List<Connection> list)

@@ -383,16 +383,16 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         {
             get
             {
-                List<string> tmpArray = new List<string>();
+                List<string> nonBlankFilters = new List<string>();
 
                 foreach (string filter in this.Filters)
                 {
                     if (string.IsNullOrEmpty(filter.NullToEmpty().Trim()) == false)
                     {
-                        tmpArray.Add(filter);
+                        nonBlankFilters.Add(filter);
                     }
                 }
-                return tmpArray.ToArray();
+                return nonBlankFilters.ToArray();
             }
             // On load, every entry is added back as it was read. Blank entries are filtered only
             // when the list is written.
@@ -430,7 +430,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         public int FreDashBoardVerticalSplitterDistance { get; set; }
 
         [DefaultValue(0)]
-        public int FreEmbeddealviRixEventsHorizontalSplitterDistance { get; set; }
+        public int FreEmbeddedRemoteEventsHorizontalSplitterDistance { get; set; }
         
         [DefaultValue(false)]
         public bool FrmCloseOnCopy { get; set; }
@@ -826,16 +826,16 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         {
             get
             {
-                List<string> tmpArray = new List<string>();
+                List<string> nonBlankQuickConnects = new List<string>();
 
                 foreach (string qc in this.QuickConnect)
                 {
                     if (string.IsNullOrEmpty(qc.NullToEmpty().Trim()) == false)
                     {
-                        tmpArray.Add(qc);
+                        nonBlankQuickConnects.Add(qc);
                     }
                 }
-                return tmpArray.ToArray();
+                return nonBlankQuickConnects.ToArray();
             }
             set
             {
@@ -1244,10 +1244,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
             // Clean
             foreach (var invalidToken in refreshTokens.Where(x => Managers.EngineCurrencyManager.DataSourceEngine.FindConnection(x.Key, null) == null).ToList())
             {
-                // The loop variable is copied into a local before it is captured by the lambda
-                // below, so the lambda keeps the value of this iteration.
-                var invalidToken1 = invalidToken;
-                refreshTokens.Remove(refreshTokens.Find(x => x.Key == invalidToken1.Key));
+                refreshTokens.Remove(refreshTokens.Find(x => x.Key == invalidToken.Key));
             }
 
             // There is at most one token per connection id: an existing entry is replaced in place
@@ -1618,12 +1615,12 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
                     return;
                 }
             }
-            OpenedNodeInfo ons = new OpenedNodeInfo();
-            ons.DataSourceID = dataSourceID;
-            ons.RepositoryID = repositoryID;
-            ons.Nodes = nodes;
-            ons.ClosedRoots = closedRoots;
-            this.OpenedNodeListByDataSource.Add(ons);
+            OpenedNodeInfo nodeInfo = new OpenedNodeInfo();
+            nodeInfo.DataSourceID = dataSourceID;
+            nodeInfo.RepositoryID = repositoryID;
+            nodeInfo.Nodes = nodes;
+            nodeInfo.ClosedRoots = closedRoots;
+            this.OpenedNodeListByDataSource.Add(nodeInfo);
         }
 
         /// <summary>

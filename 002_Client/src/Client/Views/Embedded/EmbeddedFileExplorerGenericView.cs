@@ -1359,15 +1359,15 @@ namespace Client.Views.Embedded
 			var treePath = new TreePath("0");
 
 			if (itemToSelect != null)
-				this.storeLocalFiles.Foreach(delegate (ITreeModel model, TreePath treePath1, TreeIter iter)
+				this.storeLocalFiles.Foreach(delegate (ITreeModel model, TreePath rowPath, TreeIter iter)
 				{
-					object itemData = this.storeLocalFiles.GetValue(iter, 2);
+					object itemData = this.storeLocalFiles.GetValue(iter, LOCAL_FILES_COLUMN_VALUE);
 					// A row matches only when both the file and the folder names agree. A row of
 					// the other type compares a name against null and is skipped.
 					if ((itemToSelect as FileInfo)?.FullName != (itemData as FileInfo)?.FullName) return false;
 					if ((itemToSelect as DirectoryInfo)?.FullName != (itemData as DirectoryInfo)?.FullName) return false;
 
-					treePath = treePath1.Copy();
+					treePath = rowPath.Copy();
 					return true;
 				});
 
@@ -1382,7 +1382,7 @@ namespace Client.Views.Embedded
 			var treePath = new TreePath("0");
 
 			if (!string.IsNullOrEmpty(pathToSelect))
-				this.storeLocalFiles.Foreach(delegate(ITreeModel model, TreePath treePath1, TreeIter iter)
+				this.storeLocalFiles.Foreach(delegate(ITreeModel model, TreePath rowPath, TreeIter iter)
 				{
 					switch (this.storeLocalFiles.GetValue(iter, LOCAL_FILES_COLUMN_VALUE))
 					{
@@ -1398,7 +1398,7 @@ namespace Client.Views.Embedded
 							break;
 					}
 
-					treePath = treePath1.Copy();
+					treePath = rowPath.Copy();
 					return true;
 				});
 
@@ -1653,7 +1653,7 @@ namespace Client.Views.Embedded
 					// folder chooser is pointed at the new path so the refresh lists the renamed
 					// folder rather than the old path.
 					if (this.storeLocalFiles.GetIterFirst(out iterFirst))
-						isRootDirectory = localDir.FullName == ((DirectoryInfo) this.storeLocalFiles.GetValue(iterFirst, 2))?.FullName;
+						isRootDirectory = localDir.FullName == ((DirectoryInfo) this.storeLocalFiles.GetValue(iterFirst, LOCAL_FILES_COLUMN_VALUE))?.FullName;
 
 
 					lastDirectoryInfo = localDir.Parent;

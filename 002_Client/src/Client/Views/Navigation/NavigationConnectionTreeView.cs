@@ -55,14 +55,11 @@ namespace Client.Views.Navigation
 			builder.Autoconnect(this);
 			BuilderHelper.Translate(this);
 			ConnectionTree = new ConnectionTreeView(builder.GetRawOwnedObject("connectionTree"));
-			ConnectionTreeView connectionTree = ConnectionTree;
 			// Handlers are combined onto the tree's delegates, so any handler already attached
 			// still runs as well.
-			connectionTree.OnDoubleClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree.OnDoubleClick, (Action<IConnectionSource>)OnDoubleClick);
-			ConnectionTreeView connectionTree2 = ConnectionTree;
-			connectionTree2.OnRightClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree2.OnRightClick, (Action<IConnectionSource>)OnRightClick);
-			ConnectionTreeView connectionTree3 = ConnectionTree;
-			connectionTree3.OnSelectionChange = (Action<IConnectionSource>)Delegate.Combine(connectionTree3.OnSelectionChange, (Action<IConnectionSource>)OnSelectionChange);
+			ConnectionTree.OnDoubleClick += OnDoubleClick;
+			ConnectionTree.OnRightClick += OnRightClick;
+			ConnectionTree.OnSelectionChange += OnSelectionChange;
 			// Drag and drop is enabled only when all four of these settings allow it.
 			if (!OptionManager.Options.DisableDragAndDrop && SecurityManager.CustomSecurity.AllowDragAndDrop && !ConnectionManager.DataSourceSettings.DisableDragAndDrop && !PolicyManager.Policy.DisableDragAndDrop)
 			{
@@ -72,15 +69,15 @@ namespace Client.Views.Navigation
 			// text renderer is the second cell, after the icon.
 			RefreshDataSources();
 			RefreshRepositories();
-			CellRendererText cellRendererText = repositoryList.Cells[1] as CellRendererText;
-			if (cellRendererText != null)
+			CellRendererText repositoryNameRenderer = repositoryList.Cells[1] as CellRendererText;
+			if (repositoryNameRenderer != null)
 			{
-				cellRendererText.Ellipsize = EllipsizeMode.End;
+				repositoryNameRenderer.Ellipsize = EllipsizeMode.End;
 			}
-			CellRendererText cellRendererText2 = dataSourceList.Cells[1] as CellRendererText;
-			if (cellRendererText2 != null)
+			CellRendererText dataSourceNameRenderer = dataSourceList.Cells[1] as CellRendererText;
+			if (dataSourceNameRenderer != null)
 			{
-				cellRendererText2.Ellipsize = EllipsizeMode.End;
+				dataSourceNameRenderer.Ellipsize = EllipsizeMode.End;
 			}
 		}
 
@@ -93,9 +90,9 @@ namespace Client.Views.Navigation
 			// If no row matches, the zero iter is passed to SetActiveIter.
 			TreeIter selectedEntry = TreeIter.Zero;
 			Guid connId = ConnectionManager.DataSource.ID;
-			((ListStore)dataSourceList.Model).Foreach((TreeModelForeachFunc)delegate(ITreeModel model, TreePath treePath, TreeIter iter)
+			((ListStore)dataSourceList.Model).Foreach(delegate(ITreeModel model, TreePath treePath, TreeIter iter)
 			{
-				BaseConnectionDataSource baseConnectionDataSource = (BaseConnectionDataSource)dataSourceList.Model.GetValue(iter, 2);
+				BaseConnectionDataSource baseConnectionDataSource = (BaseConnectionDataSource)dataSourceList.Model.GetValue(iter, DATASOURCE_LIST_COLUMN_DATASOURCE);
 				if (connId != baseConnectionDataSource.ID)
 				{
 					// Returning false keeps the Foreach walking, and returning true stops it at
@@ -178,7 +175,7 @@ namespace Client.Views.Navigation
 				return;
 			}
 			ListStore listStore = (ListStore)dataSourceList.Model;
-			BaseConnectionDataSource baseConnectionDataSource = (BaseConnectionDataSource)listStore.GetValue(iter, 2);
+			BaseConnectionDataSource baseConnectionDataSource = (BaseConnectionDataSource)listStore.GetValue(iter, DATASOURCE_LIST_COLUMN_DATASOURCE);
 			// The loaded data is cleared before the new source is assigned, so nothing from the
 			// previous source stays loaded.
 			ConnectionManager.ClearLoadedDataSource();
@@ -192,7 +189,7 @@ namespace Client.Views.Navigation
 			{
 				// Adds an offline suffix to the row text. Each change made while offline appends
 				// it again to the row's current name.
-				listStore.SetValue(iter, 1, baseConnectionDataSource.Name + " (" + Daldevel.RemoteDesktopManager.Properties.UIResources.lblOffline + ")");
+				listStore.SetValue(iter, DATASOURCE_COLUMN_NAME, baseConnectionDataSource.Name + " (" + Daldevel.RemoteDesktopManager.Properties.UIResources.lblOffline + ")");
 			}
 		}
 
@@ -218,7 +215,7 @@ namespace Client.Views.Navigation
 			{
 				return;
 			}
-			RepositoryEntity repositoryEntity = (RepositoryEntity)((ListStore)repositoryList.Model).GetValue(iter, 2);
+			RepositoryEntity repositoryEntity = (RepositoryEntity)((ListStore)repositoryList.Model).GetValue(iter, REPO_LIST_COLUMN_OBJECT);
 			if (repositoryEntity != null)
 			{
 				// Remembered so the search dialog can start from this repository and compare
@@ -240,9 +237,9 @@ namespace Client.Views.Navigation
 			RepositoryEntity repository = ActionManager.SelectRepository(currentRepository);
 			if (repository != null && repository.ID != currentRepository.ID)
 			{
-				repositoryList.Model.Foreach((TreeModelForeachFunc)delegate(ITreeModel model, TreePath path, TreeIter iter)
+				repositoryList.Model.Foreach(delegate(ITreeModel model, TreePath path, TreeIter iter)
 				{
-					if (((RepositoryEntity)repositoryList.Model.GetValue(iter, 2)).ID == repository.ID)
+					if (((RepositoryEntity)repositoryList.Model.GetValue(iter, REPO_LIST_COLUMN_OBJECT)).ID == repository.ID)
 					{
 						// Selecting the row fires OnRepositoryChanged, and that handler performs
 						// the actual switch.
@@ -281,7 +278,7 @@ namespace Client.Views.Navigation
 			{
 				// Focusing is queued with a value of 100 instead of running inside the selection
 				// handler.
-				ThreadManager.Push((Action)delegate
+				ThreadManager.Push(delegate
 				{
 					ConnectionManager.FocusConnection(currentConnection);
 				}, 100);

@@ -55,15 +55,15 @@ namespace Client.Views.Navigation
 		{
 			get
 			{
-				TreePath[] array = ConnectionTree.Selection.GetSelectedRows(out ITreeModel model);
+				TreePath[] selectedPaths = ConnectionTree.Selection.GetSelectedRows(out ITreeModel model);
 				// The first root row is treated as the top-level node, so it never counts as a
 				// folder.
-				model.GetIterFirst(out var iter);
-				if (array.Length != 0 && model.GetIter(out var iter2, array[0]) && !iter.Equals(iter2))
+				model.GetIterFirst(out var firstIter);
+				if (selectedPaths.Length != 0 && model.GetIter(out var selectedIter, selectedPaths[0]) && !firstIter.Equals(selectedIter))
 				{
 					// Column 2 holds the row's object, so for entries that are not folders this
 					// gives null.
-					return (model.GetValue(iter2, 2) as ICustomConnectionFolder)?.Name;
+					return (model.GetValue(selectedIter, CONNECTIONSTORE_COLUMN_VALUE) as ICustomConnectionFolder)?.Name;
 				}
 				return string.Empty;
 			}
@@ -85,12 +85,9 @@ namespace Client.Views.Navigation
 				ViewMode = ConnectionViewMode.Favorite,
 				CustomFolderManager = favoriteCustomFolderManager
 			};
-			ConnectionTreeView connectionTree = ConnectionTree;
-			connectionTree.OnDoubleClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree.OnDoubleClick, (Action<IConnectionSource>)OnDoubleClick);
-			ConnectionTreeView connectionTree2 = ConnectionTree;
-			connectionTree2.OnRightClick = (Action<IConnectionSource>)Delegate.Combine(connectionTree2.OnRightClick, (Action<IConnectionSource>)OnRightClick);
-			ConnectionTreeView connectionTree3 = ConnectionTree;
-			connectionTree3.OnSelectionChange = (Action<IConnectionSource>)Delegate.Combine(connectionTree3.OnSelectionChange, (Action<IConnectionSource>)OnSelectionChange);
+			ConnectionTree.OnDoubleClick += OnDoubleClick;
+			ConnectionTree.OnRightClick += OnRightClick;
+			ConnectionTree.OnSelectionChange += OnSelectionChange;
 			mnuShowSubConnections.Active = OptionManager.Options.FavoriteShowSubConnections;
 			// ShowAll would show every child, so the delete button is hidden again afterwards. It
 			// stays hidden until a selection exposes it.
@@ -171,7 +168,7 @@ namespace Client.Views.Navigation
 				// previous parent could not be restored, so it is reselected by name.
 				if (selectedRows.Length == 0 || selectedRows[0].ToString().Equals("0"))
 				{
-					ConnectionTree.Model.Foreach((TreeModelForeachFunc)delegate(ITreeModel model, TreePath path, TreeIter iter)
+					ConnectionTree.Model.Foreach(delegate(ITreeModel model, TreePath path, TreeIter iter)
 					{
 						if (string.IsNullOrEmpty(currentCustomFolder))
 						{
@@ -181,7 +178,7 @@ namespace Client.Views.Navigation
 						}
 						// Matching is by display text in column 1. The first row with the same
 						// name wins.
-						if ((model.GetValue(iter, 1) as string) == currentCustomFolder)
+						if ((model.GetValue(iter, CONNECTIONSTORE_COLUMN_NAME) as string) == currentCustomFolder)
 						{
 							ConnectionTree.Selection.UnselectAll();
 							ConnectionTree.Selection.SelectIter(iter);
@@ -217,7 +214,7 @@ namespace Client.Views.Navigation
 			ConnectionTree.Model.GetIterFirst(out var iter);
 			ConnectionTree.Selection.SelectedForeach(delegate(ITreeModel model, TreePath path, TreeIter treeIter)
 			{
-				ICustomConnectionFolder customConnectionFolder = model.GetValue(treeIter, 2) as ICustomConnectionFolder;
+				ICustomConnectionFolder customConnectionFolder = model.GetValue(treeIter, CONNECTIONSTORE_COLUMN_VALUE) as ICustomConnectionFolder;
 				// Delete is allowed only for folders that are empty.
 				butDeleteFolder.Visible = customConnectionFolder != null && !ConnectionTree.Model.IterHasChild(treeIter);
 				// A new folder can be created under the first root row or under any folder.
@@ -232,7 +229,7 @@ namespace Client.Views.Navigation
 			Connection currentConnection = source.CurrentConnection;
 			if (!EmbeddedViewManager.IsConnectionFocused(currentConnection) && ConnectionManager.CanFocusConnection(currentConnection))
 			{
-				ThreadManager.Push((Action)delegate
+				ThreadManager.Push(delegate
 				{
 					ConnectionManager.FocusConnection(currentConnection);
 				}, 100);

@@ -73,8 +73,8 @@ namespace Client.Views.Connections.DocumentSettings
 
         public override bool Save()
         {
-            TreeIter iter1;
-            if (!this.cbMode.GetActiveIter(out iter1))
+            TreeIter iter;
+            if (!this.cbMode.GetActiveIter(out iter))
                 return false;
 
             // A file was chosen when the field no longer holds the stored name, or holds a name
@@ -129,7 +129,7 @@ namespace Client.Views.Connections.DocumentSettings
             TreeIter iter;
             if (!this.cbMode.GetActiveIter(out iter))
                 return;
-            this.documentDataMode = (DocumentDataMode)this.cbMode.Model.GetValue(iter, 1);
+            this.documentDataMode = (DocumentDataMode)this.cbMode.Model.GetValue(iter, MODEL_COLUMN_MODE);
             this.butNavigate.Visible = (this.documentDataMode == DocumentDataMode.LinkOnly);
             this.butBrowse.Visible = !this.butNavigate.Visible;
             this.chkUseDefaultCredentials.Visible = this.documentDataMode == DocumentDataMode.LinkOnly;
@@ -149,7 +149,7 @@ namespace Client.Views.Connections.DocumentSettings
             }
             catch (Exception ex)
             {
-                Console.WriteLine((object)ex);
+                Console.WriteLine(ex);
             }
         }
 
