@@ -1085,7 +1085,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     // The value is stored as DateTime ticks, without Kind. FromBinary on plain
                     // ticks gives an Unspecified kind, while the setter's null default uses UtcNow
                     // ticks.
-                    return ArrayUtils.IsNullOrEmpty(this.ExpirationSafe) ? null : DateTime.FromBinary(BitConverter.ToInt64(this.offlineEngine.ReadFromSecuredBytes(this.ExpirationSafe, this.Key), 0));
+                    return ArrayUtils.IsNullOrEmpty(this.ExpirationSafe) ? (DateTime?) null : DateTime.FromBinary(BitConverter.ToInt64(this.offlineEngine.ReadFromSecuredBytes(this.ExpirationSafe, this.Key), 0));
                 }
                 set
                 {
