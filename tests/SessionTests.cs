@@ -31,6 +31,7 @@ namespace Tests
             entry.Terminal.HostPort = int.Parse(Env("TEST_SSH_PORT"));
             entry.Terminal.Username = Env("TEST_SESSION_USER");
             entry.Terminal.Password = password;
+            entry.Terminal.AlwaysAcceptFingerprint = true;
             return entry;
         }
 
@@ -69,6 +70,16 @@ namespace Tests
             });
         }
 
+        /// <summary>
+        /// The question that an SSH session asks about the server's key, once it shows.
+        /// </summary>
+        private static Client.Windows.YesNoCancelMessageDialog HostKeyQuestion()
+        {
+            Client.Windows.YesNoCancelMessageDialog question = null;
+            Wait(() => (question = TestProgram.Invoke(() => Gtk.Window.ListToplevels().OfType<Client.Windows.YesNoCancelMessageDialog>().FirstOrDefault(d => d.Visible))) != null);
+            return question;
+        }
+
         [Fact]
         public void SshShellRunsACommandOnTheLocalServer()
         {
@@ -77,6 +88,23 @@ namespace Tests
             view.Terminal.Send("echo hel''lo\n");
             Assert.True(Wait(() => TestProgram.Invoke(() => view.Terminal.TerminalControl.Buffer.Text).Contains("hello")));
             TestProgram.Invoke(result.Close);
+        }
+
+        /// <summary>
+        /// Without the entry's "always accept fingerprint", the server's key (unknown here) is put
+        /// to the user; Cancel refuses it and the session does not open.
+        /// </summary>
+        [Fact]
+        public void SshShellAsksForAnUnknownHostKeyAndCancelRefusesIt()
+        {
+            var entry = SshEntry(Env("TEST_SESSION_PASSWORD"));
+            entry.Terminal.AlwaysAcceptFingerprint = false;
+            var (_, view) = Open<EmbeddedSshTerminalView>(entry);
+            var question = HostKeyQuestion();
+            Assert.NotNull(question);
+            TestProgram.Invoke(() => question.Respond(Gtk.ResponseType.Cancel));
+            Assert.NotNull(ErrorShown());
+            Assert.Equal(CompletionCode.ConnectionFailed, view.Terminal.DisconnectionReason);
         }
 
         [Fact]
@@ -216,6 +244,9 @@ namespace Tests
                         QuickConnectType = "SSH", ConnectionMode = OpenConnectionMode.Tab
                     }));
                 });
+                // The quick-connect entry does not always accept the server's key: it is accepted once.
+                var question = HostKeyQuestion();
+                TestProgram.Invoke(() => question.Respond(Gtk.ResponseType.Yes));
                 Assert.True(Wait(() => Listed() == 1));
             }
             finally

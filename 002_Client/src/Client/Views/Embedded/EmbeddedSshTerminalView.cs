@@ -342,7 +342,32 @@ namespace Client.Views.Embedded
         private SshServerAuthenticationResponse SshTerminalServerMismatch(object sender,
             SshServerAuthenticationCode code, string fingerprint)
         {
-            return SshServerAuthenticationResponse.Accept;
+            if (this.AlwaysAcceptFingerprint)
+            {
+                return SshServerAuthenticationResponse.Accept;
+            }
+
+            var message = UIResources.lblItIsPossibleThatTheHostKeyHasBeenChanged + " " +
+                          UIResources.lblTheFingerprintSentByTheRemoteHostIs + " " + fingerprint;
+
+            return ThreadManager.InvokeAndReturn(() =>
+            {
+                // Yes accepts once, No accepts and remembers the server, anything else cancels.
+                var result = UIService.ShowYesNoCancelMessage(null, message, UIResources.butResume,
+                    UIResources.butResumeAndRememberServer, UIResources.butCancel);
+
+                if (result == System.Windows.Forms.DialogResult.Yes)
+                {
+                    return SshServerAuthenticationResponse.Once;
+                }
+
+                if (result == System.Windows.Forms.DialogResult.No)
+                {
+                    return SshServerAuthenticationResponse.Persistent;
+                }
+
+                return SshServerAuthenticationResponse.Cancel;
+            }, false);
         }
 
         private bool Terminal_OnMultilineWarning(object sender, string text)
