@@ -87,6 +87,33 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// A server that drops the connection instead of answering the handshake: the client is
+        /// not made.
+        /// </summary>
+        [Fact]
+        public void ClientWhoseHandshakeFailsIsNotMade()
+        {
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var dropping = System.Threading.Tasks.Task.Run(() =>
+            {
+                using (var peer = listener.AcceptTcpClient())
+                {
+                    peer.GetStream().Read(new byte[64], 0, 64);
+                }
+            });
+            try
+            {
+                Assert.Throws<System.InvalidOperationException>(() => new RpcClient(new TcpClientSettings("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port)));
+            }
+            finally
+            {
+                dropping.Wait();
+                listener.Stop();
+            }
+        }
+
         [Fact]
         public void CallWithoutCalleeReportsRemoteError()
         {

@@ -30,6 +30,7 @@ namespace Daldevel.Rpc.Rpc {
             if (!Connection.DoClientHandshake()) {
                 Close();
                 HandleError("Handshake failure");
+                throw new InvalidOperationException("Handshake failure");
             }
 
             State = ClientState.Connected;

@@ -38,7 +38,8 @@ namespace Daldevel.Rpc.Transport
 
 			Send(message);
 
-			if (!interceptor.Wait())
+			// A connection lost before the answer ends the wait with no message.
+			if (!interceptor.Wait() || interceptor.Result == null)
 			{
 				Logger.Error("Handshake failed");
 				return false;
