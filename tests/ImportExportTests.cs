@@ -50,6 +50,28 @@ namespace Tests
         });
 
         /// <summary>
+        /// An .rdm export with its related entries but without credentials leaves out the password
+        /// of the credential entry that an exported entry's gateway links to.
+        /// </summary>
+        [Fact]
+        public void RdmExportWithoutCredentialsLeavesOutTheLinkedCredentialsPassword() => TestProgram.Invoke(() =>
+        {
+            var credential = new Connection { ID = Guid.NewGuid(), ConnectionType = ConnectionType.Credentials, Name = "linked-credential" };
+            credential.Credentials.UserName = "alice";
+            credential.Credentials.Password = "pa55word";
+            var entry = Rdp("linked-rdp", "127.0.0.1");
+            entry.RDP.GatewayCredentialConnectionID = credential.ID.ToString();
+            ConnectionManager.DataSource.SaveConnection(credential);
+            ConnectionManager.LoadConnections(ConnectionManager.DataSource);
+            var file = Path.Combine(TestProgram.Home, "related.rdm");
+
+            ImportExportManager.ExportToRDMFile(file, new[] { entry }, false, false, true);
+
+            var back = ImportExportManager.ReadConnectionsFromRDMFile(file);
+            Assert.True(string.IsNullOrEmpty(back.Single(c => c.ID == credential.ID).Credentials.Password));
+        });
+
+        /// <summary>
         /// Import in folder: an .rdm entry's own folder is nested under the chosen one with the
         /// groups' backslash.
         /// </summary>

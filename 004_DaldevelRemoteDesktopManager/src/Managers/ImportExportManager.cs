@@ -2030,15 +2030,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			// are not scanned for their own links, except the VPN credential added just below.
 			foreach (Connection connection in list.ToArray())
 			{
-				AddLinkedConnection(connection.CredentialConnectionID, list);
+				AddLinkedConnection(connection.CredentialConnectionID, list, includeCredentials);
 
-				AddLinkedConnection(connection.RDP.GatewayCredentialConnectionID, list);
+				AddLinkedConnection(connection.RDP.GatewayCredentialConnectionID, list, includeCredentials);
 
-				AddLinkedConnection(connection.DataEntry.CredentialConnectionID, list);
+				AddLinkedConnection(connection.DataEntry.CredentialConnectionID, list, includeCredentials);
 
-				AddLinkedConnection(connection.Tools.CredentialConnectionID, list);
+				AddLinkedConnection(connection.Tools.CredentialConnectionID, list, includeCredentials);
 
-				AddLinkedConnection(connection.RunAsConnection.CredentialConnectionID, list);
+				AddLinkedConnection(connection.RunAsConnection.CredentialConnectionID, list, includeCredentials);
 
 				//VPN
 				string vpnConnectionId = connection.VPN.ExistingSessionID;
@@ -2057,14 +2057,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
 								ClearCredentials(clone);
 							}
 
-							AddLinkedConnection(c.CredentialConnectionID, list);
+							AddLinkedConnection(c.CredentialConnectionID, list, includeCredentials);
 						}
 					}
 				}
 			}
 		}
 
-		private static void AddLinkedConnection(string credentialConnectionId, List<Connection> list)
+		private static void AddLinkedConnection(string credentialConnectionId, List<Connection> list, bool includeCredentials)
 		{
 			if (!string.IsNullOrEmpty(credentialConnectionId))
 			{
@@ -2073,7 +2073,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				{
 					if (!list.Exists(item => item.ID == c.ID))
 					{
-						list.Add(c.Clone(true, true));
+						var clone = c.Clone(true, true);
+						list.Add(clone);
+						if (!includeCredentials)
+						{
+							ClearCredentials(clone);
+						}
 					}
 				}
 			}
