@@ -72,6 +72,21 @@ namespace Tests
         });
 
         /// <summary>
+        /// An .rdm export without credentials leaves the exported entry's password history in the
+        /// data source.
+        /// </summary>
+        [Fact]
+        public void RdmExportWithoutCredentialsKeepsTheEntrysPasswordHistory() => TestProgram.Invoke(() =>
+        {
+            var entry = Rdp("history-rdp", "127.0.0.1");
+            entry.MetaInformation.PasswordHistory = new[] { new PasswordHistory { ItemID = entry.ID.ToString() } };
+
+            ImportExportManager.ExportToRDMFile(Path.Combine(TestProgram.Home, "history.rdm"), new[] { entry }, false, false, false);
+
+            Assert.Single(entry.MetaInformation.PasswordHistory);
+        });
+
+        /// <summary>
         /// Import in folder: an .rdm entry's own folder is nested under the chosen one with the
         /// groups' backslash.
         /// </summary>

@@ -630,7 +630,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 					// Connections are exported once per ID, even when the input lists one twice.
 					if (!newConnections.Exists(i => i.ID == connection.ID))
 					{
-						var clonedConnection = connection.Clone(false, true);
+						var clonedConnection = connection.Clone(true, true);
 						// The source ID is assigned explicitly, so the exported entry keeps its
 						// original ID whatever Clone sets.
 						clonedConnection.ID = connection.ID;
