@@ -1562,9 +1562,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				catch (DaldevelCryptoException ex)
 				{
 					LogManager.LogDebug(ex, false, true);
-					// On a crypto error the unencrypted XML is returned instead of throwing, so
-					// the caller gets a file either way.
-					return xml;
+					// A crypto error is passed on: the unencrypted XML is never returned in place
+					// of the encrypted one.
+					throw;
 				}
 			}
 			else
