@@ -546,5 +546,37 @@ namespace Tests
             Assert.Equal(SecurityManager.CurrentLoggedUserName, row["LoggedUserName"]);
             Assert.NotEqual(DBNull.Value, row["StartDateTime"]);
         });
+
+        /// <summary>
+        /// Offline with offline editing allowed, a delete is kept for the offline store: the delete
+        /// reports success.
+        /// </summary>
+        [Fact]
+        public void OfflineDeleteWithOfflineEditingReportsSuccess() => TestProgram.Invoke(() =>
+        {
+            var dataSource = NewMySQLSchema();
+            var entry = NewEntry("deleted offline");
+            dataSource.SaveConnection(entry);
+            dataSource.LastKnownOfflineMode = OfflineMode.All;
+
+            var previous = ConnectionManager.DataSource;
+            using (new AllowOfflineCheckDisabler())
+            {
+                ConnectionManager.ClearLoadedDataSource();
+                ConnectionManager.DataSource = dataSource;
+                try
+                {
+                    dataSource.IsOffline = true;
+                    dataSource.Engine.InternalConnectionList.Add(entry);
+
+                    Assert.True(ConnectionManager.DeleteConnection(dataSource, entry));
+                }
+                finally
+                {
+                    dataSource.IsOffline = false;
+                    ConnectionManager.DataSource = previous;
+                }
+            }
+        });
     }
 }

@@ -1851,7 +1851,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         LoadConnectionsFromOffline(engine, true);
                     }
 
-                    return false;
+                    return true;
                 }
 
                 return false;
