@@ -578,5 +578,21 @@ namespace Tests
                 }
             }
         });
+
+        /// <summary>
+        /// Settings that a data source's engine already holds are kept when the offline copy is
+        /// asked for only if not yet loaded.
+        /// </summary>
+        [Fact]
+        public void OfflineSettingsDoNotReplaceLoadedSettings() => TestProgram.Invoke(() =>
+        {
+            var dataSource = new SQLiteConnectionDataSource { Database = Path.Combine(TestProgram.Home, Guid.NewGuid().ToString("N") + ".db") };
+            Assert.True(dataSource.Initialize());
+            dataSource.Engine.DataSourceSettings = new DataSourceSettings { SystemMessage = "loaded" };
+
+            ConnectionManager.LoadDataSourceSettingsFromOfflineIfNotYetLoaded(dataSource);
+
+            Assert.Equal("loaded", dataSource.Engine.DataSourceSettings.SystemMessage);
+        });
     }
 }

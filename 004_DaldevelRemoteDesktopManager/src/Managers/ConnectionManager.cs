@@ -2644,7 +2644,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
 		public static void LoadDataSourceSettingsFromOfflineIfNotYetLoaded(BaseConnectionDataSource dataSource)
 		{
-			if (dataSource?.Engine == null)
+			if (dataSource?.Engine == null || dataSource.Engine.HasDataSourceSettings)
 			{
 				return;
 			}

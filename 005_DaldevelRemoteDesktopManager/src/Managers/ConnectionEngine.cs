@@ -1285,6 +1285,18 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
+        /// <summary>
+        /// Whether settings were assigned (a private vault asks its parent's engine), as
+        /// DataSourceSettings answers an empty instance until then.
+        /// </summary>
+        public bool HasDataSourceSettings
+        {
+            get
+            {
+                return DataSource.PrivateVaultMode ? DataSource.PrivateVaultParentDataSource.Engine.HasDataSourceSettings : dataSourceSettings != null;
+            }
+        }
+
         public bool HasRootConnection
         {
             get
