@@ -594,5 +594,27 @@ namespace Tests
 
             Assert.Equal("loaded", dataSource.Engine.DataSourceSettings.SystemMessage);
         });
+
+        /// <summary>
+        /// Entries merged into a data source that is not the current one are kept to that data
+        /// source's departments.
+        /// </summary>
+        [Fact]
+        public void MergedEntriesKeepToTheMergedDataSourcesDepartments() => TestProgram.Invoke(() =>
+        {
+            var dataSource = new SQLiteConnectionDataSource { Database = Path.Combine(TestProgram.Home, Guid.NewGuid().ToString("N") + ".db") };
+            Assert.True(dataSource.Initialize());
+            dataSource.Filters.Departments = new[] { "Sales" };
+            var kept = NewEntry("kept");
+            kept.Group = "Sales";
+            var hidden = NewEntry("hidden");
+            hidden.Group = "Support";
+
+            Daldevel.RemoteDesktopManager.Kernel.Kernel.ConnectionService.DoMergeConnections(dataSource, new[] { kept, hidden }, false);
+
+            var names = dataSource.Engine.InternalConnectionList.List.Select(c => c.Name).ToArray();
+            Assert.Contains("kept", names);
+            Assert.DoesNotContain("hidden", names);
+        });
     }
 }

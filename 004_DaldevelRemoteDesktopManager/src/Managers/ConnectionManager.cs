@@ -3908,9 +3908,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return connectionList;
             }
 
-            // The flag is read from the DataSource member, but the filters applied below come from
-            // the dataSource parameter.
-            if (!DataSource.Filters.HasFilters)
+            if (!dataSource.Filters.HasFilters)
             {
                 return connectionList;
             }
