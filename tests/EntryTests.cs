@@ -1502,5 +1502,44 @@ namespace Tests
             Assert.True(TimeBasedConnectionUsageManager.HasAccess(settings, null, new DateTime(2026, 12, 15, 12, 0, 0, DateTimeKind.Utc), true));
             Assert.False(TimeBasedConnectionUsageManager.HasAccess(settings, null, new DateTime(2026, 12, 13, 12, 0, 0, DateTimeKind.Utc), true));
         }
+
+        /// <summary>
+        /// Through a bastion that is not in the list, a PowerShell entry is refused with the
+        /// bastion's message, and a web browser entry, which takes no bastion route, is prepared.
+        /// </summary>
+        [Fact]
+        public void BastionRouteIsTakenByPowerShellEntriesNotWebBrowsers() => TestProgram.Invoke(() =>
+        {
+            Connection ThroughBastion(ConnectionType type)
+            {
+                var entry = ConnectionManager.CreateConnectionInstance(type);
+                entry.Host = "127.0.0.1";
+                entry.VPN.Application = VPNApplication.WaykBastion;
+                entry.VPN.WaykBastionID = Guid.NewGuid().ToString();
+                return entry;
+            }
+
+            string shown = null;
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Window.ListToplevels().OfType<MessageDialog>().Where(d => d.Visible))
+                {
+                    shown = dialog.Text;
+                    dialog.Respond(ResponseType.Ok);
+                }
+                return true;
+            });
+            try
+            {
+                Assert.NotNull(ConnectionManager.Prepare(ThroughBastion(ConnectionType.WebBrowser), false, false, true));
+                Assert.Null(shown);
+                Assert.Null(ConnectionManager.Prepare(ThroughBastion(ConnectionType.PowerShell), false, false, true));
+                Assert.Equal(string.Format(Daldevel.RemoteDesktopManager.Properties.MsgResources.UnableToConnectToHostXViaWaykBastion, "127.0.0.1"), shown);
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+            }
+        });
     }
 }

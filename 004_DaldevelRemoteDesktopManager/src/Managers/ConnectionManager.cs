@@ -5225,9 +5225,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static bool PrepareWaykBastionVPN(Connection connection)
         {
-	        // Only RDP and web browser entries go through the bastion; every other type counts as
+	        // Only RDP and PowerShell entries go through the bastion; every other type counts as
 	        // prepared.
-	        if (!(connection.ConnectionType == ConnectionType.RemoteDesktopConnection || connection.ConnectionType == ConnectionType.WebBrowser))
+	        if (!(connection.ConnectionType == ConnectionType.RemoteDesktopConnection || connection.ConnectionType == ConnectionType.PowerShell))
 		        return true;
 	        bool validBastion = false;
 			var bastionConnection = FindWaykBastion(connection.VPN.WaykBastionID);
@@ -5274,7 +5274,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 							Wayk.Net.NowDen.GetErrorMessage(result);
 						}
 					}
-					else if(connection.ConnectionType == ConnectionType.WebBrowser)
+					else if(connection.ConnectionType == ConnectionType.PowerShell)
 					{
 						string jetUrl = string.Empty;
 						string host = connection.Host;
