@@ -974,5 +974,28 @@ namespace Tests
             Assert.InRange(height, 150, 400);
             Assert.Same(rdp, parent);
         }
+
+        /// <summary>
+        /// A Google Drive download that fails (the drive is not reached here) leaves the client's
+        /// completed actions once the view has handled it, so it holds back no later result.
+        /// </summary>
+        [Fact]
+        public void GoogleDriveFailedDownloadLeavesTheCompletedActions()
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.GoogleDrive, Name = "drive", OpenEmbedded = true };
+            entry.GoogleDrive.RefreshToken = "not-a-token";
+            var client = TestProgram.Invoke(() =>
+            {
+                var view = new EmbeddedGoogleDriveView(new EmbeddedConnectionResult(entry.ConnectionType, entry, OpenConnectionMode.Default));
+                Assert.True(view.Setup(entry, OpenConnectionMode.Default));
+                return (RemoteDesktopManager.GoogleDrive.GoogleDriveClient)typeof(EmbeddedGoogleDriveView).GetField("client", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
+            });
+            var failed = false;
+            client.Completed += action => failed = action.Result.Result != RemoteDesktopManager.GoogleDrive.GoogleDriveResultType.Success;
+            client.Download(false, "missing", "missing.txt", 1, null, Path.GetTempPath(), "");
+
+            Assert.True(Wait(() => failed));
+            Assert.True(Wait(() => { lock (client.CompletedActions) return client.CompletedActions.Count == 0; }));
+        }
     }
 }

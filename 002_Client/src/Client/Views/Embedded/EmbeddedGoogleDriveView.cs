@@ -543,9 +543,8 @@ namespace Client.Views.Embedded
                         case GoogleDriveActionType.Transfer:
 
                             // A failed download drops its progress row and transfer entry and
-                            // returns, which also stops processing of the remaining completed
-                            // actions in this pass; its listOpen or listEdit entry is left in
-                            // place.
+                            // leaves the switch, so the action is removed below; its listOpen or
+                            // listEdit entry is left in place.
                             if (completedAction.Result.Result != GoogleDriveResultType.Success)
                             {
                                 RemoveProgress(completedAction.ActionID);
@@ -554,7 +553,7 @@ namespace Client.Views.Embedded
                                     currentTransfers.Remove(completedAction.ActionID);
                                 }
 
-                                return;
+                                break;
                             }
 
                             // Downloads started from Open or Edit land in the temp directory; the
