@@ -997,5 +997,19 @@ namespace Tests
             Assert.True(Wait(() => failed));
             Assert.True(Wait(() => { lock (client.CompletedActions) return client.CompletedActions.Count == 0; }));
         }
+
+        /// <summary>
+        /// A Wayk Den entry whose server address is not an absolute URI shows the connection error
+        /// and is not set up.
+        /// </summary>
+        [Fact]
+        public void WaykDenAddressThatIsNoUriShowsTheConnectionError()
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.WaykDen, Name = "den", OpenEmbedded = true };
+            entry.WaykDen.Host = "den.local";
+            var shown = System.Threading.Tasks.Task.Run(ErrorShown);
+            Assert.False(TestProgram.Invoke(() => new EmbeddedWaykDenMachinesView(new EmbeddedConnectionResult(entry.ConnectionType, entry, OpenConnectionMode.Default)).Setup(entry, OpenConnectionMode.Default)));
+            Assert.NotNull(shown.Result);
+        }
     }
 }

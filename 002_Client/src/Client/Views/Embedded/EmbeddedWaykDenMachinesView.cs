@@ -113,21 +113,22 @@ namespace Client.Views.Embedded
 
         private WebClient WebClient { get; set; }
         /// <summary>
-        /// A new Uri is built on every access, so an invalid Host value throws here instead of
-        /// yielding null.
+        /// A new Uri is built on every access; a Host value that is not an absolute URI yields
+        /// null.
         /// </summary>
-        private Uri BaseUri => new Uri(Connection.WaykDen.Host);
+        private Uri BaseUri => Uri.TryCreate(Connection.WaykDen.Host, UriKind.Absolute, out var uri) ? uri : null;
 
 
         /// <summary>
         /// The server credential must be initialised and authenticated before the base setup runs.
-        /// On any failure the error is logged, shown to the user and setup returns false, leaving
-        /// WebClient null.
+        /// On any failure the error is shown to the user (and logged, past the address check) and
+        /// setup returns false, leaving WebClient null.
         /// </summary>
         public override bool Setup(Connection connection, OpenConnectionMode openConnectionMode)
         {
             if (BaseUri == null)
             {
+                UIService.ShowErrorMessage(MsgResources.UnableToConnectToWaykDenServer);
                 return false;
             }
 
