@@ -50,11 +50,16 @@ namespace Client.Views.Preferences.UserInterfacePreferences
         }
 
         /// <summary>
-        /// Only the three check boxes are written back here; the shortcut overlay and jump clue
-        /// combos are read at load but not saved by this method.
+        /// With no active row, a combo's stored value is left unchanged.
         /// </summary>
         public bool Save()
         {
+            if (cbShortcutOverlay.GetActiveIter(out var iter))
+                OptionManager.Options.ShortcutOverlayMode = (ShortcutOverlayMode)cbShortcutOverlay.Model.GetValue(iter, 1);
+
+            if (cbJumpDisplayClue.GetActiveIter(out iter))
+                OptionManager.Options.JumpDisplayClue = (JumpDisplayClue)cbJumpDisplayClue.Model.GetValue(iter, 1);
+
             OptionManager.Options.AutoFocusTabOnItemSelect = chkAutoFocusTabOnItemSelect.Active;
             OptionManager.Options.AutoFocusItemOnTabSelect = chkAutoFocusItemOnTabSelect.Active;
             OptionManager.Options.DisableDragAndDrop = chkDisableDragAndDrop.Active;
