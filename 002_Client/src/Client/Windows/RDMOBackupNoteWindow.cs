@@ -35,10 +35,9 @@ namespace Client.Windows
 
         public bool ReadOnly
         {
-            // Despite the name, this maps directly to Editable, so true means the note can be
-            // edited.
-            get => txtNotes.Editable;
-            set => txtNotes.Editable = value;
+            // The inverse of Editable: true means the note cannot be edited.
+            get => !txtNotes.Editable;
+            set => txtNotes.Editable = !value;
         }
 
         private void OnNoteChange(object sender, EventArgs args)
