@@ -739,6 +739,35 @@ namespace Tests
         });
 
         /// <summary>
+        /// The batch grant window leaves out the users and groups whose ID its caller excludes.
+        /// </summary>
+        [Fact]
+        public void BatchGrantWindowLeavesOutTheExcludedUsers() => TestProgram.Invoke(() =>
+        {
+            var bob = Guid.NewGuid();
+            Keep("rdms", new object[] { new { ID = Guid.NewGuid(), UserName = "ann", Password = "s3cret", IsAdministrator = true }, new { ID = bob, UserName = "bob", Password = "b0b" }, new { ID = Guid.NewGuid(), UserName = "carl", Password = "c4rl" } });
+            Keep("rdms-entries-18559", new object[0]);
+            Keep("rdms-settings-18559", new object[0]);
+            var previous = ConnectionManager.DataSource;
+            var opened = new System.Collections.Generic.List<BaseConnectionDataSource>();
+            var names = new System.Collections.Generic.List<string>();
+            try
+            {
+                OpenServer(opened, 18559, "ann", "s3cret");
+                var window = new Client.Windows.BatchGrantPermissionWindow(SecurityManager.DefaultManager, new System.Collections.Generic.List<Guid> { bob });
+                Field<Gtk.ListStore>(window, "storeRoles").Foreach((model, path, iter) => { names.Add((string)model.GetValue(iter, 1)); return false; });
+                window.Destroy();
+            }
+            finally
+            {
+                ConnectionManager.DataSource = previous;
+                opened.ForEach(d => OptionManager.Options.DataSourceList.Remove(d));
+            }
+            Assert.Contains("carl", names);
+            Assert.DoesNotContain("bob", names);
+        });
+
+        /// <summary>
         /// With the ping method that the README names for the server stand-in, the data source
         /// permission window's OK saves a right of its first page and one of its last, and closes.
         /// </summary>

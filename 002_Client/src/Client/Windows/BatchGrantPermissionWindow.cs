@@ -182,7 +182,7 @@ namespace Client.Windows
             RegisterCheckButton(chkInventory, SecurityRoleRight.DataCollector);
 
             // This fills only the backing list. LoadList further down copies it into the store.
-            FillLists(rolesList, manager);
+            FillLists(rolesList, manager, excluded);
 
             if (tvRolesList.Model is TreeModelFilter filter)
             {
@@ -332,7 +332,7 @@ namespace Client.Windows
             butOk.Sensitive = selectedRolesList.Count > 0 && GetRights().Length > 0;
         }
 
-        private void FillLists(SortableBindingList<UserRoleItem> source, ISecurityManager manager)
+        private void FillLists(SortableBindingList<UserRoleItem> source, ISecurityManager manager, List<Guid> excluded)
         {
             // Without a manager, the global managers are used. Note that the role flag passed
             // differs between the two paths.
@@ -346,7 +346,8 @@ namespace Client.Windows
             if (users == null)
                 users = new UserListItem[0];
 
-            foreach (var role in roles)
+            // Users and groups whose ID is in excluded are not offered.
+            foreach (var role in roles.Where(r => excluded == null || !excluded.Contains(r.ID)))
             {
                 source.Add(
                     new UserRoleItem
@@ -356,7 +357,7 @@ namespace Client.Windows
                     });
             }
 
-            foreach (var user in users)
+            foreach (var user in users.Where(u => excluded == null || !excluded.Contains(u.ID)))
             {
                 source.Add(
                     new UserRoleItem
