@@ -980,7 +980,15 @@ namespace Tests
         /// completed actions once the view has handled it, so it holds back no later result.
         /// </summary>
         [Fact]
-        public void GoogleDriveFailedDownloadLeavesTheCompletedActions()
+        public void GoogleDriveFailedDownloadLeavesTheCompletedActions() => GoogleDriveActionLeavesTheCompletedActions(client => client.Download(false, "missing", "missing.txt", 1, null, Path.GetTempPath(), ""));
+
+        /// <summary>
+        /// So does a delete from the view's menu, which the view does not register.
+        /// </summary>
+        [Fact]
+        public void GoogleDriveDeleteLeavesTheCompletedActions() => GoogleDriveActionLeavesTheCompletedActions(client => client.Delete("missing"));
+
+        private static void GoogleDriveActionLeavesTheCompletedActions(Action<RemoteDesktopManager.GoogleDrive.GoogleDriveClient> start)
         {
             var entry = new Connection { ConnectionType = ConnectionType.GoogleDrive, Name = "drive", OpenEmbedded = true };
             entry.GoogleDrive.RefreshToken = "not-a-token";
@@ -990,11 +998,11 @@ namespace Tests
                 Assert.True(view.Setup(entry, OpenConnectionMode.Default));
                 return (RemoteDesktopManager.GoogleDrive.GoogleDriveClient)typeof(EmbeddedGoogleDriveView).GetField("client", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
             });
-            var failed = false;
-            client.Completed += action => failed = action.Result.Result != RemoteDesktopManager.GoogleDrive.GoogleDriveResultType.Success;
-            client.Download(false, "missing", "missing.txt", 1, null, Path.GetTempPath(), "");
+            var completed = false;
+            client.Completed += action => completed = true;
+            start(client);
 
-            Assert.True(Wait(() => failed));
+            Assert.True(Wait(() => completed));
             Assert.True(Wait(() => { lock (client.CompletedActions) return client.CompletedActions.Count == 0; }));
         }
 

@@ -618,9 +618,11 @@ namespace Client.Views.Embedded
                             break;
                         case GoogleDriveActionType.Delete:
                         case GoogleDriveActionType.Rename:
+                            // Deletes and renames from the menus are not registered; they leave
+                            // the switch and are removed below.
                             if (!currentTreeCommands.ContainsKey(completedAction.ActionID))
                             {
-                                return;
+                                break;
                             }
 
                             var deletedDirData = currentTreeCommands[completedAction.ActionID];
