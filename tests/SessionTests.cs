@@ -988,6 +988,12 @@ namespace Tests
         [Fact]
         public void GoogleDriveDeleteLeavesTheCompletedActions() => GoogleDriveActionLeavesTheCompletedActions(client => client.Delete("missing"));
 
+        /// <summary>
+        /// So does a listing that fails.
+        /// </summary>
+        [Fact]
+        public void GoogleDriveFailedListingLeavesTheCompletedActions() => GoogleDriveActionLeavesTheCompletedActions(client => client.ForceCompleted(client.List("root", false)));
+
         private static void GoogleDriveActionLeavesTheCompletedActions(Action<RemoteDesktopManager.GoogleDrive.GoogleDriveClient> start)
         {
             var entry = new Connection { ConnectionType = ConnectionType.GoogleDrive, Name = "drive", OpenEmbedded = true };

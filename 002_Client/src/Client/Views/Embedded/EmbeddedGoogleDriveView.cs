@@ -518,6 +518,13 @@ namespace Client.Views.Embedded
                     switch (completedAction.GoogleDriveActiontype)
                     {
                         case GoogleDriveActionType.List:
+                            // A failed listing holds no files; it leaves the tree and list as they
+                            // are and is removed below.
+                            if (completedAction.Result.Result != GoogleDriveResultType.Success)
+                            {
+                                break;
+                            }
+
                             var items = completedAction.List.ToList();
                             // Folders sort before files because the key is false for folders, then
                             // each group sorts by name. Both tree and list get the same order.
