@@ -739,10 +739,11 @@ namespace Tests
         });
 
         /// <summary>
-        /// The batch grant window leaves out the users and groups whose ID its caller excludes.
+        /// The batch grant window and the role browser leave out the users and groups whose ID
+        /// their caller excludes.
         /// </summary>
         [Fact]
-        public void BatchGrantWindowLeavesOutTheExcludedUsers() => TestProgram.Invoke(() =>
+        public void BatchGrantWindowAndRoleBrowserLeaveOutTheExcludedUsers() => TestProgram.Invoke(() =>
         {
             var bob = Guid.NewGuid();
             Keep("rdms", new object[] { new { ID = Guid.NewGuid(), UserName = "ann", Password = "s3cret", IsAdministrator = true }, new { ID = bob, UserName = "bob", Password = "b0b" }, new { ID = Guid.NewGuid(), UserName = "carl", Password = "c4rl" } });
@@ -754,16 +755,18 @@ namespace Tests
             try
             {
                 OpenServer(opened, 18559, "ann", "s3cret");
-                var window = new Client.Windows.BatchGrantPermissionWindow(SecurityManager.DefaultManager, new System.Collections.Generic.List<Guid> { bob });
-                Field<Gtk.ListStore>(window, "storeRoles").Foreach((model, path, iter) => { names.Add((string)model.GetValue(iter, 1)); return false; });
-                window.Destroy();
+                foreach (Gtk.Dialog window in new Gtk.Dialog[] { new Client.Windows.BatchGrantPermissionWindow(SecurityManager.DefaultManager, new System.Collections.Generic.List<Guid> { bob }), new Client.Windows.SecurityRoleBrowserWindow(SecurityManager.DefaultManager, new System.Collections.Generic.List<Guid> { bob }) })
+                {
+                    Field<Gtk.ListStore>(window, "storeRoles").Foreach((model, path, iter) => { names.Add((string)model.GetValue(iter, 1)); return false; });
+                    window.Destroy();
+                }
             }
             finally
             {
                 ConnectionManager.DataSource = previous;
                 opened.ForEach(d => OptionManager.Options.DataSourceList.Remove(d));
             }
-            Assert.Contains("carl", names);
+            Assert.Equal(2, names.Count(n => n == "carl"));
             Assert.DoesNotContain("bob", names);
         });
 

@@ -112,7 +112,7 @@ namespace Client.Windows
         }
 
         /// <summary>
-        /// excluded is accepted but not read by the shown code.
+        /// The users and groups whose ID is in excluded are not offered.
         /// </summary>
         public SecurityRoleBrowserWindow(ISecurityManager manager, List<Guid> excluded = null) : this(manager, Helpers.BuilderHelper.CreateBuilder(), excluded)
         {
@@ -125,7 +125,7 @@ namespace Client.Windows
             Helpers.BuilderHelper.Translate(this);
             
             // Only fills the backing list; LoadList below copies it into the store.
-            this.FillLists(this.rolesList, manager);
+            this.FillLists(this.rolesList, manager, excluded);
 
             // Must be set before the sort wrapper replaces the view's model, since after that the
             // model is no longer a TreeModelFilter.
@@ -283,7 +283,7 @@ namespace Client.Windows
             FilterRoles();
         }
 
-        private void FillLists(SortableBindingList<UserRoleItem> source, ISecurityManager manager)
+        private void FillLists(SortableBindingList<UserRoleItem> source, ISecurityManager manager, List<Guid> excluded)
         {
             RoleEntity[] GetAllRoles;
             IEnumerable<UserListItem> GetUserList;
@@ -311,7 +311,7 @@ namespace Client.Windows
                 GetUserList = new UserListItem[] { };
             }
 
-            foreach (var role in GetAllRoles)
+            foreach (var role in GetAllRoles.Where(r => excluded == null || !excluded.Contains(r.ID)))
             {
                 source.Add(new UserRoleItem()
                 {
@@ -321,7 +321,7 @@ namespace Client.Windows
                 });
             }
 
-            foreach (var userInfos in GetUserList)
+            foreach (var userInfos in GetUserList.Where(u => excluded == null || !excluded.Contains(u.ID)))
             {
                 source.Add(new UserRoleItem()
                 {
