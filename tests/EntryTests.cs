@@ -714,6 +714,28 @@ namespace Tests
         });
 
         /// <summary>
+        /// The rendering engine picked on the VNC page is saved, and the page opened again shows it.
+        /// </summary>
+        [Fact]
+        public void VncPageSavesTheRenderingEnginePicked() => TestProgram.Invoke(() =>
+        {
+            var entry = ConnectionManager.CreateConnectionInstance(ConnectionType.VNC);
+            entry.VNC.Host = "127.0.0.1";
+            object Picked(VNCConnectionSettingsView page) { var combo = Field<ComboBox>(page, "cbRenderingEngine"); combo.GetActiveIter(out var iter); return combo.Model.GetValue(iter, 1); }
+
+            var view = new VNCConnectionSettingsView(entry);
+            var engines = Field<ComboBox>(view, "cbRenderingEngine");
+            engines.Model.Foreach((model, path, iter) =>
+            {
+                if (Client.Enums.RendererType.OpenGL.Equals(model.GetValue(iter, 1))) engines.SetActiveIter(iter);
+                return false;
+            });
+
+            Assert.True(view.Save());
+            Assert.Equal(Client.Enums.RendererType.OpenGL, Picked(new VNCConnectionSettingsView(entry)));
+        });
+
+        /// <summary>
         /// The port window of a new RDP entry, whose -1 stands for the default port, starts from
         /// that port, as the port button shows it.
         /// </summary>

@@ -176,11 +176,16 @@ namespace Client.Views.Connections.ConnectionSettings
                 this.connection.VNC.ShiftKeySymbol = (VNCKeySymbol)(this.cbShift.Model.GetValue(item, 1));
             }
 
-            // cbCommand is not read here, and neither is cbRenderingEngine; their values are not
-            // saved by this method.
+            // cbCommand is not read here; its value is not saved by this method.
             if (this.cbWindows.GetActiveIter(out item))
             {
                 connection.VNC.WindowskeySymbol = (VNCKeySymbol)(this.cbWindows.Model.GetValue(item, 1));
+            }
+
+            // The renderer is stored by its enum name, which is how the constructor selects it.
+            if (this.cbRenderingEngine.GetActiveIter(out item))
+            {
+                connection.VNC.RenderingEngine = this.cbRenderingEngine.Model.GetValue(item, 1).ToString();
             }
 
             return true;
