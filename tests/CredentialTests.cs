@@ -749,6 +749,42 @@ namespace Tests
             }
         });
 
+        /// <summary>
+        /// Browse on a key vault credential opens the secret picker on the entry's vault (here a
+        /// loopback address where nothing listens), not a message that the URL is missing.
+        /// </summary>
+        [Fact]
+        public void AzureKeyVaultBrowseOpensTheSecretPickerOfTheEntrysVault() => TestProgram.Invoke(() =>
+        {
+            var credential = Credential(CredentialResolverConnectionType.AzureKeyVault, c =>
+            {
+                c.AzureKeyVaultURL = "https://127.0.0.1:1";
+                c.AzureKeyVaultClientID = "client";
+                c.AzureKeyVaultClientSecret = "secret";
+            });
+            var view = new Client.Views.Connections.CredentialSettings.AzureKeyVaultCredentialSettingsView(credential);
+            var shown = new List<string>();
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
+                {
+                    shown.Add(dialog is Gtk.MessageDialog message ? message.Text : dialog.GetType().Name);
+                    dialog.Respond(Gtk.ResponseType.Cancel);
+                }
+                return true;
+            });
+            try
+            {
+                view.GetType().GetMethod("OnBrowseSecret", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(view, new object[] { null, EventArgs.Empty });
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+            }
+
+            Assert.Equal(new[] { "SelectAzureKeyVaultEntryWindow" }, shown);
+        });
+
         private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
 
         /// <summary>

@@ -109,7 +109,8 @@ namespace Client.Views.Connections.CredentialSettings
 
 		private void OnBrowseSecret(object sender, EventArgs args)
 		{
-			var url = String.Empty;
+			// The vault URL is the entry's own, as the resolver reads it.
+			var url = connection.Credentials.AzureKeyVaultURL;
 			var clientId = String.Empty;
 			var clientSecret = String.Empty;
 
@@ -135,8 +136,6 @@ namespace Client.Views.Connections.CredentialSettings
 				clientSecret = txtClientSecret.Password;
 			}
 			
-			// url starts empty and is never assigned in this method, so this check always fails
-			// and returns before the later checks and the picker are reached.
 			if (string.IsNullOrEmpty(url))
 			{
 				UIManager.ShowErrorMessage(MsgResources.TheUrlIsRequired);
