@@ -785,6 +785,28 @@ namespace Tests
             Assert.Equal(new[] { "SelectAzureKeyVaultEntryWindow" }, shown);
         });
 
+        /// <summary>
+        /// The URL typed in the portal credential's Url host mode is saved where its reader takes
+        /// it, and the page opened again shows it.
+        /// </summary>
+        [Fact]
+        public void PassPortalUrlModeKeepsTheTypedUrl() => TestProgram.Invoke(() =>
+        {
+            var credential = Credential(CredentialResolverConnectionType.PassPortal, c =>
+            {
+                c.PassPortalHostMode = PassPortalHostMode.Url;
+                c.PassPortalPassword = "pp-pass";
+                c.PassPortalOrganizationPassphrase = "phrase";
+                c.PassPortalPasswordUserName = "administrator";
+            });
+            var view = new Client.Views.Connections.CredentialSettings.PassPortalCredentialSettingsView(credential);
+            Field<Gtk.Entry>(view, "txtUrl").Text = "https://portal.example.test";
+
+            Assert.True(view.Save());
+            Assert.Equal("https://portal.example.test", credential.Credentials.PassPortalEndPoint);
+            Assert.Equal("https://portal.example.test", Field<Gtk.Entry>(new Client.Views.Connections.CredentialSettings.PassPortalCredentialSettingsView(credential), "txtUrl").Text);
+        });
+
         private static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
 
         /// <summary>

@@ -222,9 +222,8 @@ namespace Client.Views.Connections.CredentialSettings
             }
 
             connection.Credentials.PassPortalHostMode = hostMode;
-            // The endpoint text is saved whatever the host mode, so switching modes does not lose
-            // it.
-            connection.Credentials.PassPortalEndPoint = cbEndpoint.Entry.Text;
+            // In Url mode the endpoint field holds the typed URL, as the reader takes it.
+            connection.Credentials.PassPortalEndPoint = hostMode == PassPortalHostMode.Url ? txtUrl.Text : cbEndpoint.Entry.Text;
             connection.Credentials.PassPortalUsername = txtEmail.Text;
             connection.Credentials.PassPortalPassword = txtMasterPassword.Password;
             connection.Credentials.PassPortalOrganizationPassphrase = txtPassphrase.Password;
@@ -243,7 +242,14 @@ namespace Client.Views.Connections.CredentialSettings
         private void LoadSettings()
         {
             EnumHelper.PopulateLocalized<PassPortalHostMode>(cbHost, value => value == connection.Credentials.PassPortalHostMode);
-            cbEndpoint.Entry.Text = connection.Credentials.PassPortalEndPoint;
+            if (connection.Credentials.PassPortalHostMode == PassPortalHostMode.Url)
+            {
+                txtUrl.Text = connection.Credentials.PassPortalEndPoint;
+            }
+            else
+            {
+                cbEndpoint.Entry.Text = connection.Credentials.PassPortalEndPoint;
+            }
             txtEmail.Text = connection.Credentials.PassPortalUsername;
             txtMasterPassword.Password = connection.Credentials.PassPortalPassword;
             txtPassphrase.Password = connection.Credentials.PassPortalOrganizationPassphrase;
