@@ -546,5 +546,75 @@ namespace Tests
             Assert.Equal(SecurityManager.CurrentLoggedUserName, row["LoggedUserName"]);
             Assert.NotEqual(DBNull.Value, row["StartDateTime"]);
         });
+
+        /// <summary>
+        /// Offline with offline editing allowed, a delete is kept for the offline store: the delete
+        /// reports success.
+        /// </summary>
+        [Fact]
+        public void OfflineDeleteWithOfflineEditingReportsSuccess() => TestProgram.Invoke(() =>
+        {
+            var dataSource = NewMySQLSchema();
+            var entry = NewEntry("deleted offline");
+            dataSource.SaveConnection(entry);
+            dataSource.LastKnownOfflineMode = OfflineMode.All;
+
+            var previous = ConnectionManager.DataSource;
+            using (new AllowOfflineCheckDisabler())
+            {
+                ConnectionManager.ClearLoadedDataSource();
+                ConnectionManager.DataSource = dataSource;
+                try
+                {
+                    dataSource.IsOffline = true;
+                    dataSource.Engine.InternalConnectionList.Add(entry);
+
+                    Assert.True(ConnectionManager.DeleteConnection(dataSource, entry));
+                }
+                finally
+                {
+                    dataSource.IsOffline = false;
+                    ConnectionManager.DataSource = previous;
+                }
+            }
+        });
+
+        /// <summary>
+        /// Settings that a data source's engine already holds are kept when the offline copy is
+        /// asked for only if not yet loaded.
+        /// </summary>
+        [Fact]
+        public void OfflineSettingsDoNotReplaceLoadedSettings() => TestProgram.Invoke(() =>
+        {
+            var dataSource = new SQLiteConnectionDataSource { Database = Path.Combine(TestProgram.Home, Guid.NewGuid().ToString("N") + ".db") };
+            Assert.True(dataSource.Initialize());
+            dataSource.Engine.DataSourceSettings = new DataSourceSettings { SystemMessage = "loaded" };
+
+            ConnectionManager.LoadDataSourceSettingsFromOfflineIfNotYetLoaded(dataSource);
+
+            Assert.Equal("loaded", dataSource.Engine.DataSourceSettings.SystemMessage);
+        });
+
+        /// <summary>
+        /// Entries merged into a data source that is not the current one are kept to that data
+        /// source's departments.
+        /// </summary>
+        [Fact]
+        public void MergedEntriesKeepToTheMergedDataSourcesDepartments() => TestProgram.Invoke(() =>
+        {
+            var dataSource = new SQLiteConnectionDataSource { Database = Path.Combine(TestProgram.Home, Guid.NewGuid().ToString("N") + ".db") };
+            Assert.True(dataSource.Initialize());
+            dataSource.Filters.Departments = new[] { "Sales" };
+            var kept = NewEntry("kept");
+            kept.Group = "Sales";
+            var hidden = NewEntry("hidden");
+            hidden.Group = "Support";
+
+            Daldevel.RemoteDesktopManager.Kernel.Kernel.ConnectionService.DoMergeConnections(dataSource, new[] { kept, hidden }, false);
+
+            var names = dataSource.Engine.InternalConnectionList.List.Select(c => c.Name).ToArray();
+            Assert.Contains("kept", names);
+            Assert.DoesNotContain("hidden", names);
+        });
     }
 }

@@ -31,6 +31,7 @@ namespace Tests
             entry.Terminal.HostPort = int.Parse(Env("TEST_SSH_PORT"));
             entry.Terminal.Username = Env("TEST_SESSION_USER");
             entry.Terminal.Password = password;
+            entry.Terminal.AlwaysAcceptFingerprint = true;
             return entry;
         }
 
@@ -69,6 +70,16 @@ namespace Tests
             });
         }
 
+        /// <summary>
+        /// The question that an SSH session asks about the server's key, once it shows.
+        /// </summary>
+        private static Client.Windows.YesNoCancelMessageDialog HostKeyQuestion()
+        {
+            Client.Windows.YesNoCancelMessageDialog question = null;
+            Wait(() => (question = TestProgram.Invoke(() => Gtk.Window.ListToplevels().OfType<Client.Windows.YesNoCancelMessageDialog>().FirstOrDefault(d => d.Visible))) != null);
+            return question;
+        }
+
         [Fact]
         public void SshShellRunsACommandOnTheLocalServer()
         {
@@ -77,6 +88,23 @@ namespace Tests
             view.Terminal.Send("echo hel''lo\n");
             Assert.True(Wait(() => TestProgram.Invoke(() => view.Terminal.TerminalControl.Buffer.Text).Contains("hello")));
             TestProgram.Invoke(result.Close);
+        }
+
+        /// <summary>
+        /// Without the entry's "always accept fingerprint", the server's key (unknown here) is put
+        /// to the user; Cancel refuses it and the session does not open.
+        /// </summary>
+        [Fact]
+        public void SshShellAsksForAnUnknownHostKeyAndCancelRefusesIt()
+        {
+            var entry = SshEntry(Env("TEST_SESSION_PASSWORD"));
+            entry.Terminal.AlwaysAcceptFingerprint = false;
+            var (_, view) = Open<EmbeddedSshTerminalView>(entry);
+            var question = HostKeyQuestion();
+            Assert.NotNull(question);
+            TestProgram.Invoke(() => question.Respond(Gtk.ResponseType.Cancel));
+            Assert.NotNull(ErrorShown());
+            Assert.Equal(CompletionCode.ConnectionFailed, view.Terminal.DisconnectionReason);
         }
 
         [Fact]
@@ -216,6 +244,9 @@ namespace Tests
                         QuickConnectType = "SSH", ConnectionMode = OpenConnectionMode.Tab
                     }));
                 });
+                // The quick-connect entry does not always accept the server's key: it is accepted once.
+                var question = HostKeyQuestion();
+                TestProgram.Invoke(() => question.Respond(Gtk.ResponseType.Yes));
                 Assert.True(Wait(() => Listed() == 1));
             }
             finally
@@ -942,6 +973,57 @@ namespace Tests
             });
             Assert.InRange(height, 150, 400);
             Assert.Same(rdp, parent);
+        }
+
+        /// <summary>
+        /// A Google Drive download that fails (the drive is not reached here) leaves the client's
+        /// completed actions once the view has handled it, so it holds back no later result.
+        /// </summary>
+        [Fact]
+        public void GoogleDriveFailedDownloadLeavesTheCompletedActions() => GoogleDriveActionLeavesTheCompletedActions(client => client.Download(false, "missing", "missing.txt", 1, null, Path.GetTempPath(), ""));
+
+        /// <summary>
+        /// So does a delete from the view's menu, which the view does not register.
+        /// </summary>
+        [Fact]
+        public void GoogleDriveDeleteLeavesTheCompletedActions() => GoogleDriveActionLeavesTheCompletedActions(client => client.Delete("missing"));
+
+        /// <summary>
+        /// So does a listing that fails.
+        /// </summary>
+        [Fact]
+        public void GoogleDriveFailedListingLeavesTheCompletedActions() => GoogleDriveActionLeavesTheCompletedActions(client => client.ForceCompleted(client.List("root", false)));
+
+        private static void GoogleDriveActionLeavesTheCompletedActions(Action<RemoteDesktopManager.GoogleDrive.GoogleDriveClient> start)
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.GoogleDrive, Name = "drive", OpenEmbedded = true };
+            entry.GoogleDrive.RefreshToken = "not-a-token";
+            var client = TestProgram.Invoke(() =>
+            {
+                var view = new EmbeddedGoogleDriveView(new EmbeddedConnectionResult(entry.ConnectionType, entry, OpenConnectionMode.Default));
+                Assert.True(view.Setup(entry, OpenConnectionMode.Default));
+                return (RemoteDesktopManager.GoogleDrive.GoogleDriveClient)typeof(EmbeddedGoogleDriveView).GetField("client", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
+            });
+            var completed = false;
+            client.Completed += action => completed = true;
+            start(client);
+
+            Assert.True(Wait(() => completed));
+            Assert.True(Wait(() => { lock (client.CompletedActions) return client.CompletedActions.Count == 0; }));
+        }
+
+        /// <summary>
+        /// A Wayk Den entry whose server address is not an absolute URI shows the connection error
+        /// and is not set up.
+        /// </summary>
+        [Fact]
+        public void WaykDenAddressThatIsNoUriShowsTheConnectionError()
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.WaykDen, Name = "den", OpenEmbedded = true };
+            entry.WaykDen.Host = "den.local";
+            var shown = System.Threading.Tasks.Task.Run(ErrorShown);
+            Assert.False(TestProgram.Invoke(() => new EmbeddedWaykDenMachinesView(new EmbeddedConnectionResult(entry.ConnectionType, entry, OpenConnectionMode.Default)).Setup(entry, OpenConnectionMode.Default)));
+            Assert.NotNull(shown.Result);
         }
     }
 }

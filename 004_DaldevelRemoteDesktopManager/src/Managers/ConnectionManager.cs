@@ -1851,7 +1851,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         LoadConnectionsFromOffline(engine, true);
                     }
 
-                    return false;
+                    return true;
                 }
 
                 return false;
@@ -2644,7 +2644,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
 		public static void LoadDataSourceSettingsFromOfflineIfNotYetLoaded(BaseConnectionDataSource dataSource)
 		{
-			if (dataSource?.Engine == null)
+			if (dataSource?.Engine == null || dataSource.Engine.HasDataSourceSettings)
 			{
 				return;
 			}
@@ -3908,9 +3908,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return connectionList;
             }
 
-            // The flag is read from the DataSource member, but the filters applied below come from
-            // the dataSource parameter.
-            if (!DataSource.Filters.HasFilters)
+            if (!dataSource.Filters.HasFilters)
             {
                 return connectionList;
             }
@@ -5227,9 +5225,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static bool PrepareWaykBastionVPN(Connection connection)
         {
-	        // Only RDP and web browser entries go through the bastion; every other type counts as
+	        // Only RDP and PowerShell entries go through the bastion; every other type counts as
 	        // prepared.
-	        if (!(connection.ConnectionType == ConnectionType.RemoteDesktopConnection || connection.ConnectionType == ConnectionType.WebBrowser))
+	        if (!(connection.ConnectionType == ConnectionType.RemoteDesktopConnection || connection.ConnectionType == ConnectionType.PowerShell))
 		        return true;
 	        bool validBastion = false;
 			var bastionConnection = FindWaykBastion(connection.VPN.WaykBastionID);
@@ -5276,7 +5274,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 							Wayk.Net.NowDen.GetErrorMessage(result);
 						}
 					}
-					else if(connection.ConnectionType == ConnectionType.WebBrowser)
+					else if(connection.ConnectionType == ConnectionType.PowerShell)
 					{
 						string jetUrl = string.Empty;
 						string host = connection.Host;

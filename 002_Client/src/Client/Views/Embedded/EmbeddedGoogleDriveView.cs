@@ -518,6 +518,13 @@ namespace Client.Views.Embedded
                     switch (completedAction.GoogleDriveActiontype)
                     {
                         case GoogleDriveActionType.List:
+                            // A failed listing holds no files; it leaves the tree and list as they
+                            // are and is removed below.
+                            if (completedAction.Result.Result != GoogleDriveResultType.Success)
+                            {
+                                break;
+                            }
+
                             var items = completedAction.List.ToList();
                             // Folders sort before files because the key is false for folders, then
                             // each group sorts by name. Both tree and list get the same order.
@@ -543,9 +550,8 @@ namespace Client.Views.Embedded
                         case GoogleDriveActionType.Transfer:
 
                             // A failed download drops its progress row and transfer entry and
-                            // returns, which also stops processing of the remaining completed
-                            // actions in this pass; its listOpen or listEdit entry is left in
-                            // place.
+                            // leaves the switch, so the action is removed below; its listOpen or
+                            // listEdit entry is left in place.
                             if (completedAction.Result.Result != GoogleDriveResultType.Success)
                             {
                                 RemoveProgress(completedAction.ActionID);
@@ -554,7 +560,7 @@ namespace Client.Views.Embedded
                                     currentTransfers.Remove(completedAction.ActionID);
                                 }
 
-                                return;
+                                break;
                             }
 
                             // Downloads started from Open or Edit land in the temp directory; the
@@ -619,9 +625,11 @@ namespace Client.Views.Embedded
                             break;
                         case GoogleDriveActionType.Delete:
                         case GoogleDriveActionType.Rename:
+                            // Deletes and renames from the menus are not registered; they leave
+                            // the switch and are removed below.
                             if (!currentTreeCommands.ContainsKey(completedAction.ActionID))
                             {
-                                return;
+                                break;
                             }
 
                             var deletedDirData = currentTreeCommands[completedAction.ActionID];
