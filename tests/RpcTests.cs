@@ -114,6 +114,25 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// A client that drops the connection instead of sending its handshake: the server reports
+        /// the failed handshake.
+        /// </summary>
+        [Fact]
+        public void ServerReportsAHandshakeTheClientDrops()
+        {
+            var server = new Server(new TcpServerSettings(IPAddress.Loopback, 0));
+            var errors = new List<string>();
+            var connected = new ManualResetEventSlim();
+            server.OnError += (peer, message) => errors.Add(message);
+            server.OnConnection += peer => connected.Set();
+
+            new System.Net.Sockets.TcpClient("127.0.0.1", server.Port).Close();
+
+            Assert.True(connected.Wait(10000));
+            Assert.Contains("Handshake failed", errors);
+        }
+
         [Fact]
         public void CallWithoutCalleeReportsRemoteError()
         {

@@ -55,7 +55,8 @@ namespace Daldevel.Rpc.Transport
 			// Reading starts once the handshake is awaited, so a quick one is not taken for an unexpected message.
 			Start();
 
-			if (!interceptor.Wait())
+			// A connection lost before the client's handshake ends the wait with no message.
+			if (!interceptor.Wait() || interceptor.Result == null)
 			{
 				Logger.Error("Handshake failed");
 				return false;
