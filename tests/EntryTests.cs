@@ -1563,5 +1563,28 @@ namespace Tests
                 GLib.Source.Remove(answer);
             }
         });
+
+        /// <summary>
+        /// A web data entry left to the default display mode launches as the user's data entry
+        /// option says: externally when the option is external.
+        /// </summary>
+        [Fact]
+        public void DataEntryWithTheDefaultDisplayModeLaunchesAsTheOptionSays() => TestProgram.Invoke(() =>
+        {
+            var web = TemplateManager.CreateDefaultTypeTemplate(DataEntryConnectionType.Web, null, false, null);
+            web.DataEntry.Url = "http://127.0.0.1:8081/";
+            web.DataEntry.DefaultAction = DataEntryAction.Launch;
+            web.DisplayMode = ConnectionDisplayMode.Default;
+            var option = OptionManager.Options.DefaultDataEntryDisplayMode;
+            try
+            {
+                OptionManager.Options.DefaultDataEntryDisplayMode = ConnectionDisplayMode.External;
+                Assert.Equal(OpenConnectionMode.Internal, DataEntryConnectionTypeManager.GetDefaultAction(web));
+            }
+            finally
+            {
+                OptionManager.Options.DefaultDataEntryDisplayMode = option;
+            }
+        });
     }
 }

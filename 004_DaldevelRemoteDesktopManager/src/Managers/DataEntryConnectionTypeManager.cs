@@ -113,7 +113,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         /// <summary>
         /// Explicit Embedded or External settings pass through unchanged, and every other value
-        /// resolves to Embedded.
+        /// follows the user's data entry default: External when it is External, else Embedded.
         /// </summary>
         public static ConnectionDisplayMode GetDataEntryDisplayMode(ConnectionDisplayMode displayMode)
         {
@@ -129,10 +129,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     }
                 default:
                     {
-                        // The option is read but not used, because this branch returns Embedded
-                        // whatever the option says.
                         var dataEntryDefaultDisplayMode = OptionManager.Options.DefaultDataEntryDisplayMode;
-                        return ConnectionDisplayMode.Embedded;
+                        return dataEntryDefaultDisplayMode == ConnectionDisplayMode.External ? ConnectionDisplayMode.External : ConnectionDisplayMode.Embedded;
                     }
             }
         }
