@@ -1586,5 +1586,19 @@ namespace Tests
                 OptionManager.Options.DefaultDataEntryDisplayMode = option;
             }
         });
+
+        /// <summary>
+        /// A legacy terminal entry upgraded to an iTerm entry keeps its remote forward's
+        /// destination, and the forward reads back as remote.
+        /// </summary>
+        [Fact]
+        public void UpgradedTerminalKeepsItsRemoteForward()
+        {
+            var terminal = new Connection { ConnectionType = ConnectionType.SSHShell };
+            terminal.Terminal.PortForwards = new[] { new PortForward(null, 9000, null, 22, PortForwardMode.Remote, null) };
+            var forward = DaldevelTerminalManager.FromITermConnection(ITermManager.FromTerminalConnection(terminal)).PortForwards.Single();
+            Assert.Equal(PortForwardMode.Remote, forward.Mode);
+            Assert.Equal(22, forward.DestinationPort);
+        }
     }
 }

@@ -23,9 +23,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
             serialConnection.HostPort = terminalConnection.HostPort;
 
             List<string> portFowardString = new List<string>();
-            // Each forward becomes a string of "4", a mode letter and the source port; local
-            // forwards add "=destination". Example: local 8080 to 80 gives "4L8080=80", remote
-            // 9000 gives "4R9000".
+            // Each forward becomes a string of "4", a mode letter and the source port; local and
+            // remote forwards add "=destination". Example: local 8080 to 80 gives "4L8080=80",
+            // remote 9000 to 22 gives "4R9000=22".
             foreach (PortForward portFoward in terminalConnection.Terminal.PortForwards)
             {
                 StringBuilder portFowardStringBuilder = new StringBuilder();
@@ -46,9 +46,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                 portFowardStringBuilder.Append(portFoward.SourcePort);
 
-                // Only local forwards carry a destination port; remote and other modes keep just
-                // the source port.
-                if (portFoward.Mode == PortForwardMode.Local)
+                // Local and remote forwards carry a destination port; other modes keep just the
+                // source port.
+                if (portFoward.Mode == PortForwardMode.Local || portFoward.Mode == PortForwardMode.Remote)
                     portFowardStringBuilder.AppendFormat("={0}", portFoward.DestinationPort);
 
                 portFowardString.Add(portFowardStringBuilder.ToString());
