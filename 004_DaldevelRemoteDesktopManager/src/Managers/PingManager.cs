@@ -385,9 +385,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 case PingConnectionMethod.Ping:
                     return IsOnlinePing(parameters);
-                // This method only pings here; no port scan is attempted for this mode.
+                // A host that does not answer the ping is then tried on its port.
                 case PingConnectionMethod.PingThenScanCommonPort:
-                    return IsOnlinePing(parameters);
+                    return IsOnlinePing(parameters) || IsOnlinePortScan(parameters);
                 case PingConnectionMethod.ScanCommonPort:
                     return IsOnlinePortScan(parameters);
                 default:
