@@ -41,11 +41,11 @@ namespace Daldevel.RemoteDesktopManager.Services
         }
 
         /// <summary>
-        /// Removes the secret that matches the schema attributes. Error receives a native error
-        /// pointer on failure.
+        /// Removes the secret that matches the one attribute name/value pair, ended by the same
+        /// null terminator as lookup. Error receives a native error pointer on failure.
         /// </summary>
         [DllImport("libsecret-1.so.0")]
-        public static extern bool secret_password_clear_sync(ref SecretSchema schema, IntPtr cancellable, ref IntPtr error);
+        public static extern bool secret_password_clear_sync(ref SecretSchema schema, IntPtr cancellable, ref IntPtr error, string attributeStringName, string attributeStringKey, string finishWithNull = null);
 
         /// <summary>
         /// This varargs call is declared with one attribute name/value pair followed by a null
