@@ -1600,5 +1600,19 @@ namespace Tests
             Assert.Equal(PortForwardMode.Remote, forward.Mode);
             Assert.Equal(22, forward.DestinationPort);
         }
+
+        /// <summary>
+        /// A play list cloned for the current data source points its own items there and leaves
+        /// the source list's items as they were.
+        /// </summary>
+        [Fact]
+        public void ClonedPlayListLeavesTheSourceListsItems() => TestProgram.Invoke(() =>
+        {
+            var otherSource = Guid.NewGuid();
+            var playList = new ConnectionPlayList("morning", new[] { new ConnectionPlayListItem(otherSource, Guid.NewGuid(), OpenConnectionMode.Default, null, 0) });
+            var clone = PlayListManager.ClonePlayList(playList, true);
+            Assert.Equal(ConnectionManager.DataSource.ID, clone.List.Single().DataSourceID);
+            Assert.Equal(otherSource, playList.List.Single().DataSourceID);
+        });
     }
 }

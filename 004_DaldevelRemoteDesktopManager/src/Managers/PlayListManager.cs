@@ -26,9 +26,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static ConnectionPlayList ClonePlayList(ConnectionPlayList connectionPlayList, bool resetDataSourceID)
         {
-            // The item array is passed as is, so when the IDs are reset the items shared with the
-            // source list may be changed as well.
-            var newPlayList = new ConnectionPlayList(connectionPlayList.Name, connectionPlayList.List);
+            // The items are copied, so resetting their IDs leaves the source list's items as they were.
+            var newPlayList = new ConnectionPlayList(connectionPlayList.Name, Array.ConvertAll(connectionPlayList.List, item => new ConnectionPlayListItem(item.DataSourceID, item.ConnectionID, item.OpenConnectionMode, item.GroupMain, item.TabPageIndex)));
             newPlayList.Description = connectionPlayList.Description;
             newPlayList.WaitTime = connectionPlayList.WaitTime;
             newPlayList.Image = connectionPlayList.Image;
