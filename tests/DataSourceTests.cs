@@ -616,5 +616,22 @@ namespace Tests
             Assert.Contains("kept", names);
             Assert.DoesNotContain("hidden", names);
         });
+
+        /// <summary>
+        /// One version of an entry's history, chosen by its ID and a date, is deleted from MySQL.
+        /// </summary>
+        [Fact]
+        public void MySQLHistoryVersionIsDeletedByItsIDAndDate() => TestProgram.Invoke(() =>
+        {
+            var dataSource = NewMySQLSchema();
+            var entry = NewEntry("first name");
+            dataSource.SaveConnection(entry);
+            entry.Name = "second name";
+            dataSource.SaveConnection(entry);
+            var version = dataSource.Log.GetHistory(entry.ID).First();
+
+            Assert.True(dataSource.Log.DeleteHistory(new Daldevel.RemoteDesktopManager.Business.Entities.DeleteHistoryFilter { Mode = DeleteHistoryMode.Filter, HistoryID = version.ID, ModifiedDate = DateTime.UtcNow.AddDays(1) }));
+            Assert.DoesNotContain(dataSource.Log.GetHistory(entry.ID), h => h.ID == version.ID);
+        });
     }
 }

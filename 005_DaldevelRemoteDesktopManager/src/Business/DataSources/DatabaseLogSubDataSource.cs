@@ -221,6 +221,7 @@ WHERE chd.ConnectionID IS NULL AND ch.ModifiedDate <= @ModifiedDate";
 			{
 				deleteStatement += whereContainerCondition;
 				deleteStatement += "ch.ID = @ID";
+				whereContainerCondition = " AND ";
 				param.Add(DataSource.CreateParameter("@ID", filter.HistoryID.Value));
 			}
 
