@@ -633,5 +633,50 @@ namespace Tests
             Assert.True(dataSource.Log.DeleteHistory(new Daldevel.RemoteDesktopManager.Business.Entities.DeleteHistoryFilter { Mode = DeleteHistoryMode.Filter, HistoryID = version.ID, ModifiedDate = DateTime.UtcNow.AddDays(1) }));
             Assert.DoesNotContain(dataSource.Log.GetHistory(entry.ID), h => h.ID == version.ID);
         });
+
+        /// <summary>
+        /// An FTP data source reached through the local sshd: "Resume and remember server" at the
+        /// host key question connects, and the key is remembered.
+        /// </summary>
+        [Fact]
+        public void FtpDataSourceOverSshRemembersTheHostKeyWhenAsked()
+        {
+            var host = Environment.GetEnvironmentVariable("TEST_SSH_HOST");
+            var sshPort = Environment.GetEnvironmentVariable("TEST_SSH_PORT");
+            var user = Environment.GetEnvironmentVariable("TEST_SESSION_USER");
+            var password = Environment.GetEnvironmentVariable("TEST_SESSION_PASSWORD");
+            var knownHosts = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Daldevel", "known_hosts");
+            var key = "ssh " + host + ":" + sshPort + " ";
+            if (File.Exists(knownHosts))
+            {
+                File.WriteAllLines(knownHosts, File.ReadAllLines(knownHosts).Where(line => !line.StartsWith(key)));
+            }
+            var dataSource = new FtpConnectionDataSource
+            {
+                Filename = "entries.xml",
+                FtpConnection = new FtpConnection
+                {
+                    Host = host, Port = int.Parse(Environment.GetEnvironmentVariable("TEST_FTP_PORT")), UserName = user, Password = password,
+                    UseFtpOverSsh = true, FtpSshHost = host, FtpSshPort = int.Parse(sshPort), FtpSshUserName = user, FtpSshPassword = password
+                }
+            };
+            var answer = TestProgram.Invoke(() => GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Client.Windows.YesNoCancelMessageDialog>().Where(d => d.Visible))
+                {
+                    dialog.Respond(Gtk.ResponseType.No);
+                }
+                return true;
+            }));
+            try
+            {
+                Assert.True(dataSource.Initialize());
+                Assert.Contains(File.ReadAllLines(knownHosts), line => line.StartsWith(key));
+            }
+            finally
+            {
+                TestProgram.Invoke(() => GLib.Source.Remove(answer));
+            }
+        }
     }
 }

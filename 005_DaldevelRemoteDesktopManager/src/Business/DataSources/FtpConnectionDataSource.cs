@@ -530,8 +530,8 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         }
 
         /// <summary>
-        /// Yes accepts and remembers the host key, and No declines it. Any other dialog result
-        /// cancels the connection.
+        /// Yes accepts the host key for this connection, and No accepts and remembers it. Any other
+        /// dialog result cancels the connection.
         /// </summary>
         private SshServerAuthenticationResponse OnSshServerAuthentication(object sender, SshServerAuthenticationCode code, string fingerprint)
         {
@@ -546,11 +546,11 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
                 if (result == DialogResult.Yes)
                 {
-                    response = SshServerAuthenticationResponse.AcceptAll;
+                    response = SshServerAuthenticationResponse.AcceptOnce;
                 }
                 else if (result == DialogResult.No)
                 {
-                    response = SshServerAuthenticationResponse.Decline;
+                    response = SshServerAuthenticationResponse.AcceptAlways;
                 }
                 else
                 {
