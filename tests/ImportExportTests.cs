@@ -229,6 +229,18 @@ namespace Tests
         });
 
         [Fact]
+        public void JumpDesktopArchiveEntryWithoutATypeCodeIsSkipped() => TestProgram.Invoke(() =>
+        {
+            var folder = Path.Combine(TestProgram.Home, "jump-notype");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "a.json"), "{\"DisplayName\":\"jump-untyped\"}");
+            File.WriteAllText(Path.Combine(folder, "b.json"), "{\"TypeCode\":1,\"DisplayName\":\"jump-typed\",\"UniqueId\":\"t\",\"TcpHostName\":\"localhost\"}");
+            Assert.True(ZipHelper.CreateZipFileFromFolder(folder, "jump-notype.zip"));
+
+            Assert.Equal(new[] { "jump-typed" }, ImportFiles("jump-notype.zip"));
+        });
+
+        [Fact]
         public void XmlDataSourceOnARoyalTSFileReadsItsEntriesInTheirFolderAndKeepsTheFile() => TestProgram.Invoke(() =>
         {
             // As the data sources window adds it and the main window's list opens it: its master

@@ -186,9 +186,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                 }
 
                 // Only objects with TypeCode 1 are imported directly; gateway and SSH objects are
-                // reached through the ids that computers reference. A missing TypeCode makes the
-                // cast throw.
-                if (obj != null && (int)obj.GetValue("TypeCode") == 1) //Computer Configuration
+                // reached through the ids that computers reference. An object without a TypeCode
+                // is skipped.
+                if (obj != null && (int?)obj.GetValue("TypeCode") == 1) //Computer Configuration
                 {
                     JumpDesktopComputerConfiguration computer = obj.ToObject<JumpDesktopComputerConfiguration>();
                     if (String.IsNullOrEmpty(computer.DisplayName))
