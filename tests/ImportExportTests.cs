@@ -241,6 +241,20 @@ namespace Tests
         });
 
         [Fact]
+        public void RdgSoundLeftAtTheRemoteComputerOrNotPlayedKeepsItsChoice() => TestProgram.Invoke(() =>
+        {
+            File.WriteAllText(Path.Combine(TestProgram.Home, "sound.rdg"), "<RDCMan><file><server><name>127.0.0.1</name><displayName>rdg-remote-sound</displayName><localResources inherit=\"None\"><audioRedirection>1</audioRedirection></localResources></server></file></RDCMan>");
+            File.WriteAllText(Path.Combine(TestProgram.Home, "sound27.rdg"), "<RDCMan programVersion=\"2.7\"><file><server><properties><name>127.0.0.1</name><displayName>rdg-v27-no-sound</displayName></properties>"
+                + "<localResources inherit=\"None\"><audioRedirection>2</audioRedirection></localResources></server></file></RDCMan>");
+
+            Assert.Equal(new[] { "rdg-remote-sound", "rdg-v27-no-sound" }, ImportFiles("sound.rdg", "sound27.rdg"));
+            Assert.Equal(SoundHook.Remote, ConnectionManager.Connections.Single(c => c.Name == "rdg-remote-sound").SoundHook);
+            var noSound = ConnectionManager.Connections.Single(c => c.Name == "rdg-v27-no-sound");
+            Assert.Equal(SoundHook.Disabled, noSound.SoundHook);
+            Assert.Equal("127.0.0.1", noSound.Url);
+        });
+
+        [Fact]
         public void XmlDataSourceOnARoyalTSFileReadsItsEntriesInTheirFolderAndKeepsTheFile() => TestProgram.Invoke(() =>
         {
             // As the data sources window adds it and the main window's list opens it: its master

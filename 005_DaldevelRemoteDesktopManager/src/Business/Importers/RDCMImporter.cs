@@ -644,9 +644,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                 case "0":
                     return SoundHook.Local;
                 case "1":
-                    return SoundHook.Disabled;
-                case "2":
                     return SoundHook.Remote;
+                case "2":
+                    return SoundHook.Disabled;
                 default:
                     return SoundHook.Local;
             }

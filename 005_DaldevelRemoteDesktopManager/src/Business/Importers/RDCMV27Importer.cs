@@ -757,8 +757,8 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
         }
 
         /// <summary>
-        /// "1" maps to disabled and "2" to remote, so the numbers are not in the order of the enum
-        /// names. Missing or unknown values play sound locally.
+        /// "0" plays sound locally, "1" leaves it at the remote computer and "2" does not play it.
+        /// Missing or unknown values play sound locally.
         /// </summary>
         private static SoundHook ToSoundHook(string sound)
         {
@@ -767,9 +767,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                 case "0":
                     return SoundHook.Local;
                 case "1":
-                    return SoundHook.Disabled; 
-                case "2":
                     return SoundHook.Remote;
+                case "2":
+                    return SoundHook.Disabled;
                 default:
                     return SoundHook.Local;// Local
             }
