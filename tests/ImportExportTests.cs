@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using Daldevel.RemoteDesktopManager;
@@ -252,6 +253,23 @@ namespace Tests
             var noSound = ConnectionManager.Connections.Single(c => c.Name == "rdg-v27-no-sound");
             Assert.Equal(SoundHook.Disabled, noSound.SoundHook);
             Assert.Equal("127.0.0.1", noSound.Url);
+        });
+
+        [Fact]
+        public void VrbBackupWhoseTextHasNoXmlDeclarationImportsItsEntries() => TestProgram.Invoke(() =>
+        {
+            var xml = "<vRDConfig><Connections><Connection><Id>2</Id><ConnectionName>vrb-one</ConnectionName><DefaultProtocol>0</DefaultProtocol><ServerName>127.0.0.1</ServerName></Connection></Connections>"
+                + "<Folders><Folder><Id>1</Id><Name>Remote</Name></Folder></Folders><IndexTable><Item><Id>2</Id><ParentItemId>1</ParentItemId></Item></IndexTable></vRDConfig>";
+            // Encrypted as the backup's password is: AES keyed by the SHA-1 of the padded password.
+            var hash = new SHA1Managed().ComputeHash(Encoding.Unicode.GetBytes("backup-pw".PadRight(256, ' ')));
+            var aes = new RijndaelManaged { KeySize = 256, IV = hash.Take(16).ToArray(), Key = hash.Concat(hash.Take(12)).ToArray() };
+            var plain = Encoding.Unicode.GetBytes(xml);
+            var file = Path.Combine(TestProgram.Home, "nodeclaration.vrb");
+            File.WriteAllBytes(file, aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length));
+
+            Connection[] imported = null;
+            ListImported(() => imported = Daldevel.RemoteDesktopManager.Business.Importers.VisionAppVreImporter.Import(file, "backup-pw"));
+            Assert.Equal(new[] { "vrb-one" }, imported.Select(c => c.Name));
         });
 
         [Fact]

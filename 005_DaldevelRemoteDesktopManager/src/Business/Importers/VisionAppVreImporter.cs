@@ -219,7 +219,8 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                 return null;
 
             string content = null;
-            if (StringUtils.NullToEmpty(Path.GetExtension(fileName)).ToUpper() == ".VRB")
+            bool isVrb = StringUtils.NullToEmpty(Path.GetExtension(fileName)).ToUpper() == ".VRB";
+            if (isVrb)
             {
                 try
                 {
@@ -247,10 +248,10 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
             // string.
             content = content.Replace("encoding=\"utf-16\"", "encoding=\"UTF-8\"");
 
-            // Text that still lacks an XML declaration is assumed to be UTF-16 on disk and is read
-            // again in that encoding. That second read is returned unchanged and is not checked
-            // again.
-            if (!content.StartsWith("<?xml"))
+            // Text of a plain file that still lacks an XML declaration is assumed to be UTF-16 on
+            // disk and is read again in that encoding. That second read is returned unchanged and
+            // is not checked again. Decrypted text is never the file's own text, so it is kept.
+            if (!isVrb && !content.StartsWith("<?xml"))
                 return FileUtils.ReadAllText(fileName, Encoding.Unicode);
 
             return content;
