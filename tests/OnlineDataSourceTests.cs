@@ -186,6 +186,25 @@ namespace Tests
         });
 
         [Fact]
+        public void UserIdOfAnAccountWhoseStoredRefreshTokenIsRevokedIsNull() => TestProgram.Invoke(() =>
+        {
+            var userName = "revoked-" + Guid.NewGuid().ToString("N");
+            var authority = OptionManager.Options.DaldevelAccountUrl;
+            OptionManager.Options.DaldevelAccountUrl = signInService.Value;
+            OptionManager.Options.AddLucidRefreshToken(userName, "revoked-token");
+            try
+            {
+                var webAuthentication = new Daldevel.RemoteDesktopManager.Business.WebAuthentication.WebAuthentication(CloudManager.CreateAuthenticationContext());
+                Assert.Null(webAuthentication.GetUserIDFromUsername(userName));
+            }
+            finally
+            {
+                OptionManager.Options.DaldevelAccountUrl = authority;
+                OptionManager.Options.RemoveLucidRefreshToken(userName);
+            }
+        });
+
+        [Fact]
         public void HubBrowseHostShowsARefusedSignInAndListsTheHubsAfterTheRightOne() => TestProgram.Invoke(() =>
         {
             // An online-service account with one Hub, as its stand-in keeps it.

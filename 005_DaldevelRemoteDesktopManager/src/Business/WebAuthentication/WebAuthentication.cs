@@ -217,7 +217,7 @@ namespace Daldevel.RemoteDesktopManager.Business.WebAuthentication
         /// <summary>
         /// Resolves a username to its user id. On a cache miss it redeems the stored refresh token
         /// and calls userinfo, then stores the rotated refresh token. Returns null if no token is
-        /// stored.
+        /// stored, or if it no longer gives an access token (expired or revoked).
         /// </summary>
         public string GetUserIDFromUsername(string username)
         {
@@ -234,6 +234,10 @@ namespace Daldevel.RemoteDesktopManager.Business.WebAuthentication
                     var RefreshTokenResponse = RefreshToken(refreshToken);
                     var accessToken = RefreshTokenResponse.accessToken;
                     var newRefreshToken = RefreshTokenResponse.refreshToken;
+                    if (string.IsNullOrEmpty(accessToken))
+                    {
+                        return null;
+                    }
 
                     var client = new HttpClient();
                     var userInfoRequest = new UserInfoRequest
