@@ -273,6 +273,15 @@ namespace Tests
         });
 
         [Fact]
+        public void ZipEntryNameThatIsNotInTheArchiveReadsAsNull()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".zip");
+            ZipHelper.CreateZipFileFromString(file, "manifest.json", "{}");
+            Assert.Null(ZipHelper.GetFileInZipFile(file, "other.json"));
+            File.Delete(file);
+        }
+
+        [Fact]
         public void XmlDataSourceOnARoyalTSFileReadsItsEntriesInTheirFolderAndKeepsTheFile() => TestProgram.Invoke(() =>
         {
             // As the data sources window adds it and the main window's list opens it: its master

@@ -116,8 +116,11 @@ namespace Daldevel.RemoteDesktopManager.Business
             var zipFile = new ZipFile(dataStream);
 
             var ze = zipFile.GetEntry(archiveFilename);
-            // ze is used without a null check, so a missing entry name throws here, outside the
-            // retry loop.
+            // An entry name that is not in the archive ends with null.
+            if (ze == null)
+            {
+                return null;
+            }
             var entryIndex = ze.ZipFileIndex;
             {
                 while (true)
