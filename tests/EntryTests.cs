@@ -1614,5 +1614,60 @@ namespace Tests
             Assert.Equal(ConnectionManager.DataSource.ID, clone.List.Single().DataSourceID);
             Assert.Equal(otherSource, playList.List.Single().DataSourceID);
         });
+
+        /// <summary>
+        /// On the saved-proxy page, test connection pings the host of the proxy entry picked.
+        /// </summary>
+        [Fact]
+        public void RemoteToolsTestPingsThePickedProxyEntry() => TestProgram.Invoke(() =>
+        {
+            var host = NewSsh("proxy-host");
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, host);
+            var proxy = new Connection { ConnectionType = ConnectionType.Hub, Name = "proxy-entry", HostSourceMode = HostSourceMode.Session, HostConnectionID = host.ID.ToString() };
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, proxy);
+            ConnectionManager.RefreshConnections();
+
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 8999);
+            listener.Start();
+            string shown = null;
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Window.ListToplevels().OfType<MessageDialog>().Where(d => d.Visible))
+                {
+                    shown = dialog.Text;
+                    dialog.Respond(ResponseType.Ok);
+                }
+                return true;
+            });
+            try
+            {
+                var view = new Client.Views.Connections.ConnectionRemoteToolsSettingsView(NewSsh("remote-tools"));
+                void Pick(string combo, Func<object, bool> row)
+                {
+                    var box = Field<ComboBox>(view, combo);
+                    box.Model.Foreach((model, path, iter) =>
+                    {
+                        if (row(model.GetValue(iter, 1)))
+                        {
+                            box.SetActiveIter(iter);
+                            return true;
+                        }
+                        return false;
+                    });
+                }
+                Pick("cbAccessMode", value => (RemoteCommandMode)value == RemoteCommandMode.Mode4);
+                Pick("cbProxy", value => ((Connection)value).ID == proxy.ID);
+                Field<Button>(view, "butTestConnection").Click();
+
+                Assert.Equal(Daldevel.RemoteDesktopManager.Properties.MsgResources.ConnectionSuccessful, shown);
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+                listener.Stop();
+                ConnectionManager.DeleteConnection(ConnectionManager.DataSource, proxy);
+                ConnectionManager.DeleteConnection(ConnectionManager.DataSource, host);
+            }
+        });
     }
 }

@@ -283,7 +283,7 @@ namespace Client.Views.Connections
                 return;
             }
 
-            // Mode4 leaves the server empty and the port at DEFAULT_PORT, so only Mode3 sends the
+            // Mode4 sends the host of the selected proxy entry on DEFAULT_PORT; Mode3 sends the
             // typed host and chosen port; with no port picked, Mode3 pings DEFAULT_PORT.
             var mode = (RemoteCommandMode)storeAccessMode.GetValue(iter, 1);
             var server = string.Empty;
@@ -297,6 +297,7 @@ namespace Client.Views.Connections
                     break;
 
                 case RemoteCommandMode.Mode4:
+                    server = SelectedProxyConnection.Host;
                     break;
             }
 
