@@ -612,7 +612,7 @@ namespace Client.Views.Controls.WaykNow
 
 		public bool SendShell(string content, string shell)
 		{
-			return nowExec.Execute(ExecStyle.Shell, 0, content, null, null, false);
+			return nowExec.Execute(ExecStyle.Shell, 0, content, shell, null, false);
 		}
 
 		public bool SendPowerShell(string content)
