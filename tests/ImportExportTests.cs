@@ -239,6 +239,10 @@ namespace Tests
             Assert.True(ZipHelper.CreateZipFileFromFolder(folder, "jump-notype.zip"));
 
             Assert.Equal(new[] { "jump-typed" }, ImportFiles("jump-notype.zip"));
+
+            // A file that is no archive: the password prompt is left blank, and nothing is imported.
+            File.WriteAllText(Path.Combine(TestProgram.Home, "jump-plain.zip"), "not an archive");
+            ListImported(() => Assert.Null(Daldevel.RemoteDesktopManager.Business.Importers.JumpDesktopImporter.Import(Path.Combine(TestProgram.Home, "jump-plain.zip"))));
         });
 
         [Fact]

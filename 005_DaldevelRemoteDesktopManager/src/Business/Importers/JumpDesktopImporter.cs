@@ -160,9 +160,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
 
             List<Connection> connection = new List<Connection>();
 
-            // Empty archive entries are dropped before parsing; if nothing remains the method
-            // returns null rather than an empty array.
-            string[] jsonFiles = ZipHelper.GetZipFilesContent(fileName).Where(content => !string.IsNullOrEmpty(content)).ToArray();
+            // Empty archive entries are dropped before parsing; if nothing remains, or the archive
+            // could not be read, the method returns null rather than an empty array.
+            string[] jsonFiles = ZipHelper.GetZipFilesContent(fileName)?.Where(content => !string.IsNullOrEmpty(content)).ToArray();
             if (jsonFiles.IsNullOrEmpty())
             {
                 return null;
