@@ -424,6 +424,55 @@ namespace Tests
         }
 
         /// <summary>
+        /// A file opened for editing from the FTP view is uploaded again when it is saved after
+        /// the program that opened it, one that hands it on and exits at once, has ended.
+        /// </summary>
+        [Fact]
+        public void FtpViewUploadsAnEditSavedAfterItsLauncherExits()
+        {
+            var launcher = Path.Combine(Path.GetTempPath(), "launcher-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(launcher);
+            File.WriteAllText(Path.Combine(launcher, "xdg-open"), "#!/bin/sh\ntouch \"$0.ran\"\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(launcher, "xdg-open")).WaitForExit();
+            var path = Env("PATH");
+            Environment.SetEnvironmentVariable("PATH", launcher + ":" + path);
+            var entry = FtpEntry(Env("TEST_SESSION_PASSWORD"));
+            entry.Ftp.PassiveMode = true;
+            var (result, view) = Open<EmbeddedNativeFtpView>(entry);
+            try
+            {
+                Assert.True(Wait(() => TestProgram.Invoke(() => Get<bool>(view, "IsConnected"))));
+                var name = "edit-" + Guid.NewGuid().ToString("N") + ".txt";
+                var client = TestProgram.Invoke(() => Get<FtpClient>(view, "client"));
+                var remote = client.HomeDir.TrimEnd('/') + "/" + name;
+                var web = new System.Net.WebClient { Credentials = new System.Net.NetworkCredential(Env("TEST_SESSION_USER"), Env("TEST_SESSION_PASSWORD")) };
+                var url = "ftp://" + Env("TEST_SSH_HOST") + ":" + Env("TEST_FTP_PORT") + "/" + name;
+                web.UploadString(url, "before");
+                var item = Activator.CreateInstance(typeof(EmbeddedFileExplorerGenericView).GetNestedType("ItemData", BindingFlags.NonPublic));
+                item.GetType().GetProperty("FullPath").SetValue(item, remote);
+                item.GetType().GetProperty("Name").SetValue(item, name);
+
+                TestProgram.Invoke(() => ((MethodInfo)Member(view, "OpenItem")).Invoke(view, new object[] { item, true }));
+                Assert.True(Wait(() => File.Exists(Path.Combine(launcher, "xdg-open.ran"))));
+                Thread.Sleep(1000);
+                File.WriteAllText(Path.Combine(FileManager.TempDirectory, name), "saved in the editor");
+                Client.Windows.FileExistsWindow question = null;
+                Assert.True(Wait(() => (question = TestProgram.Invoke(() => Gtk.Window.ListToplevels().OfType<Client.Windows.FileExistsWindow>().FirstOrDefault(w => w.Visible))) != null));
+                TestProgram.Invoke(() => Get<Gtk.Button>(question, "butOk").Click());
+
+                Assert.True(Wait(() => web.DownloadString(url) == "saved in the editor"));
+                client.Delete(new[] { remote });
+                Assert.True(Wait(() => Get<System.Collections.ICollection>(client, "pending").Count == 0));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                Directory.Delete(launcher, true);
+                TestProgram.Invoke(result.Close);
+            }
+        }
+
+        /// <summary>
         /// A transfer's row in the FTP view's transfer list keeps its file name, direction and
         /// progress texts beside its origin and destination.
         /// </summary>

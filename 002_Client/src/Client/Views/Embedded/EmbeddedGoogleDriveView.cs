@@ -43,6 +43,12 @@ namespace Client.Views.Embedded
         private bool sharedWithMe;
         private readonly object changeActionLock = new object();
 
+        /// <summary>
+        /// Ends the watch of each temp file, so that a new download of the same file ends the old
+        /// watch before it replaces the file.
+        /// </summary>
+        private readonly Dictionary<string, System.Action> stopEditWatches = new Dictionary<string, System.Action>();
+
         protected override bool SupportsDownloadingDirectories => false;
 
         protected override bool SupportsEdit => false;
@@ -406,9 +412,13 @@ namespace Client.Views.Embedded
                 }
 
                 // Captured by both background tasks below: the watcher loops while it is true and
-                // the process-waiter sets it false when the opened program exits. It is a plain
-                // local, with no volatile or lock around it.
+                // the process-waiter sets it false when the opened program has exited and the tab
+                // is closed, or a new download of the file ends it.
                 var watch = true;
+                lock (changeActionLock)
+                {
+                    stopEditWatches[tmpPath] = () => watch = false;
+                }
                 Process editionProcess = null;
                 var originalFileSize = GetFileSize(tmpPath);
                 var originalFileHash = GetFileHash(tmpPath);
@@ -440,6 +450,10 @@ namespace Client.Views.Embedded
                             // completion handling without this lock.
                             lock (changeActionLock)
                             {
+                                if (!watch)
+                                {
+                                    continue;
+                                }
                                 data.Size = size;
                                 // The upload path is rebuilt from the temp folder plus the item's
                                 // Name, not tmpPath, so when an extension was appended for an
@@ -488,9 +502,10 @@ namespace Client.Views.Embedded
                 
                 Task.Run(() =>
                 {
-                    // If Process.Start returned null the loop ends at once and watching stops
-                    // immediately.
-                    while (editionProcess != null && !editionProcess.HasExited)
+                    // The opened program may be a launcher that hands the file on and exits at once,
+                    // so watching goes on until the session's tab is closed too; if Process.Start
+                    // returned null, until then.
+                    while (editionProcess != null && !editionProcess.HasExited || ConnectionResult?.IsClosed == false)
                     {
                         Thread.Sleep(100);
                     }
@@ -1030,6 +1045,13 @@ namespace Client.Views.Embedded
                     tmpPath += $"{GoogleDriveFileHelper.GetExtensionFromMimeType(googleDriveItemData.ExportMimeType)}";
                 }
 
+                lock (changeActionLock)
+                {
+                    if (stopEditWatches.TryGetValue(tmpPath, out var stopEditWatch))
+                    {
+                        stopEditWatch();
+                    }
+                }
                 // Any earlier copy is deleted so the later existence check in OpenEdit reflects
                 // this download, not a stale file.
                 if (System.IO.File.Exists(tmpPath))

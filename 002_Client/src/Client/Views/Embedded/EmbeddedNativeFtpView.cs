@@ -39,6 +39,12 @@ namespace Client.Views.Embedded
         private readonly object changeActionLock = new object();
 
         /// <summary>
+        /// Ends the edit watch of each temp file, so that a new download of the same file ends the
+        /// old watch before it replaces the file.
+        /// </summary>
+        private readonly Dictionary<string, Action> stopEditWatches = new Dictionary<string, Action>();
+
+        /// <summary>
         /// Keys are command ids from FtpClient; values are the remote path to relist into the list
         /// view.
         /// </summary>
@@ -1030,6 +1036,10 @@ namespace Client.Views.Embedded
                 if (edit)
                 {
                     var watch = true;
+                    lock (changeActionLock)
+                    {
+                        stopEditWatches[tmpPath] = () => watch = false;
+                    }
                     // Size and hash taken before the editor starts are the baseline; only later
                     // differences trigger an upload.
                     var originalFileSize = GetFileSize(tmpPath);
@@ -1038,6 +1048,8 @@ namespace Client.Views.Embedded
                     {
                         lock (changeActionLock)
                         {
+                            if (!watch)
+                                return;
                             data.Size = size;
                             // Each detected change re-uploads the temp file into the remote file's
                             // folder.
@@ -1054,7 +1066,7 @@ namespace Client.Views.Embedded
                         }
                     }
 
-                    // Polls every 350 ms while the editor runs; a read error, for example while
+                    // Polls every 350 ms while the file is watched; a read error, for example while
                     // the editor holds the file, is logged and the loop goes on.
                     Task.Run(() =>
                     {
@@ -1087,11 +1099,12 @@ namespace Client.Views.Embedded
 
                     var editionProcess = Process.Start(info);
 
-                    // Watching stops when the editor process exits; if Process.Start returns null
-                    // the loop ends at once.
+                    // The launcher may hand the file to an editor and exit at once, so watching
+                    // stops only once the editor process has exited and the session's tab is
+                    // closed; if Process.Start returns null, when the tab is closed.
                     Task.Run(() =>
                     {
-                        while (editionProcess != null && !editionProcess.HasExited)
+                        while (editionProcess != null && !editionProcess.HasExited || ConnectionResult?.IsClosed == false)
                         {
                             Thread.Sleep(100);
                         }
@@ -1116,6 +1129,11 @@ namespace Client.Views.Embedded
             {
                 // delete local file to force downloading file because file might not be up to date
                 var currentFile = FileUtils.Combine(FileManager.TempDirectory, System.IO.Path.GetFileName(item.FullPath));
+                lock (changeActionLock)
+                {
+                    if (stopEditWatches.TryGetValue(currentFile, out var stopEditWatch))
+                        stopEditWatch();
+                }
                 // Deleting the old copy forces a fresh download, since OpenEdit opens whatever
                 // file is in the temp path.
                 if (File.Exists(currentFile))
