@@ -812,6 +812,23 @@ namespace Tests
         });
 
         /// <summary>
+        /// The advanced generator's settings loaded and saved again keep the custom characters'
+        /// minimum and the brackets' minimum each its own.
+        /// </summary>
+        [Fact]
+        public void AdvancedGeneratorKeepsTheCustomCharactersMinimum() => TestProgram.Invoke(() =>
+        {
+            var loaded = new Daldevel.RemoteDesktopManager.Business.PasswordConfiguration { IncludeBrackets = true, BracketsMin = 1, CustomCharacters = "xyz", CustomCharactersMin = 3 };
+            var view = new Client.Views.PasswordGenerator.PasswordGeneratorAdvancedSettingsView(loaded);
+            view.LoadPasswordConfigurationIntoView(loaded);
+            var saved = new Daldevel.RemoteDesktopManager.Business.PasswordConfiguration();
+
+            view.SaveToPasswordConfiguration(saved);
+
+            Assert.Equal(new[] { 1, 3 }, new[] { saved.BracketsMin, saved.CustomCharactersMin });
+        });
+
+        /// <summary>
         /// The preferences window shows one page at a time: choosing a page clears the others.
         /// </summary>
         [Fact]

@@ -110,7 +110,7 @@ namespace Client.Views.PasswordGenerator
             spinSpace.Value = passwordConfiguration.SpaceMin;
             spinUnderline.Value = passwordConfiguration.UnderlineMin;
             spinSpecial.Value = passwordConfiguration.SpecialCharMin;
-            spinBrackets.Value = passwordConfiguration.CustomCharactersMin;
+            spinIncludeChars.Value = passwordConfiguration.CustomCharactersMin;
         }
 
         #region Event
