@@ -2565,7 +2565,7 @@ namespace Daldevel.RemoteDesktopManager.Services
             var view = new Client.Windows.ViewLogsFileWindow(emailInfo, null, window);
             try
             {
-                return view.Run() == (int)Gtk.ResponseType.Ok ? view.EmailInfo : null;
+                return view.Run() == (int)Gtk.ResponseType.Accept ? view.EmailInfo : null;
             }
             finally
             {
