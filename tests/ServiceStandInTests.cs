@@ -73,6 +73,25 @@ namespace Tests
             Assert.Equal(new[] { "ann@example.com", "RDM Ticket - Tree refresh", "<br/>The tree does not refresh." }, new[] { (string)sent["email"], (string)sent["subject"], (string)sent["message"] });
         });
 
+        /// <summary>
+        /// The error report's window, opened on a message already written, gives it back when
+        /// its OK is pressed.
+        /// </summary>
+        [Fact]
+        public void ErrorReportKeepsItsMessageOnOk() => TestProgram.Invoke(() =>
+        {
+            GLib.Timeout.Add(200, () =>
+            {
+                var window = Gtk.Window.ListToplevels().OfType<Client.Windows.ViewLogsFileWindow>().Single(w => w.Visible);
+                typeof(Client.Windows.ViewLogsFileWindow).GetMethod("OnOk", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(window, new object[] { null, EventArgs.Empty });
+                return false;
+            });
+
+            var sent = Daldevel.RemoteDesktopManager.Kernel.Kernel.UIService.ShowRDMOSendErrorMessageView(new EmailInfo { CompanyName = "", Email = "ann@example.com", Message = "The tree does not refresh." });
+
+            Assert.Equal("<br/>The tree does not refresh.", sent?.Message);
+        });
+
         [Fact]
         public void OnlineBackupIsListedAndRestored() => TestProgram.Invoke(() =>
         {

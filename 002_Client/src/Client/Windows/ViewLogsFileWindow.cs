@@ -47,11 +47,16 @@ namespace Client.Windows
             txtName.Text = StringUtils.NullToEmpty(this.emailInfo.Name);
             txtEmail.Text = StringUtils.NullToEmpty(this.emailInfo.Email);
 
-            // An empty body keeps any message already in emailInfo and leaves the text view blank.
+            // An empty body keeps any message already in emailInfo, shown in the text view that
+            // OK reads it back from.
             if (!string.IsNullOrEmpty(body))
             {
                 this.emailInfo.Message = body;
                 txtViewDetails.Buffer.Text = body;
+            }
+            else
+            {
+                txtViewDetails.Buffer.Text = StringUtils.NullToEmpty(this.emailInfo.Message);
             }
 
             lblTitle.Text = UIResources.FrmRDMOSendDBSchemaMessage_WizardTitle;

@@ -49,11 +49,16 @@ namespace Client.Windows.RDMO
             this.txtCompany.Text = StringUtils.NullToEmpty(this.emailInfo.CompanyName);
             this.txtName.Text = StringUtils.NullToEmpty(this.emailInfo.Name);
             this.txtEmail.Text = StringUtils.NullToEmpty(this.emailInfo.Email);
-            // An empty body keeps the existing Message.
+            // An empty body keeps the existing Message, shown in the text view that OK reads it
+            // back from.
             if (!string.IsNullOrEmpty(body))
             {
                 this.emailInfo.Message = body;
                 this.txtViewDetails.Buffer.Text = body;
+            }
+            else
+            {
+                this.txtViewDetails.Buffer.Text = StringUtils.NullToEmpty(this.emailInfo.Message);
             }
 
             this.lblTitle.Text = UIResources.FrmRDMOSendDBSchemaMessage_WizardTitle;
