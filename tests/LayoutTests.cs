@@ -829,6 +829,28 @@ namespace Tests
         });
 
         /// <summary>
+        /// A window sent to the primary monitor goes to that monitor's corner.
+        /// </summary>
+        [Fact]
+        public void WindowSentToAMonitorIsTheWindowMoved() => TestProgram.Invoke(() =>
+        {
+            var window = new Gtk.Window("moved");
+            window.Move(300, 200);
+            window.ShowAll();
+            try
+            {
+                Daldevel.RemoteDesktopManager.Kernel.Kernel.ScreenHelperService.MoveToDisplayMonitor(Daldevel.RemoteDesktopManager.Extensions.ToIWindow(window.Window), Daldevel.RemoteDesktopManager.DisplayMonitor.PrimaryScreen);
+                window.Window.GetOrigin(out var x, out var y);
+
+                Assert.Equal((0, 0), (x, y));
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        });
+
+        /// <summary>
         /// The preferences window shows one page at a time: choosing a page clears the others.
         /// </summary>
         [Fact]

@@ -126,11 +126,11 @@ namespace Daldevel.RemoteDesktopManager.Services
         }
 
         /// <summary>
-        /// Does nothing unless the window is a Gdk.Window and a destination screen is found.
+        /// Does nothing unless the window wraps a Gdk.Window and a destination screen is found.
         /// </summary>
         public void MoveToDisplayMonitor(IWindow window, DisplayMonitor displayMonitor)
         {
-            var dpi_window = window as Gdk.Window;
+            var dpi_window = (window as Client.Window)?.NativeWindow;
             
             if (dpi_window == null)
                 return;
@@ -140,9 +140,8 @@ namespace Daldevel.RemoteDesktopManager.Services
             if (ds == null)
                 return;
 
-            // Moves the main window, not the window passed in, to the top-left corner of the
-            // target monitor.
-            UIManager.FrmMain.GetMainWindow().Move((int)ds.Bounds.X, (int)ds.Bounds.Y);
+            // Moves the window passed in to the top-left corner of the target monitor.
+            dpi_window.Move((int)ds.Bounds.X, (int)ds.Bounds.Y);
         }
 
         /// <summary>
