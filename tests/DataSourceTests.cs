@@ -647,10 +647,15 @@ namespace Tests
             var password = Environment.GetEnvironmentVariable("TEST_SESSION_PASSWORD");
             var knownHosts = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Daldevel", "known_hosts");
             var key = "ssh " + host + ":" + sshPort + " ";
-            if (File.Exists(knownHosts))
+            // The key is forgotten before and after, as the SSH session tests expect the question.
+            void ForgetKey()
             {
-                File.WriteAllLines(knownHosts, File.ReadAllLines(knownHosts).Where(line => !line.StartsWith(key)));
+                if (File.Exists(knownHosts))
+                {
+                    File.WriteAllLines(knownHosts, File.ReadAllLines(knownHosts).Where(line => !line.StartsWith(key)));
+                }
             }
+            ForgetKey();
             var dataSource = new FtpConnectionDataSource
             {
                 Filename = "entries.xml",
@@ -676,6 +681,7 @@ namespace Tests
             finally
             {
                 TestProgram.Invoke(() => GLib.Source.Remove(answer));
+                ForgetKey();
             }
         }
     }
