@@ -1563,5 +1563,111 @@ namespace Tests
                 GLib.Source.Remove(answer);
             }
         });
+
+        /// <summary>
+        /// A web data entry left to the default display mode launches as the user's data entry
+        /// option says: externally when the option is external.
+        /// </summary>
+        [Fact]
+        public void DataEntryWithTheDefaultDisplayModeLaunchesAsTheOptionSays() => TestProgram.Invoke(() =>
+        {
+            var web = TemplateManager.CreateDefaultTypeTemplate(DataEntryConnectionType.Web, null, false, null);
+            web.DataEntry.Url = "http://127.0.0.1:8081/";
+            web.DataEntry.DefaultAction = DataEntryAction.Launch;
+            web.DisplayMode = ConnectionDisplayMode.Default;
+            var option = OptionManager.Options.DefaultDataEntryDisplayMode;
+            try
+            {
+                OptionManager.Options.DefaultDataEntryDisplayMode = ConnectionDisplayMode.External;
+                Assert.Equal(OpenConnectionMode.Internal, DataEntryConnectionTypeManager.GetDefaultAction(web));
+            }
+            finally
+            {
+                OptionManager.Options.DefaultDataEntryDisplayMode = option;
+            }
+        });
+
+        /// <summary>
+        /// A legacy terminal entry upgraded to an iTerm entry keeps its remote forward's
+        /// destination, and the forward reads back as remote.
+        /// </summary>
+        [Fact]
+        public void UpgradedTerminalKeepsItsRemoteForward()
+        {
+            var terminal = new Connection { ConnectionType = ConnectionType.SSHShell };
+            terminal.Terminal.PortForwards = new[] { new PortForward(null, 9000, null, 22, PortForwardMode.Remote, null) };
+            var forward = DaldevelTerminalManager.FromITermConnection(ITermManager.FromTerminalConnection(terminal)).PortForwards.Single();
+            Assert.Equal(PortForwardMode.Remote, forward.Mode);
+            Assert.Equal(22, forward.DestinationPort);
+        }
+
+        /// <summary>
+        /// A play list cloned for the current data source points its own items there and leaves
+        /// the source list's items as they were.
+        /// </summary>
+        [Fact]
+        public void ClonedPlayListLeavesTheSourceListsItems() => TestProgram.Invoke(() =>
+        {
+            var otherSource = Guid.NewGuid();
+            var playList = new ConnectionPlayList("morning", new[] { new ConnectionPlayListItem(otherSource, Guid.NewGuid(), OpenConnectionMode.Default, null, 0) });
+            var clone = PlayListManager.ClonePlayList(playList, true);
+            Assert.Equal(ConnectionManager.DataSource.ID, clone.List.Single().DataSourceID);
+            Assert.Equal(otherSource, playList.List.Single().DataSourceID);
+        });
+
+        /// <summary>
+        /// On the saved-proxy page, test connection pings the host of the proxy entry picked.
+        /// </summary>
+        [Fact]
+        public void RemoteToolsTestPingsThePickedProxyEntry() => TestProgram.Invoke(() =>
+        {
+            var host = NewSsh("proxy-host");
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, host);
+            var proxy = new Connection { ConnectionType = ConnectionType.Hub, Name = "proxy-entry", HostSourceMode = HostSourceMode.Session, HostConnectionID = host.ID.ToString() };
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, proxy);
+            ConnectionManager.RefreshConnections();
+
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 8999);
+            listener.Start();
+            string shown = null;
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Window.ListToplevels().OfType<MessageDialog>().Where(d => d.Visible))
+                {
+                    shown = dialog.Text;
+                    dialog.Respond(ResponseType.Ok);
+                }
+                return true;
+            });
+            try
+            {
+                var view = new Client.Views.Connections.ConnectionRemoteToolsSettingsView(NewSsh("remote-tools"));
+                void Pick(string combo, Func<object, bool> row)
+                {
+                    var box = Field<ComboBox>(view, combo);
+                    box.Model.Foreach((model, path, iter) =>
+                    {
+                        if (row(model.GetValue(iter, 1)))
+                        {
+                            box.SetActiveIter(iter);
+                            return true;
+                        }
+                        return false;
+                    });
+                }
+                Pick("cbAccessMode", value => (RemoteCommandMode)value == RemoteCommandMode.Mode4);
+                Pick("cbProxy", value => ((Connection)value).ID == proxy.ID);
+                Field<Button>(view, "butTestConnection").Click();
+
+                Assert.Equal(Daldevel.RemoteDesktopManager.Properties.MsgResources.ConnectionSuccessful, shown);
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+                listener.Stop();
+                ConnectionManager.DeleteConnection(ConnectionManager.DataSource, proxy);
+                ConnectionManager.DeleteConnection(ConnectionManager.DataSource, host);
+            }
+        });
     }
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using Daldevel.RemoteDesktopManager;
@@ -227,6 +228,62 @@ namespace Tests
             Assert.Equal("127.0.0.1", ConnectionManager.Connections.Single(c => c.Name == "rdg-noport").Url);
             Assert.Equal("127.0.0.1", ConnectionManager.Connections.Single(c => c.Name == "vre-noport").Url);
         });
+
+        [Fact]
+        public void JumpDesktopArchiveEntryWithoutATypeCodeIsSkipped() => TestProgram.Invoke(() =>
+        {
+            var folder = Path.Combine(TestProgram.Home, "jump-notype");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "a.json"), "{\"DisplayName\":\"jump-untyped\"}");
+            File.WriteAllText(Path.Combine(folder, "b.json"), "{\"TypeCode\":1,\"DisplayName\":\"jump-typed\",\"UniqueId\":\"t\",\"TcpHostName\":\"localhost\"}");
+            Assert.True(ZipHelper.CreateZipFileFromFolder(folder, "jump-notype.zip"));
+
+            Assert.Equal(new[] { "jump-typed" }, ImportFiles("jump-notype.zip"));
+
+            // A file that is no archive: the password prompt is left blank, and nothing is imported.
+            File.WriteAllText(Path.Combine(TestProgram.Home, "jump-plain.zip"), "not an archive");
+            ListImported(() => Assert.Null(Daldevel.RemoteDesktopManager.Business.Importers.JumpDesktopImporter.Import(Path.Combine(TestProgram.Home, "jump-plain.zip"))));
+        });
+
+        [Fact]
+        public void RdgSoundLeftAtTheRemoteComputerOrNotPlayedKeepsItsChoice() => TestProgram.Invoke(() =>
+        {
+            File.WriteAllText(Path.Combine(TestProgram.Home, "sound.rdg"), "<RDCMan><file><server><name>127.0.0.1</name><displayName>rdg-remote-sound</displayName><localResources inherit=\"None\"><audioRedirection>1</audioRedirection></localResources></server></file></RDCMan>");
+            File.WriteAllText(Path.Combine(TestProgram.Home, "sound27.rdg"), "<RDCMan programVersion=\"2.7\"><file><server><properties><name>127.0.0.1</name><displayName>rdg-v27-no-sound</displayName></properties>"
+                + "<localResources inherit=\"None\"><audioRedirection>2</audioRedirection></localResources></server></file></RDCMan>");
+
+            Assert.Equal(new[] { "rdg-remote-sound", "rdg-v27-no-sound" }, ImportFiles("sound.rdg", "sound27.rdg"));
+            Assert.Equal(SoundHook.Remote, ConnectionManager.Connections.Single(c => c.Name == "rdg-remote-sound").SoundHook);
+            var noSound = ConnectionManager.Connections.Single(c => c.Name == "rdg-v27-no-sound");
+            Assert.Equal(SoundHook.Disabled, noSound.SoundHook);
+            Assert.Equal("127.0.0.1", noSound.Url);
+        });
+
+        [Fact]
+        public void VrbBackupWhoseTextHasNoXmlDeclarationImportsItsEntries() => TestProgram.Invoke(() =>
+        {
+            var xml = "<vRDConfig><Connections><Connection><Id>2</Id><ConnectionName>vrb-one</ConnectionName><DefaultProtocol>0</DefaultProtocol><ServerName>127.0.0.1</ServerName></Connection></Connections>"
+                + "<Folders><Folder><Id>1</Id><Name>Remote</Name></Folder></Folders><IndexTable><Item><Id>2</Id><ParentItemId>1</ParentItemId></Item></IndexTable></vRDConfig>";
+            // Encrypted as the backup's password is: AES keyed by the SHA-1 of the padded password.
+            var hash = new SHA1Managed().ComputeHash(Encoding.Unicode.GetBytes("backup-pw".PadRight(256, ' ')));
+            var aes = new RijndaelManaged { KeySize = 256, IV = hash.Take(16).ToArray(), Key = hash.Concat(hash.Take(12)).ToArray() };
+            var plain = Encoding.Unicode.GetBytes(xml);
+            var file = Path.Combine(TestProgram.Home, "nodeclaration.vrb");
+            File.WriteAllBytes(file, aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length));
+
+            Connection[] imported = null;
+            ListImported(() => imported = Daldevel.RemoteDesktopManager.Business.Importers.VisionAppVreImporter.Import(file, "backup-pw"));
+            Assert.Equal(new[] { "vrb-one" }, imported.Select(c => c.Name));
+        });
+
+        [Fact]
+        public void ZipEntryNameThatIsNotInTheArchiveReadsAsNull()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".zip");
+            ZipHelper.CreateZipFileFromString(file, "manifest.json", "{}");
+            Assert.Null(ZipHelper.GetFileInZipFile(file, "other.json"));
+            File.Delete(file);
+        }
 
         [Fact]
         public void XmlDataSourceOnARoyalTSFileReadsItsEntriesInTheirFolderAndKeepsTheFile() => TestProgram.Invoke(() =>

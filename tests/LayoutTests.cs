@@ -812,6 +812,45 @@ namespace Tests
         });
 
         /// <summary>
+        /// The advanced generator's settings loaded and saved again keep the custom characters'
+        /// minimum and the brackets' minimum each its own.
+        /// </summary>
+        [Fact]
+        public void AdvancedGeneratorKeepsTheCustomCharactersMinimum() => TestProgram.Invoke(() =>
+        {
+            var loaded = new Daldevel.RemoteDesktopManager.Business.PasswordConfiguration { IncludeBrackets = true, BracketsMin = 1, CustomCharacters = "xyz", CustomCharactersMin = 3 };
+            var view = new Client.Views.PasswordGenerator.PasswordGeneratorAdvancedSettingsView(loaded);
+            view.LoadPasswordConfigurationIntoView(loaded);
+            var saved = new Daldevel.RemoteDesktopManager.Business.PasswordConfiguration();
+
+            view.SaveToPasswordConfiguration(saved);
+
+            Assert.Equal(new[] { 1, 3 }, new[] { saved.BracketsMin, saved.CustomCharactersMin });
+        });
+
+        /// <summary>
+        /// A window sent to the primary monitor goes to that monitor's corner.
+        /// </summary>
+        [Fact]
+        public void WindowSentToAMonitorIsTheWindowMoved() => TestProgram.Invoke(() =>
+        {
+            var window = new Gtk.Window("moved");
+            window.Move(300, 200);
+            window.ShowAll();
+            try
+            {
+                Daldevel.RemoteDesktopManager.Kernel.Kernel.ScreenHelperService.MoveToDisplayMonitor(Daldevel.RemoteDesktopManager.Extensions.ToIWindow(window.Window), Daldevel.RemoteDesktopManager.DisplayMonitor.PrimaryScreen);
+                window.Window.GetOrigin(out var x, out var y);
+
+                Assert.Equal((0, 0), (x, y));
+            }
+            finally
+            {
+                window.Destroy();
+            }
+        });
+
+        /// <summary>
         /// The preferences window shows one page at a time: choosing a page clears the others.
         /// </summary>
         [Fact]

@@ -160,9 +160,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
 
             List<Connection> connection = new List<Connection>();
 
-            // Empty archive entries are dropped before parsing; if nothing remains the method
-            // returns null rather than an empty array.
-            string[] jsonFiles = ZipHelper.GetZipFilesContent(fileName).Where(content => !string.IsNullOrEmpty(content)).ToArray();
+            // Empty archive entries are dropped before parsing; if nothing remains, or the archive
+            // could not be read, the method returns null rather than an empty array.
+            string[] jsonFiles = ZipHelper.GetZipFilesContent(fileName)?.Where(content => !string.IsNullOrEmpty(content)).ToArray();
             if (jsonFiles.IsNullOrEmpty())
             {
                 return null;
@@ -186,9 +186,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                 }
 
                 // Only objects with TypeCode 1 are imported directly; gateway and SSH objects are
-                // reached through the ids that computers reference. A missing TypeCode makes the
-                // cast throw.
-                if (obj != null && (int)obj.GetValue("TypeCode") == 1) //Computer Configuration
+                // reached through the ids that computers reference. An object without a TypeCode
+                // is skipped.
+                if (obj != null && (int?)obj.GetValue("TypeCode") == 1) //Computer Configuration
                 {
                     JumpDesktopComputerConfiguration computer = obj.ToObject<JumpDesktopComputerConfiguration>();
                     if (String.IsNullOrEmpty(computer.DisplayName))
