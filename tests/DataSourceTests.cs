@@ -635,6 +635,25 @@ namespace Tests
         });
 
         /// <summary>
+        /// A version of an entry in the default vault, whose history row has no RepositoryID, is
+        /// read back from MySQL.
+        /// </summary>
+        [Fact]
+        public void MySQLHistoryVersionOfTheDefaultVaultIsReadBack() => TestProgram.Invoke(() =>
+        {
+            var dataSource = NewMySQLSchema();
+            var entry = NewEntry("first name");
+            dataSource.SaveConnection(entry);
+            entry.Name = "second name";
+            dataSource.SaveConnection(entry);
+            var version = dataSource.Log.GetHistory(entry.ID).First();
+            // As a row written before vaults holds it.
+            dataSource.ExecuteNonQuery("UPDATE ConnectionHistory SET RepositoryID = NULL");
+
+            Assert.Equal("first name", dataSource.Log.GetConnectionFromHistory(entry.ID, version.ID, Guid.Empty)?.Name);
+        });
+
+        /// <summary>
         /// An FTP data source reached through the local sshd: "Resume and remember server" at the
         /// host key question connects, and the key is remembered.
         /// </summary>

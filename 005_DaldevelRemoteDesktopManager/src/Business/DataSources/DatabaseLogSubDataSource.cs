@@ -461,9 +461,8 @@ GROUP BY ConnectionID";
 
 						if (connection != null)
 						{
-							// Reading the Guid throws on a null RepositoryID. That exception is
-							// caught below and turns into a null result.
-							connection.RepositoryID = res.GetGuid(1).ToString();
+							// A null RepositoryID reads as the default repository's empty Guid.
+							connection.RepositoryID = res.ReadGuid(1).ToString();
 							// The item counts as private only in private vault mode and when its
 							// repository equals the current one. The comparison ignores case.
 							connection.IsPrivate = DataSource.PrivateVaultMode &&
