@@ -654,6 +654,18 @@ namespace Tests
         });
 
         /// <summary>
+        /// The activity logs of a private vault are deleted from MySQL, whose private vault is a
+        /// database of its own.
+        /// </summary>
+        [Fact]
+        public void MySQLPrivateVaultLogsAreDeleted() => TestProgram.Invoke(() =>
+        {
+            var dataSource = NewMySQLSchema();
+
+            Assert.True(dataSource.Log.DeleteLogs(new DeleteConnectionLogFilter { Date = DateTime.UtcNow, Scope = DeleteHistoryScope.PrivateVault }));
+        });
+
+        /// <summary>
         /// An FTP data source reached through the local sshd: "Resume and remember server" at the
         /// host key question connects, and the key is remembered.
         /// </summary>

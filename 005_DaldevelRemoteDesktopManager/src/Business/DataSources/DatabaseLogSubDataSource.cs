@@ -1612,6 +1612,10 @@ WHERE ({tableAlias}CreationDate <= @Date)";
 							parameters.Add(dataSource.CreateParameter("@RepositoryID", SecurityManager.UserInfoIDValue));
 						}
 					}
+					else
+					{
+						sql += " AND ((" + tableAlias + "ConnectionID IS NOT NULL)";
+					}
 				}
 					break;
 				case DeleteHistoryScope.AllExceptPrivateVaultAndRepository:
@@ -1619,6 +1623,10 @@ WHERE ({tableAlias}CreationDate <= @Date)";
 					if (dataSource.Security.IsPrivateVaultAsRepositorySupported)
 					{
 						sql += " AND ((r.ID IS NULL AND cl.ConnectionID IS NOT NULL)";
+					}
+					else
+					{
+						sql += " AND ((" + tableAlias + "ConnectionID IS NOT NULL)";
 					}
 				}
 					break;
