@@ -666,6 +666,25 @@ namespace Tests
         });
 
         /// <summary>
+        /// A Windows user deleted from MySQL takes its server login, made under its MySQL name.
+        /// </summary>
+        [Fact]
+        public void MySQLWindowsUserIsDeletedWithItsLogin() => TestProgram.Invoke(() =>
+        {
+            var dataSource = NewMySQLSchema();
+            var name = @"CI\" + dataSource.Database;
+            var login = MySQLConnectionDataSource.GetMySqlUserNameFromDomainName(name);
+            dataSource.ExecuteNonQuery($"CREATE USER `{login}` IDENTIFIED BY 'ci-login-pw'");
+            var user = new Daldevel.RemoteDesktopManager.Business.Entities.UserEntity(
+                new Daldevel.RemoteDesktopManager.Business.Entities.UserAccountEntity { ID = Guid.NewGuid() },
+                new Daldevel.RemoteDesktopManager.Business.Entities.UserSecurityEntity { ID = Guid.NewGuid(), Name = name, CustomSecurityEntity = new CustomSecurity { IntegratedSecurity = true } },
+                null);
+
+            Assert.True(dataSource.Security.DeleteUser(user));
+            Assert.Null(dataSource.ExecuteScalar<object>("select 1 from mysql.user where user = ?", new[] { dataSource.CreateParameter("@User", login) }));
+        });
+
+        /// <summary>
         /// An FTP data source reached through the local sshd: "Resume and remember server" at the
         /// host key question connects, and the key is remembered.
         /// </summary>

@@ -337,9 +337,9 @@ where ID > @HistoryID and UserInfoID = @UserID;";
 
                     if (customSecurity == null || !customSecurity.DisableSqlUserManagement)
                     {
-                        // The existence check uses the stored name. The conversion to the MySQL
-                        // name for Windows logins happens only afterwards.
-                        if (UserExists(userName))
+                        // A Windows login is looked up and dropped under the MySQL name it was
+                        // created with.
+                        if (UserExists(integratedSecurity ? MySQLConnectionDataSource.GetMySqlUserNameFromDomainName(userName) : userName))
                         {
                             if (integratedSecurity)
                             {
