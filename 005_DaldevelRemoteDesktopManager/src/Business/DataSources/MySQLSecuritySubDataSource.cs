@@ -316,7 +316,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                     // rows written by the deletes (ID above that value) are stamped with who
                     // deleted the user and when.
                     sql = @"
-select @HistoryID = max(ID) from UserInfoHistory where UserInfoID = @UserID;
+select @HistoryID := max(ID) from UserInfoHistory where UserInfoID = @UserID;
 delete from UserRole where UserID = @UserID;
 delete from UserAccount where ID = @UserID;
 update UserInfoHistory
