@@ -434,6 +434,44 @@ namespace Tests
         }
 
         /// <summary>
+        /// A Passwordstate credential whose list and password are still to be picked, resolved
+        /// unattended (as a credential entry's host values are read): no picker opens and nothing
+        /// resolves.
+        /// </summary>
+        [Fact]
+        public void PasswordstateResolverOpensNoPickerWhenResolvedUnattended() => TestProgram.Invoke(() =>
+        {
+            var credential = Credential(CredentialResolverConnectionType.Passwordstate, c =>
+            {
+                c.PasswordstateWebUrl = "http://127.0.0.1:1";
+                c.PasswordstateAPIKey = "key";
+                c.PasswordstatePasswordListID = -1;
+                c.PasswordstatePasswordID = -1;
+            });
+            var owner = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = "server", CredentialConnectionID = credential.ID.ToString() };
+            var shown = new List<string>();
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
+                {
+                    shown.Add(dialog.GetType().Name);
+                    dialog.Respond(Gtk.ResponseType.Cancel);
+                }
+                return true;
+            });
+            try
+            {
+                Assert.Null(CredentialTypeManager.ResolveCredentials(credential, owner, CredentialRepositoryDestination.Connection, CredentialResolveMode.Unattended));
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+            }
+
+            Assert.Empty(shown);
+        });
+
+        /// <summary>
         /// Secret Server over its web service (its stand-in on loopback), signed in with the account
         /// given at its prompt: the secret that the entry's name filter finds gives its user name and
         /// password; a wrong password is refused at each of the three sign-ins, and nothing resolves.

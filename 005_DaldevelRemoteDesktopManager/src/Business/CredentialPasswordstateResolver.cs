@@ -9,8 +9,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 {
     using Daldevel.RemoteDesktopManager.Kernel;
     /// <summary>
-    /// Resolves credentials from a password server through list and password ids, prompting for
-    /// whichever is still unset.
+    /// Resolves credentials from a password server through list and password ids, prompting in
+    /// Prompt mode for whichever is still unset.
     /// </summary>
     public class CredentialPasswordstateResolver : CredentialResolver
     {
@@ -43,6 +43,13 @@ namespace Daldevel.RemoteDesktopManager.Business
                 if (string.IsNullOrEmpty(credential.PasswordstateWebUrl) || string.IsNullOrEmpty(credential.PasswordstateAPIKey) && ApiModeRequiresKey(credential.PasswordstateAPIMode))
                 {
                     Kernel.UIService.ShowErrorMessage(MsgResources.UnableToConnectToPasswordstateServerPleaseVerifySettingsAndTryAgain);
+                    return false;
+                }
+
+                // Picking a list or a password needs the user, so any mode other than Prompt gives
+                // up without resolving anything.
+                if ((reader.PromptForPasswordList || reader.PromptForPassword) && CredentialResolveMode != CredentialResolveMode.Prompt)
+                {
                     return false;
                 }
 
