@@ -436,7 +436,7 @@ namespace Tests
         /// <summary>
         /// A Passwordstate credential whose list and password are still to be picked, resolved
         /// unattended (as a credential entry's host values are read): no picker opens and nothing
-        /// resolves.
+        /// resolves; resolved as for a session, the list picker opens, and cancelled, ends it.
         /// </summary>
         [Fact]
         public void PasswordstateResolverOpensNoPickerWhenResolvedUnattended() => TestProgram.Invoke(() =>
@@ -462,13 +462,16 @@ namespace Tests
             try
             {
                 Assert.Null(CredentialTypeManager.ResolveCredentials(credential, owner, CredentialRepositoryDestination.Connection, CredentialResolveMode.Unattended));
+                Assert.Empty(shown);
+                // At a session's resolve, a cancelled list picker ends it without the password's.
+                Assert.Null(CredentialTypeManager.ResolveCredentials(credential, owner));
             }
             finally
             {
                 GLib.Source.Remove(answer);
             }
 
-            Assert.Empty(shown);
+            Assert.Equal(new[] { "SelectPasswordstatePasswordListEntryWindow" }, shown);
         });
 
         /// <summary>

@@ -2616,7 +2616,7 @@ namespace Daldevel.RemoteDesktopManager.Services
             var window = new Client.Windows.Select.SelectPasswordstatePasswordEntryWindow(credentialsConnection);
             try
             {
-                return window.Run();
+                return window.Run() == (int)Gtk.ResponseType.Ok ? window.CurrentPassword.PasswordID : -1;
             }
             finally
             {
@@ -2629,7 +2629,7 @@ namespace Daldevel.RemoteDesktopManager.Services
             var window = new Client.Windows.Select.SelectPasswordstatePasswordListEntryWindow(credentialsConnection);
             try
             {
-                return window.Run();
+                return window.Run() == (int)Gtk.ResponseType.Ok ? window.CurrentPasswordList.PasswordListID : -1;
             }
             finally
             {
