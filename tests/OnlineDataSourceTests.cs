@@ -333,6 +333,30 @@ namespace Tests
         });
 
         [Fact]
+        public void HubLastPrivateAttachmentIsTheOneOfItsSubTypeOrNone() => TestProgram.Invoke(() =>
+        {
+            var userName = "attach-" + Guid.NewGuid().ToString("N");
+            var dataSource = new HubConnectionDataSource { UserName = userName, HubHost = "https://" + userName + ".hub.example" };
+            SignIn(userName, () => dataSource.WebAuthentication.Login());
+            try
+            {
+                var vault = DaldevelHubDataSourceManager.GetDefaultRepository(dataSource.ID).ID;
+                var entry = NewEntry("documented");
+                entry.RepositoryID = vault.ToString();
+                Assert.True(DaldevelHubDataSourceManager.SaveConnection(dataSource.ID, vault, entry));
+                var document = new AttachmentItem { ConnectionID = entry.ID, IsPrivate = true, PrivateSubType = "Document", Title = "notes" };
+                DaldevelHubDataSourceManager.SaveAttachment(dataSource.ID, vault, entry.ID, document.ID, document, "notes.txt", new byte[] { 1 });
+
+                Assert.Null(dataSource.Attachment.GetLastPrivateAttachment(entry, "History"));
+                Assert.Equal(document.ID, dataSource.Attachment.GetLastPrivateAttachment(entry, "Document").ID);
+            }
+            finally
+            {
+                DaldevelHubDataSourceManager.Disconnect(dataSource.ID);
+            }
+        });
+
+        [Fact]
         public void HubAndHubPersonalDataSourcesAreListedAgainAfterARestart() => TestProgram.Invoke(() =>
         {
             // Added as Data sources > Add saves them, then the options read again as the start does.

@@ -130,10 +130,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
 		public override AttachmentItem GetLastPrivateAttachment(Connection connection, string privateSubType)
 		{
-			// Always reads History attachments whatever privateSubType says; Last throws when the
-			// list is empty.
-			var attachments = this.GetPrivateAttachments(connection, PrivateAttachmentType.History);
-			return attachments.Last();
+			// An empty list gives null.
+			var attachments = this.GetPrivateAttachments(connection, AttachmentManager.ToPrivateAttachmentTypeEnum(privateSubType));
+			return attachments.LastOrDefault();
 		}
 
 		public override SortableBindingList<AttachmentItem> GetPrivateAttachments(Connection connection, PrivateAttachmentType privateSubType)
