@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Reflection;
 using System.Threading;
@@ -80,6 +81,73 @@ namespace Tests
             Assert.Contains("two", names);
             again.GoogleDriveConnection.RefreshToken = "not-a-token";
             Assert.ThrowsAny<Exception>(() => again.GetConnections());
+        });
+
+        /// <summary>
+        /// An S3 data source over a loopback S3 endpoint that lists no buckets, answers the
+        /// download of its object with the given S3 error (none: the connection drops) and keeps
+        /// the request of each upload.
+        /// </summary>
+        private static (System.Net.Sockets.TcpListener, S3ConnectionDataSource, List<string>) S3(string downloadError)
+        {
+            var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var uploads = new List<string>();
+            Task.Run(() =>
+            {
+                while (true)
+                {
+                    using (var client = listener.AcceptTcpClient())
+                    {
+                        var reader = new StreamReader(client.GetStream());
+                        var request = reader.ReadLine();
+                        var length = 0;
+                        for (var line = reader.ReadLine(); !string.IsNullOrEmpty(line); line = reader.ReadLine())
+                        {
+                            length = line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase) ? int.Parse(line.Substring(15)) : length;
+                        }
+                        reader.ReadBlock(new char[length], 0, length);
+                        string status = "200 OK", content = string.Empty;
+                        if (request.StartsWith("GET / "))
+                        {
+                            content = "<ListAllMyBucketsResult><Buckets/></ListAllMyBucketsResult>";
+                        }
+                        else if (request.StartsWith("GET"))
+                        {
+                            if (downloadError == null)
+                            {
+                                continue;
+                            }
+                            status = "404 Not Found";
+                            content = "<Error><Code>" + downloadError + "</Code><Message>Not found</Message></Error>";
+                        }
+                        else
+                        {
+                            uploads.Add(request);
+                        }
+                        var bytes = System.Text.Encoding.UTF8.GetBytes("HTTP/1.1 " + status + "\r\nConnection: close\r\nContent-Length: " + content.Length + "\r\n\r\n" + content);
+                        client.GetStream().Write(bytes, 0, bytes.Length);
+                    }
+                }
+            });
+            return (listener, new S3ConnectionDataSource { S3Provider = S3ProviderType.Custom, ServiceURL = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port, BucketName = "entries", KeyName = "connections.xml", AccessKeyId = "key", SecretAccessKey = "secret" }, uploads);
+        }
+
+        [Fact]
+        public void S3SaveWhoseDownloadFailsUploadsNothing() => TestProgram.Invoke(() =>
+        {
+            // The connection drops at the download; the entries stored stay as they are.
+            var (listener, dataSource, uploads) = S3(null);
+            try
+            {
+                var saved = dataSource.SaveConnection(NewEntry("one"));
+                Assert.Empty(uploads);
+                Assert.False(saved);
+            }
+            finally
+            {
+                listener.Stop();
+            }
         });
 
         private static readonly Lazy<string> signInService = new Lazy<string>(() => Stubs.SignIn.SignInService.Start(0));

@@ -119,14 +119,18 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         {
             var connections = new List<Connection>();
             var currentConnections = this.GetConnections();
+            if (currentConnections == null)
+            {
+                return false;
+            }
+
             if (!currentConnections.IsNullOrEmpty())
             {
                 connections.AddRange(currentConnections);
             }
 
             // Removes any existing entry matching this connection before the whole list is written
-            // back. If loading failed, the list is empty and the upload replaces the stored object
-            // with only what remains.
+            // back. If loading failed, nothing is written.
             DoRemove(connections, connection);
 
             this.Save(SerializationManager.SaveObjectToString(connections.ToArray()));
@@ -136,10 +140,16 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         public override Connection[] GetConnections()
         {
             var content = this.Load();
+            if (content == null)
+            {
+                // A load error gives null, so that a save or delete does not write back a list
+                // without the stored entries.
+                return null;
+            }
+
             if (string.IsNullOrEmpty(content))
             {
-                // An empty or missing object is treated as having no entries, including after a
-                // load error.
+                // An empty or missing object is treated as having no entries.
                 return new Connection[0];
             }
 
@@ -157,6 +167,11 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         {
             var connections = new List<Connection>();
             var currentConnections = this.GetConnections();
+            if (currentConnections == null)
+            {
+                return false;
+            }
+
             if (!currentConnections.IsNullOrEmpty())
             {
                 connections.AddRange(currentConnections);
