@@ -150,6 +150,37 @@ namespace Tests
             }
         });
 
+        [Fact]
+        public void S3ObjectNotFoundIsOfferedToBeCreated() => TestProgram.Invoke(() =>
+        {
+            var (listener, dataSource, uploads) = S3("NoSuchKey");
+            var shown = new List<string>();
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.MessageDialog>().Where(d => d.Visible))
+                {
+                    shown.Add(dialog.Text);
+                    dialog.Respond(Gtk.ResponseType.Ok);
+                }
+                return true;
+            });
+            Connection[] connections;
+            try
+            {
+                connections = dataSource.GetConnections();
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+                listener.Stop();
+            }
+
+            // Answered OK, the object is made empty, and read as no entries.
+            Assert.Equal(new[] { Daldevel.RemoteDesktopManager.Properties.MsgResources.S3FileNotFoundDoYouWantUsToCreateIt }, shown);
+            Assert.Single(uploads);
+            Assert.Empty(connections);
+        });
+
         private static readonly Lazy<string> signInService = new Lazy<string>(() => Stubs.SignIn.SignInService.Start(0));
 
         /// <summary>

@@ -240,7 +240,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                     // Listing the buckets is used to check whether or not we are connected;
                     // it fails with an AmazonS3Exception if the credentials are wrong
                     // such as Unable to ListBuckets: System.Net.HttpWebRequest -> InvalidAccessKeyId
-                    this.amazonS3Client.ListBucketsAsync().Wait();
+                    this.amazonS3Client.ListBucketsAsync().GetAwaiter().GetResult();
                     return this.amazonS3Client;
                 }
                 catch (AmazonS3Exception s3ex)
@@ -290,9 +290,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                         LogManager.LogDebug($"About to get '{this.KeyName}' from bucket '{this.BucketName}", DebugLevel.Full);
                     }
 
-                    // .Result wraps S3 errors in AggregateException, so they usually land in the
-                    // general catch and return null.
-                    using (GetObjectResponse response = this.amazonS3Client.GetObjectAsync(request).Result)
+                    // GetResult throws an S3 error itself, not wrapped in an AggregateException,
+                    // so it reaches its handler below.
+                    using (GetObjectResponse response = this.amazonS3Client.GetObjectAsync(request).GetAwaiter().GetResult())
                     {
                         using (Stream responseStream = response.ResponseStream)
                         {
@@ -381,8 +381,8 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         private void Save(string content)
         {
-            // Save reuses the cached client and does not check for null here; a failed connection
-            // ends in the general catch and is only logged.
+            // Save reuses the cached client and does not check for null here; a connection that
+            // gave null ends in the general catch and is only logged.
             this.amazonS3Client = this.GetService();
             using (new WaitCursor())
             {
@@ -395,7 +395,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                     request.BucketName = this.BucketName;
                     request.Key = this.KeyName;
 
-                    this.amazonS3Client.PutObjectAsync(request).Wait();
+                    this.amazonS3Client.PutObjectAsync(request).GetAwaiter().GetResult();
                 }
                 catch (AmazonS3Exception s3ex)
                 {
