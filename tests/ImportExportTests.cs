@@ -246,6 +246,23 @@ namespace Tests
         });
 
         [Fact]
+        public void JumpDesktopComputerWithAFixedResolutionKeepsItAsTheCustomSize() => TestProgram.Invoke(() =>
+        {
+            var folder = Path.Combine(TestProgram.Home, "jump-size");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "a.json"), "{\"TypeCode\":1,\"DisplayName\":\"jump-fixed\",\"UniqueId\":\"f\",\"TcpHostName\":\"localhost\",\"MatchScreenResolution\":false,\"ResolutionWidth\":1280,\"ResolutionHeight\":800}");
+            File.WriteAllText(Path.Combine(folder, "b.json"), "{\"TypeCode\":1,\"DisplayName\":\"jump-match\",\"UniqueId\":\"m\",\"TcpHostName\":\"localhost\",\"MatchScreenResolution\":true}");
+            Assert.True(ZipHelper.CreateZipFileFromFolder(folder, "jump-size.zip"));
+
+            Connection[] imported = null;
+            ListImported(() => imported = Daldevel.RemoteDesktopManager.Business.Importers.JumpDesktopImporter.Import(Path.Combine(TestProgram.Home, "jump-size.zip")));
+            var fixedSize = imported.Single(c => c.Name == "jump-fixed");
+            Assert.Equal(ScreenSize.Custom, fixedSize.ScreenSize);
+            Assert.Equal(1280, fixedSize.RDP.CustomWidth);
+            Assert.Equal(ScreenSize.Automatic, imported.Single(c => c.Name == "jump-match").ScreenSize);
+        });
+
+        [Fact]
         public void RdgSoundLeftAtTheRemoteComputerOrNotPlayedKeepsItsChoice() => TestProgram.Invoke(() =>
         {
             File.WriteAllText(Path.Combine(TestProgram.Home, "sound.rdg"), "<RDCMan><file><server><name>127.0.0.1</name><displayName>rdg-remote-sound</displayName><localResources inherit=\"None\"><audioRedirection>1</audioRedirection></localResources></server></file></RDCMan>");

@@ -388,7 +388,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                             }
                             // The Custom or Automatic choice here is overridden when full screen
                             // is requested further down.
-                            if (computer.MatchScreenResolution)
+                            if (!computer.MatchScreenResolution)
                             {
                                 connect.ScreenSize = ScreenSize.Custom;
                             }
