@@ -277,6 +277,16 @@ namespace Tests
         });
 
         [Fact]
+        public void RdgV27ServerThatRequiresAuthenticationKeepsTheRequirement() => TestProgram.Invoke(() =>
+        {
+            File.WriteAllText(Path.Combine(TestProgram.Home, "auth27.rdg"), "<RDCMan programVersion=\"2.7\"><file><server><properties><name>127.0.0.1</name><displayName>rdg-v27-required</displayName></properties>"
+                + "<securitySettings inherit=\"None\"><authentication>1</authentication></securitySettings></server></file></RDCMan>");
+
+            Assert.Equal(new[] { "rdg-v27-required" }, ImportFiles("auth27.rdg"));
+            Assert.Equal(AuthentificationLevel.Require, ConnectionManager.Connections.Single(c => c.Name == "rdg-v27-required").AuthentificationLevel);
+        });
+
+        [Fact]
         public void VrbBackupWhoseTextHasNoXmlDeclarationImportsItsEntries() => TestProgram.Invoke(() =>
         {
             var xml = "<vRDConfig><Connections><Connection><Id>2</Id><ConnectionName>vrb-one</ConnectionName><DefaultProtocol>0</DefaultProtocol><ServerName>127.0.0.1</ServerName></Connection></Connections>"

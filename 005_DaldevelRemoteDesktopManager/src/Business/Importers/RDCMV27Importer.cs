@@ -607,9 +607,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                 case "0":
                     return AuthentificationLevel.None;
                 case "1":
-                    return AuthentificationLevel.Warn; 
-                case "2":
                     return AuthentificationLevel.Require;
+                case "2":
+                    return AuthentificationLevel.Warn;
                 default:
                     return AuthentificationLevel.None; // None
             }
