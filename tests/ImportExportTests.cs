@@ -287,6 +287,19 @@ namespace Tests
         });
 
         [Fact]
+        public void RdgServerInAGroupWithoutCredentialsTakesTheFilesCredentials() => TestProgram.Invoke(() =>
+        {
+            File.WriteAllText(Path.Combine(TestProgram.Home, "inherit27.rdg"), "<RDCMan programVersion=\"2.7\"><file><properties><name>Lab</name></properties><logonCredentials inherit=\"None\"><userName>lab-user</userName></logonCredentials>"
+                + "<group><properties><name>Web</name></properties><server><properties><name>127.0.0.1</name><displayName>rdg-v27-inherits</displayName></properties></server></group></file></RDCMan>");
+            File.WriteAllText(Path.Combine(TestProgram.Home, "inherit.rdg"), "<RDCMan><file><properties><name>Lab</name><logonCredentials inherit=\"None\"><userName>old-user</userName></logonCredentials></properties>"
+                + "<group><properties><name>Web</name></properties><server><name>127.0.0.1</name><displayName>rdg-inherits</displayName></server></group></file></RDCMan>");
+
+            Assert.Equal(new[] { "rdg-inherits", "rdg-v27-inherits" }, ImportFiles("inherit27.rdg", "inherit.rdg"));
+            Assert.Equal("lab-user", ConnectionManager.Connections.Single(c => c.Name == "rdg-v27-inherits").HostUserName);
+            Assert.Equal("old-user", ConnectionManager.Connections.Single(c => c.Name == "rdg-inherits").HostUserName);
+        });
+
+        [Fact]
         public void VrbBackupWhoseTextHasNoXmlDeclarationImportsItsEntries() => TestProgram.Invoke(() =>
         {
             var xml = "<vRDConfig><Connections><Connection><Id>2</Id><ConnectionName>vrb-one</ConnectionName><DefaultProtocol>0</DefaultProtocol><ServerName>127.0.0.1</ServerName></Connection></Connections>"

@@ -41,8 +41,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                 return GetFirstElementOrCreate(groupServer.connectionSettings);
             }
 
-            // The found parent may still have no entry for this section, in which case a default
-            // object is returned, never null.
+            // The found parent defines the section, so its first entry is used.
             return GetFirstElementOrCreate(props.connectionSettings);
         }
 
@@ -414,43 +413,43 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                 case PropertiesSection.LogonCredentials:
                     if (ArrayUtils.IsNullOrEmpty(props.logonCredentials))
                     {
-                        return false;
+                        return true;
                     }
                     return !IsNone(props.logonCredentials[0].inherit);
                 case PropertiesSection.ConnectionSettings:
                     if (ArrayUtils.IsNullOrEmpty(props.connectionSettings))
                     {
-                        return false;
+                        return true;
                     }
                     return !IsNone(props.connectionSettings[0].inherit);
                 case PropertiesSection.GatewaySettings:
                     if (ArrayUtils.IsNullOrEmpty(props.gatewaySettings))
                     {
-                        return false;
+                        return true;
                     }
                     return !IsNone(props.gatewaySettings[0].inherit);
                 case PropertiesSection.RemoteDesktop:
                     if (ArrayUtils.IsNullOrEmpty(props.remoteDesktop))
                     {
-                        return false;
+                        return true;
                     }
                     return !IsNone(props.remoteDesktop[0].inherit);
                 case PropertiesSection.LocalResources:
                     if (ArrayUtils.IsNullOrEmpty(props.localResources))
                     {
-                        return false;
+                        return true;
                     }
                     return !IsNone(props.localResources[0].inherit);
                 case PropertiesSection.SecuritySettings:
                     if (ArrayUtils.IsNullOrEmpty(props.securitySettings))
                     {
-                        return false;
+                        return true;
                     }
                     return !IsNone(props.securitySettings[0].inherit);
                 case PropertiesSection.DisplaySettings:
                     if (ArrayUtils.IsNullOrEmpty(props.displaySettings))
                     {
-                        return false;
+                        return true;
                     }
                     return !IsNone(props.displaySettings[0].inherit);
                 default:

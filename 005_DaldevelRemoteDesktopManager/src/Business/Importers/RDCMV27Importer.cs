@@ -415,9 +415,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
         }
 
         /// <summary>
-        /// Returns true only when the parent has the section and its first element's inherit is
-        /// something other than "none". A parent with a missing section, or an unrecognised parent
-        /// type, counts as defining the section.
+        /// Returns true when the parent lacks the section or its first element's inherit is
+        /// something other than "none". A parent without a properties element, or an unrecognised
+        /// parent type, counts as defining the section.
         /// </summary>
         private static bool IsInherited(object parent, PropertiesSection section)
         {
@@ -437,7 +437,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                     case PropertiesSection.LogonCredentials:
                         if (ArrayUtils.IsNullOrEmpty(root.logonCredentials))
                         {
-                            return false;
+                            return true;
                         }
 
                         // A null inherit value is not "none", so it is treated as inheriting and
@@ -446,42 +446,42 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                     case PropertiesSection.ConnectionSettings:
                         if (ArrayUtils.IsNullOrEmpty(root.connectionSettings))
                         {
-                            return false;
+                            return true;
                         }
 
                         return !IsNone(root.connectionSettings[0].inherit);
                     case PropertiesSection.GatewaySettings:
                         if (ArrayUtils.IsNullOrEmpty(root.gatewaySettings))
                         {
-                            return false;
+                            return true;
                         }
 
                         return !IsNone(root.gatewaySettings[0].inherit);
                     case PropertiesSection.RemoteDesktop:
                         if (ArrayUtils.IsNullOrEmpty(root.remoteDesktop))
                         {
-                            return false;
+                            return true;
                         }
 
                         return !IsNone(root.remoteDesktop[0].inherit);
                     case PropertiesSection.LocalResources:
                         if (ArrayUtils.IsNullOrEmpty(root.localResources))
                         {
-                            return false;
+                            return true;
                         }
 
                         return !IsNone(root.localResources[0].inherit);
                     case PropertiesSection.SecuritySettings:
                         if (ArrayUtils.IsNullOrEmpty(root.securitySettings))
                         {
-                            return false;
+                            return true;
                         }
 
                         return !IsNone(root.securitySettings[0].inherit);
                     case PropertiesSection.DisplaySettings:
                         if (ArrayUtils.IsNullOrEmpty(root.displaySettings))
                         {
-                            return false;
+                            return true;
                         }
                         return !IsNone(root.displaySettings[0].inherit);
                 }
@@ -497,49 +497,49 @@ namespace Daldevel.RemoteDesktopManager.Business.Importers
                         case PropertiesSection.LogonCredentials:
                             if (ArrayUtils.IsNullOrEmpty(group.logonCredentials))
                             {
-                                return false;
+                                return true;
                             }
 
                             return !IsNone(group.logonCredentials[0].inherit);
                         case PropertiesSection.ConnectionSettings:
                             if (ArrayUtils.IsNullOrEmpty(group.connectionSettings))
                             {
-                                return false;
+                                return true;
                             }
 
                             return !IsNone(group.connectionSettings[0].inherit);
                         case PropertiesSection.GatewaySettings:
                             if (ArrayUtils.IsNullOrEmpty(group.gatewaySettings))
                             {
-                                return false;
+                                return true;
                             }
 
                             return !IsNone(group.gatewaySettings[0].inherit);
                         case PropertiesSection.RemoteDesktop:
                             if (ArrayUtils.IsNullOrEmpty(group.remoteDesktop))
                             {
-                                return false;
+                                return true;
                             }
 
                             return !IsNone(group.remoteDesktop[0].inherit);
                         case PropertiesSection.LocalResources:
                             if (ArrayUtils.IsNullOrEmpty(group.localResources))
                             {
-                                return false;
+                                return true;
                             }
 
                             return !IsNone(group.localResources[0].inherit);
                         case PropertiesSection.SecuritySettings:
                             if (ArrayUtils.IsNullOrEmpty(group.securitySettings))
                             {
-                                return false;
+                                return true;
                             }
 
                             return !IsNone(group.securitySettings[0].inherit);
                         case PropertiesSection.DisplaySettings:
                             if (ArrayUtils.IsNullOrEmpty(group.displaySettings))
                             {
-                                return false;
+                                return true;
                             }
                             return !IsNone(group.displaySettings[0].inherit);
                     }
