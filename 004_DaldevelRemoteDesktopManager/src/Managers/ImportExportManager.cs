@@ -845,6 +845,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				}
 
 				AttachmentManager.AddAttachment(UIService.FrmMain.CurrentFocusedConnection, files);
+				UIService.HideWaitProgress();
 			}
 			else
 			{
