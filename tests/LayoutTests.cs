@@ -750,6 +750,22 @@ namespace Tests
             TestProgram.Invoke(prompt.Destroy);
         }
 
+        /// <summary>
+        /// A warning closed by a click elsewhere before it fades stops its timer, which would
+        /// otherwise start the fade on the destroyed popover.
+        /// </summary>
+        [Fact]
+        public void WarningClosedBeforeItFadesStopsItsTimer() => TestProgram.Invoke(() =>
+        {
+            var window = new Window("warning") { Child = new Button("x") };
+            window.ShowAll();
+            var warning = new Client.Views.Controls.NotificationBox("warning") { RelativeTo = window.Child };
+            warning.Popup();
+            warning.Popdown();
+            Assert.False(Field<System.Timers.Timer>(warning, "timer").Enabled);
+            window.Destroy();
+        });
+
         [Fact]
         public void PasswordsStartHidden() => TestProgram.Invoke(() =>
         {

@@ -85,6 +85,10 @@ namespace Client.Views.Controls
 		private void OnDestroyed(object sender, EventArgs args)
 		{
 			InUse = false;
+			// A popover closed before its fade ends stops its timers, which would otherwise act on
+			// it once destroyed.
+			timer?.Close();
+			fadeOutTimer?.Close();
 		}
 	}
 }
