@@ -1043,6 +1043,32 @@ namespace Tests
         [Fact]
         public void GoogleDriveFailedListingLeavesTheCompletedActions() => GoogleDriveActionLeavesTheCompletedActions(client => client.ForceCompleted(client.List("root", false)));
 
+        /// <summary>
+        /// The view handles a completed action on the GTK thread, after the UI thread's own work
+        /// (such as registering a listing), not on a task beside it and beside another completion.
+        /// </summary>
+        [Fact]
+        public void GoogleDriveCompletedActionWaitsForTheGtkThread()
+        {
+            var entry = new Connection { ConnectionType = ConnectionType.GoogleDrive, Name = "drive", OpenEmbedded = true };
+            entry.GoogleDrive.RefreshToken = "not-a-token";
+            var (client, waiting) = TestProgram.Invoke(() =>
+            {
+                var view = new EmbeddedGoogleDriveView(new EmbeddedConnectionResult(entry.ConnectionType, entry, OpenConnectionMode.Default));
+                Assert.True(view.Setup(entry, OpenConnectionMode.Default));
+                var drive = (RemoteDesktopManager.GoogleDrive.GoogleDriveClient)typeof(EmbeddedGoogleDriveView).GetField("client", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
+                var completed = false;
+                drive.Completed += action => completed = true;
+                drive.ForceCompleted(drive.List("root", false));
+                Assert.True(Wait(() => completed));
+                Thread.Sleep(500);
+                lock (drive.CompletedActions) return (drive, drive.CompletedActions.Count);
+            });
+
+            Assert.Equal(1, waiting);
+            Assert.True(Wait(() => { lock (client.CompletedActions) return client.CompletedActions.Count == 0; }));
+        }
+
         private static void GoogleDriveActionLeavesTheCompletedActions(Action<RemoteDesktopManager.GoogleDrive.GoogleDriveClient> start)
         {
             var entry = new Connection { ConnectionType = ConnectionType.GoogleDrive, Name = "drive", OpenEmbedded = true };

@@ -520,15 +520,23 @@ namespace Client.Views.Embedded
 
         private void OnCompleted(GoogleDriveAction action)
         {
-            // Work runs on a background task so the client's completion callback returns at once.
-            // Every pending completed action is drained, not only the one passed in, so a single
+            // Work is posted to the GTK thread, which registers the tree and list commands, so the
+            // client's completion callback returns at once and one pass runs at a time. Every
+            // pending completed action is drained, not only the one passed in, so a single
             // callback can handle results that arrived before it.
-            Task.Run(() =>
+            ThreadManager.BeginInvoke(() =>
             {
                 // A snapshot is iterated because the loop removes entries from CompletedActions as
-                // it goes. An early return inside a case leaves that action and any later ones in
-                // the collection until the next callback.
-                foreach (var completedAction in client.CompletedActions.ToArray())
+                // it goes; both are taken under the lock the client adds them under. An early
+                // return inside a case leaves that action and any later ones in the collection
+                // until the next callback.
+                GoogleDriveAction[] completedActions;
+                lock (client.CompletedActions)
+                {
+                    completedActions = client.CompletedActions.ToArray();
+                }
+
+                foreach (var completedAction in completedActions)
                 {
                     switch (completedAction.GoogleDriveActiontype)
                     {
@@ -630,8 +638,8 @@ namespace Client.Views.Embedded
                             currentTreeCommands.Remove(completedAction.ActionID);
                             var dirListAction = client.List(dirData.ID, sharedWithMe);
                             currentTreeCommands.Add(dirListAction.ActionID, dirData);
-                            // If currentListFolderData is null this comparison throws inside the
-                            // background task.
+                            // If currentListFolderData is null this comparison throws, and the
+                            // pass ends there.
                             if (dirData.ID == currentListFolderData.ID)
                             {
                                 currentListCommands.Add(dirListAction.ActionID, dirData);
@@ -659,7 +667,10 @@ namespace Client.Views.Embedded
                             break;
                     }
 
-                    client.CompletedActions.Remove(completedAction);
+                    lock (client.CompletedActions)
+                    {
+                        client.CompletedActions.Remove(completedAction);
+                    }
                 }
             });
         }
