@@ -365,6 +365,33 @@ namespace Tests
         });
 
         /// <summary>
+        /// A contact's birthday picked and saved under one culture reads back as the same day
+        /// under another.
+        /// </summary>
+        [Fact]
+        public void ContactBirthdayReadsBackTheSameDayUnderAnotherCulture() => TestProgram.Invoke(() =>
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            var contact = ConnectionManager.CreateConnectionInstance(ConnectionType.Contact);
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+                var view = new Client.Views.Connections.ContactSettings.InformationContactView(contact, false);
+                Field<CheckButton>(view, "chkBirthday").Active = true;
+                Field<Calendar>(view, "calDateSelection").Date = new DateTime(1990, 12, 31);
+                view.Save();
+
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-GB");
+                view = new Client.Views.Connections.ContactSettings.InformationContactView(contact, false);
+                Assert.Equal(new DateTime(1990, 12, 31), Field<DateTime>(view, "birthdayDateTime"));
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        });
+
+        /// <summary>
         /// The vault tree labels a folder's row with the folder's name, its entry below it.
         /// </summary>
         [Fact]

@@ -9,6 +9,8 @@ using RemoteDesktopManager.AddOn;
 using Client.Helpers;
 using Client.Interfaces;
 using Convert = System.Convert;
+using CultureInfo = System.Globalization.CultureInfo;
+using DateTimeStyles = System.Globalization.DateTimeStyles;
 using UI = Daldevel.RemoteDesktopManager.Properties.UIResources;
 using BusinessResources = Daldevel.RemoteDesktopManager.Properties.BusinessResources;
 
@@ -94,10 +96,10 @@ namespace Client.Views.Connections.ContactSettings
             connection.MetaInformation.Title = txtTitle.Text;
             connection.MetaInformation.CustomerNumber = txtCustomerNumber.Text;
 
-            // The button label is the stored birthday string, so the date is saved in the current
-            // culture's short date format and parsed back with Convert.ToDateTime on load; an
+            // The button label shows the birthday in the current culture's short date format; the
+            // date is saved as yyyy-MM-dd, which reads back the same under any culture. An
             // unchecked box clears it.
-            connection.MetaInformation.BirthdayDateTimeString = chkBirthday.Active ? butBirthday.Label : string.Empty;
+            connection.MetaInformation.BirthdayDateTimeString = chkBirthday.Active ? birthdayDateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) : string.Empty;
             connection.MetaInformation.FromContactCredentialInfo(credentialInfo);
             // The default localized label is stored as empty, so a record saved under one UI
             // language shows the label of whichever language loads it next.
@@ -129,9 +131,12 @@ namespace Client.Views.Connections.ContactSettings
 
             if (!string.IsNullOrEmpty(connectionToLoad?.MetaInformation.BirthdayDateTimeString))
             {
-                // Convert.ToDateTime uses the current culture, so a string saved under a different
-                // date format may throw or parse to another day.
-                birthdayDateTime = Convert.ToDateTime(connectionToLoad.MetaInformation.BirthdayDateTimeString);
+                // A birthday saved as yyyy-MM-dd reads the same under any culture; one saved before
+                // in a short date format is read with the current culture as it was, else with the
+                // invariant one (month/day/year, as the default language saved it).
+                birthdayDateTime = DateTime.TryParseExact(connectionToLoad.MetaInformation.BirthdayDateTimeString, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var birthday)
+                    || DateTime.TryParse(connectionToLoad.MetaInformation.BirthdayDateTimeString, out birthday)
+                    ? birthday : Convert.ToDateTime(connectionToLoad.MetaInformation.BirthdayDateTimeString, CultureInfo.InvariantCulture);
                 chkBirthday.Active = true;
             }
             else
