@@ -791,6 +791,32 @@ namespace Tests
         });
 
         /// <summary>
+        /// The OTP settings of an entry in the private vault offer the private vault's credentials
+        /// as their source.
+        /// </summary>
+        [Fact]
+        public void OtpSettingsOfAPrivateEntryOfferThePrivateVaultsCredentials() => TestProgram.Invoke(() =>
+        {
+            var dataSource = ConnectionManager.DataSource;
+            var (type, file) = (dataSource.PrivateVaultConnectionType, dataSource.PrivateVaultFileName);
+            dataSource.PrivateVaultConnectionType = PrivateVaultConnectionType.File;
+            dataSource.PrivateVaultFileName = "/tmp/private-vault.rdm";
+            var window = new Client.Windows.OTPSettingsWindow(false, false, true);
+            try
+            {
+                var offered = new List<OTPCredentialSourceMode>();
+                var store = (Gtk.ListStore)window.GetType().GetField("storeSource", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
+                store.Foreach((model, path, iter) => { offered.Add((OTPCredentialSourceMode)model.GetValue(iter, 1)); return false; });
+                Assert.Contains(OTPCredentialSourceMode.PrivateVault, offered);
+            }
+            finally
+            {
+                window.Destroy();
+                (dataSource.PrivateVaultConnectionType, dataSource.PrivateVaultFileName) = (type, file);
+            }
+        });
+
+        /// <summary>
         /// Browse on a key vault credential opens the secret picker on the entry's vault (here a
         /// loopback address where nothing listens), not a message that the URL is missing.
         /// </summary>

@@ -289,17 +289,17 @@ namespace Client.Windows
 
         private int SourceIndex { get; set; }
 
-        public OTPSettingsWindow(Connection credentialsConnection, bool allowSelectCredential = false, bool isViewMode = false) : this(credentialsConnection, allowSelectCredential, isViewMode, BuilderHelper.CreateBuilder())
+        public OTPSettingsWindow(Connection credentialsConnection, bool allowSelectCredential = false, bool isViewMode = false, bool isPrivate = false) : this(credentialsConnection, allowSelectCredential, isViewMode, isPrivate, BuilderHelper.CreateBuilder())
         {
 
         }
 
-        public OTPSettingsWindow(bool allowSelectCredential = false, bool isViewMode = false) : this(null, allowSelectCredential, isViewMode, BuilderHelper.CreateBuilder())
+        public OTPSettingsWindow(bool allowSelectCredential = false, bool isViewMode = false, bool isPrivate = false) : this(null, allowSelectCredential, isViewMode, isPrivate, BuilderHelper.CreateBuilder())
         {
 
         }
 
-        private OTPSettingsWindow(Connection credentialsConnection, bool allowSelectCredential, bool isViewMode, Builder builder) : base(builder.GetRawOwnedObject("MainWidget"))
+        private OTPSettingsWindow(Connection credentialsConnection, bool allowSelectCredential, bool isViewMode, bool isPrivate, Builder builder) : base(builder.GetRawOwnedObject("MainWidget"))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);
@@ -311,11 +311,15 @@ namespace Client.Windows
 
             this.credentialsConnection = credentialsConnection;
             AllowSelectCredential = allowSelectCredential;
+            // Set here, as the source modes below depend on it and the caller's initializer
+            // (which picks a mode through OTPCredentialId) runs only after the constructor.
+            IsPrivate = isPrivate;
 
             //Populate SourceMode combo (manual, rdm, privatevault)
             var credentialSourceModes = new List<OTPCredentialSourceMode>();
-            // IsPrivate is still false while the constructor runs unless a subclass sets it, so in
-            // practice the else branch runs here.
+            // The modes left out: for an entry in the private vault, the search string, and the
+            // data source's credentials unless the data source allows them there; for any other
+            // entry, the private vault's credentials.
             if (IsPrivate && PrivateConnectionManager.IsSupported(null))
             {
                 credentialSourceModes.Add(OTPCredentialSourceMode.PrivateVaultSearchString);
@@ -328,7 +332,7 @@ namespace Client.Windows
             {
                 credentialSourceModes.Add(OTPCredentialSourceMode.PrivateVault);
             }
-            // "This" is the row selected at first; the array lists the extra modes offered.
+            // "This" is the row selected at first; the array lists the modes left out.
             EnumHelper.PopulateLocalized(cbSourceMode, value => OTPCredentialSourceMode.This == value, credentialSourceModes.ToArray());
 
             // Password view only

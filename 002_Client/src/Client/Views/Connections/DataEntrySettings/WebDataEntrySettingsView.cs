@@ -238,7 +238,7 @@ namespace Client.Views.Connections.DataEntrySettings
 
 		private void OnOTP(object sender, EventArgs args)
 		{
-			var window = new OTPSettingsWindow(false, IsViewMode)
+			var window = new OTPSettingsWindow(false, IsViewMode, this.connection.IsPrivate)
 			{
 				OTPAccount = this.connection.DataEntry.WebOTPAccount,
 				OTPApplication = this.connection.DataEntry.WebOTPApplication,

@@ -244,7 +244,7 @@ namespace Client.Views.Connections.ConnectionSettings.WebBrowserConnectionSettin
 
         private void OnOTP(object sender, EventArgs args)
         {
-            var window = new OTPSettingsWindow(false)
+            var window = new OTPSettingsWindow(false, false, connection.IsPrivate)
                          {
                              OTPAccount = connection.Web.OTPAccount,
                              OTPApplication = connection.Web.OTPApplication,
