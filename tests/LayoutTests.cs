@@ -845,6 +845,24 @@ namespace Tests
         });
 
         /// <summary>
+        /// The advanced generator's XML box shows what was loaded, and saving twice keeps the XML
+        /// characters in the exclusion list once.
+        /// </summary>
+        [Fact]
+        public void AdvancedGeneratorKeepsTheXmlSetting() => TestProgram.Invoke(() =>
+        {
+            var loaded = new Daldevel.RemoteDesktopManager.Business.PasswordConfiguration { XmlCompliant = true };
+            var view = new Client.Views.PasswordGenerator.PasswordGeneratorAdvancedSettingsView(loaded);
+            view.LoadPasswordConfigurationIntoView(loaded);
+            var saved = new Daldevel.RemoteDesktopManager.Business.PasswordConfiguration();
+
+            view.SaveToPasswordConfiguration(saved);
+            view.SaveToPasswordConfiguration(saved);
+
+            Assert.Equal((true, "&<>'\""), (saved.XmlCompliant, saved.ExcludeCharacters));
+        });
+
+        /// <summary>
         /// A window sent to the primary monitor goes to that monitor's corner.
         /// </summary>
         [Fact]

@@ -71,11 +71,12 @@ namespace Client.Views.PasswordGenerator
             newConfiguration.SpecialCharMin = chkSpecial.Active ? spinSpecial.ValueAsInt : 0;
             newConfiguration.CustomCharactersMin = !string.IsNullOrEmpty(txtIncludeChars.Text) ? spinIncludeChars.ValueAsInt : 0;
             
-            // The five characters that are markup-sensitive in XML are added to the exclusion list
+            // The five characters that are markup-sensitive in XML are in the exclusion list, once,
             // only while the box is checked.
+            newConfiguration.XmlCompliant = chkXml.Active;
+            newConfiguration.ExcludeCharacters = newConfiguration.ExcludeCharacters?.Replace("&<>'\"", string.Empty);
             if (chkXml.Active)
             {
-                newConfiguration.XmlCompliant = chkXml.Active;
                 newConfiguration.ExcludeCharacters += "&<>'\"";
             }
 
@@ -99,6 +100,7 @@ namespace Client.Views.PasswordGenerator
             chkUnderline.Active = passwordConfiguration.IncludeUnderline;
             chkSpace.Active = passwordConfiguration.IncludeSpace;
             chkBrackets.Active = passwordConfiguration.IncludeBrackets;
+            chkXml.Active = passwordConfiguration.XmlCompliant;
             txtIncludeChars.Text = passwordConfiguration.CustomCharacters;
             txtExcludeChars.Text = passwordConfiguration.CustomExcludeCharacters;
             spinBrackets.Value = passwordConfiguration.BracketsMin;
