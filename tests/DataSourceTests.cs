@@ -457,6 +457,22 @@ namespace Tests
             Assert.DoesNotContain(DataSourceManager.DataSources, d => d.ID == extra.ID);
             Assert.NotEmpty(DataSourceManager.DataSources);
         });
+
+        /// <summary>
+        /// Export in the data sources window with no row chosen, as after a delete, does nothing.
+        /// </summary>
+        [Fact]
+        public void DataSourcesWindowExportsNothingWithNoRowChosen() => TestProgram.Invoke(() =>
+        {
+            var window = new Client.Windows.DataSourceOptionsWindow();
+            var list = (Gtk.TreeView)typeof(Client.Windows.DataSourceOptionsWindow).GetField("dataSourceList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
+            list.Selection.UnselectAll();
+
+            var error = Record.Exception(() => typeof(Client.Windows.DataSourceOptionsWindow).GetMethod("OnExport", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(window, new object[] { null, EventArgs.Empty }));
+            window.Destroy();
+
+            Assert.Null(error);
+        });
     
         [Fact]
         public void LocalBackupIsWrittenToTheFolderAndReadBack() => TestProgram.Invoke(() =>

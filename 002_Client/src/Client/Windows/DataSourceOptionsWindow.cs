@@ -282,6 +282,9 @@ namespace Client.Windows
 		{
 			BaseConnectionDataSource dataSource = GetSelectedDataSource();
 
+			if (dataSource == null)
+				return;
+
 			if (dataSource.DataSourceType != DataSourceType.Dropbox &&
 			    dataSource.TwoFactorInfo != null &&
 			    dataSource.TwoFactorInfo.AuthenticationType != TwoFactorAuthenticationType.None &&
