@@ -473,6 +473,32 @@ namespace Tests
 
             Assert.Null(error);
         });
+
+        /// <summary>
+        /// A data source edit that is cancelled leaves what the next edit starts from as it was:
+        /// the Dropbox editor's Clear validation, cancelled, keeps the token.
+        /// </summary>
+        [Fact]
+        public void DataSourcesWindowDropsACancelledEdit() => TestProgram.Invoke(() =>
+        {
+            var window = new Client.Windows.DataSourceOptionsWindow();
+            var list = (Gtk.TreeView)typeof(Client.Windows.DataSourceOptionsWindow).GetField("dataSourceList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
+            var dropbox = new DropBoxConnectionDataSource { ID = Guid.NewGuid(), Name = "zz dropbox", UserToken = "token" };
+            list.Selection.SelectIter(((Gtk.ListStore)list.Model).AppendValues(null, null, dropbox.Name, dropbox));
+
+            GLib.Timeout.Add(200, () =>
+            {
+                var editor = Gtk.Window.ListToplevels().OfType<Client.Windows.DataSourceWindow>().Single(w => w.Visible);
+                var view = LayoutTests.Descendants(editor).OfType<Client.Views.DataSources.DropboxConnectionView>().Single();
+                typeof(Client.Views.DataSources.DropboxConnectionView).GetMethod("OnClearValidation", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(view, new object[] { null, EventArgs.Empty });
+                editor.Respond(Gtk.ResponseType.Cancel);
+                return false;
+            });
+            typeof(Client.Windows.DataSourceOptionsWindow).GetMethod("OnEdit", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(window, new object[] { null, EventArgs.Empty });
+            window.Destroy();
+
+            Assert.Equal("token", ((DropBoxConnectionDataSource)window.CurrentDataSource).UserToken);
+        });
     
         [Fact]
         public void LocalBackupIsWrittenToTheFolderAndReadBack() => TestProgram.Invoke(() =>

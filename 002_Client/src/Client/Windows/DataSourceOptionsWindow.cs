@@ -254,13 +254,14 @@ namespace Client.Windows
 
 			using (DataSourceWindow window = new DataSourceWindow(CurrentDataSource))
 			{
-				// A snapshot is taken before editing; on cancel it replaces the row's object,
-				// dropping any changes the editor made to CurrentDataSource.
+				// A snapshot is taken before editing; on cancel it replaces the row's object and
+				// becomes CurrentDataSource, dropping any changes the editor made to the old one.
 				BaseConnectionDataSource newDataSource = CurrentDataSource.Clone();
 
 				if (window.Run() != (int) ResponseType.Accept)
 				{
 					treeModel.SetValue(treeIter, TREE_COLUMN_DATASOURCE, newDataSource);
+					OnSelectionChanged(this, EventArgs.Empty);
 					window.Destroy();
 					return;
 				}
