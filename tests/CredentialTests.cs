@@ -434,6 +434,47 @@ namespace Tests
         }
 
         /// <summary>
+        /// A Passwordstate credential whose list and password are still to be picked, resolved
+        /// unattended (as a credential entry's host values are read): no picker opens and nothing
+        /// resolves; resolved as for a session, the list picker opens, and cancelled, ends it.
+        /// </summary>
+        [Fact]
+        public void PasswordstateResolverOpensNoPickerWhenResolvedUnattended() => TestProgram.Invoke(() =>
+        {
+            var credential = Credential(CredentialResolverConnectionType.Passwordstate, c =>
+            {
+                c.PasswordstateWebUrl = "http://127.0.0.1:1";
+                c.PasswordstateAPIKey = "key";
+                c.PasswordstatePasswordListID = -1;
+                c.PasswordstatePasswordID = -1;
+            });
+            var owner = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = "server", CredentialConnectionID = credential.ID.ToString() };
+            var shown = new List<string>();
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.Dialog>().Where(d => d.Visible))
+                {
+                    shown.Add(dialog.GetType().Name);
+                    dialog.Respond(Gtk.ResponseType.Cancel);
+                }
+                return true;
+            });
+            try
+            {
+                Assert.Null(CredentialTypeManager.ResolveCredentials(credential, owner, CredentialRepositoryDestination.Connection, CredentialResolveMode.Unattended));
+                Assert.Empty(shown);
+                // At a session's resolve, a cancelled list picker ends it without the password's.
+                Assert.Null(CredentialTypeManager.ResolveCredentials(credential, owner));
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+            }
+
+            Assert.Equal(new[] { "SelectPasswordstatePasswordListEntryWindow" }, shown);
+        });
+
+        /// <summary>
         /// Secret Server over its web service (its stand-in on loopback), signed in with the account
         /// given at its prompt: the secret that the entry's name filter finds gives its user name and
         /// password; a wrong password is refused at each of the three sign-ins, and nothing resolves.
@@ -746,6 +787,32 @@ namespace Tests
             finally
             {
                 window.Destroy();
+            }
+        });
+
+        /// <summary>
+        /// The OTP settings of an entry in the private vault offer the private vault's credentials
+        /// as their source.
+        /// </summary>
+        [Fact]
+        public void OtpSettingsOfAPrivateEntryOfferThePrivateVaultsCredentials() => TestProgram.Invoke(() =>
+        {
+            var dataSource = ConnectionManager.DataSource;
+            var (type, file) = (dataSource.PrivateVaultConnectionType, dataSource.PrivateVaultFileName);
+            dataSource.PrivateVaultConnectionType = PrivateVaultConnectionType.File;
+            dataSource.PrivateVaultFileName = "/tmp/private-vault.rdm";
+            var window = new Client.Windows.OTPSettingsWindow(false, false, true);
+            try
+            {
+                var offered = new List<OTPCredentialSourceMode>();
+                var store = (Gtk.ListStore)window.GetType().GetField("storeSource", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
+                store.Foreach((model, path, iter) => { offered.Add((OTPCredentialSourceMode)model.GetValue(iter, 1)); return false; });
+                Assert.Contains(OTPCredentialSourceMode.PrivateVault, offered);
+            }
+            finally
+            {
+                window.Destroy();
+                (dataSource.PrivateVaultConnectionType, dataSource.PrivateVaultFileName) = (type, file);
             }
         });
 

@@ -457,6 +457,48 @@ namespace Tests
             Assert.DoesNotContain(DataSourceManager.DataSources, d => d.ID == extra.ID);
             Assert.NotEmpty(DataSourceManager.DataSources);
         });
+
+        /// <summary>
+        /// Export in the data sources window with no row chosen, as after a delete, does nothing.
+        /// </summary>
+        [Fact]
+        public void DataSourcesWindowExportsNothingWithNoRowChosen() => TestProgram.Invoke(() =>
+        {
+            var window = new Client.Windows.DataSourceOptionsWindow();
+            var list = (Gtk.TreeView)typeof(Client.Windows.DataSourceOptionsWindow).GetField("dataSourceList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
+            list.Selection.UnselectAll();
+
+            var error = Record.Exception(() => typeof(Client.Windows.DataSourceOptionsWindow).GetMethod("OnExport", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(window, new object[] { null, EventArgs.Empty }));
+            window.Destroy();
+
+            Assert.Null(error);
+        });
+
+        /// <summary>
+        /// A data source edit that is cancelled leaves what the next edit starts from as it was:
+        /// the Dropbox editor's Clear validation, cancelled, keeps the token.
+        /// </summary>
+        [Fact]
+        public void DataSourcesWindowDropsACancelledEdit() => TestProgram.Invoke(() =>
+        {
+            var window = new Client.Windows.DataSourceOptionsWindow();
+            var list = (Gtk.TreeView)typeof(Client.Windows.DataSourceOptionsWindow).GetField("dataSourceList", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window);
+            var dropbox = new DropBoxConnectionDataSource { ID = Guid.NewGuid(), Name = "zz dropbox", UserToken = "token" };
+            list.Selection.SelectIter(((Gtk.ListStore)list.Model).AppendValues(null, null, dropbox.Name, dropbox));
+
+            GLib.Timeout.Add(200, () =>
+            {
+                var editor = Gtk.Window.ListToplevels().OfType<Client.Windows.DataSourceWindow>().Single(w => w.Visible);
+                var view = LayoutTests.Descendants(editor).OfType<Client.Views.DataSources.DropboxConnectionView>().Single();
+                typeof(Client.Views.DataSources.DropboxConnectionView).GetMethod("OnClearValidation", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(view, new object[] { null, EventArgs.Empty });
+                editor.Respond(Gtk.ResponseType.Cancel);
+                return false;
+            });
+            typeof(Client.Windows.DataSourceOptionsWindow).GetMethod("OnEdit", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(window, new object[] { null, EventArgs.Empty });
+            window.Destroy();
+
+            Assert.Equal("token", ((DropBoxConnectionDataSource)window.CurrentDataSource).UserToken);
+        });
     
         [Fact]
         public void LocalBackupIsWrittenToTheFolderAndReadBack() => TestProgram.Invoke(() =>
@@ -632,6 +674,56 @@ namespace Tests
 
             Assert.True(dataSource.Log.DeleteHistory(new Daldevel.RemoteDesktopManager.Business.Entities.DeleteHistoryFilter { Mode = DeleteHistoryMode.Filter, HistoryID = version.ID, ModifiedDate = DateTime.UtcNow.AddDays(1) }));
             Assert.DoesNotContain(dataSource.Log.GetHistory(entry.ID), h => h.ID == version.ID);
+        });
+
+        /// <summary>
+        /// A version of an entry in the default vault, whose history row has no RepositoryID, is
+        /// read back from MySQL.
+        /// </summary>
+        [Fact]
+        public void MySQLHistoryVersionOfTheDefaultVaultIsReadBack() => TestProgram.Invoke(() =>
+        {
+            var dataSource = NewMySQLSchema();
+            var entry = NewEntry("first name");
+            dataSource.SaveConnection(entry);
+            entry.Name = "second name";
+            dataSource.SaveConnection(entry);
+            var version = dataSource.Log.GetHistory(entry.ID).First();
+            // As a row written before vaults holds it.
+            dataSource.ExecuteNonQuery("UPDATE ConnectionHistory SET RepositoryID = NULL");
+
+            Assert.Equal("first name", dataSource.Log.GetConnectionFromHistory(entry.ID, version.ID, Guid.Empty)?.Name);
+        });
+
+        /// <summary>
+        /// The activity logs of a private vault are deleted from MySQL, whose private vault is a
+        /// database of its own.
+        /// </summary>
+        [Fact]
+        public void MySQLPrivateVaultLogsAreDeleted() => TestProgram.Invoke(() =>
+        {
+            var dataSource = NewMySQLSchema();
+
+            Assert.True(dataSource.Log.DeleteLogs(new DeleteConnectionLogFilter { Date = DateTime.UtcNow, Scope = DeleteHistoryScope.PrivateVault }));
+        });
+
+        /// <summary>
+        /// A Windows user deleted from MySQL takes its server login, made under its MySQL name.
+        /// </summary>
+        [Fact]
+        public void MySQLWindowsUserIsDeletedWithItsLogin() => TestProgram.Invoke(() =>
+        {
+            var dataSource = NewMySQLSchema();
+            var name = @"CI\" + dataSource.Database;
+            var login = MySQLConnectionDataSource.GetMySqlUserNameFromDomainName(name);
+            dataSource.ExecuteNonQuery($"CREATE USER `{login}` IDENTIFIED BY 'ci-login-pw'");
+            var user = new Daldevel.RemoteDesktopManager.Business.Entities.UserEntity(
+                new Daldevel.RemoteDesktopManager.Business.Entities.UserAccountEntity { ID = Guid.NewGuid() },
+                new Daldevel.RemoteDesktopManager.Business.Entities.UserSecurityEntity { ID = Guid.NewGuid(), Name = name, CustomSecurityEntity = new CustomSecurity { IntegratedSecurity = true } },
+                null);
+
+            Assert.True(dataSource.Security.DeleteUser(user));
+            Assert.Null(dataSource.ExecuteScalar<object>("select 1 from mysql.user where user = ?", new[] { dataSource.CreateParameter("@User", login) }));
         });
 
         /// <summary>

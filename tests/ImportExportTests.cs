@@ -246,6 +246,23 @@ namespace Tests
         });
 
         [Fact]
+        public void JumpDesktopComputerWithAFixedResolutionKeepsItAsTheCustomSize() => TestProgram.Invoke(() =>
+        {
+            var folder = Path.Combine(TestProgram.Home, "jump-size");
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "a.json"), "{\"TypeCode\":1,\"DisplayName\":\"jump-fixed\",\"UniqueId\":\"f\",\"TcpHostName\":\"localhost\",\"MatchScreenResolution\":false,\"ResolutionWidth\":1280,\"ResolutionHeight\":800}");
+            File.WriteAllText(Path.Combine(folder, "b.json"), "{\"TypeCode\":1,\"DisplayName\":\"jump-match\",\"UniqueId\":\"m\",\"TcpHostName\":\"localhost\",\"MatchScreenResolution\":true}");
+            Assert.True(ZipHelper.CreateZipFileFromFolder(folder, "jump-size.zip"));
+
+            Connection[] imported = null;
+            ListImported(() => imported = Daldevel.RemoteDesktopManager.Business.Importers.JumpDesktopImporter.Import(Path.Combine(TestProgram.Home, "jump-size.zip")));
+            var fixedSize = imported.Single(c => c.Name == "jump-fixed");
+            Assert.Equal(ScreenSize.Custom, fixedSize.ScreenSize);
+            Assert.Equal(1280, fixedSize.RDP.CustomWidth);
+            Assert.Equal(ScreenSize.Automatic, imported.Single(c => c.Name == "jump-match").ScreenSize);
+        });
+
+        [Fact]
         public void RdgSoundLeftAtTheRemoteComputerOrNotPlayedKeepsItsChoice() => TestProgram.Invoke(() =>
         {
             File.WriteAllText(Path.Combine(TestProgram.Home, "sound.rdg"), "<RDCMan><file><server><name>127.0.0.1</name><displayName>rdg-remote-sound</displayName><localResources inherit=\"None\"><audioRedirection>1</audioRedirection></localResources></server></file></RDCMan>");
@@ -257,6 +274,29 @@ namespace Tests
             var noSound = ConnectionManager.Connections.Single(c => c.Name == "rdg-v27-no-sound");
             Assert.Equal(SoundHook.Disabled, noSound.SoundHook);
             Assert.Equal("127.0.0.1", noSound.Url);
+        });
+
+        [Fact]
+        public void RdgV27ServerThatRequiresAuthenticationKeepsTheRequirement() => TestProgram.Invoke(() =>
+        {
+            File.WriteAllText(Path.Combine(TestProgram.Home, "auth27.rdg"), "<RDCMan programVersion=\"2.7\"><file><server><properties><name>127.0.0.1</name><displayName>rdg-v27-required</displayName></properties>"
+                + "<securitySettings inherit=\"None\"><authentication>1</authentication></securitySettings></server></file></RDCMan>");
+
+            Assert.Equal(new[] { "rdg-v27-required" }, ImportFiles("auth27.rdg"));
+            Assert.Equal(AuthentificationLevel.Require, ConnectionManager.Connections.Single(c => c.Name == "rdg-v27-required").AuthentificationLevel);
+        });
+
+        [Fact]
+        public void RdgServerInAGroupWithoutCredentialsTakesTheFilesCredentials() => TestProgram.Invoke(() =>
+        {
+            File.WriteAllText(Path.Combine(TestProgram.Home, "inherit27.rdg"), "<RDCMan programVersion=\"2.7\"><file><properties><name>Lab</name></properties><logonCredentials inherit=\"None\"><userName>lab-user</userName></logonCredentials>"
+                + "<group><properties><name>Web</name></properties><server><properties><name>127.0.0.1</name><displayName>rdg-v27-inherits</displayName></properties></server></group></file></RDCMan>");
+            File.WriteAllText(Path.Combine(TestProgram.Home, "inherit.rdg"), "<RDCMan><file><properties><name>Lab</name><logonCredentials inherit=\"None\"><userName>old-user</userName></logonCredentials></properties>"
+                + "<group><properties><name>Web</name></properties><server><name>127.0.0.1</name><displayName>rdg-inherits</displayName></server></group></file></RDCMan>");
+
+            Assert.Equal(new[] { "rdg-inherits", "rdg-v27-inherits" }, ImportFiles("inherit27.rdg", "inherit.rdg"));
+            Assert.Equal("lab-user", ConnectionManager.Connections.Single(c => c.Name == "rdg-v27-inherits").HostUserName);
+            Assert.Equal("old-user", ConnectionManager.Connections.Single(c => c.Name == "rdg-inherits").HostUserName);
         });
 
         [Fact]

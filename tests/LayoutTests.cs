@@ -750,6 +750,22 @@ namespace Tests
             TestProgram.Invoke(prompt.Destroy);
         }
 
+        /// <summary>
+        /// A warning closed by a click elsewhere before it fades stops its timer, which would
+        /// otherwise start the fade on the destroyed popover.
+        /// </summary>
+        [Fact]
+        public void WarningClosedBeforeItFadesStopsItsTimer() => TestProgram.Invoke(() =>
+        {
+            var window = new Window("warning") { Child = new Button("x") };
+            window.ShowAll();
+            var warning = new Client.Views.Controls.NotificationBox("warning") { RelativeTo = window.Child };
+            warning.Popup();
+            warning.Popdown();
+            Assert.False(Field<System.Timers.Timer>(warning, "timer").Enabled);
+            window.Destroy();
+        });
+
         [Fact]
         public void PasswordsStartHidden() => TestProgram.Invoke(() =>
         {
@@ -826,6 +842,24 @@ namespace Tests
             view.SaveToPasswordConfiguration(saved);
 
             Assert.Equal(new[] { 1, 3 }, new[] { saved.BracketsMin, saved.CustomCharactersMin });
+        });
+
+        /// <summary>
+        /// The advanced generator's XML box shows what was loaded, and saving twice keeps the XML
+        /// characters in the exclusion list once.
+        /// </summary>
+        [Fact]
+        public void AdvancedGeneratorKeepsTheXmlSetting() => TestProgram.Invoke(() =>
+        {
+            var loaded = new Daldevel.RemoteDesktopManager.Business.PasswordConfiguration { XmlCompliant = true };
+            var view = new Client.Views.PasswordGenerator.PasswordGeneratorAdvancedSettingsView(loaded);
+            view.LoadPasswordConfigurationIntoView(loaded);
+            var saved = new Daldevel.RemoteDesktopManager.Business.PasswordConfiguration();
+
+            view.SaveToPasswordConfiguration(saved);
+            view.SaveToPasswordConfiguration(saved);
+
+            Assert.Equal((true, "&<>'\""), (saved.XmlCompliant, saved.ExcludeCharacters));
         });
 
         /// <summary>

@@ -316,7 +316,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                     // rows written by the deletes (ID above that value) are stamped with who
                     // deleted the user and when.
                     sql = @"
-select @HistoryID = max(ID) from UserInfoHistory where UserInfoID = @UserID;
+select @HistoryID := max(ID) from UserInfoHistory where UserInfoID = @UserID;
 delete from UserRole where UserID = @UserID;
 delete from UserAccount where ID = @UserID;
 update UserInfoHistory
@@ -337,9 +337,9 @@ where ID > @HistoryID and UserInfoID = @UserID;";
 
                     if (customSecurity == null || !customSecurity.DisableSqlUserManagement)
                     {
-                        // The existence check uses the stored name. The conversion to the MySQL
-                        // name for Windows logins happens only afterwards.
-                        if (UserExists(userName))
+                        // A Windows login is looked up and dropped under the MySQL name it was
+                        // created with.
+                        if (UserExists(integratedSecurity ? MySQLConnectionDataSource.GetMySqlUserNameFromDomainName(userName) : userName))
                         {
                             if (integratedSecurity)
                             {

@@ -119,14 +119,18 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         {
             var connections = new List<Connection>();
             var currentConnections = this.GetConnections();
+            if (currentConnections == null)
+            {
+                return false;
+            }
+
             if (!currentConnections.IsNullOrEmpty())
             {
                 connections.AddRange(currentConnections);
             }
 
             // Removes any existing entry matching this connection before the whole list is written
-            // back. If loading failed, the list is empty and the upload replaces the stored object
-            // with only what remains.
+            // back. If loading failed, nothing is written.
             DoRemove(connections, connection);
 
             this.Save(SerializationManager.SaveObjectToString(connections.ToArray()));
@@ -136,10 +140,16 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         public override Connection[] GetConnections()
         {
             var content = this.Load();
+            if (content == null)
+            {
+                // A load error gives null, so that a save or delete does not write back a list
+                // without the stored entries.
+                return null;
+            }
+
             if (string.IsNullOrEmpty(content))
             {
-                // An empty or missing object is treated as having no entries, including after a
-                // load error.
+                // An empty or missing object is treated as having no entries.
                 return new Connection[0];
             }
 
@@ -157,6 +167,11 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         {
             var connections = new List<Connection>();
             var currentConnections = this.GetConnections();
+            if (currentConnections == null)
+            {
+                return false;
+            }
+
             if (!currentConnections.IsNullOrEmpty())
             {
                 connections.AddRange(currentConnections);
@@ -225,7 +240,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                     // Listing the buckets is used to check whether or not we are connected;
                     // it fails with an AmazonS3Exception if the credentials are wrong
                     // such as Unable to ListBuckets: System.Net.HttpWebRequest -> InvalidAccessKeyId
-                    this.amazonS3Client.ListBucketsAsync().Wait();
+                    this.amazonS3Client.ListBucketsAsync().GetAwaiter().GetResult();
                     return this.amazonS3Client;
                 }
                 catch (AmazonS3Exception s3ex)
@@ -275,9 +290,9 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                         LogManager.LogDebug($"About to get '{this.KeyName}' from bucket '{this.BucketName}", DebugLevel.Full);
                     }
 
-                    // .Result wraps S3 errors in AggregateException, so they usually land in the
-                    // general catch and return null.
-                    using (GetObjectResponse response = this.amazonS3Client.GetObjectAsync(request).Result)
+                    // GetResult throws an S3 error itself, not wrapped in an AggregateException,
+                    // so it reaches its handler below.
+                    using (GetObjectResponse response = this.amazonS3Client.GetObjectAsync(request).GetAwaiter().GetResult())
                     {
                         using (Stream responseStream = response.ResponseStream)
                         {
@@ -366,8 +381,8 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         private void Save(string content)
         {
-            // Save reuses the cached client and does not check for null here; a failed connection
-            // ends in the general catch and is only logged.
+            // Save reuses the cached client and does not check for null here; a connection that
+            // gave null ends in the general catch and is only logged.
             this.amazonS3Client = this.GetService();
             using (new WaitCursor())
             {
@@ -380,7 +395,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                     request.BucketName = this.BucketName;
                     request.Key = this.KeyName;
 
-                    this.amazonS3Client.PutObjectAsync(request).Wait();
+                    this.amazonS3Client.PutObjectAsync(request).GetAwaiter().GetResult();
                 }
                 catch (AmazonS3Exception s3ex)
                 {
