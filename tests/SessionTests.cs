@@ -985,6 +985,46 @@ namespace Tests
         }
 
         /// <summary>
+        /// An RDP entry with embedded RDP data, opened with a custom client (cat, which waits on its
+        /// standard input), whose password prompt is cancelled: the client is stopped and the
+        /// temporary RDP file is deleted.
+        /// </summary>
+        [Fact]
+        public void CancelledRdpPasswordPromptStopsTheClientAndDeletesItsFile()
+        {
+            var name = "rdp-cancel-" + Guid.NewGuid().ToString("N");
+            var entry = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = name, Data = "embedded", EmbeddedData = System.Text.Encoding.UTF8.GetBytes("full address:s:127.0.0.1") };
+            var result = TestProgram.Invoke(() =>
+            {
+                var answer = GLib.Timeout.Add(100, () =>
+                {
+                    foreach (var select in Gtk.Window.ListToplevels().OfType<Client.Windows.Select.SelectExternalClientWindow<RDPType>>().Where(w => w.Visible))
+                    {
+                        var tree = Get<Gtk.TreeView>(select, "treeView");
+                        tree.Selection.SelectPath(new Gtk.TreePath((tree.Model.IterNChildren() - 1).ToString()));
+                        Get<Gtk.Entry>(select, "txtCustom").Text = "/bin/cat";
+                        Get<Gtk.Entry>(select, "txtArguments").Text = "- " + name;
+                        select.Respond(Gtk.ResponseType.Ok);
+                    }
+                    Gtk.Window.ListToplevels().OfType<Client.Views.Login.LoginPasswordView>().Where(w => w.Visible).ToList().ForEach(w => w.Respond(Gtk.ResponseType.Cancel));
+                    return true;
+                });
+                try
+                {
+                    return ConnectionManager.OpenConnection(entry, OpenConnectionMode.Default);
+                }
+                finally
+                {
+                    GLib.Source.Remove(answer);
+                }
+            });
+            bool ClientRuns() => Directory.GetDirectories("/proc").Any(d => { try { return File.ReadAllText(d + "/cmdline").Contains(name); } catch (IOException) { return false; } });
+
+            Assert.Null(result);
+            Assert.True(Wait(() => !ClientRuns() && !File.Exists(Path.Combine(Path.GetTempPath(), name + ".rdp"))));
+        }
+
+        /// <summary>
         /// Start stop on an RDP session's tile shows the session in the tile at the thumbnail's
         /// size, though the tiles fill more rows than the tab shows, and gives it back to its tab.
         /// </summary>

@@ -65,6 +65,23 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 				return null;
 			}
 
+			// A cancelled prompt leaves the started client waiting for the password: it is stopped
+			// and its temporary RDP file deleted. Its exit events are turned off first, so its exit
+			// closes no other open session of the same entry.
+			void StopClient()
+			{
+				process.EnableRaisingEvents = false;
+				if (!process.HasExited)
+				{
+					process.Kill();
+				}
+
+				if (rdpFileName != connection.RDPFileName)
+				{
+					File.Delete(rdpFileName);
+				}
+			}
+
 			try
 			{
 				process.Start();
@@ -81,6 +98,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 					{
 						if (externalCredentialsPomptWindow.Run() == (int)ResponseType.Cancel)
 						{
+							StopClient();
 							return null;
 						}
 
@@ -94,12 +112,14 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 				else
 				{
 					// With an explicit or embedded RDP file the password is prompted for instead
-					// of taken from the connection; an empty answer cancels.
+					// of taken from the connection; an empty answer cancels, and the client is
+					// stopped.
 					if (!string.IsNullOrEmpty((connection.RDPFileName)) || !string.IsNullOrEmpty(connection.Data))
 					{
 						password = UIService.ShowLoginPassword(UIResources.mnuRemoteDesktop, ImageResources.RibbonRDPLarge);
 						if (string.IsNullOrEmpty(password))
 						{
+							StopClient();
 							return null;
 						}
 					}
