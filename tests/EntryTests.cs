@@ -615,6 +615,23 @@ namespace Tests
         });
 
         /// <summary>
+        /// The gateway turned on for an entry saved with it off (its source Inherit) saves.
+        /// </summary>
+        [Fact]
+        public void SshGatewayTurnedOnForAnEntrySavedWithItOffSaves() => TestProgram.Invoke(() =>
+        {
+            var entry = NewSsh("gateway-on");
+            entry.Terminal.SSHGatewayCredentialSource = ToolCredentialSource.Inherit;
+            var page = new Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings.SshShellConnectionSettingsGatewayView(entry);
+            Field<CheckButton>(page, "ckbUseSSHGateway").Active = true;
+            Field<Entry>(page, "txtHost").Text = "gateway.lan";
+
+            Assert.True(page.Save(entry));
+            Assert.Equal(ToolCredentialSource.None, entry.Terminal.SSHGatewayCredentialSource);
+            Assert.Equal("gateway.lan", entry.Terminal.SSHGatewayHost);
+        });
+
+        /// <summary>
         /// A password list credential's page keeps the items that its search hides when it is
         /// saved.
         /// </summary>

@@ -286,19 +286,25 @@ namespace Client.Views.Connections.ConnectionSettings.SshShellConnectionSettings
                 TreeIter iter = credentialsStore.AppendValues(value, mode, type);
                 if(type == connection.Terminal.SSHGatewayCredentialSource)
                 {
-                    // The row whose source matches the saved one becomes active; if none match, no
-                    // row is active and Save fails.
+                    // The row whose source matches the saved one becomes active; if none match,
+                    // the first row is made active below.
                     cbCredentials.SetActiveIter(iter);
                 }
             }
 
-            // Inherit is never appended, so a connection saved with Inherit has no row
-            // preselected.
+            // Inherit is never appended, so a connection saved with Inherit matches no row.
             AppendCredentialMode(CredentialMode.Manual, Resources.SshShell_GeneralTabUsernameLabel + " / " + Resources.SshShell_GeneralTabPasswordLabel);
             AppendCredentialMode(CredentialMode.Dynamic, Resources.DynamicCredential);
             AppendCredentialMode(CredentialMode.PrivateKey, Resources.PrivateKeyAndPassPhrase);
             AppendCredentialMode(CredentialMode.Host, Resources.CredentialRepository);
             AppendCredentialMode(CredentialMode.Vault, Resources.VaultCredential);
+
+            // Forces a selection when the saved source matches no row, since Save fails with no
+            // active credential mode.
+            if (cbCredentials.Active < 0)
+            {
+                cbCredentials.Active = 0;
+            }
 
             List<Connection> credentials = new List<Connection>();
             foreach (Connection credential in EngineCurrencyManager.CurrentUIEngine.CredentialsAndCredentialDataEntries)
