@@ -131,6 +131,7 @@ namespace Tests
             // Written with the .rdp file's numbers (the external client reads the same file).
             entry.RDP.ConnectionType = RDPNetworkConnectionType.LAN;
             entry.RDP.GatewayUsageMethod = RDPGatewayUsageMethod.Detect;
+            entry.KeyboardHook = KeyboardHook.Remote;
             ImportExportManager.ExportToRDPFile(entry, file, OpenConnectionMode.External);
 
             var imported = new Connection { ConnectionType = ConnectionType.RDPConfigured };
@@ -138,6 +139,7 @@ namespace Tests
             Assert.Equal("127.0.0.1", imported.Host);
             Assert.Equal(RDPNetworkConnectionType.LAN, imported.RDP.ConnectionType);
             Assert.Equal(RDPGatewayUsageMethod.Detect, imported.RDP.GatewayUsageMethod);
+            Assert.Equal(KeyboardHook.Remote, imported.KeyboardHook);
         });
 
         [Fact]

@@ -1155,7 +1155,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 							{
 								connection.SoundHook = SoundHook.Disable;
 							}
-							else if (line.StartsWith("keyboardhook:i:2"))
+							else if (line.StartsWith("keyboardhook:i:1"))
 							{
 								connection.KeyboardHook = KeyboardHook.Remote;
 							}
@@ -1163,7 +1163,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 							{
 								connection.KeyboardHook = KeyboardHook.Local;
 							}
-							else if (line.StartsWith("keyboardhook:i:1"))
+							else if (line.StartsWith("keyboardhook:i:2"))
 							{
 								connection.KeyboardHook = KeyboardHook.InFullScreenMode;
 							}
