@@ -132,6 +132,7 @@ namespace Tests
             entry.RDP.ConnectionType = RDPNetworkConnectionType.LAN;
             entry.RDP.GatewayUsageMethod = RDPGatewayUsageMethod.Detect;
             entry.KeyboardHook = KeyboardHook.Remote;
+            entry.AuthentificationLevel = AuthentificationLevel.ServerAuthentificationRequired;
             ImportExportManager.ExportToRDPFile(entry, file, OpenConnectionMode.External);
 
             var imported = new Connection { ConnectionType = ConnectionType.RDPConfigured };
@@ -140,6 +141,7 @@ namespace Tests
             Assert.Equal(RDPNetworkConnectionType.LAN, imported.RDP.ConnectionType);
             Assert.Equal(RDPGatewayUsageMethod.Detect, imported.RDP.GatewayUsageMethod);
             Assert.Equal(KeyboardHook.Remote, imported.KeyboardHook);
+            Assert.Equal(AuthentificationLevel.ServerAuthentificationRequired, imported.AuthentificationLevel);
         });
 
         [Fact]

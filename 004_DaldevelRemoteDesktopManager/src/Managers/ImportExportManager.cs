@@ -1173,11 +1173,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
 							}
 							else if (line.StartsWith("authentication level:i:1"))
 							{
-								connection.AuthentificationLevel = AuthentificationLevel.AuthentifyServerCertificate;
+								connection.AuthentificationLevel = AuthentificationLevel.SSLRequired;
 							}
 							else if (line.StartsWith("authentication level:i:2"))
 							{
-								connection.AuthentificationLevel = AuthentificationLevel.DoNotConnect;
+								connection.AuthentificationLevel = AuthentificationLevel.ServerAuthentificationRequired;
 							}
 							else if (line.StartsWith("BBarPinned:i:0"))
 							{
