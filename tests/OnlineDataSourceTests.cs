@@ -85,10 +85,10 @@ namespace Tests
 
         /// <summary>
         /// An S3 data source over a loopback S3 endpoint that lists no buckets, answers the
-        /// download of its object with the given S3 error (none: the connection drops) and keeps
-        /// the request of each upload.
+        /// download of its object with the given S3 error (none: the connection drops; empty: an
+        /// empty object) and each upload with the given S3 error or success, keeping its request.
         /// </summary>
-        private static (System.Net.Sockets.TcpListener, S3ConnectionDataSource, List<string>) S3(string downloadError)
+        private static (System.Net.Sockets.TcpListener, S3ConnectionDataSource, List<string>) S3(string downloadError, string uploadError = null)
         {
             var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -118,12 +118,20 @@ namespace Tests
                             {
                                 continue;
                             }
-                            status = "404 Not Found";
-                            content = "<Error><Code>" + downloadError + "</Code><Message>Not found</Message></Error>";
+                            if (downloadError != string.Empty)
+                            {
+                                status = "404 Not Found";
+                                content = "<Error><Code>" + downloadError + "</Code><Message>Not found</Message></Error>";
+                            }
                         }
                         else
                         {
                             uploads.Add(request);
+                            if (uploadError != null)
+                            {
+                                status = "403 Forbidden";
+                                content = "<Error><Code>" + uploadError + "</Code><Message>Denied</Message></Error>";
+                            }
                         }
                         var bytes = System.Text.Encoding.UTF8.GetBytes("HTTP/1.1 " + status + "\r\nConnection: close\r\nContent-Length: " + content.Length + "\r\n\r\n" + content);
                         client.GetStream().Write(bytes, 0, bytes.Length);
@@ -143,6 +151,22 @@ namespace Tests
                 var saved = dataSource.SaveConnection(NewEntry("one"));
                 Assert.Empty(uploads);
                 Assert.False(saved);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        });
+
+        [Fact]
+        public void S3SaveOrDeleteWhoseUploadFailsReportsIt() => TestProgram.Invoke(() =>
+        {
+            var (listener, dataSource, uploads) = S3(string.Empty, "AccessDenied");
+            try
+            {
+                Assert.False(dataSource.SaveConnection(NewEntry("one")));
+                Assert.False(dataSource.DeleteConnection(NewEntry("two")));
+                Assert.Equal(2, uploads.Count);
             }
             finally
             {

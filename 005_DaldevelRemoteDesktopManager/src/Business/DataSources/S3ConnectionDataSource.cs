@@ -133,8 +133,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             // back. If loading failed, nothing is written.
             DoRemove(connections, connection);
 
-            this.Save(SerializationManager.SaveObjectToString(connections.ToArray()));
-            return true;
+            return this.Save(SerializationManager.SaveObjectToString(connections.ToArray()));
         }
 
         public override Connection[] GetConnections()
@@ -182,8 +181,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             // it and moves it to the end of the list.
             connections.Add(connection);
 
-            this.Save(SerializationManager.SaveObjectToString(connections.ToArray()));
-            return true;
+            return this.Save(SerializationManager.SaveObjectToString(connections.ToArray()));
         }
 
         #region Settings
@@ -379,10 +377,10 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             return false;
         }
 
-        private void Save(string content)
+        private bool Save(string content)
         {
             // Save reuses the cached client and does not check for null here; a connection that
-            // gave null ends in the general catch and is only logged.
+            // gave null ends in the general catch, is logged and returns false.
             this.amazonS3Client = this.GetService();
             using (new WaitCursor())
             {
@@ -396,14 +394,17 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
                     request.Key = this.KeyName;
 
                     this.amazonS3Client.PutObjectAsync(request).GetAwaiter().GetResult();
+                    return true;
                 }
                 catch (AmazonS3Exception s3ex)
                 {
                     this.ManageAmazonS3Exception(s3ex, "writing an object");
+                    return false;
                 }
                 catch (System.Exception ex)
                 {
                     LogManager.LogSilentError(ex);
+                    return false;
                 }
             }
         }
