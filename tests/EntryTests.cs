@@ -1713,5 +1713,16 @@ namespace Tests
                 ConnectionManager.DeleteConnection(ConnectionManager.DataSource, host);
             }
         });
+
+        [Fact]
+        public void PortScanOfARefusedPortIsOffline()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            Assert.True(PingManager.ExecutePortScan("127.0.0.1", port));
+            listener.Stop();
+            Assert.False(PingManager.ExecutePortScan("127.0.0.1", port));
+        }
     }
 }

@@ -277,6 +277,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 return false;
             }
+            catch (AggregateException)
+            {
+                // Wait wraps a refused or failed connect.
+                client.Close();
+                return false;
+            }
 
             return true;
         }
