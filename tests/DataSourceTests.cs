@@ -726,6 +726,38 @@ namespace Tests
             Assert.Null(dataSource.ExecuteScalar<object>("select 1 from mysql.user where user = ?", new[] { dataSource.CreateParameter("@User", login) }));
         });
 
+        [Fact]
+        public void MySQLUserWhoseTlsOptionIsAnyIsSavedWithoutFailedCommands() => TestProgram.Invoke(() =>
+        {
+            var dataSource = NewMySQLSchema();
+            var id = Guid.NewGuid();
+            var user = new Daldevel.RemoteDesktopManager.Business.Entities.UserEntity(
+                new Daldevel.RemoteDesktopManager.Business.Entities.UserAccountEntity { ID = id },
+                new Daldevel.RemoteDesktopManager.Business.Entities.UserSecurityEntity { ID = id, Name = "tls" + dataSource.Database, CustomSecurityEntity = new CustomSecurity { TlsOption = TlsOption.Any } },
+                new Daldevel.RemoteDesktopManager.Business.Entities.UserProfileEntity { ID = id, FirstName = "Tess" });
+            var shown = new System.Collections.Generic.List<string>();
+            var answer = GLib.Timeout.Add(100, () =>
+            {
+                foreach (var dialog in Gtk.Window.ListToplevels().OfType<Gtk.MessageDialog>().Where(d => d.Visible))
+                {
+                    shown.Add(dialog.Text);
+                    dialog.Respond(Gtk.ResponseType.Ok);
+                }
+                return true;
+            });
+            try
+            {
+                dataSource.Security.SaveUser(user, false, "ci-tls-pw", new SecuritySubDataSource.SaveUserInfoAdvancedCustomData(true, false), new Guid[0], SaveUserElement.All);
+            }
+            finally
+            {
+                GLib.Source.Remove(answer);
+                dataSource.Security.DeleteUser(user);
+            }
+
+            Assert.Empty(shown);
+        });
+
         /// <summary>
         /// An FTP data source reached through the local sshd: "Resume and remember server" at the
         /// host key question connects, and the key is remembered.

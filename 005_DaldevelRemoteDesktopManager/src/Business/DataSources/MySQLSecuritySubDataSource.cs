@@ -589,10 +589,12 @@ where ID > @HistoryID and UserInfoID = @UserID;";
                     //1. Create user 
                     //2. If requireTLS property is set, do an alter user with require tls. this ensure the field TLS_OPTION will be correctly set in the database.
                     var failedCommandsUser = new List<string>();
+                    // Any lets every connection in, which MySQL names NONE.
+                    var require = tlsOption == TlsOption.Any ? "NONE" : tlsOption.ToString().ToUpper();
                     // database and userName arrive here already escaped for backticks by
                     // SetSecurity.
                     ExecuteWithLog(dbTransaction,
-                        $"GRANT USAGE ON `{database}`.* TO `{userName}`@`%` REQUIRE {tlsOption.ToString().ToUpper()}",
+                        $"GRANT USAGE ON `{database}`.* TO `{userName}`@`%` REQUIRE {require}",
                         failedCommandsUser);
 
                     //skip second request of not need
@@ -602,7 +604,7 @@ where ID > @HistoryID and UserInfoID = @UserID;";
                     }
 
                     var failedCommandAlter = new List<string>();
-                    ExecuteWithLog(dbTransaction, $"ALTER USER `{userName}`@`%` REQUIRE {tlsOption.ToString().ToUpper()};", failedCommandAlter);
+                    ExecuteWithLog(dbTransaction, $"ALTER USER `{userName}`@`%` REQUIRE {require};", failedCommandAlter);
 
                     // If ALTER succeeds, the GRANT failure is dropped. If both fail, only the
                     // GRANT failure is reported.
