@@ -987,14 +987,14 @@ namespace Tests
         /// <summary>
         /// An RDP entry with embedded RDP data, opened with a custom client (cat, which waits on its
         /// standard input), whose password prompt is cancelled: the client is stopped and the
-        /// temporary RDP file is deleted.
+        /// temporary RDP file is deleted. An entry linked to the user's own file by a relative name
+        /// keeps that file.
         /// </summary>
         [Fact]
         public void CancelledRdpPasswordPromptStopsTheClientAndDeletesItsFile()
         {
             var name = "rdp-cancel-" + Guid.NewGuid().ToString("N");
-            var entry = new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = name, Data = "embedded", EmbeddedData = System.Text.Encoding.UTF8.GetBytes("full address:s:127.0.0.1") };
-            var result = TestProgram.Invoke(() =>
+            ConnectionResult Open(Connection entry) => TestProgram.Invoke(() =>
             {
                 var answer = GLib.Timeout.Add(100, () =>
                 {
@@ -1020,8 +1020,20 @@ namespace Tests
             });
             bool ClientRuns() => Directory.GetDirectories("/proc").Any(d => { try { return File.ReadAllText(d + "/cmdline").Contains(name); } catch (IOException) { return false; } });
 
-            Assert.Null(result);
+            Assert.Null(Open(new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = name, Data = "embedded", EmbeddedData = System.Text.Encoding.UTF8.GetBytes("full address:s:127.0.0.1") }));
             Assert.True(Wait(() => !ClientRuns() && !File.Exists(Path.Combine(Path.GetTempPath(), name + ".rdp"))));
+
+            File.WriteAllText(name + ".rdp", "full address:s:127.0.0.1");
+            try
+            {
+                Assert.Null(Open(new Connection { ConnectionType = ConnectionType.RDPConfigured, Name = name, RDPFileName = name + ".rdp" }));
+                Assert.True(Wait(() => !ClientRuns()));
+                Assert.True(File.Exists(name + ".rdp"));
+            }
+            finally
+            {
+                File.Delete(name + ".rdp");
+            }
         }
 
         /// <summary>

@@ -76,7 +76,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 					process.Kill();
 				}
 
-				if (rdpFileName != connection.RDPFileName)
+				if (string.IsNullOrEmpty(connection.RDPFileName))
 				{
 					File.Delete(rdpFileName);
 				}
@@ -132,7 +132,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Connectors
 
 				// The temporary RDP file is deleted once the client has exited; only a file this
 				// method created is deleted, never the user's own file.
-				if (rdpFileName != connection.RDPFileName)
+				if (string.IsNullOrEmpty(connection.RDPFileName))
 				{
 					process.Exited += (sender, e) => File.Delete(rdpFileName);
 				}
