@@ -1155,7 +1155,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 							{
 								connection.SoundHook = SoundHook.Disable;
 							}
-							else if (line.StartsWith("keyboardhook:i:2"))
+							else if (line.StartsWith("keyboardhook:i:1"))
 							{
 								connection.KeyboardHook = KeyboardHook.Remote;
 							}
@@ -1163,7 +1163,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 							{
 								connection.KeyboardHook = KeyboardHook.Local;
 							}
-							else if (line.StartsWith("keyboardhook:i:1"))
+							else if (line.StartsWith("keyboardhook:i:2"))
 							{
 								connection.KeyboardHook = KeyboardHook.InFullScreenMode;
 							}
@@ -1173,11 +1173,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
 							}
 							else if (line.StartsWith("authentication level:i:1"))
 							{
-								connection.AuthentificationLevel = AuthentificationLevel.AuthentifyServerCertificate;
+								connection.AuthentificationLevel = AuthentificationLevel.SSLRequired;
 							}
 							else if (line.StartsWith("authentication level:i:2"))
 							{
-								connection.AuthentificationLevel = AuthentificationLevel.DoNotConnect;
+								connection.AuthentificationLevel = AuthentificationLevel.ServerAuthentificationRequired;
 							}
 							else if (line.StartsWith("BBarPinned:i:0"))
 							{
